@@ -1,0 +1,177 @@
+namespace AmbientAudio {
+	using App.Achievements;
+	using App.Globals;
+	using Geometry;
+	using LightmapTransfer;
+	using Magic.Gui.Unity.Controls;
+	using Magic.Gui.Unity.Reader;
+	using System;
+	using UnityEngine;
+
+	public class DisqualifiedScreen: ProfileSaver {
+		public Button ButtonBack;
+		public Button ButtonReplay;
+		public Button ButtonRestart;
+		public Button ButtonSettings;
+		public Magic.Gui.Unity.Controls.Canvas CanvasContent;
+		private AdMobPluginManager m_AdManager;
+		private bool m_PendingBannerOffset;
+		private float m_AutoPauseTime;
+		protected bool isInteractive;
+		protected float delay = 2.0f;
+		public Text TextReason;
+		public DisqualifiedReason Reason;
+		protected override void OnOpen( ServiceLocator previous ) {
+			base.OnOpen (previous);
+			isInteractive = false;
+		}
+
+		protected override void HandleBack() {
+			if (CanDismiss ()) {
+				CanvasContent.isVisible = true;
+			} else {
+				SaveProfile (OnBackSaved, true);
+			}
+		}
+
+		protected override void OnClose() {
+			base.OnClose ();
+			m_PendingBannerOffset = true;
+		}
+
+		public override void OnHide() {
+			base.OnHide ();
+			m_AutoPauseTime = 0.0f;
+			isInteractive = false;
+			ServiceLocator.Get<RaceTrackController> ().OnPausedChanged (false);
+			ServiceLocator.Get<AdMobPluginManager> ().SetVisible (false);
+			ServiceLocator.Get<MenuStack> ().Pop (this);
+			m_PendingBannerOffset = false;
+		}
+		
+		public override void OnShow() {
+			base.OnShow ();
+
+			m_AdManager = ServiceLocator.Get<AdMobPluginManager> ();
+			isInteractive = true;
+			m_AdManager.SetVisible(true);
+			m_AdManager.RequestNewAd();
+
+			SetScreenState((ScreenState)GuiReader.LoadGui( this, "StateGameRaceDisqualified", null ) );
+
+			ServiceLocator.Get<MenuStack> ().Push (this);
+
+			BindControls ();
+
+			ButtonRestart.OnClick = new Action<Button>(OnRestartClicked);
+			ButtonReplay.OnClick = new Action<Button>(OnReplayClicked );
+			ButtonBack.OnClick = new Action<Button>(OnBackClicked);
+			ButtonSettings.OnClick = new Action<Button>(OnSettingsClicked);
+
+			switch (Reason) {
+			case DisqualifiedReason.REASON_CRASH:
+				TextReason.SetText (Localization.Translate (TextReason.GetQualifiedId() + ".Crash"));
+				break;
+			case DisqualifiedReason.REASON_FLAGMISSED:
+				TextReason.SetText (Localization.Translate (TextReason.GetQualifiedId() + ".FlagMissed"));
+				break;
+			case DisqualifiedReason.REASON_TIMEOUT:
+				TextReason.SetText (Localization.Translate (TextReason.GetQualifiedId() + ".Timeout"));
+				break;
+			}
+
+			ServiceLocator.Get<RaceHud> ().HideAllObjects ();
+			m_AutoPauseTime = Global.ElapsedTime () + delay;
+		}
+
+		protected override bool CanDismiss() {
+			if (base.CanDismiss ()) {
+				isInteractive = true;
+				return true;
+			}
+			return false;
+		}
+		
+		public override void UpdateAdState() {
+			base.UpdateAdState ();
+			if(m_PendingBannerOffset && m_AdManager != null && m_AdManager.IsLoaded() && GetRoot() != null && m_AdManager.ScreenHeight > 0){
+				CanvasContent.SetY( CanvasContent.GetBounds().y + m_AdManager.ScreenHeight );
+				m_PendingBannerOffset = false;
+			}
+
+			if (m_AdManager != null) {
+				if (m_AdManager.IsShowing () != isInteractive) {
+					m_AdManager.SetVisible(isInteractive);
+				}
+			}
+
+			RaceTrackController game = ServiceLocator.Get<RaceTrackController> ();
+			if (!game.IsPausedState () && Global.ElapsedTime () > m_AutoPauseTime) {
+				game.World ().Stop ();
+				game.OnPausedChanged (true);
+			}
+		}
+
+		protected virtual void OnButtonClicked( Button sender ) {
+			CanvasContent.isVisible = false;
+
+			if (sender == ButtonSettings) {
+				OnOpen( ServiceLocator.Get<PlainAvatarOptions>() );
+			}
+		}
+
+		void Leave( bool replay ) {
+			if( replay ) {
+				RaceTrackController game = ServiceLocator.Get<RaceTrackController> ();
+				game.World (). Stop ();
+				ReplayStartState state = ServiceLocator.Get<ReplayStartState> ();
+				state.ReplaySource = game.World ().GetPlayer ().Context;
+				state.ReplayData = game.Ghosts.Replay;
+				ChangeState<ReplayStartState> ();
+			} else {
+				ChangeState<RaceStartMenuState> ();
+			}
+		}
+
+		void RestartRace() {
+			ChangeState<RaceRestartState> ();
+		}
+
+		void OnBackSaved() {
+			Leave (false);
+		}
+
+		void OnRestartClicked( Button sender ) {
+			SaveProfile ( OnRestartSaved, true );
+		}
+
+		void OnReplayClicked( Button sender ) {
+			SaveProfile ( OnReplaySaved, true );
+		}
+
+		void OnBackClicked( Button sender ) {
+			HandleBack ();
+		}
+		
+		void OnSettingsClicked( Button button ) {
+			DeferredExecutor.Run(this, delegate {
+				OnButtonClicked (button);
+			});
+		}
+
+
+		void OnRestartSaved() {
+			RestartRace ();
+		}
+
+		void OnReplaySaved() {
+			Leave (true);
+		}
+		
+		public enum DisqualifiedReason {
+			REASON_CRASH,
+			REASON_TIMEOUT,
+			REASON_FLAGMISSED,
+		}
+	}
+}

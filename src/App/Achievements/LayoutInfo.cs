@@ -1,0 +1,8 @@
+using UnityEngine;
+
+namespace App.Achievements {
+	public class LayoutInfo {
+		public Rect Bounds;
+		public string Caption;
+	}
+}

@@ -1,0 +1,274 @@
+using AmbientAudio;
+using App.Commands;
+using App.Flow;
+using App.Globals;
+using App.Registration;
+using App.Replay;
+using App.Requests;
+using ClientFeatures;
+using Geometry;
+using Json;
+using LightmapTransfer;
+using UnityEngine;
+
+namespace App.Controls
+{
+	public class RaceRunner : RaceSessionBase
+	{
+		public RaceRunner()
+		{
+		}
+
+		protected bool IsRetryAllowed()
+		{
+			return this.isParallelTrack || this.aNl == Magic.Game.Common.User.GameMode.MINIMODE_ROWDY;
+		}
+
+		public override void ValidateRun()
+		{
+			UnityEngine.Time.timeScale = 1f;
+			UncheckedGamesRequest.UncheckedGame racedata = this.aNp.UncheckedGames[this.aNP];
+			bool flag = true;
+			if (this.RaceData == null)
+			{
+				Global.LogWarning("validation failed, racedata==null", null);
+				flag = false;
+			}
+			else if (this.Controller.CameraTargetSkier().GetStatus() == SkierBase.SkierStatus.CRASHING && !this.IsRetryAllowed())
+			{
+				Global.LogWarning(string.Concat(new object[]
+				{
+					"validation failed, nick=",
+					this.RaceData.Entry.amx,
+					", skier crashed"
+				}), null);
+				flag = false;
+			}
+			else if (this.Controller.CameraTargetSkier().GetProfile() && !this.IsRetryAllowed())
+			{
+				Global.LogWarning(string.Concat(new object[]
+				{
+					"validation failed, nick=",
+					this.RaceData.Entry.amx,
+					", skier missed flag"
+				}), null);
+				flag = false;
+			}
+			else if (racedata.Track != this.RaceData.GetTotalTime())
+			{
+				Global.LogWarning(string.Concat(new object[]
+				{
+					"validation failed, nick=",
+					this.RaceData.Entry.amx,
+					", final time does not match (server time ",
+					racedata.Track,
+					", replay time ",
+					this.RaceData.GetTotalTime()
+				}), null);
+				flag = false;
+			}
+			else if (this.Controller.SimulationTime > this.RaceData.GetCurrentRound().FinalTime)
+			{
+				Global.LogWarning("validation failed, nick=" + this.RaceData.Entry.amx + ", final time is wrong", null);
+				flag = false;
+			}
+			int validProgramError = 2;
+			if (!flag)
+			{
+				Global.LogMessage("failed racedata: " + racedata.Comment, null);
+				validProgramError = -1;
+			}
+			else
+			{
+				Global.LogMessage("validation succeeded, nick=" + this.RaceData.Entry.amx, null);
+			}
+			if (this.aNo || (validProgramError < 0 && this.aNO))
+			{
+				this.aNq = racedata.Credit + 1;
+				this.aNr = hk.aNt;
+				return;
+			}
+			racedata.IsChecked = flag;
+			SetCheckedGameRequest value;
+			if (this.aNM > -1)
+			{
+				value = new SetCheckedGameRequest(this, this.aNM, racedata.Nick, validProgramError, string.Empty, racedata.MaxRankingPos);
+			}
+			else
+			{
+				value = new SetCheckedGameRequest(this, this.ah(), (int)this.aNN, racedata.Nick, validProgramError, string.Empty, racedata.MaxRankingPos, this.aNl);
+			}
+			this.aNP++;
+			Global.LogMessage("4" + flag, null);
+			ServiceLocator.am<StateNetworkTransfer>().EnqueueCommand(value);
+			this.aL<StateNetworkTransfer>();
+		}
+
+		public override void CreateController()
+		{
+			GameObject gameObject = GameObject.Find("Track");
+			int quality;
+			if (Global.BuildTarget() == MagicBuildTarget.iPhone || Global.BuildTarget() == MagicBuildTarget.Android)
+			{
+				quality = 0;
+			}
+			else
+			{
+				quality = 1;
+			}
+			bool doVelocityMotionblur = quality != 0;
+			this.Controller = new SkierPhysicsManager(this.aNm, this.aNl, doVelocityMotionblur);
+			this.Controller.InitializePhysics();
+			this.Controller.InitializeTrack(gameObject);
+			this.Controller.Reset();
+			this.Controller.MaxFrameStep = 2f;
+			this.Controller.AddSkier(this.RaceData, false);
+			this.Controller.SetCameraLocked(true);
+		}
+
+		public override void LoadRaceData(UncheckedGamesRequest.UncheckedGame game)
+		{
+			if (RaceGameData.TryParse(game.Comment, out this.RaceData))
+			{
+				this.RaceDuration = (float)this.RaceData.GetTotalTime() / 1000f + 1f;
+				this.DisposeController();
+				this.CreateController();
+				this.Controller.StartAllSkiers();
+				this.aNr = hk.aNU;
+				return;
+			}
+			Global.LogErrorMessage("could not parse racedata '" + game.Comment + "', disqualifying", null);
+			this.aNr = hk.aNu;
+		}
+
+		public override void Cleanup()
+		{
+			this.DisposeController();
+			UnityEngine.Object.Destroy(GameObject.Find("Track"));
+			base.Cleanup();
+		}
+
+		public override void StartLoading()
+		{
+			base.StartLoading();
+			this.C(0);
+			Global.LogCategoryMessage(LogCat.PHYSICS, "start loading track " + this.aNm, null);
+			this.B(this.aNm, false);
+			this.I("Physic" + this.aNm);
+			GameObject gameObject = GameObject.Find("SkierScene");
+			if (!gameObject)
+			{
+				this.B("Skier", true);
+			}
+			LoadingStatus status = ServiceLocator.am<LoadingStatus>();
+			if (!status.ap())
+			{
+				this.e(status);
+				status.alc = false;
+			}
+			this.isParallelTrack = (ServiceLocator.am<TrackCatalog>().aHw as XmlGameEdition).IsParallelTrack(this.aNm);
+			RaceTrackController raceTrack = ServiceLocator.am<RaceTrackController>();
+			raceTrack.TrackName = this.aNm;
+			raceTrack.PlayerIndex = this.ah();
+			raceTrack.Weather = this.aNN;
+			raceTrack.GameMode = this.aNl;
+			raceTrack.ParallelTrack = this.isParallelTrack;
+			this.A("InitWorld", new PostLoadingAction(this.InitWorld));
+		}
+
+		protected override void SendLogin()
+		{
+			base.SendLogin();
+			Global.LogMessage("sending login", null);
+			ServiceLocator.am<StateNetworkTransfer>().Login(this.aNL, Global.EncodeForStorage(this.aNk));
+			this.aL<StateNetworkTransfer>();
+		}
+
+		public override void UpdateRace()
+		{
+			if (this.Controller != null)
+			{
+				UnityEngine.Time.timeScale = 99f;
+				this.Controller.Update();
+				if (this.Controller.CameraTargetSkier().IsStopped())
+				{
+					if (this.isParallelTrack && this.parallelRunCount < 1)
+					{
+						this.parallelRunCount++;
+						this.RaceData.CurrentRoundIndex++;
+						this.CreateController();
+						this.Controller.StartAllSkiers();
+						return;
+					}
+					this.parallelRunCount = 0;
+					this.aNr = hk.aNu;
+				}
+				if (this.Controller.CameraTargetSkier().GetStatus() == SkierBase.SkierStatus.CRASHING && !this.IsRetryAllowed())
+				{
+					this.aNr = hk.aNu;
+				}
+				if (this.Controller.CameraTargetSkier().GetProfile() && !this.IsRetryAllowed())
+				{
+					this.aNr = hk.aNu;
+				}
+				if (this.Controller.SimulationTime > this.RaceDuration)
+				{
+					this.aNr = hk.aNu;
+				}
+			}
+		}
+
+		protected void DisposeController()
+		{
+			if (this.Controller != null)
+			{
+				this.Controller.RestartSimulation();
+				this.Controller = null;
+			}
+		}
+
+		private bool InitWorld()
+		{
+			AudioListener audioListener = Global.FindAudioListener("Track", true);
+			if (audioListener == null)
+			{
+				Global.LogErrorMessage("EnableAudioListener: listener not found in Track.", null);
+			}
+			GameObject gameObject = GameObject.Find("Track");
+			if (gameObject == null)
+			{
+				Global.LogErrorMessage("track root is missing", null);
+				return false;
+			}
+			GameObject gameObject2 = GameObject.Find("Weather");
+			if (gameObject2 != null)
+			{
+				WeatherAwareBehaviour component = gameObject2.GetComponent<WeatherAwareBehaviour>();
+				if (component != null)
+				{
+					component.ApplyWeatherAndQuality(this.aNN, null, false);
+				}
+			}
+			GameObject gameObject3 = GameObject.Find("ShadowBlob");
+			if (gameObject3 != null)
+			{
+				ShadowBlobCaster component2 = gameObject3.GetComponent<ShadowBlobCaster>();
+				if (component2 != null)
+				{
+					component2.enabled = false;
+				}
+			}
+			return true;
+		}
+
+		public SkierPhysicsManager Controller;
+
+		protected RaceGameData RaceData;
+
+		protected float RaceDuration;
+
+		private int parallelRunCount;
+
+		private bool isParallelTrack;
+	}
+}

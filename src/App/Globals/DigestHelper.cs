@@ -1,0 +1,4 @@
+using System.Text;
+using System.Security.Cryptography;
+using System.Security.Cryptography.X509Certificates;
+namespace App.Globals{public class DigestHelper{public DigestHelper(){}public static void ComputeDigest(out byte[] digest,byte[] data,int length){ChecksumEngine engine=new ChecksumEngine();engine.Update(data,length);digest=engine.A();}public static void ComputeDigestAlt(out byte[] digest,byte[] data,int length){ChecksumEngineAlt engine=new ChecksumEngineAlt();engine.Update(data,length);digest=engine.A();}public static string HashText(string text){string result=string.Empty;ChecksumEngine engine=new ChecksumEngine();engine.Update(System.Text.Encoding.UTF8.GetBytes(text));result=engine.B();return result;}public static string HashTextAlt(string text){string result=string.Empty;ChecksumEngineAlt engine=new ChecksumEngineAlt();engine.Update(System.Text.Encoding.UTF8.GetBytes(text));result=engine.B();return result;}}}

@@ -1,0 +1,11 @@
+namespace App.Replay
+{
+	public class DistanceRecord : RecordBase
+	{
+		public float Distance;
+		
+		public DistanceRecord() : base()
+		{
+		}
+	}
+}

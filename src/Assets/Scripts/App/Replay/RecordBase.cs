@@ -1,0 +1,9 @@
+namespace App.Replay
+{
+	public class RecordBase
+	{
+		public RecordBase()
+		{
+		}
+	}
+}

@@ -1,0 +1,190 @@
+using Magic.Gui.Unity.Controls;
+using Magic.Gui.Unity.Reader;
+namespace App.Screens
+{
+    using AmbientAudio;
+    using App.Controls;
+    using App.Flow;
+    using App.Globals;
+    using App.Requests;
+    using Client.Network;
+    using Configuration;
+    using LightmapTransfer;
+    using System;
+    using System.Collections.Generic;
+    using System.Text.RegularExpressions;
+    public class GhostRaceState : RaceFinishedHud
+    {
+        public Button ButtonGhostType;
+        public Button ButtonReplay;
+        public Canvas CanvasSearch;
+        public Canvas CanvasShowGhost;
+        public Label LabelGhostTypeValue;
+        public TextInput TextInput;
+        protected List<GetGhostCommand.GhostModes> ghostModes;
+        private ToggleController showGhostToggle;
+        protected RaceTrackController raceTrack;
+        protected bool showGhost;
+        protected GetGhostCommand.GhostModes ghostMode;
+        protected string lastInput;
+        public override void OnMessageReceived(GameMessage n)
+        {
+            base.OnMessageReceived(n);
+            StateNetworkTransfer s = n as StateNetworkTransfer;
+            if ((s != null) && !s.IsTransferring())
+            {
+                GetGhostCommand t = s.FindCommand<GetGhostCommand>();
+                if (t != null)
+                {
+                    this.StartReplay(t.Ghost);
+                    return;
+                }
+            }
+        }
+
+        public override void OnExit()
+        {
+            XmlGameUserConfig n = ServiceLocator.am<UserConfigSection>().aC() as XmlGameUserConfig;
+            if (n != null)
+            {
+                n.ShowGhost = this.showGhost;
+                if (this.CanvasSearch.isVisible)
+                {
+                    n.GhostMode = this.ghostMode.ToString();
+                    n.GhostParam = !this.TextInput.isVisible ? string.Empty : ((TextControl) this.TextInput).GetChildren();
+                    this.raceTrack.GhostMode = this.ghostMode;
+                    this.raceTrack.GhostParam = !this.TextInput.isVisible ? string.Empty : ((TextControl) this.TextInput).GetChildren();
+                }
+                ServiceLocator.am<UserConfigSection>().ac();
+            }
+            base.OnExit();
+        }
+
+        public override void OnEnter()
+        {
+            base.OnEnter();
+            ServiceLocator.am<RaceStartMenuState>().GhostConfigChanged = true;
+            this.raceTrack = ServiceLocator.am<RaceTrackController>();
+            List<GetGhostCommand.GhostModes> list = new List<GetGhostCommand.GhostModes>();
+            list.Add(GetGhostCommand.GhostModes.NEXT);
+            list.Add(GetGhostCommand.GhostModes.BEST);
+            list.Add(GetGhostCommand.GhostModes.OWN);
+            list.Add(GetGhostCommand.GhostModes.RANK);
+            list.Add(GetGhostCommand.GhostModes.NAME);
+            list.Add(GetGhostCommand.GhostModes.TIME);
+            this.ghostModes = list;
+            this.a(GuiReader.LoadGui(this, "StateGameRaceGhost", null));
+            this.showGhostToggle = new ToggleController(this.CanvasShowGhost, new Action(this.OnShowGhostToggled));
+            this.ButtonGhostType.OnClick = new Action<Button>(this.OnGhostTypeClicked);
+            this.ButtonReplay.OnClick = new Action<Button>(this.OnReplayClicked);
+            XmlGameUserConfig n = (XmlGameUserConfig) ServiceLocator.am<UserConfigSection>().aC();
+            this.showGhost = n.ShowGhost;
+            this.showGhostToggle.SetHighlighted(this.showGhost);
+            if ((this.raceTrack.GhostMode != GetGhostCommand.GhostModes.ALL) && this.ghostModes.Contains(this.raceTrack.GhostMode))
+            {
+                this.ghostMode = this.raceTrack.GhostMode;
+            }
+            else
+            {
+                bool s = Global.TryParseEnum<GetGhostCommand.GhostModes>(n.GhostMode, ref this.ghostMode);
+                if (s)
+                {
+                    s = this.ghostModes.Contains(this.ghostMode);
+                }
+                if (!s)
+                {
+                    this.ghostMode = GetGhostCommand.GhostModes.NEXT;
+                }
+            }
+            this.LabelGhostTypeValue.SetText(Localization.b(((Control) this.LabelGhostTypeValue).GetQualifiedId() + "." + this.ghostMode));
+            this.TextInput.SetText(n.GhostParam);
+            this.TextInput.isVisible = (((this.ghostMode == GetGhostCommand.GhostModes.NAME) || (this.ghostMode == GetGhostCommand.GhostModes.RANK)) || (this.ghostMode == GetGhostCommand.GhostModes.TIME));
+            this.TextInput.constraint = (this.ghostMode != GetGhostCommand.GhostModes.RANK) ? string.Empty : "digits";
+            this.TextInput.maxChars = (this.ghostMode != GetGhostCommand.GhostModes.TIME) ? 0x7fffffff : 7;
+            this.TextInput.minChars = (this.ghostMode != GetGhostCommand.GhostModes.TIME) ? 1 : 3;
+        }
+
+        public override void Tick()
+        {
+            base.Tick();
+            if (this.lastInput != ((TextControl) this.TextInput).GetChildren())
+            {
+                this.lastInput = ((TextControl) this.TextInput).GetChildren();
+                this.ButtonReplay.SetEnabled(!this.TextInput.isVisible || this.IsInputValid());
+            }
+        }
+
+        private void CycleGhostMode()
+        {
+            int count = this.ghostModes.Count;
+            int index = this.ghostModes.FindIndex(new Predicate<GetGhostCommand.GhostModes>(this.IsCurrentMode)) + 1;
+            index = (index != count) ? index : 0;
+            this.ghostMode = this.ghostModes[index];
+            this.LabelGhostTypeValue.SetText(Localization.b(((Control) this.LabelGhostTypeValue).GetQualifiedId() + "." + this.ghostMode));
+            this.TextInput.SetText((this.ghostMode != GetGhostCommand.GhostModes.TIME) ? string.Empty : "01:00.0");
+            this.TextInput.isVisible = (((this.ghostMode == GetGhostCommand.GhostModes.NAME) || (this.ghostMode == GetGhostCommand.GhostModes.RANK)) || (this.ghostMode == GetGhostCommand.GhostModes.TIME));
+            this.TextInput.constraint = (this.ghostMode != GetGhostCommand.GhostModes.RANK) ? string.Empty : "digits";
+            this.TextInput.maxChars = (this.ghostMode != GetGhostCommand.GhostModes.TIME) ? 0x7fffffff : 7;
+            this.TextInput.minChars = (this.ghostMode != GetGhostCommand.GhostModes.TIME) ? 1 : 3;
+        }
+
+        private void RequestGhost()
+        {
+            int s = this.raceTrack.CarIndex;
+            if (s == -1)
+            {
+                ServiceLocator.am<StateNetworkTransfer>().EnqueueCommand(new GetGhostCommand(null, this.ghostMode, ((TextControl) this.TextInput).GetChildren(), this.raceTrack.PlayerIndex, (int) this.raceTrack.Weather, this.raceTrack.GameMode));
+            }
+            else
+            {
+                ServiceLocator.am<StateNetworkTransfer>().EnqueueCommand(new GetGhostCommand(null, this.ghostMode, ((TextControl) this.TextInput).GetChildren(), s, false));
+            }
+            this.aL<StateNetworkTransfer>();
+        }
+
+        private void ToggleShowGhost()
+        {
+            this.showGhost = !this.showGhost;
+        }
+
+        private void StartReplay(GetGhostCommand.GhostInfo n)
+        {
+            ReplayStartState s = ServiceLocator.am<ReplayStartState>();
+            if (RaceGameData.TryParse(n.Url, out s.ReplaySource))
+            {
+                s.IsRestart = true;
+                this.raceTrack.aQ();
+                ((GameMessage) this.raceTrack).e(s);
+            }
+            else
+            {
+                this.aL<ErrorState>().Text.SetText(Localization.b("StateGameRaceGhost.InvalidGhost"));
+            }
+        }
+
+        private bool IsInputValid()
+        {
+            return (this.TextInput.GetBottom() && ((this.ghostMode != GetGhostCommand.GhostModes.TIME) || Regex.IsMatch(((TextControl) this.TextInput).GetChildren(), "^\\d{0,2}:\\d{0,2}.\\d{0,1}$")));
+        }
+
+        private void OnShowGhostToggled()
+        {
+            this.ToggleShowGhost();
+        }
+
+        private void OnGhostTypeClicked(Button n)
+        {
+            this.CycleGhostMode();
+        }
+
+        private void OnReplayClicked(Button n)
+        {
+            this.RequestGhost();
+        }
+
+        private bool IsCurrentMode(GetGhostCommand.GhostModes n)
+        {
+            return n.Equals(this.ghostMode);
+        }
+    }
+}

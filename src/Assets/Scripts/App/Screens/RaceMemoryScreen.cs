@@ -1,0 +1,63 @@
+namespace App.Screens
+{
+    using AmbientAudio;
+    using App.Achievements;
+    using Configuration;
+    using LightmapTransfer;
+    using System;
+
+    public class RaceMemoryScreen : MemoryScreen
+    {
+        public Magic.Gui.Unity.Controls.Canvas CanvasContent;
+        public Magic.Gui.Unity.Controls.Button ButtonControls;
+        private ServiceLocator previousState;
+
+        protected override void OnMenuButtonClicked(Magic.Gui.Unity.Controls.Button n)
+        {
+            base.OnMenuButtonClicked(n);
+            if (n == this.ButtonControls)
+            {
+                this.OnPreviousStateSet(ServiceLocator.am<ControlsState>());
+            }
+        }
+
+        protected override void OnPreviousStateSet(ServiceLocator n)
+        {
+            this.previousState = this.alJ;
+            base.OnPreviousStateSet(n);
+        }
+
+        protected override void RequestBack()
+        {
+            if (this.alJ is BuyCreditsState)
+            {
+                this.OnPreviousStateSet(ServiceLocator.am<RaceRepairState>());
+            }
+            else if (this.alJ is ShopState)
+            {
+                if (ServiceLocator.am<SkiEconomy>().CanRepairFully())
+                {
+                    this.previousState = ServiceLocator.am<RaceRepairState>();
+                }
+                this.OnPreviousStateSet(this.previousState);
+            }
+            else
+            {
+                base.RequestBack();
+            }
+        }
+
+        public override void OnEnter()
+        {
+            base.OnEnter();
+            RaceTrackController g = ServiceLocator.am<RaceTrackController>();
+            this.ButtonControls.OnClick = new Action<Magic.Gui.Unity.Controls.Button>(this.OnControlsClicked);
+            this.ButtonControls.SetEnabled(g.Camera() != null);
+        }
+
+        private void OnControlsClicked(Magic.Gui.Unity.Controls.Button n)
+        {
+            DeferredExecutor.A(this, () => this.OnMenuButtonClicked(n));
+        }
+    }
+}

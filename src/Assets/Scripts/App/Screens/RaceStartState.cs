@@ -1,0 +1,114 @@
+using Magic.Gui.Unity.Controls;
+namespace App.Screens
+{
+    using AmbientAudio;
+    using App.Achievements;
+    using Configuration;
+    using Geometry;
+    using LightmapTransfer;
+
+    public class RaceStartState : RaceStartMenuState
+    {
+        public Button ButtonControls;
+        public Button ButtonRepair;
+        private ServiceLocator previousState;
+
+        protected override void OnPreviousStateSet(ServiceLocator n)
+        {
+            this.previousState = this.alJ;
+            base.OnPreviousStateSet(n);
+        }
+
+        protected override void RequestBack()
+        {
+            if (this.alJ is BuyCreditsState)
+            {
+                this.OnPreviousStateSet(ServiceLocator.am<RaceRepairState>());
+            }
+            else if (this.alJ is ShopState)
+            {
+                if (ServiceLocator.am<SkiEconomy>().CanRepairFully())
+                {
+                    this.previousState = ServiceLocator.am<RaceRepairState>();
+                }
+                if (this.previousState != null)
+                {
+                    this.OnPreviousStateSet(this.previousState);
+                }
+                else
+                {
+                    this.TryHandleBack();
+                }
+            }
+            else
+            {
+                base.RequestBack();
+            }
+        }
+
+        protected override void OnMenuButtonClicked(Button n)
+        {
+            base.OnMenuButtonClicked(n);
+            if (n == this.ButtonControls)
+            {
+                this.OnPreviousStateSet(ServiceLocator.am<ControlsState>());
+            }
+            else if (n == this.ButtonRepair)
+            {
+                this.OnPreviousStateSet(ServiceLocator.am<RaceRepairState>());
+            }
+        }
+
+        protected override bool SetupStartMenu()
+        {
+            if (!base.SetupStartMenu())
+            {
+                return false;
+            }
+            XmlGameEdition freeEdition = (XmlGameEdition)ServiceLocator.am<TrackCatalog>().aHw;
+            this.ButtonControls.OnClick = new System.Action<Button>(this.OnMenuButtonClicked);
+            this.ButtonRepair.OnClick = new System.Action<Button>(this.OnRepairButtonClicked);
+            this.ButtonRepair.isVisible = freeEdition.InAppBilling;
+            SkiEconomy economy = ServiceLocator.am<SkiEconomy>();
+            if (freeEdition.InAppBilling && (economy.GetCurrentHealth() < economy.GetHealthThreshold()))
+            {
+                this.OnMenuButtonClicked(this.ButtonRepair);
+            }
+            this.aL<HealthDisplayState>().ShowPage(HealthDisplayState.DisplayPage.Wait);
+            return true;
+        }
+
+        public override void HandleEvent(object n, ref bool s)
+        {
+            base.HandleEvent(n, ref s);
+            if (n is ShopState.axc)
+            {
+                ShopState.axc ec = n as ShopState.axc;
+                this.OpenRaceWithState(ec.p, false);
+            }
+        }
+
+        public void OpenBuyCredits()
+        {
+            this.OnPreviousStateSet(ServiceLocator.am<BuyCreditsState>());
+        }
+
+        public void OpenRaceWithState(ServiceLocator n, bool s)
+        {
+            ServiceLocator.am<ShopState>().CloseCallback = new System.Action(this.OnShopClosed);
+            ServiceLocator.am<ShopState>().ShowUnownedFirst = s;
+            this.OnPreviousStateSet(ServiceLocator.am<ShopState>());
+            this.previousState = n;
+        }
+
+        private void OnShopClosed()
+        {
+            this.RequestBack();
+        }
+
+        private void OnRepairButtonClicked(Button n)
+        {
+            this.OnMenuButtonClicked(n);
+        }
+    }
+}

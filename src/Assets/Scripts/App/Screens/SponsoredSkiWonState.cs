@@ -1,0 +1,27 @@
+using Magic.Gui.Unity.Controls;
+using Magic.Gui.Unity.Reader;
+namespace App.Screens
+{
+    using App.Globals;
+    using LightmapTransfer;
+
+    public class SponsoredSkiWonState : ServiceLocator
+    {
+        public Button ButtonOk;
+        public Text Text;
+
+        public override void OnEnter()
+        {
+            base.OnEnter();
+            this.abu = true;
+            this.a(GuiReader.LoadGui(this, "StateGameRaceSponsoredSki", null));
+            this.Text.SetText(Localization.b(((Control) this.Text).GetQualifiedId() + ".Won"));
+            this.ButtonOk.OnClick = new System.Action<Button>(this.OnOkClicked);
+        }
+
+        private void OnOkClicked(Button n)
+        {
+            this.aR();
+        }
+    }
+}

@@ -1,0 +1,43 @@
+using System;
+using App.Flow;
+using App.Globals;
+using Basics.Asset;
+using Basics.Event;
+using Basics.Gui.Flash;
+using Basics.Video;
+using Configuration;
+using LightmapTransfer;
+using Magic.Game.Common.Network;
+using Magic.Game.Common.User;
+using UnityEngine;
+
+namespace App.Registration
+{
+	public class AssetBundleLoader : AppControl.FF
+	{
+		public AssetBundleLoader()
+		{
+		}
+
+		public override void RegisterAdServices()
+		{
+			base.RegisterAdServices();
+			GameMessage.aM().e(ServiceLocator.am<ProfileManager>());
+			GameMessage.aM().e(ServiceLocator.am<OfflineProfileService>());
+			GameMessage.aM().e(ServiceLocator.am<UserConfigSection>());
+		}
+
+		protected override void OnBundleLoadFailed(string bundleName)
+		{
+			if (bundleName.StartsWith("Ads_"))
+			{
+				Global.LogWarning("could not load adbundle " + bundleName);
+				k(bundleName);
+			}
+			else
+			{
+				base.OnBundleLoadFailed(bundleName);
+			}
+		}
+	}
+}

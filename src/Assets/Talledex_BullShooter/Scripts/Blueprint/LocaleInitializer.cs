@@ -1,0 +1,94 @@
+using System;
+using System.Globalization;
+using System.Linq;
+using System.Threading;
+using App.Flow;
+using App.Globals;
+using Basics.Asset;
+using Basics.System;
+using Configuration;
+using Geometry;
+using LightmapTransfer;
+using Magic.Game.Common.User;
+using UnityEngine;
+
+namespace App.Registration
+{
+	public class LocaleInitializer : AppControl.Fd
+	{
+		public LocaleInitializer()
+		{
+		}
+
+		public override void OnSceneLoaded(GameMessage message)
+		{
+			base.OnSceneLoaded(message);
+			if (message is EditionSelector)
+			{
+				InitializeLanguage();
+				ApplyCulture();
+			}
+		}
+
+		public override void RegisterServices()
+		{
+			base.RegisterServices();
+			aL<EditionSelector>();
+			GameMessage.aM().e(ServiceLocator.am<NativeToolsPluginManager>());
+			I("Ads_" + ServiceLocator.am<TrackCatalog>().aHw.Id);
+			I("Ads_Tracks");
+		}
+
+		private void ApplyCulture()
+		{
+			if (Global.TargetPlatform() == MagicPlatform.MOBILE && !Application.isEditor)
+			{
+				return;
+			}
+			CultureInfo cultureInfo = new CultureInfo("en-GB");
+			CultureInfo cultureInfo2 = null;
+			string culture = ServiceLocator.am<TrackCatalog>().aHw.Culture;
+			if (!string.IsNullOrEmpty(culture))
+			{
+				try
+				{
+					cultureInfo2 = new CultureInfo(culture);
+				}
+				catch (Exception)
+				{
+					Global.LogErrorMessage("Error: could not set culture info: " + culture);
+				}
+			}
+			if (cultureInfo2 != null)
+			{
+				cultureInfo.DateTimeFormat = cultureInfo2.DateTimeFormat;
+			}
+			Thread currentThread = Thread.CurrentThread;
+			CultureInfo cultureInfo3 = cultureInfo;
+			Thread.CurrentThread.CurrentUICulture = cultureInfo3;
+			currentThread.CurrentCulture = cultureInfo3;
+		}
+
+		private void InitializeLanguage()
+		{
+			XmlUserConfig xmlUserConfig = ServiceLocator.am<UserConfigSection>().aC();
+			if (!string.IsNullOrEmpty(xmlUserConfig.Language))
+			{
+				return;
+			}
+			string english = CultureMap.GetDefaultLanguageCode();
+			string[] languages = ServiceLocator.am<TrackCatalog>().aHw.Languages;
+			if (languages.Length == 0)
+			{
+				Global.LogErrorMessage("UserConfigManager: no languages defined for edition " + ServiceLocator.am<TrackCatalog>().aHw);
+				return;
+			}
+			SystemLanguage systemLanguage = Application.systemLanguage;
+			xmlUserConfig.Language = ((!CultureMap.GetLanguageCodes().TryGetValue(systemLanguage, out string language)) ? english : language);
+			if (!languages.Any((string code) => code.Equals(language)))
+			{
+				xmlUserConfig.Language = english;
+			}
+		}
+	}
+}

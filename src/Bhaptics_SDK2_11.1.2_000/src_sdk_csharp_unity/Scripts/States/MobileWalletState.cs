@@ -1,0 +1,106 @@
+namespace App.Screens
+{
+  using App.Commands;
+  using App.Flow;
+  using App.Globals;
+  using Configuration;
+  using LightmapTransfer;
+
+  public class MobileWalletState : ServiceLocator
+  {
+    /// <summary>
+    /// Initializes a new instance of the <see cref="MobileWalletState"/> class.
+    /// </summary>
+    public MobileWalletState() {
+    }
+
+    /// <summary> The in-app manager </summary>
+    private InAppManager inAppManager;
+
+    /// <summary> The wallet popup </summary>
+    private MobileWalletPopup walletPopup;
+
+    public override void Close()
+    {
+      this.inAppManager = null;
+      base.Close();
+    }
+
+    public override void Open()
+    {
+      base.Open();
+      this.inAppManager = ServiceLocator.Get<InAppManager>();
+      this.walletPopup = ServiceLocator.Get<MobileWalletPopup>();
+      this.walletPopup.SetMode(MobileWalletPopup.WalletMode.Status);
+      this.UpdateStatus();
+    }
+
+    public override void Refresh()
+    {
+      base.Refresh();
+      this.UpdateStatus();
+    }
+
+    /// <summary>
+    /// Handles dialog result events
+    /// </summary>
+    /// <param name="sender">The sender</param>
+    public override void HandlePopupResult(GameMessage sender)
+    {
+      base.HandlePopupResult(sender);
+
+      if (sender is MobileWalletPopup)
+      {
+        MobileWalletPopup popup = sender as MobileWalletPopup;
+
+        if (popup.PressedButton == "ButtonRetry")
+        {
+          this.inAppManager.RedeemPurchases();
+        }
+        else if (popup.PressedButton == "ButtonCancelRight")
+        {
+          this.inAppManager.ResetState();
+        }
+        else
+        {
+          CleanUpGui();
+        }
+      }
+    }
+
+    /// <summary>
+    /// Updates the gui status
+    /// </summary>
+    private void UpdateStatus()
+    {
+      if (this.inAppManager == null)
+        return;
+
+      if (!this.walletPopup.IsActive())
+        ((GameMessage)this).ShowChild(this.walletPopup);
+
+      InAppManager.InventoryState state = this.inAppManager.GetState();
+      // do not differentiate between an additional error message --> use the state
+      string message = state != InAppManager.InventoryState.Empty ? "StateGameMobileWalletStatus.Error" : "StateGameMobileWalletStatus.Progress";
+
+      switch (state)
+      {
+        case InAppManager.InventoryState.Empty:
+          this.CleanUpGui();
+          return;
+        case InAppManager.InventoryState.Ready:
+          this.walletPopup.SetTitleStyle(MobileWalletPopup.WalletTitleStyle.Status);
+          this.walletPopup.SetButtonStyle(MobileWalletPopup.WalletButtonStyle.Progress);
+          this.walletPopup.SetButtons(MobileWalletPopup.WalletButtons.CancelRight | MobileWalletPopup.WalletButtons.Progress);
+          break;
+        case InAppManager.InventoryState.Failed:
+          this.walletPopup.SetTitleStyle(MobileWalletPopup.WalletTitleStyle.Status);
+          this.walletPopup.SetButtonStyle(MobileWalletPopup.WalletButtonStyle.Error);
+          this.walletPopup.SetButtons(MobileWalletPopup.WalletButtons.Retry | MobileWalletPopup.WalletButtons.CancelRight);
+          break;
+      }
+
+      this.walletPopup.SetMessage(Localization.Get(message));
+    }
+  }
+}

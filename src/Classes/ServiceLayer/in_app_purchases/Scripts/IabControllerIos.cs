@@ -1,0 +1,7 @@
+using UnityEngine;
+
+using App.Commands;
+
+public class PushMessageIosManager : App.Flow.PushMessageBase
+{
+}

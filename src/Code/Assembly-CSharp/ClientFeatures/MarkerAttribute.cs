@@ -1,0 +1,11 @@
+using System;
+
+namespace ClientFeatures
+{
+	public sealed class MarkerAttribute : Attribute
+	{
+		public MarkerAttribute()
+		{
+		}
+	}
+}

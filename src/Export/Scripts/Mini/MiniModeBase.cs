@@ -1,0 +1,570 @@
+using System.Collections.Generic;
+using Magic.Game.Common.User;
+using AmbientAudio;
+using App.Controls;
+using App.Globals;
+using App.Requests;
+using AppControl;
+using Circuits;
+using Geometry;
+using LightmapTransfer;
+using UnityEngine;
+
+namespace App.Replay
+{
+  public class MiniModeBase
+  {
+    protected const int CrashWarningDistance = 10;
+    protected const int PreviewWindow = 100;
+    public List<RecordBase> Events = new List<RecordBase>();
+    public float SpeedScale = 1f;
+    public SkiSettings SkiStats = new SkiSettings();
+    public Vector3Data ExtraVelocity = Vector3Data.Zero;
+    public bool AllowRewind;
+    public List<float> CheckpointTimes;
+    public FeatureMap CrashMap;
+    public int FinishPlace;
+    public List<PathSegment> TrackSources;
+    public List<TrackSegment> Flags;
+    public FeatureMap GroundMap;
+    public float BoostTimer;
+    public float TrickScore;
+    public float SecondaryScore;
+    public float WindStrength;
+    public float PenaltyTime;
+    public float SpeedBonus;
+    public float LastRecordedTime;
+    public MiniModeBase.ModeStatus State;
+    protected int BestTargetTime;
+    protected int CheckpointIndex;
+    protected int FlagIndex;
+    protected int FlagCursor;
+    protected int PreviewIndex;
+    protected bool DisableCrashCheck;
+    protected bool Initialized;
+    private float rewindStartTime;
+    private float rewindTimer;
+    protected float CrashLimit = 1f;
+    protected PhysicsWorld TimeSource;
+    protected RaceInfo TrackData;
+    protected SkierPhysicsController GameContext;
+    private bool isCrashed;
+    private bool isRaceOver;
+    private bool isPaused;
+    private bool isGoalReached;
+    private bool isWaitingToStart;
+    private bool isRewinding;
+    private bool isLocked;
+    private bool isFinalized;
+
+    public bool IsCrashed()
+    {
+      return this.isCrashed;
+    }
+
+    protected void SetCrashed(bool q)
+    {
+      this.isCrashed = q;
+    }
+
+    public int GetCheckpointIndex()
+    {
+      return this.CheckpointIndex;
+    }
+
+    public float GetCheckpointTime()
+    {
+      return this.CheckpointTimes[this.CheckpointIndex];
+    }
+
+    public int GetFlagIndex()
+    {
+      return this.FlagIndex;
+    }
+
+    public int GetNextFlagIndex()
+    {
+      return this.PreviewIndex;
+    }
+
+    public bool IsRaceOver()
+    {
+      return this.isRaceOver;
+    }
+
+    protected void SetRaceOver(bool q)
+    {
+      this.isRaceOver = q;
+    }
+
+    public bool IsPaused()
+    {
+      return this.isPaused;
+    }
+
+    protected void SetPaused(bool q)
+    {
+      this.isPaused = q;
+    }
+
+    public bool IsGoalReached()
+    {
+      return this.isGoalReached;
+    }
+
+    protected void SetGoalReached(bool q)
+    {
+      this.isGoalReached = q;
+    }
+
+    public bool IsWaitingToStart()
+    {
+      return this.isWaitingToStart;
+    }
+
+    protected void SetWaitingToStart(bool q)
+    {
+      this.isWaitingToStart = q;
+    }
+
+    public bool IsRewinding()
+    {
+      return this.isRewinding;
+    }
+
+    protected void SetRewinding(bool q)
+    {
+      this.isRewinding = q;
+    }
+
+    public bool IsLocked()
+    {
+      return this.isLocked;
+    }
+
+    protected void SetLocked(bool q)
+    {
+      this.isLocked = q;
+    }
+
+    public bool IsFinalized()
+    {
+      return this.isFinalized;
+    }
+
+    protected void SetFinalized(bool q)
+    {
+      this.isFinalized = q;
+    }
+
+    public static MiniModeBase Create(GameMode q, PhysicsWorld r, RaceInfo s, bool t, string u, PathSegment v)
+    {
+      MiniModeBase miniMode;
+      switch (q)
+      {
+        case GameMode.MINIMODE_ARCADE:
+          miniMode = (MiniModeBase) new ArcadeMode(u, v);
+          break;
+        case GameMode.MINIMODE_EXTREME:
+          miniMode = new MiniModeBase();
+          break;
+        case GameMode.MINIMODE_EXTREMEICE:
+          miniMode = (MiniModeBase) new IceMode();
+          break;
+        case GameMode.MINIMODE_LASTDOWNSWING:
+          miniMode = (MiniModeBase) new LastDownswingMode();
+          break;
+        case GameMode.MINIMODE_ROWDY:
+          miniMode = (MiniModeBase) new RowdyMode();
+          break;
+        case GameMode.MINIMODE_TIMEATTACK:
+          miniMode = (MiniModeBase) new TimeAttackMode(u);
+          break;
+        default:
+          miniMode = new MiniModeBase();
+          break;
+      }
+      miniMode.TimeSource = r;
+      miniMode.TrackData = s;
+      miniMode.DisableCrashCheck = t;
+      miniMode.Initialize();
+      return miniMode;
+    }
+
+    public virtual MiniModeBase.MiniModeState CreateState()
+    {
+      return new MiniModeBase.MiniModeState();
+    }
+
+    public virtual void Cleanup()
+    {
+    }
+
+    public virtual void ResetState()
+    {
+      if (!this.Initialized)
+      {
+        this.Initialized = true;
+        this.ComputeTargetTime();
+      }
+      this.SetCrashed(false);
+      this.SetWaitingToStart(false);
+      this.SetGoalReached(false);
+      this.SetRewinding(false);
+      this.SetPaused(false);
+      this.SetLocked(false);
+      this.SetFinalized(false);
+      this.ProcessEvents();
+    }
+
+    public virtual bool CheckSkiCrash()
+    {
+      return this.CheckFlagCrash();
+    }
+
+    protected virtual void ComputeTargetTime()
+    {
+      this.BestTargetTime = 0;
+      int num = int.MaxValue;
+      foreach (GetGhostCommand.GhostInfo current in this.TrackData.ActiveSkiers)
+      {
+        if (current.Entry != null && current.Entry.aiB < num)
+          num = current.Entry.aiB;
+      }
+      if (num >= int.MaxValue)
+        return;
+      this.BestTargetTime = num;
+    }
+
+    public virtual float SampleRewindValue()
+    {
+      if ((Object) this.GroundMap == (Object) null)
+        return -1f;
+      Color c;
+      if (!this.GroundMap.TrySampleFeature(this.GameContext.ApplyEquipment(), out c, true))
+        return -1f;
+      return c.a;
+    }
+
+    public bool CheckCrashMap()
+    {
+      if ((Object) this.CrashMap != (Object) null)
+      {
+        Color c;
+        bool flag = this.CrashMap.TrySampleFeature(this.GameContext.ApplyEquipment(), out c, false);
+        if (!flag || !((double) c.a >= (double) this.CrashLimit))
+        {
+          if (!this.GameContext.IsStopped())
+            Global.LogCategoryMessage(LogCat.PHYSICS, "CrashMap value: " + (object) c.a + " limit: " + (object) this.CrashLimit + " worked: " + (object) flag);
+          this.SetCrashed(true);
+          return true;
+        }
+      }
+      return false;
+    }
+
+    protected virtual void UpdateRewind()
+    {
+      if (this.IsWaitingToStart() && (double) this.rewindTimer <= 0.0)
+      {
+        this.rewindStartTime = this.GameContext.GetProgress() - 20f;
+        this.rewindTimer = 2f;
+      }
+      if (this.IsCrashed())
+        this.rewindTimer = 0.0f;
+      if ((double) this.rewindTimer > 0.0)
+      {
+        this.rewindTimer -= this.TimeSource.timeStep;
+        if ((double) this.rewindTimer <= 0.0)
+          this.GameContext.StartRace(this.rewindStartTime);
+      }
+    }
+
+    protected virtual void Initialize()
+    {
+    }
+
+    protected virtual bool TryPassCheckpoint()
+    {
+      float checkpointTime = this.CheckpointTimes[this.CheckpointIndex];
+      if ((double) this.GameContext.GetProgress() < (double) checkpointTime)
+        return false;
+      float elapsed = this.TimeSource.GetElapsedTime();
+      float fraction = (checkpointTime - this.GameContext.GetRecordedSpeed()) / (this.GameContext.GetProgress() - this.GameContext.GetRecordedSpeed());
+      int timeStamp = (int) ((elapsed + this.TimeSource.timeStep * fraction) * 1000f);
+      this.Events.Add((RecordBase) new SectorRecord(this.CheckpointIndex, timeStamp, false));
+      this.GameContext.Context.a().eM.Add(timeStamp);
+      ++this.CheckpointIndex;
+      if (this.CheckpointIndex >= this.CheckpointTimes.Count)
+      {
+        Global.LogCategory(LogCat.PHYSICS, "Finish, finaltime = " + (object) timeStamp);
+        this.GameContext.Context.a().en = timeStamp;
+        int num = this.BestTargetTime - timeStamp;
+        if (this.BestTargetTime == 0 || num >= 0)
+          this.FinishPlace = 1;
+        else
+          this.FinishPlace = 0;
+        this.ResetStats();
+        this.SetPaused(true);
+      }
+      return true;
+    }
+
+    protected virtual void TryPreviewCheckpoint()
+    {
+      if (this.PreviewIndex >= this.CheckpointTimes.Count && this.PreviewIndex > this.CheckpointIndex)
+        return;
+      if ((double) this.GameContext.GetProgress() >= (double) this.CheckpointTimes[this.PreviewIndex] - 100.0)
+      {
+        this.Events.Add((RecordBase) new SectorRecord(this.CheckpointIndex, 0, true));
+        ++this.PreviewIndex;
+      }
+    }
+
+    protected virtual void ProcessEvents()
+    {
+      int num;
+      float dist;
+      for (bool flag = this.GameContext.Context.a().eO.A(((SkierBase) this.GameContext).GetLevelIndex(), out num, out dist); flag; flag = this.GameContext.Context.a().eO.A(((SkierBase) this.GameContext).GetLevelIndex(), out num, out dist))
+      {
+        switch (num)
+        {
+          case 0:
+            this.SpeedBonus = dist;
+            continue;
+          case 1:
+            this.WindStrength = dist;
+            continue;
+          case 2:
+            this.TrickScore = dist;
+            continue;
+          case 3:
+            if (Global.IsRuntimeFlagEnabled(AdConfig.aAm))
+            {
+              this.SecondaryScore = dist;
+              continue;
+            }
+            continue;
+          case 4:
+            this.PenaltyTime = dist;
+            continue;
+          case 5:
+            this.BoostTimer = dist;
+            continue;
+          case (int) byte.MaxValue:
+            if (!this.AllowRewind)
+            {
+              this.SetCrashed(true);
+              Global.LogErrorMessage("Crash triggerd: found rewind char, but it is not allowed");
+              continue;
+            }
+            continue;
+          default:
+            continue;
+        }
+      }
+    }
+
+    protected virtual void ResetStats()
+    {
+      this.BoostTimer = 0.0f;
+      this.TrickScore = 0.0f;
+      this.WindStrength = 0.0f;
+      this.PenaltyTime = 0.0f;
+      this.SpeedBonus = 0.0f;
+    }
+
+    public virtual void SetVisible(bool q)
+    {
+    }
+
+    public void SetContext(SkierPhysicsController q)
+    {
+      this.GameContext = q;
+    }
+
+    public void DoNothing()
+    {
+    }
+
+    public virtual void Update()
+    {
+      this.UpdateFlags();
+      if (this.State == MiniModeBase.ModeStatus.Running)
+        this.UpdateRewind();
+      this.RecordTime();
+    }
+
+    public virtual float EstimateSpeed()
+    {
+      float num1 = (this.GameContext.ApplyEquipment() - this.GameContext.StopShadow()).Magnitude();
+      float num2 = 2f * num1;
+      float num3 = this.GameContext.GetProgress() - num2 - 1f;
+      float num4 = this.GameContext.GetProgress() + num2 + 1f;
+      float num5 = MathUtil.b(num3, 0.0f);
+      float num6 = MathUtil.C(num5, this.GameContext.PathSpline.b());
+      float num7 = MathUtil.b(num4, 0.0f);
+      float num8 = MathUtil.C(num7, this.GameContext.PathSpline.b());
+      return this.GameContext.PathSpline.A(this.GameContext.ApplyEquipment(), num6, num8, false);
+    }
+
+    public virtual void UpdateProgress()
+    {
+      if (this.IsPaused())
+        return;
+      this.TryPreviewCheckpoint();
+      while (this.CheckpointIndex < this.CheckpointTimes.Count && this.TryPassCheckpoint())
+        ;
+      if (this.GameContext.IsRacing())
+      {
+        if ((double) this.GameContext.ApplyLodQuality() < 10.0 && (double) this.GameContext.EnableRagdoll() >= 10.0)
+          this.Events.Add((RecordBase) new TimedRecord(this.GameContext.IsRacing(), this.GameContext.EnableRagdoll()));
+      }
+      else
+      {
+        if (!this.GameContext.GetLevelIndex() || (double) this.GameContext.ApplyLodQuality() < 10.0)
+          return;
+        this.Events.Add((RecordBase) new TimedRecord(this.GameContext.IsRacing(), this.GameContext.EnableRagdoll()));
+      }
+    }
+
+    protected virtual void RecordTime()
+    {
+      this.LastRecordedTime = this.TimeSource.GetElapsedTime();
+    }
+
+    public virtual void UpdateItems()
+    {
+    }
+
+    private bool CheckFlagCrash()
+    {
+      if (this.DisableCrashCheck)
+        return false;
+      int cursor = this.FlagCursor;
+      while (cursor < this.Flags.Count - 2 && (double) this.Flags[cursor + 1].Length < (double) this.GameContext.GetProgress())
+        ++cursor;
+      while (cursor > 0 && (double) this.Flags[cursor].Length > (double) this.GameContext.GetProgress())
+        --cursor;
+      this.FlagCursor = cursor;
+      for (int index = 0; index < 2; ++index)
+      {
+        TrackSegment segment = this.Flags[this.FlagCursor + index];
+        TrackSegment.Crossing crossing;
+        bool touched;
+        if (segment.Intersect(this.GameContext, true, out crossing, out touched))
+        {
+          this.SetRewinding(this.IsRewinding() | touched);
+          if (crossing == TrackSegment.Crossing.NearStart || crossing == TrackSegment.Crossing.NearEnd)
+          {
+            Global.LogCategoryMessage(LogCat.PHYSICS, "Skicrash: flag2: " + (object) this.FlagIndex + " " + (object) crossing);
+            this.SetCrashed(true);
+            return true;
+          }
+        }
+      }
+      return false;
+    }
+
+    private void UpdateFlags()
+    {
+      if (this.FlagIndex >= this.Flags.Count)
+        return;
+      TrackSegment segment = this.Flags[this.FlagIndex];
+      TrackSegment.Crossing crossing;
+      bool touched;
+      if (!segment.Intersect(this.GameContext, !this.DisableCrashCheck, out crossing, out touched))
+        return;
+      this.SetRewinding(this.IsRewinding() | touched);
+      switch (crossing)
+      {
+        case TrackSegment.Crossing.Inside:
+          Global.LogCategoryMessage(LogCat.PHYSICS, "flag passed: " + (object) this.FlagIndex);
+          ++this.FlagIndex;
+          break;
+        case TrackSegment.Crossing.NearStart:
+        case TrackSegment.Crossing.NearEnd:
+          Global.LogCategoryMessage(LogCat.PHYSICS, "Skicrash: flag" + (object) this.FlagIndex);
+          this.SetCrashed(true);
+          break;
+        case TrackSegment.Crossing.BeforeStart:
+        case TrackSegment.Crossing.AfterEnd:
+          Global.LogCategoryMessage(LogCat.PHYSICS, "flag missed: " + (object) this.FlagIndex + " " + (object) crossing);
+          if (!((SkierBase) this.GameContext).IsStopped())
+          {
+            this.Events.Add((RecordBase) new FlagRecord(this.FlagIndex, crossing == TrackSegment.Crossing.BeforeStart));
+            ++this.FlagIndex;
+            this.SetWaitingToStart(true);
+            this.SetGoalReached(crossing == TrackSegment.Crossing.BeforeStart);
+          }
+          break;
+      }
+    }
+
+    public class MiniModeState
+    {
+      public bool WasCrashed;
+      public int FinishPlace;
+      public bool WasPaused;
+      public float BoostTimer;
+      public float TrickScore;
+      public float SecondaryScore;
+      public float WindStrength;
+      public float PenaltyTime;
+      public float SpeedBonus;
+      protected int BestTargetTime;
+      protected int CheckpointIndex;
+      protected int FlagIndex;
+      protected int FlagCursor;
+      protected int PreviewIndex;
+      protected float RewindStartTime;
+      protected float RewindTimer;
+
+      public virtual void CopyTo(MiniModeBase q)
+      {
+        q.SetCrashed(this.WasCrashed);
+        q.BoostTimer = this.BoostTimer;
+        q.TrickScore = this.TrickScore;
+        q.SecondaryScore = this.SecondaryScore;
+        q.WindStrength = this.WindStrength;
+        q.PenaltyTime = this.PenaltyTime;
+        q.SpeedBonus = this.SpeedBonus;
+        q.FinishPlace = this.FinishPlace;
+        q.SetPaused(this.WasPaused);
+        q.BestTargetTime = this.BestTargetTime;
+        q.CheckpointIndex = this.CheckpointIndex;
+        q.FlagIndex = this.FlagIndex;
+        q.FlagCursor = this.FlagCursor;
+        q.PreviewIndex = this.PreviewIndex;
+        q.rewindStartTime = this.RewindStartTime;
+        q.rewindTimer = this.RewindTimer;
+      }
+
+      public virtual void CopyFrom(MiniModeBase q)
+      {
+        this.WasCrashed = q.IsCrashed();
+        this.BoostTimer = q.BoostTimer;
+        this.TrickScore = q.TrickScore;
+        this.SecondaryScore = q.SecondaryScore;
+        this.WindStrength = q.WindStrength;
+        this.PenaltyTime = q.PenaltyTime;
+        this.SpeedBonus = q.SpeedBonus;
+        this.FinishPlace = q.FinishPlace;
+        this.WasPaused = q.IsPaused();
+        this.BestTargetTime = q.BestTargetTime;
+        this.CheckpointIndex = q.CheckpointIndex;
+        this.FlagIndex = q.FlagIndex;
+        this.FlagCursor = q.FlagCursor;
+        this.PreviewIndex = q.PreviewIndex;
+        this.RewindStartTime = q.rewindStartTime;
+        this.RewindTimer = q.rewindTimer;
+      }
+    }
+
+    public enum ModeStatus
+    {
+      Idle,
+      Running,
+    }
+  }
+}

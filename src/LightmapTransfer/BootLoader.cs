@@ -1,0 +1,32 @@
+namespace LightmapTransfer
+{
+  using App.Globals;
+  using Configuration;
+  using UnityEngine;
+
+  public class BootLoader : AdSlotHost
+  {
+    public void Update()
+    {
+      GameMessage.GetInstance().Initialize();
+      Localization.Unserialize();
+      foreach (GameMessage message in FindObjectsOfType(typeof(GameMessage)))
+      {
+        if (message != GameMessage.GetInstance())
+        {
+          DestroyImmediate(message.gameObject);
+        }
+      }
+      DontDestroyOnLoad(this);
+      if (Application.isEditor)
+      {
+        Application.LoadLevel("Init");
+      }
+      else
+      {
+        Application.LoadLevel("Init__PRECACHED__");
+      }
+      Destroy(this.gameObject);
+    }
+  }
+}

@@ -1,0 +1,24 @@
+using App.Globals;
+using App.Registration;
+using Geometry;
+using LightmapTransfer;
+
+namespace App.Achievements
+{
+    public class EditionChooser : EditionSelector
+    {
+        public Magic.Gui.Unity.Controls.Button ButtonAt;
+        public Magic.Gui.Unity.Controls.Button ButtonDe;
+
+        public override void ApplyEdition()
+        {
+            string[] editions;
+            if ((editions = ((XmlGameSettings)ServiceLocator.am<TrackCatalog>().vt).Editions) == null || editions.Length <= 1)
+            {
+                base.ApplyEdition();
+                return;
+            }
+            Global.LogWarningCategory(LogCat.DEFAULT, "Edition Chooser not supported", null);
+        }
+    }
+}

@@ -1,0 +1,9 @@
+using LightmapTransfer;
+
+namespace App.Flow
+{
+	public class StateHolder
+	{
+        public ServiceLocator CurrentState;
+	}
+}

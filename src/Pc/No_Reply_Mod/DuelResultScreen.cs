@@ -1,0 +1,172 @@
+using System;
+using LightmapTransfer;
+using App.Achievements;
+using AmbientAudio;
+using App.Commands;
+using Configuration;
+using App.Flow;
+using App.Registration;
+using AssetStreaming;
+using Geometry;
+using UnityEngine;
+using Magic.Game.Common;
+using Magic.Gui.Unity.Reader;
+using System.Collections.Generic;
+using Magic.Gui.Unity.Controls;
+namespace App.Controls
+{
+	public class DuelResultScreen : ProfileSaver
+	{
+		public Button ButtonHome;
+
+		[Platform(new MagicPlatform[]
+		{
+
+		})]
+		public Button ButtonNewDuel;
+
+		[Platform(new MagicPlatform[]
+		{
+
+		})]
+		public Button ButtonNextDuel;
+
+		public Button ButtonReplay;
+
+		public Image ImageBackground;
+
+		public Image ImageDuel;
+
+		public Label LabelP1;
+
+		public Label LabelP2;
+
+		public Label LabelWinsP1;
+
+		public Label LabelWinsP2;
+		
+		public bool NeedsRefresh;
+
+		public override void OnExit()
+		{
+			NeedsRefresh = false;
+			ServiceLocator.am<MenuStack>().Pop(this);
+			base.OnExit();
+		}
+
+		public override void OnEnter()
+		{
+			base.OnEnter();
+			this.abu = true;
+			ServiceLocator.am<RaceTrackController>().OnPausedChanged(true);
+			ServiceLocator.am<MenuStack>().Push(this);
+			this.BuildLayout();
+		}
+
+		public override void CanLeave(ref bool m)
+		{
+			m = true;
+		}
+
+		protected void OpenRaceMenu(bool m)
+		{
+			ServiceLocator.am<DuelMenu>().SelectedRaceType = ServiceLocator.am<RaceTrackController>().GetRaceType();
+			ServiceLocator.am<DuelMenu>().IsReady = m;
+			ServiceLocator.am<ModeGameMenu>().SetActiveScreen(ServiceLocator.am<DuelMenu>());
+			if (!ServiceLocator.am<LoadingStatus>().ap())
+			{
+				ServiceLocator.am<LoadingState>().WaitUntilReady();
+			}
+		}
+
+		private void StartReplay()
+		{
+			if (this.aa() is ServiceLocator)
+			{
+				RaceTrackController m = ServiceLocator.am<RaceTrackController>();
+				m.World().j();
+
+				ReplayStartState replayState = ServiceLocator.am<ReplayStartState>();
+				replayState.ReplaySource = m.World().b().ke;
+				replayState.ReplayData = m.Ghosts.er;
+				aM<ReplayStartState>();
+			}
+		}
+
+		private void BuildLayout()
+		{
+			bool flag = ServiceLocator.am<RaceTrackController>().GetRaceType() == Magic.Game.Common.User.RaceType.DUEL_PUBLIC;
+			bool flag2 = !flag && ServiceLocator.am<FriendDuelMenu>().HasOpenDuelWithSelected();
+			base.a(GuiReader.LoadGui(this, "StateGameRaceDuelResult", new List<string>
+			{
+				(!flag && !flag2) ? "new" : "next"
+			}));
+			ah();
+			if (NeedsRefresh)
+			{
+				ServiceLocator.am<MenuStack>().SetVisible(this, false);
+				Scheduler.A(new Action(this.StartReplay), 2.0);
+			}
+			this.ButtonHome.OnClick = new Action<Button>(this.OnHomeClicked);
+			this.ButtonReplay.OnClick = new Action<Button>(this.OnReplayClicked);
+			this.ButtonReplay.SetEnabled(ServiceLocator.am<RaceTrackController>().World().B());
+			if (this.ButtonNextDuel != null)
+			{
+				this.ButtonNextDuel.OnClick = new Action<Button>(this.OnNextDuelClicked);
+			}
+			if (this.ButtonNewDuel != null)
+			{
+				this.ButtonNewDuel.OnClick = new Action<Button>(this.OnNewDuelClicked);
+			}
+			aj().a();
+			RaceTrackController cg = ServiceLocator.am<RaceTrackController>();
+			DuelBase duel = cg.Replay;
+			this.LabelP1.SetText(duel.PlayerItem.aIZ);
+			this.LabelP2.SetText(duel.OpponentItem.aIZ);
+			this.ImageDuel.SetTexture(AssetBundleManager.LoadTrackedAsset(this, "Gui/Textures/BackgroundDuel" + ((!duel.IsReady) ? "P2Wins.png" : "P1Wins.png")) as Texture2D);
+			if (cg.GetRaceType() == Magic.Game.Common.User.RaceType.DUEL_FRIEND)
+			{
+				if (duel.IsReady)
+				{
+					this.LabelWinsP1.SetText(string.Empty + (duel.Wins + 1));
+					this.LabelWinsP2.SetText(string.Empty + duel.Losses);
+				}
+				else
+				{
+					this.LabelWinsP1.SetText(string.Empty + duel.Wins);
+					this.LabelWinsP2.SetText(string.Empty + (duel.Losses + 1));
+				}
+			}
+			else if (duel.IsReady)
+			{
+				this.LabelWinsP1.SetText((duel.PlayerItem.aiC + 1).ToString());
+				this.LabelWinsP2.SetText(duel.OpponentItem.aiC.ToString());
+			}
+			else
+			{
+				this.LabelWinsP1.SetText(duel.PlayerItem.aiC.ToString());
+				this.LabelWinsP2.SetText(duel.OpponentItem.aiC.ToString());
+			}
+		}
+
+		private void OnHomeClicked(Button button)
+		{
+			this.OpenRaceMenu(false);
+		}
+
+		private void OnReplayClicked(Button button)
+		{
+			this.SaveProfile(new Action(this.StartReplay), true);
+		}
+
+		private void OnNextDuelClicked(Button button)
+		{
+			this.OpenRaceMenu(true);
+		}
+
+		private void OnNewDuelClicked(Button button)
+		{
+			this.OpenRaceMenu(true);
+		}
+	}
+}

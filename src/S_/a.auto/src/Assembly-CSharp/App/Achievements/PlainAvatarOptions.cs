@@ -1,0 +1,11 @@
+using LightmapTransfer;
+
+namespace App.Achievements
+{
+    /// <summary>
+    /// The customization state.
+    /// </summary>
+    public class PlainAvatarOptions : ServiceLocator
+    {
+    }
+}

@@ -1,0 +1,588 @@
+namespace App.Screens
+{
+  using App.Achievements;
+  using App.Commands;
+  using App.Flow;
+  using App.Globals;
+  using AssetStreaming;
+  using Client.Network;
+  using Configuration;
+  using Geometry;
+  using HasOffers;
+  using LightmapTransfer;
+  using System;
+  using System.Collections.Generic;
+  using System.Linq;
+  using Magic.Gui.Unity.Controls;
+  using Magic.Gui.Unity.Reader;
+
+  public class ShopState : ServiceLocator
+  {
+    protected const int ItemsPerPage = 4;
+    public Button ButtonDelete;
+    public Action CloseCallback;
+    public Canvas CanvasContent;
+    public Canvas CanvasPage;
+    public Canvas CanvasSwipe;
+    public Canvas CanvasSwipeContent;
+    public Canvas CanvasViewport;
+    public Image ImageSpinner;
+    public bool ShowUnownedFirst;
+    private SkiEconomy economy;
+    private Inventory inventory;
+    private List<Page> pages;
+    private SpinnerAnimator spinner;
+    private SwipeAnimator swipe;
+    private bool megapackPurchased;
+    private List<InAppManager.InventoryProduct> products = new List<InAppManager.InventoryProduct>();
+
+    public override void HandleMessage(GameMessage s)
+    {
+      base.HandleMessage(s);
+      if (s is PurchaseState)
+      {
+        PurchaseState purchaseState = s as PurchaseState;
+        if (!purchaseState.IsSuccessful() && this.CloseCallback != null)
+        {
+          this.CloseCallback();
+        }
+      }
+      else if (s is ShopConfirmState)
+      {
+        ShopConfirmState confirmState = s as ShopConfirmState;
+        if (confirmState.IsConfirmed)
+        {
+          this.buyItem(confirmState.Item, 1);
+        }
+      }
+    }
+
+    public override void Cleanup()
+    {
+      Scheduler.A();
+      this.CloseCallback = null;
+      this.swipe = null;
+      if (this.pages != null)
+      {
+        this.pages.Clear();
+        this.pages = null;
+      }
+      this.ShowUnownedFirst = false;
+      base.Cleanup();
+    }
+
+    public override void OnEnter()
+    {
+      base.OnEnter();
+      B("shop", null);
+      this.megapackPurchased = false;
+      am<InAppManager>().RedeemPurchases();
+      this.economy = am<SkiEconomy>();
+      this.inventory = am<Game>().IabManager.GetInventory();
+      this.products = am<Game>().IabManager.GetProducts();
+      this.initialize();
+      if (this.checkDataExist())
+      {
+        this.preparePage();
+      }
+      else
+      {
+        am<InAppManager>().StopBilling();
+      }
+    }
+
+    public override void HandleEvent(object s, ref bool t)
+    {
+      base.HandleEvent(s, ref t);
+      if (s is InAppManager.InventoryEvent)
+      {
+        Global.LogCategory(LogCat.IN_APP_PURCHASE, "StateGameShop: received products");
+        this.products = am<Game>().IabManager.GetProducts();
+        if (this.checkDataExist())
+        {
+          this.preparePage();
+          this.CanvasSwipe.RefreshLayout();
+          this.layoutPages();
+        }
+      }
+      else if (s is InAppManager.PurchaseEvent)
+      {
+        InAppManager.PurchaseEvent purchaseEvent = s as InAppManager.PurchaseEvent;
+        Global.LogCategory(LogCat.IN_APP_PURCHASE, "StateGameShop: purchase successful: " + purchaseEvent.CompletedPurchase);
+        Dictionary<string, string> parameters = am<SkiEconomy>().GetTrackingParameters();
+        parameters.Add("product", purchaseEvent.CompletedPurchase.aku);
+        parameters.Add("parent", this.getParentName());
+        B("purchase", parameters);
+        am<HasOffersPluginManager>().aH();
+        this.products = am<Game>().IabManager.GetProducts();
+        if (purchaseEvent.CompletedPurchase.aku == "megapack")
+        {
+          this.megapackPurchased = true;
+        }
+        this.update();
+      }
+      else if (s is InAppManager.RedeemEvent)
+      {
+        InAppManager.RedeemEvent redeemEvent = s as InAppManager.RedeemEvent;
+        Global.LogCategory(LogCat.IN_APP_PURCHASE, "StateGameShop: consumed an product: " + redeemEvent.RedeemedPurchase);
+        this.update();
+      }
+      else if (s is InAppManager.BillingResultEvent)
+      {
+        InAppManager.BillingResultEvent resultEvent = s as InAppManager.BillingResultEvent;
+        if (am<PurchaseState>().ap())
+        {
+          if (resultEvent.Result == InAppManager.IabResult.ERROR_GET_PRODUCTS)
+          {
+            Global.LogCategory(LogCat.IN_APP_PURCHASE, "StateGameShop: error get products");
+          }
+
+          return;
+        }
+
+        if (resultEvent.IsFailure())
+        {
+          string message = PurchaseState.ResultToString(resultEvent.Result);
+          this.aL<ErrorState>().Text.SetText(message);
+        }
+      }
+    }
+
+    public override void OnUpdate()
+    {
+      base.OnUpdate();
+      if (!aa() && this.swipe != null && this.CanvasContent != null && this.CanvasContent.isVisible)
+      {
+        this.swipe.Update();
+      }
+
+      if (this.spinner != null)
+      {
+        this.spinner.Update();
+      }
+
+      if (this.megapackPurchased && this.inventory != null && this.inventory.GetConsumables().A("mp") > 0)
+      {
+        this.update();
+        this.megapackPurchased = false;
+      }
+    }
+
+    private void confirmItemPurchase(XmlInAppItem s)
+    {
+      int price = this.economy.GetItemCredits(s.Id, string.Empty, 0, true);
+      int coins = this.inventory.GetConsumables().A("c");
+      if (price > coins)
+      {
+        this.aL<ErrorState>().Text.SetText(Localization.b("StateGameShop.NotEnoughCredits"));
+        return;
+      }
+
+      am<ShopConfirmState>().Item = s;
+      this.aL<ShopConfirmState>();
+    }
+
+    private void onDeleteClicked(Button s)
+    {
+      if (s == this.ButtonDelete)
+      {
+        am<Game>().IabManager.StartBilling();
+        this.update();
+      }
+    }
+
+    private void buyItem(XmlInAppItem s, int t)
+    {
+      bool purchased = am<SkiEconomy>().PurchaseItem(s, t, this.getParentName());
+      if (purchased)
+      {
+        this.aL<ActiveResultDialog>().Text.SetText(Localization.b("StateGameShop.Purchased"));
+      }
+      else
+      {
+        this.aL<ErrorState>().Text.SetText(Localization.b("StateGameShop.NotEnoughCredits"));
+      }
+
+      this.update();
+    }
+
+    private void createPages()
+    {
+      if (!this.checkDataExist())
+      {
+        return;
+      }
+
+      this.pages = new List<Page>();
+      string appId = am<global::AssetStreaming.AppConfig>().vU.ProductIdentifier;
+      List<InAppManager.InventoryProduct> storeProducts = am<Game>().IabManager.GetProducts();
+      List<XmlInAppProduct> appProducts = global::Configuration.AppConfig.GetSection<XmlInAppBilling>().GetProductsForApplication(appId).ToList();
+      List<XmlInAppItem> items = global::Configuration.AppConfig.GetSection<XmlInAppBilling>().GetItemsForApplication(appId);
+      Inventory purchases = am<Game>().IabManager.GetInventory();
+      int entryCount = items.Count + this.products.Count;
+      int pageCount = UnityEngine.Mathf.CeilToInt(entryCount / 4f);
+      for (int pageIndex = 0; pageIndex < pageCount; pageIndex++)
+      {
+        Canvas pageCanvas = (Canvas)this.CanvasPage.Clone(true);
+        pageCanvas.isVisible = false;
+        pageCanvas.SetId("CanvasContent" + pageIndex);
+        this.CanvasSwipeContent.AddChild(pageCanvas);
+        Page page = new Page(pageCanvas);
+        for (int entryIndex = 0; entryIndex < 4; entryIndex++)
+        {
+          Canvas entryCanvas = pageCanvas.GetControlById<Canvas>("CanvasEntry" + entryIndex);
+          if (appProducts.Count > 0)
+          {
+            XmlInAppProduct appProduct = appProducts[0];
+            InAppManager.InventoryProduct product = storeProducts.Find(q =>
+            {
+              return q.ProductId == appProduct.Id;
+            });
+
+            if (product != null)
+            {
+              bool purchased = purchases.HasPurchase(product.ProductId);
+              Entry entry = new Entry(entryCanvas);
+              entry.ProductIdentifier = product.ProductId;
+              string title = Localization.a(entry.TextTitle.GetQualifiedId() + "." + entry.ProductIdentifier, string.Empty);
+              if (string.IsNullOrEmpty(title))
+              {
+                title = product.Description;
+                int bracket = title.IndexOf('(');
+                if (bracket > -1)
+                {
+                  title = title.Substring(0, bracket);
+                  title = title.Trim();
+                }
+              }
+
+              entry.TextTitle.SetText(title);
+              entry.Text.SetText(product.Price);
+              entry.TextRequired.isVisible = false;
+              entry.CanvasCredits.isVisible = false;
+              entry.ButtonBuyItem.isVisible = false;
+              entry.ButtonBuy.SetText(product.Title);
+              entry.ButtonBuy.isVisible = !product.IsConsumable() ? !purchased : !this.economy.HasUnlockedSkis();
+              entry.ButtonBuy.OnClick = new Action<Button>(s1 =>
+              {
+                this.aL<PurchaseState>().BeginPurchase(product.ProductId);
+              });
+
+              string imageName = "Item_" + product.ProductId + ".png";
+              XmlInAppProduct configuredProduct = appProducts.Find(p =>
+              {
+                return p.Id == product.ProductId;
+              });
+
+              if (configuredProduct != null && !string.IsNullOrEmpty(configuredProduct.Image))
+              {
+                imageName = configuredProduct.Image;
+              }
+
+              entry.Image.SetTexture(AssetBundleManager.LoadTrackedAsset(this, "Gui/Textures/" + imageName) as UnityEngine.Texture2D);
+              entry.ImageOwned.isVisible = !product.IsConsumable() || !this.economy.HasUnlockedSkis() ? !entry.ButtonBuy.isVisible : false;
+              entry.ImageObsolete.isVisible = false;
+              entry.Image.RefreshLayout();
+              page.Add(entry);
+            }
+
+            appProducts.RemoveAt(0);
+          }
+          else if (items.Count > 0)
+          {
+            XmlInAppItem item = items[0];
+            Entry itemEntry = new Entry(entryCanvas);
+            itemEntry.ProductIdentifier = item.Id;
+            itemEntry.ButtonBuyItem.OnClick = new Action<Button>(s2 =>
+            {
+              this.confirmItemPurchase(item);
+            });
+
+            int credits = this.economy.GetItemCredits(item.Id, string.Empty, 0, true);
+            itemEntry.LabelCoinValue.SetText(this.economy.QueryName(credits, false));
+            itemEntry.TextTitle.SetText(Localization.b(itemEntry.TextTitle.GetQualifiedId() + "." + item.Id));
+            itemEntry.Text.SetText(Localization.b(itemEntry.Text.GetQualifiedId() + "." + item.Id));
+            string itemImageName = "Item_" + item.Id + ".png";
+            if (!string.IsNullOrEmpty(item.Image))
+            {
+              itemImageName = item.Image;
+            }
+
+            itemEntry.Image.SetTexture(AssetBundleManager.LoadTrackedAsset(this, "Gui/Textures/" + itemImageName) as UnityEngine.Texture2D);
+            items.RemoveAt(0);
+            page.Add(itemEntry);
+          }
+          else
+          {
+            entryCanvas.isVisible = false;
+          }
+        }
+
+        this.pages.Add(page);
+        pageCanvas.isVisible = true;
+      }
+    }
+
+    private string getParentName()
+    {
+      ScreenState s = ((ServiceLocator)((GameMessage)this).aa()).aj();
+      if (s != null)
+      {
+        return s.A();
+      }
+
+      return ((GameMessage)this).aa().GetType().Name;
+    }
+
+    private Entry findEntry(string s)
+    {
+      Predicate<Entry> match = delegate(Entry entry)
+      {
+        return entry.ProductIdentifier == s;
+      };
+
+      foreach (Page page in this.pages)
+      {
+        Entry found = page.Entries.Find(match);
+        if (found != null)
+        {
+          return found;
+        }
+      }
+
+      return null;
+    }
+
+    private Page getStartPage()
+    {
+      foreach (Page s in this.pages)
+      {
+        if (s.Entries.Any(isTieredEntry))
+        {
+          return s;
+        }
+      }
+
+      return this.pages[0];
+    }
+
+    private bool checkDataExist()
+    {
+      return this.products != null && this.products.Count > 0;
+    }
+
+    private bool isObsolete(XmlInAppItem s)
+    {
+      Inventory t = am<Game>().IabManager.GetInventory();
+      if (s.Id == "s1")
+      {
+        return t.GetConsumables().A("s2") > 0 || t.GetConsumables().A("s3") > 0;
+      }
+
+      return s.Id == "s2" && t.GetConsumables().A("s3") > 0;
+    }
+
+    private void layoutPages()
+    {
+      if (this.pages == null || this.pages.Count == 0)
+      {
+        return;
+      }
+
+      for (int s = 0; s < this.pages.Count; s++)
+      {
+        Canvas t = this.pages[s].Canvas;
+        t.SetX(t.GetBounds().x + t.GetBounds().width * s);
+      }
+
+      this.swipe.Activate();
+      Page u = this.pages[0];
+      if (this.ShowUnownedFirst)
+      {
+        u = this.getStartPage();
+      }
+
+      this.swipe.GetAxisSize(u.Canvas);
+    }
+
+    private void initialize()
+    {
+      base.a(GuiReader.LoadGui(this, "StateGameShop", null));
+      aj().LayoutChanged = this.layoutPages;
+      this.CanvasPage.isVisible = false;
+      this.CanvasSwipe.isVisible = false;
+      this.ButtonDelete.OnClick = new Action<Button>(this.onDeleteClicked);
+      this.ButtonDelete.isVisible = Global.IsRuntimeFlagEnabled(AdConfig.aAm);
+      this.spinner = new SpinnerAnimator(this.ImageSpinner);
+      this.spinner.Start();
+      if (this.swipe == null)
+      {
+        this.swipe = new SwipeAnimator(this.CanvasSwipe, SwipeBase.SwipeAxis.Horizontal, SwipeAnimator.SnapAlignment.Center);
+        this.swipe.AutoSnap = false;
+        this.swipe.ScaleOnDrag = false;
+      }
+
+      this.pages = new List<Page>();
+    }
+
+    private string getRequiredItem(XmlInAppItem s)
+    {
+      Inventory t = am<Game>().IabManager.GetInventory();
+      if (s.Id == "s2" && t.GetConsumables().A("s1") == 0)
+      {
+        return "s1";
+      }
+
+      if (s.Id == "s3" && t.GetConsumables().A("s2") == 0)
+      {
+        return "s2";
+      }
+
+      return string.Empty;
+    }
+
+    private void preparePage()
+    {
+      this.createPages();
+      this.swipe.RefreshContents();
+      this.CanvasSwipe.isVisible = true;
+      this.spinner.Stop();
+      this.update();
+    }
+
+    private void update()
+    {
+      if (this.products == null)
+      {
+        Global.LogCategory(LogCat.IN_APP_PURCHASE, "StateGameShop: updategui: products null");
+        return;
+      }
+
+      if (this.products.Count > 0)
+      {
+        foreach (InAppManager.InventoryProduct s in this.products)
+        {
+          this.updateProduct(s);
+        }
+      }
+
+      string appId = am<global::AssetStreaming.AppConfig>().vU.ProductIdentifier;
+      List<XmlInAppItem> t = global::Configuration.AppConfig.GetSection<XmlInAppBilling>().GetItemsForApplication(appId);
+      foreach (XmlInAppItem u in t)
+      {
+        this.updateItem(u);
+      }
+    }
+
+    private void updateItem(XmlInAppItem s)
+    {
+      Entry t = this.findEntry(s.Id);
+      if (t != null)
+      {
+        bool owned = s.Type == XmlInAppItemTypes.BUY_ONCE && this.inventory.GetConsumables().A(s.Id) > 0;
+        bool obsolete = this.isObsolete(s);
+        t.ButtonBuy.isVisible = false;
+        t.ImageObsolete.isVisible = obsolete;
+        t.ImageOwned.isVisible = owned && !obsolete;
+        t.ButtonBuyItem.isVisible = !t.ImageObsolete.isVisible && !t.ImageOwned.isVisible;
+        t.CanvasCredits.isVisible = !owned;
+        t.CanvasCredits.SetEnabled(true);
+        string requiredItem = this.getRequiredItem(s);
+        if (string.IsNullOrEmpty(requiredItem))
+        {
+          t.TextRequired.isVisible = false;
+        }
+        else
+        {
+          string requiredText = Localization.b(t.TextRequired.GetQualifiedId());
+          requiredText = requiredText.Replace("%item%", Localization.b("StateGameShop.TextTitle." + requiredItem));
+          t.TextRequired.SetText(requiredText);
+          t.TextRequired.isVisible = true;
+          t.CanvasCredits.SetEnabled(false);
+          t.ButtonBuyItem.isVisible = false;
+        }
+
+        t.ImageCoin.tintColor.a = !t.CanvasCredits.IsEffectivelyEnabled() ? 0.65f : 1f;
+      }
+    }
+
+    private void updateProduct(InAppManager.InventoryProduct s)
+    {
+      foreach (Page t in this.pages)
+      {
+        Entry u = t.Entries.Find(delegate(Entry entry)
+        {
+          return entry.ProductIdentifier == s.ProductId;
+        });
+
+        if (u != null)
+        {
+          Inventory purchases = am<Game>().IabManager.GetInventory();
+          bool purchased = purchases.HasPurchase(s.ProductId);
+          u.ButtonBuy.isVisible = !s.IsConsumable() ? !purchased : !this.economy.HasUnlockedSkis();
+          u.ImageOwned.isVisible = !s.IsConsumable() || !this.economy.HasUnlockedSkis() ? !u.ButtonBuy.isVisible : false;
+        }
+      }
+    }
+
+    private static bool isTieredEntry(Entry s)
+    {
+      return s.IsTieredItem();
+    }
+
+    public class Entry
+    {
+      public Button ButtonBuy;
+      public Button ButtonBuyItem;
+      public Canvas Canvas;
+      public Canvas CanvasCredits;
+      public Label LabelCoinValue;
+      public string ProductIdentifier;
+      public Image Image;
+      public Image ImageCoin;
+      public Image ImageObsolete;
+      public Image ImageOwned;
+      public Text Text;
+      public Text TextRequired;
+      public Text TextTitle;
+
+      public Entry(Canvas t)
+      {
+        this.Canvas = t;
+        this.ButtonBuy = this.Canvas.GetControlById<Button>("ButtonBuy");
+        this.ButtonBuyItem = this.Canvas.GetControlById<Button>("ButtonBuyItem");
+        this.CanvasCredits = this.Canvas.GetControlById<Canvas>("CanvasCredits");
+        this.LabelCoinValue = this.Canvas.GetControlById<Label>("LabelCoinValue");
+        this.TextTitle = this.Canvas.GetControlById<Text>("TextTitle");
+        this.ImageOwned = this.Canvas.GetControlById<Image>("ImageOwned");
+        this.ImageObsolete = this.Canvas.GetControlById<Image>("ImageObsolete");
+        this.Image = this.Canvas.GetControlById<Image>("Image");
+        this.Text = this.Canvas.GetControlById<Text>("Text");
+        this.TextRequired = this.Canvas.GetControlById<Text>("TextRequired");
+        this.ImageCoin = this.Canvas.GetControlById<Image>("ImageCoin");
+      }
+
+      public bool IsTieredItem()
+      {
+        return this.ProductIdentifier == "s1" || this.ProductIdentifier == "s2" || this.ProductIdentifier == "s3";
+      }
+    }
+
+    public class Page
+    {
+      public Canvas Canvas;
+      public List<Entry> Entries;
+
+      public Page(Canvas t)
+      {
+        this.Canvas = t;
+        this.Entries = new List<Entry>();
+      }
+
+      public void Add(Entry s)
+      {
+        this.Entries.Add(s);
+      }
+    }
+  }
+}

@@ -1,0 +1,195 @@
+using AmbientAudio;
+using App.Achievements;
+using App.Flow;
+using App.Globals;
+using Configuration;
+using Geometry;
+using LightmapTransfer;
+using Magic.Gui.Unity.Controls;
+using System;
+
+namespace App.Screens
+{
+    public class RaceFinishedState : RaceFinishedScreen
+    {
+        public Button ButtonControls;
+
+        public Button ButtonRepair;
+        public bool ShowLostMessage;
+
+        public bool ShowSecondaryPopup;
+
+        private ServiceLocator returnState;
+        private static Predicate<GameMessage> popupPredicate;
+
+        protected override void OnEnter(ServiceLocator next)
+        {
+            this.returnState = this.previous;
+            if (next is RepairState || next is ShopState || next is BuyCreditsState)
+            {
+                GetState<HealthDisplayState>().ShowPage(HealthDisplayState.DisplayPage.Wait);
+            }
+            else
+            {
+                GetState<HealthDisplayState>().ShowPage(HealthDisplayState.DisplayPage.Wallet);
+            }
+            base.OnEnter(next);
+        }
+
+        protected override void ShowContent()
+        {
+            if (this.previous is BuyCreditsState)
+            {
+                this.OnEnter(GetState<RepairState>());
+            }
+            else if (this.previous is ShopState)
+            {
+                if (GetState<SkiEconomy>().CanRepairFully())
+                {
+                    this.returnState = GetState<RepairState>();
+                }
+                if (this.returnState != null)
+                {
+                    this.OnEnter(this.returnState);
+                }
+                else
+                {
+                    this.IsReady();
+                }
+            }
+            else
+            {
+                base.ShowContent();
+            }
+            if (this.CanvasContent != null && this.CanvasContent.isVisible)
+            {
+                GetState<HealthDisplayState>().ShowPage(HealthDisplayState.DisplayPage.Wallet);
+            }
+        }
+
+        protected override void HandleButton(Button button)
+        {
+            base.HandleButton(button);
+            if (button == this.ButtonControls)
+            {
+                this.OnEnter(GetState<ControlsState>());
+            }
+            else if (button == this.ButtonRepair)
+            {
+                this.OnEnter(GetState<RepairState>());
+            }
+        }
+
+        protected override bool HasPopupMessage()
+        {
+            if (RaceFinishedState.popupPredicate == null)
+            {
+                RaceFinishedState.popupPredicate = new Predicate<GameMessage>(IsPopupState);
+            }
+            return this.FindAncestor(RaceFinishedState.popupPredicate) != null || base.HasPopupMessage();
+        }
+
+        public override void Setup()
+        {
+            base.Setup();
+            this.OpenState<HealthDisplayState>().ShowPage(HealthDisplayState.DisplayPage.Wallet);
+            RaceTrackController race = GetState<RaceTrackController>();
+            XmlGameEdition edition = (XmlGameEdition)GetState<TrackCatalog>().CurrentEdition;
+            this.ButtonControls.OnClick = new Action<Button>(this.ButtonControls_Clicked);
+            this.ButtonControls.SetEnabled(race.Camera() != null);
+            this.ButtonRepair.OnClick = new Action<Button>(this.ButtonRepair_Clicked);
+            this.ButtonRepair.isVisible = edition.InAppBilling;
+            if (!race.IsActiveState())
+            {
+                int gifts = GetState<SkiEconomy>().ClaimGift();
+                if (gifts > 0)
+                {
+                    NotificationPopup.Notification notification = new NotificationPopup.Notification();
+                    notification.Title = Localization.Get("StateNotificationPopup.LabelTitle.GiftRaceFinished");
+                    notification.Title = notification.Title.Replace("%x%", gifts.ToString());
+                    notification.Description = Localization.Get("StateNotificationPopup.TextDesc.GiftRaceFinished");
+                    notification.IconPath = Localization.Get("StateNotificationPopup.IconPath.GiftRaceFinished");
+                    GetState<NotificationPopup>().QueueNotification(notification);
+                }
+            }
+        }
+
+        public override void OnMessage(object value, ref bool handled)
+        {
+            base.OnMessage(value, ref handled);
+            if (value is ShopState.OpenRequest)
+            {
+                ShopState.OpenRequest request = value as ShopState.OpenRequest;
+                OpenRaceWithState(request.ReturnState, false);
+            }
+        }
+
+        protected override bool TryShowPendingMessage()
+        {
+            if (this.ShowLostMessage)
+            {
+                ShowBonusMessage(Localization.Get("StateGameRaceSponsoredSki.Text.Lost"));
+                this.ShowLostMessage = false;
+                return true;
+            }
+            if (this.ShowSecondaryPopup)
+            {
+                OpenState<PopupState>();
+                this.ShowSecondaryPopup = false;
+                return true;
+            }
+            return base.TryShowPendingMessage();
+        }
+
+        public void OpenRaceSetup()
+        {
+            OnEnter(GetState<BuyCreditsState>());
+        }
+
+        public void OpenRaceWithState(ServiceLocator continuer, bool receptive)
+        {
+            if (CanvasContent != null)
+            {
+                CanvasContent.isVisible = false;
+            }
+            GetState<ShopState>().CloseCallback = new Action(this.OnShopClosed);
+            GetState<ShopState>().ShowUnownedFirst = receptive;
+            OnEnter(GetState<ShopState>());
+            this.returnState = continuer;
+        }
+
+        private void OnShopClosed()
+        {
+            this.ShowContent();
+        }
+
+        private static bool IsPopupState(GameMessage message)
+        {
+            return message is PopupState;
+        }
+
+        private void ButtonControls_Clicked(Button button)
+        {
+            RaceControlsClickContext context = new RaceControlsClickContext();
+            context.Button = button;
+            context.Owner = this;
+            DeferredExecutor.Run(this, new Action(context.Invoke));
+        }
+
+        private void ButtonRepair_Clicked(Button button)
+        {
+            this.HandleButton(button);
+        }
+
+        private sealed class RaceControlsClickContext
+        {
+            internal Button Button;
+            internal RaceFinishedState Owner;
+
+            internal void Invoke()
+            {
+                this.Owner.HandleButton(this.Button);
+            }
+        }
+    }
+}

@@ -1,0 +1,11 @@
+using LightmapTransfer;
+
+namespace AmbientAudio
+{
+    public class RaceFinishedDialog : ServiceLocator
+    {
+        public RaceFinishedDialog()
+        {
+        }
+    }
+}

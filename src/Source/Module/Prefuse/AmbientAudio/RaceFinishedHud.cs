@@ -1,0 +1,11 @@
+using LightmapTransfer;
+
+namespace AmbientAudio
+{
+    public class RaceFinishedHud : ServiceLocator
+    {
+        public RaceFinishedHud()
+        {
+        }
+    }
+}

@@ -1,0 +1,931 @@
+namespace App.Controls
+{
+	using AmbientAudio;
+	using AssetStreaming;
+	using App.Globals;
+	using App.Requests;
+	using App.Flow;
+	using System;
+	using System.Collections.Generic;
+	using System.Linq;
+	using App.Achievements;
+	using App.Replay;
+	using Configuration;
+	using LightmapTransfer;
+	using Geometry;
+	using App.Commands;
+	using App.Registration;
+	using Magic.Gui.Unity.Controls;
+	using Magic.Gui.Unity.Reader;
+	using Magic.Game.Common;
+	using Magic.Game.Common.Profile;
+	using Magic.Game.Common.User;
+	using UE = UnityEngine;
+	
+	public class RaceFinishedDuelState : ProfileSaver
+	{
+		private const float FadeDuration = 0.5f;
+		private const float FadeInterval = 3f;
+		private const int RankingFriends = 2;
+		private const int RankingInternational = 0;
+		private const int RankingCountry = 1;
+		
+		private class RankingPage
+		{
+			public List<GetRankingCommand.RankingEntry> Players;
+			public int SelectedIndex;
+			
+			public RankingPage()
+			{
+				this.Players = null;
+				this.SelectedIndex = -1;
+			}
+			
+			public RankingPage(List<GetRankingCommand.RankingEntry> players, int selectedIndex)
+			{
+				this.Players = players;
+				this.SelectedIndex = selectedIndex;
+			}
+		}
+		
+		public Magic.Gui.Unity.Controls.Button ButtonBack;
+		public Magic.Gui.Unity.Controls.Button ButtonHome;
+		
+		[Platform(new MagicPlatform[]
+		{
+		})]
+		public Magic.Gui.Unity.Controls.Button ButtonNewDuel;
+		
+		[Platform(new MagicPlatform[]
+		{
+		})]
+		public Magic.Gui.Unity.Controls.Button ButtonNextDuel;
+		
+		[Platform(new MagicPlatform[]
+		{
+		})]
+		public Magic.Gui.Unity.Controls.Button ButtonNextReplay;
+		public Magic.Gui.Unity.Controls.Canvas CanvasRankingRoot;
+		public Magic.Gui.Unity.Controls.Button ButtonRanking;
+		public Magic.Gui.Unity.Controls.Button ButtonReplay;
+		public Magic.Gui.Unity.Controls.Button ButtonSettings;
+		public Magic.Gui.Unity.Controls.Button ButtonWebRanking;
+		public Magic.Gui.Unity.Controls.Canvas CanvasContent;
+		public Magic.Gui.Unity.Controls.Canvas CanvasDuelResult;
+		public Magic.Gui.Unity.Controls.Canvas CanvasRank;
+		public Magic.Gui.Unity.Controls.Canvas CanvasRanking;
+		public Magic.Gui.Unity.Controls.Canvas CanvasRankingSwitch;
+		public SendFriendDuelRequest.FriendDuelResponse FriendDuelData;
+		public Magic.Gui.Unity.Controls.Image ImageFb;
+		public Magic.Gui.Unity.Controls.Image ImageRanking;
+		public Magic.Gui.Unity.Controls.Label LabelRankTitle;
+		public Magic.Gui.Unity.Controls.Label LabelRankTitleSub;
+		public Magic.Gui.Unity.Controls.Label LabelP1;
+		public Magic.Gui.Unity.Controls.Label LabelP2;
+		public Magic.Gui.Unity.Controls.Label LabelWinsP1;
+		public Magic.Gui.Unity.Controls.Label LabelWinsP2;
+		public Magic.Gui.Unity.Controls.Image ImageDuel;
+		public List<GetRankingCommand.RankingEntry> GlobalRankings;
+		public List<GetRankingCommand.RankingEntry> LocalRankings;
+		public List<int> RankingIndices;
+		private List<Magic.Gui.Unity.Controls.Canvas> rankRows;
+		private AdMobPluginManager adManager;
+		private UE.Transform cameraTransform;
+		private bool adOffsetPending;
+		private bool inputReleased;
+		private XmlAppEdition edition;
+		private bool holdNameFade;
+		private RaceGameData opponentData;
+		private RaceHud hud;
+		private bool isFriendDuel;
+		private bool isPublicDuel;
+		private RaceGameData playerData;
+		private bool menuBarVisible;
+		private string playerName;
+		private float autoContinueTimer;
+		private UE.Transform cameraParent;
+		private RaceTrackController race;
+		private int rankingIndex;
+		private List<RankingPage> rankingPages;
+		private bool fadeToSocialName;
+		private float fadeTimer;
+		private string postMessage;
+		private string sentMessage;
+		
+		public RaceFinishedDuelState()
+		{
+			this.rankRows = new List<Magic.Gui.Unity.Controls.Canvas>();
+			this.autoContinueTimer = 5f;
+		}
+		
+		protected override void ApplyMenuState(ServiceLocator m)
+		{
+			base.ApplyMenuState(m);
+			
+			if (alJ != null)
+			{
+				ButtonHome.isVisible = false;
+				ButtonBack.isVisible = true;
+			}
+		}
+		
+		protected override void RefreshNavigation()
+		{
+			if (this.U())
+			{
+				if (this.CanvasContent != null && !am<RaceTrackController>().IsActiveState())
+				{
+					this.CanvasContent.isVisible = true;
+				}
+				
+				ButtonHome.isVisible = true;
+				ButtonBack.isVisible = false;
+			}
+			else
+			{
+				this.SaveProfile(new Action(this.ExitToStartMenu), true);
+			}
+		}
+		
+		protected override void MarkAdPending()
+		{
+			base.MarkAdPending();
+			this.adOffsetPending = true;
+		}
+		
+		public override void OnSaveCompleted(GameMessage m)
+		{
+			base.OnSaveCompleted(m);
+			
+			if (m is hL)
+			{
+				hL n = m as hL;
+				
+				if (n.aNv != null)
+				{
+					int o = 0;
+					
+					for (int p = 0; p < n.aNv.Count; p++)
+					{
+						if (n.aNv[p].Id > 0)
+						{
+							n.aNv[p].Id = p + 1;
+						}
+						
+						if (n.aNv[p].Name.Equals(this.playerName))
+						{
+							o = p;
+						}
+					}
+					
+					int q = !this.adManager.IsLoaded() ? 9 : 7;
+					
+					if (n.aNv.Count > q)
+					{
+						GetRankingCommand.RankingEntry r = n.aNv[o];
+						n.aNv = n.aNv.GetRange(0, q);
+						
+						if (o >= q)
+						{
+							n.aNv[n.aNv.Count - 1] = r;
+						}
+						
+						o = n.aNv.FindIndex(new Predicate<GetRankingCommand.RankingEntry>(this.IsPlayerEntry));
+					}
+					
+					this.rankingPages[2].Players = n.aNv;
+					this.rankingPages[2].SelectedIndex = o;
+				}
+				
+				if (n.aG())
+				{
+					this.SwitchRanking(2);
+				}
+				else
+				{
+					this.SwitchRanking(0);
+				}
+			}
+		}
+		
+		public override void OnClose()
+		{
+			am<MenuStack>().Pop(this);
+			Scheduler.A();
+			this.FriendDuelData = null;
+			base.OnClose();
+			this.autoContinueTimer = 5f;
+			this.inputReleased = false;
+			this.rankRows.Clear();
+			this.adOffsetPending = false;
+			am<AdMobPluginManager>().SetVisible(false);
+			
+			if (this.cameraTransform != null && this.cameraParent != null)
+			{
+				this.cameraTransform.parent = this.cameraParent;
+				this.cameraTransform.localPosition = UE.Vector3.zero;
+				this.cameraTransform.localRotation = UE.Quaternion.identity;
+				this.cameraTransform.localScale = UE.Vector3.one;
+			}
+			
+			this.cameraTransform = null;
+			this.cameraParent = null;
+		}
+		
+		public override void OnEnter()
+		{
+			base.OnEnter();
+			this.adManager = am<AdMobPluginManager>();
+			this.edition = am<TrackCatalog>().aHw;
+			am<MenuStack>().Push(this);
+			this.race = am<RaceTrackController>();
+			this.hud = am<RaceHud>();
+			this.isPublicDuel = this.race.GetRaceType() == RaceType.DUEL_PUBLIC;
+			this.isFriendDuel = !this.isPublicDuel && this.FriendDuelData != null;
+			this.race.Replay.IsWinner = this.isPublicDuel || this.isFriendDuel;
+			
+			if (this.FriendDuelData != null)
+			{
+				this.race.Replay.IsReady = this.FriendDuelData.Finished;
+				am<FriendDuelMenu>().ApplyResult(this.race.Replay.IsReady);
+			}
+			
+			this.aL<RaceHud>().SetState(RaceHud.HudState.FINISHED);
+			bool flag1 = !this.isPublicDuel && am<FriendDuelMenu>().HasOpenDuelWithSelected();
+			List<string> list2 = new List<string>();
+			list2.Add(this.isPublicDuel || !this.race.Replay.IsFinished ? (!this.isPublicDuel && !flag1 ? "new" : "next") : "replay");
+			List<string> list = list2;
+			this.a((ScreenState)GuiReader.LoadGui(this, "StateGameRaceFinishedDuel", list));
+			this.ah();
+			
+			if (this.ButtonNextDuel != null)
+			{
+				this.ButtonNextDuel.OnClick = this.OnNextDuelPressed;
+			}
+			
+			if (this.ButtonNewDuel != null)
+			{
+				this.ButtonNewDuel.OnClick = new Action<Magic.Gui.Unity.Controls.Button>(this.OnNewDuelPressed);
+			}
+			
+			if (this.ButtonNextReplay != null)
+			{
+				this.ButtonNextReplay.SetEnabled(am<FriendDuelMenu>().HasReplayForSelected());
+				this.ButtonNextReplay.OnClick = new Action<Magic.Gui.Unity.Controls.Button>(this.OnNextReplayPressed);
+			}
+			
+			this.ButtonReplay.OnClick = new Action<Magic.Gui.Unity.Controls.Button>(this.OnReplayPressed);
+			this.ButtonBack.OnClick = new Action<Magic.Gui.Unity.Controls.Button>(this.OnBackPressed);
+			this.ButtonRanking.OnClick = new Action<Magic.Gui.Unity.Controls.Button>(this.OnRankingPressed);
+			this.ButtonSettings.OnClick = new Action<Magic.Gui.Unity.Controls.Button>(this.OnSettingsPressed);
+			this.ButtonHome.OnClick = new Action<Magic.Gui.Unity.Controls.Button>(this.OnHomePressed);
+			this.ButtonBack.isVisible = false;
+			this.ButtonHome.isVisible = true;
+			this.CanvasDuelResult.isVisible = false;
+			this.CanvasRankingRoot.isVisible = false;
+			
+			if (this.isPublicDuel)
+			{
+				string url = Localization.a("EditionRankingUrl", string.Empty);
+				
+				if (!string.IsNullOrEmpty(url))
+				{
+					string playerName = am<ProfileManager>().GetCurrentProfile().Player.Nickname;
+					string trackId = this.GetTrackId();
+					
+					if (trackId != string.Empty)
+					{
+						url = url.Replace("%nick%", playerName);
+						url = url.Replace("%id%", trackId);
+						url = url.Replace("%lang%", am<UserConfigSection>().aC().Language);
+						this.ButtonWebRanking.OnClick = delegate(Magic.Gui.Unity.Controls.Button b)
+						{
+							this.aL<WebViewPluginManager>().Invoke("Open", new string[]
+							{
+								url
+							});
+						};
+					}
+				}
+			}
+			else
+			{
+				this.ButtonWebRanking.isVisible = false;
+				this.ButtonRanking.isVisible = false;
+			}
+			
+			this.CanvasMenuBar.isVisible = false;
+			this.menuBarVisible = false;
+			this.playerName = this.race.World().A().Context.Entry.amx;
+			this.fadeTimer = -1f;
+			UE.GameObject gameObject = UE.GameObject.Find("EndCamera");
+			
+			if (gameObject != null)
+			{
+				this.race.World().J();
+				this.race.World().NH.GetComponent<TargetCameraBase>().Pause = true;
+				this.cameraTransform = this.race.World().NH.transform;
+				this.cameraParent = this.cameraTransform.parent;
+				this.cameraTransform.parent = gameObject.transform;
+				this.cameraTransform.localPosition = UE.Vector3.zero;
+				this.cameraTransform.localRotation = UE.Quaternion.identity;
+				this.cameraTransform.localScale = UE.Vector3.one;
+			}
+			
+			this.CanvasContent.isVisible = false;
+			am<AdSlotRegistry>().ac();
+			
+			if (this.race.IsActiveState())
+			{
+				return;
+			}
+			
+			this.playerData = this.race.World().b().Context;
+			SkierPhysicsController cc = global::System.Linq.Enumerable.FirstOrDefault<SkierPhysicsController>(this.race.World().c(), new Func<SkierPhysicsController, bool>(this.IsOpponent));
+			
+			if (cc != null)
+			{
+				this.opponentData = cc.Context;
+			}
+			
+			if (this.isPublicDuel)
+			{
+				this.rankingPages = new List<RankingPage>();
+				this.rankingPages.Add(new RankingPage(this.LocalRankings, this.FindPlayerIndex(this.LocalRankings)));
+				this.rankingPages.Add(new RankingPage(this.GlobalRankings, this.FindPlayerIndex(this.GlobalRankings)));
+				Magic.Game.Common.Profile.XmlProfile xmlProfile = am<ProfileManager>().GetCurrentProfile();
+				
+				if (this.edition.IsFacebookEnabled() && xmlProfile.Player.SocialNetworkType == 2 && !string.IsNullOrEmpty(xmlProfile.Player.SocialId))
+				{
+					this.rankingPages.Add(new RankingPage());
+				}
+				
+				this.SwitchRanking(0);
+				this.LabelRankTitle.SetText(Localization.b("Duel"));
+				this.LabelRankTitleSub.SetText(Localization.b(this.race.TrackName));
+			}
+			
+			this.sentMessage = !this.isFriendDuel ? Localization.b("StateGameRaceFinishedDuel.Sent") : null;
+			this.postMessage = !this.isFriendDuel || !this.race.Replay.IsReady ? null : Localization.b("StateGameRaceFinishedDuel.PostFriendDuel");
+		}
+		
+		public override void OnUpdate()
+		{
+			base.OnUpdate();
+			
+			if (this.adOffsetPending && this.adManager != null && this.adManager.IsLoaded() && this.aj() != null && this.adManager.ScreenHeight > 0)
+			{
+				this.CanvasContent.SetTop(this.CanvasContent.GetBounds().y + this.adManager.ScreenHeight);
+				this.adOffsetPending = false;
+			}
+			
+			if (!Input2.B())
+			{
+				this.inputReleased = true;
+			}
+			else if (this.inputReleased)
+			{
+				this.autoContinueTimer = 0f;
+			}
+			
+			if (this.autoContinueTimer > 0f)
+			{
+				this.autoContinueTimer -= UE.Time.deltaTime;
+			}
+			else
+			{
+				this.TryContinue();
+			}
+			
+			if (this.fadeTimer >= 0f)
+			{
+				this.fadeTimer += UE.Time.deltaTime;
+				
+				if (this.fadeTimer >= 3f)
+				{
+					this.holdNameFade = false;
+					this.fadeTimer = 0f;
+					this.fadeToSocialName = this.CanvasRank.GetControlById<Magic.Gui.Unity.Controls.Label>("LabelName").GetQualifiedId().a == 1f;
+				}
+				
+				if (!this.holdNameFade)
+				{
+					foreach (Magic.Gui.Unity.Controls.Canvas canvas in this.rankRows)
+					{
+						this.UpdateNameFade(canvas);
+					}
+					
+					this.UpdateNameFade(this.CanvasRank);
+				}
+			}
+			else
+			{
+				this.fadeToSocialName = true;
+			}
+			
+			if (this.CanvasMenuBar != null && this.menuBarVisible != this.CanvasMenuBar.isVisible)
+			{
+				this.menuBarVisible = this.CanvasMenuBar.isVisible;
+				this.hud.SetPanelsVisible(!this.menuBarVisible);
+			}
+		}
+		
+		protected virtual void OnButtonPressed(Magic.Gui.Unity.Controls.Button m)
+		{
+			if (this.CanvasContent != null)
+			{
+				this.CanvasContent.isVisible = false;
+			}
+			
+			if (m == this.ButtonSettings)
+			{
+				this.ApplyMenuState(am<PlainAvatarOptions>());
+			}
+		}
+		
+		protected void OpenModeMenu(bool m)
+		{
+			am<DuelMenu>().SelectedRaceType = am<RaceTrackController>().GetRaceType();
+			am<DuelMenu>().IsReady = m;
+			am<ModeGameMenu>().SetActiveScreen(am<DuelMenu>());
+			
+			if (!am<LoadingStatus>().ap())
+			{
+				am<LoadingState>().WaitUntilReady();
+			}
+		}
+		
+		protected void OpenRaceHub()
+		{
+			this.U();
+			this.aM<Cp>();
+		}
+		
+		protected virtual bool HasBlockingPopup()
+		{
+			return this.A(new Predicate<GameMessage>(IsBlockingPopup)) != null || this.CanvasDuelResult.isVisible;
+		}
+		
+		protected virtual void ShowMessage(string m)
+		{
+			this.aL<ActiveResultDialog>().Text.SetText(m);
+		}
+		
+		private void ShowDuelResult()
+		{
+			RaceTrackController cg = am<RaceTrackController>();
+			this.CanvasDuelResult.isVisible = true;
+			this.CanvasContent.isVisible = true;
+			this.CanvasRankingRoot.isVisible = false;
+			this.ImageDuel.SetTexture(AssetBundleManager.LoadTrackedAsset(this, "Gui/Textures/BackgroundDuel" + (!this.race.Replay.IsReady ? "P2Wins.png" : "P1Wins.png")) as UE.Texture2D);
+			this.LabelP1.SetText(cg.Replay.PlayerItem.Name);
+			this.LabelP2.SetText(cg.Replay.OpponentItem.Name);
+			
+			if (cg.GetRaceType() == RaceType.DUEL_FRIEND && this.FriendDuelData != null)
+			{
+				DuelBase duel = cg.Replay;
+				
+				if (this.race.Replay.IsReady)
+				{
+					this.LabelWinsP1.SetText(string.Empty + (duel.Wins + 1));
+					this.LabelWinsP2.SetText(string.Empty + duel.Losses);
+				}
+				else
+				{
+					this.LabelWinsP1.SetText(string.Empty + duel.Wins);
+					this.LabelWinsP2.SetText(string.Empty + (duel.Losses + 1));
+				}
+			}
+			else if (this.race.Replay.IsReady)
+			{
+				this.LabelWinsP1.SetText((cg.Replay.PlayerItem.Points + 1).ToString());
+				this.LabelWinsP2.SetText(cg.Replay.OpponentItem.Points.ToString());
+			}
+			else
+			{
+				this.LabelWinsP1.SetText(cg.Replay.PlayerItem.Points.ToString());
+				this.LabelWinsP2.SetText(cg.Replay.OpponentItem.Points.ToString());
+			}
+			
+			if (this.isPublicDuel)
+			{
+				Scheduler.A(delegate
+				{
+					this.CanvasDuelResult.isVisible = false;
+					this.CanvasRankingRoot.isVisible = true;
+				}, 5.0);
+			}
+		}
+		
+		protected virtual bool TryShowPostPrompts()
+		{
+			RaceTrackController cg = am<RaceTrackController>();
+			
+			if (cg.GetRaceType() == RaceType.DUEL_PUBLIC)
+			{
+				return false;
+			}
+			
+			if (!string.IsNullOrEmpty(this.postMessage))
+			{
+				string item = this.postMessage;
+				this.postMessage = null;
+				bool flag1 = this.edition.IsFacebookEnabled() && am<ProfileManager>().GetCurrentProfile().Player.SocialNetworkType == 2;
+				
+				if (flag1)
+				{
+					FacebookPostState postState = am<FacebookPostState>();
+					float winPoints = this.opponentData.GetTotalTime() - this.playerData.GetTotalTime();
+					postState.pendingMessage = Localization.b("StateGameRaceFinishedDuel.ConfirmFbPost");
+					postState.messageTemplate = item;
+					postState.messageTemplate = postState.messageTemplate.Replace("%p%", cg.Replay.OpponentItem.Name);
+					postState.messageTemplate = postState.messageTemplate.Replace("%t%", winPoints.ToString("0.00"));
+					this.aL<FacebookPostState>();
+					return true;
+				}
+			}
+			
+			if (!string.IsNullOrEmpty(this.sentMessage))
+			{
+				this.sentMessage = this.sentMessage.Replace("%p%", this.race.Replay.OpponentItem.Name);
+				this.ShowMessage(this.sentMessage);
+				this.sentMessage = null;
+				return true;
+			}
+			
+			return false;
+		}
+		
+		private int FindPlayerIndex(List<GetRankingCommand.RankingEntry> m)
+		{
+			int num = -1;
+			
+			for (int i = 0; i < m.Count; i++)
+			{
+				if (m[i].Name == this.playerName)
+				{
+					num = i;
+					break;
+				}
+			}
+			
+			return num;
+		}
+		
+		private void UpdateNameFade(Magic.Gui.Unity.Controls.Canvas m)
+		{
+			Magic.Gui.Unity.Controls.Label controlById = m.GetControlById<Magic.Gui.Unity.Controls.Label>("LabelSocialname");
+			Magic.Gui.Unity.Controls.Label controlById2 = m.GetControlById<Magic.Gui.Unity.Controls.Label>("LabelName");
+			
+			if (controlById != null && controlById2 != null)
+			{
+				UE.Color color = controlById.GetQualifiedId();
+				color.a = UE.Mathf.Clamp01(!this.fadeToSocialName ? 1f - this.fadeTimer / 0.5f : this.fadeTimer / 0.5f);
+				controlById.SetTextColor(color);
+				controlById.isVisible = true;
+				UE.Color color2 = controlById2.GetQualifiedId();
+				color2.a = 1f - color.a;
+				controlById2.SetTextColor(color2);
+			}
+		}
+		
+		private void ShowRankingPage(RankingPage m)
+		{
+			if (m == null || m.Players == null)
+			{
+				return;
+			}
+			
+			this.rankRows.Clear();
+			int count = m.Players.Count;
+			this.CanvasRank.isVisible = count > 0;
+			float? top = this.CanvasRank.GetTop();
+			
+			for (int i = 1; i < count; i++)
+			{
+				Magic.Gui.Unity.Controls.Canvas canvas = this.CanvasRank.Clone(true) as Magic.Gui.Unity.Controls.Canvas;
+				
+				if (canvas != null)
+				{
+					top = top + this.CanvasRank.GetHeight();
+					canvas.SetTop(top);
+					canvas.SetEnabled(i < count);
+					
+					if (canvas.IsEffectivelyEnabled())
+					{
+						this.FillRankRow(canvas, m.Players[i], m.SelectedIndex == i);
+					}
+					
+					this.CanvasRank.GetParent().AddChild(canvas);
+					this.rankRows.Add(canvas);
+				}
+			}
+			
+			if (count > 0)
+			{
+				this.FillRankRow(this.CanvasRank, m.Players[0], m.SelectedIndex == 0);
+			}
+		}
+		
+		private void FillRankRow(Magic.Gui.Unity.Controls.Control m, GetRankingCommand.RankingEntry n, bool o)
+		{
+			Magic.Gui.Unity.Controls.Image controlById = m.GetControlById<Magic.Gui.Unity.Controls.Image>("ImageBg");
+			Magic.Gui.Unity.Controls.Image controlById2 = m.GetControlById<Magic.Gui.Unity.Controls.Image>("ImageBgHl");
+			
+			if (controlById != null && controlById2 != null)
+			{
+				controlById.isVisible = !o;
+				controlById2.isVisible = o;
+			}
+			
+			Magic.Gui.Unity.Controls.Label controlById3 = m.GetControlById<Magic.Gui.Unity.Controls.Label>("LabelRank");
+			
+			if (controlById3 != null)
+			{
+				if (n.Id > 0)
+				{
+					controlById3.SetText(n.Id.ToString());
+				}
+				else
+				{
+					controlById3.SetText("--");
+				}
+			}
+			
+			Magic.Gui.Unity.Controls.Image controlById4 = m.GetControlById<Magic.Gui.Unity.Controls.Image>("ImageFlag");
+			
+			if (controlById4 != null)
+			{
+				controlById4.SetTexture(this.GetFlag(n));
+			}
+			
+			controlById3 = m.GetControlById<Magic.Gui.Unity.Controls.Label>("LabelName");
+			
+			if (controlById3 != null)
+			{
+				UE.Color color = controlById3.GetQualifiedId();
+				color.a = 1f;
+				controlById3.SetTextColor(color);
+				controlById3.SetText(Localization.a(n.Name, n.Name));
+			}
+			
+			controlById3 = m.GetControlById<Magic.Gui.Unity.Controls.Label>("LabelSocialname");
+			
+			if (controlById3 != null)
+			{
+				controlById3.SetText(n.Message);
+				controlById3.isVisible = false;
+			}
+			
+			controlById3 = m.GetControlById<Magic.Gui.Unity.Controls.Label>("LabelPercent");
+			
+			if (controlById3 != null && n.Time >= 0f)
+			{
+				controlById3.SetText(string.Empty + n.Time + "%");
+			}
+			
+			controlById3 = m.GetControlById<Magic.Gui.Unity.Controls.Label>("LabelResult");
+			
+			if (controlById3 != null)
+			{
+				if (n.Points > 0)
+				{
+					controlById3.SetText(n.Points.ToString());
+				}
+				else
+				{
+					controlById3.SetText("0");
+				}
+			}
+		}
+		
+		private string GetTrackId()
+		{
+			RaceTrackController cg = am<RaceTrackController>();
+			
+			if (cg.GetRaceType() == RaceType.TOURNAMENT)
+			{
+				return cg.CarIndex.ToString();
+			}
+			
+			XmlTrackActivatorEntry[] tracks = am<UserConfigSection>().aC().TrackActivation.GetDecoded().Tracks;
+			XmlTrackActivatorEntry xmlTrackActivatorEntry = global::System.Linq.Enumerable.FirstOrDefault<XmlTrackActivatorEntry>(tracks, (XmlTrackActivatorEntry m) => m.TrackId == cg.PlayerIndex && (int)m.WeatherId == (int)cg.Weather && (int)m.RaceClass == (int)cg.GameMode);
+			return (xmlTrackActivatorEntry != null) ? xmlTrackActivatorEntry.Id.ToString() : string.Empty;
+		}
+		
+		private UE.Texture2D GetFlag(GetRankingCommand.RankingEntry m)
+		{
+			if (this.rankingIndex == 1)
+			{
+				return this.ImageRanking.GetBottom();
+			}
+			
+			XmlAppEdition edition = AppConfig.GetSection<XmlAppSectionEditions>().GetEdition(m.Country);
+			int locationId = m.Level;
+			return (edition == null) ? (AssetBundleManager.LoadTrackedAsset(this, "Gui/Textures/FlagINT.png") as UE.Texture2D) : this.GetEditionFlag(edition, locationId);
+		}
+		
+		private UE.Texture2D GetEditionFlag(XmlAppEdition edition, int locationId)
+		{
+			string text = string.Empty;
+			
+			if (edition != null)
+			{
+				if (edition.Locations.Length > 0)
+				{
+					text = edition.GetLocationFlag(locationId);
+				}
+				else
+				{
+					text = edition.Flag;
+				}
+			}
+			
+			return AssetBundleManager.LoadTrackedAsset(this, "Gui/Textures/Flag" + ((text.Length <= 0) ? "INT" : text) + ".png") as UE.Texture2D;
+		}
+		
+		private void ExitToNextState(bool m)
+		{
+			this.U();
+			
+			if (m)
+			{
+				RaceTrackController cg = am<RaceTrackController>();
+				ReplayStartState ct = am<ReplayStartState>();
+				ct.ReplaySource = cg.World().b().Context;
+				ct.ReplayData = cg.Ghosts.er;
+				this.aM<ReplayStartState>();
+			}
+			else
+			{
+				this.aM<RaceStartMenuState>();
+			}
+		}
+		
+		private void SwitchRanking(int o = -1)
+		{
+			if (o < 0)
+			{
+				this.rankingIndex = (this.rankingIndex + 1) % this.rankingPages.Count;
+			}
+			else
+			{
+				this.rankingIndex = o;
+			}
+			
+			if (this.rankingIndex == 2 && this.rankingPages.Count >= 2 && this.rankingPages[2].Players == null)
+			{
+				this.aL<hL>();
+				return;
+			}
+			
+			switch (this.rankingIndex)
+			{
+			case 0:
+				this.ImageRanking.SetTexture(AssetBundleManager.LoadTrackedAsset(this, "Gui/Textures/FlagINT.png") as UE.Texture2D);
+				this.ImageRanking.isVisible = true;
+				this.ImageFb.isVisible = false;
+				this.fadeTimer = -1f;
+				break;
+			
+			case 1:
+			{
+				int location = am<ProfileManager>().GetCurrentProfile().Player.Location;
+				this.ImageRanking.SetTexture(this.GetEditionFlag(am<TrackCatalog>().aHw, location));
+				this.ImageRanking.isVisible = true;
+				this.ImageFb.isVisible = false;
+				this.fadeTimer = -1f;
+				break;
+			}
+			
+			case 2:
+				this.ImageFb.isVisible = true;
+				this.ImageRanking.isVisible = false;
+				this.fadeTimer = 0f;
+				this.holdNameFade = true;
+				break;
+			}
+			
+			foreach (Magic.Gui.Unity.Controls.Canvas canvas in this.rankRows)
+			{
+				canvas.RemoveFromParent();
+			}
+			
+			this.ShowRankingPage(this.rankingPages[this.rankingIndex]);
+			
+			if (!((Magic.Gui.Unity.Controls.Control)this.aj()).NeedsLayoutUpdate())
+			{
+				this.CanvasRanking.RefreshLayout();
+			}
+		}
+		
+		private void TryContinue()
+		{
+			if (this.CanvasContent.isVisible || this.alJ != null)
+			{
+				return;
+			}
+			
+			if (!this.adManager.IsShowing())
+			{
+				this.adManager.SetVisible(true);
+				this.adManager.RequestNewAd();
+			}
+			
+			if (this.HasBlockingPopup())
+			{
+				return;
+			}
+			
+			if (am<RaceTrackController>().IsActiveState())
+			{
+				this.CanvasMenuBar.isVisible = true;
+				return;
+			}
+			
+			if (this.TryShowPostPrompts())
+			{
+				return;
+			}
+			
+			if (this.CanvasMenuBar.isVisible)
+			{
+				return;
+			}
+			
+			this.ShowResults();
+		}
+		
+		private void ShowResults()
+		{
+			am<RaceHud>().HideAllObjects();
+			
+			if (this.isPublicDuel || this.isFriendDuel)
+			{
+				this.ShowDuelResult();
+			}
+			
+			this.CanvasMenuBar.isVisible = true;
+		}
+		
+		private void ExitToStartMenu()
+		{
+			this.ExitToNextState(false);
+		}
+		
+		private void OnNextDuelPressed(Magic.Gui.Unity.Controls.Button button)
+		{
+			this.OpenModeMenu(true);
+		}
+		
+		private void OnNewDuelPressed(Magic.Gui.Unity.Controls.Button button)
+		{
+			this.OpenModeMenu(true);
+		}
+		
+		private void OnNextReplayPressed(Magic.Gui.Unity.Controls.Button button)
+		{
+			this.OpenModeMenu(true);
+		}
+		
+		private void OnReplayPressed(Magic.Gui.Unity.Controls.Button button)
+		{
+			this.SaveProfile(() => this.ExitToNextState(true), true);
+		}
+		
+		private void OnBackPressed(Magic.Gui.Unity.Controls.Button button)
+		{
+			this.RefreshNavigation();
+		}
+		
+		private void OnRankingPressed(Magic.Gui.Unity.Controls.Button button)
+		{
+			this.SwitchRanking(-1);
+		}
+		
+		private void OnSettingsPressed(Magic.Gui.Unity.Controls.Button button)
+		{
+			this.alh.A(this, () => this.OnButtonPressed(button));
+		}
+		
+		private void OnHomePressed(Magic.Gui.Unity.Controls.Button button)
+		{
+			this.OpenModeMenu(false);
+		}
+		
+		private bool IsOpponent(SkierPhysicsController skier)
+		{
+			return skier != this.race.World().b();
+		}
+		
+		private bool IsPlayerEntry(GetRankingCommand.RankingEntry m)
+		{
+			return m.Name.Equals(this.playerName);
+		}
+		
+		private static bool IsBlockingPopup(GameMessage m)
+		{
+			return m is ActiveResultDialog || m is FacebookPostState;
+		}
+	}
+}

@@ -1,0 +1,91 @@
+using System;
+using System.Collections.Generic;
+using App.Flow;
+using LightmapTransfer;
+using Magic.Gui.Unity.Controls;
+
+namespace Geometry
+{
+		public class MenuStack : ServiceLocator
+		{
+			private List<ServiceLocator> m_splashScreenStack;
+
+			public List<ServiceLocator> GetMenuStack()
+			{
+				return this.m_splashScreenStack;
+			}
+
+			public override void Awake()
+			{
+				base.Awake();
+				this.m_splashScreenStack = new List<ServiceLocator>();
+			}
+
+			public void HideAll()
+			{
+				using (List<ServiceLocator>.Enumerator enumerator = this.m_splashScreenStack.GetEnumerator())
+				{
+					while (enumerator.MoveNext())
+					{
+						ServiceLocator current = enumerator.Current;
+						this.SetVisible(current, false);
+					}
+				}
+			}
+
+			public void Push(ServiceLocator screen)
+			{
+				bool flag = screen.closeModalScreenExternally() ? false : true;
+				if (!screen.closeModalScreenExternally())
+				{
+					this.HideAll();
+				}
+				if (!this.m_splashScreenStack.Contains(screen))
+				{
+					this.m_splashScreenStack.Add(screen);
+				}
+				this.SetVisible(screen, flag);
+			}
+
+			public void Pop(ServiceLocator screen)
+			{
+				this.m_splashScreenStack.Remove(screen);
+				if (this.m_splashScreenStack.Count > 0)
+				{
+					this.SetVisible(this.m_splashScreenStack[this.m_splashScreenStack.Count - 1], true);
+				}
+			}
+
+			public void SetVisible(ServiceLocator screen, bool visibility)
+			{
+				Canvas canvas;
+				if (this.getCanvasMenuBar(screen, out canvas))
+				{
+					canvas.isVisible = visibility;
+					MenuStack.MenuVisibilityArgs args = new MenuStack.MenuVisibilityArgs();
+					args.Visible = visibility;
+					screen.Send(args, true, true);
+					if (screen is HeaderScreen)
+					{
+						(screen as HeaderScreen).showHeader(visibility);
+					}
+				}
+			}
+
+			private bool getCanvasMenuBar(ServiceLocator screen, out Canvas canvas)
+			{
+				if (screen != null && screen.gameControl() != null)
+				{
+					canvas = screen.gameControl().GetControlById<Canvas>("CanvasMenuBar");
+					return canvas != null;
+				}
+				canvas = null;
+				return false;
+			}
+
+			public class MenuVisibilityArgs
+			{
+				public bool Visible;
+			}
+		}
+}

@@ -1,0 +1,564 @@
+using System;
+using System.Collections.Generic;
+using Magic.Gui.Unity.Controls;
+using Magic.Gui.Unity.Reader;
+using UnityEngine;
+using AssetStreaming;
+using App.Globals;
+using App.Achievements;
+using App.Flow;
+using App.Registration;
+using App.Commands;
+using AmbientAudio;
+using Client.Network;
+using ClientFeatures;
+using Configuration;
+using Geometry;
+using Json;
+using LightmapTransfer;
+
+namespace App.Controls
+{
+	public class DuelStartScreen : ProfileSaver
+	{
+		public Magic.Gui.Unity.Controls.Canvas CanvasContent			= null;
+
+		[Platform( new MagicPlatform[]{} )]
+		public Magic.Gui.Unity.Controls.Button ButtonAvatar				= null;
+		public Magic.Gui.Unity.Controls.Button ButtonSettings			= null;
+		public Magic.Gui.Unity.Controls.Button ButtonSki				= null;
+		
+		public Magic.Gui.Unity.Controls.Button ButtonBack				= null;
+		public Magic.Gui.Unity.Controls.Button ButtonStartDuel			= null;
+		
+		public Magic.Gui.Unity.Controls.Button ButtonSurrender			= null;
+		
+		//labels
+		public Magic.Gui.Unity.Controls.Label LabelCountdown			= null;
+		
+		public Magic.Gui.Unity.Controls.Label LabelP1					= null;
+		public Magic.Gui.Unity.Controls.Label LabelP2					= null;
+		
+		public Magic.Gui.Unity.Controls.Label LabelWinsP1				= null;
+		public Magic.Gui.Unity.Controls.Label LabelWinsP2				= null;
+		//labels
+
+		private RaceTrackController m_track								= null;
+		private UnityEngine.GameObject m_camera							= null;
+		private UnityEngine.Transform m_cameraParent					= null;
+		
+		private MenuStack m_menuStack									= null;
+		public bool IsRunning											= false;
+		private bool m_countdownStarted									= false;
+		private float m_endTime											= 0f;
+		private bool m_overlayShown										= false;
+	    private UnityEngine.GameObject m_camcut							= null;
+		AdMobPluginManager m_ad 										= null;
+		bool m_adShowing = false;
+		
+		public DuelStartScreen()
+		{
+		}
+		
+		protected override void UpdateButtonVisibility(ServiceLocator a_cs)
+		{
+			base.UpdateButtonVisibility(a_cs);
+			m_adShowing = false;
+			if( CalledBy != null )
+			{
+				ButtonSurrender.isVisible = false;
+				ButtonBack.isVisible = true;
+			}
+		}
+
+		protected override void UpdateMenuState()
+		{
+			if( TryProcessInput() )
+			{
+				if( CanvasContent != null ) CanvasContent.isVisible = true;
+				ButtonSurrender.isVisible = true;
+				ButtonBack.isVisible = false;
+			}
+		}
+		
+		public override void OnSaveCompleted(GameMessage a_event)
+		{
+			base.OnSaveCompleted(a_event);
+			
+			StateNetworkTransfer eventResult = a_event as StateNetworkTransfer;
+			if( eventResult != null )
+			{
+				ServiceLocator.Get<AchievementManager>().OnCommandCompleted(eventResult);
+			}
+			
+			if( a_event is ConfirmState )
+			{
+				ConfirmState eventResult2 = a_event as ConfirmState;
+				if( eventResult2.IsConfirmed() )
+				{
+					Push<DuelResultScreen2>();
+				}
+			}
+		}
+			
+		public override void Deactivate()
+		{
+			ServiceLocator.Get<MenuStack>().Pop(this);
+			base.Deactivate();
+
+			IsRunning = false;
+
+			if( m_camcut != null )
+			{
+				m_camcut.animation.Stop();
+				// restore camera to original parent
+				m_camera.transform.parent = m_cameraParent;
+				m_camera.transform.localPosition = UnityEngine.Vector3.zero;
+				m_camera.transform.localRotation = UnityEngine.Quaternion.identity;
+				m_camera.transform.localScale = UnityEngine.Vector3.one;
+				TargetCameraBase camera = m_camera.GetComponent<TargetCameraBase>();
+				camera.Pause = false;
+				camera.Reset();
+				camera.Update(0f);
+			}
+
+			m_camera = null;
+			m_cameraParent = null;
+			m_camcut = null;
+			m_adShowing = false;
+			m_ad.SetVisible(false);
+
+		}
+		
+		public override void Activate()
+		{
+
+			base.Activate();
+			
+			m_countdownStarted = false;
+			m_menuStack = ServiceLocator.Get<MenuStack>();
+			m_menuStack.Push(this);
+			
+			m_overlayShown = base.IsOverlayShown();
+
+			m_ad = ServiceLocator.Get<AdMobPluginManager>();
+
+			m_adShowing = true;
+			m_ad.SetVisible(true);
+
+			ServiceLocator.Get<AdMobPluginManager>().RequestNewAd();
+			
+			m_track = ServiceLocator.Get<RaceTrackController>();
+			m_track.SetTimeScale(1f);
+			
+			AchievementManager challengeManager = ServiceLocator.Get<AchievementManager>();
+			
+			LoadingStatus a_model = ServiceLocator.Get<LoadingStatus>(); 
+			if( a_model.isFriendMatch() )
+			{
+				m_track.Open("InitScene",new PostLoadingAction(SetupDuelScreen));
+			}
+			else
+			{
+				SetupDuelScreen();
+			}
+
+			if (!m_track.IsTraining())
+			{
+				ClientCommand persistedChallenge = challengeManager.CreateSendCommand();
+				if (persistedChallenge != null)
+				{
+					ServiceLocator.Get<StateNetworkTransfer>().EnqueueCommand(persistedChallenge);
+				}
+				
+				List<ClientCommand> delayed = challengeManager.CreateCommands();
+				if (delayed.Count > 0)
+				{
+					ServiceLocator.Get<StateNetworkTransfer>().EnqueueCommands(delayed);
+				}
+				if (persistedChallenge != null || 0 < delayed.Count)
+				{
+					Push<StateNetworkTransfer>();
+				}
+			}
+		}
+		
+		
+
+		public override void HandleBackPressed(ref bool a_isTouched)
+		{
+			if( !CanvasMenuBar.isVisible ) return;
+			a_isTouched = true;
+			UpdateMenuState();
+			
+		}
+		
+		protected override bool TryProcessInput()
+		{
+			ServiceLocator a_cs = CalledBy;
+			
+			if( base.TryProcessInput() )
+			{
+				m_adShowing = true;
+				if( a_cs is AvatarOptions )
+				{
+					m_track.RefreshPlayerSettings();
+				}
+				else if( a_cs is SkiAdvancedScreen )
+				{
+					SkiAdvancedScreen skiScreen			= ServiceLocator.Get<SkiAdvancedScreen>();
+					RaceTrackController track			= ServiceLocator.Get<RaceTrackController>();
+					SkiSettings settings				= skiScreen.GetSettings();
+					XmlDictionary<string> dictSettings	= ServiceLocator.Get<ProfileManager>().GetCurrentProfile().Settings;
+					bool saveOnline						= dictSettings.OnlineSaved.HasValue() && dictSettings.OnlineSaved.GetValue();
+
+					if (!settings.IsValidFor(track.GameMode, track.TrackName, track.Weather))
+					{
+						settings.ApplyDefaults();
+					}
+					if (saveOnline)
+					{
+						dictSettings.OnlineSaved = (OptionalValue<bool>)!skiScreen.IsModified();
+					}
+					track.ApplySettings(settings);
+					settings.Save();
+				}
+				return true;
+			}
+			return false;
+		}
+		
+		public override void UpdateFrame()
+		{
+			base.UpdateFrame();
+			if( m_ad.IsShowing() != m_adShowing)
+			{
+				m_ad.SetVisible(m_adShowing);
+			}
+			if (GetShadow() != null)
+			{
+				if (m_overlayShown != IsOverlayShown())
+				{
+					bool visible = !IsOverlayShown();
+					m_overlayShown = IsOverlayShown();
+					m_menuStack.SetVisible(this,visible);
+				}
+				UpdateTimeBar();
+			}
+		}
+		
+		protected virtual void BeginDuelRequest()
+		{
+			SaveProfile(new Action(OnProfileSaved), true);
+		}
+
+		protected virtual void OnMenuButtonClicked(Magic.Gui.Unity.Controls.Button a_sender)
+		{
+			if( CanvasContent != null ) CanvasContent.isVisible = false;
+			FocusControl(a_sender);
+			
+			if(a_sender == ButtonSettings)
+			{
+				UpdateButtonVisibility(ServiceLocator.Get<PlainAvatarOptions>());
+			}
+			else if(a_sender == ButtonSki)
+			{
+				ServiceLocator.Get<SkiAdvancedScreen>().SetSettings(ServiceLocator.Get<RaceTrackController>().GetSessionSettings());
+				UpdateButtonVisibility(ServiceLocator.Get<SkiAdvancedScreen>());
+			}
+			else if(a_sender == ButtonAvatar)
+			{
+				UpdateButtonVisibility(ServiceLocator.Get<AvatarOptions>());
+			}
+		}
+		
+		protected void RequestLoading()
+		{
+			if( !ServiceLocator.Get<LoadingStatus>().isFriendMatch() )
+			{
+				ServiceLocator.Get<LoadingState>().WaitUntilReady();
+			}
+		}
+		
+		protected virtual bool SetupDuelScreen()
+		{
+			RaceTrackController ct	= ServiceLocator.Get<RaceTrackController>();
+			
+			if( ct.World() == null )
+			{
+				return false;
+			}
+			else if( !ct.World().InGame	)
+			{
+				return false;
+			}
+			
+			ct.Begin();
+			ct.OnActiveChanged(false);
+			
+			if( !ct.ParallelTrack )
+			{
+				ct.SpawnSkier();
+			}
+			ct.Ghosts.Clear();
+			
+			ServiceLocator.Get<RaceHud>().Reset();
+			
+			RaceTrackController a_cg = ServiceLocator.Get<RaceTrackController>();
+			
+			XmlGameEdition xmlEdition			= (XmlGameEdition)ServiceLocator.Get<TrackCatalog>().Edition;
+			string strBike						= ( (bool)xmlEdition.DressCustomization )? "avatar": "non-avatar";
+			
+			List<string> descriptorList			= new List<string>(new string[]{strBike});
+			Load((ScreenState)GuiReader.LoadGui(this,"StateGameRaceStartDuel",descriptorList));
+			
+			OnPlacementReady();
+			
+			ButtonBack.isVisible = false;
+			
+			ButtonStartDuel.OnClick	= OnClickedStartDuel;
+			ButtonSurrender.OnClick	= OnClickedSurrender;
+			ButtonBack.OnClick		= OnClickedBack;
+			
+			ButtonSettings.OnClick	= OnClickedSettings;
+
+			if(ButtonAvatar != null)
+			{
+				ButtonAvatar.OnClick	= OnClickedAvatar;
+			}
+			ButtonSki.OnClick 		= OnMenuButtonClicked;
+			
+			LabelP1.SetText(a_cg.Replay.PlayerItem.Name);
+			LabelP2.SetText(a_cg.Replay.OpponentItem.Name);
+			if(a_cg.GetRaceType() == Magic.Game.Common.User.RaceType.DUEL_FRIEND)
+			{
+				LabelWinsP1.SetText(a_cg.Replay.Wins.ToString());
+				LabelWinsP2.SetText(a_cg.Replay.Losses.ToString());
+			}
+			else
+			{
+				LabelWinsP1.SetText(a_cg.Replay.PlayerItem.Wins.ToString());
+				LabelWinsP2.SetText(a_cg.Replay.OpponentItem.Wins.ToString());
+			}
+			
+			GetShadow().Hide();
+			
+			m_camcut = UnityEngine.GameObject.Find("StartMenuCam");
+			if (m_camcut != null)
+			{
+				m_camera = ct.World().CurrentCamera;
+				m_cameraParent = m_camera.transform.parent;
+				// locate camera to its cut view
+				m_camera.transform.parent = m_camcut.transform;
+				m_camera.transform.localPosition = UnityEngine.Vector3.zero;
+				m_camera.transform.localRotation = UnityEngine.Quaternion.identity;
+				m_camera.transform.localScale = UnityEngine.Vector3.one;
+				TargetCameraBase renderCam = m_camera.GetComponent<TargetCameraBase>();
+				renderCam.Pause = true;
+				m_camcut.animation.Play();
+			}
+
+
+			ServiceLocator.Get<AdMobPluginManager>().SetPosition(AdMobPluginManager.Je.Visible,AdMobPluginManager.JE.Right);
+			return true;
+		}
+		
+		private void SendAskSurrenderEvent()
+		{
+			Push<ConfirmState>().Text.Set(Localization.Translate("Duel.AskSurrender"));
+		}
+		
+		private void SwitchToReporter( )
+		{
+			SwitchTo<RaceReporter>();
+			ServiceLocator.Get<RaceReporter>().SetTimeLimit(m_endTime);
+			AssetBundleManager.DeleteUnusedAssets();
+		}
+
+		private void OnClickedStartDuel(Magic.Gui.Unity.Controls.Button a_sender)
+		{
+			BeginDuelRequest();
+		}
+		
+		private void OnClickedSurrender(Magic.Gui.Unity.Controls.Button a_sender)
+		{
+			SendAskSurrenderEvent();
+		}
+		
+		private void OnClickedBack(Magic.Gui.Unity.Controls.Button a_sender)
+		{
+			UpdateMenuState();
+		}
+
+		private void UpdateTimeBar()
+		{
+			if (!m_countdownStarted)
+			{
+				if (m_track.GetEndTime() > 0f)
+				{
+					m_countdownStarted = true;
+					m_endTime = m_track.GetEndTime();
+					float currentTime = Global.ElapsedTime();
+					if (m_endTime > (currentTime + m_track.GetTimeLimit()))
+					{
+						m_endTime = currentTime + m_track.GetTimeLimit();
+					}
+				}
+			}
+			
+			float timeLeftSeconds = m_endTime - Global.ElapsedTime();
+			
+			if (timeLeftSeconds < 0f)
+			{
+				SwitchTo<DuelResultScreen2>();
+				return;
+			}
+			
+			int minutes = (int)timeLeftSeconds / 60;
+			int seconds = (int)(timeLeftSeconds - minutes * 60);
+			
+			string strRemainingTime = minutes + ":" + seconds.ToString("00");
+			if (LabelCountdown != null) 
+			{
+				LabelCountdown.SetText(strRemainingTime);
+			}
+		}
+
+		private void OnProfileSaved ()
+		{
+			SwitchToReporter( );
+		}
+	    private void OnClickedSettings(Magic.Gui.Unity.Controls.Button a_sender)
+	    {
+	        DeferredExecutor.Run(this, delegate { OnMenuButtonClicked(a_sender); });
+	    }
+	    private void OnClickedAvatar(Magic.Gui.Unity.Controls.Button a_sender)
+	    {
+	        DeferredExecutor.Run(this, delegate { OnMenuButtonClicked(a_sender); });
+	    }
+	}
+	
+	public class ReplayDuelScreen : ServiceLocator
+	{
+		public bool IsLoaded = false;
+		
+		private RaceTrackController m_track = null;
+		public ReplayDuelScreen()
+		{
+			
+		}
+		
+		public override void Activate()
+		{
+			base.Activate();
+			
+			m_track = ServiceLocator.Get<RaceTrackController>();
+			m_track.SetTimeScale(1f);
+			
+			LoadingStatus a_model = ServiceLocator.Get<LoadingStatus>(); 
+			if( a_model.isFriendMatch() )
+			{
+				m_track.Open("InitScene",new PostLoadingAction(LoadReplay));
+			}
+			else
+			{
+				LoadReplay();
+			}
+		}
+		
+		virtual protected bool LoadReplay()
+		{
+			RaceTrackController ct	= ServiceLocator.Get<RaceTrackController>();
+			
+			if( ct.World() == null )
+			{
+				return false;
+			}
+			else if( !ct.World().InGame	)
+			{
+				return false;
+			}
+			
+			XmlGameOfflineProfile rt	= (XmlGameOfflineProfile)ServiceLocator.Get<OfflineProfileService>().GetPlayerProfile();
+			
+			DuelReplay duelReplay = rt.DuelReplays.Find(
+				(DuelReplay a_replay)=>
+				{
+					return a_replay.Id.Equals(ct.Replay.Id);
+				}				
+			);
+			
+			RaceGameData gameData;
+			RaceGameData.TryParse(duelReplay.Recording.Header.GameData,out gameData);
+			ct.SetSession(gameData,duelReplay.Recording.Header.Opponent);
+			ct.OnActiveChanged(true);
+			
+			if( !ct.ParallelTrack )
+			{
+				ct.SpawnSkier();
+			}
+			rt.DuelReplays.Remove(duelReplay);
+			ServiceLocator.Get<OfflineProfileService>().Save();
+			
+			ServiceLocator.Get<RaceHud>().Reset();
+			
+			RaceReporter reporter = ServiceLocator.Get<RaceReporter>();
+			reporter.IsEnabled = false;
+			SwitchTo<RaceReporter>();
+
+			return true;
+		}
+	}
+	
+	public class DuelResultScreen2 : ServiceLocator
+	{
+		public DuelResultScreen2()
+		{
+		}
+
+		public override void HandleMessage(GameMessage a_event)
+		{
+			base.HandleMessage(a_event);
+			
+			StateNetworkTransfer eventResult = a_event as StateNetworkTransfer;
+			if( eventResult != null )
+			{
+				if( !eventResult.IsTransferring() )
+				{
+					SendFriendDuelRequest replayDone = eventResult.FindCommand<SendFriendDuelRequest>();
+					if( replayDone != null )
+					{
+						SwitchTo<DuelResultScreen>();
+					}
+				}
+			}
+		}
+		
+		public override void Activate()
+		{
+			base.Activate();
+			
+			ServiceLocator.Get<RaceTrackController>().OnPausedChanged(true);
+			
+			if( ServiceLocator.Get<RaceTrackController>().GetRaceType() == Magic.Game.Common.User.RaceType.DUEL_FRIEND )
+			{
+				RaceGameData result		= ServiceLocator.Get<RaceTrackController>().World().GetLocalPlayer().GameData;
+				int seed				= result.Seed;
+				if(  0 == seed )
+				{
+					seed				= ServiceLocator.Get<RaceTrackController>().GetRaceProgress( );
+				}
+				DuelBase duel			= ServiceLocator.Get<RaceTrackController>().Replay;
+				string strFilter		= "("+"time_ms"+","+result.GetTotalTime()+")";
+				
+				SendFriendDuelRequest challenge	= new SendFriendDuelRequest(this,duel.Id,seed,result.Serialize(),strFilter,true);
+				ServiceLocator.Get<StateNetworkTransfer>().EnqueueCommand(challenge);
+				Push<StateNetworkTransfer>();
+			}
+			else
+			{
+				SwitchTo<DuelResultScreen>();
+			}
+		}
+	}
+}

@@ -1,0 +1,8 @@
+using System.Xml.Serialization;
+
+[XmlType("ProjectOptionsGame")]
+public class XmlProjectOptionsGame : XmlSection
+{
+	[XmlAttribute]
+	public string Edition;
+}

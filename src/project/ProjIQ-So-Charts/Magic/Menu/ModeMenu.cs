@@ -1,0 +1,120 @@
+using System;
+using System.Linq;
+using Magic.Game.Common;
+
+public class ModeMenu : LightmapTransfer.ServiceLocator
+{
+	[Configuration.Platform(new MagicPlatform[0])]
+	public Magic.Gui.Unity.Controls.Button ButtonHelp;
+	[Configuration.Platform(new MagicPlatform[0])]
+	public Magic.Gui.Unity.Controls.Label LabelProfileName;
+
+	// read only in case of online tournament, others return null
+	public App.Commands.StartTournamentModeRequest.TournamentStartInfo TournamentInfo { get { return tournamentInfo != null && tournamentInfo.Note == am<App.Flow.ProfileManager>().GetCurrentProfile().Player.Nickname ? tournamentInfo : null; } set { if ((tournamentInfo = value) != null) tournamentInfo.Note = am<App.Flow.ProfileManager>().GetCurrentProfile().Player.Nickname; } }
+
+	protected Configuration.GameMessage ActiveScreen;
+	public System.Action GotoModePlayAction;
+	private System.Action pendingLoadAction;
+	App.Commands.StartTournamentModeRequest.TournamentStartInfo tournamentInfo;
+
+	public override void HandleMessage(Configuration.GameMessage m)
+	{
+		App.Flow.LoadingStatus loading = m as App.Flow.LoadingStatus;
+		if (loading != null && loading.aG() && pendingLoadAction != null) {
+			pendingLoadAction();
+			pendingLoadAction = null;
+		}
+		App.Flow.StateNetworkTransfer transfer = m as App.Flow.StateNetworkTransfer;
+		if (transfer != null && transfer.FindCommand<App.Commands.SetPropertyRequest>() != null) {
+			am<App.Flow.ProfileManager>().GetCurrentProfile().Settings.OnlineSaved = !transfer.IsTransferring();
+			aL<App.Flow.LoadingStatus>();
+			GotoModePlay();
+		}
+		base.HandleMessage(m);
+	}
+
+	public override void OnEnterState()
+	{
+		base.OnEnterState();
+		if (App.Globals.Global.TargetPlatform() != MagicPlatform.MOBILE) am<App.Registration.FullRegistrationMenu>(); else am<App.Registration.BasicRegistrationMenu>();
+		Lod.Enabled = false;
+	}
+
+	protected override void OnLateEnable()
+	{
+		base.OnLateEnable();
+		Lod.CameraTransform = null;
+		Lod.Enabled = true;
+		a(Magic.Gui.Unity.Reader.GuiReader.LoadGui(this, "ModeMenu", null));
+		if (ButtonHelp != null) ButtonHelp.OnClick = OnHelpClicked;
+	}
+
+	protected virtual void GotoModePlay()
+	{
+		GotoModePlayAction();
+	}
+
+	public virtual void ContinueToPlay()
+	{
+		Magic.Game.Common.Profile.XmlProfile profile = am<App.Flow.ProfileManager>().GetCurrentProfile();
+
+		if (!profile.IsDefaultProfile && profile.Settings.OnlineSaved == false)
+		{
+			// store local settings to server via idle loading state
+			App.Flow.StateNetworkTransfer s = am<App.Flow.StateNetworkTransfer>(); s.EnqueueCommand(new App.Commands.SetPropertyRequest(Property.APPEARANCE, profile.Settings.ToString())); s.isErrorMode = true;
+			e(s);
+		}
+		else
+		{
+			ActiveScreen = wz.OfType<LightmapTransfer.ServiceLocator>().FirstOrDefault();
+			f(ActiveScreen);
+			pendingLoadAction = ReturnToMenu;
+			aL<App.Flow.LoadingStatus>();
+
+			AssetStreaming.AssetBundleManager.DeleteUnusedAssets();
+			GC.Collect();
+			GotoModePlay();
+		}
+	}
+
+	public void SetActiveScreen(LightmapTransfer.ServiceLocator p)
+	{
+		ActiveScreen = p;
+	}
+
+	public virtual void SetHelpButtonEnabled(bool m)
+	{
+		if (ButtonHelp != null) ButtonHelp.isVisible = m;
+	}
+
+	public virtual void SetMenuEnabled(bool m)
+	{
+		aj().isVisible = m;
+	}
+
+	public void LoginWithProfile(Magic.Game.Common.Profile.XmlProfile profile)
+	{
+		am<App.Flow.LoginScreen>().SetCredentials(profile.Player.Nickname, profile.Player.Password);
+		aL<App.Flow.LoginScreen>();
+	}
+
+	void ShowInTopScreen<T>() where T : LightmapTransfer.ServiceLocator
+	{
+		LightmapTransfer.ServiceLocator top = wz.OfType<LightmapTransfer.ServiceLocator>().FirstOrDefault();
+		if (top != null) top.aL<T>();
+	}
+
+	void OnHelpClicked(Magic.Gui.Unity.Controls.Button pgui)
+	{
+		ShowInTopScreen<App.Registration.QuickHelpMenu>();
+	}
+
+	void ReturnToMenu()
+	{
+		base.a(this);
+		App.Flow.LoadingStatus loading = am<App.Flow.LoadingStatus>();
+		loading.alb = true;
+		e(loading);
+		loading.alc = false;
+	}
+}

@@ -1,0 +1,57 @@
+using System.Collections.Generic;
+using Gui = Magic.Gui.Unity.Controls;
+using Magic.Game.Common;
+
+namespace App.Flow
+{
+	public class FacebookInviteScreen : FacebookLoginState
+	{
+		static Dictionary<string, int> resultCodes;
+
+		public FacebookInviteScreen() : base()
+		{
+		}
+
+		protected override void OnLoginComplete()
+		{
+			string m = "\"message\":\"{0}\", \"title\":\"{1}\"";
+
+			m = string.Format(m, App.Globals.Localization.b("FacebookInvite.Message"), App.Globals.Localization.b("FacebookInvite.Title"));
+
+			App.Globals.Global.LogCategory(LogCat.PLUGINS, "calling invite friends");
+			this.aL<FbPluginManager>().Invoke("inviteFriends", new string[] { "{" + m + "}" });
+		}
+
+		protected override string GetStatusMessage()
+		{
+			return App.Globals.Localization.b("StateMenuFbInvite.Message");
+		}
+
+		public override void OnMessage(Configuration.GameMessage h)
+		{
+			base.OnMessage(h);
+
+			FbPluginManager myev = h as FbPluginManager;
+			if (myev != null && myev.HasReturnValues())
+			{
+				string f = myev.ReturnValues[0];
+				if (resultCodes == null)
+				{
+					resultCodes = new Dictionary<string, int>(1);
+					resultCodes.Add("inviteFriends", 0);
+				}
+
+				int code;
+				if (f != null && resultCodes.TryGetValue(f, out code))
+				{
+					switch (code)
+					{
+						case 0:
+							App.Globals.Global.LogCategory(LogCat.PLUGINS, "Fb inviteFriends okay"); SetLoggedIn();
+							break;
+					}
+				}
+			}
+		}
+	}
+}

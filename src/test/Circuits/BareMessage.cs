@@ -1,0 +1,9 @@
+namespace Circuits
+{
+	public class BareMessage : Client.Network.MessageBase
+	{
+		public BareMessage()
+		{
+		}
+	}
+}

@@ -1,0 +1,9 @@
+namespace Circuits
+{
+	public class EmptyMessage : Client.Network.MessageBase
+	{
+		public EmptyMessage()
+		{
+		}
+	}
+}

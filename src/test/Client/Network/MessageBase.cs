@@ -1,0 +1,9 @@
+namespace Client.Network
+{
+	public abstract class MessageBase
+	{
+		protected MessageBase()
+		{
+		}
+	}
+}

@@ -1,0 +1,9 @@
+namespace Client.Network
+{
+	public class PlainMessage : Client.Network.MessageBase
+	{
+		public PlainMessage()
+		{
+		}
+	}
+}
