@@ -1,4 +1,5 @@
 using AppControl;
+using MathUtil = AppControl.MathUtil;
 using Circuits;
 using Geometry;
 
@@ -36,10 +37,10 @@ namespace App.Replay
 			this.UseRestOffset = true;
 			Matrix3x3 identity = Matrix3x3.Identity();
 			Vector3Data restPoint = new Vector3Data(0f, 0.1f, 0f);
-			Matrix3x3 boneRotation = new Matrix3x3(axle.BoneNode.ji);
+			Matrix3x3 boneRotation = new Matrix3x3(axle.BoneNode.WorldRotation);
 			Matrix3x3 localRotation = boneRotation.Transposed() * identity;
-			Matrix3x3 boneRotationCopy = new Matrix3x3(axle.BoneNode.ji);
-			Vector3Data localOffset = boneRotationCopy.Transposed() * (restPoint - new Vector3Data(axle.BoneNode.jg));
+			Matrix3x3 boneRotationCopy = new Matrix3x3(axle.BoneNode.WorldRotation);
+			Vector3Data localOffset = boneRotationCopy.Transposed() * (restPoint - new Vector3Data(axle.BoneNode.WorldPosition));
 			Matrix3x3 bindRotation = axle.BindPose * localRotation;
 			Vector3Data bindOffset = axle.BindPose * localOffset + this.axle.BindOffset;
 			Matrix3x3 worldRotation = axle.BodyAxes * bindRotation;
@@ -63,11 +64,11 @@ namespace App.Replay
 			this.rightJoint.AxisLimits[1] = 3.40282347E+38f;
 			this.rightJoint.AxisLimits[2] = 0.01f;
 			this.rightJoint.AxisLimits[3] = 0.01f;
-			this.leftJoint.AnchorA = new Vector3Data(this.leftWheel.BoneNode.jg);
+			this.leftJoint.AnchorA = new Vector3Data(this.leftWheel.BoneNode.WorldPosition);
 			this.leftJoint.AnchorB = Vector3Data.Zero;
 			this.leftJoint.LocalFrameB = Matrix3x3.Identity();
 			this.leftJoint.LocalFrameA = Matrix3x3.Identity();
-			this.rightJoint.AnchorA = new Vector3Data(this.rightWheel.BoneNode.jg);
+			this.rightJoint.AnchorA = new Vector3Data(this.rightWheel.BoneNode.WorldPosition);
 			this.rightJoint.AnchorB = Vector3Data.Zero;
 			this.rightJoint.LocalFrameB = Matrix3x3.Identity();
 			this.rightJoint.LocalFrameA = Matrix3x3.Identity();
@@ -109,33 +110,33 @@ namespace App.Replay
 
 		public void UpdateWheelPositions()
 		{
-			Vector3Data leftAxis = this.leftWheel.BoneNode.ji.GetColumn(2);
-			Vector3Data leftPosition = this.leftWheel.BoneNode.jg;
-			Vector3Data rightAxis = this.rightWheel.BoneNode.ji.GetColumn(2);
-			Vector3Data rightPosition = this.rightWheel.BoneNode.jg;
-			float leftLift = MathUtil.A(leftAxis.A(1) * 0.04f);
-			float rightLift = MathUtil.A(rightAxis.A(1) * 0.04f);
-			this.leftJoint.AnchorA = this.leftWheel.BoneNode.jg;
-			this.leftJoint.AnchorA.A(1, leftLift - 0.01f);
-			this.leftJoint.LocalFrameA = this.leftWheel.BoneNode.ji * this.leftWheel.BindPose.Transposed();
+			Vector3Data leftAxis = this.leftWheel.BoneNode.WorldRotation.GetColumn(2);
+			Vector3Data leftPosition = this.leftWheel.BoneNode.WorldPosition;
+			Vector3Data rightAxis = this.rightWheel.BoneNode.WorldRotation.GetColumn(2);
+			Vector3Data rightPosition = this.rightWheel.BoneNode.WorldPosition;
+			float leftLift = MathUtil.Abs(leftAxis[1] * 0.04f);
+			float rightLift = MathUtil.Abs(rightAxis[1] * 0.04f);
+			this.leftJoint.AnchorA = this.leftWheel.BoneNode.WorldPosition;
+			this.leftJoint.AnchorA[1] = leftLift - 0.01f;
+			this.leftJoint.LocalFrameA = this.leftWheel.BoneNode.WorldRotation * this.leftWheel.BindPose.Transposed();
 			this.leftJoint.AnchorB = Vector3Data.Zero;
 			this.leftJoint.LocalFrameB = Matrix3x3.Identity();
-			this.rightJoint.AnchorA = this.rightWheel.BoneNode.jg;
-			this.rightJoint.AnchorA.A(1, rightLift - 0.01f);
-			this.rightJoint.LocalFrameA = this.rightWheel.BoneNode.ji * this.rightWheel.BindPose.Transposed();
+			this.rightJoint.AnchorA = this.rightWheel.BoneNode.WorldPosition;
+			this.rightJoint.AnchorA[1] = rightLift - 0.01f;
+			this.rightJoint.LocalFrameA = this.rightWheel.BoneNode.WorldRotation * this.rightWheel.BindPose.Transposed();
 			Matrix3x3 identity = Matrix3x3.Identity();
 			float height;
 			if (this.UseRestOffset)
 			{
-				height = MathUtil.C(-MathUtil.A(leftLift) + leftPosition.A(1), -MathUtil.A(rightLift) + rightPosition.A(1)) + 0.06f;
+				height = MathUtil.Min(-MathUtil.Abs(leftLift) + leftPosition[1], -MathUtil.Abs(rightLift) + rightPosition[1]) + 0.06f;
 			}
 			else
 			{
 				height = 0.1f;
 			}
 			Vector3Data target = new Vector3Data(0f, height, 0f);
-			Matrix3x3 localRotation = this.axle.BoneNode.ji.Transposed() * identity;
-			Vector3Data localOffset = this.axle.BoneNode.ji.Transposed() * (target - this.axle.BoneNode.jg);
+			Matrix3x3 localRotation = this.axle.BoneNode.WorldRotation.Transposed() * identity;
+			Vector3Data localOffset = this.axle.BoneNode.WorldRotation.Transposed() * (target - this.axle.BoneNode.WorldPosition);
 			Matrix3x3 bindRotation = this.axle.BindPose * localRotation;
 			Vector3Data bindOffset = this.axle.BindPose * localOffset + this.axle.BindOffset;
 			base.AnchorB = bindOffset;

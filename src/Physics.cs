@@ -10,12 +10,12 @@ namespace Circuits
 			this.shapeFactory = new DefaultShapeFactory();
 		}
 		
-		public AssetStreaming.Dq GetElapsedTime()
+		public AssetStreaming.World GetElapsedTime()
 		{
 			return this.space;
 		}
 		
-		protected void SetSpace(AssetStreaming.Dq newSpace)
+		protected void SetSpace(AssetStreaming.World newSpace)
 		{
 			this.space = newSpace;
 		}
@@ -34,7 +34,7 @@ namespace Circuits
 					}
 					else
 					{
-						this.GetElapsedTime().a(shapeBody.Body);
+						this.GetElapsedTime().AddBody(shapeBody.Body);
 						this.bodies.Add(shapeBody.Body, shapeBody);
 					}
 				}
@@ -46,25 +46,25 @@ namespace Circuits
 			base.UpdateObject(physicsObject);
 			if (physicsObject is ShapeBody)
 			{
-				AssetStreaming.Df body = (physicsObject as ShapeBody).Body;
+				AssetStreaming.Body body = (physicsObject as ShapeBody).Body;
 				physicsObject.hasContacts = false;
 				physicsObject.contacts.Clear();
-				foreach (AssetStreaming.Df other in this.GetElapsedTime().b())
+				foreach (AssetStreaming.Body other in this.GetElapsedTime().GetBodies())
 				{
-					if (!other.i())
+					if (!other.IsStatic)
 					{
-						AssetStreaming.DO point;
-						AssetStreaming.DO normal;
+						AssetStreaming.Vec3 point;
+						AssetStreaming.Vec3 normal;
 						float depth;
-						bool bodyIsMesh = body.d() is ClientFeatures.cp;
-						bool otherIsMesh = other.d() is ClientFeatures.cp;
+						bool bodyIsMesh = body.GetShape() is ClientFeatures.MultiShape;
+						bool otherIsMesh = other.GetShape() is ClientFeatures.MultiShape;
 						if (!bodyIsMesh && !otherIsMesh)
 						{
-							AssetStreaming.DO bodyPosition = body.H();
-							AssetStreaming.Dk bodyOrientation = body.h();
-							AssetStreaming.DO otherPosition = other.H();
-							AssetStreaming.Dk otherOrientation = other.h();
-							if (global::ClientFeatures.cT.A((ClientFeatures.cs)body.d(), (ClientFeatures.cs)other.d(), ref bodyOrientation, ref otherOrientation, ref bodyPosition, ref otherPosition, out point, out normal, out depth))
+							AssetStreaming.Vec3 bodyPosition = body.Position;
+							AssetStreaming.Mat3 bodyOrientation = body.Orientation;
+							AssetStreaming.Vec3 otherPosition = other.Position;
+							AssetStreaming.Mat3 otherOrientation = other.Orientation;
+							if (global::ClientFeatures.ContactDetector.Detect((ClientFeatures.Shape)body.GetShape(), (ClientFeatures.Shape)other.GetShape(), ref bodyOrientation, ref otherOrientation, ref bodyPosition, ref otherPosition, out point, out normal, out depth))
 							{
 								physicsObject.hasContacts = true;
 								PhysicsObject owner = this.bodies[other];
@@ -74,9 +74,9 @@ namespace Circuits
 						}
 						else
 						{
-							AssetStreaming.Df meshBody;
-							AssetStreaming.Df otherBody;
-							if (other.d() is ClientFeatures.cp)
+							AssetStreaming.Body meshBody;
+							AssetStreaming.Body otherBody;
+							if (other.GetShape() is ClientFeatures.MultiShape)
 							{
 								meshBody = other;
 								otherBody = body;
@@ -86,33 +86,33 @@ namespace Circuits
 								otherBody = other;
 								meshBody = body;
 							}
-							ClientFeatures.cp mesh = meshBody.d() as ClientFeatures.cp;
-							mesh = mesh.D();
-							AssetStreaming.DO meshPosition = meshBody.H();
-							AssetStreaming.Dk meshOrientation = meshBody.h();
-							AssetStreaming.Dk inverseOrientation = AssetStreaming.Dk.a(meshOrientation);
-							AssetStreaming.DO otherPosition = otherBody.H();
-							AssetStreaming.Dk otherOrientation = otherBody.h();
-							AssetStreaming.DO[] corners = AssetStreaming.DH.Ut.B();
-							otherBody.a().A(corners);
+							ClientFeatures.MultiShape mesh = meshBody.GetShape() as ClientFeatures.MultiShape;
+							mesh = mesh.CloneWorkingCopy();
+							AssetStreaming.Vec3 meshPosition = meshBody.Position;
+							AssetStreaming.Mat3 meshOrientation = meshBody.Orientation;
+							AssetStreaming.Mat3 inverseOrientation = AssetStreaming.Mat3.Transpose(meshOrientation);
+							AssetStreaming.Vec3 otherPosition = otherBody.Position;
+							AssetStreaming.Mat3 otherOrientation = otherBody.Orientation;
+							AssetStreaming.Vec3[] corners = AssetStreaming.BoundingBox.CornerPool.Rent();
+							otherBody.GetBoundingBox().GetCorners(corners);
 							for (int i = 0; i < 8; i++)
 							{
-								AssetStreaming.DO.b(ref corners[i], ref meshPosition, out corners[i]);
-								AssetStreaming.DO.A(ref corners[i], ref inverseOrientation, out corners[i]);
+								AssetStreaming.Vec3.Subtract(ref corners[i], ref meshPosition, out corners[i]);
+								AssetStreaming.Vec3.Transform(ref corners[i], ref inverseOrientation, out corners[i]);
 							}
-							AssetStreaming.DH localBounds = AssetStreaming.DH.a(corners);
-							int triangleCount = mesh.A(ref localBounds);
+							AssetStreaming.BoundingBox localBounds = AssetStreaming.BoundingBox.FromPoints(corners);
+							int triangleCount = mesh.Prepare(ref localBounds);
 							if (triangleCount == 0)
 							{
-								AssetStreaming.DH.Ut.A(corners);
-								mesh.d();
+								AssetStreaming.BoundingBox.CornerPool.Return(corners);
+								mesh.ReturnWorkingCopy();
 							}
 							else
 							{
 								for (int j = 0; j < triangleCount; j++)
 								{
-									mesh.A(j);
-									if (global::ClientFeatures.cT.A(mesh, (ClientFeatures.cs)otherBody.d(), ref meshOrientation, ref otherOrientation, ref meshPosition, ref otherPosition, out point, out normal, out depth))
+									mesh.SetCurrentShape(j);
+									if (global::ClientFeatures.ContactDetector.Detect(mesh, (ClientFeatures.Shape)otherBody.GetShape(), ref meshOrientation, ref otherOrientation, ref meshPosition, ref otherPosition, out point, out normal, out depth))
 									{
 										physicsObject.hasContacts = true;
 										PhysicsObject owner = this.bodies[other];
@@ -120,8 +120,8 @@ namespace Circuits
 										physicsObject.contacts.Add(contact);
 									}
 								}
-								AssetStreaming.DH.Ut.A(corners);
-								mesh.d();
+								AssetStreaming.BoundingBox.CornerPool.Return(corners);
+								mesh.ReturnWorkingCopy();
 							}
 						}
 					}
@@ -145,10 +145,10 @@ namespace Circuits
 		public override bool Initialize()
 		{
 			base.Initialize();
-			this.collisionResolver = new ClientFeatures.cG();
+			this.collisionResolver = new ClientFeatures.BruteForceCollisionResolver();
 			this.collisionResolver.Enabled = false;
-			this.SetSpace(new AssetStreaming.Dq(this.collisionResolver));
-			this.GetElapsedTime().B().b(0.1f);
+			this.SetSpace(new AssetStreaming.World(this.collisionResolver));
+			this.GetElapsedTime().GetContactSettings().SetAllowedPenetration(0.1f);
 			return true;
 		}
 		
@@ -165,7 +165,7 @@ namespace Circuits
 					}
 					else
 					{
-						this.GetElapsedTime().A(shapeBody.Body);
+						this.GetElapsedTime().RemoveBody(shapeBody.Body);
 						this.bodies.Remove(shapeBody.Body);
 					}
 				}
@@ -186,7 +186,7 @@ namespace Circuits
 			this.ApplyAll();
 			if (this.GetElapsedTime() != null)
 			{
-				this.GetElapsedTime().A(this.timeStep, false);
+				this.GetElapsedTime().Step(this.timeStep, false);
 			}
 			base.Step();
 			this.CaptureAll();
@@ -195,14 +195,14 @@ namespace Circuits
 		public override bool Sweep(out SweepHit hit, Geometry.Vector3Data from, Geometry.Vector3Data to, uint mask, PhysicsWorld.ObjectFilter filter)
 		{
 			this.queryMask = mask;
-			AssetStreaming.DO origin = VectorConverter.ToDO(from);
-			AssetStreaming.DO direction = VectorConverter.ToDO(to - from);
+			AssetStreaming.Vec3 origin = VectorConverter.ToDO(from);
+			AssetStreaming.Vec3 direction = VectorConverter.ToDO(to - from);
 			this.filter = filter;
-            AssetStreaming.Df hitBody;
-			AssetStreaming.DO hitNormal;
+            AssetStreaming.Body hitBody;
+			AssetStreaming.Vec3 hitNormal;
             float fraction;
 
-			bool hasHit = this.collisionResolver.ComputeContact(origin, direction, new Json.jn(this.FilterBody), out hitBody, out hitNormal, out fraction);
+			bool hasHit = this.collisionResolver.ComputeContact(origin, direction, new Json.RaycastFilter(this.FilterBody), out hitBody, out hitNormal, out fraction);
 			hit = default(SweepHit);
 			if (hasHit && hitBody != null && fraction <= 1f)
 			{
@@ -217,7 +217,7 @@ namespace Circuits
 			return false;
 		}
 		
-		private bool FilterBody(AssetStreaming.Df body, AssetStreaming.DO normal, float fraction)
+		private bool FilterBody(AssetStreaming.Body body, AssetStreaming.Vec3 normal, float fraction)
 		{
 			PhysicsObject physicsObject = this.bodies[body];
 			return this.PassesFilter(physicsObject, VectorConverter.ToFc(normal), fraction);
@@ -225,11 +225,11 @@ namespace Circuits
 		
 		private ClientFeatures.CollisionResolver collisionResolver;
 		
-		private Dictionary<AssetStreaming.Df, PhysicsObject> bodies = new Dictionary<AssetStreaming.Df, PhysicsObject>();
+		private Dictionary<AssetStreaming.Body, PhysicsObject> bodies = new Dictionary<AssetStreaming.Body, PhysicsObject>();
 		
-		private Dictionary<AssetStreaming.Df, PhysicsObject> ghostBodies = new Dictionary<AssetStreaming.Df, PhysicsObject>();
+		private Dictionary<AssetStreaming.Body, PhysicsObject> ghostBodies = new Dictionary<AssetStreaming.Body, PhysicsObject>();
 		
-		private AssetStreaming.Dq space;
+		private AssetStreaming.World space;
 	}
 	
 	public abstract class PhysicsObject
@@ -298,11 +298,11 @@ namespace Circuits
 		
 		public virtual void ApplyState()
 		{
-			if (this.motion.HasChanged())
+			if (this.motion.HasChanged)
 			{
 				this.SetPosition(this.motion.CurrentVector());
 			}
-			if (this.motion.IsLocked())
+			if (this.motion.IsLocked)
 			{
 				this.SetOrientation(this.motion.CurrentRotation());
 			}

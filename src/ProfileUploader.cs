@@ -14,13 +14,13 @@ namespace Client.Network
 		{
 			base.Start();
 
-			if (this.aa() != global::Configuration.GameMessage.aM() )
+			if (this.GetParentNode() != global::Configuration.GameMessage.GetRootNode() )
 			{
-				this.aa().f(this);
-				global::Configuration.GameMessage.aM().e(this);
+				this.GetParentNode().RemoveChild(this);
+				global::Configuration.GameMessage.GetRootNode().AddChild(this);
 			}
 
-			string k = global::LightmapTransfer.ServiceLocator.am<global::App.Globals.AppRestarter>().ProfileExchangeServer;
+			string k = global::LightmapTransfer.ServiceLocator.Get<global::App.Globals.AppRestarter>().ProfileExchangeServer;
 
 			if (k == null)
 			{
@@ -85,9 +85,9 @@ namespace Client.Network
 			UnityEngine.GUI.Label(new UnityEngine.Rect(0, 0, 300, 50), this.status);
 		}
 
-		public override void OnMessage(object m)
+		public override void OnCommandResult(object m)
 		{
-			base.OnMessage (m);
+			base.OnCommandResult (m);
 
 	        UploadProfileCommand n = m as UploadProfileCommand;
 
@@ -109,7 +109,7 @@ namespace Client.Network
 	            {
 	                global::App.Globals.Global.LogMessage("Upload finished, ID=" + this.uploadId);
 
-	                global::LightmapTransfer.AssetLoader.C();
+	                global::LightmapTransfer.AssetLoader.StopPlaying();
 	            }
 	        }
 		}
@@ -133,8 +133,8 @@ namespace Client.Network
 			}
 
 			LiveAssetArchive p = new LiveAssetArchive();
-			p.zo = k;
-			p.zP = l;
+			p.Names = k;
+			p.Contents = l;
 
 			return p;
 		}

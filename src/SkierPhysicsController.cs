@@ -4,6 +4,7 @@ namespace AmbientAudio
     using App.Globals;
     using App.Replay;
     using AppControl;
+    using MathUtil = AppControl.MathUtil;
     using Circuits;
     using Geometry;
     using LightmapTransfer;
@@ -69,7 +70,7 @@ namespace AmbientAudio
             this.Trail = new SnowEmitter(this, this.skier, base.Weather);
             if (this.isReplay)
             {
-                CollisionShape pBody = base.LevelData.shapeFactory.A(new Vector3Data(0.8f, 0.2f, 2.4f));
+                CollisionShape pBody = base.LevelData.shapeFactory.CreatePoint(new Vector3Data(0.8f, 0.2f, 2.4f));
                 this.TrackCollider = base.LevelData.CreateObject(pBody, true, true);
                 base.LevelData.AddObject(this.TrackCollider);
                 this.restartOffset = 5f;
@@ -421,11 +422,11 @@ namespace AmbientAudio
         {
             this.SetProgress(distance);
             this.SetRecordedSpeed(distance);
-            var position = this.PathSpline.a(this.GetProgress());
+            var position = this.PathSpline.GetPointAtDistance(this.GetProgress());
             position.Y = 0f;
-            var segment = this.PathSpline.b(this.GetProgress());
+            var segment = this.PathSpline.GetParameter(this.GetProgress());
             Vector3Data direction;
-            this.PathSpline.A(out direction, segment);
+            this.PathSpline.GetTangent(out direction, segment);
             var vec = direction;
             vec.Y = 0f;
             vec.NormalizeInPlace();
@@ -436,7 +437,7 @@ namespace AmbientAudio
             right2.NormalizeInPlace();
             x.NormalizeInPlace();
             var rot = new DMatrix3(ref vec2, ref right2, ref x, false);
-            this.skier.Launch(position, RotationData.A(rot), setInitialV);
+            this.skier.Launch(position, RotationData.FromMatrix(rot), setInitialV);
             if (base.Ragdoll != null)
             {
                 base.Ragdoll.A(this.skier.Ski());
@@ -591,8 +592,8 @@ namespace AmbientAudio
                 var vector5 = (num < 1f) ? this.skier.RearPosition() : this.skier.Velocity();
                 vector5.NormalizeInPlace();
                 var t = num/20f;
-                t = MathUtil.C(1f, t);
-                t = MathUtil.b(0f, t);
+                t = MathUtil.Min(1f, t);
+                t = MathUtil.Max(0f, t);
                 var num3 = 1f + (4f*t);
                 var target = (this.skier.Position() + (vector5*num3)) + force;
                 SweepHit hit;
@@ -903,7 +904,7 @@ namespace AmbientAudio
         private void UpdateTracking(bool instant = false)
         {
             Vector3Data direction;
-            if ((MathUtil.A(this.skier.NormalSpeed()) > 10f) && (this.skier.Velocity().SqrMagnitude() > 15f))
+            if ((MathUtil.Abs(this.skier.NormalSpeed()) > 10f) && (this.skier.Velocity().SqrMagnitude() > 15f))
             {
                 direction = this.skier.Velocity();
             }

@@ -40,7 +40,7 @@ namespace Client.Network
 	    private static readonly byte[] DataResponse = new ASCIIEncoding().GetBytes("data");
 	    private static readonly byte[] OkResponse = new ASCIIEncoding().GetBytes("ok");
 	    private static readonly byte[] OpenResponse = new ASCIIEncoding().GetBytes("open");
-	    private Configuration.dQ cipher;
+	    private Configuration.ConnectionCipher cipher;
 	    private object cryptoContext;
 	    public WwwConnection(ServiceLocator k)
 		{
@@ -51,6 +51,31 @@ namespace Client.Network
 		public ServiceLocator Owner
 		{
 	        get { return this.owner; }
+		}
+
+		ServiceLocator IConnection.GetOwner()
+		{
+	        return this.owner;
+		}
+
+		void IConnection.SendBinary(byte[] payload)
+		{
+	        this.SendBytes(payload);
+		}
+
+		byte[] IConnection.TryReceive()
+		{
+	        return this.DequeuePacket();
+		}
+
+		void IConnection.ResetRequest()
+		{
+	        this.ClearSendRequest();
+		}
+
+		void IConnection.Cancel()
+		{
+	        this.Close();
 		}
 
 		public ConnectionState State
@@ -64,7 +89,7 @@ namespace Client.Network
 	        this.host = k;
 	        this.index = l;
 	        this.cryptoContext = n;
-	        this.cipher = o as Configuration.dQ;
+	        this.cipher = o as Configuration.ConnectionCipher;
 	        this.State = ConnectionState.CONNECTING;
 	        this.connectionId = 0;
 	        this.sendSequence = 0;
@@ -281,7 +306,7 @@ namespace Client.Network
 
 	        if (this.cipher != null)
 	        {
-	            packet = this.cipher.A(packet, this.sendSequence);
+	            packet = this.cipher.Encrypt(packet, this.sendSequence);
 	        }
 
 	        url.Append("send&");
@@ -377,8 +402,8 @@ namespace Client.Network
 
 		private void NotifyClosed(bool byServer)
 		{
-	        ServiceLocator.am<ProtocolManager>().Unregister(this);
-	        this.Owner.A(new FlagMessage(byServer), true, true);
+	        ServiceLocator.Get<ProtocolManager>().Unregister(this);
+	        this.Owner.Send(new FlagMessage(byServer), true, true);
 		}
 
 		private static long ParseNumber(byte[] data, int offset)
@@ -398,7 +423,7 @@ namespace Client.Network
 		{
 	        if (this.connectAttempts >= WwwConnection.MaxConnectAttempts)
 	        {
-	            this.Owner.A(new BareMessage(), true, true);
+	            this.Owner.Send(new BareMessage(), true, true);
 	            this.State = ConnectionState.DISCONNECTED;
 	            Global.LogErrorCategory(LogCat.NETWORK, "ConnectionWww: connecting to " + this.host + " (Index " + this.index + ") failed");
 	            return;
@@ -427,7 +452,7 @@ namespace Client.Network
 	        }
 	        else
 	        {
-	            string keyId = this.cipher.A();
+	            string keyId = this.cipher.GetKeyId();
 	            url.Append("cryptoopen&");
 	            url.Append(this.index);
 	            url.Append("&");
@@ -440,7 +465,7 @@ namespace Client.Network
 	            }
 
 	            url.Append("&$");
-	            this.cipher.A(url, this.cryptoContext);
+	            this.cipher.AppendHandshake(url, this.cryptoContext);
 	        }
 
 	        Global.LogCategoryMessage(LogCat.NETWORK, "ConnectionMux: opening connection: " + url);
@@ -525,7 +550,7 @@ namespace Client.Network
 	            if (this.connectionId != 0)
 	            {
 	                Global.LogCategoryMessage(LogCat.NETWORK, "ConnectionMux: open succeeded");
-	                this.Owner.A(new PlainMessage(), true, true);
+	                this.Owner.Send(new PlainMessage(), true, true);
 	                this.State = ConnectionState.CONNECTED;
 	                this.openRequest = null;
 	                return;
@@ -534,7 +559,7 @@ namespace Client.Network
 
 	        this.openRequest = null;
 	        this.State = ConnectionState.DISCONNECTED;
-	        this.Owner.A(new BareMessage(), true, true);
+	        this.Owner.Send(new BareMessage(), true, true);
 	        Global.LogErrorCategory(LogCat.NETWORK, "ConnectionWww: connecting to " + this.host + " (Index " + this.index + ") failed, invalid response");
 		}
 
@@ -589,7 +614,7 @@ namespace Client.Network
 
 	                if (this.cipher != null)
 	                {
-	                    packet = this.cipher.a(packet, this.receiveSequence);
+	                    packet = this.cipher.Decrypt(packet, this.receiveSequence);
 	                }
 
 	                this.LogIncoming(packet);

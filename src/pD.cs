@@ -67,8 +67,8 @@ public class Matrix3x3 {
 		this.M21 = 0.0f;
 		this.M22 = 1.0f;
 
-		DMatrix3 l = DMatrix3.a(k);
-		this.SetColumns(l.A(0), l.A(1), l.A(2), true);
+		DMatrix3 l = DMatrix3.FromQuaternion(k);
+		this.SetColumns(l.GetColumn(0), l.GetColumn(1), l.GetColumn(2), true);
 	}
 
 	public Matrix3x3(UnityEngine.Quaternion k) {
@@ -83,8 +83,8 @@ public class Matrix3x3 {
 		this.M21 = 0.0f;
 		this.M22 = 1.0f;
 
-		DMatrix3 l = DMatrix3.A(k);
-		this.SetColumns(l.A(0), l.A(1), l.A(2), true);
+		DMatrix3 l = DMatrix3.FromQuaternion(k);
+		this.SetColumns(l.GetColumn(0), l.GetColumn(1), l.GetColumn(2), true);
 	}
 
 	public Matrix3x3(float k, float l, float m, float n, float o, float p, float q, float r, float s) {
@@ -192,17 +192,17 @@ public class Matrix3x3 {
 	// matrix from the columns of a matrix
 	public static Matrix3x3 FromMatrix(DMatrix3 k) {
 		Matrix3x3 l = new Matrix3x3();
-		l.SetColumns(k.A(0), k.A(1), k.A(2), true);
+		l.SetColumns(k.GetColumn(0), k.GetColumn(1), k.GetColumn(2), true);
 		return l;
 	}
 
 	// rotation matrix w/ quaternion
 	public static Matrix3x3 FromQuaternion(RotationData k) {
-		DMatrix3 l = DMatrix3.a(k);
+		DMatrix3 l = DMatrix3.FromQuaternion(k);
 
 		// construct solution
 		Matrix3x3 m = new Matrix3x3();
-		m.SetColumns(l.A(0), l.A(1), l.A(2), true);
+		m.SetColumns(l.GetColumn(0), l.GetColumn(1), l.GetColumn(2), true);
 		return m;
 	}
 
@@ -223,8 +223,8 @@ public class Matrix3x3 {
 
 	// axis-angle w/ angle in radians
 	public static Matrix3x3 FromAxisAngle(Vector3Data k, float l) {
-		float m = MathUtil.c(l);
-		float n = MathUtil.g(l);
+		float m = MathUtil.Cos(l);
+		float n = MathUtil.Sin(l);
 
 		// temporary values
 		float o = 1.0f - m;
@@ -342,7 +342,7 @@ public class Matrix3x3 {
 		float l = this.M00 * k.M00 + this.M01 * k.M10 + this.M02 * k.M20;
 
 		// singular matrix
-		if(MathUtil.d(l) <= 1.1920929e-12f)
+		if(MathUtil.Abs(l) <= 1.1920929e-12f)
 			return Zero();
 
 		// scale solution
@@ -476,7 +476,7 @@ public class Matrix3x3 {
 	// orthogonalize w/ gram-schmidt
 	public void Orthonormalize() {
 		// normalize body-x
-		float k = MathUtil.e(this.M00 * this.M00 + this.M10 * this.M10 + this.M20 * this.M20);
+		float k = MathUtil.InvSqrt(this.M00 * this.M00 + this.M10 * this.M10 + this.M20 * this.M20);
 		this.M00 *= k;
 		this.M10 *= k;
 		this.M20 *= k;
@@ -488,7 +488,7 @@ public class Matrix3x3 {
 		this.M21 -= l * this.M20;
 
 		// normalize body-y
-		k = MathUtil.e(this.M01 * this.M01 + this.M11 * this.M11 + this.M21 * this.M21);
+		k = MathUtil.InvSqrt(this.M01 * this.M01 + this.M11 * this.M11 + this.M21 * this.M21);
 		this.M01 *= k;
 		this.M11 *= k;
 		this.M21 *= k;
@@ -501,7 +501,7 @@ public class Matrix3x3 {
 		this.M22 -= l * this.M20 + m * this.M21;
 
 		// normalize body-z
-		k = MathUtil.e(this.M02 * this.M02 + this.M12 * this.M12 + this.M22 * this.M22);
+		k = MathUtil.InvSqrt(this.M02 * this.M02 + this.M12 * this.M12 + this.M22 * this.M22);
 		this.M02 *= k;
 		this.M12 *= k;
 		this.M22 *= k;
@@ -542,21 +542,21 @@ public class Matrix3x3 {
 
 	// change row vectors
 	public void SetFromMatrix(DMatrix3 k) {
-		this.M00 = k.afM;
-		this.M01 = k.afm;
-		this.M02 = k.afN;
-		this.M10 = k.afn;
-		this.M11 = k.afO;
-		this.M12 = k.afo;
-		this.M20 = k.afP;
-		this.M21 = k.afp;
-		this.M22 = k.afQ;
+		this.M00 = k.M11;
+		this.M01 = k.M12;
+		this.M02 = k.M13;
+		this.M10 = k.M21;
+		this.M11 = k.M22;
+		this.M12 = k.M23;
+		this.M20 = k.M31;
+		this.M21 = k.M32;
+		this.M22 = k.M33;
 	}
 
 	// rotation matrix w/ quaternion
 	public void SetFromUnityQuaternion(UnityEngine.Quaternion k) {
-		DMatrix3 l = DMatrix3.a(new RotationData(k));
-		this.SetColumns(l.A(0), l.A(1), l.A(2), true);
+		DMatrix3 l = DMatrix3.FromQuaternion(new RotationData(k));
+		this.SetColumns(l.GetColumn(0), l.GetColumn(1), l.GetColumn(2), true);
 	}
 
 	// changes a row vector
@@ -597,49 +597,49 @@ public class Matrix3x3 {
 		k = new Vector3Data();
 		float m = this.M00 + this.M11 + this.M22;
 		float n = 0.5f * (m - 1.0f);
-		l = MathUtil.a(n);
+		l = MathUtil.Acos(n);
 		if(l > 0.0f) {
 			if(l < 3.1415927f)	{
-				k.A(0, this.M21 - this.M12);
-				k.A(1, this.M02 - this.M20);
-				k.A(2, this.M10 - this.M01);
+				k[0] = this.M21 - this.M12;
+				k[1] = this.M02 - this.M20;
+				k[2] = this.M10 - this.M01;
 				k.NormalizeInPlace();
 			}
 			// angle is PI
 			else {
 				if(this.M00 >= this.M11) {
 					if(this.M00 >= this.M22) {
-						k.A(0, 0.5f * MathUtil.H((this.M00 - this.M11) - this.M22 + 1.0f));
-						float o = 0.5f / k.A(0);
-						k.A(1, o * this.M01);
-						k.A(2, o * this.M02);
+						k[0] = 0.5f * MathUtil.Sqrt((this.M00 - this.M11) - this.M22 + 1.0f);
+						float o = 0.5f / k[0];
+						k[1] = o * this.M01;
+						k[2] = o * this.M02;
 					}
 					else {
-						k.A(2, 0.5f * MathUtil.H((this.M22 - this.M00) - this.M11 + 1.0f));
-						float o = 0.5f / k.A(2);
-						k.A(0, o * this.M02);
-						k.A(1, o * this.M12);
+						k[2] = 0.5f * MathUtil.Sqrt((this.M22 - this.M00) - this.M11 + 1.0f);
+						float o = 0.5f / k[2];
+						k[0] = o * this.M02;
+						k[1] = o * this.M12;
 					}
 				}
 				else if(this.M11 >= this.M22) {
-					k.A(1, 0.5f * MathUtil.H((this.M11 - this.M00) - this.M22 + 1));
-					float o = 0.5f / k.A(1);
-					k.A(0, o * this.M01);
-					k.A(2, o * this.M12);
+					k[1] = 0.5f * MathUtil.Sqrt((this.M11 - this.M00) - this.M22 + 1);
+					float o = 0.5f / k[1];
+					k[0] = o * this.M01;
+					k[2] = o * this.M12;
 				}
 				else {
-					k.A(2, 0.5f * MathUtil.H((this.M22 - this.M00) - this.M11 + 1.0f));
-					float o = 0.5f / k.A(2);
-					k.A(0, o * this.M02);
-					k.A(1, o * this.M12);
+					k[2] = 0.5f * MathUtil.Sqrt((this.M22 - this.M00) - this.M11 + 1.0f);
+					float o = 0.5f / k[2];
+					k[0] = o * this.M02;
+					k[1] = o * this.M12;
 				}
 			}
 		}
 		// axis can be anything
 		else {
-			k.A(0, 1.0f);
-			k.A(1, 0.0f);
-			k.A(2, 0.0f);
+			k[0] = 1.0f;
+			k[1] = 0.0f;
+			k[2] = 0.0f;
 		}
 	}
 
@@ -678,39 +678,39 @@ public class Matrix3x3 {
 		float l = this.M00 + this.M11 + this.M22;
 		// fourWSquaredMinus1 =  4 w^2 - 1
 		if(l > 0.0f) { 
-			float m = MathUtil.H(l + 1.0f);
-			k.afR = m * 0.5f;
+			float m = MathUtil.Sqrt(l + 1.0f);
+			k.W = m * 0.5f;
 			m = 0.5f / m;
-			k.afr = (this.M12 - this.M21) * m;
-			k.afS = (this.M20 - this.M02) * m;
-			k.afs = (this.M01 - this.M10) * m;
+			k.X = (this.M12 - this.M21) * m;
+			k.Y = (this.M20 - this.M02) * m;
+			k.Z = (this.M01 - this.M10) * m;
 		}
 		// first diagonal element is largest
 		else if((this.M00 >= this.M11) && (this.M00 >= this.M22)) {
-			float n = MathUtil.H(1.0f + this.M00 - this.M11 - this.M22);
+			float n = MathUtil.Sqrt(1.0f + this.M00 - this.M11 - this.M22);
 			float o = 0.5f / n;
-			k.afr = 0.5f * n;
-			k.afS = (this.M01 + this.M10) * o;
-			k.afs = (this.M02 + this.M20) * o;
-			k.afR = (this.M12 - this.M21) * o;
+			k.X = 0.5f * n;
+			k.Y = (this.M01 + this.M10) * o;
+			k.Z = (this.M02 + this.M20) * o;
+			k.W = (this.M12 - this.M21) * o;
 		}
 		// second diagonal element is largest
 		else if(this.M11 > this.M22) {
-			float p = MathUtil.H(1.0f + this.M11 - this.M00 - this.M22);
+			float p = MathUtil.Sqrt(1.0f + this.M11 - this.M00 - this.M22);
 			float q = 0.5f / p;
-			k.afr = (this.M10 + this.M01) * q;
-			k.afS = 0.5f * p;
-			k.afs = (this.M21 + this.M12) * q;
-			k.afR = (this.M20 - this.M02) * q;
+			k.X = (this.M10 + this.M01) * q;
+			k.Y = 0.5f * p;
+			k.Z = (this.M21 + this.M12) * q;
+			k.W = (this.M20 - this.M02) * q;
 		}
 		// third diagonal element is largest
 		else {
-			float s = MathUtil.H(1.0f + this.M22 - this.M00 - this.M11);
+			float s = MathUtil.Sqrt(1.0f + this.M22 - this.M00 - this.M11);
 			float t = 0.5f / s;
-			k.afr = (this.M20 + this.M02) * t;
-			k.afS = (this.M21 + this.M12) * t;
-			k.afs = 0.5f * s;
-			k.afR = (this.M01 - this.M10) * t;
+			k.X = (this.M20 + this.M02) * t;
+			k.Y = (this.M21 + this.M12) * t;
+			k.Z = 0.5f * s;
+			k.W = (this.M01 - this.M10) * t;
 		}
 		return k;
 	}

@@ -44,34 +44,34 @@ public class Matrix2x2 {
 	public Matrix2x2(FloatVector2 k, FloatVector2 l, bool m) {
 		// attach vectors horizontally
 		if(m) {
-			this.elements[0] = k.A(0);
-			this.elements[1] = l.A(0);
-			this.elements[2] = k.A(1);
-			this.elements[3] = l.A(1);
+			this.elements[0] = k[0];
+			this.elements[1] = l[0];
+			this.elements[2] = k[1];
+			this.elements[3] = l[1];
 		}
 		// attach vectors vertically
 		else {
-			this.elements[0] = k.A(0);
-			this.elements[1] = k.A(1);
-			this.elements[2] = l.A(0);
-			this.elements[3] = l.A(1);
+			this.elements[0] = k[0];
+			this.elements[1] = k[1];
+			this.elements[2] = l[0];
+			this.elements[3] = l[1];
 		}
 	}
 
 	public Matrix2x2(FloatVector2[] k, bool l) {
 		// attach column vectors
 		if(l) {
-			this.elements[0] = k[0].A(0);
-			this.elements[1] = k[1].A(0);
-			this.elements[2] = k[0].A(1);
-			this.elements[3] = k[1].A(1);
+			this.elements[0] = k[0][0];
+			this.elements[1] = k[1][0];
+			this.elements[2] = k[0][1];
+			this.elements[3] = k[1][1];
 		}
 		// attach row vectors
 		else {
-			this.elements[0] = k[0].A(0);
-			this.elements[1] = k[0].A(1);
-			this.elements[2] = k[1].A(0);
-			this.elements[3] = k[1].A(1);
+			this.elements[0] = k[0][0];
+			this.elements[1] = k[0][1];
+			this.elements[2] = k[1][0];
+			this.elements[3] = k[1][1];
 		}
 	}
 
@@ -88,8 +88,8 @@ public class Matrix2x2 {
 	}
 
 	public void SetRotation(float k) {
-		this.elements[0] = MathUtil.c(k);
-		this.elements[2] = MathUtil.g(k);
+		this.elements[0] = MathUtil.Cos(k);
+		this.elements[2] = MathUtil.Sin(k);
 		this.elements[1] = -this.elements[2];
 		this.elements[3] = this.elements[0];
 	}
@@ -100,7 +100,7 @@ public class Matrix2x2 {
 		l = new FloatVector2();
 		// set values
 		for(int m = 0, n = k; m < 2; m++, n += 2) {
-			l.A(m, this.elements[n]);
+			l[m] = this.elements[n];
 		}
 		// pass vector
 		return l;
@@ -119,7 +119,7 @@ public class Matrix2x2 {
 		l = new FloatVector2();
 		// set values
 		for(int m = 0, n = 2 * k; m < 2; m++, n += 1) {
-			l.A(m, this.elements[n]);
+			l[m] = this.elements[n];
 		}
 		// pass vector
 		return l;
@@ -131,7 +131,7 @@ public class Matrix2x2 {
 		// determinant
 		float l = this.elements[0] * this.elements[3] - this.elements[1] * this.elements[2];
 		// check for invertibility
-		if(MathUtil.d(l) > 1.1920929e-12f) {
+		if(MathUtil.Abs(l) > 1.1920929e-12f) {
 			// temporarily store det inverse
 			float m = 1.0f / l;
 			// construct solution
@@ -172,10 +172,10 @@ public class Matrix2x2 {
 	}
 
 	public void SetOuterProduct(FloatVector2 k, FloatVector2 l) {
-		this.elements[0] = k.A(0) * l.A(0);
-		this.elements[1] = k.A(0) * l.A(1);
-		this.elements[2] = k.A(1) * l.A(0);
-		this.elements[3] = k.A(1) * l.A(1);
+		this.elements[0] = k[0] * l[0];
+		this.elements[1] = k[0] * l[1];
+		this.elements[2] = k[1] * l[0];
+		this.elements[3] = k[1] * l[1];
 	}
 
 	public void Clear() {
@@ -185,14 +185,14 @@ public class Matrix2x2 {
 	public void SetColumn(int k, FloatVector2 l) {
 		// set values in column
 		for(int m = 0, n = k; m < 2; m++, n += 2) {
-			this.elements[n] = l.A(m);
+			this.elements[n] = l[m];
 		}
 	}
 
 	public void SetRow(int k, FloatVector2 l) {
 		// set values in row
 		for(int m = 0, n = 2 * k; m < 2; m++, n += 1) {
-			this.elements[n] = l.A(m);
+			this.elements[n] = l[m];
 		}
 	}
 
@@ -205,9 +205,9 @@ public class Matrix2x2 {
 		// construct solution
 		FloatVector2 m = new FloatVector2();
 		for(int n = 0; n < 2; n++) {
-			m.A(n, 0.0f);
+			m[n] = 0.0f;
 			for(int o = 0; o < 2; o++) {
-				m.A(n, m.A(n) + k.elements[Index(n, o)] * l.A(o));
+				m[n] = m[n] + k.elements[Index(n, o)] * l[o];
 			}
 		}
 		return m;

@@ -25,7 +25,7 @@ namespace AmbientAudio {
 		protected System.Collections.Generic.List<App.Controls.PedalControl> Bindings;
 		
 		public ControlStateSender() {
-			Input = LightmapTransfer.ServiceLocator.am<RaceTrackController>();
+			Input = LightmapTransfer.ServiceLocator.Get<RaceTrackController>();
 		}
 		
 		public void ResetSent() {

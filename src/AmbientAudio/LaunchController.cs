@@ -85,9 +85,9 @@ namespace AmbientAudio {
 					StartDirection.Y = 0f;
 					StartDirection *= -1f;
 				}
-				pathLength = Curve.b();
+				pathLength = Curve.GetLength();
 				Duration = (exponent + 2f) * pathLength / ((exponent + 1f) * StartSpeed);
-				Deceleration = (0f - (exponent + 1f) * StartSpeed) / AppControl.MathUtil.c(Duration, exponent + 1f);
+				Deceleration = (0f - (exponent + 1f) * StartSpeed) / AppControl.MathUtil.Pow(Duration, exponent + 1f);
 			}
 			Elapsed += deltaTime;
 			float time = Elapsed;
@@ -98,16 +98,16 @@ namespace AmbientAudio {
 			
 			Geometry.Vector3Data direction;
 			if (time + 0.2f * Duration > Duration) {
-				float distance = time * StartSpeed + Deceleration * AppControl.MathUtil.c(time, exponent + 2f) / ((exponent + 1f) * (exponent + 2f));
-				float parameter = Curve.b(distance);
-				Curve.A(out direction, parameter);
-				direction.A(1, 0f);
+				float distance = time * StartSpeed + Deceleration * AppControl.MathUtil.Pow(time, exponent + 2f) / ((exponent + 1f) * (exponent + 2f));
+				float parameter = Curve.GetParameter(distance);
+				Curve.GetTangent(out direction, parameter);
+				direction[1] = 0f;
 				direction.NormalizeInPlace();
 			}
 			else {
 				Geometry.Vector3Data ahead = PathPoint(time + 0.1f);
 				direction = ahead - position;
-				direction.A(1, 0f);
+				direction[1] = 0f;
 				direction.NormalizeInPlace();
 			}
 			
@@ -122,7 +122,7 @@ namespace AmbientAudio {
 			Geometry.Vector3Data rayEnd = rayStart;
 			rayEnd.Y = -rayEnd.Y;
 			float groundOffset = 0.12f;
-			bool hasHit = World.A(out hit, rayStart, rayEnd);
+			bool hasHit = World.Sweep(out hit, rayStart, rayEnd);
 			if (hasHit) {
 				position.A(1, hit.point.Y + groundOffset);
 				if (Normals == null) {
@@ -184,13 +184,13 @@ namespace AmbientAudio {
 			if (time > Duration) {
 				time = Duration;
 			}
-			float distance = time * StartSpeed + Deceleration * AppControl.MathUtil.c(time, exponent + 2f) / ((exponent + 1f) * (exponent + 2f));
+			float distance = time * StartSpeed + Deceleration * AppControl.MathUtil.Pow(time, exponent + 2f) / ((exponent + 1f) * (exponent + 2f));
 			float curveWeight = 2f * time / Duration;
 			if (curveWeight > 1f) {
 				curveWeight = 1f;
 			}
 			float straightWeight = 1f - curveWeight;
-			Geometry.Vector3Data curvePoint = Curve.a(distance);
+			Geometry.Vector3Data curvePoint = Curve.GetPointAtDistance(distance);
 			Geometry.Vector3Data point = curveWeight * curvePoint + straightWeight * (StartPosition + StartDirection * distance);
 			return point;
 		}
@@ -203,7 +203,7 @@ namespace AmbientAudio {
 			float nearest = float.MaxValue;
 			for (int i = 0; i < Curves.Count; i++) {
 				LightmapTransfer.PathSegment curve = Curves[i];
-				float distance = (curve.a(0f) - point).SqrMagnitude;
+				float distance = (curve.GetPointAtDistance(0f) - point).SqrMagnitude();
 				if (distance < nearest) {
 					nearest = distance;
 					result = curve;

@@ -55,7 +55,7 @@ namespace AmbientAudio
         public override void StopSounds()
         {
             base.StopSounds();
-            this.skiSound.aA();
+            this.skiSound.Stop();
         }
 
         public override void Update(bool triggerFlagSound)
@@ -72,12 +72,12 @@ namespace AmbientAudio
                 {
                     if (flag)
                     {
-                        this.skiSound.aA();
+                        this.skiSound.Stop();
                     }
                     else
                     {
-                        this.skiSound.a(0f);
-                        this.landingSound.z();
+                        this.skiSound.FadeIn(0f);
+                        this.landingSound.Play();
                     }
                 }
                 else
@@ -85,7 +85,7 @@ namespace AmbientAudio
                     var flag2 = !flag;
                     if ((flag2 && !this.skiSound.audio.isPlaying))
                     {
-                        this.skiSound.a(0f);
+                        this.skiSound.FadeIn(0f);
                     }
                 }
                 this.wasOnGround = flag;
@@ -99,7 +99,7 @@ namespace AmbientAudio
                         this.StopSounds();
                         if ((Skier.CrashSpeed > 0f))
                         {
-                            this.crashSound.z();
+                            this.crashSound.Play();
                         }
                         break;
 
@@ -111,7 +111,7 @@ namespace AmbientAudio
             }
             if (triggerFlagSound)
             {
-                this.flagHitSound.z();
+                this.flagHitSound.Play();
             }
             this.lastStatus = status;
         }

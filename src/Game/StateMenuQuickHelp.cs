@@ -17,24 +17,24 @@ namespace App.Registration
     {
     }
 
-    public override void OnHide()
+    public override void OnExit()
     {
-      am<MenuStack>().Pop(this);
-      base.OnHide();
+      Get<MenuStack>().Pop(this);
+      base.OnExit();
     }
 
-    public override void OnShow()
+    public override void OnEnter()
     {
       this.abu = true;
-      am<MenuStack>().Push(this);
-      this.a((ScreenState) GuiReader.LoadGui((ServiceLocator) this, "StateMenuQuickHelp", (System.Collections.Generic.List<string>) null));
+      Get<MenuStack>().Push(this);
+      this.SetScreenState((ScreenState) GuiReader.LoadGui((ServiceLocator) this, "StateMenuQuickHelp", (System.Collections.Generic.List<string>) null));
       this.ButtonOk.OnClick = new System.Action<Button>(this.OnOkClick);
-      this.Text.SetText(Localization.b(((Control) this.Text).GetQualifiedId() + "." + ((GameMessage) this).aa().GetType().Name));
+      this.Text.SetText(Localization.Get(((Control) this.Text).GetQualifiedId() + "." + ((GameMessage) this).GetParentNode().GetType().Name));
     }
 
     private void OnOkClick(Button m)
     {
-      this.aR();
+      this.NextState();
     }
   }
 }

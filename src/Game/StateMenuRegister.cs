@@ -75,20 +75,20 @@ namespace App.Registration
       RegistrationMenu.OkColor = new UnityEngine.Color(0f, 1f, 0f);
     }
 
-    public override void OnResponse(GameMessage m)
+    public override void HandleMessage(GameMessage m)
     {
-      base.OnResponse(m);
+      base.HandleMessage(m);
       VersionCheckState n;
       if (m is VersionCheckState)
       {
         n = m as VersionCheckState;
         if (n.UpToDate)
         {
-          ServiceLocator.am<StateNetworkTransfer>().Login(((TextControl) this.TextInputNickname).GetChildren(), this.GetPassword());
-          this.aL<StateNetworkTransfer>();
+          ServiceLocator.Get<StateNetworkTransfer>().Login(((TextControl) this.TextInputNickname).GetChildren(), this.GetPassword());
+          this.PushState<StateNetworkTransfer>();
           return;
         }
-        this.aR();
+        this.NextState();
       }
       StateNetworkTransfer o = m as StateNetworkTransfer;
       if (o != null && !o.IsTransferring())
@@ -97,18 +97,18 @@ namespace App.Registration
         if (o.HasRegisterCommand() || p != null)
         {
           this.TrackOnlineEvent(true);
-          this.aL<VersionCheckState>();
+          this.PushState<VersionCheckState>();
           return;
         }
         if (o.IsQueueEmpty())
         {
           this.TrackOnlineEvent(true);
-          GhostserverProtocol q = ServiceLocator.am<StateNetworkTransfer>().Session();
+          GhostserverProtocol q = ServiceLocator.Get<StateNetworkTransfer>().Session();
           Global.Assert(o.IsTransferring() || q != null);
           if (!o.IsTransferring() && q != null)
           {
-            ProfileManager s = ServiceLocator.am<ProfileManager>();
-            XmlProfile t = ServiceLocator.am<ProfileManager>().GetCurrentProfile();
+            ProfileManager s = ServiceLocator.Get<ProfileManager>();
+            XmlProfile t = ServiceLocator.Get<ProfileManager>().GetCurrentProfile();
             if (t.IsDefaultProfile)
             {
               s.UpdateCurrentProfile(q.Title, q.Subtitle);
@@ -120,40 +120,40 @@ namespace App.Registration
               s.Login(q.Title, q.Subtitle);
             }
             this.SetWaiting(false);
-            s.ac();
+            s.Save();
           }
-          this.aR();
+          this.NextState();
         }
       }
     }
 
-    public override void OnHide()
+    public override void OnExit()
     {
-      am<MenuStack>().Pop(this);
-      base.OnHide();
+      Get<MenuStack>().Pop(this);
+      base.OnExit();
     }
 
-    public override void OnShow()
+    public override void OnEnter()
     {
-      base.OnShow();
+      base.OnEnter();
       this.SetWaiting(true);
       this.abu = true;
-      this.a((ScreenState) GuiReader.LoadGui((ServiceLocator) this, "StateMenuRegister", (List<string>) null));
-      am<MenuStack>().Push(this);
+      this.SetScreenState((ScreenState) GuiReader.LoadGui((ServiceLocator) this, "StateMenuRegister", (List<string>) null));
+      Get<MenuStack>().Push(this);
       this.ButtonBack.OnClick = new System.Action<Button>(this.OnBackClick);
-      this.ButtonNext.SetText(Localization.a(((Control) this.ButtonNext).GetQualifiedId() + (!this.IsEditing ? ".Save" : ".Register"), string.Empty));
+      this.ButtonNext.SetText(Localization.GetOrDefault(((Control) this.ButtonNext).GetQualifiedId() + (!this.IsEditing ? ".Save" : ".Register"), string.Empty));
       this.ButtonNext.OnClick = new System.Action<Button>(this.OnNextClick);
       this.ButtonNext.SetEnabled(false);
       this.infoAccepted = new List<bool>();
       int num = 1;
       while (true)
       {
-        Canvas controlById = ((Control) (object) this.aj()).GetControlById<Canvas>("CanvasInfo" + num);
+        Canvas controlById = ((Control) (object) this.GetScreenState()).GetControlById<Canvas>("CanvasInfo" + num);
         if (controlById == null)
         {
           break;
         }
-        string key = Localization.a("RegistrationInfoText" + num, string.Empty);
+        string key = Localization.GetOrDefault("RegistrationInfoText" + num, string.Empty);
         controlById.isVisible = !string.IsNullOrEmpty(key);
         if (!string.IsNullOrEmpty(key))
         {
@@ -169,7 +169,7 @@ namespace App.Registration
         }
         num++;
       }
-      Control control = (object) this.aj() as Control;
+      Control control = (object) this.GetScreenState() as Control;
       if (control != null)
       {
         Label label = control.GetControlById<Label>("LabelColorRegisterGood");
@@ -201,7 +201,7 @@ namespace App.Registration
     {
       if (!this.TextInputPassword.isVisible)
       {
-        return am<ProfileManager>().GetCurrentProfile().Player.Password;
+        return Get<ProfileManager>().GetCurrentProfile().Player.Password;
       }
       else
       {
@@ -240,7 +240,7 @@ namespace App.Registration
       }
       for (int i = 0; i < this.infoAccepted.Count; i++)
       {
-        Canvas controlById = ((Control) (object) this.aj()).GetControlById<Canvas>("CanvasInfo" + (i + 1));
+        Canvas controlById = ((Control) (object) this.GetScreenState()).GetControlById<Canvas>("CanvasInfo" + (i + 1));
         this.SetInfoState(controlById, this.infoAccepted[i]);
       }
     }
@@ -315,21 +315,21 @@ namespace App.Registration
 
     private void TrackOnlineEvent(bool m)
     {
-      XmlProfile a = ServiceLocator.am<ProfileManager>().GetCurrentProfile();
-      XmlUserConfig b = ServiceLocator.am<UserConfigSection>().aC();
+      XmlProfile a = ServiceLocator.Get<ProfileManager>().GetCurrentProfile();
+      XmlUserConfig b = ServiceLocator.Get<UserConfigSection>().GetConfig();
       string eventName = "online";
       Dictionary<string, string> dictionary = new Dictionary<string, string>();
       dictionary.Add("register", (!m) ? "0" : "1");
-      dictionary.Add("edition", ServiceLocator.am<TrackCatalog>().aHw.Id);
+      dictionary.Add("edition", ServiceLocator.Get<TrackCatalog>().Edition.Id);
       dictionary.Add("language", b.Language);
       dictionary.Add("location", string.Concat(string.Empty, a.Player.Location));
-      dictionary.Add("country", ServiceLocator.am<CountryCheckState>().CountryCode);
-      ServiceLocator.B(eventName, dictionary);
+      dictionary.Add("country", ServiceLocator.Get<CountryCheckState>().CountryCode);
+      ServiceLocator.TrackEvent(eventName, dictionary);
     }
 
     private void OnBackClick(Button m)
     {
-      this.a(this.abV);
+      this.ChangeState(this.PreviousState);
     }
 
     private void OnNextClick(Button m)

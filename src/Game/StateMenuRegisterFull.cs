@@ -81,8 +81,8 @@ namespace App.Registration
     protected override void SaveRegistration()
     {
       base.SaveRegistration();
-      XmlUserConfig a = ServiceLocator.am<UserConfigSection>().aC();
-      Magic.Game.Common.Profile.XmlProfile profile = ServiceLocator.am<ProfileManager>().GetCurrentProfile();
+      XmlUserConfig a = ServiceLocator.Get<UserConfigSection>().GetConfig();
+      Magic.Game.Common.Profile.XmlProfile profile = ServiceLocator.Get<ProfileManager>().GetCurrentProfile();
       RegistrationData b = new RegistrationData();
       b.Nick = ((TextControl) this.TextInputNickname).GetChildren();
       b.Password = base.GetPassword();
@@ -99,24 +99,24 @@ namespace App.Registration
       b.ZipCode = ((TextControl) this.TextInputPostcode).GetChildren();
       b.IsMale = new bool?(this.RadioButtonGenderM.GetBottom());
       b.LocationId = new int?(profile.Player.Location);
-      b.ClientEdition = ServiceLocator.am<TrackCatalog>().aHw.Id;
+      b.ClientEdition = ServiceLocator.Get<TrackCatalog>().Edition.Id;
       b.Language = a.Language;
       b.InfoMode = base.GetCheckedInfoIds();
       RegistrationData m = b;
       if (base.IsEditing)
       {
-        ServiceLocator.am<StateNetworkTransfer>().RegisterAccount(m);
+        ServiceLocator.Get<StateNetworkTransfer>().RegisterAccount(m);
       }
       else
       {
-        ServiceLocator.am<StateNetworkTransfer>().EnqueueCommand(new SetRegisterDataRequest(null, m));
+        ServiceLocator.Get<StateNetworkTransfer>().EnqueueCommand(new SetRegisterDataRequest(null, m));
       }
-      this.aL<StateNetworkTransfer>();
+      this.PushState<StateNetworkTransfer>();
     }
 
-    public override void OnResponse(GameMessage m)
+    public override void HandleMessage(GameMessage m)
     {
-      base.OnResponse(m);
+      base.HandleMessage(m);
       StateNetworkTransfer n = m as StateNetworkTransfer;
       if (n != null && !n.IsTransferring())
       {
@@ -149,10 +149,10 @@ namespace App.Registration
       }
     }
 
-    public override void OnShow()
+    public override void OnEnter()
     {
-      base.OnShow();
-      this.countries = Localization.A("^Country\\d+$");
+      base.OnEnter();
+      this.countries = Localization.FindEntries("^Country\\d+$");
       this.countries.Sort(new Comparison<KeyValuePair<string, string>>(FullRegistrationMenu.CompareCountries));
       for (int i = 0; i < this.countries.Count; i++)
       {
@@ -169,17 +169,17 @@ namespace App.Registration
       CanvasPasswordVisible.isVisible = TextInputPassword.isVisible = TextInputConfirm.isVisible = IsEditing;
       CanvasPasswordInvisible.isVisible = !IsEditing;
       this.ButtonChangePwd.OnClick = new System.Action<Button>(this.OnChangePasswordClick);
-      ButtonDevFill.isVisible = TextHint.isVisible = Global.IsRuntimeFlagEnabled(AdConfig.aAm);
+      ButtonDevFill.isVisible = TextHint.isVisible = Global.IsRuntimeFlagEnabled(AdConfig.Cheats);
       TextHint.SetText("Dev-Mode: press '#' or use button below to fill inputs.");
       ButtonDevFill.OnClick = new System.Action<Button>(this.OnDevFillClick);
       if (!IsEditing)
       {
-        this.TextInputNickname.SetText(ServiceLocator.am<ProfileManager>().GetCurrentProfile().Player.Nickname);
+        this.TextInputNickname.SetText(ServiceLocator.Get<ProfileManager>().GetCurrentProfile().Player.Nickname);
         this.TextInputNickname.SetEnabled(false);
         this.LabelNicknameD.isVisible = false;
-        this.LabelTitel.SetText(Localization.b(((Control) this.LabelTitel).GetQualifiedId() + ".Change"));
-        ServiceLocator.am<StateNetworkTransfer>().EnqueueCommand(new RegisterDataRequest(null));
-        this.aL<StateNetworkTransfer>();
+        this.LabelTitel.SetText(Localization.Get(((Control) this.LabelTitel).GetQualifiedId() + ".Change"));
+        ServiceLocator.Get<StateNetworkTransfer>().EnqueueCommand(new RegisterDataRequest(null));
+        this.PushState<StateNetworkTransfer>();
       }
     }
 
@@ -192,7 +192,7 @@ namespace App.Registration
     public override void OnUpdate()
     {
       base.OnUpdate();
-      if (Global.IsRuntimeFlagEnabled(AdConfig.aAm) && Input2.B() && UnityEngine.Input.inputString == "#")
+      if (Global.IsRuntimeFlagEnabled(AdConfig.Cheats) && Input2.B() && UnityEngine.Input.inputString == "#")
       {
         this.FillDevInputs();
       }
@@ -306,8 +306,8 @@ namespace App.Registration
 
     private void OnChooseCountryClick(Button m)
     {
-      ServiceLocator.am<CountrySelectMenu>().Countries = this.countries;
-      this.aL<CountrySelectMenu>();
+      ServiceLocator.Get<CountrySelectMenu>().Countries = this.countries;
+      this.PushState<CountrySelectMenu>();
     }
 
     private void OnChangePasswordClick(Button m)

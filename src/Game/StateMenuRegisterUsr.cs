@@ -20,31 +20,31 @@ namespace App.Registration
     protected override void SaveRegistration()
     {
       base.SaveRegistration();
-      XmlUserConfig a = ServiceLocator.am<UserConfigSection>().aC();
-      XmlProfile profile = ServiceLocator.am<ProfileManager>().GetCurrentProfile();
+      XmlUserConfig a = ServiceLocator.Get<UserConfigSection>().GetConfig();
+      XmlProfile profile = ServiceLocator.Get<ProfileManager>().GetCurrentProfile();
       RegistrationData m = new RegistrationData();
       m.Nick = ((TextControl) this.TextInputNickname).GetChildren();
       m.Password = this.GetPassword();
       m.Email = ((TextControl) this.TextInputEmail).GetChildren();
       m.LocationId = new int?(profile.Player.Location);
-      m.ClientEdition = ServiceLocator.am<TrackCatalog>().aHw.Id;
+      m.ClientEdition = ServiceLocator.Get<TrackCatalog>().Edition.Id;
       m.Language = a.Language;
       m.InfoMode = base.GetCheckedInfoIds();
       RegistrationData n = m;
       if (base.IsEditing)
       {
-        ServiceLocator.am<StateNetworkTransfer>().RegisterAccount(n);
+        ServiceLocator.Get<StateNetworkTransfer>().RegisterAccount(n);
       }
       else
       {
-        ServiceLocator.am<StateNetworkTransfer>().EnqueueCommand(new SetRegisterDataRequest(null, n));
+        ServiceLocator.Get<StateNetworkTransfer>().EnqueueCommand(new SetRegisterDataRequest(null, n));
       }
-      this.aL<StateNetworkTransfer>();
+      this.PushState<StateNetworkTransfer>();
     }
 
-    public override void OnResponse(GameMessage m)
+    public override void HandleMessage(GameMessage m)
     {
-      base.OnResponse(m);
+      base.HandleMessage(m);
       StateNetworkTransfer n = m as StateNetworkTransfer;
       if (n != null && !n.IsTransferring())
       {
@@ -57,20 +57,20 @@ namespace App.Registration
       }
     }
 
-    public override void OnShow()
+    public override void OnEnter()
     {
-      base.OnShow();
+      base.OnEnter();
       CanvasPasswordVisible.isVisible = TextInputPassword.isVisible = TextInputConfirm.isVisible = IsEditing;
       CanvasPasswordInvisible.isVisible = !IsEditing;
       this.ButtonChangePwd.OnClick = new System.Action<Button>(this.OnChangePasswordClick);
       if (!IsEditing)
       {
-        this.TextInputNickname.SetText(ServiceLocator.am<ProfileManager>().GetCurrentProfile().Player.Nickname);
+        this.TextInputNickname.SetText(ServiceLocator.Get<ProfileManager>().GetCurrentProfile().Player.Nickname);
         this.TextInputNickname.SetEnabled(false);
         this.LabelNicknameD.isVisible = false;
-        this.LabelTitel.SetText(Localization.b(((Control) this.LabelTitel).GetQualifiedId() + ".Change"));
-        ServiceLocator.am<StateNetworkTransfer>().EnqueueCommand(new RegisterDataRequest(null));
-        this.aL<StateNetworkTransfer>();
+        this.LabelTitel.SetText(Localization.Get(((Control) this.LabelTitel).GetQualifiedId() + ".Change"));
+        ServiceLocator.Get<StateNetworkTransfer>().EnqueueCommand(new RegisterDataRequest(null));
+        this.PushState<StateNetworkTransfer>();
       }
     }
 

@@ -26,18 +26,18 @@ namespace App.Registration
     {
     }
 
-    public override void OnHide()
+    public override void OnExit()
     {
-      am<MenuStack>().Pop(this);
-      base.OnHide();
+      Get<MenuStack>().Pop(this);
+      base.OnExit();
     }
 
-    public override void OnShow()
+    public override void OnEnter()
     {
       this.abu = true;
-      this.a((ScreenState) GuiReader.LoadGui((ServiceLocator) this, "StateMenuSelCountry", (List<string>) null));
-      ((Control) (object) this.aj()).LayoutChanged = new System.Action(this.OnLayoutChanged);
-      am<MenuStack>().Push(this);
+      this.SetScreenState((ScreenState) GuiReader.LoadGui((ServiceLocator) this, "StateMenuSelCountry", (List<string>) null));
+      ((Control) (object) this.GetScreenState()).LayoutChanged = new System.Action(this.OnLayoutChanged);
+      Get<MenuStack>().Push(this);
       if (this.CanvasScroll != null)
       {
         this.swipe = new InertialSwipe(this.CanvasScroll, SwipeBase.SwipeAxis.Vertical);
@@ -49,7 +49,7 @@ namespace App.Registration
     public override void OnUpdate()
     {
       base.OnUpdate();
-      if (this.swipe != null && this.CanvasContent != null && this.CanvasContent.isVisible && !this.aa())
+      if (this.swipe != null && this.CanvasContent != null && this.CanvasContent.isVisible && !this.IsTransitioning())
       {
         this.swipe.Update();
       }
@@ -65,8 +65,8 @@ namespace App.Registration
 
     private void OnCountryClick(object m)
     {
-      ServiceLocator.am<RegistrationMenu>().CycleCountry(System.Convert.ToInt32(((Button) m).GetId().Replace("Button", string.Empty)));
-      this.aR();
+      ServiceLocator.Get<RegistrationMenu>().CycleCountry(System.Convert.ToInt32(((Button) m).GetId().Replace("Button", string.Empty)));
+      this.NextState();
     }
 
     private void BuildCountryButtons()
@@ -103,7 +103,7 @@ namespace App.Registration
 
     private void OnCloseClick(Button m)
     {
-      this.aR();
+      this.NextState();
     }
   }
 }

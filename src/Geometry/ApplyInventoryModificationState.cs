@@ -29,8 +29,8 @@ public class ApplyInventoryModificationState : ServiceLocator {
         finished = value;
     }
 
-    public override void HandleEvent(GameMessage m) {
-        base.HandleEvent(m);
+    public override void HandleMessage(GameMessage m) {
+        base.HandleMessage(m);
         InventoryRequest request = m as InventoryRequest;
         if (request == null) {
             return;
@@ -50,23 +50,23 @@ public class ApplyInventoryModificationState : ServiceLocator {
         }
     }
 
-    public override void Exit() {
+    public override void OnExit() {
         ServiceLocator.Get<ProfileServiceBase>().SetEnabled(this.restoreEnabled);
-        base.Exit();
+        base.OnExit();
     }
 
-    public override void Enter() {
-        base.Enter();
+    public override void OnEnter() {
+        base.OnEnter();
         ProfileServiceBase settings = ServiceLocator.Get<ProfileServiceBase>();
         this.restoreEnabled = settings.IsEnabled();
 
         if (string.IsNullOrEmpty(Payload)) {
-            Leave();
+            NextState();
             return;
         }
         ServiceLocator.Get<ProfileServiceBase>().SetEnabled(false);
-        IsModal = true;
-        view = this.ShowView<InventoryView>();
+        BlocksInput = true;
+        view = this.PushState<InventoryView>();
         view.OnClose = OnClose;
         view.OnCancel = OnCancel;
         view.OnRetry = OnRetry;
@@ -74,11 +74,11 @@ public class ApplyInventoryModificationState : ServiceLocator {
     }
 
     void OnCancel() {
-        Leave();
+        NextState();
     }
 
     void OnClose() {
-        Leave();
+        NextState();
     }
 
     void OnRetry() {
@@ -105,7 +105,7 @@ public class ApplyInventoryModificationState : ServiceLocator {
         SetFinished(true);
         view.SetText(Localization.Get("StateApplyInventoryModification.Text.Finished"));
         view.SetDoneState(false, false, false);
-        GameMessage.Post(new InAppManager.PurchaseStub(), true);
+        GameMessage.Broadcast(new InAppManager.PurchaseStub(), true);
     }
 
     void ApplyModification() {
@@ -120,7 +120,7 @@ public class ApplyInventoryModificationState : ServiceLocator {
         InventoryRequest request = ServiceLocator.Get<InventoryRequest>();
         string targetCurrency = ServiceLocator.Get<ProfileServiceBase>().GetLabel();
         request.Init(diffable, targetCurrency, true);
-        Push(request);
+        PushState<InventoryRequest>();
     }
 
 } //: ServiceLocator

@@ -11,10 +11,10 @@ public class NetworkTransferState : CommandHandlerBase {
 
     bool failed;
 
-    public override void HandleEvent(GameMessage message) {
+    public override void HandleMessage(GameMessage message) {
         ApplyInventoryModificationState subflow = message as ApplyInventoryModificationState;
         if (subflow != null) {
-            HandleFailure();
+            OnFinish();
         }
     }
 
@@ -22,7 +22,7 @@ public class NetworkTransferState : CommandHandlerBase {
         GetInventoryRequest resolve = m as GetInventoryRequest;
         if (resolve == null) {
             Global.Log("10" + m); // unknown
-            HandleFailure();
+            OnFinish();
             return;
         }
 
@@ -30,31 +30,31 @@ public class NetworkTransferState : CommandHandlerBase {
 
         if (string.IsNullOrEmpty(resolve.Signature)) {
             // server replied with no modification
-            HandleFailure();
+            OnFinish();
         }
         else {
             ApplyInventoryModificationState subflow = ServiceLocator.Get<ApplyInventoryModificationState>();
             subflow.Payload = resolve.Signature;
-            Push(subflow);
+            PushState<ApplyInventoryModificationState>();
         }
     }
 
-    public override void Enter() {
-        base.Enter();
+    public override void OnEnter() {
+        base.OnEnter();
         if (failed) {
-            Leave();
+            NextState();
             return;
         }
-        MaxAttempts = 1;
+        RetryCount = 0;
         TrackCatalog catalog = ServiceLocator.Get<TrackCatalog>();
-        string tournamentId = catalog.Selected.Id;
-        this.Send(new GetInventoryRequest(this, tournamentId));
-        WaitForResponse();
+        string tournamentId = catalog.Edition.Id;
+        this.AddCommand(new GetInventoryRequest(this, tournamentId));
+        Run();
     }
 
-    protected override void HandleFailure() {
-        base.HandleFailure();
-        if (HasFailed() && !WasCancelled()) {
+    protected override void OnFinish() {
+        base.OnFinish();
+        if (HasError() && !IsCanceled()) {
             Global.LogErrorMessage(GetType().Name + " failed, command error", null);
             failed = true;
         }

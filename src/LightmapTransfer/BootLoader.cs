@@ -8,11 +8,11 @@ namespace LightmapTransfer
   {
     public void Update()
     {
-      GameMessage.GetInstance().Initialize();
+      GameMessage.GetRootNode().Initialize();
       Localization.Unserialize();
       foreach (GameMessage message in FindObjectsOfType(typeof(GameMessage)))
       {
-        if (message != GameMessage.GetInstance())
+        if (message != GameMessage.GetRootNode())
         {
           DestroyImmediate(message.gameObject);
         }

@@ -1,5 +1,6 @@
 using App.Globals;
 using AppControl;
+using MathUtil = AppControl.MathUtil;
 using Circuits;
 using Geometry;
 using UnityEngine;
@@ -14,7 +15,7 @@ namespace App.Replay
             BodyB = b2;
             for (int t = 0; t < 3; t++)
             {
-                AxisLimits[t] = limits.A(t);
+                AxisLimits[t] = limits[t];
             }
             AxisLimits[3] = 0.01f;
             float num = 0.01f;
@@ -58,7 +59,7 @@ namespace App.Replay
             {
                 if (i != 3)
                 {
-                    AxisLimits[i] = limits.A(i);
+                    AxisLimits[i] = limits[i];
                     if (AxisLimits[i] < num)
                     {
                         AxisLimits[i] = num;
@@ -114,7 +115,7 @@ namespace App.Replay
             Vector3Data.Subtract(ref v, ref v2, out v);
             Vector3Data.Add(ref BodyA.Position, ref v, out BodyB.Position);
             Vector3Data v3;
-            Matrix3x3.Transform(ref BodyA.Kk, ref BodyA.Torque, out v3);
+            Matrix3x3.Transform(ref BodyA.WorldInverseInertia, ref BodyA.Torque, out v3);
             Vector3Data v4;
             Vector3Data.Subtract(ref BodyB.Position, ref BodyA.Position, out v4);
             Vector3Data v5;
@@ -172,7 +173,7 @@ namespace App.Replay
                 float num2 = v6.SqrMagnitude();
                 if (num2 > AxisLimitsSquared[i])
                 {
-                    float num3 = MathUtil.H(num2);
+                    float num3 = MathUtil.Sqrt(num2);
                     Vector3Data v7;
                     if (num3 > 0.001f)
                     {
@@ -242,7 +243,7 @@ namespace App.Replay
                 float num = 1f / timestep;
                 for (int j = 0; j < 3; j++)
                 {
-                    if (MaxImpulse.A(j) == 0f)
+                    if (MaxImpulse[j] == 0f)
                     {
                         continue;
                     }
@@ -252,7 +253,7 @@ namespace App.Replay
                     float num2 = v3.SqrMagnitude();
                     if (num2 > 2.5e-05f)
                     {
-                        float num3 = MathUtil.H(num2);
+                        float num3 = MathUtil.Sqrt(num2);
                         Vector3Data zero = Vector3Data.Zero;
                         if (num3 > 0f)
                         {
@@ -277,9 +278,9 @@ namespace App.Replay
                             num5 += v5.Dot(effectiveMassB[j] * v5) + BodyB.InverseMass;
                         }
                         float num6 = num4 / num5;
-                        if (num6 > MaxImpulse.A(j))
+                        if (num6 > MaxImpulse[j])
                         {
-                            num6 = MaxImpulse.A(j);
+                            num6 = MaxImpulse[j];
                         }
                         Vector3Data v6 = v5 * num6;
                         if (useBodyA)
@@ -320,13 +321,13 @@ namespace App.Replay
         private void wxMatrix(Vector3Data v, ref Matrix3x3 ret)
         {
             ret.M00 = 0f;
-            ret.M01 = -v.A(2);
-            ret.M02 = v.A(1);
-            ret.M10 = v.A(2);
+            ret.M01 = -v[2];
+            ret.M02 = v[1];
+            ret.M10 = v[2];
             ret.M11 = 0f;
-            ret.M12 = -v.A(0);
-            ret.M20 = -v.A(1);
-            ret.M21 = v.A(0);
+            ret.M12 = -v[0];
+            ret.M20 = -v[1];
+            ret.M21 = v[0];
             ret.M22 = 0f;
         }
 
@@ -354,7 +355,7 @@ namespace App.Replay
             Vector3Data.Subtract(ref BodyB.Position, ref BodyA.Position, out bodyOffset);
             for (int k = 0; k < 4; k++)
             {
-                if (AxisLimits[k] == float.MaxValue && (k == 3 || MaxImpulse.A(k) == 0f))
+                if (AxisLimits[k] == float.MaxValue && (k == 3 || MaxImpulse[k] == 0f))
                 {
                     continue;
                 }
@@ -364,8 +365,8 @@ namespace App.Replay
                 wxMatrix(worldArmB[k], ref skewB);
                 Matrix3x3.Negate(ref skewA, ref negSkewA);
                 Matrix3x3.Negate(ref skewB, ref negSkewB);
-                Matrix3x3.Multiply(ref negSkewA, ref BodyA.Kk, ref torqueArmA[k]);
-                Matrix3x3.Multiply(ref negSkewB, ref BodyB.Kk, ref torqueArmB[k]);
+                Matrix3x3.Multiply(ref negSkewA, ref BodyA.WorldInverseInertia, ref torqueArmA[k]);
+                Matrix3x3.Multiply(ref negSkewB, ref BodyB.WorldInverseInertia, ref torqueArmB[k]);
                 if (ApplyToA)
                 {
                     Matrix3x3.Multiply(ref torqueArmA[k], ref skewA, ref effectiveMassA[k]);

@@ -405,12 +405,12 @@ namespace App.Replay
             if (useWorld)
             {
                 node.BoneTransform.localPosition = node.WorldInterpolator.SampleVector(t).ToVector3();
-                node.BoneTransform.localRotation = node.WorldInterpolator.SampleRotation(t).A();
+                node.BoneTransform.localRotation = node.WorldInterpolator.SampleRotation(t).ToQuaternion();
             }
             else
             {
                 node.BoneTransform.localPosition = node.LocalInterpolator.SampleVector(t).ToVector3();
-                node.BoneTransform.localRotation = node.LocalInterpolator.SampleRotation(t).A();
+                node.BoneTransform.localRotation = node.LocalInterpolator.SampleRotation(t).ToQuaternion();
             }
             for (int i = 0; i < node.Children.Count; i++)
             {

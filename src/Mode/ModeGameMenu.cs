@@ -33,7 +33,7 @@ public class ModeGameMenu : ModeMenu
 
     public override void ContinueToPlay()
     {
-        ServiceLocator.am<LoadingStatus>().alb = true;
+        ServiceLocator.Get<LoadingStatus>().alb = true;
         base.ContinueToPlay();
     }
 
@@ -44,10 +44,10 @@ public class ModeGameMenu : ModeMenu
         base.OnExit();
     }
 
-    public override void OnEnterState()
+    public override void OnEnter()
     {
-        base.OnEnterState();
-        XmlGameEdition xmlGameEdition = (XmlGameEdition)ServiceLocator.am<TrackCatalog>().aHw;
+        base.OnEnter();
+        XmlGameEdition xmlGameEdition = (XmlGameEdition)ServiceLocator.Get<TrackCatalog>().Edition;
         if (xmlGameEdition.DressConfiguration != null)
         {
             this.mDefaultDressId = xmlGameEdition.DressConfiguration.DefaultDressId;
@@ -56,7 +56,7 @@ public class ModeGameMenu : ModeMenu
         this.GetDressColor("DressColor1");
         this.GetDressColor("DressColor2");
         this.GetDressId();
-        base.e(this.ActiveScreen ?? ServiceLocator.am<MainMenuScreen>());
+        base.AddChild(this.ActiveScreen ?? ServiceLocator.Get<MainMenuScreen>());
         this.B("Menu", false);
     }
 
@@ -64,7 +64,7 @@ public class ModeGameMenu : ModeMenu
     {
         base.OnLateEnable();
         this.ShowMenuPanel();
-        ServiceLocator.B("menu", null);
+        ServiceLocator.TrackEvent("menu", null);
         GameObject gameObject = GameObject.Find("CameraAds");
         if (gameObject != null)
         {
@@ -80,7 +80,7 @@ public class ModeGameMenu : ModeMenu
 
     public override void SetHelpButtonEnabled(bool enabled)
     {
-        if (Global.TargetPlatform() != MagicPlatform.MOBILE)
+        if (Global.TargetPlatform != MagicPlatform.MOBILE)
         {
             base.SetHelpButtonEnabled(enabled);
         }
@@ -108,7 +108,7 @@ public class ModeGameMenu : ModeMenu
 
     private Color GetDressColor(string key)
     {
-        XmlDictionary<string> settings = ServiceLocator.am<ProfileManager>().GetCurrentProfile().Settings;
+        XmlDictionary<string> settings = ServiceLocator.Get<ProfileManager>().GetCurrentProfile().Settings;
         Color color = Color.white;
         string value;
         if (settings.TryGetValue(key, out value))
@@ -138,7 +138,7 @@ public class ModeGameMenu : ModeMenu
     private int GetDressId()
     {
         int dressId = 0;
-        XmlDictionary<string> settings = ServiceLocator.am<ProfileManager>().GetCurrentProfile().Settings;
+        XmlDictionary<string> settings = ServiceLocator.Get<ProfileManager>().GetCurrentProfile().Settings;
         string value;
         if (settings.TryGetValue("Dress", out value))
         {
@@ -167,7 +167,7 @@ public class ModeGameMenu : ModeMenu
 
     private void SaveDressColor(string key, Color color)
     {
-        XmlProfile profile = ServiceLocator.am<ProfileManager>().GetCurrentProfile();
+        XmlProfile profile = ServiceLocator.Get<ProfileManager>().GetCurrentProfile();
         string current;
         string text = XmlProfile.ColorToString(color);
         if (!profile.Settings.TryGetValue(key, out current) || current != text)
@@ -179,7 +179,7 @@ public class ModeGameMenu : ModeMenu
 
     private void SaveDressId(int dressId)
     {
-        XmlProfile profile = ServiceLocator.am<ProfileManager>().GetCurrentProfile();
+        XmlProfile profile = ServiceLocator.Get<ProfileManager>().GetCurrentProfile();
         string current;
         if (!profile.Settings.TryGetValue("Dress", out current) || current != dressId.ToString())
         {

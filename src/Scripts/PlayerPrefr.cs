@@ -12,12 +12,12 @@ namespace LightmapTransfer
 		{
 		}
 		
-		override public void Remove (string k)
+		override public void Delete (string k)
 		{		
 		    Global.WriteFile2(GetFilePath(k), (new ASCIIEncoding()).GetBytes(string.Empty));
 		}
 		
-		override public string Load (string k)
+		override public string Read (string k)
 		{
 			var v = new FileInfo(GetFilePath(k));
 			var value = Global.ReadAllBytes(v);
@@ -33,7 +33,7 @@ namespace LightmapTransfer
 			return PlayerPrefs.GetString(k);
 		}
 		
-		override public void Save (string k, string l)
+		override public void Write (string k, string l)
 		{			
 			var value = (new ASCIIEncoding()).GetBytes(l);
 			Global.WriteFile2(GetFilePath(k), value);
@@ -44,7 +44,7 @@ namespace LightmapTransfer
 		
 		public string GetFilePath (string k)
 		{
-			return Global.DataPath() + "/" + k;
+			return Global.DataPath + "/" + k;
 		}
 	}
 	

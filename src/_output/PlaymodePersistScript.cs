@@ -11,7 +11,7 @@ public class PlaymodePersistScript : MonoBehaviour
 
   public void Awake()
   {
-    var scene = ServiceLocator.Get<AssetBundleManager>().CurrentSceneImport();
+    var scene = ServiceLocator.Get<AssetBundleManager>().CurrentSceneImport;
     if (scene == null)
     {
       Global.LogErrorMessage("AssetBundleManager.CurrentlyLoadedScene is NULL", null);

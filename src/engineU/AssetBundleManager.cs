@@ -761,7 +761,7 @@ namespace AssetStreaming
                 m_bNoScenesLoading = true;
                 m_vPostAction.Clear();
                 m_fHighestCheckedGoodId = Global.ElapsedTime;
-                Configuration.GameMessage.Send(new ReadyState(), true);
+                Configuration.GameMessage.Broadcast(new ReadyState(), true);
                 m_iUnloadCount = 0;
             }
         }
@@ -1344,7 +1344,7 @@ namespace AssetStreaming
                     {
                         var updateManager = ServiceLocator.Get<UpdateManager>();
                         var bundleInfoReceived = updateManager.GetBundleInfo(entry.BundleName, out entry.BundleUrl, out entry.Version, out entry.BundleSize);
-                        entry.IsLocal = !bundleInfoReceived || entry.Version < 0 || entry.Version <= ServiceLocator.Get<AppConfig>().Settings.MainBundleVersion;
+                        entry.IsLocal = !bundleInfoReceived || entry.Version < 0 || entry.Version <= ServiceLocator.Get<AppConfig>().Loader.MainBundleVersion;
                     }
                     else
                     {
@@ -1380,7 +1380,7 @@ namespace AssetStreaming
                 {
                     var updateManager = ServiceLocator.Get<UpdateManager>();
                     bool bundleInfoReceived = updateManager.GetBundleInfo(entry.BundleName, out entry.BundleUrl, out entry.Version, out entry.BundleSize);
-                    var mainBundleVersion = ServiceLocator.Get<AppConfig>().Settings.MainBundleVersion;
+                    var mainBundleVersion = ServiceLocator.Get<AppConfig>().Loader.MainBundleVersion;
                     if (!bundleInfoReceived || entry.Version <= mainBundleVersion)
                     {
                         if (bundleIdPrecached(entry.BundleName))

@@ -22,7 +22,7 @@ namespace App.Achievements {
 				int i = 0;
 				while(!found) {
 					string key = "" + ((Control)LabelTopic).GetQualifiedId() + ".Page" + i++;
-					string text = Localization.a(key, string.Empty);
+					string text = Localization.GetOrDefault(key, string.Empty);
 					if(string.IsNullOrEmpty(text)) {
 						break;
 					}
@@ -43,8 +43,8 @@ namespace App.Achievements {
 		}
 
 		void ShowPage() {
-			LabelTopic.SetText(Localization.b("" + ((Control)LabelTopic).GetQualifiedId() + ".Page" + currentPage));
-			TextHelp.SetText(Localization.b("" + ((Control)TextHelp).GetQualifiedId() + ".Page" + currentPage));
+			LabelTopic.SetText(Localization.Get("" + ((Control)LabelTopic).GetQualifiedId() + ".Page" + currentPage));
+			TextHelp.SetText(Localization.Get("" + ((Control)TextHelp).GetQualifiedId() + ".Page" + currentPage));
 			ButtonPrevPage.SetEnabled(currentPage - 1 >= 0);
 			ButtonNextPage.SetEnabled(currentPage + 1 < pageCount);
 		}

@@ -14,28 +14,28 @@ namespace App.Achievements {
 		private InertialSwipe swipe;
 
 		public
-		override void Exit() {
-			am<MenuStack>().Pop(this);
-			base.Exit();
+		override void OnExit() {
+			Get<MenuStack>().Pop(this);
+			base.OnExit();
 		}
 
 		public
-		override void Enter() {
-			base.Enter();
+		override void OnEnter() {
+			base.OnEnter();
 
-			string text = Localization.a("StateGameMenuLicense.TextLicense", string.Empty);
+			string text = Localization.GetOrDefault("StateGameMenuLicense.TextLicense", string.Empty);
 			if(string.IsNullOrEmpty(text)) {
-				aR();
+				NextState();
 				return;
 			}
 
 			this.abu = true;
 
-			am<MenuStack>().Push(this);
+			Get<MenuStack>().Push(this);
 
-			a((ScreenState)GuiReader.LoadGui(this, "StateGameMenuLicense", null));
+			SetScreenState((ScreenState)GuiReader.LoadGui(this, "StateGameMenuLicense", null));
 
-			((Control)aj()).LayoutChanged = OnShown;
+			((Control)GetScreenState()).LayoutChanged = OnShown;
 			
 			swipe = new InertialSwipe(CanvasText, SwipeBase.SwipeAxis.Vertical);
 
@@ -43,20 +43,20 @@ namespace App.Achievements {
 		}
 
 		public
-		override void Tick() {
-			base.Tick();
-			if(swipe != null && CanvasContent != null && CanvasContent.isVisible && !aa()) {
+		override void OnUpdate() {
+			base.OnUpdate();
+			if(swipe != null && CanvasContent != null && CanvasContent.isVisible && !IsTransitioning()) {
 				swipe.Update();
 			}
 		}
 
 		private
 		void AcceptLicense() {
-			XmlGameUserConfig config = (XmlGameUserConfig)am<UserConfigSection>().aC();
+			XmlGameUserConfig config = (XmlGameUserConfig)Get<UserConfigSection>().GetConfig();
 			config.AcceptedLicense = true;
-			am<UserConfigSection>().ac();
+			Get<UserConfigSection>().Save();
 
-			aR();
+			NextState();
 		}
 
 		protected

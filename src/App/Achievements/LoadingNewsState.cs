@@ -29,8 +29,8 @@ namespace App.Achievements {
 		}
 
 		public
-		override void Tick() {
-			base.Tick();
+		override void OnUpdate() {
+			base.OnUpdate();
 			if(request != null) {
 				if(request.isDone) {
 					if(request.error == null) {
@@ -43,12 +43,12 @@ namespace App.Achievements {
 					else {
 						Global.LogCategoryMessage(LogCat.STATE, "StateGameMenuLoadingNews.UpdateOrdered(): an error occurred (" + request.error + ")", null);
 					}
-					aR();
+					NextState();
 				}
 				else {
-					if(Global.ElapsedTime() > startTime + TimeoutSeconds) {
+					if(Global.ElapsedTime > startTime + TimeoutSeconds) {
 						Global.LogCategoryMessage(LogCat.STATE, "StateGameMenuLoadingNews.UpdateOrdered(): timed out", null);
-						aR();
+						NextState();
 					}
 				}
 			}
@@ -57,7 +57,7 @@ namespace App.Achievements {
 		public
 		void Load(string url) {
 			request = new WWW(url);
-			startTime = Global.ElapsedTime();
+			startTime = Global.ElapsedTime;
 			Global.LogCategoryMessage(LogCat.STATE, "StateGameMenuLoadingNews.Load(" + url + ")", null);
 		}
 

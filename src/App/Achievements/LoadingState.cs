@@ -41,34 +41,34 @@ namespace App.Achievements {
 		}
 
 		public
-		override void Exit() {
-			base.Exit();
+		override void OnExit() {
+			base.OnExit();
 
 			AssetBundleManager.DeleteUnusedAssets();
 
-			am<AdMobPluginManager>().SetVisible(false);
+			Get<AdMobPluginManager>().SetVisible(false);
 			
 			adjustForBanner = false;
 			hintsActive = false;
 		}
 
 		protected
-		override void Enter() {
-			base.Enter();
+		override void OnEnter() {
+			base.OnEnter();
 
 			hintsActive = true;
 
-			adManager = am<AdMobPluginManager>();
+			adManager = Get<AdMobPluginManager>();
 			adManager.SetPosition(AdMobPluginManager.Je.Visible, AdMobPluginManager.JE.Right);
 			adManager.SetVisible(true);
 			adManager.RequestNewAd();
 
 			hintTimer = 0.0f;
 			
-			config = (XmlGameUserConfig)am<UserConfigSection>().aC();
+			config = (XmlGameUserConfig)Get<UserConfigSection>().GetConfig();
 
 			modeKey = config.GameMode != User.GameMode.DEFAULT ? "ModeRowdy" : "ModeDefault";
-			raceTypeKey = config.RaceType != 0 ? config.RaceType != RaceType.QUALIFICATION ? "Tournament"
+			raceTypeKey = config.RaceType != 0 ? config.RaceType != RaceType.QUALIFYING ? "Tournament"
 																							   : "Qualification"
 											   : "Training";
 
@@ -77,14 +77,14 @@ namespace App.Achievements {
 				if(img != null) {
 					ImageLoadingscreen.SetTexture(img);
 				}
-				LabelTrack.SetText(Localization.b(((Control)LabelTrack).GetQualifiedId() + "." + config.TrackName));
+				LabelTrack.SetText(Localization.Get(((Control)LabelTrack).GetQualifiedId() + "." + config.TrackName));
 				
 				ImageDiscipline.isVisible = !CanvasCancelLoading.isVisible;
 				string discipline = (config.TrackName == "Bcr_sg") ? "SG" : "DH";
 				img = AssetBundleManager.LoadTrackedAsset(this, "Gui/Textures/LoadingBar" + discipline + ".png") as Texture2D;
 				ImageDiscipline.SetTexture(img);
 				
-				XmlAppEdition edition = am<TrackCatalog>().aHw;
+				XmlAppEdition edition = Get<TrackCatalog>().Edition;
 				XmlAppTrack xmlTrack = edition.GetTrack(config.TrackName);
 				if(xmlTrack != null) {
 					string country = edition.GetTrack(config.TrackName).Country;
@@ -96,20 +96,20 @@ namespace App.Achievements {
 				}
 			}
 			
-			if(!am<RaceRunner>().ap()) {
+			if(!Get<RaceRunner>().IsActive()) {
 				BuildHints();
 			}
 		}
 
 		public
-		override void Tick() {
-			base.Tick();
+		override void OnUpdate() {
+			base.OnUpdate();
 
-			if(aj() != null) {
+			if(GetScreenState() != null) {
 				ImageDiscipline.isVisible = !CanvasCancelLoading.isVisible;
 			}
 			
-			if(adjustForBanner && adManager != null && adManager.IsLoaded() && aj() != null && adManager.ScreenHeight > 0) {
+			if(adjustForBanner && adManager != null && adManager.IsLoaded() && GetScreenState() != null && adManager.ScreenHeight > 0) {
 				CanvasHint.SetY(CanvasHint.GetBounds().y + adManager.ScreenHeight);
 				CanvasMode.SetY(CanvasMode.GetBounds().y + adManager.ScreenHeight);
 				
@@ -127,8 +127,8 @@ namespace App.Achievements {
 
 		private
 		string FormatDate(DateTime date) {
-			string language = am<UserConfigSection>().aC().Language;
-			string culture = am<TrackCatalog>().aHw.Culture;
+			string language = Get<UserConfigSection>().GetConfig().Language;
+			string culture = Get<TrackCatalog>().Edition.Culture;
 			
 			CultureInfo info = CultureMap.GetCulture(culture, language);
 			return date.ToString("g", info);
@@ -143,11 +143,11 @@ namespace App.Achievements {
 			hints = new List<LoadingHint>();
 
 			string lastHint = config.LastLoadingHint;
-			TrackSelectionMenu.TrackItem track = am<TrackSelectionMenu>().SelectedTrack;
+			TrackSelectionMenu.TrackItem track = Get<TrackSelectionMenu>().SelectedTrack;
 			
 			int unseenIndex = -1;
 
-			List<KeyValuePair<string, string> > entries = Localization.A("^" + ((Control)TextHint).GetQualifiedId() + ".\\d+");
+			List<KeyValuePair<string, string> > entries = Localization.FindEntries("^" + ((Control)TextHint).GetQualifiedId() + ".\\d+");
 			foreach(KeyValuePair<string, string> entry in entries) {
 				// skip the hint shown last time
 				if(lastHint == entry.Key) {
@@ -158,7 +158,7 @@ namespace App.Achievements {
 				hints.Add(hint);
 			}
 			
-			entries = Localization.A("^StateLoading." + modeKey + "." + raceTypeKey);
+			entries = Localization.FindEntries("^StateLoading." + modeKey + "." + raceTypeKey);
 			foreach(KeyValuePair<string, string> entry in entries) {
 				if(lastHint == entry.Key) {
 					continue;
@@ -197,8 +197,8 @@ namespace App.Achievements {
 				}
 			}
 
-			entries = Localization.A("StateLoading.TournamentHint." + modeKey);
-			TrackSelectionMenu.TrackItem nextTrack = am<TrackSelectionMenu>().FindNextTrack();
+			entries = Localization.FindEntries("StateLoading.TournamentHint." + modeKey);
+			TrackSelectionMenu.TrackItem nextTrack = Get<TrackSelectionMenu>().FindNextTrack();
 			if(nextTrack != null && nextTrack.TournamentActivator != null) {
 				foreach(KeyValuePair<string, string> entry in entries) {
 					if(lastHint == entry.Key) {
@@ -206,7 +206,7 @@ namespace App.Achievements {
 					}
 					
 					LoadingHint hint = new LoadingHint(entry, false);
-					hint.Text = hint.Text.Replace("%track%", Localization.b(nextTrack.TrackName));
+					hint.Text = hint.Text.Replace("%track%", Localization.Get(nextTrack.TrackName));
 					
 					hint.Text = hint.Text.Replace("%date%", FormatDate(nextTrack.TournamentActivator.LocalStartDate));
 					hints.Add(hint);
@@ -235,9 +235,9 @@ namespace App.Achievements {
 					config.SeenLoadingHints.Add(hint.Key);
 				}
 				
-				string raceType = Localization.b(raceTypeKey);
+				string raceType = Localization.Get(raceTypeKey);
 				
-				TrackSelectionMenu menu = am<TrackSelectionMenu>();
+				TrackSelectionMenu menu = Get<TrackSelectionMenu>();
 				bool bonus = false;
 				if(menu.SelectedTrack != null) {
 					bonus = menu.SelectedTrack.IsBonus;
@@ -245,11 +245,11 @@ namespace App.Achievements {
 				
 				if(bonus || config.GameMode != User.GameMode.DEFAULT) {
 					if(config.RaceType != 0) {
-						raceType = Localization.b("Online");
+						raceType = Localization.Get("Online");
 					}
 				}
 
-				LabelMode.SetText(Localization.b(modeKey) + " - " + raceType);
+				LabelMode.SetText(Localization.Get(modeKey) + " - " + raceType);
 				
 				TextMode.SetText(hint.Text);
 			}

@@ -23,27 +23,27 @@ namespace App.Achievements {
 		private List<LocationEntry> entries = new List<LocationEntry>();
 
 		public
-		override void Exit() {
-			am<UserConfigSection>().ac();
+		override void OnExit() {
+			Get<UserConfigSection>().Save();
 			
-			am<MenuStack>().Pop(this);
-			base.Exit();
+			Get<MenuStack>().Pop(this);
+			base.OnExit();
 		}
 		
 		public
-		override void Enter() {
-			base.Enter();
+		override void OnEnter() {
+			base.OnEnter();
 			this.abu = true;
-			am<MenuStack>().Push(this);
+			Get<MenuStack>().Push(this);
 			
-			XmlGameUserConfig config = (XmlGameUserConfig)am<UserConfigSection>().aC();
+			XmlGameUserConfig config = (XmlGameUserConfig)Get<UserConfigSection>().GetConfig();
 			config.LocationChosen = true;
 			
-			profile = am<ProfileManager>().GetCurrentProfile();
+			profile = Get<ProfileManager>().GetCurrentProfile();
 			
-			XmlAppEdition edition = am<TrackCatalog>().aHw;
+			XmlAppEdition edition = Get<TrackCatalog>().Edition;
 			if(edition.Locations.Length > 0) {
-				a((ScreenState)GuiReader.LoadGui(this, "StateGameMenuLocation", null));
+				SetScreenState((ScreenState)GuiReader.LoadGui(this, "StateGameMenuLocation", null));
 
 				if(ButtonOk != null) {
 					ButtonOk.OnClick = OnOkClicked;
@@ -51,19 +51,19 @@ namespace App.Achievements {
 
 				CreateFlags();
 				
-				aj().InvokeLayout();
+				GetScreenState().InvokeLayout();
 				foreach(LocationEntry entry in entries) {
 					entry.SetSelected(entry.location.Id == profile.Player.Location);
 				}
 			}
 			else {
-				aR();
+				NextState();
 			}
 		}
 		
 		public
-		override void Tick() {
-			if(aj() != null && UnityEngine.Input.GetMouseButton(0)) {
+		override void OnUpdate() {
+			if(GetScreenState() != null && UnityEngine.Input.GetMouseButton(0)) {
 				LocationEntry selected = entries[0];
 				
 				bool toggled = false;
@@ -87,7 +87,7 @@ namespace App.Achievements {
 					selected.SetSelected(selected.location.Id == profile.Player.Location);
 				}
 			}
-			base.Tick();
+			base.OnUpdate();
 		}
 		
 		private
@@ -97,7 +97,7 @@ namespace App.Achievements {
 			}
 			entries = new List<LocationEntry>();
 			
-			XmlAppLocation[] locations = am<TrackCatalog>().aHw.Locations;
+			XmlAppLocation[] locations = Get<TrackCatalog>().Edition.Locations;
 			for(int i = 0; i < locations.Length; i++) {
 				LocationEntry entry = CreateEntry(i);
 				entry.Image = CanvasFlags.GetControlById<Image>("ImageFlag" + i);
@@ -118,7 +118,7 @@ namespace App.Achievements {
 
 		private
 		void OnOkClicked(Button button) {
-			aR();
+			NextState();
 		}
 		
 		protected

@@ -18,11 +18,11 @@ namespace App.Achievements {
 				if(transfer != null && !transfer.IsTransferring()) {
 					GetNumInvitationsRequest request = transfer.FindCommand<GetNumInvitationsRequest>();
 					if(request != null && !request.HasError()) {
-						am<FriendDuelMenu>().PendingChallenges = request.Count;
+						Get<FriendDuelMenu>().PendingChallenges = request.Count;
 
 						RedirectRequest redirect = new RedirectRequest();
 						redirect.Id = request.Count;
-						GameMessage.A(redirect, true);
+						GameMessage.Broadcast(redirect, true);
 					}
 				}
 			}

@@ -28,14 +28,14 @@ namespace App.Controls
 		public override void Start()
 		{
 			base.Start();
-			this.track = ServiceLocator.am<RaceTrackController>();
+			this.track = ServiceLocator.Get<RaceTrackController>();
 			if (this.track.IsActiveState() || (int)this.track.GetRaceType() == 0)
 			{
 				Global.LogCategory(LogCat.ACHIEVEMENTS, "removing checker because of replay or training");
-				this.aR();
+				this.NextState();
 			}
 			this.speedAchieved = false;
-			this.achievements = ServiceLocator.am<AchievementManager>();
+			this.achievements = ServiceLocator.Get<AchievementManager>();
 		}
 
 		public override void Check()
@@ -86,7 +86,7 @@ namespace App.Controls
 			if (this.track.IsActiveState())
 			{
 				Global.LogCategory(LogCat.ACHIEVEMENTS, "removing checker because of replay");
-				this.aR();
+				this.NextState();
 			}
 			if (newState is DisqualifiedScreen)
 			{

@@ -16,7 +16,7 @@ namespace App.Controls
 		public RaceGameData(RaceData.DataType dataType, int playerId, RaceEntryInfo skierProperties, SkierAppearance profile, SkiSettings settings, GameMode gameMode) : base(dataType, playerId, skierProperties, profile)
 		{
 			this.SetSettings(settings);
-			switch (Global.BuildTarget())
+			switch (Global.BuildTarget)
 			{
 			case MagicBuildTarget.iPhone:
 				this.DeviceType = 1;

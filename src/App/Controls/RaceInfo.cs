@@ -156,8 +156,8 @@ namespace App.Controls
 				RaceGameData.TryParse(result.Url, out this.RaceData);
 				if (this.Skier.IsValid)
 				{
-					this.RaceData.Entry.amx = Localization.b("Trainer");
-					this.Skier.Entry.Name = Localization.b("Trainer");
+					this.RaceData.Entry.amx = Localization.Get("Trainer");
+					this.Skier.Entry.Name = Localization.Get("Trainer");
 				}
 			}
 

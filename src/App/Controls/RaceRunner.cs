@@ -100,15 +100,15 @@ namespace App.Controls
 			}
 			this.aNP++;
 			Global.LogMessage("4" + flag, null);
-			ServiceLocator.am<StateNetworkTransfer>().EnqueueCommand(value);
-			this.aL<StateNetworkTransfer>();
+			ServiceLocator.Get<StateNetworkTransfer>().EnqueueCommand(value);
+			this.PushState<StateNetworkTransfer>();
 		}
 
 		public override void CreateController()
 		{
 			GameObject gameObject = GameObject.Find("Track");
 			int quality;
-			if (Global.BuildTarget() == MagicBuildTarget.iPhone || Global.BuildTarget() == MagicBuildTarget.Android)
+			if (Global.BuildTarget == MagicBuildTarget.iPhone || Global.BuildTarget == MagicBuildTarget.Android)
 			{
 				quality = 0;
 			}
@@ -160,14 +160,14 @@ namespace App.Controls
 			{
 				this.B("Skier", true);
 			}
-			LoadingStatus status = ServiceLocator.am<LoadingStatus>();
-			if (!status.ap())
+			LoadingStatus status = ServiceLocator.Get<LoadingStatus>();
+			if (!status.IsActive())
 			{
-				this.e(status);
+				this.AddChild(status);
 				status.alc = false;
 			}
-			this.isParallelTrack = (ServiceLocator.am<TrackCatalog>().aHw as XmlGameEdition).IsParallelTrack(this.aNm);
-			RaceTrackController raceTrack = ServiceLocator.am<RaceTrackController>();
+			this.isParallelTrack = (ServiceLocator.Get<TrackCatalog>().Edition as XmlGameEdition).IsParallelTrack(this.aNm);
+			RaceTrackController raceTrack = ServiceLocator.Get<RaceTrackController>();
 			raceTrack.TrackName = this.aNm;
 			raceTrack.PlayerIndex = this.ah();
 			raceTrack.Weather = this.aNN;
@@ -180,8 +180,8 @@ namespace App.Controls
 		{
 			base.SendLogin();
 			Global.LogMessage("sending login", null);
-			ServiceLocator.am<StateNetworkTransfer>().Login(this.aNL, Global.EncodeForStorage(this.aNk));
-			this.aL<StateNetworkTransfer>();
+			ServiceLocator.Get<StateNetworkTransfer>().Login(this.aNL, Global.EncodeForStorage(this.aNk));
+			this.PushState<StateNetworkTransfer>();
 		}
 
 		public override void UpdateRace()

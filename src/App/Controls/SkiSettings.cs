@@ -30,7 +30,7 @@ namespace App.Controls
 			this.Mode = gameMode;
 			this.Course = trackName;
 			this.Weather = weather;
-			XmlDictionary<string> settings = ServiceLocator.am<ProfileManager>().GetCurrentProfile().Settings;
+			XmlDictionary<string> settings = ServiceLocator.Get<ProfileManager>().GetCurrentProfile().Settings;
 			string text;
 			string str = string.Concat(new object[]
 			{
@@ -88,7 +88,7 @@ namespace App.Controls
 
 		public void Save()
 		{
-			XmlDictionary<string> settings = ServiceLocator.am<ProfileManager>().GetCurrentProfile().Settings;
+			XmlDictionary<string> settings = ServiceLocator.Get<ProfileManager>().GetCurrentProfile().Settings;
 			string key = string.Concat(new object[]
 			{
 				this.Mode,
@@ -104,7 +104,7 @@ namespace App.Controls
 				this.Jump
 			});
 			settings[key] = str;
-			ServiceLocator.am<ProfileManager>().ac();
+			ServiceLocator.Get<ProfileManager>().Save();
 		}
 
 		public void ApplyPreset(SkiSettings.Preset p)

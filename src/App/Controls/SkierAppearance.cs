@@ -51,7 +51,7 @@ namespace App.Controls
 			{
 				int.TryParse(text2, out this.DressIndex);
 			}
-			SkiEconomy economy = ServiceLocator.am<SkiEconomy>();
+			SkiEconomy economy = ServiceLocator.Get<SkiEconomy>();
 			if (economy.IsEnabled())
 			{
 				this.Variant = economy.GetSkiLevel();

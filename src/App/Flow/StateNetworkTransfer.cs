@@ -94,20 +94,20 @@ namespace App.Flow {
 			backupQueue = null;
 			}
 
-		public override void OnStateChanged(GameMessage message)
+		public override void HandleMessage(GameMessage message)
 			{
-			base.OnStateChanged(message);
+			base.HandleMessage(message);
 
 			if (message is VersionCheckState) {
-				aR();
+				NextState();
 				}
 			}
 
 		public override void OnExit()
 			{
-			Scheduler.A();
+			Scheduler.Cancel();
 
-			am<MenuStack>().Pop(this);
+			Get<MenuStack>().Pop(this);
 
 			base.OnExit();
 			connectAction = null;
@@ -125,21 +125,21 @@ namespace App.Flow {
 
 			this.F(true);
 
-			abu = false;
+			BlocksInput = false;
 			this.IsCompleted = false;
 
 			cancelAction = OnCancel;
 
-			this.f(true);
+			this.SetTransitioning(true);
 
-			Scheduler.A(ShowTransferDialog, 1d);
+			Scheduler.Schedule(ShowTransferDialog, 1d);
 
 			StartTransfer();
 			}
 
-		public override void OnEvent(object message, ref bool handled)
+		public override void HandleEvent(object message, ref bool handled)
 			{
-			base.OnEvent(message, ref handled);
+			base.HandleEvent(message, ref handled);
 
 			bool finished = false;
 
@@ -180,7 +180,7 @@ namespace App.Flow {
 
 					ShowTransferDialog();
 
-					Text.SetText(Localization.b(this.Text.GetQualifiedId() + ".ConnectFailed"));
+					Text.SetText(Localization.Get(this.Text.GetQualifiedId() + ".ConnectFailed"));
 					this.ShowCanvas(CanvasOk);
 					}
 				else if (message is FlagMessage) {
@@ -189,7 +189,7 @@ namespace App.Flow {
 
 					ShowTransferDialog();
 
-					Text.SetText(Localization.b(this.Text.GetQualifiedId() + ".ConnectionClosed"));
+					Text.SetText(Localization.Get(this.Text.GetQualifiedId() + ".ConnectionClosed"));
 					this.ShowCanvas(CanvasOk);
 					}
 				else if (message is EmptyMessage) {
@@ -198,7 +198,7 @@ namespace App.Flow {
 
 					ShowTransferDialog();
 
-					Text.SetText(Localization.b(this.Text.GetQualifiedId() + ".ConnectionError"));
+					Text.SetText(Localization.Get(this.Text.GetQualifiedId() + ".ConnectionError"));
 					if (Session.IsRetrying()) {
 						this.ShowCanvas(CanvasCancelRetry);
 						}
@@ -228,7 +228,7 @@ namespace App.Flow {
 				}
 			}
 
-		public override void OnBackPressed(ref bool handled)
+		public override void HandleBackPressed(ref bool handled)
 			{
 			handled = true;
 
@@ -251,7 +251,7 @@ namespace App.Flow {
 
 						IsTransferring = true;
 
-						string text = Localization.a(command.GetErrorMessage(), string.Empty);
+						string text = Localization.GetOrDefault(command.GetErrorMessage(), string.Empty);
 						if (string.IsNullOrEmpty(text)) {
 							text = command.GetErrorMessage();
 							}
@@ -262,7 +262,7 @@ namespace App.Flow {
 						Global.LogErrorCategory(LogCat.NETWORK, command.GetCommandName() + ": (" + command.GetErrorCode() + ") " + command.GetErrorMessage(), null);
 						}
 					else if (command is StatsDigaRequest) {
-						am<AdSlotRegistry>().aa();
+						Get<AdSlotRegistry>().ClearStatistics();
 						}
 
 					break;
@@ -287,7 +287,7 @@ namespace App.Flow {
 
 		public void EnqueueCommand(ClientCommand command)
 			{
-			if (ap() == true) {
+			if (IsActive() == true) {
 				Global.Fail("StateNetworkTransfer.AddCommand: don't add commands, if the state is active!");
 				}
 
@@ -301,7 +301,7 @@ namespace App.Flow {
 
 		public void RegisterAccount(RegistrationData data)
 			{
-			if (ap() == true) {
+			if (IsActive() == true) {
 				Global.Fail("StateNetworkTransfer.AddCommandRegister: don't add commands, if the state is active!");
 				}
 
@@ -316,7 +316,7 @@ namespace App.Flow {
 
 			connectAction = ConnectOffline;
 
-			CommandQueue.Add(new RegisterRequest(ServiceLocator.am<StateNetworkTransfer>(), data));
+			CommandQueue.Add(new RegisterRequest(ServiceLocator.Get<StateNetworkTransfer>(), data));
 			resetOnNextAdd = false;
 			}
 
@@ -329,7 +329,7 @@ namespace App.Flow {
 
 		public void EnqueueOfflineCommand(ClientCommand command)
 			{
-			if (ap() == true) {
+			if (IsActive() == true) {
 				Global.Fail("StateNetworkTransfer.AddOfflineCommand: don't add commands, if the state is active!");
 				}
 
@@ -376,17 +376,17 @@ namespace App.Flow {
 			{
 			CloseSession();
 
-			TrackCatalog catalog = am<TrackCatalog>();
+			TrackCatalog catalog = Get<TrackCatalog>();
 
-			this.Session = new GhostserverProtocol(new HttpConnection(this), catalog.B(0), 0);
+			this.Session = new GhostserverProtocol(new HttpConnection(this), catalog.GetServerUrl(0), 0);
 
-			XmlUserConfig config = am<UserConfigSection>().aC();
+			XmlUserConfig config = Get<UserConfigSection>().GetConfig();
 
 			Session.Title = userName;
 			Session.Subtitle = password;
 			Session.ServerPath = config.Language;
-			Session.ServerHost = catalog.aHw.Id;
-			Session.Nickname = catalog.ac();
+			Session.ServerHost = catalog.Edition.Id;
+			Session.Nickname = catalog.GetVersionHash();
 			Session.Credit = string.Empty;
 			Session.Edition = string.Empty;
 			Session.Version = 1;
@@ -397,9 +397,9 @@ namespace App.Flow {
 			{
 			CloseSession();
 
-			TrackCatalog catalog = am<TrackCatalog>();
+			TrackCatalog catalog = Get<TrackCatalog>();
 
-			this.Session = new GhostserverProtocol(new HttpConnection(this), catalog.B(0), 0);
+			this.Session = new GhostserverProtocol(new HttpConnection(this), catalog.GetServerUrl(0), 0);
 
 			Session.SetActive(false);
 			}
@@ -426,7 +426,7 @@ namespace App.Flow {
 			context.Password = password;
 			context.Owner = this;
 
-			if (force == false && ap() == true) {
+			if (force == false && IsActive() == true) {
 				Global.Fail("33");
 				}
 
@@ -447,7 +447,7 @@ namespace App.Flow {
 			{
 			this.ShowCanvas(CanvasCancel);
 			if (Session != null) {
-				Text.SetText(!string.IsNullOrEmpty(customMessage) ? customMessage : Localization.b(this.Text.GetQualifiedId()));
+				Text.SetText(!string.IsNullOrEmpty(customMessage) ? customMessage : Localization.Get(this.Text.GetQualifiedId()));
 				IsTransferring = false;
 				IsWaiting = false;
 				this.F(true);
@@ -476,9 +476,9 @@ namespace App.Flow {
 				backupQueue = null;
 				}
 
-			Scheduler.A();
+			Scheduler.Cancel();
 
-			aR();
+			NextState();
 			}
 
 		private void OnCancel()
@@ -498,9 +498,9 @@ namespace App.Flow {
 			IsTransferring = true;
 			IsCompleted = true;
 
-			am<UpdateManager>().aF();
+			Get<UpdateManager>().InvalidateVersion();
 
-			this.aL<VersionCheckState>().ShowDialog(null);
+			this.PushState<VersionCheckState>().ShowDialog(null);
 			}
 
 		private void StartTransfer()
@@ -516,7 +516,7 @@ namespace App.Flow {
 
 			if (connectAction == null && CommandQueue.GetCount() > 0) {
 				if (Session == null || !Session.Name()) {
-					XmlProfile profile = am<ProfileManager>().GetCurrentProfile();
+					XmlProfile profile = Get<ProfileManager>().GetCurrentProfile();
 					if (!profile.IsDefaultProfile) {
 						Global.LogCategoryMessage(LogCat.NETWORK, "StateNetworkTransfer: relogin necessary", null);
 						backupQueue = CommandQueue;
@@ -546,16 +546,16 @@ namespace App.Flow {
 
 		private void ShowTransferDialog()
 			{
-			if (ap() == false || base.aj() != null) {
+			if (IsActive() == false || base.GetScreenState() != null) {
 				return;
 				}
 
-			am<MenuStack>().Push(this);
+			Get<MenuStack>().Push(this);
 
-			base.a(GuiReader.LoadGui(this, "StateNetworkTransfer", null));
+			base.SetScreenState(GuiReader.LoadGui(this, "StateNetworkTransfer", null));
 
-			if (base.aj() != null) {
-				base.aj().a();
+			if (base.GetScreenState() != null) {
+				base.GetScreenState().Show();
 				}
 
 			if (ImageSpinner != null) {
@@ -568,8 +568,8 @@ namespace App.Flow {
 				Text.SetText(customMessage);
 				}
 
-			this.f(false);
-			abu = true;
+			this.SetTransitioning(false);
+			BlocksInput = true;
 			}
 
 		private void ShowCanvas(Canvas canvas)

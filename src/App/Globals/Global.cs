@@ -82,9 +82,9 @@ namespace App.Globals
 
 		private static XmlLocalSettingsDialogApp settingsDialog;
 
-		public static float PrimaryMetric { get { return ActionQueue.z(); } }
+		public static float PrimaryMetric { get { return ActionQueue.GetTime(); } }
 
-		public static float SecondaryMetric { get { return ActionQueue.aA(); } }
+		public static float SecondaryMetric { get { return ActionQueue.GetRealtimeSinceStartup(); } }
 
 		/// <summary>
 		/// Target platform of the current build.
@@ -360,7 +360,7 @@ namespace App.Globals
 				if (Application.isEditor) {
 					return Time.realtimeSinceStartup;
 				} else {
-					return ActionQueue.aC();
+					return ActionQueue.GetRealtimeSinceStartup();
 				}
 			}
 		}
@@ -422,7 +422,7 @@ namespace App.Globals
 		{
 			byte[] hash;
 			DigestHelper.ComputeDigestAlt(out hash, data, data.Length);
-			return ChecksumEngine.A(hash);
+			return ChecksumEngine.ToText(hash);
 		}
 
 		/// <summary>
@@ -532,7 +532,7 @@ namespace App.Globals
 			}
 
 			var cipher = new ByteCipher(new byte[24]); // placeholder key
-			return Convert.ToBase64String(cipher.A(new ASCIIEncoding().GetBytes(encodeMe), 0));
+			return Convert.ToBase64String(cipher.Encrypt(new ASCIIEncoding().GetBytes(encodeMe), 0));
 		}
 
 		/// <summary>
@@ -789,7 +789,7 @@ namespace App.Globals
 				LogErrorMessage("Global.InitCachedSettings: could not load XmlLocalSettingsApp");
 				return;
 			}
-			LogWriter.yU = IsRuntimeFlagEnabled(AdConfig.aAR);
+			LogWriter.Enabled = IsRuntimeFlagEnabled(AdConfig.LogToFile);
 			
 			if (!String.IsNullOrEmpty(settingsDialog.GsSimulateInvalidBundles)) {
 				// could use something like XmlBundleSettings.Include, however that regex
@@ -890,7 +890,7 @@ namespace App.Globals
 		public static bool IsDebugEnabled()
 		{
 			// use GsRuntimeFlags here to support iPhone/Android headless
-			if (IsRuntimeFlagEnabled(AdConfig.aAV)) {
+			if (IsRuntimeFlagEnabled(AdConfig.Debug)) {
 				return true;
 			}
 
@@ -943,7 +943,7 @@ namespace App.Globals
 		/// <param name="lvl">indent</param>
 		public static void DumpHierarchy(GameMessage obj = null, int lvl = 0) {
 			if (obj == null) {
-				obj = GameMessage.aM();
+				obj = GameMessage.GetRootNode();
 			}
 
 			var sb = new StringBuilder();
@@ -954,7 +954,7 @@ namespace App.Globals
 			sb.Append(obj.GetType().Name);
 			LogMessage(sb.ToString());
 
-			foreach (var child in obj.wz)
+			foreach (var child in obj.Children)
 			{
 				DumpHierarchy(child, lvl + 1);
 			}
@@ -983,8 +983,8 @@ namespace App.Globals
 				Debug.Log(msg, context);
 			}
 
-			LogWriter.A(msg);
-			LogNotifier.B(msg);
+			LogWriter.Write(msg);
+			ConsoleLog.AddMessage(msg);
 		}
 
 		/// <summary>
@@ -1030,8 +1030,8 @@ namespace App.Globals
 		{
 			var msg = FormatLogMessage(category, text, ex);
 
-			LogWriter.A(msg);
-			LogNotifier.a(msg);
+			LogWriter.Write(msg);
+			ConsoleLog.AddError(msg);
 
 			if (Global.logFilter == null || !logFilter(text)) {
 				Debug.LogError(msg, context);
@@ -1070,8 +1070,8 @@ namespace App.Globals
 				Debug.Log(msg, context);
 			}
 
-			LogWriter.A(msg);
-			LogNotifier.B(msg);
+			LogWriter.Write(msg);
+			ConsoleLog.AddMessage(msg);
 		}
 
 		/// <summary>
@@ -1098,8 +1098,8 @@ namespace App.Globals
 				Debug.LogWarning(msg, context);
 			}
 
-			LogWriter.A(msg);
-			LogNotifier.b(msg);
+			LogWriter.Write(msg);
+			ConsoleLog.AddWarning(msg);
 		}
 
 		/// <summary>
@@ -1175,10 +1175,10 @@ namespace App.Globals
 		public static void Quit()
 		{
 			if (Application.isEditor) {
-				AssetLoader.C();
+				AssetLoader.StopPlaying();
 			}
 			else if (Application.isWebPlayer) {
-				var exitUrl = Localization.b("ExitUrl");
+				var exitUrl = Localization.Get("ExitUrl");
 				LogCategoryMessage(LogCat.NETWORK, "opening ExitUrl " + exitUrl);
 				Application.OpenURL(exitUrl);
 			}
@@ -1474,7 +1474,7 @@ namespace App.Globals
 			var stringBuilder = new StringBuilder();
 
 			// append time
-			if (AssetLoader.a())
+			if (AssetLoader.LogsTime())
 			{
 				stringBuilder.Append(ElapsedTime.ToString("000.000"));
 				stringBuilder.Append("|");
@@ -1580,10 +1580,10 @@ namespace App.Globals
 				int groupIdx = CachedSettings.RuntimeFlagsGroup[Idx];
 				if (CachedSettings.GsRuntimeGroups.Length > groupIdx) {
 					switch ((RuntimeGroup) CachedSettings.GsRuntimeGroups[groupIdx]) {
-					case RuntimeGroup.wx:
+					case RuntimeGroup.ENABLED:
 						CachedSettings.GsRuntimeFlags[Idx] = true;
 						break;
-					case RuntimeGroup.wY:
+					case RuntimeGroup.DISABLED:
 						CachedSettings.GsRuntimeFlags[Idx] = false;
 						break;
 					}

@@ -469,7 +469,7 @@ namespace App.Replay {
             if ( IsRacing() ) { return; }
             LevelOfDetail lod = Setup.MeshesRoot.GetComponent<LevelOfDetail>();
             lod.enabled = true;
-            lod.a();
+            lod.Refresh();
             SkinnedMeshRenderer[] skinnedMeshes = Setup.MeshesRoot.GetComponentsInChildren<SkinnedMeshRenderer>();
             foreach ( SkinnedMeshRenderer skinnedMesh in skinnedMeshes ) {
                 skinnedMesh.enabled = true;
@@ -499,7 +499,7 @@ namespace App.Replay {
 
         private void RedressSkier() {
             DressCustomizer[] customizers = ModelInstance.GetComponentsInChildren<DressCustomizer>();
-            XmlGameEdition gameEdition = (XmlGameEdition)ServiceLocator.am<TrackCatalog>().aHw;
+            XmlGameEdition gameEdition = (XmlGameEdition)ServiceLocator.Get<TrackCatalog>().Edition;
             if ( customizers == null || !gameEdition.DressCustomization ) { return; }
             foreach ( DressCustomizer customizer in customizers ) {
                 SkierAppearance realSkier = ( this.Context.aNa as SkierAppearance );

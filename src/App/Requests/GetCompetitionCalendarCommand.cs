@@ -31,7 +31,7 @@ namespace App.Requests
 				this.GetResponseValue(0, out localTimeString);
 				long num = long.Parse(localTimeString);
 				this.EditionDate = new DateTime(1970, 1, 1, 0, 0, 0, 0).AddMilliseconds((double)num).ToLocalTime();
-				this.Value = Global.ElapsedTime();
+				this.Value = Global.ElapsedTime;
 				this.GetResponseValue(1, out this.Edition);
 			}
 			

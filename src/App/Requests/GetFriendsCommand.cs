@@ -36,10 +36,10 @@ namespace App.Requests
 				string userString;
 				this.TryGetResponse("0", out userString);
 				
-				dU strEnum = new dU(ref userString);
-				while (strEnum.A())
+				ListReader strEnum = new ListReader(ref userString);
+				while (strEnum.MoveNext())
 				{
-					string userContent = strEnum.a();
+					string userContent = strEnum.ReadString();
 					GetRankingCommand.RankingEntry user = new GetRankingCommand.RankingEntry();
 					if (!user.ParseEntry(userContent))
 					{
@@ -53,10 +53,10 @@ namespace App.Requests
 			{
 				string response2;
 				this.TryGetResponse("1", out response2);
-				dU strEnum2 = new dU(ref response2);
-				while (strEnum2.A())
+				ListReader strEnum2 = new ListReader(ref response2);
+				while (strEnum2.MoveNext())
 				{
-					string userContent = strEnum2.a();
+					string userContent = strEnum2.ReadString();
 					GetRankingCommand.RankingEntry user = new GetRankingCommand.RankingEntry();
 					if (!user.ParseEntry(userContent))
 					{

@@ -71,10 +71,10 @@ namespace App.Requests
 				string userString;
 				this.GetResponseValue(2, out userString);
 				List<GetRankingCommand.RankingEntry> users = new List<GetRankingCommand.RankingEntry>();
-				dU strEnum = new dU(ref userString);
-				while (strEnum.A())
+				ListReader strEnum = new ListReader(ref userString);
+				while (strEnum.MoveNext())
 				{
-					string userContent = strEnum.a();
+					string userContent = strEnum.ReadString();
 					GetRankingCommand.RankingEntry user = new GetRankingCommand.RankingEntry();
 					if (!user.ParseEntry(userContent))
 					{
@@ -98,7 +98,7 @@ namespace App.Requests
 		{
 			if (mode == GhostModes.OWN)
 			{
-				string @string = ServiceLocator.am<ProfileManager>().GetCurrentProfile().Player.Nickname;
+				string @string = ServiceLocator.Get<ProfileManager>().GetCurrentProfile().Player.Nickname;
 				this.AddParameter("mode", 4);
 				this.AddParameter("parameter", @string);
 			}

@@ -85,8 +85,8 @@ namespace App.Requests
 				this.GetResponseValue(0, out text);
 				if (!string.IsNullOrEmpty(text))
 				{
-					dU strEnum = new dU(ref text);
-					this.TotalCount = strEnum.b();
+					ListReader strEnum = new ListReader(ref text);
+					this.TotalCount = strEnum.ReadInt();
 				}
 			}
 			if (num > 1)
@@ -94,10 +94,10 @@ namespace App.Requests
 				string response;
 				this.GetResponseValue(1, out response);
 				
-				dU strEnum2 = new dU(ref response);
-				while (strEnum2.A())
+				ListReader strEnum2 = new ListReader(ref response);
+				while (strEnum2.MoveNext())
 				{
-					string groupContent = strEnum2.a();
+					string groupContent = strEnum2.ReadString();
 					GetGroupCommand.GroupEntry group = new GetGroupCommand.GroupEntry();
 					if (!group.ParseGroup(groupContent))
 					{

@@ -78,10 +78,10 @@ namespace App.Requests
 				string userString;
 				this.GetResponseValue(0, out userString);
 				
-				dU strEnum = new dU(ref userString);
-				while (strEnum.A())
+				ListReader strEnum = new ListReader(ref userString);
+				while (strEnum.MoveNext())
 				{
-					string groupMembershipInfo = strEnum.a();
+					string groupMembershipInfo = strEnum.ReadString();
 					GetGroupMembershipsCommand.GroupMembership gp = new GetGroupMembershipsCommand.GroupMembership();
 					if (!gp.ParseMembership(groupMembershipInfo))
 					{

@@ -47,15 +47,15 @@ namespace App.Requests
 				
 				this.Leader = gm;
 				this.GetResponseValue(1, out userString);
-				dU strEnum = new dU(ref userString);
-				while (strEnum.A())
+				ListReader strEnum = new ListReader(ref userString);
+				while (strEnum.MoveNext())
 				{
-					string text = strEnum.a();
+					string text = strEnum.ReadString();
 					GetGhostCommand.GhostInfo item = default(GetGhostCommand.GhostInfo);
-					dU ghostFields = new dU(ref text);
-					item.Owner = ghostFields.a();
-					item.Url = ghostFields.a();
-					string userContent = ghostFields.a();
+					ListReader ghostFields = new ListReader(ref text);
+					item.Owner = ghostFields.ReadString();
+					item.Url = ghostFields.ReadString();
+					string userContent = ghostFields.ReadString();
 					GetRankingCommand.RankingEntry user = new GetRankingCommand.RankingEntry();
 					if (!user.ParseEntry(userContent))
 					{

@@ -40,10 +40,10 @@ namespace App.Requests
 				this.GetResponseValue(4, out this.Quantity);
 				string userString;
 				this.GetResponseValue(5, out userString);
-				dU strEnum = new dU(ref userString);
-				while (strEnum.A())
+				ListReader strEnum = new ListReader(ref userString);
+				while (strEnum.MoveNext())
 				{
-					string userContent = strEnum.a();
+					string userContent = strEnum.ReadString();
 					GetRankingCommand.RankingEntry gm = new GetRankingCommand.RankingEntry();
 					gm.ParseEntry(userContent);
 					this.Entries.Add(gm);

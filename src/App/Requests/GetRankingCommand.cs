@@ -128,10 +128,10 @@ namespace App.Requests
 				this.TournamentResults.Clear();
 				string userString;
 				this.GetResponseValue(0, out userString);
-				dU strEnum = new dU(ref userString);
-				while (strEnum.A())
+				ListReader strEnum = new ListReader(ref userString);
+				while (strEnum.MoveNext())
 				{
-					string userContent = strEnum.a();
+					string userContent = strEnum.ReadString();
 					GetRankingCommand.RankingEntry gm = new GetRankingCommand.RankingEntry();
 					if (!gm.ParseEntry(userContent))
 					{
@@ -142,10 +142,10 @@ namespace App.Requests
 				if (num > 1)
 				{
 					this.GetResponseValue(1, out userString);
-					strEnum = new dU(ref userString);
-					while (strEnum.A())
+					strEnum = new ListReader(ref userString);
+					while (strEnum.MoveNext())
 					{
-						string userContent = strEnum.a();
+						string userContent = strEnum.ReadString();
 						GetRankingCommand.RankingEntry gm = new GetRankingCommand.RankingEntry();
 						if (!gm.ParseEntry(userContent))
 						{

@@ -37,15 +37,15 @@ public class DebugReplayCam : TargetCameraBase
     {
     }
 
-    protected override void UpdateCamera(float deltaTime)
+    public override void UpdateCamera(float deltaTime)
     {
         if (!Target || Pause)
         {
             return;
         }
 
-        frameDelta = Global.ElapsedTime() - lastFrameTime;
-        lastFrameTime = Global.ElapsedTime();
+        frameDelta = Global.ElapsedTime - lastFrameTime;
+        lastFrameTime = Global.ElapsedTime;
 
         MoveOnKey(UnityEngine.KeyCode.W, new UnityEngine.Vector3(0, 0, 1), 1, ref forwardSpeed);
         MoveOnKey(UnityEngine.KeyCode.S, new UnityEngine.Vector3(0, 0, 1), -1, ref backwardSpeed);

@@ -11,7 +11,7 @@ public class XmlGameEdition : XmlAppEdition
 {
 	public override List<XmlAppTrack> GetTracks()
 	{
-		XmlGameUserConfig xmlGameUserConfig = ServiceLocator.Get<UserConfigSection>().GetData() as XmlGameUserConfig;
+		XmlGameUserConfig xmlGameUserConfig = ServiceLocator.Get<UserConfigSection>().GetConfig() as XmlGameUserConfig;
 		if (xmlGameUserConfig != null && xmlGameUserConfig.TrackTypeIsParallel)
 		{
 			if (this.ParallelTrackCache != null)

@@ -22,13 +22,13 @@ public class XmlGameOfflineProfile : XmlOfflineProfile
 	public static GhostDataPair GetTrainingGhostForRacing(string track, Weather weather, GameMode gameMode, out bool isTrainer)
 	{
 		isTrainer = false;
-		XmlGameUserConfig xmlGameUserConfig = (XmlGameUserConfig)ServiceLocator.Get<UserConfigSection>().GetData();
+		XmlGameUserConfig xmlGameUserConfig = (XmlGameUserConfig)ServiceLocator.Get<UserConfigSection>().GetConfig();
 		string trainingGhostNick = xmlGameUserConfig.TrainingGhostNick;
 		if (string.IsNullOrEmpty(trainingGhostNick))
 		{
 			trainingGhostNick = ServiceLocator.Get<OfflineProfileService>().GetPlayerProfile().Nickname;
 		}
-		XmlOfflineProfile xmlOfflineProfile = ServiceLocator.Get<OfflineProfileService>().GetData().ProfilList.FirstOrDefault((XmlOfflineProfile k) => k.Nickname.Equals(trainingGhostNick));
+		XmlOfflineProfile xmlOfflineProfile = ServiceLocator.Get<OfflineProfileService>().GetConfig().ProfilList.FirstOrDefault((XmlOfflineProfile k) => k.Nickname.Equals(trainingGhostNick));
 		if (xmlOfflineProfile != null)
 		{
 			XmlGameOfflineProfile xmlGameOfflineProfile = xmlOfflineProfile as XmlGameOfflineProfile;

@@ -192,11 +192,11 @@ namespace Client.Network
 
             if (lastTime < 0f)
             {
-                lastTime = Global.PrimaryMetric();
+                lastTime = Global.PrimaryMetric;
             }
 
-            float deltaTime = Global.PrimaryMetric() - lastTime;
-            lastTime = Global.PrimaryMetric();
+            float deltaTime = Global.PrimaryMetric - lastTime;
+            lastTime = Global.PrimaryMetric;
             if (ResetRequested)
             {
                 ResetRequested = false;

@@ -26,11 +26,11 @@ public class AuthorizeCommand : ClientCommand
         AddParameter("versionhash", versionhash);
         AddParameter("sessionid", sessionid);
         AddParameter("timestamp", timestamp);
-        AddParameter("installationid", Global.InstallationId());
+        AddParameter("installationid", Global.InstallationId);
         if (sessionid == 0)
         {
-            AddParameter("hardwareinfo", Global.DialogState().a());
-            AddParameter("devicehash", Global.DialogState().A());
+            AddParameter("hardwareinfo", Global.DialogState.GetDeviceInfo());
+            AddParameter("devicehash", Global.DialogState.GetDeviceId());
         }
         AddParameter("username", userId);
     }
@@ -43,11 +43,11 @@ public class AuthorizeCommand : ClientCommand
         AddParameter("versionhash", versionhash);
         AddParameter("sessionid", sessionid);
         AddParameter("timestamp", timestamp);
-        AddParameter("installationid", Global.InstallationId());
+        AddParameter("installationid", Global.InstallationId);
         if (sessionid == 0)
         {
-            AddParameter("hardwareinfo", Global.DialogState().a());
-            AddParameter("devicehash", Global.DialogState().A());
+            AddParameter("hardwareinfo", Global.DialogState.GetDeviceInfo());
+            AddParameter("devicehash", Global.DialogState.GetDeviceId());
         }
         AddParameter("username", userId);
     }
@@ -108,9 +108,9 @@ public class LoginCommand : ClientCommand
         AddParameter("versionhash", tVersionhash_a);
         AddParameter("language", tLanguage_a);
         AddParameter("edition", tAuthentificationEdition_a);
-        AddParameter("installationid", Global.InstallationId());
-        AddParameter("hardwareinfo", Global.DialogState().a());
-        AddParameter("devicehash", Global.DialogState().A());
+        AddParameter("installationid", Global.InstallationId);
+        AddParameter("hardwareinfo", Global.DialogState.GetDeviceInfo());
+        AddParameter("devicehash", Global.DialogState.GetDeviceId());
         AddParameter("physicsversion", InGamePhysicsVersion_a);
     }
     

@@ -50,7 +50,7 @@ namespace App.Controls
 		public override void OnExit()
 		{
 			NeedsRefresh = false;
-			ServiceLocator.am<MenuStack>().Pop(this);
+			ServiceLocator.Get<MenuStack>().Pop(this);
 			base.OnExit();
 		}
 
@@ -58,8 +58,8 @@ namespace App.Controls
 		{
 			base.OnEnter();
 			this.abu = true;
-			ServiceLocator.am<RaceTrackController>().OnPausedChanged(true);
-			ServiceLocator.am<MenuStack>().Push(this);
+			ServiceLocator.Get<RaceTrackController>().OnPausedChanged(true);
+			ServiceLocator.Get<MenuStack>().Push(this);
 			this.BuildLayout();
 		}
 
@@ -70,46 +70,46 @@ namespace App.Controls
 
 		protected void OpenRaceMenu(bool m)
 		{
-			ServiceLocator.am<DuelMenu>().SelectedRaceType = ServiceLocator.am<RaceTrackController>().GetRaceType();
-			ServiceLocator.am<DuelMenu>().IsReady = m;
-			ServiceLocator.am<ModeGameMenu>().SetActiveScreen(ServiceLocator.am<DuelMenu>());
-			if (!ServiceLocator.am<LoadingStatus>().ap())
+			ServiceLocator.Get<DuelMenu>().SelectedRaceType = ServiceLocator.Get<RaceTrackController>().GetRaceType();
+			ServiceLocator.Get<DuelMenu>().IsReady = m;
+			ServiceLocator.Get<ModeGameMenu>().SetActiveScreen(ServiceLocator.Get<DuelMenu>());
+			if (!ServiceLocator.Get<LoadingStatus>().IsActive())
 			{
-				ServiceLocator.am<LoadingState>().WaitUntilReady();
+				ServiceLocator.Get<LoadingState>().WaitUntilReady();
 			}
 		}
 
 		private void StartReplay()
 		{
-			if (this.aa() is ServiceLocator)
+			if (this.GetParentNode() is ServiceLocator)
 			{
-				RaceTrackController m = ServiceLocator.am<RaceTrackController>();
+				RaceTrackController m = ServiceLocator.Get<RaceTrackController>();
 				m.World().j();
 
-				ReplayStartState replayState = ServiceLocator.am<ReplayStartState>();
+				ReplayStartState replayState = ServiceLocator.Get<ReplayStartState>();
 				replayState.ReplaySource = m.World().b().ke;
 				replayState.ReplayData = m.Ghosts.er;
-				aM<ReplayStartState>();
+				ChangeState<ReplayStartState>();
 			}
 		}
 
 		private void BuildLayout()
 		{
-			bool flag = ServiceLocator.am<RaceTrackController>().GetRaceType() == Magic.Game.Common.User.RaceType.DUEL_PUBLIC;
-			bool flag2 = !flag && ServiceLocator.am<FriendDuelMenu>().HasOpenDuelWithSelected();
-			base.a(GuiReader.LoadGui(this, "StateGameRaceDuelResult", new List<string>
+			bool flag = ServiceLocator.Get<RaceTrackController>().GetRaceType() == Magic.Game.Common.User.RaceType.DUEL_PUBLIC;
+			bool flag2 = !flag && ServiceLocator.Get<FriendDuelMenu>().HasOpenDuelWithSelected();
+			base.SetScreenState(GuiReader.LoadGui(this, "StateGameRaceDuelResult", new List<string>
 			{
 				(!flag && !flag2) ? "new" : "next"
 			}));
 			ah();
 			if (NeedsRefresh)
 			{
-				ServiceLocator.am<MenuStack>().SetVisible(this, false);
-				Scheduler.A(new Action(this.StartReplay), 2.0);
+				ServiceLocator.Get<MenuStack>().SetVisible(this, false);
+				Scheduler.Schedule(new Action(this.StartReplay), 2.0);
 			}
 			this.ButtonHome.OnClick = new Action<Button>(this.OnHomeClicked);
 			this.ButtonReplay.OnClick = new Action<Button>(this.OnReplayClicked);
-			this.ButtonReplay.SetEnabled(ServiceLocator.am<RaceTrackController>().World().B());
+			this.ButtonReplay.SetEnabled(ServiceLocator.Get<RaceTrackController>().World().B());
 			if (this.ButtonNextDuel != null)
 			{
 				this.ButtonNextDuel.OnClick = new Action<Button>(this.OnNextDuelClicked);
@@ -118,8 +118,8 @@ namespace App.Controls
 			{
 				this.ButtonNewDuel.OnClick = new Action<Button>(this.OnNewDuelClicked);
 			}
-			aj().a();
-			RaceTrackController cg = ServiceLocator.am<RaceTrackController>();
+			GetScreenState().Show();
+			RaceTrackController cg = ServiceLocator.Get<RaceTrackController>();
 			DuelBase duel = cg.Replay;
 			this.LabelP1.SetText(duel.PlayerItem.aIZ);
 			this.LabelP2.SetText(duel.OpponentItem.aIZ);

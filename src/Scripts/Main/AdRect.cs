@@ -118,10 +118,10 @@ public class AdRect
 			if (!(IsShowing))
 			{
 				IsShowing = true;
-				showStartTime = App.Globals.Global.SecondaryMetric(); 
+				showStartTime = App.Globals.Global.SecondaryMetric; 
 				Instance.RecordImpression();
 			}
-			if (!(showStartTime+MinDisplayTime > App.Globals.Global.SecondaryMetric())) { }
+			if (!(showStartTime+MinDisplayTime > App.Globals.Global.SecondaryMetric)) { }
 			else
 			{
 				this.Integral = size * deltaTime; // Exposure for this frame

@@ -75,10 +75,10 @@ public class NotificationPopup : ServiceLocator
 	{
 		base.OnEnter();
 			
-		mAdMob	= am<AdMobPluginManager>();
+		mAdMob	= Get<AdMobPluginManager>();
 		
 		if (!BeginNotification()) {
-			aR();
+			NextState();
 		}
 	}
 	
@@ -87,10 +87,10 @@ public class NotificationPopup : ServiceLocator
 		base.OnUpdate();
 		
 		if (mCurrentTime <= 0) {
-			mCurrentTime = Global.PrimaryMetric();
+			mCurrentTime = Global.PrimaryMetric;
 		}
-		var elapsed = Global.PrimaryMetric() - mCurrentTime;
-		mCurrentTime = Global.PrimaryMetric();
+		var elapsed = Global.PrimaryMetric - mCurrentTime;
+		mCurrentTime = Global.PrimaryMetric;
 		
 		//---------------
 		// Update Slide
@@ -172,8 +172,8 @@ public class NotificationPopup : ServiceLocator
 	{
 		mQueue.Enqueue(notification);
 		
-		if (!ap()) {
-			GameMessage.aM().e(this);
+		if (!IsActive()) {
+			GameMessage.GetRootNode().AddChild(this);
 		}
 	}
 	
@@ -194,13 +194,13 @@ public class NotificationPopup : ServiceLocator
 		var notification = new Notification();
 		
 		if (achievement is TriggeredAchievementRecord) {
-			var xmlAchieve = AppConfig.GetSection<XmlAppSectionAchievements>().GetTriggered(achievement.aIe);
+			var xmlAchieve = AppConfig.GetSection<XmlAppSectionAchievements>().GetTriggered(achievement.id);
 			notification.IconPath = "Gui/Textures/" + xmlAchieve.Icon + ".png";
-			notification.Title = Localization.b("AchievementTri" + achievement.aIe);
-			notification.Description = Localization.b("AchievementTriDesc" + achievement.aIe);
+			notification.Title = Localization.Get("AchievementTri" + achievement.id);
+			notification.Description = Localization.Get("AchievementTriDesc" + achievement.id);
 		} else if (achievement is AchievementTournamentEntry) {
 			var collectibleAchievement = (AchievementTournamentEntry) achievement;
-			var xmlAchieve = AppConfig.GetSection<XmlAppSectionAchievements>().GetCollectible(collectibleAchievement.aIe, collectibleAchievement.WeatherId);
+			var xmlAchieve = AppConfig.GetSection<XmlAppSectionAchievements>().GetCollectible(collectibleAchievement.id, collectibleAchievement.WeatherId);
 			
 			var icon =  xmlAchieve.Icon;
 			icon +=  collectibleAchievement.Level != 40 ? string.Empty : "B";
@@ -209,9 +209,9 @@ public class NotificationPopup : ServiceLocator
 			icon +=  collectibleAchievement.Level != 43 ? string.Empty : "D";
 
 			notification.IconPath = "Gui/Textures/" + icon + ".png";
-			notification.Title = Localization.b("AchievementColl" + collectibleAchievement.aIe + "_" + collectibleAchievement.WeatherId);
-			notification.Description = Localization.b("AchievementCollDesc" + collectibleAchievement.aIe + "_" + collectibleAchievement.WeatherId);
-			notification.Title += " " + Localization.b("AchievementLevel" + collectibleAchievement.Level);
+			notification.Title = Localization.Get("AchievementColl" + collectibleAchievement.id + "_" + collectibleAchievement.WeatherId);
+			notification.Description = Localization.Get("AchievementCollDesc" + collectibleAchievement.id + "_" + collectibleAchievement.WeatherId);
+			notification.Title += " " + Localization.Get("AchievementLevel" + collectibleAchievement.Level);
 			
 			var meters = collectibleAchievement.Track;
 			notification.Description = notification.Description.Replace("%c%", meters.ToString());
@@ -221,29 +221,29 @@ public class NotificationPopup : ServiceLocator
 			
 		} else if (achievement is AchievementTrackEntry) {
 			var achieveCounter = (AchievementTrackEntry) achievement;
-			var xmlAchieve = AppConfig.GetSection<XmlAppSectionAchievements>().GetTournament(achieveCounter.aIe);
+			var xmlAchieve = AppConfig.GetSection<XmlAppSectionAchievements>().GetTournament(achieveCounter.id);
 			
-			var editionName = am<TrackCatalog>().b(Convert.ToInt32(achieveCounter.Track));
-			var premiumTitle = Localization.b(editionName);
+			var editionName = Get<TrackCatalog>().GetTrackName(Convert.ToInt32(achieveCounter.Track));
+			var premiumTitle = Localization.Get(editionName);
 			
 			notification.IconPath = "Gui/Textures/" + xmlAchieve.Icon + ".png";
 			notification.Title = premiumTitle + ": ";
 			
 			ProgressValue trackResult;
-			if (achieveCounter.aIe == AttendedTournamentId) {
-				notification.Title += Localization.b("AchievementTrackAttended");
-			} else if (am<ProgressStore>().aC() != null && am<ProgressStore>().aC().TryGetValue(achieveCounter.Tournament, out trackResult)) {
-				var temp = Localization.b("AchievementTrackValue");
-				notification.Title += temp.Replace("%r%", trackResult.aJd.ToString());
+			if (achieveCounter.id == AttendedTournamentId) {
+				notification.Title += Localization.Get("AchievementTrackAttended");
+			} else if (Get<ProgressStore>().GetProgress() != null && Get<ProgressStore>().GetProgress().TryGetValue(achieveCounter.Tournament, out trackResult)) {
+				var temp = Localization.Get("AchievementTrackValue");
+				notification.Title += temp.Replace("%r%", trackResult.Rank.ToString());
 			} else {
-				notification.Title += Localization.b("AchievementTrackAttended");
+				notification.Title += Localization.Get("AchievementTrackAttended");
 			}
 			
-			notification.Description = Localization.b("AchievementTrackDesc");
+			notification.Description = Localization.Get("AchievementTrackDesc");
 			notification.Description = notification.Description.Replace("%t%", premiumTitle);
 		}
 		
-		var temp2 = Localization.b("AchievementNotification");
+		var temp2 = Localization.Get("AchievementNotification");
 		temp2 = temp2.Replace("%a%", notification.Title);
 		notification.Title = temp2;
 		return notification;
@@ -276,9 +276,9 @@ public class NotificationPopup : ServiceLocator
 		// Check
 		if (currentAchieve != null) {
 			// Create
-			if (aj() == null) {
-				a((ScreenState)GuiReader.LoadGui(this, "StateNotificationPopup", null));
-				aj().a();
+			if (GetScreenState() == null) {
+				SetScreenState((ScreenState)GuiReader.LoadGui(this, "StateNotificationPopup", null));
+				GetScreenState().Show();
 				
 				// Save start pos
 				mOrigMsgSize = CanvasDialog.GetBounds().y;
@@ -318,7 +318,7 @@ public class NotificationPopup : ServiceLocator
 		} else {
 			// Clean up
 			Global.LogWarningCategory(LogCat.DEFAULT, "StateNotificationPopup: Notification is null", null);
-			aR();
+			NextState();
 			return false;
 		}
 		
@@ -333,7 +333,7 @@ public class NotificationPopup : ServiceLocator
 		// Next notification
 		if ((pos == mNextPosition) && !BeginNotification()) {
 			// No elements left, close
-			aR();
+			NextState();
 		}
 	}
 }

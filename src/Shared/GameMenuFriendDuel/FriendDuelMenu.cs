@@ -160,7 +160,7 @@ namespace App.Achievements
                     {
                         RequestModeChallenge = ModeChallengeRequestGet.Duel;
 
-                        var Edition = (XmlGameEdition) Get<TrackCatalog>().CurrentEdition;
+                        var Edition = (XmlGameEdition) Get<TrackCatalog>().Edition;
 
                         var Player = new GetRankingCommand.RankingEntry();
                         Player.Name = Get<ProfileManager>().GetCurrentProfile().Player.Nickname;
@@ -266,9 +266,9 @@ namespace App.Achievements
 
             NickPlayer = Get<ProfileManager>().GetCurrentProfile().Player.Nickname;
 
-            SetScreen((ScreenState) GuiReader.LoadGui(this, "StateGameMenuFriendDuel", null));
+            SetScreenState((ScreenState) GuiReader.LoadGui(this, "StateGameMenuFriendDuel", null));
 
-            GetScreen().LayoutChanged = UpdateLayout;
+            GetScreenState().LayoutChanged = UpdateLayout;
 
             CanvasLine.isVisible = false;
 
@@ -766,7 +766,7 @@ namespace App.Achievements
         {
             IsForceChallenge = IsReplay;
 
-            var Edition = (XmlGameEdition) Get<TrackCatalog>().CurrentEdition;
+            var Edition = (XmlGameEdition) Get<TrackCatalog>().Edition;
 
             var UserConfig = (XmlGameUserConfig) Get<UserConfigSection>().GetConfig();
 

@@ -23,13 +23,18 @@ public class Game : AppBootstrap
     {
         get
         {
+            XmlGameSettings settings = ServiceLocator.Get<TrackCatalog>().Settings as XmlGameSettings;
+            if (settings != null && !string.IsNullOrEmpty(settings.ProfileExchangeServer))
+            {
+                return settings.ProfileExchangeServer;
+            }
             return "http://203.0.113.8:8000/sc14m/server";
         }
     }
 
     public override void RegisterScreens()
     {
-        ServiceLocator.am<AdMobPluginManager>().DestroyAd();
+        ServiceLocator.Get<AdMobPluginManager>().DestroyAd();
         base.RegisterScreens();
         if (this.IabManager != null)
         {
@@ -40,48 +45,48 @@ public class Game : AppBootstrap
     public override void Initialize()
     {
         base.Initialize();
-        ServiceLocator.am<AudioService>().A(AudioService.SoundGroup.MUSIC, 0.5f);
-        XmlGameSettings xmlGameSettings = (XmlGameSettings)ServiceLocator.am<TrackCatalog>().vt;
-        ServiceLocator.am<FbPluginManager>().Invoke("init", new string[]
+        ServiceLocator.Get<AudioService>().SetVolume(AudioService.SoundGroup.MUSIC, 0.5f);
+        XmlGameSettings xmlGameSettings = (XmlGameSettings)ServiceLocator.Get<TrackCatalog>().Settings;
+        ServiceLocator.Get<FbPluginManager>().Invoke("init", new string[]
         {
             xmlGameSettings.FbAppId
         });
         if (Application.platform == RuntimePlatform.Android)
         {
-            ServiceLocator.am<AudioPluginManager>().Initialize(1000);
+            ServiceLocator.Get<AudioPluginManager>().Initialize(1000);
         }
         if (!string.IsNullOrEmpty(xmlGameSettings.AdMobId))
         {
-            ServiceLocator.am<AdMobPluginManager>().Init(xmlGameSettings.AdMobId, Global.IsRuntimeFlagEnabled(AdConfig.aAT));
+            ServiceLocator.Get<AdMobPluginManager>().Init(xmlGameSettings.AdMobId, Global.IsRuntimeFlagEnabled(AdConfig.AdTestMode));
         }
         if (!string.IsNullOrEmpty(xmlGameSettings.FlurryId))
         {
-            this.aL<FlurryPluginManager>();
-            ServiceLocator.am<FlurryPluginManager>().StartSession(xmlGameSettings.FlurryId);
+            this.PushState<FlurryPluginManager>();
+            ServiceLocator.Get<FlurryPluginManager>().StartSession(xmlGameSettings.FlurryId);
         }
         if (!string.IsNullOrEmpty(xmlGameSettings.HasOffersKey) && !string.IsNullOrEmpty(xmlGameSettings.HasOffersAdvertiserId))
         {
-            this.aL<HasOffersPluginManager>();
-            ServiceLocator.am<HasOffersPluginManager>().B(xmlGameSettings.HasOffersAdvertiserId, xmlGameSettings.HasOffersKey);
+            this.PushState<HasOffersPluginManager>();
+            ServiceLocator.Get<HasOffersPluginManager>().StartSession(xmlGameSettings.HasOffersAdvertiserId, xmlGameSettings.HasOffersKey);
         }
         if (Application.platform == RuntimePlatform.IPhonePlayer)
         {
-            this.aL<PushMessageIosManager>();
+            this.PushState<PushMessageIosManager>();
         }
         else
         {
-            this.aL<PushMessageAndroidManager>();
+            this.PushState<PushMessageAndroidManager>();
         }
-        this.aL<RateDialogController>();
-        this.aL<AchievementManager>();
-        this.aL<ArchiveMessage>();
-        ServiceLocator.am<ArchiveMessage>().A(delegate (ArchiveMessage archive)
+        this.PushState<RateDialogController>();
+        this.PushState<AchievementManager>();
+        this.PushState<ArchiveMessage>();
+        ServiceLocator.Get<ArchiveMessage>().AddSyncHandler(delegate (ArchiveMessage archive)
         {
-            if (ServiceLocator.am<TrackActivationResult>().SecondsSinceCalendar > 0.0)
+            if (ServiceLocator.Get<TrackActivationResult>().SecondsSinceCalendar > 0.0)
             {
                 return;
             }
-            archive.a(ServiceLocator.am<CompetitionCalendarHandler>());
+            archive.EnqueueTransfer(ServiceLocator.Get<CompetitionCalendarHandler>());
         });
     }
 }

@@ -21,7 +21,7 @@ namespace Circuits
       this.owner = owner;
       this.active = true;
       this.currentState = ProtocolState.IDLE;
-      ServiceLocator.am<ProtocolManager>().Register(this);
+      ServiceLocator.Get<ProtocolManager>().Register(this);
     }
 
     public abstract void Connect();

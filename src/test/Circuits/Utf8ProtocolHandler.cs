@@ -18,7 +18,7 @@ namespace Circuits
 
 		public override ProtocolState GetState()
 		{
-			switch (owner.a())
+			switch (owner.State)
 			{
 				case ConnectionState.DISCONNECTED:
 					return ProtocolState.IDLE;

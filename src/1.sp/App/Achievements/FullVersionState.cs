@@ -13,17 +13,17 @@ namespace App.Achievements {
 		public Button ButtonCancel;
 
 		public
-		override void Exit() {
-			am<MenuStack>().Pop(this);
-			base.Exit();
+		override void OnExit() {
+			Get<MenuStack>().Pop(this);
+			base.OnExit();
 		}
 
 		public
-		override void Enter() {
-			base.Enter();
-			am<MenuStack>().Push(this);
+		override void OnEnter() {
+			base.OnEnter();
+			Get<MenuStack>().Push(this);
 
-			a((ScreenState)GuiReader.LoadGui(this, "StateGameMenuFullVersion", null));
+			SetScreenState((ScreenState)GuiReader.LoadGui(this, "StateGameMenuFullVersion", null));
 
 			ButtonCancel.OnClick = OnCancelClicked;
 			ButtonStore.OnClick = OnStoreClicked;
@@ -32,20 +32,20 @@ namespace App.Achievements {
 		private
 		void OpenStore() {
 			string key = "UpdateFullVersionUrl";
-			string url = Localization.b(key);
+			string url = Localization.Get(key);
 
 			// set right bundle ID
-			url = url.Replace("%bundleId%", am<AppConfig>().vU.ProductIdentifier);
+			url = url.Replace("%bundleId%", Get<AppConfig>().Loader.ProductIdentifier);
 
 			// also platform
-			url = url.Replace("%platform%", Enum.GetName(typeof(MagicBuildTarget), Global.BuildTarget()));
+			url = url.Replace("%platform%", Enum.GetName(typeof(MagicBuildTarget), Global.BuildTarget));
 
 			Global.LogCategoryMessage(LogCat.WEB, "opening " + key + " " + url, null);
 			Application.OpenURL(url);
 		}
 
 		private void OnCancelClicked(Button button) {
-			aR();
+			NextState();
 		}
 
 		private void OnStoreClicked(Button button) {

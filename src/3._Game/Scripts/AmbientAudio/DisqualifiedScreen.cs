@@ -39,8 +39,8 @@ namespace AmbientAudio {
 			m_PendingBannerOffset = true;
 		}
 
-		public override void OnHide() {
-			base.OnHide ();
+		public override void OnExit() {
+			base.OnExit ();
 			m_AutoPauseTime = 0.0f;
 			isInteractive = false;
 			ServiceLocator.Get<RaceTrackController> ().OnPausedChanged (false);
@@ -49,8 +49,8 @@ namespace AmbientAudio {
 			m_PendingBannerOffset = false;
 		}
 		
-		public override void OnShow() {
-			base.OnShow ();
+		public override void OnEnter() {
+			base.OnEnter ();
 
 			m_AdManager = ServiceLocator.Get<AdMobPluginManager> ();
 			isInteractive = true;
@@ -70,13 +70,13 @@ namespace AmbientAudio {
 
 			switch (Reason) {
 			case DisqualifiedReason.REASON_CRASH:
-				TextReason.SetText (Localization.Translate (TextReason.GetQualifiedId() + ".Crash"));
+				TextReason.SetText (Localization.Get(TextReason.GetQualifiedId() + ".Crash"));
 				break;
 			case DisqualifiedReason.REASON_FLAGMISSED:
-				TextReason.SetText (Localization.Translate (TextReason.GetQualifiedId() + ".FlagMissed"));
+				TextReason.SetText (Localization.Get(TextReason.GetQualifiedId() + ".FlagMissed"));
 				break;
 			case DisqualifiedReason.REASON_TIMEOUT:
-				TextReason.SetText (Localization.Translate (TextReason.GetQualifiedId() + ".Timeout"));
+				TextReason.SetText (Localization.Get(TextReason.GetQualifiedId() + ".Timeout"));
 				break;
 			}
 
@@ -94,7 +94,7 @@ namespace AmbientAudio {
 		
 		public override void UpdateAdState() {
 			base.UpdateAdState ();
-			if(m_PendingBannerOffset && m_AdManager != null && m_AdManager.IsLoaded() && GetRoot() != null && m_AdManager.ScreenHeight > 0){
+			if(m_PendingBannerOffset && m_AdManager != null && m_AdManager.IsLoaded() && GetScreenState() != null && m_AdManager.ScreenHeight > 0){
 				CanvasContent.SetY( CanvasContent.GetBounds().y + m_AdManager.ScreenHeight );
 				m_PendingBannerOffset = false;
 			}

@@ -26,9 +26,9 @@ namespace App.Registration
 
         public override float GetDeviation(int p, int q, int m)
         {
-            Geometry.RotationData sp = Geometry.RotationData.A(((Vector4Frame)Frames[p]).Value, ((Vector4Frame)Frames[q]).Value, (m - p) / (float)(q - p));
+            Geometry.RotationData sp = Geometry.RotationData.Lerp(((Vector4Frame)Frames[p]).Value, ((Vector4Frame)Frames[q]).Value, (m - p) / (float)(q - p));
 
-            float err = (((Vector4Frame)Frames[m]).Value - sp).B();
+            float err = (((Vector4Frame)Frames[m]).Value - sp).Length();
             return err;
         }
 
@@ -50,17 +50,17 @@ namespace App.Registration
                 switch (type)
                 {
                     case StreamType.ST_HALF:
-                        q.afr = ReadHalf(data, dataOffset + i * attributeSize*4);
-                        q.afS = ReadHalf(data, dataOffset + i * attributeSize*4 + 2);
-                        q.afs = ReadHalf(data, dataOffset + i * attributeSize*4 + 4);
-                        q.afR = ReadHalf(data, dataOffset + i * attributeSize*4 + 6);
+                        q.X = ReadHalf(data, dataOffset + i * attributeSize*4);
+                        q.Y = ReadHalf(data, dataOffset + i * attributeSize*4 + 2);
+                        q.Z = ReadHalf(data, dataOffset + i * attributeSize*4 + 4);
+                        q.W = ReadHalf(data, dataOffset + i * attributeSize*4 + 6);
                         break;
 
                     case StreamType.ST_FLOAT:
-                        q.afr = System.BitConverter.ToSingle(data, dataOffset + i * attributeSize * 4);
-                        q.afS = System.BitConverter.ToSingle(data, dataOffset + i * attributeSize * 4 + 4);
-                        q.afs = System.BitConverter.ToSingle(data, dataOffset + i * attributeSize * 4 + 8);
-                        q.afR = System.BitConverter.ToSingle(data, dataOffset + i * attributeSize * 4 + 12);
+                        q.X = System.BitConverter.ToSingle(data, dataOffset + i * attributeSize * 4);
+                        q.Y = System.BitConverter.ToSingle(data, dataOffset + i * attributeSize * 4 + 4);
+                        q.Z = System.BitConverter.ToSingle(data, dataOffset + i * attributeSize * 4 + 8);
+                        q.W = System.BitConverter.ToSingle(data, dataOffset + i * attributeSize * 4 + 12);
                         break;
                 }
 
@@ -78,17 +78,17 @@ namespace App.Registration
 
             float error2 = err * err; 
 
-            spring = Geometry.RotationData.A(((Vector4Frame)Frames[end]).Value - ((Vector4Frame)Frames[start]).Value, 1f / (end - start));
+            spring = Geometry.RotationData.Scale(((Vector4Frame)Frames[end]).Value - ((Vector4Frame)Frames[start]).Value, 1f / (end - start));
             while (end < Frames.Count)
             {
                 end++;
 
-                interpolated = ((Vector4Frame)Frames[start]).Value + Geometry.RotationData.A(spring, end - start);
+                interpolated = ((Vector4Frame)Frames[start]).Value + Geometry.RotationData.Scale(spring, end - start);
                 while (end < Frames.Count)
                 {
                     Geometry.RotationData error = ((Vector4Frame)Frames[end]).Value - interpolated ;
 
-                    if (error.b() < error2)
+                    if (error.LengthSquared() < error2)
                     {
                         end++;
                         interpolated += spring;  
@@ -100,13 +100,13 @@ namespace App.Registration
                 if (end >= Frames.Count)
                     break;
 
-                Geometry.RotationData nextspring = Geometry.RotationData.A(((Vector4Frame)Frames[end]).Value - ((Vector4Frame)Frames[start]).Value, 1f / (end - start));
+                Geometry.RotationData nextspring = Geometry.RotationData.Scale(((Vector4Frame)Frames[end]).Value - ((Vector4Frame)Frames[start]).Value, 1f / (end - start));
                 bool thisisfine = true;
 
                 for (int i = start + 1; i < end; i++)
                 {
-                    Geometry.RotationData test = ((Vector4Frame)Frames[start]).Value + Geometry.RotationData.A(nextspring, (i - start));
-                    if ((((Vector4Frame)Frames[i]).Value - test).b() >= error2)
+                    Geometry.RotationData test = ((Vector4Frame)Frames[start]).Value + Geometry.RotationData.Scale(nextspring, (i - start));
+                    if ((((Vector4Frame)Frames[i]).Value - test).LengthSquared() >= error2)
                         thisisfine = false;
                 }
 
@@ -127,7 +127,7 @@ namespace App.Registration
                         break;
 
                     // start over again
-                    spring = Geometry.RotationData.A(((Vector4Frame)Frames[end]).Value - ((Vector4Frame)Frames[start]).Value, 1f / (end - start));
+                    spring = Geometry.RotationData.Scale(((Vector4Frame)Frames[end]).Value - ((Vector4Frame)Frames[start]).Value, 1f / (end - start));
                 }
 
             }
@@ -163,17 +163,17 @@ namespace App.Registration
                 switch (type)
                 {
                     case StreamType.ST_HALF:
-                        ar = WriteHalf(frame.Value.afr);
-                        br = WriteHalf(frame.Value.afS);
-                        cr = WriteHalf(frame.Value.afs);
-                        dr = WriteHalf(frame.Value.afR);
+                        ar = WriteHalf(frame.Value.X);
+                        br = WriteHalf(frame.Value.Y);
+                        cr = WriteHalf(frame.Value.Z);
+                        dr = WriteHalf(frame.Value.W);
                         break;
 
                     case StreamType.ST_FLOAT:
-                      ar = System.BitConverter.GetBytes(frame.Value.afr);
-                      br = System.BitConverter.GetBytes(frame.Value.afS);
-                      cr = System.BitConverter.GetBytes(frame.Value.afs);
-                      dr = System.BitConverter.GetBytes(frame.Value.afR);
+                      ar = System.BitConverter.GetBytes(frame.Value.X);
+                      br = System.BitConverter.GetBytes(frame.Value.Y);
+                      cr = System.BitConverter.GetBytes(frame.Value.Z);
+                      dr = System.BitConverter.GetBytes(frame.Value.W);
                         break;
 
                     default:
@@ -265,7 +265,7 @@ namespace App.Registration
             if (prev == next)
                 return ((Vector4Frame)Frames[prev]).Value;
 
-            Geometry.RotationData result = Geometry.RotationData.A(((Vector4Frame)Frames[prev]).Value, ((Vector4Frame)Frames[next]).Value, ((frame - Frames[prev].Time)/(float)(Frames[next].Time-Frames[prev].Time)));
+            Geometry.RotationData result = Geometry.RotationData.Lerp(((Vector4Frame)Frames[prev]).Value, ((Vector4Frame)Frames[next]).Value, ((frame - Frames[prev].Time)/(float)(Frames[next].Time-Frames[prev].Time)));
 
             return result;
         }
@@ -273,7 +273,7 @@ namespace App.Registration
         public string FormatFrame(int p)
         {
             Vector4Frame h = (Vector4Frame)Frames[p];
-            string o = Frames[p].Time + " " + h.Value.afr.ToString("F5") + " " + h.Value.afS.ToString("F5") + " " + h.Value.afs.ToString("F5") + " " + h.Value.afR.ToString("F5");
+            string o = Frames[p].Time + " " + h.Value.X.ToString("F5") + " " + h.Value.Y.ToString("F5") + " " + h.Value.Z.ToString("F5") + " " + h.Value.W.ToString("F5");
             o = o.Replace('.', ',');
             return o;
         }

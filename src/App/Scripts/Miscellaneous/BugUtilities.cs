@@ -230,7 +230,7 @@ namespace AmbientAudio
 				result = values[i] + values[values.Length - 1];
 			}
 			this.stopwatch.Stop();
-			result.afQ = 1f;
+			result.M33 = 1f;
 		}
 		
 		private void BenchmarkDMatrix3AddRef()
@@ -246,7 +246,7 @@ namespace AmbientAudio
 			this.stopwatch.Start();
 			for (int i = 0; i < values.Length; i++)
 			{
-				DMatrix3.a(ref values[i], ref values[values.Length - 1], out results[i]);
+				DMatrix3.Add(ref values[i], ref values[values.Length - 1], out results[i]);
 			}
 			this.stopwatch.Stop();
 		}
@@ -282,7 +282,7 @@ namespace AmbientAudio
 			this.stopwatch.Start();
 			for (int i = 0; i < values.Length; i++)
 			{
-				DMatrix3.A(ref values[i], ref values[values.Length - 1], out results[i]);
+				DMatrix3.Multiply(ref values[i], ref values[values.Length - 1], out results[i]);
 			}
 			this.stopwatch.Stop();
 		}
@@ -322,7 +322,7 @@ namespace AmbientAudio
 			this.stopwatch.Start();
 			for (int i = 0; i < matrices.Length; i++)
 			{
-				DMatrix3.A(ref matrices[i], ref vectors[i], out results[i]);
+				DMatrix3.Transform(ref matrices[i], ref vectors[i], out results[i]);
 			}
 			this.stopwatch.Stop();
 		}
@@ -334,7 +334,7 @@ namespace AmbientAudio
 			DMatrix3[] values = new DMatrix3[1000000];
 			for (int i = 0; i < values.Length; i++)
 			{
-				values[i] = DMatrix3.afL;
+				values[i] = DMatrix3.Identity;
 			}
 			this.stopwatch.Stop();
 		}

@@ -31,7 +31,7 @@ namespace App.Achievements
     {
       base.HandleMessage(message);
       if ((object) message is ActiveResultDialog || (object) message is ErrorState) {
-        aR();
+        NextState();
         return;
       }
       StateNetworkTransfer controller = (object) message as StateNetworkTransfer;
@@ -40,7 +40,7 @@ namespace App.Achievements
         if (controller.IsTransferring())
         {
           Result = TrackActivationResult.ActivationResult.RESULT_UPDATE_FAILED;
-          aR();
+          NextState();
         }
         else
         {
@@ -50,8 +50,8 @@ namespace App.Achievements
             if (parameter.Edition != null) 
             { 
               ElapsedMilliseconds = (DateTime.Now.Ticks - parameter.EditionDate.Ticks) / TimeSpan.TicksPerMillisecond;
-              ServiceLocator.am<SkiEconomy>().SetServerTimeDiff(ElapsedMilliseconds);
-              ServiceLocator.am<UserConfigSection>().aC().TrackActivation.UpdateXml(parameter.Edition);
+              ServiceLocator.Get<SkiEconomy>().SetServerTimeDiff(ElapsedMilliseconds);
+              ServiceLocator.Get<UserConfigSection>().GetConfig().TrackActivation.UpdateXml(parameter.Edition);
               CalendarTime = parameter.EditionDate;
               SecondsSinceCalendar = parameter.Value;
             }
@@ -61,17 +61,17 @@ namespace App.Achievements
       } 
     }
 
-    public override void UnregisterListener()
+    public override void OnExit()
     {
-      ServiceLocator.am<MenuStack>().Pop(this);
-      base.UnregisterListener();
+      ServiceLocator.Get<MenuStack>().Pop(this);
+      base.OnExit();
     }
 
-    public override void StartActivation()
+    public override void OnEnter()
     {
-      base.StartActivation();
+      base.OnEnter();
       abu = true;
-      ServiceLocator.am<MenuStack>().Push(this);
+      ServiceLocator.Get<MenuStack>().Push(this);
       this.Result = ActivationResult.RESULT_CANCEL;
 
       if (SecondsSinceCalendar > 0)
@@ -84,7 +84,7 @@ namespace App.Achievements
           if (diffToActivationStart > 0)
           {
             Global.LogCategory(LogCat.TRACK_ACTIVATION, "track is still not active");
-            double diffDataAge = Global.ElapsedTime() - SecondsSinceCalendar;
+            double diffDataAge = Global.ElapsedTime - SecondsSinceCalendar;
             Global.LogCategory(LogCat.TRACK_ACTIVATION, "it has been " + diffDataAge + " seconds since the last getCompetitionCalendar" );
             if (diffDataAge <= diffToActivationStart)       
             {
@@ -96,27 +96,27 @@ namespace App.Achievements
         }
       }
 
-      string raceId = ServiceLocator.am<TrackCatalog>().aHw.Id;
-      ServiceLocator.am<StateNetworkTransfer>().EnqueueCommand(new GetCompetitionCalendarCommand(null, raceId));
+      string raceId = ServiceLocator.Get<TrackCatalog>().Edition.Id;
+      ServiceLocator.Get<StateNetworkTransfer>().EnqueueCommand(new GetCompetitionCalendarCommand(null, raceId));
       string key = "StateGameMenuActivateTracks.Text.ActivatingTrack";
-      string territory = Localization.b(key);
-      territory = territory.Replace("%track%", Localization.b(TrackName));
-      ServiceLocator.am<StateNetworkTransfer>().customMessage = territory;
-      this.aL<StateNetworkTransfer>();
+      string territory = Localization.Get(key);
+      territory = territory.Replace("%track%", Localization.Get(TrackName));
+      ServiceLocator.Get<StateNetworkTransfer>().customMessage = territory;
+      this.PushState<StateNetworkTransfer>();
     }
 
     private string FormatDate(DateTime dt)
     {
-      string language = ServiceLocator.am<UserConfigSection>().aC().Language;
-      string culture = ServiceLocator.am<TrackCatalog>().aHw.Culture;
+      string language = ServiceLocator.Get<UserConfigSection>().GetConfig().Language;
+      string culture = ServiceLocator.Get<TrackCatalog>().Edition.Culture;
       System.Globalization.CultureInfo cultureInfo = CultureMap.GetCulture(culture, language);
       return dt.ToString("g", (IFormatProvider)cultureInfo);
     }
 
     private XmlTrackActivatorEntry FindQualifierEntry()
     {
-      XmlTrackActivatorEntry[] array = ServiceLocator.am<UserConfigSection>().aC().TrackActivation.GetDecoded().Tracks;
-      int index = ServiceLocator.am<TrackCatalog>().f(TrackName);
+      XmlTrackActivatorEntry[] array = ServiceLocator.Get<UserConfigSection>().GetConfig().TrackActivation.GetDecoded().Tracks;
+      int index = ServiceLocator.Get<TrackCatalog>().GetTrackId(TrackName);
       for (int index1 = 0; index1 < array.Length; ++index1)
       {
         XmlTrackActivatorEntry trackActivatorEntry = array[index1];
@@ -139,8 +139,8 @@ namespace App.Achievements
         localStartDate = item.LocalStartDate;
       }
       string key = "StateGameMenuActivateTracks.Text";
-      string dateText = Localization.b(key + (isActivatable ? (!active ? ".ResultDisabled" : ".ResultEnabled") : ".ResultNoCompetition"));
-      string territory = Localization.b(this.TrackName);
+      string dateText = Localization.Get(key + (isActivatable ? (!active ? ".ResultDisabled" : ".ResultEnabled") : ".ResultNoCompetition"));
+      string territory = Localization.Get(this.TrackName);
       dateText = dateText.Replace("%track%", territory);
       bool isActive = isActivatable ? active : false;
       if (isActivatable && !active)
@@ -152,21 +152,21 @@ namespace App.Achievements
         string key2;
         if (timespan.TotalHours > 0 && timespan.TotalHours < 6)
         {
-          key2 = Localization.b("StateGameMenuActivateTracks.Text.Span");
+          key2 = Localization.Get("StateGameMenuActivateTracks.Text.Span");
           string text = timespan.Hours.ToString("00") + ":" + timespan.Minutes.ToString("00") + ":" + timespan.Seconds.ToString("00");
           key2 = key2.Replace("%timespan%", text);
         }
         else
         {
-          key2 = Localization.b("StateGameMenuActivateTracks.Text.Date");
+          key2 = Localization.Get("StateGameMenuActivateTracks.Text.Date");
           key2 = key2.Replace("%date%", this.FormatDate(localStartDate));
         }
         dateText += " " + key2;
       }
       if (isActive)
-        this.aL<ActiveResultDialog>().Text.SetText(dateText);
+        this.PushState<ActiveResultDialog>().Text.SetText(dateText);
       else
-        this.aL<ErrorState>().Text.SetText(dateText);
+        this.PushState<ErrorState>().Text.SetText(dateText);
       this.Result = active ? TrackActivationResult.ActivationResult.RESULT_TRACK_ACTIVE : TrackActivationResult.ActivationResult.RESULT_TRACK_INACTIVE;
     }
   }

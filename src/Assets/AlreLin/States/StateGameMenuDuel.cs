@@ -29,29 +29,29 @@ namespace App.Achievements
       if (this.CheckInvitations())
         this.CanvasContent.isVisible = true;
       else
-        this.aM<MainMenuScreen>();
+        this.ChangeState<MainMenuScreen>();
     }
 
-    public override void OnSaveCompleted(GameMessage message)
+    public override void HandleMessage(GameMessage message)
     {
-      base.OnSaveCompleted(message);
-      if (!this.IsProfileMessage(message) || ServiceLocator.am<ProfileManager>().GetCurrentProfile().IsDefaultProfile)
+      base.HandleMessage(message);
+      if (!this.IsProfileMessage(message) || ServiceLocator.Get<ProfileManager>().GetCurrentProfile().IsDefaultProfile)
         return;
       this.OpenSubmenu(this.pendingButton);
     }
 
-    public override void ReleaseListener()
+    public override void OnExit()
     {
-      ServiceLocator.am<MenuStack>().Pop(this);
+      ServiceLocator.Get<MenuStack>().Pop(this);
       SelectedRaceType = RaceType.UNDEFINED;
-      base.ReleaseListener();
+      base.OnExit();
     }
 
     protected override void OnLateEnable()
     {
       base.OnLateEnable();
-      ServiceLocator.am<MenuStack>().Push(this);
-      ((ServiceLocator) this).a((ScreenState) Magic.Gui.Unity.Reader.GuiReader.LoadGui((ServiceLocator) this, "StateGameMenuDuel", (List<string>) null));
+      ServiceLocator.Get<MenuStack>().Push(this);
+      ((ServiceLocator) this).SetScreenState((ScreenState) Magic.Gui.Unity.Reader.GuiReader.LoadGui((ServiceLocator) this, "StateGameMenuDuel", (List<string>) null));
       this.CanvasInvitations.isVisible = false;
       this.ButtonPublicDuel.OnClick = new System.Action<Button>(this.OnPublicDuelClick);
       this.ButtonFriendDuel.OnClick = new System.Action<Button>(this.OnFriendDuelClick);
@@ -62,7 +62,7 @@ namespace App.Achievements
 
     private void UpdateInvitations()
     {
-      int pendingInvitationsEvent = ServiceLocator.am<FriendDuelMenu>().PendingChallenges;
+      int pendingInvitationsEvent = ServiceLocator.Get<FriendDuelMenu>().PendingChallenges;
       this.CanvasInvitations.isVisible = pendingInvitationsEvent > 0;
       this.LabelInvitations.SetText(pendingInvitationsEvent.ToString());
     }
@@ -91,10 +91,10 @@ namespace App.Achievements
 
     private void RequestOpen(Button button)
     {
-      if (ServiceLocator.am<ProfileManager>().GetCurrentProfile().IsDefaultProfile)
+      if (ServiceLocator.Get<ProfileManager>().GetCurrentProfile().IsDefaultProfile)
       {
         this.pendingButton = button;
-        this.aL<SignupMenuState>();
+        this.PushState<SignupMenuState>();
       }
       else
         this.OpenSubmenu(button);
@@ -112,9 +112,9 @@ namespace App.Achievements
     {
       this.CanvasContent.isVisible = false;
       if (button == this.ButtonPublicDuel)
-        this.A((ServiceLocator) ServiceLocator.am<PublicDuelMenu>());
+        this.A((ServiceLocator) ServiceLocator.Get<PublicDuelMenu>());
       else if (button == this.ButtonFriendDuel)
-        this.A((ServiceLocator) ServiceLocator.am<FriendDuelMenu>());
+        this.A((ServiceLocator) ServiceLocator.Get<FriendDuelMenu>());
     }
 
     private void OnPublicDuelClick(Button button)

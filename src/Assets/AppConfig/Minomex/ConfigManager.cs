@@ -61,9 +61,9 @@ namespace Configuration {
 		
 		public static byte[] ComputeHash( string path ) {
 			byte[] bytes = Encoding.UTF8.GetBytes(path);
-			ER md5enc = new ER();
+			Md5Digest md5enc = new Md5Digest();
 			md5enc.Update(bytes);
-			return md5enc.A();
+			return md5enc.Digest();
 		}
 				
 		/// <summary>
@@ -129,7 +129,7 @@ namespace Configuration {
 				if (!string.IsNullOrEmpty(entry.ProtobufPath))
 				{
 					// Replace PROTO file
-					byte[] proto = EU.A((object)section);
+					byte[] proto = ProtobufSerializer.Serialize(section);
 					Global.WriteFile2(entry.ProtobufPath, proto);
 				}
 				if (!string.IsNullOrEmpty(entry.XmlPath))
@@ -168,7 +168,7 @@ namespace Configuration {
 			
 			// load from bundle
 			if (source.BundleName != null) {
-				AssetBundleManager bundle = ServiceLocator.am<AssetBundleManager>();
+				AssetBundleManager bundle = ServiceLocator.Get<AssetBundleManager>();
 				string[] names = bundle.GetBundleContent(source.BundleName,required);
 				if ( names == null ) {
 					Global.LogErrorMessage( "ConfigManager.ForceLoad failed, could not obtain content of bundle " + source.BundleName, null );				
@@ -180,7 +180,7 @@ namespace Configuration {
 						if ( data != null )
 							stream = new MemoryDataSource( name, data, required );
 						else
-							stream = new AssetBundleDataSource( name, required );
+							stream = new AssetBundleDataSource( name, required, null );
 						XmlSection section = this.LoadSection( stream );
 						if ( section != null ) 
 							source.Entries.Add( new ConfigEntry() {Section = section} );
@@ -258,16 +258,16 @@ namespace Configuration {
 			if ( Application.isPlaying ) {
 				// load PROTO
 				foreach ( string file in Global.GetDirectoryContent2(source.FolderPath,false).Where( (k) => IsProtoPath(k) ) ) {
-					XmlSection section = EU.A<XmlSection>( new FileDataSource(file, force_load)  );
+					XmlSection section = ProtobufSerializer.Deserialize<XmlSection>( new FileDataSource(file, force_load)  );
 					if ( section == null )
 						continue;
-					source.Entries.Add( new ConfigEntry() { Section = section, ProtobufPath = file, XmlPath = EU.a(file) } );
+					source.Entries.Add( new ConfigEntry() { Section = section, ProtobufPath = file, XmlPath = ProtobufSerializer.XmlPathOf(file) } );
 				}
 			}
 			
 			// load XML
 			foreach ( string file in Global.GetDirectoryContent2(source.FolderPath,false).Where( (k) => IsXmlPath(k) ) ) {
-				if ( Application.isPlaying && EU.A().Contains(file) )
+				if ( Application.isPlaying && ProtobufSerializer.LoadedXmlPaths().Contains(file) )
 					 continue; // skip if protobuf file with same name is available
 
 				XmlSection section = XmlTools.LoadXml<XmlSection>( file, force_load );
@@ -282,7 +282,7 @@ namespace Configuration {
 		/// </summary>
 		private XmlSection LoadSection( DataSource stream ) {
 			if ( stream.Location.EndsWith(".protobuf.bytes") ) {
-				return EU.A<XmlSection>( stream );					
+				return ProtobufSerializer.Deserialize<XmlSection>( stream );					
 			}
 			
 			string xml = stream.ReadText();

@@ -25,7 +25,7 @@ namespace AppControl
 
 		public static byte[] Decrypt(byte[] data)
 		{
-			return cipher.a(data, 0);
+			return cipher.Decrypt(data, 0);
 		}
 
 		public static byte[] ReadDecrypted(FileInfo file)
@@ -53,13 +53,13 @@ namespace AppControl
 		[Conditional("UNITY_EDITOR")]
 		public static void WriteEncrypted(byte[] data, FileInfo file)
 		{
-			byte[] encrypted = cipher.A(data, 0);
+			byte[] encrypted = cipher.Encrypt(data, 0);
 			Global.WriteFile2(file.FullName, encrypted);
 		}
 
 		public static byte[] Encrypt(byte[] data)
 		{
-			return cipher.A(data, 0);
+			return cipher.Encrypt(data, 0);
 		}
 	} // EncryptedFiles
 } // AppControl

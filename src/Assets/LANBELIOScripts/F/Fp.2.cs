@@ -97,7 +97,7 @@ public class MuteCommand : CommandHandler
 		{
 			Global.LogInfo( "SetMute: " + arguments[ 0 ] );
 			bool mute = arguments[ 0 ].Equals( "1", System.StringComparison.OrdinalIgnoreCase );
-			LightmapTransfer.ServiceLocator.am< LightmapTransfer.AudioService >().D(mute);
+			LightmapTransfer.ServiceLocator.Get< LightmapTransfer.AudioService >().SetMuted(mute);
 		}
 
 		results = new List< string >();
@@ -873,7 +873,7 @@ public abstract class ServerLink
 			}
 		}
 
-		double now = Global.PrimaryMetric();
+		double now = Global.PrimaryMetric;
 
 		if ( !lastRequestTimes.ContainsKey( requestKey ) )
 			lastRequestTimes[ requestKey ] = now - 0.2;

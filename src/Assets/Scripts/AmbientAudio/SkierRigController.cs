@@ -294,7 +294,7 @@ namespace AmbientAudio
 
             float pendingTime = accumulatedTime - mWorld.GetElapsedTime();
             int steps = (int)(pendingTime / mWorld.timeStep);
-            if (Global.IsBatchMode())
+            if (Global.IsBatchMode)
             {
                 steps = 50;
             }

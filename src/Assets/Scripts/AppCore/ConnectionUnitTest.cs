@@ -42,11 +42,11 @@ public class KeyPressAction : TimedCheck
                 Input2.b(this._keyCode);  // else go if the key was pressed
             
             // save the time at this point
-            this._startTime = Global.ElapsedTime();
+            this._startTime = Global.ElapsedTime;
         }
         else
         {
-            if (this._startTime + kDurationTimeForwardKeyDown < Global.ElapsedTime())
+            if (this._startTime + kDurationTimeForwardKeyDown < Global.ElapsedTime)
                 successful = true;
         }
 
@@ -85,7 +85,7 @@ public class RadioButtonAction : TimedCheck
 
     protected override void Check(out bool successful, out bool failed, StepState state)
     {
-        if (ServiceLocator.c() || ServiceLocator.aA())
+        if (ServiceLocator.IsClickHandled() || ServiceLocator.IsInputBlocked())
         {
             failed = false;
             successful = false;
@@ -95,7 +95,7 @@ public class RadioButtonAction : TimedCheck
         if (this._Button == null)
         {
             ServiceLocator dialogGui = this.FindTarget();
-            if (dialogGui != null && dialogGui.aj() != null)
+            if (dialogGui != null && dialogGui.GetScreenState() != null)
             {
                 this._Button = Magic.Gui.Unity.Reader.GuiHelper.FindControl<Magic.Gui.Unity.Controls.RadioButton>(this._Id, dialogGui);
 
@@ -148,7 +148,7 @@ public class TextInputAction : TimedCheck
 
     protected override void Check(out bool successful, out bool failed, StepState state)
     {
-        if (ServiceLocator.c() || ServiceLocator.aA())
+        if (ServiceLocator.IsClickHandled() || ServiceLocator.IsInputBlocked())
         {
             failed = false;
             successful = false;
@@ -158,7 +158,7 @@ public class TextInputAction : TimedCheck
         if (this._TextInput == null)
         {
             ServiceLocator dialogGui = this.FindTarget();
-            if (dialogGui != null && dialogGui.aj() != null)
+            if (dialogGui != null && dialogGui.GetScreenState() != null)
             {
                 this._TextInput = Magic.Gui.Unity.Reader.GuiHelper.FindControl<Magic.Gui.Unity.Controls.TextInput>(this._Id, dialogGui);
 

@@ -36,9 +36,9 @@ public abstract class PluginManager : ServiceLocator
 	/// </summary>
 	protected AndroidJavaObject JavaPlugin;
 
-	public override void Tick()
+	public override void OnUpdate()
 	{
-		if (_avalableTime > Global.ElapsedTime())
+		if (_avalableTime > Global.ElapsedTime)
 			// Ignoring answer from plugin to pass auto-tests.
 			return;
 
@@ -48,7 +48,7 @@ public abstract class PluginManager : ServiceLocator
 			_result = null;
 			Callback(result);
 		}
-		base.Tick();
+		base.OnUpdate();
 	}
 
 	/// <summary>
@@ -62,11 +62,11 @@ public abstract class PluginManager : ServiceLocator
 		// Time is determined from game settings.
 		// All points of interactions with plugin should set this variable to start timer in Update function
 		// and ignore results from plugin until this time will expire.
-		_avalableTime = Global.ElapsedTime() + Global.SettingsDialog().GsSimulateNetworkDelay;
+		_avalableTime = Global.ElapsedTime + Global.SettingsDialog.GsSimulateNetworkDelay;
 
 		ReturnValues = null;
 
-		if (ApplicationPlatform.MOBILE != Global.CurrentPlatform())
+		if (ApplicationPlatform.MOBILE != Global.CurrentPlatform)
 		{
 			InvokeWithOutput(methodName, out _result, args);
 		}
@@ -99,8 +99,8 @@ public abstract class PluginManager : ServiceLocator
 		if (!string.IsNullOrEmpty(message))
 			ReturnValues = message.Split(';');
 		
-		if (IsInited)
-			Return();
+		if (IsActive())
+			NextState();
 	}
         
 	/// <summary>
@@ -176,7 +176,7 @@ public abstract class PluginManager : ServiceLocator
 		{
 			XmlLocalSettingsDialogApp localSettings = ProjectConfig.GetOrCreate<XmlLocalSettingsDialogApp>();
 			XmlAppSectionPackages packages = AppConfig.GetSection<XmlAppSectionPackages>();
-			XmlAppPackage package = packages.GetPackageTemplate(Global.BuildTarget(), localSettings.BsSelectedPackage);
+			XmlAppPackage package = packages.GetPackageTemplate(Global.BuildTarget, localSettings.BsSelectedPackage);
 			if (null != package)
 			{
 				int thr = AndroidJNI.AttachCurrentThread();

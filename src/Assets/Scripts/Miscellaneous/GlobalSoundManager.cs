@@ -113,7 +113,7 @@ namespace AmbientAudio
 			int index = UnityEngine.Random.Range(0, this.availableGroups.Count);
 			this.playingGroups.Add(this.availableGroups[index]);
 			this.availableGroups[index].Volume = this.Volume;
-			this.availableGroups[index].z();
+			this.availableGroups[index].Play();
 			this.delayRemaining = this.MinDelay + UnityEngine.Random.Range(0f, 1f) * (this.MaxDelay - this.MinDelay);
 			if (this.RemoveAfterPlay)
 			{

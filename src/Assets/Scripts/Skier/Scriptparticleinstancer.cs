@@ -83,7 +83,7 @@ public class ScriptParticleInstancer : MonoBehaviour
             AlignToView = false;
         }
 
-        if (AlignToView && Global.TargetPlatform() == MagicPlatform.MOBILE)
+        if (AlignToView && Global.TargetPlatform == MagicPlatform.MOBILE)
         {
             Global.LogWarning("Encountered runtime CPU alignment of particles.", null);
         }
@@ -208,7 +208,7 @@ public class ScriptParticleInstancer : MonoBehaviour
 
         if (Camera.main != null && AlignToView)
         {
-            if (Global.TargetPlatform() != MagicPlatform.MOBILE)
+            if (Global.TargetPlatform != MagicPlatform.MOBILE)
             {
                 Vector3 camPos = Camera.main.transform.position;
                 Particle[] particles = ParticeSystemEmitter.particles;

@@ -73,7 +73,7 @@ public class GhostAlphaBlender : MonoBehaviour
                 materialToUse = MaterialSwitcher.EMaterial.TRANSPARENT_LEGACY;
             }
 
-            bool mobileMode = Global.TargetPlatform() == MagicPlatform.MOBILE;
+            bool mobileMode = Global.TargetPlatform == MagicPlatform.MOBILE;
             materialSwitcher.SetMaterial(materialToUse, Alpha != 0 || !mobileMode);
 
             if (materialToUse != MaterialSwitcher.EMaterial.OPAQUE)

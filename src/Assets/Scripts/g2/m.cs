@@ -36,16 +36,16 @@ namespace App.Commands {
                     this.GetResponseValue (1, out m);
                     l = "(" + l + ")";
                     m = "(" + m + ")";
-                    dU n = new dU (ref l);
-                    while (n.A()) {
-                        string o = n.a();
+                    ListReader n = new ListReader (ref l);
+                    while (n.MoveNext()) {
+                        string o = n.ReadString();
                         DuelRankingEntry t =new DuelRankingEntry (o);
                         GetRankingCommand.RankingEntry p = t.ToRankingItem();
                         FirstRankings.Add(p);
                     }
-                    n = new dU (ref m);
-                    while (n.A()) {
-                        string q = n.a();
+                    n = new ListReader (ref m);
+                    while (n.MoveNext()) {
+                        string q = n.ReadString();
                         DuelRankingEntry s =new DuelRankingEntry (q);
                         GetRankingCommand.RankingEntry r = s.ToRankingItem();
                         SecondRankings.Add(r);
@@ -157,9 +157,9 @@ namespace App.Commands {
                 return;
             }
             if (!String.IsNullOrEmpty (RankInfo)) {
-                dU k = new dU (ref RankInfo);
-                string l = k.a();
-                int m = k.b();
+                ListReader k = new ListReader (ref RankInfo);
+                string l = k.ReadString();
+                int m = k.ReadInt();
                 RankEntry = new KeyValuePair<string, int> (l, m);
                 resolved = true;
             }
@@ -245,9 +245,9 @@ namespace App.Commands {
                     Duels.Clear();
                     string l;
                     this.GetResponseValue (0, out l);
-                    dU m = new dU (ref l);
-                    while (m.A()) {
-                        string n = m.a();
+                    ListReader m = new ListReader (ref l);
+                    while (m.MoveNext()) {
+                        string n = m.ReadString();
                         GetFriendDuelsRequest.FriendDuel o =new GetFriendDuelsRequest.FriendDuel();
                         bool p = o.ParseRecord(n);
                         if (!p) {
@@ -270,11 +270,11 @@ namespace App.Commands {
             }
 
             public int GetWins() {
-                return aKZ;
+                return Wins;
             }
 
             public int GetLosses() {
-                return aKy;
+                return Losses;
             }
 
             public bool ParseRecord (string k) {
@@ -290,8 +290,8 @@ namespace App.Commands {
                 Level = Convert.ToInt32 (l[5]);
                 IsWinner = ((Convert.ToInt32 (l[6]) != 1) ? 0 : 1) != 0;
                 Timestamp = l[7];
-                aKZ = Convert.ToInt32 (l[8]);
-                aKy = Convert.ToInt32 (l[9]);
+                Wins = Convert.ToInt32 (l[8]);
+                Losses = Convert.ToInt32 (l[9]);
                 return true;
             }
         }
@@ -375,8 +375,8 @@ namespace App.Commands {
 
         public GetInventoryRequest (ServiceLocator k, string l) : base(k, "getinventory") {
             this.AddParameter ("edition", l);
-            this.AddParameter ("devicehash", Global.DialogState().A());
-            this.AddParameter ("installationid", Global.InstallationId());
+            this.AddParameter ("devicehash", Global.DialogState.GetDeviceId());
+            this.AddParameter ("installationid", Global.InstallationId);
         }
 
         public override bool ProcessResponse () {
@@ -394,9 +394,9 @@ namespace App.Commands {
     }
     public class RegisterInstallationDeviceRequest : ClientCommand {
         public RegisterInstallationDeviceRequest (ServiceLocator k, string l, string m, string n = null) : base(k, "registerinstallationdevice") {
-            this.AddParameter ("installationid", Global.InstallationId());
-            this.AddParameter ("devicehash", Global.DialogState().A());
-            this.AddParameter ("devicedetails", Global.DialogState().a());
+            this.AddParameter ("installationid", Global.InstallationId);
+            this.AddParameter ("devicehash", Global.DialogState.GetDeviceId());
+            this.AddParameter ("devicedetails", Global.DialogState.GetDeviceInfo());
             this.AddParameter ("clientedition", l);
             this.AddParameter ("language", m);
             if (String.IsNullOrEmpty (n)) {
@@ -425,8 +425,8 @@ namespace App.Commands {
     }
     public class SetInventoryRequest : ClientCommand {
         public SetInventoryRequest (ServiceLocator k, string l, string m, bool n) : base(k, "setinventory") {
-            this.AddParameter ("devicehash", Global.DialogState().A());
-            this.AddParameter ("installationid", Global.InstallationId());
+            this.AddParameter ("devicehash", Global.DialogState.GetDeviceId());
+            this.AddParameter ("installationid", Global.InstallationId);
             this.AddParameter ("edition", l);
             this.AddParameter ("inventory", m);
             this.AddParameter ("ismodification", n);
@@ -439,8 +439,8 @@ namespace App.Commands {
     public class VirtualPurchaseRequest : ClientCommand {
         public VirtualPurchaseRequest (ServiceLocator k, string l, Geometry.Inventory.TransactionRecord m) : base(k, "virtualpurchase") {
             this.AddParameter ("edition", l);
-            this.AddParameter ("devicehash", Global.DialogState().A());
-            this.AddParameter ("installationid", Global.InstallationId());
+            this.AddParameter ("devicehash", Global.DialogState.GetDeviceId());
+            this.AddParameter ("installationid", Global.InstallationId);
             this.AddParameter ("item", m.ItemId);
             this.AddParameter ("quantity", m.Quantity);
             this.AddParameter ("sourceitem", m.Source);

@@ -31,7 +31,7 @@ namespace App.Commands {
                 q.Item.Description = n[2];
                 q.Item.Price = n[3];
                 q.Item.Owned = Global.ParseIntOrDefault(n[4], 0, 10) == 1;
-                o=ServiceLocator.am<AssetStreaming.AppConfig>().vU.ProductIdentifier;
+                o=ServiceLocator.Get<AssetStreaming.AppConfig>().Loader.ProductIdentifier;
                 p = Configuration.AppConfig.GetSection<XmlInAppBilling>().GetProductsForApplication(o).Find(q.MatchesProduct);
                 if (p != null) {
                     q.Item.ProductType = p.Type;
@@ -59,14 +59,14 @@ namespace App.Commands {
         }
 
         public override void StartBilling() {
-            Options.A("b");
+            Options.Delete("b");
             if (GetInventory() != null) {
                 GetInventory().Clear2();
             }
         }
 
         public override void Refresh () {
-            if (!Application.isEditor && Global.BuildTarget() == MagicBuildTarget.Android) {
+            if (!Application.isEditor && Global.BuildTarget == MagicBuildTarget.Android) {
                 string m =RsaKeys.PublicKey;
                 if (String.IsNullOrEmpty (m)) {
                     Global.LogErrorMessage ("IabAndroidManager: Android Public Key is null or empty", null);
@@ -81,8 +81,8 @@ namespace App.Commands {
 
         public override void OnCreate () {
             base.OnCreate();
-            IabAndroidPlugin m = ServiceLocator.am<IabAndroidPlugin>();
-            this.e(m);
+            IabAndroidPlugin m = ServiceLocator.Get<IabAndroidPlugin>();
+            this.AddChild(m);
             Billing = m;
         }
 
@@ -111,7 +111,7 @@ namespace App.Commands {
         }
 
         public override void OnConsumed(string m) {
-            Options.A("b", m);
+            Options.Write("b", m);
         }
 
         protected void ConsumeProduct(string m) {
@@ -142,7 +142,7 @@ namespace App.Commands {
 
         private void LoadInventory() {
             if (Inventory == null) {
-                Inventory = Geometry.Inventory.Load(this, Options.a("b"));
+                Inventory = Geometry.Inventory.Load(this, Options.Read("b"));
             }
         }
 
@@ -195,7 +195,7 @@ namespace App.Commands {
                 q.Item.Description = n[2];
                 q.Item.Price = n[3];
                 q.Item.Owned = Global.ParseIntOrDefault(n[4], 0, 10) == 1;
-                o=ServiceLocator.am<AssetStreaming.AppConfig>().vU.ProductIdentifier;
+                o=ServiceLocator.Get<AssetStreaming.AppConfig>().Loader.ProductIdentifier;
                 p = Configuration.AppConfig.GetSection<XmlInAppBilling>().GetProductsForApplication(o).Find(q.MatchesProduct);
                 if (p != null) {
                     q.Item.ProductType = p.Type;
@@ -211,7 +211,7 @@ namespace App.Commands {
         public override void Refresh () {
             Billing.Initialize(this);
             if (Inventory == null) {
-                string m = Options.a(InventoryKey);
+                string m = Options.Read(InventoryKey);
                 Global.LogCategoryMessage (LogCat.IN_APP_PURCHASE, "29" + m, null);
                 Inventory = Geometry.Inventory.Load(this, m);
             }
@@ -220,8 +220,8 @@ namespace App.Commands {
 
         public override void OnCreate () {
             base.OnCreate();
-            IabIosPlugin m = ServiceLocator.am<IabIosPlugin>();
-            this.e(m);
+            IabIosPlugin m = ServiceLocator.Get<IabIosPlugin>();
+            this.AddChild(m);
             Billing = m;
         }
 

@@ -230,7 +230,7 @@ namespace ClientFeatures
 
 		public bool IsSolvable(Body first, Body second)
 		{
-			return (!first.IsStatic || first.IsAwake) && (!second.IsStatic || second.IsAwake);
+			return (!first.IsStatic || first.IsActive()) && (!second.IsStatic || second.IsActive());
 		}
 
 		public bool OverlapsBounds(Body first, Body second)

@@ -26,14 +26,14 @@ namespace App.Replay
         if (this.racingFrames > 0)
         {
           num2 -= (float) this.racingFrames * 0.001f;
-          this.performanceCap = MathUtil.b(0.3f, this.performanceCap - (float) this.racingFrames * 0.0001f);
+          this.performanceCap = MathUtil.Max(0.3f, this.performanceCap - (float) this.racingFrames * 0.0001f);
           this.racingFrames = 0;
         }
       }
       else
         ++this.racingFrames;
-      this.performanceCap = MathUtil.b(0.3f, this.performanceCap - num1 * 1E-05f);
-      this.performance = MathUtil.A(this.performance + num2, 0.0f, this.performanceCap);
+      this.performanceCap = MathUtil.Max(0.3f, this.performanceCap - num1 * 1E-05f);
+      this.performance = MathUtil.Clamp(this.performance + num2, 0.0f, this.performanceCap);
     }
 
     public override void Update()

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using App.Controls;
 using App.Globals;
 using AppControl;
+using MathUtil = AppControl.MathUtil;
 using Circuits;
 using Configuration;
 using Geometry;
@@ -237,10 +238,10 @@ namespace App.Replay
               float offset = arcadeItem.Offset;
               item.MysteryKind = (ArcadeMode.ItemKind) arcadeItem.MysteryType;
               item.Oscillation = arcadeItem.Oscillate;
-              Vector3Data trackPoint = this.trackPath.a(item.Distance);
-              float pathParameter = this.trackPath.b(item.Distance);
+              Vector3Data trackPoint = this.trackPath.GetPointAtDistance(item.Distance);
+              float pathParameter = this.trackPath.GetParameter(item.Distance);
               Vector3Data tangent;
-              this.trackPath.A(out tangent, pathParameter);
+              this.trackPath.GetTangent(out tangent, pathParameter);
               Vector3Data normal = Vector3Data.Cross(tangent, -Vector3Data.Up);
               item.GroundNormal = normal;
               item.Position = trackPoint + normal * offset;
@@ -314,7 +315,7 @@ namespace App.Replay
       Vector3Data position = q.Position;
       if ((double) q.Oscillation != 0.0)
       {
-        float num = MathUtil.g((float) ((double) r * 2.0 + (double) q.Distance * 0.25)) * q.Oscillation;
+        float num = MathUtil.Sin((float) ((double) r * 2.0 + (double) q.Distance * 0.25)) * q.Oscillation;
         position = q.Position + q.GroundNormal * num;
         q.Instance.transform.position = position.ToVector3();
       }

@@ -13,7 +13,7 @@ namespace App.Replay
     {
       float num = base.SampleRewindValue();
       if ((double) num > 0.0)
-        num = MathUtil.b(0.0f, num - 0.25f);
+        num = MathUtil.Max(0.0f, num - 0.25f);
       return num;
     }
   }

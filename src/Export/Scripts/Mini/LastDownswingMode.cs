@@ -11,7 +11,7 @@ namespace App.Replay
     protected override void ProcessEvents()
     {
       float signal = (float) ((SkierBase) this.GameContext).GetLevelIndex() / 100f;
-      this.WindStrength = this.Ease((MathUtil.g(signal) + MathUtil.g(signal * 0.213f)) * 0.5f) * 0.3f;
+      this.WindStrength = this.Ease((MathUtil.Sin(signal) + MathUtil.Sin(signal * 0.213f)) * 0.5f) * 0.3f;
       float num1 = 0.0f;
       bool flag;
       int num2;
@@ -33,7 +33,7 @@ namespace App.Replay
             this.TrickScore = num3;
             continue;
           case 3:
-            if (Global.IsRuntimeFlagEnabled(AdConfig.aAm))
+            if (Global.IsRuntimeFlagEnabled(AdConfig.Cheats))
             {
               this.SecondaryScore = num3;
               continue;
@@ -56,7 +56,7 @@ namespace App.Replay
 
     private float Ease(float q)
     {
-      return MathUtil.g(MathUtil.A(q, -1f, 1f) * 3.1415927f * 0.5f);
+      return MathUtil.Sin(MathUtil.Clamp(q, -1f, 1f) * 3.1415927f * 0.5f);
     }
   }
 }

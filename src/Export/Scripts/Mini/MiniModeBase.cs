@@ -5,6 +5,7 @@ using App.Controls;
 using App.Globals;
 using App.Requests;
 using AppControl;
+using MathUtil = AppControl.MathUtil;
 using Circuits;
 using Geometry;
 using LightmapTransfer;
@@ -339,7 +340,7 @@ namespace App.Replay
             this.TrickScore = dist;
             continue;
           case 3:
-            if (Global.IsRuntimeFlagEnabled(AdConfig.aAm))
+            if (Global.IsRuntimeFlagEnabled(AdConfig.Cheats))
             {
               this.SecondaryScore = dist;
               continue;
@@ -401,11 +402,11 @@ namespace App.Replay
       float num2 = 2f * num1;
       float num3 = this.GameContext.GetProgress() - num2 - 1f;
       float num4 = this.GameContext.GetProgress() + num2 + 1f;
-      float num5 = MathUtil.b(num3, 0.0f);
-      float num6 = MathUtil.C(num5, this.GameContext.PathSpline.b());
-      float num7 = MathUtil.b(num4, 0.0f);
-      float num8 = MathUtil.C(num7, this.GameContext.PathSpline.b());
-      return this.GameContext.PathSpline.A(this.GameContext.ApplyEquipment(), num6, num8, false);
+      float num5 = MathUtil.Max(num3, 0.0f);
+      float num6 = MathUtil.Min(num5, this.GameContext.PathSpline.GetLength());
+      float num7 = MathUtil.Max(num4, 0.0f);
+      float num8 = MathUtil.Min(num7, this.GameContext.PathSpline.GetLength());
+      return this.GameContext.PathSpline.FindNearestPosition(this.GameContext.ApplyEquipment(), num6, num8, false);
     }
 
     public virtual void UpdateProgress()

@@ -32,7 +32,7 @@ namespace Magic.Gui.Unity.Controls
         {
             if (node == null) return;
 
-            style = GuiHelper.GetStyle(styleName);
+            style = GuiHelper.FindStyle(styleName);
 
             string color, align;
             GuiReader.TryGetAttribute(node, "textAlign", out align, "left");
@@ -94,7 +94,7 @@ namespace Magic.Gui.Unity.Controls
             SetTextColor(GuiHelper.GetColor(color));
             style.wordWrap = false;
 
-            if (Global.ShowGuiDebugText())
+            if (Global.ShowGuiDebugText)
             {
                 string initText;
                 GuiReader.TryGetAttribute(node, "text", out initText, string.Empty);
@@ -154,7 +154,7 @@ namespace Magic.Gui.Unity.Controls
             base.RefreshTooltip(clipped);
             if (clipped || string.IsNullOrEmpty(GetChildren()))
             {
-                SetId(Localization.TryText(base.GetQualifiedId(), null) ?? Localization.TryText(GetId(), null) ?? GetChildren());
+                SetId(Localization.GetOrDefault(base.GetQualifiedId(), null) ?? Localization.GetOrDefault(GetId(), null) ?? GetChildren());
             }
         }
 
@@ -209,7 +209,7 @@ namespace Magic.Gui.Unity.Controls
 
         private void AdjustFontSize()
         {
-            string currentLang = Localization.GetText("language");
+            string currentLang = Localization.Get("language");
             if (fontSizesByLanguage.ContainsKey(currentLang))
             {
                 fontSize = fontSizesByLanguage[currentLang];

@@ -74,15 +74,15 @@ namespace Magic.Gui.Unity.Controls
             string focusSkin;
             GuiReader.TryGetAttribute(node, "borderSkin", out borderSkin, string.Empty);
             GuiReader.TryGetAttribute(node, "focusSkin", out focusSkin, string.Empty);
-            var borderTexture = GuiHelper.GetTexture(GetState(), borderSkin, externalStyles, true);
-            var focusTexture = GuiHelper.GetTexture(GetState(), focusSkin, externalStyles, true);
+            var borderTexture = GuiHelper.CreateImage(GetState(), borderSkin, externalStyles, true);
+            var focusTexture = GuiHelper.CreateImage(GetState(), focusSkin, externalStyles, true);
             style.normal.background = borderTexture ?? style.normal.background;
             style.hover.background = focusTexture ?? style.hover.background;
             style.focused.background = focusTexture ?? style.focused.background;
             style.onNormal.background = focusTexture ?? style.onNormal.background;
             if (borderTexture != null)
             {
-                GuiHelper.SetBorder(externalStyles, borderTexture, style.border);
+                GuiHelper.CopyRectOffsetValues(externalStyles, borderTexture, style.border);
             }
 
             FillMissingAnchors(160f, 22f);

@@ -116,7 +116,7 @@ namespace Magic.Gui.Unity.Controls
         protected override void OnPositionChanged(int pixelsWide, int pixelsHigh, bool layout) {
             base.OnPositionChanged(pixelsWide, pixelsHigh, layout);
             if (DisabledStyle != null) {
-                if (Global.TargetPlatform() != MagicPlatform.MOBILE) {
+                if (Global.TargetPlatform != MagicPlatform.MOBILE) {
                     DisabledStyle.fontSize = style.fontSize;
                 } else {
                     DisabledStyle.font = DisabledStyle.font;
@@ -164,7 +164,7 @@ namespace Magic.Gui.Unity.Controls
 
         protected virtual void Draw2()
         {
-            if (!((Control)this).IsEffectivelyEnabled() || GetState().IsAnimating() || ServiceLocator.IsInputBlocked())
+            if (!((Control)this).IsEffectivelyEnabled() || GetState().IsTransitioning() || ServiceLocator.IsInputBlocked())
             {
                 if (DisabledStyle != null)
                 {

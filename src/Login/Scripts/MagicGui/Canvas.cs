@@ -163,7 +163,7 @@ namespace Magic.Gui.Unity.Controls
         protected override void HandleInput(object input, ref bool termed) {
             if (input is EscapeKeyCommand && GetState().lockedControls.Count < 1
                 && _buttonEsc != null && ((Control)_buttonEsc).IsEffectivelyEnabled() && _buttonEsc.IsVisibleInHierarchy() && _buttonEsc.OnClick != null
-                && !_buttonEsc.GetState().IsAnimating()) {
+                && !_buttonEsc.GetState().IsTransitioning()) {
                 termed = true;
                 _buttonEsc.OnClick(_buttonEsc);
             }
@@ -182,7 +182,7 @@ namespace Magic.Gui.Unity.Controls
                         GUI.skin.verticalScrollbarThumb.fixedWidth = GUI.skin.verticalScrollbarThumb.fixedHeight = 0;
                 }
                 var scPos = GUI.BeginScrollView(bounds, ScrollPosition, _scrollExtents, _scrollbar, _scrollbarV);
-                if (!GetState().IsAnimating()) {
+                if (!GetState().IsTransitioning()) {
                     if (swipe) {
                         ScrollPosition = new Vector2(0, 0);
                     } else {

@@ -24,12 +24,12 @@ namespace App.Flow
 			return State == PurchaseState.PurchaseStatus.Success;
 		}
 		
-		public override void OnMessage(GameMessage m)
+		public override void HandleMessage(GameMessage m)
 		{
-			base.OnMessage(m);
+			base.HandleMessage(m);
 			if (m is MobileWalletPopup)
 			{
-				Finish();
+				NextState();
 			}
 		}
 		
@@ -54,9 +54,9 @@ namespace App.Flow
 			}
 		}
 		
-		public override void OnEvent(object m, ref bool n)
+		public override void HandleEvent(object m, ref bool n)
 		{
-			base.OnEvent(m, ref n);
+			base.HandleEvent(m, ref n);
 			if (m is InAppManager.BillingResultEvent)
 			{
 				InAppManager.BillingResultEvent resultEvent = m as InAppManager.BillingResultEvent;
@@ -98,9 +98,9 @@ namespace App.Flow
 		{
             this.State = m;
             MobileWalletPopup s = ServiceLocator.Get<MobileWalletPopup>();
-            if (!s.IsOpen())
+            if (!s.IsActive())
 			{
-				this.Open<MobileWalletPopup>();
+				this.PushState<MobileWalletPopup>();
 			}
 			this.UpdatePopupMode();
 			s.SetText(n);
@@ -126,7 +126,7 @@ namespace App.Flow
 		{
 			if (this.IsIgnoredResult(m))
 			{
-				Finish();
+				NextState();
 				return;
 			}
 			string msg = ResultToString(m);
@@ -136,7 +136,7 @@ namespace App.Flow
 		private void Close()
 		{
 			this.State = PurchaseStatus.Failed;
-			Finish();
+			NextState();
 		}
 	}
 }

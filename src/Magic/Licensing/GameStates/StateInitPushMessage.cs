@@ -15,13 +15,13 @@ namespace App.Flow
 
 		private static Dictionary<string, int> commandIndex;
 		
-		public override void OnMessage(GameMessage m)
+		public override void HandleMessage(GameMessage m)
 		{
-			base.OnMessage(m);
+			base.HandleMessage(m);
 			InventoryRequest request = m as InventoryRequest;
 			if (request != null)
 			{
-				this.Finish();
+				this.NextState();
 			}
 		}
 		
@@ -33,9 +33,9 @@ namespace App.Flow
 			this.pushMessages.Register(xmlGameSettings.PushMessageId);
 		}
         
-		public override void OnTick()
+		public override void OnUpdate()
 		{
-			base.OnTick();
+			base.OnUpdate();
             if (this.pushMessages != null && this.pushMessages.HasReturnValues())
             {
                 string text = this.pushMessages.ReturnValues[0];
@@ -83,7 +83,7 @@ namespace App.Flow
                                 {
                                     if (this.pushMessages.ReturnValues[1] == "error")
                                     {
-                                        this.Finish();
+                                        this.NextState();
                                     }
                                     break;
                                 }
@@ -105,14 +105,14 @@ namespace App.Flow
 				xmlUserConfig.PushMessageTokenValid = n;
                 ServiceLocator.Get<UserConfigSection>().Save();
                 TrackCatalog catalog = ServiceLocator.Get<TrackCatalog>();
-                string id = catalog.Profile.Id;
+                string id = catalog.Edition.Id;
 				string token = (!n) ? null : m;
                 ServiceLocator.Get<InventoryRequest>().Send(new RegisterInstallationDeviceRequest(this, id, xmlUserConfig.Language, token));
-				this.Open<InventoryRequest>();
+				this.PushState<InventoryRequest>();
 			}
 			else
 			{
-				this.Finish();
+				this.NextState();
 			}
 		}
 	}

@@ -24,17 +24,17 @@ namespace App.Flow
 			base.OnEnter();
 			this.isModal = true;
 			List<string> controls = null;
-			this.SetScreen(GuiReader.LoadGui(this, "StateNetworkTransfer", controls));
+			this.SetScreenState(GuiReader.LoadGui(this, "StateNetworkTransfer", controls));
 			this.Text.SetText(Localization.Get("StateLicenseFeedback.Text"));
 			this.ShowCanvas((!this.hasRetry) ? this.CanvasCancel : this.CanvasCancelRetry);
 		}
 
-		public override void OnEvent(object m, ref bool n)
+		public override void HandleEvent(object m, ref bool n)
 		{
-			base.OnEvent(m, ref n);
+			base.HandleEvent(m, ref n);
             if (m is LicensePluginManager.LicenseGrant)
             {
-				this.Finish();
+				this.NextState();
 			}
 		}
 

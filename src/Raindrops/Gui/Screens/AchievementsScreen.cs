@@ -103,7 +103,7 @@ namespace App.Achievements
 			base.OnLoad();
 			this.isPersistent = true;
 			this.repository = ServiceLocator.Get<AchievementManager>();
-			this.achievementConfig = AppConfig.GetSection<XmlAppSectionAchievements>();
+			this.achievementConfig = Configuration.AppConfig.GetSection<XmlAppSectionAchievements>();
 			this.RequestData();
 		}
 
@@ -255,21 +255,21 @@ namespace App.Achievements
 			if (item.record is AchievementTrackEntry)
 			{
 				AchievementTrackEntry trackEntry = item.record as AchievementTrackEntry;
-				string key = ServiceLocator.Get<TrackCatalog>().GetTrackNameKey(Convert.ToInt32(trackEntry.Track));
-				string trackName = Localization.GetText(key);
+				string key = ServiceLocator.Get<TrackCatalog>().GetTrackName(Convert.ToInt32(trackEntry.Track));
+				string trackName = Localization.Get(key);
 				this.TextName.SetText(trackName);
-				string description = Localization.GetText("AchievementTrackDesc");
+				string description = Localization.Get("AchievementTrackDesc");
 				description = description.Replace("%t%", trackName);
 				this.TextDescription.SetText(description);
-				string valueText = Localization.GetText("AchievementTrackValue");
+				string valueText = Localization.Get("AchievementTrackValue");
 				ProgressValue progress;
-				if (ServiceLocator.Get<ProgressStore>().GetTournamentProgress() != null && ServiceLocator.Get<ProgressStore>().GetTournamentProgress().TryGetValue(trackEntry.Tournament, out progress))
+				if (ServiceLocator.Get<ProgressStore>().GetProgress() != null && ServiceLocator.Get<ProgressStore>().GetProgress().TryGetValue(trackEntry.Tournament, out progress))
 				{
 					valueText = valueText.Replace("%r%", progress.Rank.ToString());
 				}
 				else if (item.isAvailable)
 				{
-					valueText = Localization.GetText("AchievementTrackProgress");
+					valueText = Localization.Get("AchievementTrackProgress");
 				}
 				else
 				{
@@ -317,9 +317,9 @@ namespace App.Achievements
 			else
 			{
 				string prefix = "AchievementTri";
-				this.TextName.SetText(Localization.GetText(prefix + item.record.Id.ToString()));
-				string description = Localization.GetText(prefix + "Desc" + item.record.Id.ToString());
-				string hint = Localization.GetTextOrDefault(prefix + "Hint", string.Empty);
+				this.TextName.SetText(Localization.Get(prefix + item.record.Id.ToString()));
+				string description = Localization.Get(prefix + "Desc" + item.record.Id.ToString());
+				string hint = Localization.GetOrDefault(prefix + "Hint", string.Empty);
 				if (!string.IsNullOrEmpty(hint))
 				{
 					description = description + " " + hint;
@@ -381,10 +381,10 @@ namespace App.Achievements
 				matcher.achievement.Level = 40;
 			}
 			WeatherWindow window = this.repository.PendingCommands.FirstOrDefault(new Func<WeatherWindow, bool>(matcher.MatchesEntry));
-			string levelName = Localization.GetText("AchievementLevel" + matcher.achievement.Level);
+			string levelName = Localization.Get("AchievementLevel" + matcher.achievement.Level);
 			this.TextName.SetText(string.Concat(new string[]
 			{
-				Localization.GetText(string.Concat(new object[]
+				Localization.Get(string.Concat(new object[]
 				{
 					prefix,
 					matcher.achievement.Id,
@@ -394,7 +394,7 @@ namespace App.Achievements
 				" ",
 				levelName
 			}));
-			string description = Localization.GetText(string.Concat(new object[]
+			string description = Localization.Get(string.Concat(new object[]
 			{
 				prefix,
 				"Desc",
@@ -412,7 +412,7 @@ namespace App.Achievements
 			description = description.Replace("%km%", (target * 0.001f).ToString("0.00"));
 			description = description.Replace("%t%", this.FormatTime(target));
 			this.TextDescription.SetText(description);
-			string valueText = Localization.GetText(string.Concat(new object[]
+			string valueText = Localization.Get(string.Concat(new object[]
 			{
 				prefix,
 				"Value",

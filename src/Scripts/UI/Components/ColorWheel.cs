@@ -33,7 +33,7 @@ namespace Client.Network
         {
             get
             {
-                return mColorHSB.A;
+                return mColorHSB.A();
             }
 
             set
@@ -92,8 +92,8 @@ namespace Client.Network
             mPreviewImage.SetY(mRingCenter.y + mRingHalfDims.y + pos.y);
 
             // Change colors
-            mPreviewImage.tintColor = mColorHSB.A;
-            mSlider.tintColor = new HsvColor(mColorHSB.aqA, mColorHSB.aqa, 1f).A;
+            mPreviewImage.tintColor = mColorHSB.A();
+            mSlider.tintColor = new HsvColor(mColorHSB.aqA, mColorHSB.aqa, 1f).A();
 
             mSlider.tintColor.a = 1f;
 

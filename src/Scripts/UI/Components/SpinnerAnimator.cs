@@ -50,10 +50,10 @@ namespace Client.Network
             {
                 if (mLastTime < 0)
                 {
-                    mLastTime = Global.PrimaryMetric();
+                    mLastTime = Global.PrimaryMetric;
                 }
-                float m = Global.PrimaryMetric() - mLastTime;
-                mLastTime = Global.PrimaryMetric();
+                float m = Global.PrimaryMetric - mLastTime;
+                mLastTime = Global.PrimaryMetric;
                 float rotationPos = mRotation + (m / TurnDuration);
                 mRotation = Mathf.Clamp(rotationPos, -1f, 1f);
                 if (mRotation == -1f || mRotation == 1f)

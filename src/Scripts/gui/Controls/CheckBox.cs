@@ -29,27 +29,27 @@ namespace Magic.Gui.Unity.Controls
             GuiReader.TryGetAttribute(content, "overIcon", out lOver, string.Empty);
             GuiReader.TryGetAttribute(content, "downIcon", out lDown, string.Empty);
 
-            Texture2D pTexUp = GuiHelper.A(GetState(), lUp, true);
+            Texture2D pTexUp = GuiHelper.CreateImage(GetState(), lUp, true);
             style.normal.background = pTexUp ?? style.normal.background;
 
             style.hover.background =
-                GuiHelper.A(GetState(), lOver, true) ?? style.hover.background;
+                GuiHelper.CreateImage(GetState(), lOver, true) ?? style.hover.background;
 
             style.active.background =
-                GuiHelper.A(GetState(), lDown, true) ?? style.active.background;
+                GuiHelper.CreateImage(GetState(), lDown, true) ?? style.active.background;
 
             GuiReader.TryGetAttribute(content, "selectedUpIcon", out lUp, string.Empty);
             GuiReader.TryGetAttribute(content, "selectedOverIcon", out lOver, string.Empty);
             GuiReader.TryGetAttribute(content, "selectedDownIcon", out lDown, string.Empty);
 
             style.onNormal.background =
-                GuiHelper.A(GetState(), lUp, true) ?? style.onNormal.background;
+                GuiHelper.CreateImage(GetState(), lUp, true) ?? style.onNormal.background;
 
             style.onHover.background =
-                GuiHelper.A(GetState(), lOver, true) ?? style.onHover.background;
+                GuiHelper.CreateImage(GetState(), lOver, true) ?? style.onHover.background;
 
             style.onActive.background =
-                GuiHelper.A(GetState(), lDown, true) ?? style.onActive.background;
+                GuiHelper.CreateImage(GetState(), lDown, true) ?? style.onActive.background;
 
             string lOverColor, lDownColor;
             string lSelectedColor, lSelectedOverColor, lSelectedDownColor;
@@ -61,12 +61,12 @@ namespace Magic.Gui.Unity.Controls
             GuiReader.TryGetAttribute(content, "colorSelOver", out lSelectedOverColor, string.Empty);
             GuiReader.TryGetAttribute(content, "colorSelDown", out lSelectedDownColor, string.Empty);
 
-            style.hover.textColor = GuiHelper.A(lOverColor, style.normal.textColor);
-            style.active.textColor = GuiHelper.A(lDownColor, style.normal.textColor);
+            style.hover.textColor = GuiHelper.GetColor(lOverColor, style.normal.textColor);
+            style.active.textColor = GuiHelper.GetColor(lDownColor, style.normal.textColor);
 
-            style.onNormal.textColor = GuiHelper.A(lSelectedColor, style.normal.textColor);
-            style.onHover.textColor = GuiHelper.A(lSelectedOverColor, style.normal.textColor);
-            style.onActive.textColor = GuiHelper.A(lSelectedDownColor, style.normal.textColor);
+            style.onNormal.textColor = GuiHelper.GetColor(lSelectedColor, style.normal.textColor);
+            style.onHover.textColor = GuiHelper.GetColor(lSelectedOverColor, style.normal.textColor);
+            style.onActive.textColor = GuiHelper.GetColor(lSelectedDownColor, style.normal.textColor);
 
             style.border.left = style.normal.background.width;
             style.border.top = style.normal.background.height;
@@ -115,7 +115,7 @@ namespace Magic.Gui.Unity.Controls
             // Update control
             bool lSelected = GUI.Toggle(bounds, CanDrawDebugBox, new GUIContent(GetChildren(), tooltipText), style);
 
-            if (!ServiceLocator.c())
+            if (!ServiceLocator.IsClickHandled())
             {
                 bool lHasSelectedChanged = CanDrawDebugBox != lSelected;
                 bool lWaitMouseUp = ActionQueue.PendingAction != null && IsMouseOver();

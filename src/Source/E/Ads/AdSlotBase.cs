@@ -38,7 +38,7 @@ public abstract class AdSlotBase : AdSlotHost
 
                 var date = System.DateTime.Now;
 
-                Random.seed = date.Millisecond ^ (date.Minute * 63) ^ (date.Hour * 4095) ^ (date.DayOfYear * 262143) ^ (date.Year * 16777215) ^ (int)(date.Ticks * 31) ^ (int)(Global.ElapsedTime() * 9999991f);
+                Random.seed = date.Millisecond ^ (date.Minute * 63) ^ (date.Hour * 4095) ^ (date.DayOfYear * 262143) ^ (date.Year * 16777215) ^ (int)(date.Ticks * 31) ^ (int)(Global.ElapsedTime * 9999991f);
             }
 
             return Random.value;

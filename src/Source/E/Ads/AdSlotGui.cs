@@ -90,9 +90,9 @@ public class AdSlotGui : AdSlotBase
 
         int currentFrame = Time.frameCount;
 
-        if (mLastTime == 0 || mLastTime > Global.SecondaryMetric() || mLastFrame != (currentFrame - 1))
+        if (mLastTime == 0 || mLastTime > Global.SecondaryMetric || mLastFrame != (currentFrame - 1))
         {
-            mLastTime = Global.SecondaryMetric();
+            mLastTime = Global.SecondaryMetric;
             mLastFrame = currentFrame;
             mVisibleTime = 0;
             return;
@@ -121,8 +121,8 @@ public class AdSlotGui : AdSlotBase
         }
 
         mLastRect = aRect;
-        mLastDuration = Global.SecondaryMetric() - mLastTime;
-        mLastTime = Global.SecondaryMetric();
+        mLastDuration = Global.SecondaryMetric - mLastTime;
+        mLastTime = Global.SecondaryMetric;
 
         mLastFrame = currentFrame;
 

@@ -22,10 +22,10 @@ namespace App.Flow
 		/// <returns>Profile of the current player.</returns>
 		public XmlOfflineProfile GetPlayerProfile()
 		{
-			if(aC().ProfilList == null) { aC().ProfilList = new List<XmlOfflineProfile>(); }
+			if(GetConfig().ProfilList == null) { GetConfig().ProfilList = new List<XmlOfflineProfile>(); }
 
-			string wishNick = ServiceLocator.am<ProfileManager>().GetCurrentProfile().Player.Nickname;
-			XmlOfflineProfile profile = aC().ProfilList.Find (p => p.Nickname.Equals (wishNick));
+			string wishNick = ServiceLocator.Get<ProfileManager>().GetCurrentProfile().Player.Nickname;
+			XmlOfflineProfile profile = GetConfig().ProfilList.Find (p => p.Nickname.Equals (wishNick));
 
 			// create the profile if none with this name exists
 			if(profile == null)
@@ -42,9 +42,9 @@ namespace App.Flow
 		/// <returns>Default profile.</returns>
 		public XmlOfflineProfile GetDefaultProfile()
 		{
-			if(aC () != null)
+			if(GetConfig() != null)
 			{
-				return aC().DefaultProfile;
+				return GetConfig().DefaultProfile;
 			}
 			else
 			{
@@ -62,11 +62,11 @@ namespace App.Flow
 		{
 			// select player profile
 			XmlOfflineProfile player = null;
-			for(int i=0;i<aC().ProfilList.Count;i++)
+			for(int i=0;i<GetConfig().ProfilList.Count;i++)
 			{
-				if(aC().ProfilList[i].Nickname == name)
+				if(GetConfig().ProfilList[i].Nickname == name)
 				{
-					player = aC().ProfilList[i];
+					player = GetConfig().ProfilList[i];
 					break;
 				}
 			}
@@ -75,7 +75,7 @@ namespace App.Flow
 			if(player == null)
 			{
 				player = CreateProfile(name);
-				aC().ProfilList.Add(player);
+				GetConfig().ProfilList.Add(player);
 				if(player.IsDefaultProfile == false){
 				    RemoveDefaultProfiles();
                 }
@@ -120,11 +120,11 @@ namespace App.Flow
 		/// </summary>
 		private void RemoveDefaultProfiles()
 		{
-			for (int i = 0; i < aC().ProfilList.Count; i++) 
+			for (int i = 0; i < GetConfig().ProfilList.Count; i++) 
 			{
-				if(aC().ProfilList[i].IsDefaultProfile)
+				if(GetConfig().ProfilList[i].IsDefaultProfile)
 				{
-					aC().ProfilList.RemoveAt(i);
+					GetConfig().ProfilList.RemoveAt(i);
 					i--;
 				}
 			}

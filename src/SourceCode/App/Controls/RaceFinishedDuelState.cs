@@ -122,7 +122,7 @@ namespace App.Controls
 		{
 			base.ApplyMenuState(m);
 			
-			if (alJ != null)
+			if (PreviousState != null)
 			{
 				ButtonHome.isVisible = false;
 				ButtonBack.isVisible = true;
@@ -133,7 +133,7 @@ namespace App.Controls
 		{
 			if (this.U())
 			{
-				if (this.CanvasContent != null && !am<RaceTrackController>().IsActiveState())
+				if (this.CanvasContent != null && !Get<RaceTrackController>().IsActiveState())
 				{
 					this.CanvasContent.isVisible = true;
 				}
@@ -153,9 +153,9 @@ namespace App.Controls
 			this.adOffsetPending = true;
 		}
 		
-		public override void OnSaveCompleted(GameMessage m)
+		public override void HandleMessage(GameMessage m)
 		{
-			base.OnSaveCompleted(m);
+			base.HandleMessage(m);
 			
 			if (m is hL)
 			{
@@ -208,17 +208,17 @@ namespace App.Controls
 			}
 		}
 		
-		public override void OnClose()
+		public override void OnExit()
 		{
-			am<MenuStack>().Pop(this);
-			Scheduler.A();
+			Get<MenuStack>().Pop(this);
+			Scheduler.Cancel();
 			this.FriendDuelData = null;
-			base.OnClose();
+			base.OnExit();
 			this.autoContinueTimer = 5f;
 			this.inputReleased = false;
 			this.rankRows.Clear();
 			this.adOffsetPending = false;
-			am<AdMobPluginManager>().SetVisible(false);
+			Get<AdMobPluginManager>().SetVisible(false);
 			
 			if (this.cameraTransform != null && this.cameraParent != null)
 			{
@@ -235,11 +235,11 @@ namespace App.Controls
 		public override void OnEnter()
 		{
 			base.OnEnter();
-			this.adManager = am<AdMobPluginManager>();
-			this.edition = am<TrackCatalog>().aHw;
-			am<MenuStack>().Push(this);
-			this.race = am<RaceTrackController>();
-			this.hud = am<RaceHud>();
+			this.adManager = Get<AdMobPluginManager>();
+			this.edition = Get<TrackCatalog>().Edition;
+			Get<MenuStack>().Push(this);
+			this.race = Get<RaceTrackController>();
+			this.hud = Get<RaceHud>();
 			this.isPublicDuel = this.race.GetRaceType() == RaceType.DUEL_PUBLIC;
 			this.isFriendDuel = !this.isPublicDuel && this.FriendDuelData != null;
 			this.race.Replay.IsWinner = this.isPublicDuel || this.isFriendDuel;
@@ -247,15 +247,15 @@ namespace App.Controls
 			if (this.FriendDuelData != null)
 			{
 				this.race.Replay.IsReady = this.FriendDuelData.Finished;
-				am<FriendDuelMenu>().ApplyResult(this.race.Replay.IsReady);
+				Get<FriendDuelMenu>().ApplyResult(this.race.Replay.IsReady);
 			}
 			
-			this.aL<RaceHud>().SetState(RaceHud.HudState.FINISHED);
-			bool flag1 = !this.isPublicDuel && am<FriendDuelMenu>().HasOpenDuelWithSelected();
+			this.PushState<RaceHud>().SetState(RaceHud.HudState.FINISHED);
+			bool flag1 = !this.isPublicDuel && Get<FriendDuelMenu>().HasOpenDuelWithSelected();
 			List<string> list2 = new List<string>();
 			list2.Add(this.isPublicDuel || !this.race.Replay.IsFinished ? (!this.isPublicDuel && !flag1 ? "new" : "next") : "replay");
 			List<string> list = list2;
-			this.a((ScreenState)GuiReader.LoadGui(this, "StateGameRaceFinishedDuel", list));
+			this.SetScreenState((ScreenState)GuiReader.LoadGui(this, "StateGameRaceFinishedDuel", list));
 			this.ah();
 			
 			if (this.ButtonNextDuel != null)
@@ -270,7 +270,7 @@ namespace App.Controls
 			
 			if (this.ButtonNextReplay != null)
 			{
-				this.ButtonNextReplay.SetEnabled(am<FriendDuelMenu>().HasReplayForSelected());
+				this.ButtonNextReplay.SetEnabled(Get<FriendDuelMenu>().HasReplayForSelected());
 				this.ButtonNextReplay.OnClick = new Action<Magic.Gui.Unity.Controls.Button>(this.OnNextReplayPressed);
 			}
 			
@@ -286,21 +286,21 @@ namespace App.Controls
 			
 			if (this.isPublicDuel)
 			{
-				string url = Localization.a("EditionRankingUrl", string.Empty);
+				string url = Localization.GetOrDefault("EditionRankingUrl", string.Empty);
 				
 				if (!string.IsNullOrEmpty(url))
 				{
-					string playerName = am<ProfileManager>().GetCurrentProfile().Player.Nickname;
+					string playerName = Get<ProfileManager>().GetCurrentProfile().Player.Nickname;
 					string trackId = this.GetTrackId();
 					
 					if (trackId != string.Empty)
 					{
 						url = url.Replace("%nick%", playerName);
 						url = url.Replace("%id%", trackId);
-						url = url.Replace("%lang%", am<UserConfigSection>().aC().Language);
+						url = url.Replace("%lang%", Get<UserConfigSection>().GetConfig().Language);
 						this.ButtonWebRanking.OnClick = delegate(Magic.Gui.Unity.Controls.Button b)
 						{
-							this.aL<WebViewPluginManager>().Invoke("Open", new string[]
+							this.PushState<WebViewPluginManager>().Invoke("Open", new string[]
 							{
 								url
 							});
@@ -333,7 +333,7 @@ namespace App.Controls
 			}
 			
 			this.CanvasContent.isVisible = false;
-			am<AdSlotRegistry>().ac();
+			Get<AdSlotRegistry>().CollectSlots();
 			
 			if (this.race.IsActiveState())
 			{
@@ -353,7 +353,7 @@ namespace App.Controls
 				this.rankingPages = new List<RankingPage>();
 				this.rankingPages.Add(new RankingPage(this.LocalRankings, this.FindPlayerIndex(this.LocalRankings)));
 				this.rankingPages.Add(new RankingPage(this.GlobalRankings, this.FindPlayerIndex(this.GlobalRankings)));
-				Magic.Game.Common.Profile.XmlProfile xmlProfile = am<ProfileManager>().GetCurrentProfile();
+				Magic.Game.Common.Profile.XmlProfile xmlProfile = Get<ProfileManager>().GetCurrentProfile();
 				
 				if (this.edition.IsFacebookEnabled() && xmlProfile.Player.SocialNetworkType == 2 && !string.IsNullOrEmpty(xmlProfile.Player.SocialId))
 				{
@@ -361,19 +361,19 @@ namespace App.Controls
 				}
 				
 				this.SwitchRanking(0);
-				this.LabelRankTitle.SetText(Localization.b("Duel"));
-				this.LabelRankTitleSub.SetText(Localization.b(this.race.TrackName));
+				this.LabelRankTitle.SetText(Localization.Get("Duel"));
+				this.LabelRankTitleSub.SetText(Localization.Get(this.race.TrackName));
 			}
 			
-			this.sentMessage = !this.isFriendDuel ? Localization.b("StateGameRaceFinishedDuel.Sent") : null;
-			this.postMessage = !this.isFriendDuel || !this.race.Replay.IsReady ? null : Localization.b("StateGameRaceFinishedDuel.PostFriendDuel");
+			this.sentMessage = !this.isFriendDuel ? Localization.Get("StateGameRaceFinishedDuel.Sent") : null;
+			this.postMessage = !this.isFriendDuel || !this.race.Replay.IsReady ? null : Localization.Get("StateGameRaceFinishedDuel.PostFriendDuel");
 		}
 		
 		public override void OnUpdate()
 		{
 			base.OnUpdate();
 			
-			if (this.adOffsetPending && this.adManager != null && this.adManager.IsLoaded() && this.aj() != null && this.adManager.ScreenHeight > 0)
+			if (this.adOffsetPending && this.adManager != null && this.adManager.IsLoaded() && this.GetScreenState() != null && this.adManager.ScreenHeight > 0)
 			{
 				this.CanvasContent.SetTop(this.CanvasContent.GetBounds().y + this.adManager.ScreenHeight);
 				this.adOffsetPending = false;
@@ -439,26 +439,26 @@ namespace App.Controls
 			
 			if (m == this.ButtonSettings)
 			{
-				this.ApplyMenuState(am<PlainAvatarOptions>());
+				this.ApplyMenuState(Get<PlainAvatarOptions>());
 			}
 		}
 		
 		protected void OpenModeMenu(bool m)
 		{
-			am<DuelMenu>().SelectedRaceType = am<RaceTrackController>().GetRaceType();
-			am<DuelMenu>().IsReady = m;
-			am<ModeGameMenu>().SetActiveScreen(am<DuelMenu>());
+			Get<DuelMenu>().SelectedRaceType = Get<RaceTrackController>().GetRaceType();
+			Get<DuelMenu>().IsReady = m;
+			Get<ModeGameMenu>().SetActiveScreen(Get<DuelMenu>());
 			
-			if (!am<LoadingStatus>().ap())
+			if (!Get<LoadingStatus>().IsActive())
 			{
-				am<LoadingState>().WaitUntilReady();
+				Get<LoadingState>().WaitUntilReady();
 			}
 		}
 		
 		protected void OpenRaceHub()
 		{
 			this.U();
-			this.aM<Cp>();
+			this.ChangeState<Cp>();
 		}
 		
 		protected virtual bool HasBlockingPopup()
@@ -468,12 +468,12 @@ namespace App.Controls
 		
 		protected virtual void ShowMessage(string m)
 		{
-			this.aL<ActiveResultDialog>().Text.SetText(m);
+			this.PushState<ActiveResultDialog>().Text.SetText(m);
 		}
 		
 		private void ShowDuelResult()
 		{
-			RaceTrackController cg = am<RaceTrackController>();
+			RaceTrackController cg = Get<RaceTrackController>();
 			this.CanvasDuelResult.isVisible = true;
 			this.CanvasContent.isVisible = true;
 			this.CanvasRankingRoot.isVisible = false;
@@ -509,7 +509,7 @@ namespace App.Controls
 			
 			if (this.isPublicDuel)
 			{
-				Scheduler.A(delegate
+				Scheduler.Schedule(delegate
 				{
 					this.CanvasDuelResult.isVisible = false;
 					this.CanvasRankingRoot.isVisible = true;
@@ -519,7 +519,7 @@ namespace App.Controls
 		
 		protected virtual bool TryShowPostPrompts()
 		{
-			RaceTrackController cg = am<RaceTrackController>();
+			RaceTrackController cg = Get<RaceTrackController>();
 			
 			if (cg.GetRaceType() == RaceType.DUEL_PUBLIC)
 			{
@@ -530,17 +530,17 @@ namespace App.Controls
 			{
 				string item = this.postMessage;
 				this.postMessage = null;
-				bool flag1 = this.edition.IsFacebookEnabled() && am<ProfileManager>().GetCurrentProfile().Player.SocialNetworkType == 2;
+				bool flag1 = this.edition.IsFacebookEnabled() && Get<ProfileManager>().GetCurrentProfile().Player.SocialNetworkType == 2;
 				
 				if (flag1)
 				{
-					FacebookPostState postState = am<FacebookPostState>();
+					FacebookPostState postState = Get<FacebookPostState>();
 					float winPoints = this.opponentData.GetTotalTime() - this.playerData.GetTotalTime();
-					postState.pendingMessage = Localization.b("StateGameRaceFinishedDuel.ConfirmFbPost");
+					postState.pendingMessage = Localization.Get("StateGameRaceFinishedDuel.ConfirmFbPost");
 					postState.messageTemplate = item;
 					postState.messageTemplate = postState.messageTemplate.Replace("%p%", cg.Replay.OpponentItem.Name);
 					postState.messageTemplate = postState.messageTemplate.Replace("%t%", winPoints.ToString("0.00"));
-					this.aL<FacebookPostState>();
+					this.PushState<FacebookPostState>();
 					return true;
 				}
 			}
@@ -666,7 +666,7 @@ namespace App.Controls
 				UE.Color color = controlById3.GetQualifiedId();
 				color.a = 1f;
 				controlById3.SetTextColor(color);
-				controlById3.SetText(Localization.a(n.Name, n.Name));
+				controlById3.SetText(Localization.GetOrDefault(n.Name, n.Name));
 			}
 			
 			controlById3 = m.GetControlById<Magic.Gui.Unity.Controls.Label>("LabelSocialname");
@@ -701,14 +701,14 @@ namespace App.Controls
 		
 		private string GetTrackId()
 		{
-			RaceTrackController cg = am<RaceTrackController>();
+			RaceTrackController cg = Get<RaceTrackController>();
 			
 			if (cg.GetRaceType() == RaceType.TOURNAMENT)
 			{
 				return cg.CarIndex.ToString();
 			}
 			
-			XmlTrackActivatorEntry[] tracks = am<UserConfigSection>().aC().TrackActivation.GetDecoded().Tracks;
+			XmlTrackActivatorEntry[] tracks = Get<UserConfigSection>().GetConfig().TrackActivation.GetDecoded().Tracks;
 			XmlTrackActivatorEntry xmlTrackActivatorEntry = global::System.Linq.Enumerable.FirstOrDefault<XmlTrackActivatorEntry>(tracks, (XmlTrackActivatorEntry m) => m.TrackId == cg.PlayerIndex && (int)m.WeatherId == (int)cg.Weather && (int)m.RaceClass == (int)cg.GameMode);
 			return (xmlTrackActivatorEntry != null) ? xmlTrackActivatorEntry.Id.ToString() : string.Empty;
 		}
@@ -720,7 +720,7 @@ namespace App.Controls
 				return this.ImageRanking.GetBottom();
 			}
 			
-			XmlAppEdition edition = AppConfig.GetSection<XmlAppSectionEditions>().GetEdition(m.Country);
+			XmlAppEdition edition = Configuration.AppConfig.GetSection<XmlAppSectionEditions>().GetEdition(m.Country);
 			int locationId = m.Level;
 			return (edition == null) ? (AssetBundleManager.LoadTrackedAsset(this, "Gui/Textures/FlagINT.png") as UE.Texture2D) : this.GetEditionFlag(edition, locationId);
 		}
@@ -750,15 +750,15 @@ namespace App.Controls
 			
 			if (m)
 			{
-				RaceTrackController cg = am<RaceTrackController>();
-				ReplayStartState ct = am<ReplayStartState>();
+				RaceTrackController cg = Get<RaceTrackController>();
+				ReplayStartState ct = Get<ReplayStartState>();
 				ct.ReplaySource = cg.World().b().Context;
 				ct.ReplayData = cg.Ghosts.er;
-				this.aM<ReplayStartState>();
+				this.ChangeState<ReplayStartState>();
 			}
 			else
 			{
-				this.aM<RaceStartMenuState>();
+				this.ChangeState<RaceStartMenuState>();
 			}
 		}
 		
@@ -775,7 +775,7 @@ namespace App.Controls
 			
 			if (this.rankingIndex == 2 && this.rankingPages.Count >= 2 && this.rankingPages[2].Players == null)
 			{
-				this.aL<hL>();
+				this.PushState<hL>();
 				return;
 			}
 			
@@ -790,8 +790,8 @@ namespace App.Controls
 			
 			case 1:
 			{
-				int location = am<ProfileManager>().GetCurrentProfile().Player.Location;
-				this.ImageRanking.SetTexture(this.GetEditionFlag(am<TrackCatalog>().aHw, location));
+				int location = Get<ProfileManager>().GetCurrentProfile().Player.Location;
+				this.ImageRanking.SetTexture(this.GetEditionFlag(Get<TrackCatalog>().Edition, location));
 				this.ImageRanking.isVisible = true;
 				this.ImageFb.isVisible = false;
 				this.fadeTimer = -1f;
@@ -813,7 +813,7 @@ namespace App.Controls
 			
 			this.ShowRankingPage(this.rankingPages[this.rankingIndex]);
 			
-			if (!((Magic.Gui.Unity.Controls.Control)this.aj()).NeedsLayoutUpdate())
+			if (!((Magic.Gui.Unity.Controls.Control)this.GetScreenState()).NeedsLayoutUpdate())
 			{
 				this.CanvasRanking.RefreshLayout();
 			}
@@ -821,7 +821,7 @@ namespace App.Controls
 		
 		private void TryContinue()
 		{
-			if (this.CanvasContent.isVisible || this.alJ != null)
+			if (this.CanvasContent.isVisible || this.PreviousState != null)
 			{
 				return;
 			}
@@ -837,7 +837,7 @@ namespace App.Controls
 				return;
 			}
 			
-			if (am<RaceTrackController>().IsActiveState())
+			if (Get<RaceTrackController>().IsActiveState())
 			{
 				this.CanvasMenuBar.isVisible = true;
 				return;
@@ -858,7 +858,7 @@ namespace App.Controls
 		
 		private void ShowResults()
 		{
-			am<RaceHud>().HideAllObjects();
+			Get<RaceHud>().HideAllObjects();
 			
 			if (this.isPublicDuel || this.isFriendDuel)
 			{

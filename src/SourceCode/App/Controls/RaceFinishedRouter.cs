@@ -30,15 +30,15 @@ namespace App.Controls
         // Callbacks
         //------------------------------------------------------------
     
-        public override void OnMessage(GameMessage pMessage)
+        public override void HandleMessage(GameMessage pMessage)
         {
-            base.OnMessage(pMessage);
+            base.HandleMessage(pMessage);
     
             StateNetworkTransfer loMessageResultCode = pMessage as StateNetworkTransfer;
     
             if (loMessageResultCode != null && !loMessageResultCode.IsTransferring())
             {
-                RaceFinishedDuelState loStateGameFinished = am<RaceFinishedDuelState>();
+                RaceFinishedDuelState loStateGameFinished = Get<RaceFinishedDuelState>();
     
                 GetDuelRankingRequest loResultData = loMessageResultCode.FindCommand<GetDuelRankingRequest>();
     
@@ -47,31 +47,31 @@ namespace App.Controls
                     loStateGameFinished.GlobalRankings = loResultData.FirstRankings;
                     loStateGameFinished.LocalRankings = loResultData.SecondRankings;
     
-                    am<PublicDuelMenu>().SetRanking(loResultData.SecondRankings);
+                    Get<PublicDuelMenu>().SetRanking(loResultData.SecondRankings);
                 }
     
                 GetNumInvitationsRequest loFriendDuelMessage = loMessageResultCode.FindCommand<GetNumInvitationsRequest>();
     
-                if (loFriendDuelMessage != null && loFriendDuelMessage.Count > am<FriendDuelMenu>().PendingChallenges)
+                if (loFriendDuelMessage != null && loFriendDuelMessage.Count > Get<FriendDuelMenu>().PendingChallenges)
                 {
-                    am<FriendDuelMenu>().PendingChallenges = loFriendDuelMessage.Count;
+                    Get<FriendDuelMenu>().PendingChallenges = loFriendDuelMessage.Count;
     
                     NotificationPopup.Notification lsNotification = new NotificationPopup.Notification();
     
-                    lsNotification.Title = Localization.b("StateNotificationPopup.LabelTitle.DuelInvitation");
-                    lsNotification.Description = Localization.b("StateNotificationPopup.TextDesc.DuelInvitation").Replace("%c%", loFriendDuelMessage.Count.ToString());
-                    lsNotification.IconPath = Localization.b("StateNotificationPopup.IconPath.DuelInvitation");
+                    lsNotification.Title = Localization.Get("StateNotificationPopup.LabelTitle.DuelInvitation");
+                    lsNotification.Description = Localization.Get("StateNotificationPopup.TextDesc.DuelInvitation").Replace("%c%", loFriendDuelMessage.Count.ToString());
+                    lsNotification.IconPath = Localization.Get("StateNotificationPopup.IconPath.DuelInvitation");
     
-                    am<NotificationPopup>().QueueNotification(lsNotification);
+                    Get<NotificationPopup>().QueueNotification(lsNotification);
                 }
     
                 SendDuelRequest loFriendNewDuelMessage = loMessageResultCode.FindCommand<SendDuelRequest>();
     
                 if(loFriendNewDuelMessage != null)
                 {
-                    am<RaceTrackController>().Replay.IsReady = loFriendNewDuelMessage.Succeeded;
+                    Get<RaceTrackController>().Replay.IsReady = loFriendNewDuelMessage.Succeeded;
     
-                    this.a(am<RaceFinishedDuelState>());
+                    this.a(Get<RaceFinishedDuelState>());
                 }
                 else
                 {
@@ -79,26 +79,26 @@ namespace App.Controls
     
                     if (loFriendResponseDuelMessage != null)
                     {
-                        am<RaceFinishedDuelState>().FriendDuelData = loFriendResponseDuelMessage.Response;
+                        Get<RaceFinishedDuelState>().FriendDuelData = loFriendResponseDuelMessage.Response;
     
-                        this.a(am<RaceFinishedDuelState>());
+                        this.a(Get<RaceFinishedDuelState>());
                     }
                     else
                     {
-                        this.a(am<RaceFinishedDuelState>());
+                        this.a(Get<RaceFinishedDuelState>());
                     }
                 }
             }
             else
             {
-                am<DuelMenu>().SelectedRaceType = am<RaceTrackController>().GetRaceType();
-                am<DuelMenu>().IsReady = false;
+                Get<DuelMenu>().SelectedRaceType = Get<RaceTrackController>().GetRaceType();
+                Get<DuelMenu>().IsReady = false;
     
-    		    am<ModeGameMenu>().SetActiveScreen(am<DuelMenu>());
+    		    Get<ModeGameMenu>().SetActiveScreen(Get<DuelMenu>());
     
-                if (!am<LoadingStatus>().ap())
+                if (!Get<LoadingStatus>().IsActive())
                 {
-                    am<LoadingState>().WaitUntilReady();
+                    Get<LoadingState>().WaitUntilReady();
                 }
             }
         }
@@ -107,10 +107,10 @@ namespace App.Controls
         {
             base.OnEnter();
     
-            RaceTrackController loGameInfo = am<RaceTrackController>();
+            RaceTrackController loGameInfo = Get<RaceTrackController>();
     
             SendRaceResults();
-            this.aL<StateNetworkTransfer>();
+            this.PushState<StateNetworkTransfer>();
     
             loGameInfo.SetProgressAndEndTime(0, 0.0f);
     
@@ -124,7 +124,7 @@ namespace App.Controls
     
         protected virtual void SendRaceResults()
         {
-            RaceTrackController loGameInfo = am<RaceTrackController>();
+            RaceTrackController loGameInfo = Get<RaceTrackController>();
     
             RaceGameData finishedTime = loGameInfo.World().b().Context;
     
@@ -143,11 +143,11 @@ namespace App.Controls
     
                 SendDuelRequest nGD = new SendDuelRequest(this, roGameData.Id, finishedTime.Credit, finishedTime.Serialize(), finishedTimeStr);
     
-                am<StateNetworkTransfer>().EnqueueCommand(nGD);
+                Get<StateNetworkTransfer>().EnqueueCommand(nGD);
     
                 GetDuelRankingRequest nRGD = new GetDuelRankingRequest(this, loGameInfo.GetAdInterval(), GetDuelRankingRequest.RankingType.Default);
     
-                am<StateNetworkTransfer>().EnqueueCommand(nRGD);
+                Get<StateNetworkTransfer>().EnqueueCommand(nRGD);
             }
             else
             {
@@ -155,12 +155,12 @@ namespace App.Controls
     
                 SendFriendDuelRequest lMessage = new SendFriendDuelRequest(this, roGameData.Id, finishedTime.Credit, finishedTime.Serialize(), finishedTimeStr, false);
     
-                am<StateNetworkTransfer>().EnqueueCommand(lMessage);
+                Get<StateNetworkTransfer>().EnqueueCommand(lMessage);
             }
     
             GetNumInvitationsRequest loFriendDuelMessage = new GetNumInvitationsRequest(this);
     
-            am<StateNetworkTransfer>().EnqueueCommand(loFriendDuelMessage);
+            Get<StateNetworkTransfer>().EnqueueCommand(loFriendDuelMessage);
         }
     }
 }

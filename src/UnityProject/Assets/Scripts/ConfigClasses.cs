@@ -44,7 +44,7 @@ public class XmlTrackActivatorEntry
 	{
 		get
 		{
-			if (Global.IsRuntimeFlagEnabled(AdConfig.aAp)) {
+			if (Global.IsRuntimeFlagEnabled(AdConfig.UnlockAllTracks)) {
 				return true;
 			}
 			

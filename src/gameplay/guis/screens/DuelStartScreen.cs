@@ -81,9 +81,9 @@ namespace App.Controls
 			}
 		}
 		
-		public override void OnSaveCompleted(GameMessage a_event)
+		public override void HandleMessage(GameMessage a_event)
 		{
-			base.OnSaveCompleted(a_event);
+			base.HandleMessage(a_event);
 			
 			StateNetworkTransfer eventResult = a_event as StateNetworkTransfer;
 			if( eventResult != null )
@@ -96,15 +96,15 @@ namespace App.Controls
 				ConfirmState eventResult2 = a_event as ConfirmState;
 				if( eventResult2.IsConfirmed() )
 				{
-					Push<DuelResultScreen2>();
+					PushState<DuelResultScreen2>();
 				}
 			}
 		}
 			
-		public override void Deactivate()
+		public override void OnExit()
 		{
 			ServiceLocator.Get<MenuStack>().Pop(this);
-			base.Deactivate();
+			base.OnExit();
 
 			IsRunning = false;
 
@@ -130,10 +130,10 @@ namespace App.Controls
 
 		}
 		
-		public override void Activate()
+		public override void OnEnter()
 		{
 
-			base.Activate();
+			base.OnEnter();
 			
 			m_countdownStarted = false;
 			m_menuStack = ServiceLocator.Get<MenuStack>();
@@ -178,7 +178,7 @@ namespace App.Controls
 				}
 				if (persistedChallenge != null || 0 < delayed.Count)
 				{
-					Push<StateNetworkTransfer>();
+					PushState<StateNetworkTransfer>();
 				}
 			}
 		}
@@ -228,9 +228,9 @@ namespace App.Controls
 			return false;
 		}
 		
-		public override void UpdateFrame()
+		public override void OnUpdate()
 		{
-			base.UpdateFrame();
+			base.OnUpdate();
 			if( m_ad.IsShowing() != m_adShowing)
 			{
 				m_ad.SetVisible(m_adShowing);
@@ -359,18 +359,18 @@ namespace App.Controls
 			}
 
 
-			ServiceLocator.Get<AdMobPluginManager>().SetPosition(AdMobPluginManager.Je.Visible,AdMobPluginManager.JE.Right);
+			ServiceLocator.Get<AdMobPluginManager>().SetPosition(AdMobPluginManager.BannerState.Visible,AdMobPluginManager.HorizontalAlignment.Right);
 			return true;
 		}
 		
 		private void SendAskSurrenderEvent()
 		{
-			Push<ConfirmState>().Text.Set(Localization.Translate("Duel.AskSurrender"));
+			PushState<ConfirmState>().Text.Set(Localization.Get("Duel.AskSurrender"));
 		}
 		
 		private void SwitchToReporter( )
 		{
-			SwitchTo<RaceReporter>();
+			ChangeState<RaceReporter>();
 			ServiceLocator.Get<RaceReporter>().SetTimeLimit(m_endTime);
 			AssetBundleManager.DeleteUnusedAssets();
 		}
@@ -398,7 +398,7 @@ namespace App.Controls
 				{
 					m_countdownStarted = true;
 					m_endTime = m_track.GetEndTime();
-					float currentTime = Global.ElapsedTime();
+					float currentTime = Global.ElapsedTime;
 					if (m_endTime > (currentTime + m_track.GetTimeLimit()))
 					{
 						m_endTime = currentTime + m_track.GetTimeLimit();
@@ -406,11 +406,11 @@ namespace App.Controls
 				}
 			}
 			
-			float timeLeftSeconds = m_endTime - Global.ElapsedTime();
+			float timeLeftSeconds = m_endTime - Global.ElapsedTime;
 			
 			if (timeLeftSeconds < 0f)
 			{
-				SwitchTo<DuelResultScreen2>();
+				ChangeState<DuelResultScreen2>();
 				return;
 			}
 			
@@ -448,9 +448,9 @@ namespace App.Controls
 			
 		}
 		
-		public override void Activate()
+		public override void OnEnter()
 		{
-			base.Activate();
+			base.OnEnter();
 			
 			m_track = ServiceLocator.Get<RaceTrackController>();
 			m_track.SetTimeScale(1f);
@@ -504,7 +504,7 @@ namespace App.Controls
 			
 			RaceReporter reporter = ServiceLocator.Get<RaceReporter>();
 			reporter.IsEnabled = false;
-			SwitchTo<RaceReporter>();
+			ChangeState<RaceReporter>();
 
 			return true;
 		}
@@ -528,15 +528,15 @@ namespace App.Controls
 					SendFriendDuelRequest replayDone = eventResult.FindCommand<SendFriendDuelRequest>();
 					if( replayDone != null )
 					{
-						SwitchTo<DuelResultScreen>();
+						ChangeState<DuelResultScreen>();
 					}
 				}
 			}
 		}
 		
-		public override void Activate()
+		public override void OnEnter()
 		{
-			base.Activate();
+			base.OnEnter();
 			
 			ServiceLocator.Get<RaceTrackController>().OnPausedChanged(true);
 			
@@ -553,11 +553,11 @@ namespace App.Controls
 				
 				SendFriendDuelRequest challenge	= new SendFriendDuelRequest(this,duel.Id,seed,result.Serialize(),strFilter,true);
 				ServiceLocator.Get<StateNetworkTransfer>().EnqueueCommand(challenge);
-				Push<StateNetworkTransfer>();
+				PushState<StateNetworkTransfer>();
 			}
 			else
 			{
-				SwitchTo<DuelResultScreen>();
+				ChangeState<DuelResultScreen>();
 			}
 		}
 	}

@@ -14,7 +14,7 @@ namespace Circuits
 
         private float susceptance;
 
-        private HasOffers.Ja coupling;
+        private HasOffers.Vehicle coupling;
 
         public PoweredNode[] Outputs = new PoweredNode[2u];
 
@@ -80,12 +80,12 @@ namespace Circuits
             this.SetSusceptance(1f / this.reactance);
         }
 
-        public HasOffers.Ja Coupling()
+        public HasOffers.Vehicle Coupling()
         {
             return this.coupling;
         }
 
-        private void SetCoupling(HasOffers.Ja k)
+        private void SetCoupling(HasOffers.Vehicle k)
         {
             this.coupling = k;
         }
@@ -100,7 +100,7 @@ namespace Circuits
             return 0f;
         }
 
-        public virtual bool TryConnect(HasOffers.Ja k)
+        public virtual bool TryConnect(HasOffers.Vehicle k)
         {
             this.SetCoupling(k);
             return true;

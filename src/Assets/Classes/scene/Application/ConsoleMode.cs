@@ -28,9 +28,9 @@ namespace Client.Network
 		{
 			base.OnEnter();
 
-			SetScreen((ScreenState)GuiReader.LoadGui(this, "StateConsole"));
+			SetScreenState((ScreenState)GuiReader.LoadGui(this, "StateConsole"));
 
-			GetRootControl().InvokeLayout();
+			GetScreenState().InvokeLayout();
 
 			dockSize = Canvas.GetHeight() ?? 250f;
 

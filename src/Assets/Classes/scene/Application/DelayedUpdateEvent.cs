@@ -20,9 +20,9 @@ namespace Client.Network
             stop = false;
             if (waitStart <= 0)
             {
-                waitStart = Global.ElapsedTime();
+                waitStart = Global.ElapsedTime;
             }
-            else if (Global.ElapsedTime() - waitStart > delayTime)
+            else if (Global.ElapsedTime - waitStart > delayTime)
             {
                 waitStart = 0;
                 res = true;

@@ -18,11 +18,11 @@ namespace Client.Network
 
         protected override void Check(out bool res, out bool stop, StepState times)
         {
-            if (!ServiceLocator.ButtonsDeactivated() && !ServiceLocator.ButtonsDisabled() && !Global.HideGui())
+            if (!ServiceLocator.IsClickHandled() && !ServiceLocator.IsInputBlocked() && !Global.HideGui)
             {
                 Button button = null;
                 ServiceLocator state = FindTarget();
-                if (state != null && state.GetRootControl() != null)
+                if (state != null && state.GetScreenState() != null)
                 {
                     button = GuiHelper.FindControl<Button>(buttonId, state);
                     if (button == null)
@@ -52,11 +52,11 @@ namespace Client.Network
             base.OnTimeout();
             ServiceLocator state;
 
-            if (ServiceLocator.ButtonsDeactivated())
+            if (ServiceLocator.IsClickHandled())
             {
                 Global.LogMessage("Buttons deactivated globally (State.ButtonsDeactivated)", null);
             }
-            if (ServiceLocator.ButtonsDisabled())
+            if (ServiceLocator.IsInputBlocked())
             {
                 Global.LogMessage("Buttons disabled globally (State.ButtonsDisabled)", null);
             }
@@ -66,7 +66,7 @@ namespace Client.Network
                 Global.LogMessage("state '" + TargetType.Name + "' not active, current state tree:", null);
                 Global.DumpHierarchy(null, 0);
             }
-            else if (state.GetRootControl() == null)
+            else if (state.GetScreenState() == null)
             {
                 Global.LogMessage("no active RootControl, state=" + state.GetType().Name, null);
             }

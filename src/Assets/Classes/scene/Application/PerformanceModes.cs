@@ -23,7 +23,7 @@ namespace Client.Network
 
 		protected override void Check(out bool res, out bool stop, StepState times)
 		{
-			if (Global.IsBatchMode())
+			if (Global.IsBatchMode)
 			{
 				res = true;
 				stop = false;
@@ -34,13 +34,13 @@ namespace Client.Network
 			stop = false;
 			if (lastFrame == -1)
 			{
-				StartTime = Global.ElapsedTime();
+				StartTime = Global.ElapsedTime;
 				lastFrame = Time.frameCount;
-				lastTime = Global.ElapsedTime();
+				lastTime = Global.ElapsedTime;
 			}
 			else
 			{
-				var lastTick = Global.ElapsedTime() - lastTime;
+				var lastTick = Global.ElapsedTime - lastTime;
 				var lastFrames = (Time.frameCount - lastFrame);
 				totalFrames += lastFrames;
 				totalTime += lastTick;

@@ -72,7 +72,7 @@ namespace Magic.Gui.Unity.Reader
 			{
 				try
 				{
-					XmlDocument guiXmlDocument = LoadGuiDocument(sectionName, Localization.Get(filename, filename));
+					XmlDocument guiXmlDocument = LoadGuiDocument(sectionName, Localization.GetOrDefault(filename, filename));
 					if (guiXmlDocument == null)
 					{
 						continue;
@@ -330,7 +330,7 @@ namespace Magic.Gui.Unity.Reader
 		{
 			string source = null;
 			var onlineSections = ServiceLocator.Get<GuiState>().GetFolderNames();
-			var appSections = AppConfig.GetSection<XmlAppSectionDependencies>();
+			var appSections = Configuration.AppConfig.GetSection<XmlAppSectionDependencies>();
 			for (int i = 0; string.IsNullOrEmpty(source) && i < onlineSections.Length; i ++)
 			{
 				if (Application.isEditor)
@@ -362,7 +362,7 @@ namespace Magic.Gui.Unity.Reader
 
 		private static XmlDocument LoadGuiDocument(string folder, string filename)
 		{
-			var xmlAppSectionDependencies = AppConfig.GetSection<XmlAppSectionDependencies>();
+			var xmlAppSectionDependencies = Configuration.AppConfig.GetSection<XmlAppSectionDependencies>();
 			if (Application.isEditor)
 			{
 				XmlDocument document = LoadXmlFile("Assets/" + folder + "/" + filename + ".mxml");

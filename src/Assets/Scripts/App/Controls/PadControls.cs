@@ -107,7 +107,7 @@ namespace App.Controls
 				}
 				this.PadTransform.position = new UnityEngine.Vector3(vector.x, vector.y, 0f);
 				UnityEngine.Vector2 vector3 = vector - vector2;
-				if (AppControl.MathUtil.A(vector3.x) > num - num2)
+				if (AppControl.MathUtil.Abs(vector3.x) > num - num2)
 				{
 					vector2.x = (vector.x += ((vector3.x <= 0f) ? (num - num2) : (-(num - num2))));
 				}

@@ -170,7 +170,7 @@ namespace App.Globals
         private string BuildDeviceInfo()
         {
             string str = string.Empty;
-            string[] array = AssetLoader.b();
+            string[] array = AssetLoader.GetMacAddresses();
             if (array != null)
             {
                 for (int i = 0; i < array.Length; i++)
@@ -241,8 +241,8 @@ namespace App.Globals
     {
         public KeyInput(KeyCode key)
         {
-            this.Yw = key;
-            this.YW = false;
+            this.key = key;
+            this.repeated = false;
         }
     }
 }

@@ -6,8 +6,8 @@ namespace App.Globals
     {
         public EscapeKeyCommand()
         {
-            this.Yw = KeyCode.Escape;
-            this.YW = false;
+            this.key = KeyCode.Escape;
+            this.repeated = false;
         }
     }
 }

@@ -6,8 +6,8 @@ namespace App.Globals
     {
         public KeyCommand(KeyCode key)
         {
-            this.Yw = key;
-            this.YW = false;
+            this.key = key;
+            this.repeated = false;
         }
     }
 }

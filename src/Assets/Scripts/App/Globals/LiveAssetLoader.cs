@@ -40,12 +40,12 @@ namespace App.Globals
         {
             base.Initialize();
             this.LoadArchive(null);
-            am<ArchiveMessage>().A(new Action<ArchiveMessage>(this.OnArchiveMessage));
+            Get<ArchiveMessage>().AddSyncHandler(new Action<ArchiveMessage>(this.OnArchiveMessage));
         }
 
-        public override void PollDownload()
+        public override void Update()
         {
-            base.PollDownload();
+            base.Update();
             if (this.download == null)
             {
                 return;
@@ -57,7 +57,7 @@ namespace App.Globals
             if (this.download.error == null)
             {
                 byte[] data = EncryptedFiles.Decrypt(this.download.bytes);
-                LiveAssetLoader.archive = ArchiveSerializer.A<LiveAssetArchive>(data);
+                LiveAssetLoader.archive = ProtobufSerializer.Deserialize<LiveAssetArchive>(data);
                 if (LiveAssetLoader.archive == null)
                 {
                     Global.LogErrorMessage("failed to deserialize " + this.download.url, null);
@@ -65,7 +65,7 @@ namespace App.Globals
                 else if (LiveAssetLoader.UsesPersistentCache())
                 {
                     PersistentStorage storage = new PersistentStorage();
-                    storage.A<LiveAssetArchive>(LiveAssetLoader.StorageKey, LiveAssetLoader.archive);
+                    storage.WriteObject<LiveAssetArchive>(LiveAssetLoader.StorageKey, LiveAssetLoader.archive);
                 }
                 Global.LogCategoryMessage(LogCat.NETWORK, string.Concat(new object[]
 				{
@@ -79,7 +79,7 @@ namespace App.Globals
                 {
                     AppConfig.Load(true);
                 }
-                GameMessage.A(new LiveAssetLoader.LiveAssetsUpdatedMessage(), true);
+                GameMessage.Broadcast(new LiveAssetLoader.LiveAssetsUpdatedMessage(), true);
                 if (this.LoadFinished != null)
                 {
                     this.LoadFinished(false);
@@ -100,7 +100,7 @@ namespace App.Globals
         public void AddLiveAsset(byte[] bytes)
         {
             byte[] data = EncryptedFiles.Decrypt(bytes);
-            LiveAssetArchive liveAssetArchive = ArchiveSerializer.A<LiveAssetArchive>(data);
+            LiveAssetArchive liveAssetArchive = ProtobufSerializer.Deserialize<LiveAssetArchive>(data);
             if (liveAssetArchive == null)
             {
                 Global.LogErrorMessage("AddLiveAsset, failed to deserialize", null);
@@ -129,7 +129,7 @@ namespace App.Globals
                 }
                 return;
             }
-            this.download = new WWW(UpdateManager.aa() + "/liveassets.par.bin" + "?r=" + UpdateManager.ac());
+            this.download = new WWW(UpdateManager.GetUpdateUrl() + "/liveassets.par.bin" + "?r=" + UpdateManager.GetCacheBreaker());
         }
 
         public static byte[] GetLiveAssetBytes(string path)
@@ -139,7 +139,7 @@ namespace App.Globals
                 if (LiveAssetLoader.UsesPersistentCache())
                 {
                     PersistentStorage storage = new PersistentStorage();
-                    LiveAssetLoader.archive = storage.b<LiveAssetArchive>(LiveAssetLoader.StorageKey);
+                    LiveAssetLoader.archive = storage.ReadObject<LiveAssetArchive>(LiveAssetLoader.StorageKey);
                 }
                 if (LiveAssetLoader.archive == null)
                 {
@@ -170,14 +170,14 @@ namespace App.Globals
                 while (enumerator.MoveNext())
                 {
                     LiveAssetArchive liveAssetArchive = enumerator.Current;
-                    byte[] array = liveAssetArchive.A(path);
+                    byte[] array = liveAssetArchive.Find(path);
                     if (array != null)
                     {
                         return array;
                     }
                 }
             }
-            return LiveAssetLoader.archive.A(path);
+            return LiveAssetLoader.archive.Find(path);
         }
 
         private void OnArchiveMessage(ArchiveMessage message)

@@ -9,9 +9,9 @@ namespace App.Replay
 		
 		public override void ReportCrash()
 		{
-			if (!LightmapTransfer.ServiceLocator.am<AmbientAudio.RaceTrackController>().IsActiveState())
+			if (!LightmapTransfer.ServiceLocator.Get<AmbientAudio.RaceTrackController>().IsActiveState())
 			{
-				LightmapTransfer.ServiceLocator.am<App.Achievements.SkiEconomy>().ApplyDamage();
+				LightmapTransfer.ServiceLocator.Get<App.Achievements.SkiEconomy>().ApplyDamage();
 			}
 		}
 		

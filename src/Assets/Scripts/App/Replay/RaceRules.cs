@@ -11,7 +11,7 @@ namespace App.Replay
 		public RaceRules(Magic.Game.Common.User.RaceType raceKind)
 		{
 			RaceKind = raceKind;
-			Reporter = LightmapTransfer.ServiceLocator.am<AmbientAudio.RaceReporter>();
+			Reporter = LightmapTransfer.ServiceLocator.Get<AmbientAudio.RaceReporter>();
 		}
 		
 		public static App.Replay.RaceRules Create(Magic.Game.Common.User.GameMode gameMode, Magic.Game.Common.User.RaceType raceKind)
@@ -25,9 +25,9 @@ namespace App.Replay
 		
 		public virtual void ReportCrash()
 		{
-			if (!LightmapTransfer.ServiceLocator.am<AmbientAudio.RaceTrackController>().IsActiveState() && !LightmapTransfer.ServiceLocator.am<AmbientAudio.DisqualifiedScreen>().ap())
+			if (!LightmapTransfer.ServiceLocator.Get<AmbientAudio.RaceTrackController>().IsActiveState() && !LightmapTransfer.ServiceLocator.Get<AmbientAudio.DisqualifiedScreen>().IsActive())
 			{
-				LightmapTransfer.ServiceLocator.am<App.Achievements.SkiEconomy>().ApplyDamage();
+				LightmapTransfer.ServiceLocator.Get<App.Achievements.SkiEconomy>().ApplyDamage();
 			}
 			bool flag = RaceKind == Magic.Game.Common.User.RaceType.QUALIFYING || RaceKind == Magic.Game.Common.User.RaceType.TOURNAMENT;
 			if (flag)

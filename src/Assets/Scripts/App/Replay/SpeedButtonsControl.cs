@@ -48,11 +48,11 @@ namespace App.Replay
 			this.SlowerPressed = false;
 			if (UnityEngine.Input.GetMouseButtonDown(0))
 			{
-				if (SlowerButton.Bounds.Contains(LightmapTransfer.ActionQueue.aB()))
+				if (SlowerButton.Bounds.Contains(LightmapTransfer.ActionQueue.GetPointerPosition()))
 				{
 					this.SlowerPressed = true;
 				}
-				else if (FasterButton.Bounds.Contains(LightmapTransfer.ActionQueue.aB()))
+				else if (FasterButton.Bounds.Contains(LightmapTransfer.ActionQueue.GetPointerPosition()))
 				{
 					this.FasterPressed = true;
 				}

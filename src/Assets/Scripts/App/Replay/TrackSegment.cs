@@ -60,7 +60,7 @@ namespace App.Replay
 			Geometry.Vector3Data previous = skier.StopShadow();
 			Geometry.Vector3Data movement = current - previous;
 			Plane2 plane = new Plane2(normal, Geometry.FloatVector2.Dot(normal, new Geometry.FloatVector2(StartPoint.X, StartPoint.Z)));
-			if (AppControl.MathUtil.G(plane.GetSignedDistance(new Geometry.FloatVector2(previous.X, previous.Z))) != AppControl.MathUtil.G(plane.GetSignedDistance(new Geometry.FloatVector2(current.X, current.Z))))
+			if (AppControl.MathUtil.Sign(plane.GetSignedDistance(new Geometry.FloatVector2(previous.X, previous.Z))) != AppControl.MathUtil.Sign(plane.GetSignedDistance(new Geometry.FloatVector2(current.X, current.Z))))
 			{
 				float num = movement.X * direction.Z - direction.X * movement.Z;
 				float num2 = -((previous.X - StartPoint.X) * movement.Z - (previous.Z - StartPoint.Z) * movement.X);

@@ -27,9 +27,9 @@ namespace App.Screens
         protected bool showGhost;
         protected GetGhostCommand.GhostModes ghostMode;
         protected string lastInput;
-        public override void OnMessageReceived(GameMessage n)
+        public override void HandleMessage(GameMessage n)
         {
-            base.OnMessageReceived(n);
+            base.HandleMessage(n);
             StateNetworkTransfer s = n as StateNetworkTransfer;
             if ((s != null) && !s.IsTransferring())
             {
@@ -44,7 +44,7 @@ namespace App.Screens
 
         public override void OnExit()
         {
-            XmlGameUserConfig n = ServiceLocator.am<UserConfigSection>().aC() as XmlGameUserConfig;
+            XmlGameUserConfig n = ServiceLocator.Get<UserConfigSection>().GetConfig() as XmlGameUserConfig;
             if (n != null)
             {
                 n.ShowGhost = this.showGhost;
@@ -55,7 +55,7 @@ namespace App.Screens
                     this.raceTrack.GhostMode = this.ghostMode;
                     this.raceTrack.GhostParam = !this.TextInput.isVisible ? string.Empty : ((TextControl) this.TextInput).GetChildren();
                 }
-                ServiceLocator.am<UserConfigSection>().ac();
+                ServiceLocator.Get<UserConfigSection>().Save();
             }
             base.OnExit();
         }
@@ -63,8 +63,8 @@ namespace App.Screens
         public override void OnEnter()
         {
             base.OnEnter();
-            ServiceLocator.am<RaceStartMenuState>().GhostConfigChanged = true;
-            this.raceTrack = ServiceLocator.am<RaceTrackController>();
+            ServiceLocator.Get<RaceStartMenuState>().GhostConfigChanged = true;
+            this.raceTrack = ServiceLocator.Get<RaceTrackController>();
             List<GetGhostCommand.GhostModes> list = new List<GetGhostCommand.GhostModes>();
             list.Add(GetGhostCommand.GhostModes.NEXT);
             list.Add(GetGhostCommand.GhostModes.BEST);
@@ -73,11 +73,11 @@ namespace App.Screens
             list.Add(GetGhostCommand.GhostModes.NAME);
             list.Add(GetGhostCommand.GhostModes.TIME);
             this.ghostModes = list;
-            this.a(GuiReader.LoadGui(this, "StateGameRaceGhost", null));
+            this.SetScreenState(GuiReader.LoadGui(this, "StateGameRaceGhost", null));
             this.showGhostToggle = new ToggleController(this.CanvasShowGhost, new Action(this.OnShowGhostToggled));
             this.ButtonGhostType.OnClick = new Action<Button>(this.OnGhostTypeClicked);
             this.ButtonReplay.OnClick = new Action<Button>(this.OnReplayClicked);
-            XmlGameUserConfig n = (XmlGameUserConfig) ServiceLocator.am<UserConfigSection>().aC();
+            XmlGameUserConfig n = (XmlGameUserConfig) ServiceLocator.Get<UserConfigSection>().GetConfig();
             this.showGhost = n.ShowGhost;
             this.showGhostToggle.SetHighlighted(this.showGhost);
             if ((this.raceTrack.GhostMode != GetGhostCommand.GhostModes.ALL) && this.ghostModes.Contains(this.raceTrack.GhostMode))
@@ -96,7 +96,7 @@ namespace App.Screens
                     this.ghostMode = GetGhostCommand.GhostModes.NEXT;
                 }
             }
-            this.LabelGhostTypeValue.SetText(Localization.b(((Control) this.LabelGhostTypeValue).GetQualifiedId() + "." + this.ghostMode));
+            this.LabelGhostTypeValue.SetText(Localization.Get(((Control) this.LabelGhostTypeValue).GetQualifiedId() + "." + this.ghostMode));
             this.TextInput.SetText(n.GhostParam);
             this.TextInput.isVisible = (((this.ghostMode == GetGhostCommand.GhostModes.NAME) || (this.ghostMode == GetGhostCommand.GhostModes.RANK)) || (this.ghostMode == GetGhostCommand.GhostModes.TIME));
             this.TextInput.constraint = (this.ghostMode != GetGhostCommand.GhostModes.RANK) ? string.Empty : "digits";
@@ -104,9 +104,9 @@ namespace App.Screens
             this.TextInput.minChars = (this.ghostMode != GetGhostCommand.GhostModes.TIME) ? 1 : 3;
         }
 
-        public override void Tick()
+        public override void OnUpdate()
         {
-            base.Tick();
+            base.OnUpdate();
             if (this.lastInput != ((TextControl) this.TextInput).GetChildren())
             {
                 this.lastInput = ((TextControl) this.TextInput).GetChildren();
@@ -120,7 +120,7 @@ namespace App.Screens
             int index = this.ghostModes.FindIndex(new Predicate<GetGhostCommand.GhostModes>(this.IsCurrentMode)) + 1;
             index = (index != count) ? index : 0;
             this.ghostMode = this.ghostModes[index];
-            this.LabelGhostTypeValue.SetText(Localization.b(((Control) this.LabelGhostTypeValue).GetQualifiedId() + "." + this.ghostMode));
+            this.LabelGhostTypeValue.SetText(Localization.Get(((Control) this.LabelGhostTypeValue).GetQualifiedId() + "." + this.ghostMode));
             this.TextInput.SetText((this.ghostMode != GetGhostCommand.GhostModes.TIME) ? string.Empty : "01:00.0");
             this.TextInput.isVisible = (((this.ghostMode == GetGhostCommand.GhostModes.NAME) || (this.ghostMode == GetGhostCommand.GhostModes.RANK)) || (this.ghostMode == GetGhostCommand.GhostModes.TIME));
             this.TextInput.constraint = (this.ghostMode != GetGhostCommand.GhostModes.RANK) ? string.Empty : "digits";
@@ -133,13 +133,13 @@ namespace App.Screens
             int s = this.raceTrack.CarIndex;
             if (s == -1)
             {
-                ServiceLocator.am<StateNetworkTransfer>().EnqueueCommand(new GetGhostCommand(null, this.ghostMode, ((TextControl) this.TextInput).GetChildren(), this.raceTrack.PlayerIndex, (int) this.raceTrack.Weather, this.raceTrack.GameMode));
+                ServiceLocator.Get<StateNetworkTransfer>().EnqueueCommand(new GetGhostCommand(null, this.ghostMode, ((TextControl) this.TextInput).GetChildren(), this.raceTrack.PlayerIndex, (int) this.raceTrack.Weather, this.raceTrack.GameMode));
             }
             else
             {
-                ServiceLocator.am<StateNetworkTransfer>().EnqueueCommand(new GetGhostCommand(null, this.ghostMode, ((TextControl) this.TextInput).GetChildren(), s, false));
+                ServiceLocator.Get<StateNetworkTransfer>().EnqueueCommand(new GetGhostCommand(null, this.ghostMode, ((TextControl) this.TextInput).GetChildren(), s, false));
             }
-            this.aL<StateNetworkTransfer>();
+            this.PushState<StateNetworkTransfer>();
         }
 
         private void ToggleShowGhost()
@@ -149,16 +149,16 @@ namespace App.Screens
 
         private void StartReplay(GetGhostCommand.GhostInfo n)
         {
-            ReplayStartState s = ServiceLocator.am<ReplayStartState>();
+            ReplayStartState s = ServiceLocator.Get<ReplayStartState>();
             if (RaceGameData.TryParse(n.Url, out s.ReplaySource))
             {
                 s.IsRestart = true;
                 this.raceTrack.aQ();
-                ((GameMessage) this.raceTrack).e(s);
+                ((GameMessage) this.raceTrack).AddChild(s);
             }
             else
             {
-                this.aL<ErrorState>().Text.SetText(Localization.b("StateGameRaceGhost.InvalidGhost"));
+                this.PushState<ErrorState>().Text.SetText(Localization.Get("StateGameRaceGhost.InvalidGhost"));
             }
         }
 

@@ -26,7 +26,7 @@ namespace App.Screens
             if (this.userConfig != null)
             {
                 this.userConfig.ShowGhost = this.showGhost;
-                ServiceLocator.am<UserConfigSection>().ac();
+                ServiceLocator.Get<UserConfigSection>().Save();
             }
             base.OnExit();
         }
@@ -34,9 +34,9 @@ namespace App.Screens
         public override void OnEnter()
         {
             base.OnEnter();
-            this.raceTrack = ServiceLocator.am<RaceTrackController>();
-            this.a(GuiReader.LoadGui(this, "StateGameRaceGhostTraining", null));
-            this.userConfig = (XmlGameUserConfig) ServiceLocator.am<UserConfigSection>().aC();
+            this.raceTrack = ServiceLocator.Get<RaceTrackController>();
+            this.SetScreenState(GuiReader.LoadGui(this, "StateGameRaceGhostTraining", null));
+            this.userConfig = (XmlGameUserConfig) ServiceLocator.Get<UserConfigSection>().GetConfig();
             this.showGhostToggle = new ToggleController(this.CanvasShowGhost, new Action(this.OnShowGhostToggled));
             this.ButtonReplayOwnGhost.OnClick = new Action<Button>(this.OnReplayClicked);
             this.ButtonDelete.OnClick = new Action<Button>(this.OnDeleteClicked);
@@ -46,7 +46,7 @@ namespace App.Screens
             Magic.Game.Common.User.Weather weather = this.raceTrack.Weather;
             Magic.Game.Common.User.GameMode mode = this.raceTrack.GameMode;
             string data = string.Empty;
-            this.offlineProfile = (XmlGameOfflineProfile) ServiceLocator.am<OfflineProfileService>().GetPlayerProfile();
+            this.offlineProfile = (XmlGameOfflineProfile) ServiceLocator.Get<OfflineProfileService>().GetPlayerProfile();
             XmlGameOfflineProfile.GhostDataPair trainingGhost = this.offlineProfile.GetTrainingGhost(trackName, weather, mode);
             if (trainingGhost != null)
             {
@@ -94,16 +94,16 @@ namespace App.Screens
 
         private void StartReplay(GetGhostCommand.GhostInfo n)
         {
-            ReplayStartState s = ServiceLocator.am<ReplayStartState>();
+            ReplayStartState s = ServiceLocator.Get<ReplayStartState>();
             if (RaceGameData.TryParse(n.Url, out s.ReplaySource))
             {
                 s.IsRestart = true;
                 this.raceTrack.aQ();
-                ((GameMessage) this.raceTrack).e(s);
+                ((GameMessage) this.raceTrack).AddChild(s);
             }
             else
             {
-                this.aL<ErrorState>().Text.SetText(Localization.b("StateGameRaceGhost.InvalidGhost"));
+                this.PushState<ErrorState>().Text.SetText(Localization.Get("StateGameRaceGhost.InvalidGhost"));
             }
         }
 

@@ -20,14 +20,14 @@ namespace App.Screens
         protected override void OnRaceCompleted()
         {
             base.OnRaceCompleted();
-            XmlGameEdition freeEdition = (XmlGameEdition)ServiceLocator.am<TrackCatalog>().aHw;
+            XmlGameEdition freeEdition = (XmlGameEdition)ServiceLocator.Get<TrackCatalog>().Edition;
             if (freeEdition.InAppBilling)
             {
                 if ((this.on != null) && (this.on.World() != null))
                 {
                     RaceGameData raceData = this.on.World().b().Context;
                     int num = raceData.GetTotalDistance() * 0x3e8;
-                    ServiceLocator.am<SkiEconomy>().AddGiftProgress(num);
+                    ServiceLocator.Get<SkiEconomy>().AddGiftProgress(num);
                 }
                 else
                 {
@@ -45,14 +45,14 @@ namespace App.Screens
         {
             if (base.A((GameMessage x) => x is ControlHintState))
             {
-                this.f(ServiceLocator.am<ControlHintState>());
+                this.RemoveChild(ServiceLocator.Get<ControlHintState>());
             }
             base.ShowPitMenu();
         }
 
-        public override void OnMessageReceived(GameMessage n)
+        public override void HandleMessage(GameMessage n)
         {
-            base.OnMessageReceived(n);
+            base.HandleMessage(n);
             if ((n is MemoryScreen) || (n is ControlHintState))
             {
                 this.F(true);
@@ -62,9 +62,9 @@ namespace App.Screens
         public override void OnEnter()
         {
             base.OnEnter();
-            this.hud = ServiceLocator.am<global::AmbientAudio.RaceHud>() as RaceHud;
-            this.healthDisplay = ServiceLocator.am<HealthDisplayState>();
-            this.checkHealth = ServiceLocator.am<CheckHealthState>();
+            this.hud = ServiceLocator.Get<global::AmbientAudio.RaceHud>() as RaceHud;
+            this.healthDisplay = ServiceLocator.Get<HealthDisplayState>();
+            this.checkHealth = ServiceLocator.Get<CheckHealthState>();
             ControlSchemeInput z = this.on.Camera() as ControlSchemeInput;
             if (((z != null) && z.GetCameraTilt()) && (z.ResetSent() is AccelerometerControl))
             {
@@ -76,15 +76,15 @@ namespace App.Screens
             }
             if (!this.on.IsActiveState())
             {
-                this.aL<ControlHintState>();
+                this.PushState<ControlHintState>();
             }
             if (this.on.IsActiveState())
             {
                 this.op = 1;
-                RaceHud raceHud = ServiceLocator.am<global::AmbientAudio.RaceHud>() as RaceHud;
+                RaceHud raceHud = ServiceLocator.Get<global::AmbientAudio.RaceHud>() as RaceHud;
                 raceHud.GetReplayPlayer().TextSpeed.text = oQ[op] + "x";
             }
-            this.aL<CheckHealthState>();
+            this.PushState<CheckHealthState>();
         }
 
         public override void HandleEvent(object n, ref bool s)
@@ -103,8 +103,8 @@ namespace App.Screens
             else if (n is ShopState.axc)
             {
                 ShopState.axc ec = n as ShopState.axc;
-                this.aM<RaceStartState>();
-                ServiceLocator.am<RaceStartState>().OpenRaceWithState(ec.p, false);
+                this.ChangeState<RaceStartState>();
+                ServiceLocator.Get<RaceStartState>().OpenRaceWithState(ec.p, false);
             }
         }
 
@@ -112,14 +112,14 @@ namespace App.Screens
         {
             if (base.A((GameMessage x) => x is ControlHintState))
             {
-                this.f(ServiceLocator.am<ControlHintState>());
+                this.RemoveChild(ServiceLocator.Get<ControlHintState>());
             }
             base.ShowPauseMenu();
         }
 
-        public override void Tick()
+        public override void OnUpdate()
         {
-            if (this.checkHealth.ap())
+            if (this.checkHealth.IsActive())
             {
                 return;
             }
@@ -135,9 +135,9 @@ namespace App.Screens
             }
             if ((this.on != null) && !this.on.IsPausedState() && (this.oM != null))
             {
-                if (!this.healthDisplay.ap())
+                if (!this.healthDisplay.IsActive())
                 {
-                    this.e(this.healthDisplay);
+                    this.AddChild(this.healthDisplay);
                 }
                 switch (((SkierBase) this.oM).GetStatus())
                 {
@@ -172,7 +172,7 @@ namespace App.Screens
                     this.D(false);
                     break;
             }
-            base.Tick();
+            base.OnUpdate();
         }
     }
 }

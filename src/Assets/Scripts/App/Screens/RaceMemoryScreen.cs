@@ -17,27 +17,27 @@ namespace App.Screens
             base.OnMenuButtonClicked(n);
             if (n == this.ButtonControls)
             {
-                this.OnPreviousStateSet(ServiceLocator.am<ControlsState>());
+                this.OnPreviousStateSet(ServiceLocator.Get<ControlsState>());
             }
         }
 
         protected override void OnPreviousStateSet(ServiceLocator n)
         {
-            this.previousState = this.alJ;
+            this.previousState = this.PreviousState;
             base.OnPreviousStateSet(n);
         }
 
         protected override void RequestBack()
         {
-            if (this.alJ is BuyCreditsState)
+            if (this.PreviousState is BuyCreditsState)
             {
-                this.OnPreviousStateSet(ServiceLocator.am<RaceRepairState>());
+                this.OnPreviousStateSet(ServiceLocator.Get<RaceRepairState>());
             }
-            else if (this.alJ is ShopState)
+            else if (this.PreviousState is ShopState)
             {
-                if (ServiceLocator.am<SkiEconomy>().CanRepairFully())
+                if (ServiceLocator.Get<SkiEconomy>().CanRepairFully())
                 {
-                    this.previousState = ServiceLocator.am<RaceRepairState>();
+                    this.previousState = ServiceLocator.Get<RaceRepairState>();
                 }
                 this.OnPreviousStateSet(this.previousState);
             }
@@ -50,14 +50,14 @@ namespace App.Screens
         public override void OnEnter()
         {
             base.OnEnter();
-            RaceTrackController g = ServiceLocator.am<RaceTrackController>();
+            RaceTrackController g = ServiceLocator.Get<RaceTrackController>();
             this.ButtonControls.OnClick = new Action<Magic.Gui.Unity.Controls.Button>(this.OnControlsClicked);
             this.ButtonControls.SetEnabled(g.Camera() != null);
         }
 
         private void OnControlsClicked(Magic.Gui.Unity.Controls.Button n)
         {
-            DeferredExecutor.A(this, () => this.OnMenuButtonClicked(n));
+            DeferredExecutor.Run(this, () => this.OnMenuButtonClicked(n));
         }
     }
 }

@@ -33,16 +33,16 @@ namespace App.Screens
 
         public override void OnExit()
         {
-            Scheduler.A();
+            Scheduler.Cancel();
             base.OnExit();
         }
 
         public override void OnEnter()
         {
             base.OnEnter();
-            this.a(GuiReader.LoadGui(this, "StateGameRaceRepair", null));
-            this.aj().LayoutChanged = new Action(this.OnLayoutChanged);
-            this.economy = ServiceLocator.am<SkiEconomy>();
+            this.SetScreenState(GuiReader.LoadGui(this, "StateGameRaceRepair", null));
+            this.GetScreenState().LayoutChanged = new Action(this.OnLayoutChanged);
+            this.economy = ServiceLocator.Get<SkiEconomy>();
             this.ButtonRepair.OnClick = new Action<Button>(this.OnRepairClicked);
             this.ButtonShop.OnClick = new Action<Button>(this.OnShopClicked);
             this.LabelColor0.isVisible = this.LabelColor10.isVisible = this.LabelColor100.isVisible = false;
@@ -50,9 +50,9 @@ namespace App.Screens
             this.ImageSki.SetTexture(AssetBundleManager.LoadTrackedAsset(this, "Gui/Textures/Ski_" + ski + ".png") as UnityEngine.Texture2D);
         }
 
-        public override void OnMessageReceived(GameMessage n)
+        public override void HandleMessage(GameMessage n)
         {
-            base.OnMessageReceived(n);
+            base.HandleMessage(n);
             if (n is ShopConfirmState)
             {
                 ShopConfirmState s = n as ShopConfirmState;
@@ -63,9 +63,9 @@ namespace App.Screens
             }
         }
 
-        public override void Tick()
+        public override void OnUpdate()
         {
-            base.Tick();
+            base.OnUpdate();
             int num = this.economy.GetRepairCost();
             int num2 = this.economy.GetCurrentHealth();
             int num3 = this.economy.GetHealthThreshold();
@@ -76,17 +76,17 @@ namespace App.Screens
             this.LabelTime.isVisible = num2 < num4;
             if (num2 == num4)
             {
-                this.LabelMessage.SetText(Localization.a(((Control) this.LabelMessage).GetQualifiedId() + ".Repaired", string.Empty));
+                this.LabelMessage.SetText(Localization.GetOrDefault(((Control) this.LabelMessage).GetQualifiedId() + ".Repaired", string.Empty));
             }
             else if (!this.economy.CanAffordCrash())
             {
-                this.LabelMessage.SetText(Localization.a(((Control) this.LabelMessage).GetQualifiedId() + ".CantStart", string.Empty));
+                this.LabelMessage.SetText(Localization.GetOrDefault(((Control) this.LabelMessage).GetQualifiedId() + ".CantStart", string.Empty));
                 float seconds = this.economy.GetRepairSeconds(this.economy.GetHealthPerCrash());
                 this.LabelTime.SetText(this.FormatDuration((int) seconds));
             }
             else
             {
-                this.LabelMessage.SetText(Localization.a(((Control) this.LabelMessage).GetQualifiedId() + ((num2 > num3) ? ".Repairing" : ".Performance"), string.Empty));
+                this.LabelMessage.SetText(Localization.GetOrDefault(((Control) this.LabelMessage).GetQualifiedId() + ((num2 > num3) ? ".Repairing" : ".Performance"), string.Empty));
                 float num7 = this.economy.GetRepairSeconds((num2 <= num3) ? num3 : num4);
                 this.LabelTime.SetText(this.FormatDuration((int) num7));
             }
@@ -113,7 +113,7 @@ namespace App.Screens
 
         private string GetSkiName()
         {
-            Inventory s = ServiceLocator.am<Game>().IabManager.ad();
+            Inventory s = ServiceLocator.Get<Game>().IabManager.ad();
             if (s.GetConsumables().A("ss") > 0)
             {
                 return "ss";
@@ -135,7 +135,7 @@ namespace App.Screens
 
         private bool HasHigherSki(string n)
         {
-            Inventory t = ServiceLocator.am<Game>().IabManager.ad();
+            Inventory t = ServiceLocator.Get<Game>().IabManager.ad();
             if (n == "s1")
             {
                 return (t.GetConsumables().A("s2") > 0) || (t.GetConsumables().A("s3") > 0);
@@ -145,7 +145,7 @@ namespace App.Screens
 
         private bool IsTopOwnedSki(string n)
         {
-            Inventory s = ServiceLocator.am<Game>().IabManager.ad();
+            Inventory s = ServiceLocator.Get<Game>().IabManager.ad();
             bool flag = s.GetConsumables().A(n) > 0;
             bool flag2 = this.HasHigherSki(n);
             return (flag && !flag2);
@@ -173,38 +173,38 @@ namespace App.Screens
 
         private void OpenShop()
         {
-            if (ServiceLocator.am<RaceStartState>().ap())
+            if (ServiceLocator.Get<RaceStartState>().IsActive())
             {
-                ServiceLocator.am<RaceStartState>().OpenRaceWithState(this, true);
+                ServiceLocator.Get<RaceStartState>().OpenRaceWithState(this, true);
             }
-            else if (ServiceLocator.am<RepairMenuState>().ap())
+            else if (ServiceLocator.Get<RepairMenuState>().IsActive())
             {
-                ServiceLocator.am<RepairMenuState>().OpenRaceWithState(this, true);
+                ServiceLocator.Get<RepairMenuState>().OpenRaceWithState(this, true);
             }
-            else if (ServiceLocator.am<RaceFinishedState>().ap())
+            else if (ServiceLocator.Get<RaceFinishedState>().IsActive())
             {
-                ServiceLocator.am<RaceFinishedState>().OpenRaceWithState(this, true);
+                ServiceLocator.Get<RaceFinishedState>().OpenRaceWithState(this, true);
             }
         }
 
         private void StartRepair()
         {
-            if (ServiceLocator.am<SkiEconomy>().CanRepairFully())
+            if (ServiceLocator.Get<SkiEconomy>().CanRepairFully())
             {
-                ServiceLocator.am<ShopConfirmState>().Item = SkiEconomy.RepairItem;
-                this.aL<ShopConfirmState>();
+                ServiceLocator.Get<ShopConfirmState>().Item = SkiEconomy.RepairItem;
+                this.PushState<ShopConfirmState>();
             }
-            else if (ServiceLocator.am<RaceStartState>().ap())
+            else if (ServiceLocator.Get<RaceStartState>().IsActive())
             {
-                ServiceLocator.am<RaceStartState>().OpenBuyCredits();
+                ServiceLocator.Get<RaceStartState>().OpenBuyCredits();
             }
-            else if (ServiceLocator.am<RepairMenuState>().ap())
+            else if (ServiceLocator.Get<RepairMenuState>().IsActive())
             {
-                ServiceLocator.am<RepairMenuState>().OpenRaceSetup();
+                ServiceLocator.Get<RepairMenuState>().OpenRaceSetup();
             }
-            else if (ServiceLocator.am<RaceFinishedState>().ap())
+            else if (ServiceLocator.Get<RaceFinishedState>().IsActive())
             {
-                ServiceLocator.am<RaceFinishedState>().OpenRaceSetup();
+                ServiceLocator.Get<RaceFinishedState>().OpenRaceSetup();
             }
         }
 

@@ -15,21 +15,21 @@ namespace App.Screens
 
         protected override void OnPreviousStateSet(ServiceLocator n)
         {
-            this.previousState = this.alJ;
+            this.previousState = this.PreviousState;
             base.OnPreviousStateSet(n);
         }
 
         protected override void RequestBack()
         {
-            if (this.alJ is BuyCreditsState)
+            if (this.PreviousState is BuyCreditsState)
             {
-                this.OnPreviousStateSet(ServiceLocator.am<RaceRepairState>());
+                this.OnPreviousStateSet(ServiceLocator.Get<RaceRepairState>());
             }
-            else if (this.alJ is ShopState)
+            else if (this.PreviousState is ShopState)
             {
-                if (ServiceLocator.am<SkiEconomy>().CanRepairFully())
+                if (ServiceLocator.Get<SkiEconomy>().CanRepairFully())
                 {
-                    this.previousState = ServiceLocator.am<RaceRepairState>();
+                    this.previousState = ServiceLocator.Get<RaceRepairState>();
                 }
                 if (this.previousState != null)
                 {
@@ -51,11 +51,11 @@ namespace App.Screens
             base.OnMenuButtonClicked(n);
             if (n == this.ButtonControls)
             {
-                this.OnPreviousStateSet(ServiceLocator.am<ControlsState>());
+                this.OnPreviousStateSet(ServiceLocator.Get<ControlsState>());
             }
             else if (n == this.ButtonRepair)
             {
-                this.OnPreviousStateSet(ServiceLocator.am<RaceRepairState>());
+                this.OnPreviousStateSet(ServiceLocator.Get<RaceRepairState>());
             }
         }
 
@@ -65,16 +65,16 @@ namespace App.Screens
             {
                 return false;
             }
-            XmlGameEdition freeEdition = (XmlGameEdition)ServiceLocator.am<TrackCatalog>().aHw;
+            XmlGameEdition freeEdition = (XmlGameEdition)ServiceLocator.Get<TrackCatalog>().Edition;
             this.ButtonControls.OnClick = new System.Action<Button>(this.OnMenuButtonClicked);
             this.ButtonRepair.OnClick = new System.Action<Button>(this.OnRepairButtonClicked);
             this.ButtonRepair.isVisible = freeEdition.InAppBilling;
-            SkiEconomy economy = ServiceLocator.am<SkiEconomy>();
+            SkiEconomy economy = ServiceLocator.Get<SkiEconomy>();
             if (freeEdition.InAppBilling && (economy.GetCurrentHealth() < economy.GetHealthThreshold()))
             {
                 this.OnMenuButtonClicked(this.ButtonRepair);
             }
-            this.aL<HealthDisplayState>().ShowPage(HealthDisplayState.DisplayPage.Wait);
+            this.PushState<HealthDisplayState>().ShowPage(HealthDisplayState.DisplayPage.Wait);
             return true;
         }
 
@@ -90,14 +90,14 @@ namespace App.Screens
 
         public void OpenBuyCredits()
         {
-            this.OnPreviousStateSet(ServiceLocator.am<BuyCreditsState>());
+            this.OnPreviousStateSet(ServiceLocator.Get<BuyCreditsState>());
         }
 
         public void OpenRaceWithState(ServiceLocator n, bool s)
         {
-            ServiceLocator.am<ShopState>().CloseCallback = new System.Action(this.OnShopClosed);
-            ServiceLocator.am<ShopState>().ShowUnownedFirst = s;
-            this.OnPreviousStateSet(ServiceLocator.am<ShopState>());
+            ServiceLocator.Get<ShopState>().CloseCallback = new System.Action(this.OnShopClosed);
+            ServiceLocator.Get<ShopState>().ShowUnownedFirst = s;
+            this.OnPreviousStateSet(ServiceLocator.Get<ShopState>());
             this.previousState = n;
         }
 

@@ -10,14 +10,14 @@ namespace App.Screens
         protected override void SendRaceData()
         {
             base.SendRaceData();
-            XmlGameEdition freeEdition = (XmlGameEdition)ServiceLocator.am<TrackCatalog>().aHw;
+            XmlGameEdition freeEdition = (XmlGameEdition)ServiceLocator.Get<TrackCatalog>().Edition;
             if (freeEdition.InAppBilling)
             {
-                ServiceLocator.am<App.Flow.StateNetworkTransfer>().EnqueueCommand(new App.Requests.GetBestRankCommand(null));
+                ServiceLocator.Get<App.Flow.StateNetworkTransfer>().EnqueueCommand(new App.Requests.GetBestRankCommand(null));
             }
         }
 
-        public override void OnMessageReceived(GameMessage n)
+        public override void HandleMessage(GameMessage n)
         {
             App.Flow.StateNetworkTransfer reqResponse = n as App.Flow.StateNetworkTransfer;
             if ((reqResponse != null) && !reqResponse.IsTransferring())
@@ -25,15 +25,15 @@ namespace App.Screens
                 App.Requests.GetBestRankCommand rankCommand = reqResponse.FindCommand<App.Requests.GetBestRankCommand>();
                 if (rankCommand != null)
                 {
-                    RaceFinishedState state = ServiceLocator.am<RaceFinishedState>();
+                    RaceFinishedState state = ServiceLocator.Get<RaceFinishedState>();
                     bool showSecondaryPopup;
                     bool showLostMessage;
-                    ServiceLocator.am<App.Achievements.SkiEconomy>().UpdateSponsorStatus(rankCommand.Rank, out showSecondaryPopup, out showLostMessage);
+                    ServiceLocator.Get<App.Achievements.SkiEconomy>().UpdateSponsorStatus(rankCommand.Rank, out showSecondaryPopup, out showLostMessage);
                     state.ShowSecondaryPopup = showSecondaryPopup;
                     state.ShowLostMessage = showLostMessage;
                 }
             }
-            base.OnMessageReceived(n);
+            base.HandleMessage(n);
         }
     }
 }

@@ -14,14 +14,14 @@ namespace App.Screens
         {
             base.OnEnter();
             this.abu = true;
-            this.a(GuiReader.LoadGui(this, "StateGameRaceSponsoredSki", null));
-            this.Text.SetText(Localization.b(((Control) this.Text).GetQualifiedId() + ".Won"));
+            this.SetScreenState(GuiReader.LoadGui(this, "StateGameRaceSponsoredSki", null));
+            this.Text.SetText(Localization.Get(((Control) this.Text).GetQualifiedId() + ".Won"));
             this.ButtonOk.OnClick = new System.Action<Button>(this.OnOkClicked);
         }
 
         private void OnOkClicked(Button n)
         {
-            this.aR();
+            this.NextState();
         }
     }
 }

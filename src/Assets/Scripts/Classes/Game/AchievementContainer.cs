@@ -53,9 +53,9 @@ namespace App.Registration
 					byte[] buffer = memoryStream.ToArray();
 					string encoded = Convert.ToBase64String(buffer);
 					Global.LogCategory(LogCat.ACHIEVEMENTS, "saving achievements to profile");
-					ServiceLocator.am<OfflineProfileService>().GetPlayerProfile().Achievements.Encoded = encoded;
-					ServiceLocator.am<OfflineProfileService>().GetPlayerProfile().ReceivedAchievements = true;
-					ServiceLocator.am<OfflineProfileService>().ac();
+					ServiceLocator.Get<OfflineProfileService>().GetPlayerProfile().Achievements.Encoded = encoded;
+					ServiceLocator.Get<OfflineProfileService>().GetPlayerProfile().ReceivedAchievements = true;
+					ServiceLocator.Get<OfflineProfileService>().Save();
 				}
 			}
 			catch (Exception ex)
@@ -76,7 +76,7 @@ namespace App.Registration
 
 		public static AchievementContainer Load()
 		{
-			string encodedAchievements = ServiceLocator.am<OfflineProfileService>().GetPlayerProfile().Achievements.Encoded;
+			string encodedAchievements = ServiceLocator.Get<OfflineProfileService>().GetPlayerProfile().Achievements.Encoded;
 			try
 			{
 				AchievementContainer result = null;

@@ -56,12 +56,12 @@ namespace App.Registration
 		{
 			base.OnEnter();
 			this.container = AchievementContainer.Load();
-			this.currentNickname = am<ProfileManager>().GetCurrentProfile().Player.Nickname;
+			this.currentNickname = Get<ProfileManager>().GetCurrentProfile().Player.Nickname;
 		}
 
-		public override void OnEventReceived(object m, ref bool n)
+		public override void HandleEvent(object m, ref bool n)
 		{
-			base.OnEventReceived(m, ref n);
+			base.HandleEvent(m, ref n);
 			if (m is ProfileManager.ProfileChangedMessage)
 			{
 				this.OnPlayerChanged();
@@ -96,19 +96,19 @@ namespace App.Registration
 
 		public bool ShouldFetchAchievements()
 		{
-			string nickname = am<ProfileManager>().GetCurrentProfile().Player.Nickname;
-			bool isDefaultProfile = am<ProfileManager>().GetCurrentProfile().IsDefaultProfile;
+			string nickname = Get<ProfileManager>().GetCurrentProfile().Player.Nickname;
+			bool isDefaultProfile = Get<ProfileManager>().GetCurrentProfile().IsDefaultProfile;
 			if (isDefaultProfile)
 			{
 				return false;
 			}
-			if (am<OfflineProfileService>().GetPlayerProfile().Achievements.Encoded == null || !this.fetchedNicknames.Contains(nickname))
+			if (Get<OfflineProfileService>().GetPlayerProfile().Achievements.Encoded == null || !this.fetchedNicknames.Contains(nickname))
 			{
 				Global.LogCategory(LogCat.ACHIEVEMENTS, "achievements null or not retreived yet, get them");
 				return true;
 			}
 			Global.LogCategory(LogCat.ACHIEVEMENTS, "achievements not null, do not get them now");
-			return Global.ElapsedTime() - this.lastFetchTime >= 600f;
+			return Global.ElapsedTime - this.lastFetchTime >= 600f;
 		}
 
 		public void ClearPendingAchievements()
@@ -120,20 +120,20 @@ namespace App.Registration
 		public List<ClientCommand> CreateCommands()
 		{
 			List<ClientCommand> list = new List<ClientCommand>();
-			if (am<ProfileManager>().GetCurrentProfile().IsDefaultProfile)
+			if (Get<ProfileManager>().GetCurrentProfile().IsDefaultProfile)
 			{
 				return list;
 			}
 			this.rankInfoReceived = false;
 			this.achievementsCommand = null;
-			this.needsRankInfo = (am<ProgressStore>().aC() == null);
+			this.needsRankInfo = (Get<ProgressStore>().GetProgress() == null);
 			if (this.needsRankInfo)
 			{
 				list.Add(new RankInfoRequest(this));
 			}
 			if (this.ShouldFetchAchievements())
 			{
-				string nickname = am<ProfileManager>().GetCurrentProfile().Player.Nickname;
+				string nickname = Get<ProfileManager>().GetCurrentProfile().Player.Nickname;
 				list.Add(new GetAchievementsCommand(nickname));
 			}
 			return list;
@@ -151,18 +151,18 @@ namespace App.Registration
 
 		public ClientCommand CreateSendCommand()
 		{
-			if (am<ProfileManager>().GetCurrentProfile().IsDefaultProfile)
+			if (Get<ProfileManager>().GetCurrentProfile().IsDefaultProfile)
 			{
 				return null;
 			}
-			if (!am<RaceSession>().HasLongTimeRemaining())
+			if (!Get<RaceSession>().HasLongTimeRemaining())
 			{
 				Global.LogCategory(LogCat.ACHIEVEMENTS, "CreateCommandSendAchievments: credit is not valid, command not created");
 				return null;
 			}
 			if (this.pendingAchievements.Count > 0)
 			{
-				int credit = am<RaceSession>().GetRaceProgress();
+				int credit = Get<RaceSession>().GetRaceProgress();
 				Global.LogCategory(LogCat.ACHIEVEMENTS, "achievements available");
 				if (credit > 0)
 				{
@@ -240,7 +240,7 @@ namespace App.Registration
 			if (rankRequest != null)
 			{
 				this.rankInfoReceived = true;
-				am<ProgressStore>().A(rankRequest.RankInfos);
+				Get<ProgressStore>().SetRankInfos(rankRequest.RankInfos);
 				if (this.achievementsCommand != null)
 				{
 					this.SetAchievements(this.achievementsCommand.ResultEntries, this.achievementsCommand.TrackEntries, this.achievementsCommand.TournamentEntries);
@@ -250,15 +250,15 @@ namespace App.Registration
 
 		public void OnPlayerChanged()
 		{
-			if (am<ProfileManager>().GetCurrentProfile().Player.Nickname == this.currentNickname)
+			if (Get<ProfileManager>().GetCurrentProfile().Player.Nickname == this.currentNickname)
 			{
 				return;
 			}
-			am<NotificationPopup>().ClearQueue();
+			Get<NotificationPopup>().ClearQueue();
 			this.ClearPendingAchievements();
 			this.SocialProgress.Clear();
 			this.container = AchievementContainer.Load();
-			this.currentNickname = am<ProfileManager>().GetCurrentProfile().Player.Nickname;
+			this.currentNickname = Get<ProfileManager>().GetCurrentProfile().Player.Nickname;
 			this.progress.Clear();
 			this.lastFetchTime = 0f;
 		}
@@ -282,9 +282,9 @@ namespace App.Registration
 			{
 				this.pendingAchievements.Add(m, 1);
 			}
-			XmlProfile player = am<ProfileManager>().GetCurrentProfile();
-			XmlOfflineProfile achievements = am<OfflineProfileService>().GetPlayerProfile();
-			bool flag = !Global.IsRuntimeFlagEnabled(AdConfig.aAu);
+			XmlProfile player = Get<ProfileManager>().GetCurrentProfile();
+			XmlOfflineProfile achievements = Get<OfflineProfileService>().GetPlayerProfile();
+			bool flag = !Global.IsRuntimeFlagEnabled(AdConfig.RepeatAchievements);
 			bool flag2 = achievements.Achievements.HasTriggeredAchievement(m);
 			bool flag3 = !flag || (flag && !flag2);
 			if (flag3)
@@ -301,13 +301,13 @@ namespace App.Registration
 						this.SocialProgress.Add(m, 1);
 					}
 				}
-				NotificationPopup hu = am<NotificationPopup>();
+				NotificationPopup hu = Get<NotificationPopup>();
 				hu.TryQueueAchievement(new TriggeredAchievementRecord(m, 1));
 			}
 			this.GrantAchievementReward(m, 0, -1);
 			achievements.Achievements.AddTriggeredAchievement(m);
 			this.MergeTempTriggeredAchievements(achievements);
-			am<OfflineProfileService>().ac();
+			Get<OfflineProfileService>().Save();
 		}
 
 		private void MergeTempTriggeredAchievements(XmlOfflineProfile m)
@@ -342,15 +342,15 @@ namespace App.Registration
 
 		private void GrantAchievementReward(int m, int n, int o = -1)
 		{
-			NotificationPopup hu = am<NotificationPopup>();
-			int num = am<ProfileServiceBase>().Resolve(m, n, o);
+			NotificationPopup hu = Get<NotificationPopup>();
+			int num = Get<ProfileServiceBase>().Resolve(m, n, o);
 			if (num > 0)
 			{
 				NotificationPopup.Notification hV = new NotificationPopup.Notification();
-				hV.Title = Localization.b("StateNotificationPopup.LabelTitle.GiftAchievement");
-				hV.Title = hV.Title.Replace("%x%", am<ProfileServiceBase>().QueryName(num, false));
-				hV.Description = Localization.b("StateNotificationPopup.TextDesc.GiftAchievement");
-				hV.IconPath = Localization.b("StateNotificationPopup.IconPath.GiftAchievement");
+				hV.Title = Localization.Get("StateNotificationPopup.LabelTitle.GiftAchievement");
+				hV.Title = hV.Title.Replace("%x%", Get<ProfileServiceBase>().QueryName(num, false));
+				hV.Description = Localization.Get("StateNotificationPopup.TextDesc.GiftAchievement");
+				hV.IconPath = Localization.Get("StateNotificationPopup.IconPath.GiftAchievement");
 				hu.QueueNotification(hV);
 			}
 		}
@@ -361,14 +361,14 @@ namespace App.Registration
 
 		private void ShowGiftNotification(int m)
 		{
-			NotificationPopup hu = am<NotificationPopup>();
+			NotificationPopup hu = Get<NotificationPopup>();
 			if (m > 0)
 			{
 				NotificationPopup.Notification hV = new NotificationPopup.Notification();
-				hV.Title = Localization.b("StateNotificationPopup.LabelTitle.GiftAchievement");
-				hV.Title = hV.Title.Replace("%x%", am<ProfileServiceBase>().QueryName(m, false));
-				hV.Description = Localization.b("StateNotificationPopup.TextDesc.GiftAchievement");
-				hV.IconPath = Localization.b("StateNotificationPopup.IconPath.GiftAchievement");
+				hV.Title = Localization.Get("StateNotificationPopup.LabelTitle.GiftAchievement");
+				hV.Title = hV.Title.Replace("%x%", Get<ProfileServiceBase>().QueryName(m, false));
+				hV.Description = Localization.Get("StateNotificationPopup.TextDesc.GiftAchievement");
+				hV.IconPath = Localization.Get("StateNotificationPopup.IconPath.GiftAchievement");
 				hu.QueueNotification(hV);
 			}
 		}
@@ -386,18 +386,18 @@ namespace App.Registration
 			this.container.TriggeredAchievements = m;
 			this.container.TournamentAchievements = n;
 			this.container.CollectibleAchievements = o;
-			XmlOfflineProfile achievements = am<OfflineProfileService>().GetPlayerProfile();
+			XmlOfflineProfile achievements = Get<OfflineProfileService>().GetPlayerProfile();
 			this.MergeTempTriggeredAchievements(achievements);
-			this.lastFetchTime = Global.ElapsedTime();
+			this.lastFetchTime = Global.ElapsedTime;
 			this.container.Save();
 			Global.LogCategory(LogCat.ACHIEVEMENTS, string.Concat(new object[]
 			{
 				"SetAchievements: player = ",
-				am<ProfileManager>().GetCurrentProfile().Player.Nickname,
+				Get<ProfileManager>().GetCurrentProfile().Player.Nickname,
 				" timestamp: ",
 				this.lastFetchTime
 			}));
-			GameMessage.A(new AchievementsChangedMessage(), true);
+			GameMessage.Broadcast(new AchievementsChangedMessage(), true);
 		}
 
 		private void ProcessCollectibleAchievements(List<AchievementTournamentEntry> m)
@@ -427,16 +427,16 @@ namespace App.Registration
 					}
 				}
 			}
-			NotificationPopup hu = am<NotificationPopup>();
+			NotificationPopup hu = Get<NotificationPopup>();
 			using (List<AchievementTournamentEntry>.Enumerator enumerator2 = list.GetEnumerator())
 			{
 				while (enumerator2.MoveNext())
 				{
 					AchievementTournamentEntry achievement = enumerator2.Current;
 					hu.TryQueueAchievement(achievement);
-					if (am<OfflineProfileService>().GetPlayerProfile().ReceivedAchievements)
+					if (Get<OfflineProfileService>().GetPlayerProfile().ReceivedAchievements)
 					{
-						this.giftTotal += am<ProfileServiceBase>().Resolve(achievement.aIe, achievement.Level, achievement.WeatherId);
+						this.giftTotal += Get<ProfileServiceBase>().Resolve(achievement.aIe, achievement.Level, achievement.WeatherId);
 					}
 					else
 					{
@@ -463,16 +463,16 @@ namespace App.Registration
 			{
 				list = m.FindAll(new Predicate<AchievementTrackEntry>(this.IsNewTournamentAchievement));
 			}
-			NotificationPopup hu = am<NotificationPopup>();
+			NotificationPopup hu = Get<NotificationPopup>();
 			using (List<AchievementTrackEntry>.Enumerator enumerator = list.GetEnumerator())
 			{
 				while (enumerator.MoveNext())
 				{
 					AchievementTrackEntry achievement = enumerator.Current;
 					hu.TryQueueAchievement(achievement);
-					if (am<OfflineProfileService>().GetPlayerProfile().ReceivedAchievements)
+					if (Get<OfflineProfileService>().GetPlayerProfile().ReceivedAchievements)
 					{
-						this.giftTotal += am<ProfileServiceBase>().Resolve(achievement.aIe, 0, achievement.Tournament);
+						this.giftTotal += Get<ProfileServiceBase>().Resolve(achievement.aIe, 0, achievement.Tournament);
 					}
 					else
 					{

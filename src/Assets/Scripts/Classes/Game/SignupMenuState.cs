@@ -32,11 +32,11 @@ namespace App.Registration
 		{
 		}
 
-		public override void OnShow()
+		public override void OnEnter()
 		{
 			this.abu = true;
-			am<MenuStack>().Push(this);
-			this.a((ScreenState)GuiReader.LoadGui(this, "StateMenuSignup", this.GetGuiStateNames()));
+			Get<MenuStack>().Push(this);
+			this.SetScreenState((ScreenState)GuiReader.LoadGui(this, "StateMenuSignup", this.GetGuiStateNames()));
 			this.ButtonBack.OnClick = new Action<Magic.Gui.Unity.Controls.Button>(this.OnBackClicked);
 			if (this.ButtonLogin != null && this.ButtonRegister != null)
 			{
@@ -45,10 +45,10 @@ namespace App.Registration
 			}
 		}
 
-		public override void OnHide()
+		public override void OnExit()
 		{
-			am<MenuStack>().Pop(this);
-			base.OnHide();
+			Get<MenuStack>().Pop(this);
+			base.OnExit();
 		}
 
 		protected virtual List<string> GetGuiStateNames()
@@ -58,17 +58,17 @@ namespace App.Registration
 
 		private void OnRegisterClicked(Magic.Gui.Unity.Controls.Button m)
 		{
-			this.aM<AgbScreen>();
+			this.ChangeState<AgbScreen>();
 		}
 
 		private void OnBackClicked(Magic.Gui.Unity.Controls.Button m)
 		{
-			this.aR();
+			this.NextState();
 		}
 
 		private void OnLoginClicked(Magic.Gui.Unity.Controls.Button m)
 		{
-			this.aM<LoginScreen>();
+			this.ChangeState<LoginScreen>();
 		}
 
 		public Magic.Gui.Unity.Controls.Button ButtonBack;

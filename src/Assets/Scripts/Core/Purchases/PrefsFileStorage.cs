@@ -67,7 +67,7 @@ namespace HasOffers
 
 			if (Application.platform == RuntimePlatform.Android)
 			{
-				string path = Global.DataPath() + "/";
+				string path = Global.DataPath + "/";
 				string marker = "Android/";
 				int index = path.IndexOf(marker);
 				if (index < 0)
@@ -79,7 +79,7 @@ namespace HasOffers
 				return path;
 			}
 
-			return Global.DataPath() + "/" + key;
+			return Global.DataPath + "/" + key;
 		}
 	}
 }

@@ -46,8 +46,8 @@ namespace HasOffers
         public void Run(out bool checkFaild, out bool timeFinish, StepState request)
         {
             if (StartTime == -1)
-                StartTime = Global.PrimaryMetric();
-            else if (Global.PrimaryMetric() - StartTime > TimeLimit)
+                StartTime = Global.PrimaryMetric;
+            else if (Global.PrimaryMetric - StartTime > TimeLimit)
             {
                 if (AbortOnTimeout)
                 {
@@ -62,12 +62,12 @@ namespace HasOffers
                 return;
             }
 
-            if (Global.PrimaryMetric() - StartTime >= StartDelay)
+            if (Global.PrimaryMetric - StartTime >= StartDelay)
                 Check(out checkFaild, out timeFinish, request);
             else
                 checkFaild = timeFinish = false;
 
-            if (Global.hasLoggedError && Global.IsBatchMode())
+            if (Global.hasLoggedError && Global.IsBatchMode)
             {
                 timeFinish = true;
             }

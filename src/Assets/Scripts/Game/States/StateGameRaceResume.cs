@@ -34,7 +34,7 @@ namespace AmbientAudio
             
             ServiceLocator.Get<MenuStack>().Push(this);
             
-            SetGui(GuiReader.LoadGui(this, "StateGameRaceResume", null));
+            SetScreenState(GuiReader.LoadGui(this, "StateGameRaceResume", null));
 
             ButtonBack.OnClick = OnBackClicked;
 
@@ -53,7 +53,7 @@ namespace AmbientAudio
         {
             ServiceLocator.Get<RaceTrackController>().OnPausedChanged(false);
 
-            PopState();
+            NextState();
         }
 
         private void UpdateCountdown(int tick)

@@ -57,10 +57,10 @@ namespace AmbientAudio
             }
         }
 
-		public override void OnSaveCompleted(GameMessage message)
+		public override void HandleMessage(GameMessage message)
         {
 			// React on ServerDataSending message
-			base.OnSaveCompleted(message);
+			base.HandleMessage(message);
 
             StateNetworkTransfer mTransfer = message as StateNetworkTransfer;
             if (mTransfer != null)
@@ -211,14 +211,14 @@ namespace AmbientAudio
             return false;
         }
 
-        public override void Tick()
+        public override void OnUpdate()
         {
-            base.Tick();
+            base.OnUpdate();
 
             if(adManager.IsShowing() != adsVisible)
                 adManager.SetVisible(adsVisible);
 
-            if (GetScreen() != null && wasHidden != base.IsHidden())
+            if (GetScreenState() != null && wasHidden != base.IsHidden())
             {
                 bool visible = !base.IsHidden();
                 wasHidden = base.IsHidden();
@@ -301,7 +301,7 @@ namespace AmbientAudio
 
             XmlGameEdition ge = ServiceLocator.Get<TrackCatalog>().Edition;
             string tmp_type = ge.DressCustomization ? "avatar" : "non-avatar";
-            SetGui(GuiReader.LoadGui(this, "StateGameRaceStartMenu", new System.Collections.Generic.List<string>(2){tmp_type}));
+            SetScreenState(GuiReader.LoadGui(this, "StateGameRaceStartMenu", new System.Collections.Generic.List<string>(2){tmp_type}));
             
             InitMenuBar();
 
@@ -317,7 +317,7 @@ namespace AmbientAudio
             ButtonSki.OnClick = OnMenuButtonClicked;
             ButtonGhost.OnClick = OnMenuButtonClicked;
 
-            GetScreen().Refresh();
+            GetScreenState().Show();
 
             // Run start menu camera animation
             startMenuCamera = UnityEngine.GameObject.Find("StartMenuCam");

@@ -36,7 +36,7 @@ namespace AmbientAudio
             IsPhysicsRunning = true;
             Global.LogCategoryMessage(LogCat.PHYSICS, "PhysxDoInit", null);
 
-            return Global.ElapsedTime() - prepareStartTime;
+            return Global.ElapsedTime - prepareStartTime;
         }
 
         public void Prepare()
@@ -53,7 +53,7 @@ namespace AmbientAudio
             previousTimeScale = UnityEngine.Time.timeScale;
             UnityEngine.Time.timeScale = PhysicsTimeScale;
 
-            prepareStartTime = Global.ElapsedTime();
+            prepareStartTime = Global.ElapsedTime;
         }
 
         public void StopPhysx()

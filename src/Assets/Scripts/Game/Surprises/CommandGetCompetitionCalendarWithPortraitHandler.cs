@@ -10,37 +10,37 @@ namespace ClientFeatures
 {
 	public class CompetitionCalendarHandler : CommandHandlerBase
 	{
-		protected override void Process(ClientCommand command)
+		protected override void HandleResponse(ClientCommand command)
 		{
 			GetCompetitionCalendarCommand calendarCommand = command as GetCompetitionCalendarCommand;
 			if (calendarCommand == null)
 			{
 				Global.Fail("expected CommandGetCompetitionCalendar, received " + command);
-				this.ab();
+				this.OnFinish();
 				return;
 			}
 			if (calendarCommand.Edition != null)
 			{
 				long elapsed = (System.DateTime.Now.Ticks - calendarCommand.EditionDate.Ticks) / 10000L;
-				TrackActivationResult activation = ServiceLocator.am<TrackActivationResult>();
+				TrackActivationResult activation = ServiceLocator.Get<TrackActivationResult>();
 				activation.ElapsedMilliseconds = elapsed;
-				UserConfigSection config = ServiceLocator.am<UserConfigSection>();
-				config.aC().TrackActivation.UpdateXml(calendarCommand.Edition);
+				UserConfigSection config = ServiceLocator.Get<UserConfigSection>();
+				config.GetConfig().TrackActivation.UpdateXml(calendarCommand.Edition);
 				activation.SecondsSinceCalendar = calendarCommand.Value;
 				activation.CalendarTime = calendarCommand.EditionDate;
-				ServiceLocator.am<SkiEconomy>().SetServerTimeDiff(elapsed);
+				ServiceLocator.Get<SkiEconomy>().SetServerTimeDiff(elapsed);
 			}
-			this.ab();
+			this.OnFinish();
 		}
 		
-		public override void Setup()
+		public override void OnEnter()
 		{
-			base.Setup();
-			TrackCatalog catalog = ServiceLocator.am<TrackCatalog>();
-			string userId = catalog.aHw.Id;
+			base.OnEnter();
+			TrackCatalog catalog = ServiceLocator.Get<TrackCatalog>();
+			string userId = catalog.Edition.Id;
 			GetCompetitionCalendarCommand request = new GetCompetitionCalendarCommand(null, userId);
-			this.a(request);
-			this.ae();
+			this.AddCommand(request);
+			this.Run();
 		}
 	}
 }

@@ -97,9 +97,9 @@ namespace AmbientAudio
 		public override void Begin()
 		{
 			App.Registration.RaceEntryInfo entry = new App.Registration.RaceEntryInfo();
-			App.Flow.ProfileManager profiles = LightmapTransfer.ServiceLocator.am<App.Flow.ProfileManager>();
+			App.Flow.ProfileManager profiles = LightmapTransfer.ServiceLocator.Get<App.Flow.ProfileManager>();
 			entry.amx = profiles.GetCurrentProfile().Player.Nickname;
-			entry.amX = LightmapTransfer.ServiceLocator.am<Geometry.TrackCatalog>().aHw.Id;
+			entry.amX = LightmapTransfer.ServiceLocator.Get<Geometry.TrackCatalog>().Edition.Id;
 			entry.amw = profiles.GetCurrentProfile().Player.Location;
 			App.Controls.SkierAppearance appearance = new App.Controls.SkierAppearance(profiles.GetCurrentProfile().Settings);
 			App.Controls.SkiSettings settings = new App.Controls.SkiSettings(this.GameMode, this.TrackName, this.Weather);
@@ -136,7 +136,7 @@ namespace AmbientAudio
 			this.SetCamera((!active) ? this.CreateCameraRig() : null);
 			if (this.Camera() == null)
 			{
-				LightmapTransfer.ServiceLocator.am<RaceHud>().OnRaceEvent((App.Controls.PedalControl)null);
+				LightmapTransfer.ServiceLocator.Get<RaceHud>().OnRaceEvent((App.Controls.PedalControl)null);
 			}
 			else
 			{
@@ -147,9 +147,9 @@ namespace AmbientAudio
 		protected override void OnStateChanged(Configuration.GameMessage previous, Configuration.GameMessage next)
 		{
 			base.OnStateChanged(previous, next);
-			if (LightmapTransfer.ServiceLocator.am<App.Controls.AchievementChecker>().ap())
+			if (LightmapTransfer.ServiceLocator.Get<App.Controls.AchievementChecker>().IsActive())
 			{
-				LightmapTransfer.ServiceLocator.am<App.Controls.AchievementChecker>().OnStateChanged(previous, next);
+				LightmapTransfer.ServiceLocator.Get<App.Controls.AchievementChecker>().OnStateChanged(previous, next);
 			}
 		}
 		
@@ -158,7 +158,7 @@ namespace AmbientAudio
 			this.Ghosts.Clear();
 			this.Replay = null;
 			this.gameData = null;
-			LightmapTransfer.ServiceLocator.am<RaceHud>().Release();
+			LightmapTransfer.ServiceLocator.Get<RaceHud>().Release();
 			this.ReleaseWorld();
 			this.StartBeepSound = null;
 			this.IsLoaded = false;
@@ -182,25 +182,25 @@ namespace AmbientAudio
 		{
 			base.OnInitialize();
 			this.ApplyQualitySettings();
-			XmlGameUserConfig config = LightmapTransfer.ServiceLocator.am<App.Flow.UserConfigSection>().aC() as XmlGameUserConfig;
+			XmlGameUserConfig config = LightmapTransfer.ServiceLocator.Get<App.Flow.UserConfigSection>().GetConfig() as XmlGameUserConfig;
 			if (config == null)
 			{
 				App.Globals.Global.Fail("corrupt user config");
 				return;
 			}
 			this.TrackName = config.TrackName;
-			this.PlayerIndex = LightmapTransfer.ServiceLocator.am<Geometry.TrackCatalog>().f(this.TrackName);
+			this.PlayerIndex = LightmapTransfer.ServiceLocator.Get<Geometry.TrackCatalog>().GetTrackId(this.TrackName);
 			this.Weather = (Magic.Game.Common.User.Weather)config.Weather;
 			base.SetRaceType((Magic.Game.Common.User.RaceType)config.RaceType);
 			this.GameMode = config.GameMode;
-			this.ParallelTrack = ((LightmapTransfer.ServiceLocator.am<Geometry.TrackCatalog>().aHw as XmlGameEdition)).IsParallelTrack(this.TrackName);
+			this.ParallelTrack = ((LightmapTransfer.ServiceLocator.Get<Geometry.TrackCatalog>().Edition as XmlGameEdition)).IsParallelTrack(this.TrackName);
 			if (this.IsDuelRace() && this.Replay != null)
 			{
 				this.SetProgressAndEndTime(this.Replay.Laps, this.Replay.Seconds);
 			}
 			if (this.GameMode != Magic.Game.Common.User.GameMode.DEFAULT)
 			{
-				App.Controls.TrackSelectionMenu menu = LightmapTransfer.ServiceLocator.am<App.Controls.TrackSelectionMenu>();
+				App.Controls.TrackSelectionMenu menu = LightmapTransfer.ServiceLocator.Get<App.Controls.TrackSelectionMenu>();
 				if (menu.SelectedTrack != null)
 				{
 					if (menu.SelectedTrack.El != null)
@@ -220,7 +220,7 @@ namespace AmbientAudio
 			}
 			this.LoadGhostSettings();
 			int desktopFlag;
-			if (App.Globals.Global.BuildTarget() == MagicBuildTarget.iPhone || App.Globals.Global.BuildTarget() == MagicBuildTarget.Android)
+			if (App.Globals.Global.BuildTarget == MagicBuildTarget.iPhone || App.Globals.Global.BuildTarget == MagicBuildTarget.Android)
 			{
 				desktopFlag = 0;
 			}
@@ -262,10 +262,10 @@ namespace AmbientAudio
 			{
 				this.B("Arcade", true);
 			}
-			App.Flow.LoadingStatus status = LightmapTransfer.ServiceLocator.am<App.Flow.LoadingStatus>();
-			if (!status.ap())
+			App.Flow.LoadingStatus status = LightmapTransfer.ServiceLocator.Get<App.Flow.LoadingStatus>();
+			if (!status.IsActive())
 			{
-				((Configuration.GameMessage)this).e(status);
+				((Configuration.GameMessage)this).AddChild(status);
 				status.alc = false;
 			}
 			this.A("InitWorld", new Json.PostLoadingAction(this.InitWorld));
@@ -276,16 +276,16 @@ namespace AmbientAudio
 			{
 				if (this.Replay.IsFinished)
 				{
-					this.aL<App.Controls.ReplayDuelScreen>();
+					this.PushState<App.Controls.ReplayDuelScreen>();
 				}
 				else
 				{
-					this.aL<App.Controls.DuelStartScreen>();
+					this.PushState<App.Controls.DuelStartScreen>();
 				}
 			}
 			else
 			{
-				this.aL<RaceStartMenuState>();
+				this.PushState<RaceStartMenuState>();
 			}
 		}
 		
@@ -301,7 +301,7 @@ namespace AmbientAudio
 		protected override void OnLateEnable()
 		{
 			base.OnLateEnable();
-			global::LightmapTransfer.ServiceLocator.M("loadtrack");
+			global::LightmapTransfer.ServiceLocator.TrackScreen("loadtrack");
 		}
 		
 		protected override void HandleMessage(string message)
@@ -392,15 +392,15 @@ namespace AmbientAudio
 				return;
 			}
 			this.Ghosts.AddEntry(info, index, true);
-			App.Controls.AchievementChecker checker = LightmapTransfer.ServiceLocator.am<App.Controls.AchievementChecker>();
+			App.Controls.AchievementChecker checker = LightmapTransfer.ServiceLocator.Get<App.Controls.AchievementChecker>();
 			checker.SetRun(this.World().Skiers()[index]);
-			if (checker.ap())
+			if (checker.IsActive())
 			{
 				checker.Reset();
 			}
 			else
 			{
-				this.aL<App.Controls.AchievementChecker>();
+				this.PushState<App.Controls.AchievementChecker>();
 			}
 		}
 		
@@ -416,12 +416,12 @@ namespace AmbientAudio
 		
 		public void HandleFatalError()
 		{
-			App.Flow.LoadingStatus status = LightmapTransfer.ServiceLocator.am<App.Flow.LoadingStatus>();
-			if (!status.ap())
+			App.Flow.LoadingStatus status = LightmapTransfer.ServiceLocator.Get<App.Flow.LoadingStatus>();
+			if (!status.IsActive())
 			{
 				this.IsLoaded = false;
 				App.Globals.Global.LogErrorMessage("FatalError, returning to MainMenu", null);
-				LightmapTransfer.ServiceLocator.am<App.Registration.LoadingState>().WaitUntilReady();
+				LightmapTransfer.ServiceLocator.Get<App.Registration.LoadingState>().WaitUntilReady();
 			}
 			else
 			{
@@ -453,7 +453,7 @@ namespace AmbientAudio
 		
 		public virtual int GetAdInterval()
 		{
-			if (LightmapTransfer.ServiceLocator.am<AdMobPluginManager>().IsLoaded())
+			if (LightmapTransfer.ServiceLocator.Get<AdMobPluginManager>().IsLoaded())
 			{
 				return 7;
 			}
@@ -462,7 +462,7 @@ namespace AmbientAudio
 		
 		protected virtual void LoadGhostSettings()
 		{
-			XmlGameUserConfig config = (XmlGameUserConfig)LightmapTransfer.ServiceLocator.am<App.Flow.UserConfigSection>().aC();
+			XmlGameUserConfig config = (XmlGameUserConfig)LightmapTransfer.ServiceLocator.Get<App.Flow.UserConfigSection>().GetConfig();
 			if (!this.IsTraining() && !config.MultiGhost)
 			{
 				this.GhostParam = config.GhostParam;
@@ -517,7 +517,7 @@ namespace AmbientAudio
 		
 		public void OnApplicationPause()
 		{
-			if (!this.ap())
+			if (!this.IsActive())
 			{
 				return;
 			}
@@ -570,7 +570,7 @@ namespace AmbientAudio
 		public static string FormatSignedTime(int milliseconds)
 		{
 			string sign = (milliseconds < 0) ? "-" : "+";
-			milliseconds = (int)AppControl.MathUtil.A((float)milliseconds);
+			milliseconds = (int)AppControl.MathUtil.Abs((float)milliseconds);
 			float seconds = (float)milliseconds / 1000f;
 			int minutes = (int)(seconds / 60f);
 			seconds -= (float)(minutes * 60);
@@ -615,9 +615,9 @@ namespace AmbientAudio
 			{
 				return;
 			}
-			int location = LightmapTransfer.ServiceLocator.am<App.Flow.ProfileManager>().GetCurrentProfile().Player.Location;
+			int location = LightmapTransfer.ServiceLocator.Get<App.Flow.ProfileManager>().GetCurrentProfile().Player.Location;
 			this.gameData.Entry.amw = location;
-			App.Controls.SkierAppearance appearance = new App.Controls.SkierAppearance(LightmapTransfer.ServiceLocator.am<App.Flow.ProfileManager>().GetCurrentProfile().Settings);
+			App.Controls.SkierAppearance appearance = new App.Controls.SkierAppearance(LightmapTransfer.ServiceLocator.Get<App.Flow.ProfileManager>().GetCurrentProfile().Settings);
 			this.gameData.Timing = appearance;
 			if (this.World() != null && this.World().IsTrackReady)
 			{
@@ -732,14 +732,14 @@ namespace AmbientAudio
 					weather.ApplyWeatherAndQuality(this.Weather, new RaceTrackController.GameQuality?(this.Quality), this.LowMaterial);
 				}
 			}
-			LightmapTransfer.ServiceLocator.am<RaceHud>().Initialize();
+			LightmapTransfer.ServiceLocator.Get<RaceHud>().Initialize();
 			UnityEngine.GameObject startBeep = UnityEngine.GameObject.Find("Startbeep");
 			if (startBeep != null)
 			{
 				this.StartBeepSound = startBeep.GetComponent<ScriptSoundGroup>();
 			}
 			this.World().InitializePhysics();
-			LightmapTransfer.ServiceLocator.am<AssetStreaming.AssetBundleManager>().UnloadBundle2("Physic" + this.TrackName);
+			LightmapTransfer.ServiceLocator.Get<AssetStreaming.AssetBundleManager>().UnloadBundle2("Physic" + this.TrackName);
 			this.World().InitializeTrack(track);
 			if (this.GameMode == Magic.Game.Common.User.GameMode.MINIMODE_ROWDY)
 			{

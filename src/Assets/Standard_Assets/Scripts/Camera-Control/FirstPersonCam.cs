@@ -40,9 +40,9 @@ public class FirstPersonCam : TargetCameraBase
 			return;
 
 		// calculate ideal rotation
-		Vector3 pos = ddCharStateTarget.GetPos().ToVector3();
-		Quaternion idealRot = ddCharStateTarget.GetRot().GetValue();
-		Quaternion rot = ddCameraTarget.GetRot().GetValue();
+		Vector3 pos = ddCharStateTarget.CurrentVector().ToVector3();
+		Quaternion idealRot = ddCharStateTarget.CurrentRotation().ToQuaternion();
+		Quaternion rot = ddCameraTarget.CurrentRotation().ToQuaternion();
 		rot = Quaternion.Slerp( rot, idealRot, FirstPersonDamping * dt );
 		
 		// remove offset
@@ -66,7 +66,7 @@ public class FirstPersonCam : TargetCameraBase
 		pos.y += 0.3f;
 		
 		// update the logic
-		ddCameraTarget.SetPosRot(new Vector3Data(pos), new RotationData(rot));
+		ddCameraTarget.Push(new Vector3Data(pos), new RotationData(rot));
 	}
 	
 	/// <summary>
@@ -86,10 +86,10 @@ public class FirstPersonCam : TargetCameraBase
 			rot = Target.rotation;
 		} else {
 			// .. calculate the current authorative look at
-			Vector3Data posDof = ddCharStateTarget.GetPos();
+			Vector3Data posDof = ddCharStateTarget.CurrentVector();
 			pos = posDof.ToVector3();
-			RotationData rotDof = ddCharStateTarget.GetRot();
-			rot = rotDof.GetValue();
+			RotationData rotDof = ddCharStateTarget.CurrentRotation();
+			rot = rotDof.ToQuaternion();
 		}
 
 		// set desired look at
@@ -97,8 +97,8 @@ public class FirstPersonCam : TargetCameraBase
 	
 		// calculate real look at
 		if (!Pause) {
-			cameraTransform.position = ddCameraTarget.GetPos().ToVector3();
-			cameraTransform.rotation = ddCameraTarget.GetRot().GetValue();
+			cameraTransform.position = ddCameraTarget.CurrentVector().ToVector3();
+			cameraTransform.rotation = ddCameraTarget.CurrentRotation().ToQuaternion();
 		}
 	}
 	
@@ -115,7 +115,7 @@ public class FirstPersonCam : TargetCameraBase
 		pos -= rot * FirstPersonOffset;
 		
 		// set desired look at
-		ddCameraTarget.SetPos(new Vector3Data(pos));
-		ddCameraTarget.SetRot(new RotationData(rot));
+		ddCameraTarget.SetVector(new Vector3Data(pos));
+		ddCameraTarget.SetRotation(new RotationData(rot));
 	}
 }

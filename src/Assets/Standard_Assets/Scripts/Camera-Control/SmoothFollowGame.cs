@@ -63,14 +63,14 @@ public class SmoothFollowGame : TargetCameraBase
 		Vector3 curCamPos;
 		Quaternion curCamRot;
 
-		Vector3Data posDof = this.ddCharStateTarget.GetPos();
+		Vector3Data posDof = this.ddCharStateTarget.CurrentVector();
 		curPos = posDof.ToVector3();
 		
-		RotationData rotDof = this.ddCharStateTarget.GetRot();
-		curRot = rotDof.GetValue();
+		RotationData rotDof = this.ddCharStateTarget.CurrentRotation();
+		curRot = rotDof.ToQuaternion();
 
-		curCamPos = ddCameraTarget.GetPos().ToVector3();
-		curCamRot = ddCameraTarget.GetRot().GetValue();
+		curCamPos = ddCameraTarget.CurrentVector().ToVector3();
+		curCamRot = ddCameraTarget.CurrentRotation().ToQuaternion();
 		
 		// skip position?
 		if (!FreezePosition)
@@ -80,7 +80,7 @@ public class SmoothFollowGame : TargetCameraBase
 		curCamRot = Quaternion.LookRotation(dir, Vector3.up);
 
 		// update the logic
-		ddCameraTarget.SetPosRot(new Vector3Data(curCamPos), new RotationData(curCamRot));
+		ddCameraTarget.Push(new Vector3Data(curCamPos), new RotationData(curCamRot));
 	}
 
 	/// <summary>
@@ -97,25 +97,25 @@ public class SmoothFollowGame : TargetCameraBase
 			cameraTransform.LookAt (Target);
 			
 			// update the logic
-			ddCameraTarget.SetPos(new Vector3Data(cameraTransform.position));
-			ddCameraTarget.SetRot(new RotationData(cameraTransform.rotation));
+			ddCameraTarget.SetVector(new Vector3Data(cameraTransform.position));
+			ddCameraTarget.SetRotation(new RotationData(cameraTransform.rotation));
 		} else {
 			// get the current authorative look at
 			Vector3 curPos;
 			Quaternion curRot;
 	
-			Vector3Data posDof = ddCharStateTarget.GetPos();
+			Vector3Data posDof = ddCharStateTarget.CurrentVector();
 			curPos = posDof.ToVector3();
 			
-			RotationData rotDof = ddCharStateTarget.GetRot();
-			curRot = rotDof.GetValue();
+			RotationData rotDof = ddCharStateTarget.CurrentRotation();
+			curRot = rotDof.ToQuaternion();
 			
 			// get the current respective camera values
 			Vector3 curCamPos;
 			Quaternion curCamRot;
 			
-			curCamPos = ddCameraTarget.GetPos().ToVector3();
-			curCamRot = ddCameraTarget.GetRot().GetValue();
+			curCamPos = ddCameraTarget.CurrentVector().ToVector3();
+			curCamRot = ddCameraTarget.CurrentRotation().ToQuaternion();
 
 			// calc position of the camera
 			curCamPos = ComputeSmoothFollow(curPos, curRot, curCamPos, curCamRot, 0, false);
@@ -125,8 +125,8 @@ public class SmoothFollowGame : TargetCameraBase
 			curCamRot = Quaternion.LookRotation(dir, Vector3.up);
 
 			// update the logic
-			ddCameraTarget.SetPos(new Vector3Data(curCamPos));
-			ddCameraTarget.SetRot(new RotationData(curCamRot));
+			ddCameraTarget.SetVector(new Vector3Data(curCamPos));
+			ddCameraTarget.SetRotation(new RotationData(curCamRot));
 			
 			// update the gameobject with the correct look at information
 			cameraTransform.position = curCamPos;

@@ -77,8 +77,8 @@ public class SmoothFollowGameDesktop : TargetCameraBase
 		Quaternion rot;
 		
 		// first update the rendering values..	
-		Vector3 pos = this.ddCharStateTarget.GetPos().ToVector3();
-        curPos = this.ddCameraTarget.GetPos().ToVector3();
+		Vector3 pos = this.ddCharStateTarget.CurrentVector().ToVector3();
+        curPos = this.ddCameraTarget.CurrentVector().ToVector3();
 			
 		// skip position?	
 		if (!FreezePosition) {
@@ -95,7 +95,7 @@ public class SmoothFollowGameDesktop : TargetCameraBase
             fixedStartCamTransitionTimestamp -= dt;
         }
 		
-        this.ddCameraTarget.SetPosRot(new Vector3Data(curPos), new RotationData(rot));
+        this.ddCameraTarget.Push(new Vector3Data(curPos), new RotationData(rot));
     }
 
     public override void FixedUpdate(float dt)
@@ -104,8 +104,8 @@ public class SmoothFollowGameDesktop : TargetCameraBase
             return;
 
         Vector3 pos;
-        pos = this.ddCameraTarget.GetPos(dt).ToVector3();
-        Quaternion rot = this.ddCameraTarget.GetRot(dt).GetValue();
+        pos = this.ddCameraTarget.SampleVector(dt).ToVector3();
+        Quaternion rot = this.ddCameraTarget.SampleRotation(dt).ToQuaternion();
         float transitionTime = MathUtil.Lerp(lastTransitionDuration, fixedStartCamTransitionTimestamp, dt);
 
 		// fixed ?
@@ -184,14 +184,14 @@ public class SmoothFollowGameDesktop : TargetCameraBase
             cameraTransform.LookAt(Target);
 
             // update the logic
-            ddCameraTarget.SetPos(new Vector3Data(cameraTransform.position));
-            ddCameraTarget.SetRot(new RotationData(cameraTransform.rotation));
+            ddCameraTarget.SetVector(new Vector3Data(cameraTransform.position));
+            ddCameraTarget.SetRotation(new RotationData(cameraTransform.rotation));
         }
         else
         {
             // get the current authorative look at
-            Vector3 curPos = ddCharStateTarget.GetPos().ToVector3();
-            Quaternion curRot = ddCharStateTarget.GetRot().GetValue();
+            Vector3 curPos = ddCharStateTarget.CurrentVector().ToVector3();
+            Quaternion curRot = ddCharStateTarget.CurrentRotation().ToQuaternion();
             
             // calc and apply position
             Vector3 curCamPos = curPos + curRot * CameraOffset;
@@ -200,8 +200,8 @@ public class SmoothFollowGameDesktop : TargetCameraBase
             Quaternion curCamRot = ComputeLookAt(curCamPos);
 
             // update the logic
-            ddCameraTarget.SetPos(new Vector3Data(curCamPos));
-            ddCameraTarget.SetRot(new RotationData(curCamRot));
+            ddCameraTarget.SetVector(new Vector3Data(curCamPos));
+            ddCameraTarget.SetRotation(new RotationData(curCamRot));
 
             // update the gameobject with the correct look at information
             cameraTransform.position = curCamPos;

@@ -27,9 +27,9 @@ namespace App.Registration
 		public override void RegisterScreens()
 		{
 			base.RegisterScreens();
-			base.aa().f(ServiceLocator.am<ProtocolManager>());
-			base.aa().f(ServiceLocator.am<hM>());
-			base.aa().f(ServiceLocator.am<AdSlotRegistry>());
+			base.GetParentNode().RemoveChild(ServiceLocator.Get<ProtocolManager>());
+			base.GetParentNode().RemoveChild(ServiceLocator.Get<hM>());
+			base.GetParentNode().RemoveChild(ServiceLocator.Get<AdSlotRegistry>());
 		}
 
 		public override void Initialize()
@@ -41,8 +41,8 @@ namespace App.Registration
 				if (str.Length > 0 && str != "OK")
 				{
 					Global.LogMessage("got versionhash " + str);
-					ServiceLocator.am<TrackCatalog>().D(vP: true);
-					ServiceLocator.am<TrackCatalog>().F(str);
+					ServiceLocator.Get<TrackCatalog>().UseExternalVersionHash(true);
+					ServiceLocator.Get<TrackCatalog>().SetVersionHash(str);
 				}
 				else
 				{
@@ -52,27 +52,27 @@ namespace App.Registration
 			DetectDeviceQuality();
 			UpdateLocalizationVariables();
 			ApplySoundSettings();
-			GameMessage.aM().e(ServiceLocator.am<ProtocolManager>());
-			GameMessage.aM().e(ServiceLocator.am<hM>());
-			ServiceLocator.am<hM>().aNX = ServiceLocator.am<TrackCatalog>().aHw.Id;
+			GameMessage.GetRootNode().AddChild(ServiceLocator.Get<ProtocolManager>());
+			GameMessage.GetRootNode().AddChild(ServiceLocator.Get<hM>());
+			ServiceLocator.Get<hM>().aNX = ServiceLocator.Get<TrackCatalog>().Edition.Id;
 			Magic.Gui.Unity.Reader.GuiReader.RegisterControlFactory(AdImage.Create);
-			GameMessage.aM().e(ServiceLocator.am<MenuStack>());
-			GameMessage.aM().e(ServiceLocator.am<ProgressStore>());
-			ServiceLocator.am<ModeMenu>().GotoModePlayAction = delegate
+			GameMessage.GetRootNode().AddChild(ServiceLocator.Get<MenuStack>());
+			GameMessage.GetRootNode().AddChild(ServiceLocator.Get<ProgressStore>());
+			ServiceLocator.Get<ModeMenu>().GotoModePlayAction = delegate
 			{
 				GoToModePlay();
 			};
-			ServiceLocator.am<LoadingState>().LoadCompleted = delegate
+			ServiceLocator.Get<LoadingState>().LoadCompleted = delegate
 			{
 				ReturnToModeMenu();
 			};
-			ServiceLocator.am<AdSlotRegistry>().ac();
-			if (Global.BuildTarget() == MagicBuildTarget.Android && RsaKeys.IsEnabled)
+			ServiceLocator.Get<AdSlotRegistry>().CollectSlots();
+			if (Global.BuildTarget == MagicBuildTarget.Android && RsaKeys.IsEnabled)
 			{
-				string productIdentifier = ServiceLocator.am<AssetStreaming.AppConfig>().vU.ProductIdentifier;
+				string productIdentifier = ServiceLocator.Get<AssetStreaming.AppConfig>().Loader.ProductIdentifier;
 				string publicKey = RsaKeys.PublicKey;
-				GameMessage.aM().e(ServiceLocator.am<LicensePluginManager>());
-				ServiceLocator.am<LicensePluginManager>().StartLicensing(productIdentifier, SystemInfo.deviceUniqueIdentifier, publicKey);
+				GameMessage.GetRootNode().AddChild(ServiceLocator.Get<LicensePluginManager>());
+				ServiceLocator.Get<LicensePluginManager>().StartLicensing(productIdentifier, SystemInfo.deviceUniqueIdentifier, publicKey);
 			}
 		}
 
@@ -81,27 +81,27 @@ namespace App.Registration
 			base.OnLicenseResult(message, ref handled);
 			if (message is LicensePluginManager.LicenseDenial)
 			{
-				ServiceLocator feedbackScreen = ServiceLocator.am<LicenseFeedbackState>();
-				if (feedbackScreen.ap())
+				ServiceLocator feedbackScreen = ServiceLocator.Get<LicenseFeedbackState>();
+				if (feedbackScreen.IsActive())
 				{
-					feedbackScreen.aR();
+					feedbackScreen.NextState();
 				}
-				LicenseFeedbackState feedbackState = ServiceLocator.am<LicenseFeedbackState>();
+				LicenseFeedbackState feedbackState = ServiceLocator.Get<LicenseFeedbackState>();
 				feedbackState.hasRetry = ((LicensePluginManager.LicenseDenial)message).IsTransient;
-				e(feedbackState);
+				AddChild(feedbackState);
 			}
 		}
 
 		protected override void OnLateEnable()
 		{
 			base.OnLateEnable();
-			GameMessage.aM().e(ServiceLocator.am<AdSlotRegistry>());
+			GameMessage.GetRootNode().AddChild(ServiceLocator.Get<AdSlotRegistry>());
 		}
 
 		public override void HandleDebugKey()
 		{
 			base.HandleDebugKey();
-			if (Global.IsRuntimeFlagEnabled(AdConfig.aAm) && AppRestarter.c() && Input.GetKeyDown(KeyCode.F9))
+			if (Global.IsRuntimeFlagEnabled(AdConfig.Cheats) && AppRestarter.IsConsoleKeyHeld() && Input.GetKeyDown(KeyCode.F9))
 			{
 				OpenDebugOverlay();
 			}
@@ -109,35 +109,35 @@ namespace App.Registration
 
 		public virtual void ReturnToModeMenu()
 		{
-			int raceType = ServiceLocator.am<UserConfigSection>().aC().RaceType;
+			int raceType = ServiceLocator.Get<UserConfigSection>().GetConfig().RaceType;
 			if (raceType != 0)
 			{
-				ServiceLocator.am<ModeMenu>().TournamentInfo = null;
+				ServiceLocator.Get<ModeMenu>().TournamentInfo = null;
 			}
 			B<ModeMenu>();
-			ServiceLocator.am<AdSlotRegistry>().ac();
+			ServiceLocator.Get<AdSlotRegistry>().CollectSlots();
 		}
 
 		public virtual void GoToModePlay()
 		{
 			B<LoadingState>();
-			ServiceLocator.am<AdSlotRegistry>().ac();
+			ServiceLocator.Get<AdSlotRegistry>().CollectSlots();
 		}
 
 		public void OpenDebugOverlay()
 		{
 			UpdateLocalizationVariables();
-			Localization.B();
-			Control.RefreshTooltipsInTree(GameMessage.aM());
+			Localization.Reload();
+			Control.RefreshTooltipsInTree(GameMessage.GetRootNode());
 		}
 
 		public void ApplySoundSettings()
 		{
 			AudioListener.volume = GetSoundVolume("VOLUME");
-			AudioService audioService = ServiceLocator.am<AudioService>();
+			AudioService audioService = ServiceLocator.Get<AudioService>();
 			float ambienceVolume = GetSoundVolume(AudioService.SoundGroup.AMBIENCE.ToString());
-			audioService.a(AudioService.SoundGroup.AMBIENCE, ambienceVolume);
-			audioService.a(AudioService.SoundGroup.MUSIC, GetSoundVolume(AudioService.SoundGroup.MUSIC.ToString()));
+			audioService.SetVolume(AudioService.SoundGroup.AMBIENCE, ambienceVolume);
+			audioService.SetVolume(AudioService.SoundGroup.MUSIC, GetSoundVolume(AudioService.SoundGroup.MUSIC.ToString()));
 			if (Application.platform == RuntimePlatform.Android)
 			{
 				int num = 2;
@@ -147,18 +147,18 @@ namespace App.Registration
 				}
 				if (num < 2)
 				{
-					audioService.B(0);
+					audioService.SetQualityLevel(0);
 				}
 				else if (num > 2)
 				{
-					audioService.B(2);
+					audioService.SetQualityLevel(2);
 				}
 			}
 		}
 
 		private float GetSoundVolume(string id)
 		{
-			SoundGroupPair soundGroupPair = ServiceLocator.am<UserConfigSection>().aC().SoundVolumes.Find((SoundGroupPair pair) => pair.Id == id) ?? AppConfig.GetSection<XmlUserConfig>().SoundVolumes.Find((SoundGroupPair pair) => pair.Id == id);
+			SoundGroupPair soundGroupPair = ServiceLocator.Get<UserConfigSection>().GetConfig().SoundVolumes.Find((SoundGroupPair pair) => pair.Id == id) ?? AppConfig.GetSection<XmlUserConfig>().SoundVolumes.Find((SoundGroupPair pair) => pair.Id == id);
 			return (soundGroupPair != null) ? soundGroupPair.Value : 1f;
 		}
 
@@ -190,14 +190,14 @@ namespace App.Registration
 
 		private void UpdateLocalizationVariables()
 		{
-			XmlUserConfig xmlUserConfig = ServiceLocator.am<UserConfigSection>().aC();
-			TrackCatalog trackCatalog = ServiceLocator.am<TrackCatalog>();
-			XmlAppEdition edition = trackCatalog.aHw;
-			Localization.b();
-			Localization.A("language", xmlUserConfig.Language);
-			Localization.A("edition", edition.Id);
-			Localization.A("platform", Enum.GetName(typeof(MagicBuildTarget), Global.BuildTarget()));
-			Localization.A("package", trackCatalog.Z());
+			XmlUserConfig xmlUserConfig = ServiceLocator.Get<UserConfigSection>().GetConfig();
+			TrackCatalog trackCatalog = ServiceLocator.Get<TrackCatalog>();
+			XmlAppEdition edition = trackCatalog.Edition;
+			Localization.ClearVariables();
+			Localization.SetVariable("language", xmlUserConfig.Language);
+			Localization.SetVariable("edition", edition.Id);
+			Localization.SetVariable("platform", Enum.GetName(typeof(MagicBuildTarget), Global.BuildTarget));
+			Localization.SetVariable("package", trackCatalog.GetPackageName());
 		}
 	}
 }

@@ -22,9 +22,9 @@ namespace App.Registration
 		public override void RegisterAdServices()
 		{
 			base.RegisterAdServices();
-			GameMessage.aM().e(ServiceLocator.am<ProfileManager>());
-			GameMessage.aM().e(ServiceLocator.am<OfflineProfileService>());
-			GameMessage.aM().e(ServiceLocator.am<UserConfigSection>());
+			GameMessage.GetRootNode().AddChild(ServiceLocator.Get<ProfileManager>());
+			GameMessage.GetRootNode().AddChild(ServiceLocator.Get<OfflineProfileService>());
+			GameMessage.GetRootNode().AddChild(ServiceLocator.Get<UserConfigSection>());
 		}
 
 		protected override void OnBundleLoadFailed(string bundleName)

@@ -16,7 +16,7 @@ namespace App.Registration
 		{
 			base.ApplyEdition();
 			ChooseStartupEdition();
-			aR();
+			NextState();
 		}
 
 		public void ChooseStartupEdition()
@@ -30,12 +30,12 @@ namespace App.Registration
 					text = gameSection.BsStartupEdition;
 				}
 			}
-			string[] editions = ((XmlGameSettings)ServiceLocator.am<TrackCatalog>().vt).Editions;
+			string[] editions = ((XmlGameSettings)ServiceLocator.Get<TrackCatalog>().Settings).Editions;
 			if (string.IsNullOrEmpty(text) && editions != null && editions.Length > 0)
 			{
 				text = editions[0];
 			}
-			ServiceLocator.am<TrackCatalog>().G(text);
+			ServiceLocator.Get<TrackCatalog>().SetEdition(text);
 		}
 	}
 }

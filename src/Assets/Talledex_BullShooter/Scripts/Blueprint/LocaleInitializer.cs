@@ -33,21 +33,21 @@ namespace App.Registration
 		public override void RegisterServices()
 		{
 			base.RegisterServices();
-			aL<EditionSelector>();
-			GameMessage.aM().e(ServiceLocator.am<NativeToolsPluginManager>());
-			I("Ads_" + ServiceLocator.am<TrackCatalog>().aHw.Id);
+			PushState<EditionSelector>();
+			GameMessage.GetRootNode().AddChild(ServiceLocator.Get<NativeToolsPluginManager>());
+			I("Ads_" + ServiceLocator.Get<TrackCatalog>().Edition.Id);
 			I("Ads_Tracks");
 		}
 
 		private void ApplyCulture()
 		{
-			if (Global.TargetPlatform() == MagicPlatform.MOBILE && !Application.isEditor)
+			if (Global.TargetPlatform == MagicPlatform.MOBILE && !Application.isEditor)
 			{
 				return;
 			}
 			CultureInfo cultureInfo = new CultureInfo("en-GB");
 			CultureInfo cultureInfo2 = null;
-			string culture = ServiceLocator.am<TrackCatalog>().aHw.Culture;
+			string culture = ServiceLocator.Get<TrackCatalog>().Edition.Culture;
 			if (!string.IsNullOrEmpty(culture))
 			{
 				try
@@ -71,16 +71,16 @@ namespace App.Registration
 
 		private void InitializeLanguage()
 		{
-			XmlUserConfig xmlUserConfig = ServiceLocator.am<UserConfigSection>().aC();
+			XmlUserConfig xmlUserConfig = ServiceLocator.Get<UserConfigSection>().GetConfig();
 			if (!string.IsNullOrEmpty(xmlUserConfig.Language))
 			{
 				return;
 			}
 			string english = CultureMap.GetDefaultLanguageCode();
-			string[] languages = ServiceLocator.am<TrackCatalog>().aHw.Languages;
+			string[] languages = ServiceLocator.Get<TrackCatalog>().Edition.Languages;
 			if (languages.Length == 0)
 			{
-				Global.LogErrorMessage("UserConfigManager: no languages defined for edition " + ServiceLocator.am<TrackCatalog>().aHw);
+				Global.LogErrorMessage("UserConfigManager: no languages defined for edition " + ServiceLocator.Get<TrackCatalog>().Edition);
 				return;
 			}
 			SystemLanguage systemLanguage = Application.systemLanguage;

@@ -60,12 +60,12 @@ namespace App.Registration
 
 		public void PushScreen<T>(ServiceLocator screen) where T : ServiceLocator
 		{
-			screen.f(vP: true);
+			screen.SetTransitioning(true);
 			Toggle();
-			screen.XB.A(delegate
+			screen.Scheduler.Schedule(delegate
 			{
-				screen.f(vP: false);
-				screen.aL<T>();
+				screen.SetTransitioning(false);
+				screen.PushState<T>();
 			}, 0.25);
 		}
 
@@ -92,28 +92,28 @@ namespace App.Registration
 
 		public void ReplaceScreen<T>(ServiceLocator screen) where T : ServiceLocator
 		{
-			screen.f(vP: true);
+			screen.SetTransitioning(true);
 			Toggle();
-			screen.XB.A(delegate
+			screen.Scheduler.Schedule(delegate
 			{
-				screen.f(vP: false);
-				screen.aM<T>();
+				screen.SetTransitioning(false);
+				screen.ChangeState<T>();
 			}, 0.25);
 		}
 
 		public void ToggleScreen(ServiceLocator screen, Action onComplete)
 		{
-			screen.f(vP: true);
+			screen.SetTransitioning(true);
 			if (TryBeginClose())
 			{
-				screen.XB.A(delegate
+				screen.Scheduler.Schedule(delegate
 				{
-					screen.f(vP: false);
+					screen.SetTransitioning(false);
 					onComplete();
 				}, 0.25);
 				return;
 			}
-			screen.f(vP: false);
+			screen.SetTransitioning(false);
 			onComplete();
 		}
 
@@ -122,10 +122,10 @@ namespace App.Registration
 			bool value = true;
 			if (lastTime < 0f)
 			{
-				lastTime = Global.PrimaryMetric();
+				lastTime = Global.PrimaryMetric;
 			}
-			float deltaTime = Global.PrimaryMetric() - lastTime;
-			lastTime = Global.PrimaryMetric();
+			float deltaTime = Global.PrimaryMetric - lastTime;
+			lastTime = Global.PrimaryMetric;
 			if (panel == null || toggleButton == null)
 			{
 				return;

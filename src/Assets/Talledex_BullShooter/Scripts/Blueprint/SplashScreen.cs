@@ -119,12 +119,12 @@ namespace App.Registration
 			{
 				return Resources.Load(StripExtension(file)) as Texture2D;
 			}
-			string buildPackage = Global.SettingsDialog().BsSelectedPackage;
-			XmlAppPackage packageTemplate = AppConfig.GetSection<XmlAppSectionPackages>().GetPackageTemplate(Global.BuildTarget(), buildPackage);
+			string buildPackage = Global.SettingsDialog.BsSelectedPackage;
+			XmlAppPackage packageTemplate = AppConfig.GetSection<XmlAppSectionPackages>().GetPackageTemplate(Global.BuildTarget, buildPackage);
 			string target = "Assets/Resources/" + file;
 			if (packageTemplate.Preprocessing != null && packageTemplate.Preprocessing.FileMappings != null)
 			{
-				string text = packageTemplate.Preprocessing.FileMappings.Where((XmlAppFileMapping mapping) => mapping.Target.Equals(target) && (mapping.Platforms == null || BuildTargetExtensions.ContainsTarget(mapping.Platforms, Global.BuildTarget()))).Select((XmlAppFileMapping mapping) => mapping.Source).FirstOrDefault();
+				string text = packageTemplate.Preprocessing.FileMappings.Where((XmlAppFileMapping mapping) => mapping.Target.Equals(target) && (mapping.Platforms == null || BuildTargetExtensions.ContainsTarget(mapping.Platforms, Global.BuildTarget))).Select((XmlAppFileMapping mapping) => mapping.Source).FirstOrDefault();
 				if (text != null)
 				{
 					return AssetLoader.A(text) as Texture2D;
@@ -159,7 +159,7 @@ namespace App.Registration
 
 		private void Finish()
 		{
-			aR();
+			NextState();
 			A(this);
 		}
 

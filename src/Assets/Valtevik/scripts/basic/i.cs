@@ -7,6 +7,7 @@ using App.Flow;
 using App.Globals;
 using App.Requests;
 using Magic.Game.Common;
+using User = Magic.Game.Common.User;
 using UnityEngine;
 using System.Security.Cryptography;
 
@@ -38,7 +39,7 @@ namespace Geometry {
             bool empty = this.Profiles.Aggregate(false, (current, item) => current || item.HasData());
             if (!empty) return null;
             string text = "";
-            string text2 = ServiceLocator.am<TrackCatalog>().aHw.Id;
+            string text2 = ServiceLocator.Get<TrackCatalog>().Edition.Id;
             for (int i = 0; i < this.Profiles.Count; i++) {
                 if (this.Profiles[i] == CurrentProfile) this.Profiles[i].FetchSlotData();
                 if (this.Profiles[i].HasData()) {
@@ -54,8 +55,8 @@ namespace Geometry {
         }
 
         public void LoadProfiles() {
-            UserConfigSection hv = ServiceLocator.am<UserConfigSection>();
-            foreach (string command in hv.aC().ProfileStats) {
+            UserConfigSection hv = ServiceLocator.Get<UserConfigSection>();
+            foreach (string command in hv.GetConfig().ProfileStats) {
                 ProfileStats profile = ProfileStats.FromCommandString(command);
                 if (profile != null)
                     this.Profiles.Add(profile);
@@ -63,8 +64,8 @@ namespace Geometry {
         }
 
         public void SaveProfiles() {
-            UserConfigSection hv = ServiceLocator.am<UserConfigSection>();
-            hv.aC().ProfileStats.Clear();
+            UserConfigSection hv = ServiceLocator.Get<UserConfigSection>();
+            hv.GetConfig().ProfileStats.Clear();
             foreach (ProfileStats profile in this.Profiles)
             {
                 profile.FetchSlotData();
@@ -72,7 +73,7 @@ namespace Geometry {
                 if (profile.HasData())
                 {
                     string item = profile.ToCommandString();
-                    hv.aC().ProfileStats.Add(item);
+                    hv.GetConfig().ProfileStats.Add(item);
                 }
             }
         }
@@ -81,8 +82,8 @@ namespace Geometry {
             if (this.CurrentProfile != null) {
                 this.CurrentProfile.FetchSlotData();
             }
-            AdSlotRegistry registry = ServiceLocator.am<AdSlotRegistry>();
-            registry.aA();
+            AdSlotRegistry registry = ServiceLocator.Get<AdSlotRegistry>();
+            registry.FlushSlots();
             this.CurrentProfile = null;
             foreach (ProfileStats current in from c in this.Profiles where c.GetProfileName()==k select c) {
                 Global.LogCategoryMessage(LogCat.DIGA, "switching to profile '" + k + "'", null);
@@ -399,7 +400,7 @@ namespace Geometry {
             byte[] array = System.Convert.FromBase64String(k);
             uint num = (uint)this.ReadInt(array, array.Length - 4);
             Crc32Calculator crc = new Crc32Calculator();
-            uint num2 = crc.A(array, array.Length - 4);
+            uint num2 = crc.Compute(array, array.Length - 4);
             if (num2 != num) {
                 Global.LogErrorCategory(LogCat.DIGA, "DecodeDigaData: crc32 does not match " + num + " , " + num2, null);
                 return false;
@@ -518,8 +519,8 @@ namespace Geometry {
 
         internal void FetchSlotData() {
             Global.LogCategoryMessage(LogCat.DIGA, "fetching data for profile '" + this.ProfileName + "'", null);
-            AdSlotRegistry registry = ServiceLocator.am<AdSlotRegistry>();
-            foreach (AdSlotBase current in registry.agA) {
+            AdSlotRegistry registry = ServiceLocator.Get<AdSlotRegistry>();
+            foreach (AdSlotBase current in registry.Slots) {
 
                 this.UpdateSlot(current);
 
@@ -576,7 +577,7 @@ namespace Geometry {
                                 }), null);
             }
             Crc32Calculator crc = new Crc32Calculator();
-            uint v = crc.A(list.ToArray());
+            uint v = crc.Compute(list.ToArray());
             list.AddRange(this.IntToBytes((int)v));
             return System.Convert.ToBase64String(list.ToArray());
         }
@@ -635,7 +636,7 @@ namespace Geometry {
             Matrix design = new Matrix(0, 0);
             DoubleBuffer values = new DoubleBuffer(0);
             values.Resize(this.Vertices.Count);
-            design.a(this.Vertices.Count, 3);
+            design.Resize(this.Vertices.Count, 3);
             DoubleBuffer row = new DoubleBuffer(0);
             row.Resize(3);
             DoubleBuffer coeffX = new DoubleBuffer(0);
@@ -645,14 +646,14 @@ namespace Geometry {
             coeffY.Resize(3);
             coeffZ.Resize(3);
             for (int i = 0; i < this.Vertices.Count; i++) {
-                row.A(0, 1.0);
-                row.A(1, (double)this.Corners[i].x);
-                row.A(2, (double)this.Corners[i].y);
-                design.A(i, row);
+                row[0] = 1.0;
+                row[1] = (double)this.Corners[i].x;
+                row[2] = (double)this.Corners[i].y;
+                design.SetRow(i, row);
             }
-            Matrix transposed = design.B();
+            Matrix transposed = design.Transpose();
             Matrix inverse = new Matrix(0, 0);
-            (transposed * design).A(ref inverse);
+            (transposed * design).Invert(ref inverse);
             Matrix solver = inverse * transposed;
             double d = 0.0;
             double d2 = 0.0;
@@ -671,20 +672,20 @@ namespace Geometry {
                 num2--;
             }
             for (int i = 0; i < this.Vertices.Count; i++) {
-                values.A(i, (double)this.Vertices[i].x);
+                values[i] = (double)this.Vertices[i].x;
             }
             coeffX = solver * values;
             for (int i = 0; i < this.Vertices.Count; i++) {
-                values.A(i, (double)this.Vertices[i].y);
+                values[i] = (double)this.Vertices[i].y;
             }
             coeffY = solver * values;
             for (int i = 0; i < this.Vertices.Count; i++) {
-                values.A(i, (double)this.Vertices[i].z);
+                values[i] = (double)this.Vertices[i].z;
             }
             coeffZ = solver * values;
             List<Vector3> list = new List<Vector3>();
             for (int i = 0; i < 4; i++) {
-                list.Add(new Vector3((float)(coeffX.A(0) + coeffX.A(1) * ((double)k[i].x + (double)num) + coeffX.A(2) * ((double)k[i].y + (double)num2)), (float)(coeffY.A(0) + coeffY.A(1) * ((double)k[i].x + (double)num) + coeffY.A(2) * ((double)k[i].y + (double)num2)), (float)(coeffZ.A(0) + coeffZ.A(1) * ((double)k[i].x + (double)num) + coeffZ.A(2) * ((double)k[i].y + (double)num2))));
+                list.Add(new Vector3((float)(coeffX[0] + coeffX[1] * ((double)k[i].x + (double)num) + coeffX[2] * ((double)k[i].y + (double)num2)), (float)(coeffY[0] + coeffY[1] * ((double)k[i].x + (double)num) + coeffY[2] * ((double)k[i].y + (double)num2)), (float)(coeffZ[0] + coeffZ[1] * ((double)k[i].x + (double)num) + coeffZ[2] * ((double)k[i].y + (double)num2))));
             }
             return list;
         }

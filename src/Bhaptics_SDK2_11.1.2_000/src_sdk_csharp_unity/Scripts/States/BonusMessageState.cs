@@ -58,9 +58,9 @@ namespace App.Screens
     /// <summary>
     /// Called when the state opens.
     /// </summary>
-    public override void Open()
+    public override void OnEnter()
     {
-      base.Open();
+      base.OnEnter();
       this.NeedsMasterCanvas = true;
 
       this.SetActionPressed(false);
@@ -72,7 +72,7 @@ namespace App.Screens
         coins <= 0 ? "nogift" : "gift"
       };
 
-      this.SetText((ScreenState)GuiReader.LoadGui(this, "StateBonusMessage", restrictions));
+      this.SetScreenState((ScreenState)GuiReader.LoadGui(this, "StateBonusMessage", restrictions));
 
       this.ButtonCancel.OnClick = this.OnCancelClick;
       this.ButtonAction.OnClick = this.OnActionClick;

@@ -18,9 +18,9 @@ namespace App.Screens
     /// Called when a message is received.
     /// </summary>
     /// <param name="sender"></param>
-    public override void OnMessage(GameMessage sender)
+    public override void HandleMessage(GameMessage sender)
     {
-      base.OnMessage(sender);
+      base.HandleMessage(sender);
 
       if (sender is BonusMessageState)
       {
@@ -47,7 +47,7 @@ namespace App.Screens
                 ServiceLocator.Get<UserConfigSection>().GetConfig().ShowSocialLogin = true;
                 ServiceLocator.Get<UserConfigSection>().Save();
                 this.ShowStep(FacebookLoginState.FacebookLoginStep.Idle, this.GetStatusMessage());
-                this.Activate<FbPluginManager>().Invoke("logout", new string[0]);
+                this.PushState<FbPluginManager>().Invoke("logout", new string[0]);
               }
               else
               {
@@ -78,7 +78,7 @@ namespace App.Screens
 
         ServiceLocator.Get<BonusMessageState>().bonusType = "gfp";
         ServiceLocator.Get<BonusMessageState>().message = informText;
-        this.Activate<BonusMessageState>();
+        this.PushState<BonusMessageState>();
       }
       else
       {

@@ -60,20 +60,20 @@ namespace App.Screens
     /// <summary>
     /// Called when the state closes.
     /// </summary>
-    public override void Close()
+    public override void OnExit()
     {
       ServiceLocator.Get<UserConfigSection>().Save();
 
-      base.Close();
+      base.OnExit();
     }
 
     /// <summary>
     /// Called when the state opens.
     /// </summary>
-    public override void Open()
+    public override void OnEnter()
     {
-      base.Open();
-      SetText((ScreenState)GuiReader.LoadGui(this, "StateGameOptions", null));
+      base.OnEnter();
+      SetScreenState((ScreenState)GuiReader.LoadGui(this, "StateGameOptions", null));
       this.GameUser = (XmlGameUserConfig)ServiceLocator.Get<UserConfigSection>().GetConfig();
       this.Languages = ServiceLocator.Get<TrackCatalog>().Settings.Languages;
       this.ButtonLanguage.OnClick = this.OnClickLanguage;
@@ -100,7 +100,7 @@ namespace App.Screens
 
       ServiceLocator.Get<AppBootstrap>().OpenDebugOverlay();
 
-      GameMessage.Post(new CultureMap.LocaleHelper(), true);
+      GameMessage.Broadcast(new CultureMap.LocaleHelper(), true);
 
       if (ServiceLocator.Get<StateNetworkTransfer>().Session() != null) 
         ServiceLocator.Get<StateNetworkTransfer>().Session().Language = this.GameUser.Language; 

@@ -20,15 +20,15 @@ namespace App.Screens
     /// <summary> The wallet popup </summary>
     private MobileWalletPopup walletPopup;
 
-    public override void Close()
+    public override void OnExit()
     {
       this.inAppManager = null;
-      base.Close();
+      base.OnExit();
     }
 
-    public override void Open()
+    public override void OnEnter()
     {
-      base.Open();
+      base.OnEnter();
       this.inAppManager = ServiceLocator.Get<InAppManager>();
       this.walletPopup = ServiceLocator.Get<MobileWalletPopup>();
       this.walletPopup.SetMode(MobileWalletPopup.WalletMode.Status);
@@ -100,7 +100,7 @@ namespace App.Screens
           break;
       }
 
-      this.walletPopup.SetMessage(Localization.Get(message));
+      this.walletPopup.SetText(Localization.Get(message));
     }
   }
 }

@@ -36,20 +36,20 @@ namespace App.Screens
     /// <summary>
     /// Called when the state closes.
     /// </summary>
-    public override void Close()
+    public override void OnExit()
     {
       ServiceLocator.Get<MenuStack>().Pop(this);
-      base.Close();
+      base.OnExit();
     }
 
     /// <summary>
     /// Called when the state opens.
     /// </summary>
-    public override void Open()
+    public override void OnEnter()
     {
-      base.Open();
+      base.OnEnter();
       this.NeedsMasterCanvas = true;
-      SetText((ScreenState)GuiReader.LoadGui(this, "StateGameRateApp", null));
+      SetScreenState((ScreenState)GuiReader.LoadGui(this, "StateGameRateApp", null));
 
       ServiceLocator.Get<MenuStack>().Push(this);
 
@@ -69,8 +69,8 @@ namespace App.Screens
       {
         ServiceLocator.Get<RateDialogController>().DisableRateDialog();
         string url = Localization.Get("RateAppUrl");
-        url = url.Replace("%bundleId%", ServiceLocator.Get<AppConfig>().Product.ProductIdentifier);
-        url = url.Replace("%platform%", System.Enum.GetName(typeof(MagicBuildTarget), Global.BuildTarget()));
+        url = url.Replace("%bundleId%", ServiceLocator.Get<AppConfig>().Loader.ProductIdentifier);
+        url = url.Replace("%platform%", System.Enum.GetName(typeof(MagicBuildTarget), Global.BuildTarget));
 
         Global.LogCategoryMessage(LogCat.WEB, "opening url " + url, null);
         UnityEngine.Application.OpenURL(url);
@@ -101,8 +101,8 @@ namespace App.Screens
       string subject = Localization.Get("FeedbackSubject");
       string body = Localization.GetOrDefault("FeedbackBody", string.Empty);
 
-      body = body.Replace("%product%", ServiceLocator.Get<AppConfig>().Product.ProductIdentifier);
-      body = body.Replace("%platform%", System.Enum.GetName(typeof(MagicBuildTarget), Global.BuildTarget()));
+      body = body.Replace("%product%", ServiceLocator.Get<AppConfig>().Loader.ProductIdentifier);
+      body = body.Replace("%platform%", System.Enum.GetName(typeof(MagicBuildTarget), Global.BuildTarget));
       body = body.Replace("%device%", DeviceIdentity.GetDeviceModel());
       body = body.Replace("%version%", ServiceLocator.Get<UpdateManager>().GetVersion().ToString());
 

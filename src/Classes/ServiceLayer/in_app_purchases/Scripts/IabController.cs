@@ -254,7 +254,7 @@ namespace App.Commands
                             msg.RedeemedPurchase = redeem.TargetPurchase;
                             msg.Voucher = redeem.Voucher;
 
-                            GameMessage.A(msg, true);
+                            GameMessage.Broadcast(msg, true);
                         }
 
                         this.m_redeemRequests.RemoveAt(i);
@@ -345,7 +345,7 @@ namespace App.Commands
         {
             BillingResultEvent resultMsg = new BillingResultEvent();
             resultMsg.Result = result;
-            GameMessage.A(resultMsg, true);
+            GameMessage.Broadcast(resultMsg, true);
         }
 
         public void StopBilling()
@@ -411,7 +411,7 @@ namespace App.Commands
 
             PurchaseEvent dataMsg = new PurchaseEvent();
             dataMsg.CompletedPurchase = PendingPurchase;
-            GameMessage.A(dataMsg, true);
+            GameMessage.Broadcast(dataMsg, true);
 
             RedeemPurchases();
             Persist();
@@ -431,12 +431,12 @@ namespace App.Commands
 
             InventoryEvent dataMsg = new InventoryEvent();
             dataMsg.Products = productList;
-            GameMessage.A(dataMsg, true);
+            GameMessage.Broadcast(dataMsg, true);
         }
 
         private void MarkBundleContents()
         {
-            string product_id = ServiceLocator.am<AssetStreaming.AppConfig>().vU.ProductIdentifier;
+            string product_id = ServiceLocator.Get<AssetStreaming.AppConfig>().Loader.ProductIdentifier;
 
             List<InAppManager.InventoryProduct> special_offers = Products.FindAll(delegate(InventoryProduct product)
             {
@@ -483,7 +483,7 @@ namespace App.Commands
 
         public void HandleSuccess(string[] args)
         {
-            GameMessage.A(new InAppManager.BillingResultEvent(), true);
+            GameMessage.Broadcast(new InAppManager.BillingResultEvent(), true);
         }
 
         public void HandleError(string[] args)
@@ -540,20 +540,20 @@ namespace App.Commands
 
                 Global.LogCategory(LogCat.IN_APP_PURCHASE, "30" + pc);
 
-                TrackCatalog cl = ServiceLocator.am<TrackCatalog>();
-                string url = cl.B(2);
+                TrackCatalog cl = ServiceLocator.Get<TrackCatalog>();
+                string url = cl.GetServerUrl(2);
 
                 StringBuilder parameters = new StringBuilder("?");
-                parameters.Append("devicehash=" + Global.DialogState().A());
-                parameters.Append("&edition=" + ServiceLocator.am<TrackCatalog>().aHw.Id);
-                parameters.Append("&installationid=" + Global.InstallationId());
+                parameters.Append("devicehash=" + Global.DialogState.A());
+                parameters.Append("&edition=" + ServiceLocator.Get<TrackCatalog>().Edition.Id);
+                parameters.Append("&installationid=" + Global.InstallationId);
                 parameters.Append("&itemid=" + pc.ProductId);
                 parameters.Append("&orderid=" + WWW.EscapeURL(pc.OrderId));
                 parameters.Append("&quantity=1");
                 parameters.Append("&timestamp=" + pc.Timestamp);
-                if (!ServiceLocator.am<ProfileManager>().GetCurrentProfile().IsDefaultProfile)
+                if (!ServiceLocator.Get<ProfileManager>().GetCurrentProfile().IsDefaultProfile)
                 {
-                    parameters.Append("&playerid=" + WWW.EscapeURL(ServiceLocator.am<ProfileManager>().GetCurrentProfile().Player.Nickname));
+                    parameters.Append("&playerid=" + WWW.EscapeURL(ServiceLocator.Get<ProfileManager>().GetCurrentProfile().Player.Nickname));
                 }
 
                 this.m_redeemRequests.Add(new RedeemRequest(url + "IabRedeem.php" + parameters, pc));
@@ -562,17 +562,17 @@ namespace App.Commands
 
         void ShowRedeemNotifications(InAppManager.RedeemEvent msg)
         {
-            NotificationPopup npm = ServiceLocator.am<NotificationPopup>();
+            NotificationPopup npm = ServiceLocator.Get<NotificationPopup>();
 
             foreach (XmlInAppConsumableItem item in msg.Voucher.ConsumableItems)
             {
                 int soft_h_currency = Global.ParseIntOrDefault(item.Value, 0, 10);
 
                 NotificationPopup.Notification npd = new NotificationPopup.Notification();
-                npd.Title = Localization.b("StateNotificationPopup.LabelTitle.Redeem." + item.Id);
-                npd.Title = npd.Title.Replace("%x%", ServiceLocator.am<ProfileServiceBase>().QueryName(soft_h_currency, false));
-                npd.Description = Localization.b("StateNotificationPopup.TextDesc.Redeem." + item.Id);
-                npd.IconPath = Localization.b("StateNotificationPopup.IconPath.Redeem." + item.Id);
+                npd.Title = Localization.Get("StateNotificationPopup.LabelTitle.Redeem." + item.Id);
+                npd.Title = npd.Title.Replace("%x%", ServiceLocator.Get<ProfileServiceBase>().QueryName(soft_h_currency, false));
+                npd.Description = Localization.Get("StateNotificationPopup.TextDesc.Redeem." + item.Id);
+                npd.IconPath = Localization.Get("StateNotificationPopup.IconPath.Redeem." + item.Id);
 
                 npm.QueueNotification(npd);
             }
@@ -644,8 +644,8 @@ namespace App.Commands
 
         public string GetRedeemBaseUrl()
         {
-            TrackCatalog cl = ServiceLocator.am<TrackCatalog>();
-            string resultUrl = cl.B(2);
+            TrackCatalog cl = ServiceLocator.Get<TrackCatalog>();
+            string resultUrl = cl.GetServerUrl(2);
             return resultUrl;
         }
 
@@ -656,7 +656,7 @@ namespace App.Commands
         /// <returns></returns>
         private List<InAppManager.Purchase> ParsePurchases(string[] inputs)
         {
-            string product_id = ServiceLocator.am<AssetStreaming.AppConfig>().vU.ProductIdentifier;
+            string product_id = ServiceLocator.Get<AssetStreaming.AppConfig>().Loader.ProductIdentifier;
             List<InAppManager.Purchase> purchases = new List<InAppManager.Purchase>();
 
             for (int i = 1; i < inputs.Length; i += 3)

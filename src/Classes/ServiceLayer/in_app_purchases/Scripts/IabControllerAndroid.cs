@@ -22,17 +22,17 @@ public class PushMessageAndroidManager : App.Flow.PushMessageBase
             }
         }
 
-        if (Global.CurrentPlatform() == ApplicationPlatform.MOBILE && ap())
+        if (Global.CurrentPlatform == ApplicationPlatform.MOBILE && IsActive())
         {
-            aR();
+            NextState();
         }
     }
 
     public override void CancelAll()
     {
-        if (Global.CurrentPlatform() != ApplicationPlatform.MOBILE)
+        if (Global.CurrentPlatform != ApplicationPlatform.MOBILE)
         {
-            Scheduler.A();
+            Scheduler.Cancel();
         }
 
         this.Invoke("cancelAllSchedules");
@@ -40,9 +40,9 @@ public class PushMessageAndroidManager : App.Flow.PushMessageBase
 
     public override void CancelSchedule(string id)
     {
-        if (Global.CurrentPlatform() != ApplicationPlatform.MOBILE)
+        if (Global.CurrentPlatform != ApplicationPlatform.MOBILE)
         {
-            Scheduler.A();
+            Scheduler.Cancel();
         }
 
         Global.LogCategory(LogCat.PLUGINS, "cancel message schedule " + id);
@@ -63,7 +63,7 @@ public class PushMessageAndroidManager : App.Flow.PushMessageBase
 
                 int timerfactor = Convert.ToInt32(args[4]);
 
-                Scheduler.A(delegate
+                Scheduler.Schedule(delegate
                 {
                     this.ShowPushNotification(args[2], args[3]);
                 }, timerfactor);

@@ -41,9 +41,9 @@ namespace App.Flow
 			NotificationPopup.Notification msg = new NotificationPopup.Notification();
 			msg.Title = title;
 			msg.Description = text;
-			msg.IconPath = Localization.b("StateNotificationPopup.IconPath.PushMessage");
+			msg.IconPath = Localization.Get("StateNotificationPopup.IconPath.PushMessage");
 
-            ServiceLocator.am<NotificationPopup>().QueueNotification(msg);
+            ServiceLocator.Get<NotificationPopup>().QueueNotification(msg);
 		}
     }
 }

@@ -140,9 +140,9 @@ namespace App.Controls
 		
 		virtual public bool Update()
 		{
-			if( m_globalTime < 0f ) m_globalTime = Global.PrimaryMetric();
-			deltaTime						= Global.PrimaryMetric() - m_globalTime;
-			m_globalTime					= Global.PrimaryMetric();
+			if( m_globalTime < 0f ) m_globalTime = Global.PrimaryMetric;
+			deltaTime						= Global.PrimaryMetric - m_globalTime;
+			m_globalTime					= Global.PrimaryMetric;
 			if( gameSession.IsPausedState() )	return false;
 			
 			for( int i = 0; i < fadingElements.Count; ++i )

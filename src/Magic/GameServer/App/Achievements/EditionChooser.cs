@@ -13,7 +13,7 @@ namespace App.Achievements
         public override void ApplyEdition()
         {
             string[] editions;
-            if ((editions = ((XmlGameSettings)ServiceLocator.am<TrackCatalog>().vt).Editions) == null || editions.Length <= 1)
+            if ((editions = ((XmlGameSettings)ServiceLocator.Get<TrackCatalog>().Settings).Editions) == null || editions.Length <= 1)
             {
                 base.ApplyEdition();
                 return;

@@ -77,8 +77,8 @@ namespace App.Achievements
         {
             if (this.mGroupSeparator == null)
             {
-                string language = ServiceLocator.am<UserConfigSection>().aC().Language;
-                string culture = ServiceLocator.am<TrackCatalog>().aHw.Culture;
+                string language = ServiceLocator.Get<UserConfigSection>().GetConfig().Language;
+                string culture = ServiceLocator.Get<TrackCatalog>().Edition.Culture;
                 this.mGroupSeparator = CultureMap.GetCulture(culture, language).NumberFormat.CurrencyGroupSeparator;
             }
             return this.mGroupSeparator;
@@ -86,7 +86,7 @@ namespace App.Achievements
 
         private InAppManager GetInAppManager()
         {
-            return this.mInAppManager ?? (this.mInAppManager = ServiceLocator.am<InAppManager>());
+            return this.mInAppManager ?? (this.mInAppManager = ServiceLocator.Get<InAppManager>());
         }
 
         public void SetDebugVisible(bool visible)
@@ -98,16 +98,16 @@ namespace App.Achievements
         {
             if (enabled != this.mEnabled)
             {
-                ArchiveMessage archive = ServiceLocator.am<ArchiveMessage>();
+                ArchiveMessage archive = ServiceLocator.Get<ArchiveMessage>();
                 this.mEnabled = enabled;
                 if (this.mEnabled)
                 {
                     this.mSkiLevel = -1;
-                    archive.A(this.RegisterTransfers);
-                    archive.c();
+                    archive.AddSyncHandler(this.RegisterTransfers);
+                    archive.Synchronize();
                     return;
                 }
-                archive.a(this.RegisterTransfers);
+                archive.RemoveSyncHandler(this.RegisterTransfers);
             }
         }
 
@@ -118,7 +118,7 @@ namespace App.Achievements
 
         public override void Initialize(string state)
         {
-            StampedCounts economyState = EU.A<StampedCounts>(state);
+            StampedCounts economyState = ProtobufSerializer.Deserialize<StampedCounts>(state);
             if (economyState != null)
             {
                 this.mEconomyState = economyState;
@@ -150,12 +150,12 @@ namespace App.Achievements
         {
             base.Initialize();
             this.mEconomy = AppConfig.GetSection<XmlEconomy>();
-            this.mRaceStartMenu = ServiceLocator.am<RaceStartMenuState>();
-            this.mRaceTrack = ServiceLocator.am<RaceTrackController>();
-            this.mRaceFinishedScreen = ServiceLocator.am<RaceFinishedScreen>();
-            this.mDisqualifiedScreen = ServiceLocator.am<DisqualifiedScreen>();
+            this.mRaceStartMenu = ServiceLocator.Get<RaceStartMenuState>();
+            this.mRaceTrack = ServiceLocator.Get<RaceTrackController>();
+            this.mRaceFinishedScreen = ServiceLocator.Get<RaceFinishedScreen>();
+            this.mDisqualifiedScreen = ServiceLocator.Get<DisqualifiedScreen>();
             this.mEconomyState = (this.GetInAppManager().Options.b<StampedCounts>("e") ?? new StampedCounts());
-            ServiceLocator.am<FC>().A("Economy", this);
+            ServiceLocator.Get<FC>().A("Economy", this);
             this.ResetRepairNotification();
         }
 
@@ -175,21 +175,21 @@ namespace App.Achievements
 
         public override string GetLabel()
         {
-            return Convert.ToBase64String(EU.A(this.mEconomyState));
+            return Convert.ToBase64String(ProtobufSerializer.Serialize(this.mEconomyState));
         }
 
-        public override void Tick()
+        public override void OnUpdate()
         {
-            base.Tick();
+            base.OnUpdate();
             if (!this.IsEnabled())
             {
                 return;
             }
-            if (Global.PrimaryMetric() - this.mLastUpdateTime <= 1f)
+            if (Global.PrimaryMetric - this.mLastUpdateTime <= 1f)
             {
                 return;
             }
-            if (this.mRaceStartMenu.ap() || this.mRaceFinishedScreen.ap() || this.mDisqualifiedScreen.ap() || !this.mRaceTrack.ap())
+            if (this.mRaceStartMenu.IsActive() || this.mRaceFinishedScreen.IsActive() || this.mDisqualifiedScreen.IsActive() || !this.mRaceTrack.IsActive())
             {
                 this.CheckMegaPack();
                 this.mFreeHealth = this.GetInAppManager().GetInventory().GetConsumables().GetAmount("hf");
@@ -237,11 +237,11 @@ namespace App.Achievements
                 dictionary.Add("item", item.Id);
                 dictionary.Add("coins", string.Empty + credits);
                 dictionary.Add("parent", parent);
-                ServiceLocator.B("vpurchase", dictionary);
+                ServiceLocator.TrackEvent("vpurchase", dictionary);
                 this.UpdateSkiLevel(false);
                 InAppManager.ProductLabelHolder holder = new InAppManager.ProductLabelHolder();
                 holder.Label = item.Id;
-                GameMessage.A(holder, true);
+                GameMessage.Broadcast(holder, true);
             }
             return flag;
         }
@@ -376,8 +376,8 @@ namespace App.Achievements
 
         public Dictionary<string, string> GetTrackingParameters()
         {
-            XmlGameUserConfig xmlGameUserConfig = (XmlGameUserConfig)ServiceLocator.am<UserConfigSection>().aC();
-            string countryCode = ServiceLocator.am<CountryCheckState>().CountryCode;
+            XmlGameUserConfig xmlGameUserConfig = (XmlGameUserConfig)ServiceLocator.Get<UserConfigSection>().GetConfig();
+            string countryCode = ServiceLocator.Get<CountryCheckState>().CountryCode;
             int coins = this.mInAppManager.GetInventory().GetConsumables().GetAmount("c");
             return new Dictionary<string, string>
             {
@@ -391,7 +391,7 @@ namespace App.Achievements
                 },
                 {
                     "racetimesession",
-                    string.Empty + ServiceLocator.am<Game>().SessionRaceTime
+                    string.Empty + ServiceLocator.Get<Game>().SessionRaceTime
                 },
                 {
                     "coinsremaining",
@@ -399,7 +399,7 @@ namespace App.Achievements
                 },
                 {
                     "player",
-                    ServiceLocator.am<ProfileManager>().GetCurrentProfile().Player.Nickname
+                    ServiceLocator.Get<ProfileManager>().GetCurrentProfile().Player.Nickname
                 }
             };
         }
@@ -429,7 +429,7 @@ namespace App.Achievements
 
         public void ApplyDamage()
         {
-            if (!this.ap())
+            if (!this.IsActive())
             {
                 return;
             }
@@ -439,12 +439,12 @@ namespace App.Achievements
             {
                 return;
             }
-            XmlGameUserConfig xmlGameUserConfig = (XmlGameUserConfig)ServiceLocator.am<UserConfigSection>().aC();
+            XmlGameUserConfig xmlGameUserConfig = (XmlGameUserConfig)ServiceLocator.Get<UserConfigSection>().GetConfig();
             Dictionary<string, string> trackingParameters = xmlGameUserConfig.GetTrackingParameters();
             trackingParameters.Add("skilevel", string.Empty + this.mSkiLevel);
             trackingParameters.Add("damage", string.Empty + damage);
             trackingParameters.Add("health", string.Empty + this.GetCurrentHealth());
-            ServiceLocator.B("damage", trackingParameters);
+            ServiceLocator.TrackEvent("damage", trackingParameters);
             if (this.mFreeHealth < damage)
             {
                 damage -= this.mFreeHealth;
@@ -519,7 +519,7 @@ namespace App.Achievements
                 this.mFreeHealth,
                 this.mPaidHealth,
                 maxHealth,
-                ServiceLocator.am<InAppManager>().GetInventory()
+                ServiceLocator.Get<InAppManager>().GetInventory()
             }));
             float previousFree = (float)this.mFreeHealth;
             this.mFreeHealth = (int)GUI.HorizontalSlider(new Rect(x, y += height, width, height), (float)this.mFreeHealth, 0f, (float)maxHealth);
@@ -553,8 +553,8 @@ namespace App.Achievements
             {
                 return;
             }
-            AppSession session = ServiceLocator.am<AppSession>();
-            if (session.ap())
+            AppSession session = ServiceLocator.Get<AppSession>();
+            if (session.IsActive())
             {
                 Global.LogWarning("3", null);
                 return;
@@ -563,11 +563,11 @@ namespace App.Achievements
             this.GetInAppManager().GetInventory().Clear2();
             this.mEconomyState = new StampedCounts();
             this.Save(false);
-            Magic.Game.Common.User.XmlUserConfig xmlUserConfig = ServiceLocator.am<UserConfigSection>().aC();
+            Magic.Game.Common.User.XmlUserConfig xmlUserConfig = ServiceLocator.Get<UserConfigSection>().GetConfig();
             xmlUserConfig.ShopServerRegistered = false;
-            ServiceLocator.am<UserConfigSection>().ac();
+            ServiceLocator.Get<UserConfigSection>().Save();
             session.aHL = true;
-            ((GameMessage)ServiceLocator.am<Game>()).e(session);
+            ((GameMessage)ServiceLocator.Get<Game>()).AddChild(session);
         }
 
         public int ClaimGift()
@@ -593,7 +593,7 @@ namespace App.Achievements
             dictionary.Add("suffix", string.Empty);
             dictionary.Add("level", string.Empty + total);
             dictionary.Add("coins", string.Empty + coins);
-            ServiceLocator.B(eventName, dictionary);
+            ServiceLocator.TrackEvent(eventName, dictionary);
             this.Save(false);
             return coins;
         }
@@ -619,7 +619,7 @@ namespace App.Achievements
             dictionary.Add("skilevel", string.Empty + this.mSkiLevel);
             dictionary.Add("health", string.Empty + this.GetCurrentHealth());
             dictionary.Add("coins", string.Empty + cost);
-            ServiceLocator.B("repair", dictionary);
+            ServiceLocator.TrackEvent("repair", dictionary);
             this.mPaidHealth = this.GetInAppManager().GetInventory().GetConsumables().GetAmount("hp");
             this.UpdateHealth();
             this.Save(false);
@@ -689,7 +689,7 @@ namespace App.Achievements
 
         private void ResetRepairNotification()
         {
-            ServiceLocator.am<PushMessageBase>().CancelAll();
+            ServiceLocator.Get<PushMessageBase>().CancelAll();
             this.mRepairNotificationScheduled = false;
         }
 
@@ -767,7 +767,7 @@ namespace App.Achievements
 
         private DateTime GetNow()
         {
-            if (!Global.IsRuntimeFlagEnabled(AdConfig.aAM))
+            if (!Global.IsRuntimeFlagEnabled(AdConfig.TestMode))
             {
                 return DateTime.Now;
             }
@@ -800,7 +800,7 @@ namespace App.Achievements
             dictionary.Add("suffix", suffix);
             dictionary.Add("level", string.Empty + level);
             dictionary.Add("coins", string.Empty + coins);
-            ServiceLocator.B(eventName, dictionary);
+            ServiceLocator.TrackEvent(eventName, dictionary);
             this.MarkConsumed(id, suffix, level);
             this.GetInAppManager().GetInventory().GrantConsumable(id, 0, "c", coins, true);
             this.Save(false);
@@ -809,13 +809,13 @@ namespace App.Achievements
 
         private void Save(bool throttled = false)
         {
-            if (throttled && (double)(this.mLastSaveTime + 30f) > (double)Global.PrimaryMetric())
+            if (throttled && (double)(this.mLastSaveTime + 30f) > (double)Global.PrimaryMetric)
             {
                 return;
             }
             this.GetInAppManager().Options.A<StampedCounts>("e", this.mEconomyState);
             this.GetInAppManager().GetInventory().Save();
-            this.mLastSaveTime = Global.PrimaryMetric();
+            this.mLastSaveTime = Global.PrimaryMetric;
         }
 
         private void MarkConsumed(string id, string suffix, int level)
@@ -832,21 +832,21 @@ namespace App.Achievements
 
         private void AddNetworkTransfer(ArchiveMessage archive)
         {
-            if (!ServiceLocator.am<ProfileServiceBase>().IsActive)
+            if (!ServiceLocator.Get<ProfileServiceBase>().IsActive)
             {
-                archive.a((ServiceLocator)ServiceLocator.am<NetworkTransferState>());
+                archive.EnqueueTransfer((ServiceLocator)ServiceLocator.Get<NetworkTransferState>());
             }
         }
 
         private void AddPurchaseTransfer(ArchiveMessage archive)
         {
-            InAppManager inAppManager = ServiceLocator.am<InAppManager>();
+            InAppManager inAppManager = ServiceLocator.Get<InAppManager>();
             if (inAppManager.GetInventory() == null || inAppManager.GetInventory().GetTransactions().Count == 0)
             {
                 return;
             }
-            fP transfer = ServiceLocator.am<fP>();
-            archive.a((ServiceLocator)transfer);
+            fP transfer = ServiceLocator.Get<fP>();
+            archive.EnqueueTransfer((ServiceLocator)transfer);
         }
 
         private void AddInventoryTransfer(ArchiveMessage archive)
@@ -858,7 +858,7 @@ namespace App.Achievements
             }
             if (this.GetInAppManager().GetInventory().IsDirty)
             {
-                archive.a((ServiceLocator)ServiceLocator.am<fQ>());
+                archive.EnqueueTransfer((ServiceLocator)ServiceLocator.Get<fQ>());
             }
         }
 
@@ -873,12 +873,12 @@ namespace App.Achievements
 
         private void UpdateHealth()
         {
-            if (Global.IsRuntimeFlagEnabled(AdConfig.aAM))
+            if (Global.IsRuntimeFlagEnabled(AdConfig.TestMode))
             {
-                float elapsed = Global.PrimaryMetric() - this.mLastUpdateTime;
+                float elapsed = Global.PrimaryMetric - this.mLastUpdateTime;
                 this.mTimeOffset += elapsed * (this.mTimeScale - 1f);
             }
-            this.mLastUpdateTime = Global.PrimaryMetric();
+            this.mLastUpdateTime = Global.PrimaryMetric;
             DateTime dateTime = this.GetNow();
             if (this.mEconomyState.Timestamp == DateTime.MinValue)
             {
@@ -936,10 +936,10 @@ namespace App.Achievements
             float seconds = this.GetRepairSeconds(this.GetMaxHealth());
             if (!this.mRepairNotificationScheduled && seconds > 1800f)
             {
-                string ticker = Localization.b("LocalPushNotification.FullRepair.Ticker");
-                string title = Localization.b("LocalPushNotification.FullRepair.Title");
-                string message = Localization.b("LocalPushNotification.FullRepair.Message");
-                ServiceLocator.am<PushMessageBase>().Schedule("repaired", ticker, title, message, Mathf.CeilToInt(seconds));
+                string ticker = Localization.Get("LocalPushNotification.FullRepair.Ticker");
+                string title = Localization.Get("LocalPushNotification.FullRepair.Title");
+                string message = Localization.Get("LocalPushNotification.FullRepair.Message");
+                ServiceLocator.Get<PushMessageBase>().Schedule("repaired", ticker, title, message, Mathf.CeilToInt(seconds));
                 this.mRepairNotificationScheduled = true;
             }
         }

@@ -21,7 +21,7 @@ namespace Magic.Gui.Unity.Controls
 			{
 				return;
 			}
-			this._textureBoxStyle = GuiHelper.ReadStyle("box");
+			this._textureBoxStyle = GuiHelper.FindStyle("box");
 			GuiReader.TryGetAttribute(data, "source", out this.source, string.Empty);
 			GuiReader.TryGetBool(data, "maintainAspectRatio", out this._maintainAspectRatio, true);
 			GuiReader.TryGetAttribute(data, "horizontalAlign", out this._horizontalAlignment, "left");
@@ -32,9 +32,9 @@ namespace Magic.Gui.Unity.Controls
 			this.tintColor.a = tempAlpha;
 
 			Dictionary<string, string> dictionary = new Dictionary<string, string>();
-			this.SetTexture(GuiHelper.ReadTextureGUI(this.GetState(), this.source, dictionary, true));
+			this.SetTexture(GuiHelper.CreateImage(this.GetState(), this.source, dictionary, true));
 			this._textureBoxStyle.border = new RectOffset(0, 0, 0, 0);
-			GuiHelper.ReadScaledTextureBackground(dictionary, this._textureBoxStyle.normal.background, this._textureBoxStyle.border);
+			GuiHelper.CopyRectOffsetValues(dictionary, this._textureBoxStyle.normal.background, this._textureBoxStyle.border);
 			
 			if (this.GetBottom() != null)
 			{

@@ -64,7 +64,7 @@ namespace Magic.Gui.Unity.Controls
 			{
 				string extended_number = k.ToString(extended_textYPath);
 				string path = texturePrefix + texturePath + extended_number + extension;
-				this._sequence[k] = GuiHelper.ReadTextureGUI(this.GetState(), path, temp, true);
+				this._sequence[k] = GuiHelper.CreateImage(this.GetState(), path, temp, true);
 			}
 			this._sequenceLoopForever = true;
 		}

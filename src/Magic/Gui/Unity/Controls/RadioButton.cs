@@ -24,7 +24,7 @@ namespace Magic.Gui.Unity.Controls
 			string selectedColor;
 			GuiReader.TryGetAttribute(data, "selectedColor", out selectedColor, string.Empty);
 
-			Texture2D sprite = GuiHelper.ReadTexture(this.GetState(), skinSelected, true);
+			Texture2D sprite = GuiHelper.CreateImage(this.GetState(), skinSelected, true);
 			this._selectedStyle = new GUIStyle(this.style);
 			this._selectedStyle.normal.background = this.style.active.background;
 			this._selectedStyle.hover.background = this.style.active.background;
@@ -33,7 +33,7 @@ namespace Magic.Gui.Unity.Controls
 				this._selectedStyle.normal.background = sprite;
 				this._selectedStyle.hover.background = sprite;
 				if(!string.IsNullOrEmpty(selectedColor)) {
-					this._selectedStyle.hover.textColor = this._selectedStyle.normal.textColor = GuiHelper.ReadColor(selectedColor);
+					this._selectedStyle.hover.textColor = this._selectedStyle.normal.textColor = GuiHelper.GetColor(selectedColor);
 				}
 			}
 		}
@@ -68,7 +68,7 @@ namespace Magic.Gui.Unity.Controls
 
 		protected override void Draw2()
 		{
-			if (!((Control)this).IsEffectivelyEnabled() || this.GetState().isBlockingInput || ServiceLocator.isLockingTouchInput)
+			if (!((Control)this).IsEffectivelyEnabled() || this.GetState().IsTransitioning() || ServiceLocator.IsInputBlocked())
 			{
 				if (this.DisabledStyle != null)
 				{
@@ -84,12 +84,12 @@ namespace Magic.Gui.Unity.Controls
 				this.ApplyFocusStyle(this.style);
 				return;
 			}
-			GUI.enabled = (GUI.enabled && !ServiceLocator.isLockingTouchInput);
+			GUI.enabled = (GUI.enabled && !ServiceLocator.IsInputBlocked());
 			GUI.SetNextControlName(this.GetId());
 			bool x = GUI.Button(this.bounds, new GUIContent(this.GetChildren(), this.tooltipText), !this.GetBottom() ? ((Control)this).ApplyFocusStyle(this.style) : this._selectedStyle);
 			this.ApplyFocusStyle(this.style);
 			
-			if (x && !ServiceLocator.isInputLocked)
+			if (x && !ServiceLocator.IsClickHandled())
 			{
 				bool forceTrigger = (x && (!this.GetBottom())) || this.IsFirstInGroup;
 				if (forceTrigger || (ActionQueue.PendingAction != null && this.IsMouseOver()))
@@ -126,7 +126,7 @@ namespace Magic.Gui.Unity.Controls
 			this._selectedStyle = new GUIStyle(this.style);
 			
 			string skinSelectedSkin = "Textures/" + skin + "Selected" + "." + extension;
-			Texture2D sprite = GuiHelper.ReadTexture(this.GetState(), skinSelectedSkin, false);
+			Texture2D sprite = GuiHelper.CreateImage(this.GetState(), skinSelectedSkin, false);
 			
 			this._selectedStyle.normal.background = sprite ?? this.style.active.background;
 			this._selectedStyle.hover.background = sprite ?? this.style.active.background;

@@ -51,17 +51,17 @@ namespace Magic.Gui.Unity.Controls
 			string skinTrack;
 			GuiReader.TryGetAttribute(data, "trackSkin", out skinTrack, string.Empty);
 			
-			this._sliderStyle = GuiHelper.ReadStyle("horizontalslider");
-			this.thumbStyle = GuiHelper.ReadStyle("horizontalsliderthumb");
+			this._sliderStyle = GuiHelper.FindStyle("horizontalslider");
+			this.thumbStyle = GuiHelper.FindStyle("horizontalsliderthumb");
 	
 			if (this._sliderStyle == null || this.thumbStyle == null)
 			{
 				Global.LogErrorCategory(LogCat.GUI, "Slider: failed to get styles", null);
 				return;
 			}
-			var thumbUpTexture = GuiHelper.ReadTextureGUI(this.GetState(), skinThumbUp, dictionary, true);
-			var thumbOverTexture = GuiHelper.ReadTextureGUI(this.GetState(), skinThumbOver, dictionary, true);
-			var thumbDownTexture = GuiHelper.ReadTextureGUI(this.GetState(), skinThumbDown, dictionary, true);
+			var thumbUpTexture = GuiHelper.CreateImage(this.GetState(), skinThumbUp, dictionary, true);
+			var thumbOverTexture = GuiHelper.CreateImage(this.GetState(), skinThumbOver, dictionary, true);
+			var thumbDownTexture = GuiHelper.CreateImage(this.GetState(), skinThumbDown, dictionary, true);
 			thumbStyle.normal.background = thumbUpTexture ?? thumbStyle.normal.background;
 			thumbStyle.hover.background = thumbOverTexture ?? thumbStyle.hover.background;
 			thumbStyle.active.background = thumbDownTexture ?? thumbStyle.active.background;
@@ -71,11 +71,11 @@ namespace Magic.Gui.Unity.Controls
 			}
 			
 			// slider style
-			Texture2D sliderTexture = GuiHelper.ReadTextureGUI(this.GetState(), skinTrack, dictionary, true);
+			Texture2D sliderTexture = GuiHelper.CreateImage(this.GetState(), skinTrack, dictionary, true);
 			this._sliderStyle.normal.background = sliderTexture ?? this._sliderStyle.normal.background;
 			if (sliderTexture != null)
 			{
-				GuiHelper.ReadScaledTextureBackground(dictionary, sliderTexture, this._sliderStyle.border);
+				GuiHelper.CopyRectOffsetValues(dictionary, sliderTexture, this._sliderStyle.border);
 				this.defaultSliderSize.x = Math.Max(sliderTexture.width, this.thumbStyle.normal.background.width);
 				this.defaultSliderSize.y = Math.Max(sliderTexture.height, this.thumbStyle.normal.background.height);
 			}

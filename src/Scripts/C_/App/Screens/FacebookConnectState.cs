@@ -9,9 +9,9 @@ namespace App.Screens
 
   public class FacebookConnectState : FacebookConnectScreen
   {
-    public override void OnMessage(GameMessage s)
+    public override void HandleMessage(GameMessage s)
     {
-      base.OnMessage(s);
+      base.HandleMessage(s);
       if (s is BonusMessageState)
       {
         BonusMessageState t = s as BonusMessageState;
@@ -39,10 +39,10 @@ namespace App.Screens
               break;
             }
 
-            am<UserConfigSection>().aC().ShowSocialLogin = true;
-            am<UserConfigSection>().ac();
+            Get<UserConfigSection>().GetConfig().ShowSocialLogin = true;
+            Get<UserConfigSection>().Save();
             this.ShowStep(FacebookLoginState.FacebookLoginStep.Idle, this.GetStatusMessage());
-            this.aL<FbPluginManager>().Invoke("logout", new string[0]);
+            this.PushState<FbPluginManager>().Invoke("logout", new string[0]);
             break;
           }
         }
@@ -54,14 +54,14 @@ namespace App.Screens
       if (s == FacebookLoginState.FacebookLoginStep.Unknown || s == FacebookLoginState.FacebookLoginStep.Retry)
       {
         this.CurrentStep = s;
-        if (am<MobileWalletPopup>().ap())
+        if (Get<MobileWalletPopup>().IsActive())
         {
-          am<MobileWalletPopup>().aR();
+          Get<MobileWalletPopup>().NextState();
         }
 
-        am<BonusMessageState>().bonusType = "gfc";
-        am<BonusMessageState>().message = t;
-        this.aL<BonusMessageState>();
+        Get<BonusMessageState>().bonusType = "gfc";
+        Get<BonusMessageState>().message = t;
+        this.PushState<BonusMessageState>();
       }
       else
       {
@@ -76,15 +76,15 @@ namespace App.Screens
 
     private void ShowGiftNotification()
     {
-      int gift = am<SkiEconomy>().PurchaseByKey("gfc");
+      int gift = Get<SkiEconomy>().PurchaseByKey("gfc");
       if (gift > 0)
       {
         NotificationPopup.Notification notification = new NotificationPopup.Notification();
-        notification.Title = Localization.b("StateNotificationPopup.LabelTitle.GiftFbConnect");
+        notification.Title = Localization.Get("StateNotificationPopup.LabelTitle.GiftFbConnect");
         notification.Title = notification.Title.Replace("%x%", gift.ToString());
-        notification.Description = Localization.b("StateNotificationPopup.TextDesc.GiftFbConnect");
-        notification.IconPath = Localization.b("StateNotificationPopup.IconPath.GiftFbConnect");
-        am<NotificationPopup>().QueueNotification(notification);
+        notification.Description = Localization.Get("StateNotificationPopup.TextDesc.GiftFbConnect");
+        notification.IconPath = Localization.Get("StateNotificationPopup.IconPath.GiftFbConnect");
+        Get<NotificationPopup>().QueueNotification(notification);
       }
     }
   }

@@ -24,7 +24,7 @@ namespace App.Screens
 
     public override void OnExit()
     {
-      am<MenuStack>().Pop(this);
+      Get<MenuStack>().Pop(this);
       base.OnExit();
     }
 
@@ -32,16 +32,16 @@ namespace App.Screens
     {
       base.OnEnter();
       this.abu = true;
-      am<MenuStack>().Push(this);
+      Get<MenuStack>().Push(this);
       if (this.Item == null)
       {
         Global.LogErrorMessage("0", null);
-        this.aR();
+        this.NextState();
         return;
       }
 
-      base.a(GuiReader.LoadGui(this, "StateGameShopConfirm", null));
-      this.economy = am<SkiEconomy>();
+      base.SetScreenState(GuiReader.LoadGui(this, "StateGameShopConfirm", null));
+      this.economy = Get<SkiEconomy>();
       string imageName = "Item_" + this.Item.Id + ".png";
       if (!string.IsNullOrEmpty(this.Item.Image))
       {
@@ -55,12 +55,12 @@ namespace App.Screens
         bool fullRepair = this.economy.CanRepairFully();
         string repairKey = !fullRepair ? "partialrepair" : "fullrepair";
         imageName = "Item_" + repairKey + ".png";
-        this.TextItem.SetText(Localization.b("StateGameShop.TextTitle." + repairKey));
+        this.TextItem.SetText(Localization.Get("StateGameShop.TextTitle." + repairKey));
       }
       else
       {
         cost = this.economy.GetItemCredits(this.Item.Id, string.Empty, 0, true);
-        this.TextItem.SetText(Localization.b("StateGameShop.TextTitle." + this.Item.Id));
+        this.TextItem.SetText(Localization.Get("StateGameShop.TextTitle." + this.Item.Id));
       }
 
       this.ImageItem.SetTexture(AssetBundleManager.LoadTrackedAsset(this, "Gui/Textures/" + imageName) as UnityEngine.Texture2D);
@@ -84,13 +84,13 @@ namespace App.Screens
         return this.economy.GetRepairCost();
       }
 
-      return am<InAppManager>().GetInventory().GetConsumables().A("c");
+      return Get<InAppManager>().GetInventory().GetConsumables().A("c");
     }
 
     private void closeWithButton(Button button)
     {
       this.IsConfirmed = button == this.ButtonOk;
-      this.aR();
+      this.NextState();
     }
 
     public override void OnUpdate()

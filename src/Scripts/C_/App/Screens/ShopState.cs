@@ -59,7 +59,7 @@ namespace App.Screens
 
     public override void Cleanup()
     {
-      Scheduler.A();
+      Scheduler.Cancel();
       this.CloseCallback = null;
       this.swipe = null;
       if (this.pages != null)
@@ -76,10 +76,10 @@ namespace App.Screens
       base.OnEnter();
       B("shop", null);
       this.megapackPurchased = false;
-      am<InAppManager>().RedeemPurchases();
-      this.economy = am<SkiEconomy>();
-      this.inventory = am<Game>().IabManager.GetInventory();
-      this.products = am<Game>().IabManager.GetProducts();
+      Get<InAppManager>().RedeemPurchases();
+      this.economy = Get<SkiEconomy>();
+      this.inventory = Get<Game>().IabManager.GetInventory();
+      this.products = Get<Game>().IabManager.GetProducts();
       this.initialize();
       if (this.checkDataExist())
       {
@@ -87,7 +87,7 @@ namespace App.Screens
       }
       else
       {
-        am<InAppManager>().StopBilling();
+        Get<InAppManager>().StopBilling();
       }
     }
 
@@ -97,7 +97,7 @@ namespace App.Screens
       if (s is InAppManager.InventoryEvent)
       {
         Global.LogCategory(LogCat.IN_APP_PURCHASE, "StateGameShop: received products");
-        this.products = am<Game>().IabManager.GetProducts();
+        this.products = Get<Game>().IabManager.GetProducts();
         if (this.checkDataExist())
         {
           this.preparePage();
@@ -109,12 +109,12 @@ namespace App.Screens
       {
         InAppManager.PurchaseEvent purchaseEvent = s as InAppManager.PurchaseEvent;
         Global.LogCategory(LogCat.IN_APP_PURCHASE, "StateGameShop: purchase successful: " + purchaseEvent.CompletedPurchase);
-        Dictionary<string, string> parameters = am<SkiEconomy>().GetTrackingParameters();
+        Dictionary<string, string> parameters = Get<SkiEconomy>().GetTrackingParameters();
         parameters.Add("product", purchaseEvent.CompletedPurchase.aku);
         parameters.Add("parent", this.getParentName());
         B("purchase", parameters);
-        am<HasOffersPluginManager>().aH();
-        this.products = am<Game>().IabManager.GetProducts();
+        Get<HasOffersPluginManager>().ReportFirstDeposit();
+        this.products = Get<Game>().IabManager.GetProducts();
         if (purchaseEvent.CompletedPurchase.aku == "megapack")
         {
           this.megapackPurchased = true;
@@ -130,7 +130,7 @@ namespace App.Screens
       else if (s is InAppManager.BillingResultEvent)
       {
         InAppManager.BillingResultEvent resultEvent = s as InAppManager.BillingResultEvent;
-        if (am<PurchaseState>().ap())
+        if (Get<PurchaseState>().IsActive())
         {
           if (resultEvent.Result == InAppManager.IabResult.ERROR_GET_PRODUCTS)
           {
@@ -143,7 +143,7 @@ namespace App.Screens
         if (resultEvent.IsFailure())
         {
           string message = PurchaseState.ResultToString(resultEvent.Result);
-          this.aL<ErrorState>().Text.SetText(message);
+          this.PushState<ErrorState>().Text.SetText(message);
         }
       }
     }
@@ -151,7 +151,7 @@ namespace App.Screens
     public override void OnUpdate()
     {
       base.OnUpdate();
-      if (!aa() && this.swipe != null && this.CanvasContent != null && this.CanvasContent.isVisible)
+      if (!IsTransitioning() && this.swipe != null && this.CanvasContent != null && this.CanvasContent.isVisible)
       {
         this.swipe.Update();
       }
@@ -174,33 +174,33 @@ namespace App.Screens
       int coins = this.inventory.GetConsumables().A("c");
       if (price > coins)
       {
-        this.aL<ErrorState>().Text.SetText(Localization.b("StateGameShop.NotEnoughCredits"));
+        this.PushState<ErrorState>().Text.SetText(Localization.Get("StateGameShop.NotEnoughCredits"));
         return;
       }
 
-      am<ShopConfirmState>().Item = s;
-      this.aL<ShopConfirmState>();
+      Get<ShopConfirmState>().Item = s;
+      this.PushState<ShopConfirmState>();
     }
 
     private void onDeleteClicked(Button s)
     {
       if (s == this.ButtonDelete)
       {
-        am<Game>().IabManager.StartBilling();
+        Get<Game>().IabManager.StartBilling();
         this.update();
       }
     }
 
     private void buyItem(XmlInAppItem s, int t)
     {
-      bool purchased = am<SkiEconomy>().PurchaseItem(s, t, this.getParentName());
+      bool purchased = Get<SkiEconomy>().PurchaseItem(s, t, this.getParentName());
       if (purchased)
       {
-        this.aL<ActiveResultDialog>().Text.SetText(Localization.b("StateGameShop.Purchased"));
+        this.PushState<ActiveResultDialog>().Text.SetText(Localization.Get("StateGameShop.Purchased"));
       }
       else
       {
-        this.aL<ErrorState>().Text.SetText(Localization.b("StateGameShop.NotEnoughCredits"));
+        this.PushState<ErrorState>().Text.SetText(Localization.Get("StateGameShop.NotEnoughCredits"));
       }
 
       this.update();
@@ -214,11 +214,11 @@ namespace App.Screens
       }
 
       this.pages = new List<Page>();
-      string appId = am<global::AssetStreaming.AppConfig>().vU.ProductIdentifier;
-      List<InAppManager.InventoryProduct> storeProducts = am<Game>().IabManager.GetProducts();
+      string appId = Get<global::AssetStreaming.AppConfig>().Loader.ProductIdentifier;
+      List<InAppManager.InventoryProduct> storeProducts = Get<Game>().IabManager.GetProducts();
       List<XmlInAppProduct> appProducts = global::Configuration.AppConfig.GetSection<XmlInAppBilling>().GetProductsForApplication(appId).ToList();
       List<XmlInAppItem> items = global::Configuration.AppConfig.GetSection<XmlInAppBilling>().GetItemsForApplication(appId);
-      Inventory purchases = am<Game>().IabManager.GetInventory();
+      Inventory purchases = Get<Game>().IabManager.GetInventory();
       int entryCount = items.Count + this.products.Count;
       int pageCount = UnityEngine.Mathf.CeilToInt(entryCount / 4f);
       for (int pageIndex = 0; pageIndex < pageCount; pageIndex++)
@@ -244,7 +244,7 @@ namespace App.Screens
               bool purchased = purchases.HasPurchase(product.ProductId);
               Entry entry = new Entry(entryCanvas);
               entry.ProductIdentifier = product.ProductId;
-              string title = Localization.a(entry.TextTitle.GetQualifiedId() + "." + entry.ProductIdentifier, string.Empty);
+              string title = Localization.GetOrDefault(entry.TextTitle.GetQualifiedId() + "." + entry.ProductIdentifier, string.Empty);
               if (string.IsNullOrEmpty(title))
               {
                 title = product.Description;
@@ -265,7 +265,7 @@ namespace App.Screens
               entry.ButtonBuy.isVisible = !product.IsConsumable() ? !purchased : !this.economy.HasUnlockedSkis();
               entry.ButtonBuy.OnClick = new Action<Button>(s1 =>
               {
-                this.aL<PurchaseState>().BeginPurchase(product.ProductId);
+                this.PushState<PurchaseState>().BeginPurchase(product.ProductId);
               });
 
               string imageName = "Item_" + product.ProductId + ".png";
@@ -300,8 +300,8 @@ namespace App.Screens
 
             int credits = this.economy.GetItemCredits(item.Id, string.Empty, 0, true);
             itemEntry.LabelCoinValue.SetText(this.economy.QueryName(credits, false));
-            itemEntry.TextTitle.SetText(Localization.b(itemEntry.TextTitle.GetQualifiedId() + "." + item.Id));
-            itemEntry.Text.SetText(Localization.b(itemEntry.Text.GetQualifiedId() + "." + item.Id));
+            itemEntry.TextTitle.SetText(Localization.Get(itemEntry.TextTitle.GetQualifiedId() + "." + item.Id));
+            itemEntry.Text.SetText(Localization.Get(itemEntry.Text.GetQualifiedId() + "." + item.Id));
             string itemImageName = "Item_" + item.Id + ".png";
             if (!string.IsNullOrEmpty(item.Image))
             {
@@ -325,13 +325,13 @@ namespace App.Screens
 
     private string getParentName()
     {
-      ScreenState s = ((ServiceLocator)((GameMessage)this).aa()).aj();
+      ScreenState s = ((ServiceLocator)((GameMessage)this).GetParentNode()).GetScreenState();
       if (s != null)
       {
         return s.A();
       }
 
-      return ((GameMessage)this).aa().GetType().Name;
+      return ((GameMessage)this).GetParentNode().GetType().Name;
     }
 
     private Entry findEntry(string s)
@@ -373,7 +373,7 @@ namespace App.Screens
 
     private bool isObsolete(XmlInAppItem s)
     {
-      Inventory t = am<Game>().IabManager.GetInventory();
+      Inventory t = Get<Game>().IabManager.GetInventory();
       if (s.Id == "s1")
       {
         return t.GetConsumables().A("s2") > 0 || t.GetConsumables().A("s3") > 0;
@@ -407,12 +407,12 @@ namespace App.Screens
 
     private void initialize()
     {
-      base.a(GuiReader.LoadGui(this, "StateGameShop", null));
-      aj().LayoutChanged = this.layoutPages;
+      base.SetScreenState(GuiReader.LoadGui(this, "StateGameShop", null));
+      GetScreenState().LayoutChanged = this.layoutPages;
       this.CanvasPage.isVisible = false;
       this.CanvasSwipe.isVisible = false;
       this.ButtonDelete.OnClick = new Action<Button>(this.onDeleteClicked);
-      this.ButtonDelete.isVisible = Global.IsRuntimeFlagEnabled(AdConfig.aAm);
+      this.ButtonDelete.isVisible = Global.IsRuntimeFlagEnabled(AdConfig.Cheats);
       this.spinner = new SpinnerAnimator(this.ImageSpinner);
       this.spinner.Start();
       if (this.swipe == null)
@@ -427,7 +427,7 @@ namespace App.Screens
 
     private string getRequiredItem(XmlInAppItem s)
     {
-      Inventory t = am<Game>().IabManager.GetInventory();
+      Inventory t = Get<Game>().IabManager.GetInventory();
       if (s.Id == "s2" && t.GetConsumables().A("s1") == 0)
       {
         return "s1";
@@ -466,7 +466,7 @@ namespace App.Screens
         }
       }
 
-      string appId = am<global::AssetStreaming.AppConfig>().vU.ProductIdentifier;
+      string appId = Get<global::AssetStreaming.AppConfig>().Loader.ProductIdentifier;
       List<XmlInAppItem> t = global::Configuration.AppConfig.GetSection<XmlInAppBilling>().GetItemsForApplication(appId);
       foreach (XmlInAppItem u in t)
       {
@@ -494,8 +494,8 @@ namespace App.Screens
         }
         else
         {
-          string requiredText = Localization.b(t.TextRequired.GetQualifiedId());
-          requiredText = requiredText.Replace("%item%", Localization.b("StateGameShop.TextTitle." + requiredItem));
+          string requiredText = Localization.Get(t.TextRequired.GetQualifiedId());
+          requiredText = requiredText.Replace("%item%", Localization.Get("StateGameShop.TextTitle." + requiredItem));
           t.TextRequired.SetText(requiredText);
           t.TextRequired.isVisible = true;
           t.CanvasCredits.SetEnabled(false);
@@ -517,7 +517,7 @@ namespace App.Screens
 
         if (u != null)
         {
-          Inventory purchases = am<Game>().IabManager.GetInventory();
+          Inventory purchases = Get<Game>().IabManager.GetInventory();
           bool purchased = purchases.HasPurchase(s.ProductId);
           u.ButtonBuy.isVisible = !s.IsConsumable() ? !purchased : !this.economy.HasUnlockedSkis();
           u.ImageOwned.isVisible = !s.IsConsumable() || !this.economy.HasUnlockedSkis() ? !u.ButtonBuy.isVisible : false;

@@ -71,7 +71,7 @@ namespace Circuits
         public override void Disconnect()
         {
             Global.LogCategoryMessage(LogCat.NETWORK, "ProtocolGhostserver.Close()");
-            owner.C();
+            owner.Cancel();
             currentState = ProtocolState.IDLE;
         }
 
@@ -117,8 +117,8 @@ namespace Circuits
                 case RequestBatch.Error.ERROR_STOPPED:
                     {
                         currentState = ProtocolState.IDLE;
-                        ServiceLocator.am<ProtocolManager>().Unregister(owner);
-                        owner.A().A(new FlagMessage(false), true, true);
+                        ServiceLocator.Get<ProtocolManager>().Unregister(owner);
+                        owner.GetOwner().Send(new FlagMessage(false), true, true);
                         break;
                     }
                 case RequestBatch.Error.ERROR_COMMAND:
@@ -144,7 +144,7 @@ namespace Circuits
                             case ClientCommand.ErrorCodes.ERROR_INVALID_STATE:
                             case ClientCommand.ErrorCodes.ERROR_INVALID_VALIDATION_CLIENT:
                                 {
-                                    this.retryBlockedUntil = Global.PrimaryMetric() + 5;
+                                    this.retryBlockedUntil = Global.PrimaryMetric + 5;
                                     break;
                                 }
                         }
@@ -159,8 +159,8 @@ namespace Circuits
                                 currentState = ProtocolState.IDLE;
                                 if (this.active)
                                 {
-                                    ServiceLocator.am<ProtocolManager>().Unregister(owner);
-                                    owner.A().A(new FlagMessage(true), true, true);
+                                    ServiceLocator.Get<ProtocolManager>().Unregister(owner);
+                                    owner.GetOwner().Send(new FlagMessage(true), true, true);
                                 }
                             }
                             else
@@ -191,17 +191,17 @@ namespace Circuits
                         }
                         else if (l.FindFirstErrorIndex() == 0 && l.GetAt(0) is AuthorizeCommand)
                         {
-                            owner.A().A(new ErrorMessage(l.GetErrorCode(), l.GetErrorMessage()), true, true);
+                            owner.GetOwner().Send(new ErrorMessage(l.GetErrorCode(), l.GetErrorMessage()), true, true);
                         }
                         break;
                     }
             }
             this.ApplySessionFields(l);
-            if (this.currentState == ProtocolState.CONNECTING2 && l.GetError() == RequestBatch.Error.NONE)
+            if (this.currentState == ProtocolState.CONNECTING2 && l.GetError() == RequestBatch.Error.ERROR_NONE)
             {
                 Global.LogCategoryMessage(LogCat.NETWORK, "got response to second authorize, setting username.");
                 currentState = ProtocolState.CONNECTED;
-                owner.A().A(new PlainMessage(), true, true);
+                owner.GetOwner().Send(new PlainMessage(), true, true);
             }
             if (activeRequest != null)
             {
@@ -219,7 +219,7 @@ namespace Circuits
                 Global.Fail("ProtocolGhostserver:Open: state is not idle");
             }
 
-            this.owner.A(base.Name(), base.Index(), false, null, null);
+            this.owner.Connect(base.Name, base.Index, false, null, null);
 
             this.active = k;
             if (this.active)
@@ -230,7 +230,7 @@ namespace Circuits
                 connectRequest.Add(l);
                 string m = this.SerializeRequest(connectRequest);
                 byte[] n = Encoding.UTF8.GetBytes(m);
-                owner.A(n);
+                owner.SendBinary(n);
                 currentState = ProtocolState.CONNECTING;
                 return;
             }
@@ -249,7 +249,7 @@ namespace Circuits
                 Global.LogCategoryMessage(LogCat.NETWORK, "retrying last request");
                 currentState = ProtocolState.CONNECTED;
 
-                base.GetOwner().c();
+                base.GetOwner().ResetRequest();
 
                 this.GetOwner();
                 return;
@@ -264,11 +264,11 @@ namespace Circuits
 
         public override void Update()
         {
-            if(this.retryBlockedUntil > Global.PrimaryMetric())
+            if(this.retryBlockedUntil > Global.PrimaryMetric)
                 return;
             if (base.GetOwner().Update())
             {
-                byte[] k = base.GetOwner().b();
+                byte[] k = base.GetOwner().TryReceive();
                 if (k != null && k.Length > 0)
                 {
                     Global.LogCategoryMessage(LogCat.NETWORK, "update, received " + k.Length + " bytes");
@@ -284,7 +284,7 @@ namespace Circuits
                 }
                 currentState = ProtocolState.RETRYABLE;
                 Global.LogCategoryMessage(LogCat.NETWORK, "sending networkeventconnectionerror");
-                owner.A().A(new EmptyMessage(), true, true);
+                owner.GetOwner().Send(new EmptyMessage(), true, true);
             }
             if (currentState == ProtocolState.CONNECTED)
             {
@@ -383,12 +383,12 @@ namespace Circuits
 
         public void ParseResponse(string k, RequestBatch l)
         {
-            bool m = base.Name().Contains("/encrypted");
+            bool m = base.Name.Contains("/encrypted");
             if (m)
             {
                 byte[] n = Convert.FromBase64String(k);
                 ByteCipher o = new ByteCipher(CipherKey);
-                byte[] p = o.a(n, 0);
+                byte[] p = o.Decrypt(n, 0);
                 k = Encoding.UTF8.GetString(p);
             }
             Global.LogCategoryMessage(LogCat.NETWORK, "network receive: " + k);
@@ -468,7 +468,7 @@ namespace Circuits
             this.activeRequest = this.PrepareRequest(this.activeRequest);
             string k = this.SerializeRequest(this.activeRequest);
             byte[] l = Encoding.UTF8.GetBytes(k);
-            this.owner.A(l);
+            this.owner.SendBinary(l);
         }
 
         protected void IsConnected()
@@ -484,7 +484,7 @@ namespace Circuits
             this.activeRequest = this.PrepareRequest(sendQueue[0]);
             string k = this.SerializeRequest(this.activeRequest);
             byte[] l = Encoding.UTF8.GetBytes(k);
-            this.owner.A(l);
+            this.owner.SendBinary(l);
             sendQueue.RemoveAt(0);
         }
 
@@ -522,14 +522,14 @@ namespace Circuits
 
         private string EncryptIfEnabled(string k)
         {
-            bool flag = base.Name().Contains("/encrypted");
+            bool flag = base.Name.Contains("/encrypted");
             if (!flag)
             {
                 return k;
             }
             byte[] bytes = Encoding.UTF8.GetBytes(k);
             ByteCipher dT = new ByteCipher(CipherKey);
-            return Convert.ToBase64String(dT.A(bytes, 0));
+            return Convert.ToBase64String(dT.Encrypt(bytes, 0));
         }
     }
 }

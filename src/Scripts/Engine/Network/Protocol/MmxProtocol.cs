@@ -28,17 +28,17 @@ namespace Circuits
 
 		public override void Connect()
 		{
-			this.owner.c();
+			this.owner.ResetRequest();
 		}
 
 		public override void Disconnect()
 		{
-			this.owner.C();
+			this.owner.Cancel();
 		}
 
 		public override ProtocolState GetState()
 		{
-			switch (this.owner.a())
+			switch (this.owner.State)
 			{
 			case ConnectionState.DISCONNECTED:
 				return ProtocolState.IDLE;
@@ -102,12 +102,12 @@ namespace Circuits
 				ServerCommand bos = this.ParseServerCommand(array);
 				if (bos != null)
 				{
-					this.owner.A().A(new PayloadMessage(bos), true, true);
+					this.owner.GetOwner().Send(new PayloadMessage(bos), true, true);
 				}
 				return;
 			
 			case 51:
-				this.owner.A().A(new EmptyMessage(), true, true);
+				this.owner.GetOwner().Send(new EmptyMessage(), true, true);
 				return;
 			
 			default:
@@ -119,7 +119,7 @@ namespace Circuits
 		public override void SetActive(bool flag)
 		{
 			this.active = flag;
-			this.owner.A(base.Name(), this.Index(), false, null, null);
+			this.owner.Connect(base.Name, this.Index, false, null, null);
 		}
 
 		public override void Reset()
@@ -127,7 +127,7 @@ namespace Circuits
 			if (this.currentBatch != null)
 			{
 				byte[] data = this.SerializeBatch(this.currentBatch);
-				this.owner.A(data);
+				this.owner.SendBinary(data);
 			}
 		}
 
@@ -143,7 +143,7 @@ namespace Circuits
 		public override void Update()
 		{
 			this.GetOwner().Update();
-			for (byte[] ba = this.GetOwner().b(); ba != null; ba = this.GetOwner().b())
+			for (byte[] ba = this.GetOwner().TryReceive(); ba != null; ba = this.GetOwner().TryReceive())
 			{
 				this.Send(ba);
 			}
@@ -258,7 +258,7 @@ namespace Circuits
 			}
             this.currentBatch = this.pendingBatches[0];
             byte[] data = this.SerializeBatch(this.currentBatch);
-			this.owner.A(data);
+			this.owner.SendBinary(data);
 			this.pendingBatches.RemoveAt(0);
 		}
 	}

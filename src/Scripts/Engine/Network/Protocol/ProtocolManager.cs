@@ -28,9 +28,9 @@ namespace Circuits
 			this.CloseAllClients();
 		}
 	
-		public override void ShutdownAll()
+		public override void Shutdown()
 		{
-			base.ShutdownAll();
+			base.Shutdown();
 			this.CloseAllClients();
 		}
 	
@@ -41,7 +41,7 @@ namespace Circuits
 	
 		public static ProtocolManager Instance()
 		{
-			return ServiceLocator.am<ProtocolManager>();
+			return ServiceLocator.Get<ProtocolManager>();
 		}
 
 		public bool HasActiveClient()
@@ -60,7 +60,7 @@ namespace Circuits
 				IConnection k;
 				if ((k = current.GetOwner()) != null)
 				{
-					k.B();
+					k.Release();
 				}
 				else
 				{
@@ -80,7 +80,7 @@ namespace Circuits
 			}
 		}
 	
-		public void Update()
+		public override void Update()
 		{
 			for (int i = 0; i < this.handlers.Count; i++)
 			{

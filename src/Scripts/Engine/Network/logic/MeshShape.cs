@@ -6,7 +6,7 @@ namespace Circuits
 {
 	public class MeshShape : CollisionShape
 	{
-        public cQ Mesh;
+        public Shape Mesh;
 
 		public MeshShape()
 		{
@@ -14,10 +14,10 @@ namespace Circuits
 		
 		public override Vector3Data GetSupportPoint(float f)
 		{
-			Dk a;
-            DO n;
-            cQ.A(this.Mesh, out n, out a);
-            return new Vector3Data(a.uM, a.uO, a.uQ);
+			Mat3 a;
+            Vec3 n;
+            Shape.CalculateMassInertia(this.Mesh, out n, out a);
+            return new Vector3Data(a.M11, a.M22, a.M33);
 		}
 	}
 }

@@ -6,11 +6,11 @@ namespace Circuits
 {
 	public class ShapeBody : PhysicsObject
 	{
-		public Df Body;
+		public Body Body;
 		
-		private Dq bodyController;
+		private World bodyController;
 		
-		public ShapeBody(CollisionShape k, bool flag, Dq dqVar, bool flag2) : base(k, flag, flag2)
+		public ShapeBody(CollisionShape k, bool flag, World dqVar, bool flag2) : base(k, flag, flag2)
 		{
 			this.bodyController = dqVar;
             if (k is MeshShape)
@@ -34,12 +34,12 @@ namespace Circuits
                 }
                 if (obj.Mesh != null)
                 {
-                    this.Body = new Df(obj.Mesh);
-                    this.Body.B(base.IsTrigger());
-                    this.Body.A(Df.DG.US);
+                    this.Body = new Body(obj.Mesh);
+                    this.Body.IsTrigger = base.IsTrigger();
+                    this.Body.Damping = Body.DampingType.None;
                     if (this.GetSurface() != null || this.shape.surface != null)
                     {
-                        this.Body.e().a((this.GetSurface() == null) ? this.shape.surface.Friction : this.GetSurface().Friction);
+                        this.Body.GetMaterial().StaticFriction = (this.GetSurface() == null) ? this.shape.surface.Friction : this.GetSurface().Friction;
                     }
                 }
                 else
@@ -49,149 +49,149 @@ namespace Circuits
             }
 		}
 		
-		public override void A()
+		public override void ResetForces()
 		{
 			if (this.Body != null)
 			{
-				this.Body.a(true);
+				this.Body.ClearForces(true);
 			}
 		}
 
-		public override void A(Vector3Data fcVar)
+		public override void AddForce(Vector3Data fcVar)
 		{
 			if (this.Body != null)
 			{
-                this.Body.a(VectorConverter.ToDO(fcVar));
+                this.Body.AddForce(VectorConverter.ToDO(fcVar));
 			}
 		}
 
-		public override void A(Vector3Data fcVar, Vector3Data fcVar2)
+		public override void AddForceAtPosition(Vector3Data fcVar2, Vector3Data fcVar)
 		{
 			if (this.Body != null)
 			{
-                DO n = VectorConverter.ToDO(fcVar);
-                DO n2 = n - this.Body.H();
-                this.A(fcVar2);
-                this.Body.B(DO.c(n2, VectorConverter.ToDO(fcVar2)));
+                Vec3 n = VectorConverter.ToDO(fcVar);
+                Vec3 n2 = n - this.Body.Position;
+                this.AddForce(fcVar2);
+                this.Body.AddTorque(Vec3.Cross(n2, VectorConverter.ToDO(fcVar2)));
 			}
 		}
 		
-		public override void a(Vector3Data fcVar, Vector3Data fcVar2)
+		public override void AddImpulseAtPosition(Vector3Data fcVar, Vector3Data fcVar2)
 		{
 			if (this.Body != null)
 			{
-                this.Body.A(VectorConverter.ToDO(fcVar), VectorConverter.ToDO(fcVar2));
+                this.Body.ApplyImpulseAt(VectorConverter.ToDO(fcVar), VectorConverter.ToDO(fcVar2));
 			}
 		}
 
-		public override Vector3Data a()
+		public override Vector3Data GetAngularVelocity()
 		{
 			if (this.Body != null)
 			{
-                return VectorConverter.ToFc(this.Body.g());
+                return VectorConverter.ToFc(this.Body.AngularVelocity);
 			}
 			return Vector3Data.Zero;
 		}
 
-		public override float B()
+		public override float GetMass()
 		{
 			if (this.Body != null)
 			{
-				return this.Body.l();
+				return this.Body.Mass;
 			}
 			return 0f;
 		}
 
-		public override Vector3Data a(Vector3Data fcVar)
+		public override Vector3Data GetPointVelocity(Vector3Data fcVar)
 		{
 			if (this.Body != null)
 			{
-                Vector3Data a = fcVar - VectorConverter.ToFc(this.Body.H());
-                Vector3Data a2 = VectorConverter.ToFc(this.Body.G());
-                Vector3Data a3 = VectorConverter.ToFc(this.Body.g());
+                Vector3Data a = fcVar - VectorConverter.ToFc(this.Body.Position);
+                Vector3Data a2 = VectorConverter.ToFc(this.Body.LinearVelocity);
+                Vector3Data a3 = VectorConverter.ToFc(this.Body.AngularVelocity);
                 return a2 + Vector3Data.Cross(a3, a);
 			}
 			return Vector3Data.Zero;
 		}
 		
-		protected override Vector3Data b()
+		protected override Vector3Data GetPosition()
 		{
 			if (this.Body != null)
 			{
-                return VectorConverter.ToFc(this.Body.H());
+                return VectorConverter.ToFc(this.Body.Position);
 			}
 			return Vector3Data.Zero;
 		}
 
-		protected override RotationData C()
+		protected override RotationData GetOrientation()
 		{
 			if (this.Body != null)
 			{
-                return VectorConverter.ToFbFromDk(this.Body.h());
+                return VectorConverter.ToFbFromDk(this.Body.Orientation);
 			}
 			return default(RotationData);
 		}
 
-		public override Vector3Data c()
+		public override Vector3Data GetVelocity()
 		{
 			if (this.Body != null)
 			{
-                return VectorConverter.ToFc(this.Body.G());
+                return VectorConverter.ToFc(this.Body.LinearVelocity);
 			}
 			return Vector3Data.Zero;
 		}
 
-		public override bool D()
+		public override bool IsAwake()
 		{
-			return this.Body != null && this.Body.b();
+			return this.Body != null && this.Body.IsActive();
 		}
 
-		public override void A(bool flag)
+		public override void SetImmovable(bool flag)
 		{
 			if (this.Body != null)
 			{
-				this.Body.c(flag);
+				this.Body.IsStatic = flag;
 			}
 		}
 
-		public override void B(Vector3Data fcVar)
+		public override void SetVelocity(Vector3Data fcVar)
 		{
 			if (this.Body != null)
 			{
-                this.Body.C(VectorConverter.ToDO(fcVar));
+                this.Body.LinearVelocity = VectorConverter.ToDO(fcVar);
 			}
 		}
 		
-		public override void A(float f)
+		public override void SetFriction(float f)
 		{
 			if (this.Body != null)
 			{
-				this.Body.A(f);
+				this.Body.SetFriction(f);
 			}
 		}
 
-		public override void b(Vector3Data fcVar)
+		public override void SetAngularVelocity(Vector3Data fcVar)
 		{
 			if (this.Body != null)
 			{
-                this.Body.D(VectorConverter.ToDO(fcVar));
+                this.Body.AngularVelocity = VectorConverter.ToDO(fcVar);
 			}
 		}
 		
-		public override void A(float f, float f2)
+		public override void SetDamping(float f, float f2)
 		{
 			if (this.Body != null)
 			{
-				this.Body.A(Df.DG.US);
+				this.Body.Damping = Body.DampingType.None;
 				if (f2 > 0f)
 				{
-					this.Body.A(Df.DG.Us);
+					this.Body.Damping = Body.DampingType.All;
 				}
 				else if (f > 0f)
 				{
-					this.Body.A(Df.DG.UT);
+					this.Body.Damping = Body.DampingType.Linear;
 				}
-				this.bodyController.A(f2, f);
+				this.bodyController.SetDampingFactors(f2, f);
 			}
 		}
 
@@ -200,26 +200,26 @@ namespace Circuits
 			base.SetActive(flag);
 			if (this.Body != null)
 			{
-				this.Body.b(flag);
+				this.Body.SetActive(flag);
 			}
 		}
 		
-		public override void a(float f)
+		public override void SetMass(float f)
 		{
 			if (this.Body != null)
 			{
 				Vector3Data a = this.shape.GetSupportPoint(f);
-                Dk k = VectorConverter.ToDk(VectorConverter.ToDO(a));
-                this.Body.A(k, f, false);
+                Mat3 k = VectorConverter.ToDk(VectorConverter.ToDO(a));
+                this.Body.SetMassProperties(k, f, false);
 			}
 		}
 		
-		public override void A(float f, Vector3Data fcVar)
+		public override void SetMassProperties(float f, Vector3Data fcVar)
 		{
 			if (this.Body != null)
 			{
-                Dk k = VectorConverter.ToDk(VectorConverter.ToDO(fcVar));
-                this.Body.A(k, f, false);
+                Mat3 k = VectorConverter.ToDk(VectorConverter.ToDO(fcVar));
+                this.Body.SetMassProperties(k, f, false);
 			}
 		}
 
@@ -227,8 +227,8 @@ namespace Circuits
 		{
 			if (this.Body != null)
 			{
-				this.Body.e().a(ilVar.Friction);
-				this.Body.e().B(ilVar.Friction);
+				this.Body.GetMaterial().StaticFriction = ilVar.Friction;
+				this.Body.GetMaterial().KineticFriction = ilVar.Friction;
 			}
 			base.AssignSurface(ilVar);
 		}
@@ -239,39 +239,39 @@ namespace Circuits
 			{
 				return;
 			}
-            this.Body.c(VectorConverter.ToDO(fcVar));
-            this.Body.A(VectorConverter.ToDkFromFb(fbVar));
+            this.Body.SetPosition(VectorConverter.ToDO(fcVar));
+            this.Body.SetOrientation(VectorConverter.ToDkFromFb(fbVar));
 		}
 
-		protected override void C(Vector3Data fcVar)
+		protected override void SetPosition(Vector3Data fcVar)
 		{
 			if (this.Body != null)
 			{
-                this.Body.c(VectorConverter.ToDO(fcVar));
+                this.Body.SetPosition(VectorConverter.ToDO(fcVar));
 			}
 		}
 
-		public override void B(float f)
+		public override void SetRestitution(float f)
 		{
 			if (this.Body != null)
 			{
-				this.Body.e().A(f);
+				this.Body.GetMaterial().Restitution = f;
 			}
 		}
 
-		protected override void A(RotationData fbVar)
+		protected override void SetOrientation(RotationData fbVar)
 		{
 			if (this.Body != null)
 			{
-                this.Body.A(VectorConverter.ToDkFromFb(fbVar));
+                this.Body.SetOrientation(VectorConverter.ToDkFromFb(fbVar));
 			}
 		}
 
-		public override void c(Vector3Data fcVar)
+		public override void SetCenterOfMass(Vector3Data fcVar)
 		{
 			if (this.Body != null)
 			{
-                this.Body.b(VectorConverter.ToDO(fcVar));
+                this.Body.SetCenterOfMass(VectorConverter.ToDO(fcVar));
 			}
 		}
 	}

@@ -10,50 +10,50 @@ namespace Circuits
 		{
 		}
 		
-		public static Dk ToDk(DO vector)
+		public static Mat3 ToDk(Vec3 vector)
 		{
-			Dk uR = Dk.uR;
-			uR.uM = vector.VJ;
-            uR.uO = vector.Vj;
-            uR.uQ = vector.VK;
+			Mat3 uR = Mat3.Zero;
+			uR.M11 = vector.X;
+            uR.M22 = vector.Y;
+            uR.M33 = vector.Z;
 			return uR;
 		}
 		
-		public static DO ToDO(Vector3Data fc)
+		public static Vec3 ToDO(Vector3Data fc)
 		{
-			return new DO(fc.X, fc.Y, fc.Z);
+			return new Vec3(fc.X, fc.Y, fc.Z);
 		}
 		
-		public static Vector3Data ToFc(DO vector)
+		public static Vector3Data ToFc(Vec3 vector)
 		{
-			return new Vector3Data(vector.VJ, vector.Vj, vector.VK);
+			return new Vector3Data(vector.X, vector.Y, vector.Z);
 		}
 		
-		public static Dn ToDn(RotationData fb)
+		public static Quat ToDn(RotationData fb)
 		{
-			return new Dn(fb.afr, fb.afS, fb.afs, fb.afR);
+			return new Quat(fb.X, fb.Y, fb.Z, fb.W);
 		}
 		
-		public static RotationData ToFb(Dn dn)
+		public static RotationData ToFb(Quat dn)
 		{
-			return new RotationData(dn.Vf, dn.VG, dn.Vg, dn.VH);
+			return new RotationData(dn.X, dn.Y, dn.Z, dn.W);
 		}
 		
-		public static DO FromVector3(Vector3 vector3)
+		public static Vec3 FromVector3(Vector3 vector3)
 		{
-			return new DO(vector3.x, vector3.y, vector3.z);
+			return new Vec3(vector3.x, vector3.y, vector3.z);
 		}
 		
-		public static RotationData ToFbFromDk(Dk drVar)
+		public static RotationData ToFbFromDk(Mat3 drVar)
 		{
-			Dn dn = Dn.A(drVar);
-			return new RotationData(dn.Vf, dn.VG, dn.Vg, dn.VH);
+			Quat dn = Quat.CreateFromMatrix(drVar);
+			return new RotationData(dn.X, dn.Y, dn.Z, dn.W);
 		}
 		
-		public static Dk ToDkFromFb(RotationData fb)
+		public static Mat3 ToDkFromFb(RotationData fb)
 		{
-			Dn dn = new Dn(fb.afr, fb.afS, fb.afs, fb.afR);
-			Dk result = Dk.A(dn);
+			Quat dn = new Quat(fb.X, fb.Y, fb.Z, fb.W);
+			Mat3 result = Mat3.CreateFromQuaternion(dn);
 			return result;
 		}
 	}

@@ -30,7 +30,7 @@ namespace App.Controls
 		private List<Canvas> _rankEntries = new List<Canvas>();
 
 		private List<GetRankingCommand.RankingEntry> _rankedList = null;
-		public List<GetRankingCommand.RankingEntry> Ranking { get { return _rankedList; } set { _blockLastQueryResponseTime = Global.ElapsedTime(); _rankedList = value; } }
+		public List<GetRankingCommand.RankingEntry> Ranking { get { return _rankedList; } set { _blockLastQueryResponseTime = Global.ElapsedTime; _rankedList = value; } }
 		private float _blockLastQueryResponseTime;
 
 		private XmlUserConfig _userConfig;
@@ -71,10 +71,10 @@ namespace App.Controls
 
 			_ghostRank = null;
 
-			_userConfig = ServiceLocator.Get<UserConfigSection>().GetUserConfig();
+			_userConfig = ServiceLocator.Get<UserConfigSection>().GetConfig();
 			_playerName = ServiceLocator.Get<ProfileManager>().GetCurrentProfile().Player.Nickname;
 
-			InitializeFromView(GuiReader.LoadGui(this, "StateGameMenuPublicDuel", null));
+			SetScreenState(GuiReader.LoadGui(this, "StateGameMenuPublicDuel", null));
 
 			CanvasRank.isVisible = false;
 
@@ -178,7 +178,7 @@ namespace App.Controls
 				var color = labelRank.GetQualifiedId();
 				color.a = 1.0f;
 				labelRank.SetTextColor(color);
-				labelRank.SetText(Localization.BuildNameStringByPlayerName(rank.Name, rank.Name));
+				labelRank.SetText(Localization.GetOrDefault(rank.Name, rank.Name));
 			}
 
 			labelRank = entry.GetControlById<Magic.Gui.Unity.Controls.Label>("LabelResult");
@@ -196,7 +196,7 @@ namespace App.Controls
 		}
 
 		private Texture2D GetFlagForGmOrDefault(GetRankingCommand.RankingEntry rank) {
-			var edition = AppConfig.GetSection<XmlAppSectionEditions>().GetEdition(rank.Country);
+			var edition = Configuration.AppConfig.GetSection<XmlAppSectionEditions>().GetEdition(rank.Country);
 			int location = rank.Level;
 			if (edition != null) {
 				return GetFlagForEditionOrDefault(edition, location);
@@ -220,7 +220,7 @@ namespace App.Controls
 		}
 
 		private bool RequestSortedRanking() {
-			float timeDiff = Global.ElapsedTime() - _blockLastQueryResponseTime;
+			float timeDiff = Global.ElapsedTime - _blockLastQueryResponseTime;
 			if (Ranking == null || timeDiff > BLOCK_RESQUEST_TIMEOUT) {
 				var sortedRankingModel = new GetDuelRankingRequest(this, ServiceLocator.Get<RaceTrackController>().GetAdInterval(), GetDuelRankingRequest.RankingType.Default);
 
@@ -228,7 +228,7 @@ namespace App.Controls
 
 				ServiceLocator.Get<StateNetworkTransfer>().isErrorMode = true;
 
-				Commit<StateNetworkTransfer>();
+				PushState<StateNetworkTransfer>();
 				return true;
 			}
 			return false;
@@ -241,16 +241,16 @@ namespace App.Controls
 
 			ServiceLocator.Get<StateNetworkTransfer>().isErrorMode = true;
 
-			Commit<StateNetworkTransfer>();
+			PushState<StateNetworkTransfer>();
 		}
 
 		private void StartGame() {
-			var editionXml = (XmlGameEdition)ServiceLocator.Get<TrackCatalog>().EditionDef;
+			var editionXml = (XmlGameEdition)ServiceLocator.Get<TrackCatalog>().Edition;
 
 			ServiceLocator.Get<RaceTrackController>().Replay = _ghostRank;
 
 			_userConfig.GameMode = (GameMode)_ghostRank.Level;
-			_userConfig.RaceType = RaceType.Ai;
+			_userConfig.RaceType = RaceType.DUEL_PUBLIC;
 			_userConfig.Weather = _ghostRank.Opponent;
 
 			var track = editionXml.GetTracks().FirstOrDefault(t => t.Id == _ghostRank.Rank);

@@ -28,10 +28,10 @@ namespace App.Screens
                 var continuer = message as ShopConfirmState;
                 if (continuer.IsConfirmed())
                 {
-                    GetState<SkiEconomy>().Repair();
+                    Get<SkiEconomy>().Repair();
                     StateHolder holder = new StateHolder();
                     holder.CurrentState = this;
-                    GameMessage.Send(holder, true);
+                    GameMessage.Broadcast(holder, true);
                 }
             }
         }
@@ -39,15 +39,15 @@ namespace App.Screens
         public override void OnEnter()
         {
             base.OnEnter();
-            this.Register((ScreenState)GuiReader.LoadGui(this, "StateGameRaceBuyCredits", null));
+            this.SetScreenState((ScreenState)GuiReader.LoadGui(this, "StateGameRaceBuyCredits", null));
 
-            XmlGameEdition edition = (XmlGameEdition)GetState<TrackCatalog>().CurrentEdition;
+            XmlGameEdition edition = (XmlGameEdition)Get<TrackCatalog>().Edition;
 
             if (edition.InAppBilling)
             {
-                int price = GetState<InAppManager>().GetInventory().GetWallet().GetCount("c");
+                int price = Get<InAppManager>().GetInventory().GetWallet().GetCount("c");
 
-                this.LabelPrice.SetText(GetState<SkiEconomy>().QueryName(price, false));
+                this.LabelPrice.SetText(Get<SkiEconomy>().QueryName(price, false));
 
                 this.ButtonRepair.OnClick = this.ButtonRepair_Clicked;
                 this.ButtonShop.OnClick = this.ButtonShop_Clicked;
@@ -59,15 +59,15 @@ namespace App.Screens
 
         private void OpenRepairConfirm()
         {
-            GetState<ShopConfirmState>().Item = SkiEconomy.RepairItem;
-            OpenState<ShopConfirmState>();
+            Get<ShopConfirmState>().Item = SkiEconomy.RepairItem;
+            PushState<ShopConfirmState>();
         }
 
         private void OpenShop()
         {
             ShopState.OpenRequest request = new ShopState.OpenRequest();
             request.ReturnState = this;
-            GameMessage.Send(request, true);
+            GameMessage.Broadcast(request, true);
         }
 
         private void ButtonRepair_Clicked(Button button)

@@ -35,15 +35,15 @@ namespace App.Screens
 
         protected override void CloseScreen()
         {
-            if (GetOwner() is ServiceLocator)
+            if (GetParentNode() is ServiceLocator)
             {
-                (GetOwner() as ServiceLocator).ReplaceState<RaceStartMenuState>();
+                (GetParentNode() as ServiceLocator).ChangeState<RaceStartMenuState>();
             }
         }
 
-        public override void OnSaveCompleted(GameMessage message)
+        public override void HandleMessage(GameMessage message)
         {
-            base.OnSaveCompleted(message);
+            base.HandleMessage(message);
             if (message is ShopConfirmState)
             {
                 var continuer = message as ShopConfirmState;
@@ -52,20 +52,20 @@ namespace App.Screens
                     this.economy.Repair();
                     if (this.economy.IsHealthActive())
                     {
-                        SkiSettings sponsorRepair = GetState<RaceTrackController>().GetSessionSettings();
-                        sponsorRepair.Revision = GetState<SkiEconomy>().GetFrictionCost();
+                        SkiSettings sponsorRepair = Get<RaceTrackController>().GetSessionSettings();
+                        sponsorRepair.Revision = Get<SkiEconomy>().GetFrictionCost();
                         Global.LogCategoryMessage(LogCat.IN_APP_PURCHASE, "1" + sponsorRepair.Revision, null);
-                        GetState<RaceTrackController>().ApplySettings(sponsorRepair);
+                        Get<RaceTrackController>().ApplySettings(sponsorRepair);
                     }
-                    this.Leave();
+                    this.NextState();
                 }
             }
         }
 
-        public override void OnDisable()
+        public override void OnExit()
         {
-            GetState<MenuStack>().Pop(this);
-            base.OnDisable();
+            Get<MenuStack>().Pop(this);
+            base.OnExit();
         }
 
         public override void OnEnter()
@@ -75,11 +75,11 @@ namespace App.Screens
             this.isLowHealth = true;
             this.CheckResult = true;
 
-            this.economy = GetState<SkiEconomy>();
+            this.economy = Get<SkiEconomy>();
 
-            if (!this.economy.IsHealthActive() || GetState<RaceTrackController>().IsActiveState())
+            if (!this.economy.IsHealthActive() || Get<RaceTrackController>().IsActiveState())
             {
-                this.Leave();
+                this.NextState();
                 return;
             }
 
@@ -97,7 +97,7 @@ namespace App.Screens
             }
             else
             {
-                this.Leave();
+                this.NextState();
                 return;
             }
             ShowScreen();
@@ -107,23 +107,23 @@ namespace App.Screens
         {
             if (this.economy.CanRepairFully())
             {
-                GetState<ShopConfirmState>().Item = SkiEconomy.RepairItem;
-                OpenState<ShopConfirmState>();
+                Get<ShopConfirmState>().Item = SkiEconomy.RepairItem;
+                PushState<ShopConfirmState>();
             }
             else
             {
                 this.CloseScreen();
-                GetState<StartMenuScreen>().Refresh();
+                Get<StartMenuScreen>().Refresh();
             }
         }
 
         private void ShowScreen()
         {
-            GetState<MenuStack>().Push(this);
+            Get<MenuStack>().Push(this);
 
-            Register((ScreenState)GuiReader.LoadGui(this, "StateGameRaceCheckHealth", null));
+            SetScreenState((ScreenState)GuiReader.LoadGui(this, "StateGameRaceCheckHealth", null));
 
-            OpenState<HealthDisplayState>().ShowPage(HealthDisplayState.DisplayPage.Wait);
+            PushState<HealthDisplayState>().ShowPage(HealthDisplayState.DisplayPage.Wait);
 
             if (this.isLowHealth)
             {
@@ -153,7 +153,7 @@ namespace App.Screens
 
         private void ButtonOkay_Clicked(Button button)
         {
-            Leave();
+            NextState();
         }
 
         private void ButtonRepair_Clicked(Button button)
@@ -163,7 +163,7 @@ namespace App.Screens
 
         private static void ButtonShop_Clicked(Button button)
         {
-            GameMessage.Send(new ShopState.OpenRequest(), true);
+            GameMessage.Broadcast(new ShopState.OpenRequest(), true);
         }
     }
 }

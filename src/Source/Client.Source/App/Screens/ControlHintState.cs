@@ -30,10 +30,10 @@ namespace App.Screens
             hintPhase = 0.5f;
             lastTime = -1f;
 
-            this.Register((ScreenState)GuiReader.LoadGui(this, "StateGameRaceControlHint", null));
+            this.SetScreenState((ScreenState)GuiReader.LoadGui(this, "StateGameRaceControlHint", null));
 
-            RaceTrackController race = GetState<RaceTrackController>();
-            XmlGameUserConfig config = (XmlGameUserConfig)GetState<UserConfigSection>().GetConfig();
+            RaceTrackController race = Get<RaceTrackController>();
+            XmlGameUserConfig config = (XmlGameUserConfig)Get<UserConfigSection>().GetConfig();
             if (config.ShowControlHint && race.Camera() != null)
             {
                 PedalControl relation = (race.Camera() as ControlSchemeInput).ResetSent();
@@ -60,10 +60,10 @@ namespace App.Screens
             base.OnUpdate();
             if (lastTime < 0f)
             {
-                lastTime = Global.PrimaryMetric();
+                lastTime = Global.PrimaryMetric;
             }
-            float times = Global.PrimaryMetric() - lastTime;
-            lastTime = Global.PrimaryMetric();
+            float times = Global.PrimaryMetric - lastTime;
+            lastTime = Global.PrimaryMetric;
             if (animateHint)
             {
                 if (hintPhase == 1f || hintPhase == -1f)

@@ -57,15 +57,15 @@ namespace App.Screens
             return this.schemes;
         }
 
-        public override void OnDisable()
+        public override void OnExit()
         {
             if (race.Camera() != null)
             {
                 bool saved = this.input.SaveSettings();
                 if (saved)
                 {
-                    GetState<AmbientAudio.RaceHud>().OnRaceEvent(this.input.ResetSent());
-                    GameMessage.Send(new ControlsState.ControlsTransition(), true);
+                    Get<AmbientAudio.RaceHud>().OnRaceEvent(this.input.ResetSent());
+                    GameMessage.Broadcast(new ControlsState.ControlsTransition(), true);
                 }
                 if (this.onlineSaved)
                 {
@@ -74,21 +74,21 @@ namespace App.Screens
             }
             this.schemes.Clear();
             this.schemes = null;
-            base.OnDisable();
+            base.OnExit();
         }
 
         public override void OnEnter()
         {
             base.OnEnter();
-            this.race = GetState<RaceTrackController>();
+            this.race = Get<RaceTrackController>();
             this.input = this.race.Camera() as ControlSchemeInput;
 
-            this.controlsConfig = GetState<ProfileManager>().GetCurrentProfile().Controls;
+            this.controlsConfig = Get<ProfileManager>().GetCurrentProfile().Controls;
             this.onlineSaved = (this.controlsConfig.OnlineSaved.HasValue() && this.controlsConfig.OnlineSaved.GetValue());
 
-            this.Register((ScreenState)GuiReader.LoadGui(this, "StateGameRaceControls", null));
+            this.SetScreenState((ScreenState)GuiReader.LoadGui(this, "StateGameRaceControls", null));
 
-            this.GetRoot().LayoutChanged = new Action(RefreshSchemeLayout);
+            this.GetScreenState().LayoutChanged = new Action(RefreshSchemeLayout);
             this.camTiltControl = new ToggleController(this.CanvasCamTilt, new Action(OnCamTiltClicked));
             this.CanvasSensitivity.isVisible = (this.CanvasCamTilt.isVisible = false);
             this.camTiltAlpha = 0f;
@@ -135,10 +135,10 @@ namespace App.Screens
             }
             if (this.lastTime < 0f)
             {
-                this.lastTime = Global.PrimaryMetric();
+                this.lastTime = Global.PrimaryMetric;
             }
-            float times = Global.PrimaryMetric() - this.lastTime;
-            this.lastTime = Global.PrimaryMetric();
+            float times = Global.PrimaryMetric - this.lastTime;
+            this.lastTime = Global.PrimaryMetric;
             this.AnimateHint(times);
             this.AnimateCamTilt(times);
         }
@@ -184,7 +184,7 @@ namespace App.Screens
             if (control != null)
             {
                 StateHolder holder = new StateHolder();
-                GameMessage.Send(holder, true);
+                GameMessage.Broadcast(holder, true);
             }
         }
 
@@ -209,7 +209,7 @@ namespace App.Screens
         private void BuildSchemePages()
         {
             this.schemes = new List<ControlsState.SchemeEntry>();
-            Control parent = this.GetRoot();
+            Control parent = this.GetScreenState();
             Canvas byId = parent.GetControlById<Canvas>("CanvasControl");
             byId.isVisible = false;
             using (var enumerator = this.input.GetSchemes().GetEnumerator())

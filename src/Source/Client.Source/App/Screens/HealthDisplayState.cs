@@ -45,27 +45,27 @@ namespace App.Screens
         public override void OnEnter()
         {
             base.OnEnter();
-            XmlGameEdition edition = (XmlGameEdition)GetState<TrackCatalog>().CurrentEdition;
+            XmlGameEdition edition = (XmlGameEdition)Get<TrackCatalog>().Edition;
             if (!edition.InAppBilling)
             {
-                Leave();
+                NextState();
                 return;
             }
-            this.Register((ScreenState)GuiReader.LoadGui(this, "StateGameRaceDisplay", null));
-            this.GetRoot().LayoutChanged = new Action(this.LayoutHealthBar);
+            this.SetScreenState((ScreenState)GuiReader.LoadGui(this, "StateGameRaceDisplay", null));
+            this.GetScreenState().LayoutChanged = new Action(this.LayoutHealthBar);
             this.ButtonWallet.OnClick = new Action<Button>(this.ButtonWallet_Clicked);
             this.coinPanel = new CoinStatusPanel(this.CanvasWallet);
-            this.raceHud = (GetState<AmbientAudio.RaceHud>() as RaceHud);
-            this.economy = GetState<SkiEconomy>();
-            this.inAppManager = GetState<InAppManager>();
+            this.raceHud = (Get<AmbientAudio.RaceHud>() as RaceHud);
+            this.economy = Get<SkiEconomy>();
+            this.inAppManager = Get<InAppManager>();
             this.LabelColor0.isVisible = (this.LabelColor10.isVisible = (this.LabelColor100.isVisible = false));
             this.currentPage = HealthDisplayState.DisplayPage.Health;
             this.ShowPage(HealthDisplayState.DisplayPage.Wallet);
         }
 
-        public override void OnMessage(object value, ref bool handled)
+        public override void HandleEvent(object value, ref bool handled)
         {
-            base.OnMessage(value, ref handled);
+            base.HandleEvent(value, ref handled);
             if (value is MenuStack.MenuVisibilityArgs)
             {
                 MenuStack.MenuVisibilityArgs args = value as MenuStack.MenuVisibilityArgs;
@@ -123,7 +123,7 @@ namespace App.Screens
             this.coinPanel.SetVisible((this.currentPage == HealthDisplayState.DisplayPage.Wait));
             if (this.raceHud != null && this.raceHud.GetCameraButton() != null)
             {
-                this.raceHud.GetCameraButton().Visible = (this.currentPage == HealthDisplayState.DisplayPage.Wallet && !GetState<RaceFinishedScreen>().IsActive());
+                this.raceHud.GetCameraButton().Visible = (this.currentPage == HealthDisplayState.DisplayPage.Wallet && !Get<RaceFinishedScreen>().IsActive());
             }
         }
 
@@ -132,11 +132,11 @@ namespace App.Screens
             InAppManager.InventoryState inventoryState = this.inAppManager.GetState();
             if (inventoryState == InAppManager.InventoryState.Empty)
             {
-                GameMessage.Send(new ShopState.OpenRequest(), true);
+                GameMessage.Broadcast(new ShopState.OpenRequest(), true);
             }
             else
             {
-                OpenState<MobileWalletState>();
+                PushState<MobileWalletState>();
             }
         }
 
@@ -158,9 +158,9 @@ namespace App.Screens
 
         public override void ForwardBackRequest(ref bool cancel)
         {
-            if (GetOwner() != null && GetOwner() is ServiceLocator)
+            if (GetParentNode() != null && GetParentNode() is ServiceLocator)
             {
-                (GetOwner() as ServiceLocator).ForwardBackRequest(ref cancel);
+                (GetParentNode() as ServiceLocator).HandleBackPressed(ref cancel);
             }
         }
 

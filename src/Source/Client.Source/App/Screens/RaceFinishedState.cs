@@ -27,11 +27,11 @@ namespace App.Screens
             this.returnState = this.previous;
             if (next is RepairState || next is ShopState || next is BuyCreditsState)
             {
-                GetState<HealthDisplayState>().ShowPage(HealthDisplayState.DisplayPage.Wait);
+                Get<HealthDisplayState>().ShowPage(HealthDisplayState.DisplayPage.Wait);
             }
             else
             {
-                GetState<HealthDisplayState>().ShowPage(HealthDisplayState.DisplayPage.Wallet);
+                Get<HealthDisplayState>().ShowPage(HealthDisplayState.DisplayPage.Wallet);
             }
             base.OnEnter(next);
         }
@@ -40,13 +40,13 @@ namespace App.Screens
         {
             if (this.previous is BuyCreditsState)
             {
-                this.OnEnter(GetState<RepairState>());
+                this.OnEnter(Get<RepairState>());
             }
             else if (this.previous is ShopState)
             {
-                if (GetState<SkiEconomy>().CanRepairFully())
+                if (Get<SkiEconomy>().CanRepairFully())
                 {
-                    this.returnState = GetState<RepairState>();
+                    this.returnState = Get<RepairState>();
                 }
                 if (this.returnState != null)
                 {
@@ -63,7 +63,7 @@ namespace App.Screens
             }
             if (this.CanvasContent != null && this.CanvasContent.isVisible)
             {
-                GetState<HealthDisplayState>().ShowPage(HealthDisplayState.DisplayPage.Wallet);
+                Get<HealthDisplayState>().ShowPage(HealthDisplayState.DisplayPage.Wallet);
             }
         }
 
@@ -72,11 +72,11 @@ namespace App.Screens
             base.HandleButton(button);
             if (button == this.ButtonControls)
             {
-                this.OnEnter(GetState<ControlsState>());
+                this.OnEnter(Get<ControlsState>());
             }
             else if (button == this.ButtonRepair)
             {
-                this.OnEnter(GetState<RepairState>());
+                this.OnEnter(Get<RepairState>());
             }
         }
 
@@ -89,19 +89,19 @@ namespace App.Screens
             return this.FindAncestor(RaceFinishedState.popupPredicate) != null || base.HasPopupMessage();
         }
 
-        public override void Setup()
+        public override void OnEnter()
         {
-            base.Setup();
-            this.OpenState<HealthDisplayState>().ShowPage(HealthDisplayState.DisplayPage.Wallet);
-            RaceTrackController race = GetState<RaceTrackController>();
-            XmlGameEdition edition = (XmlGameEdition)GetState<TrackCatalog>().CurrentEdition;
+            base.OnEnter();
+            this.PushState<HealthDisplayState>().ShowPage(HealthDisplayState.DisplayPage.Wallet);
+            RaceTrackController race = Get<RaceTrackController>();
+            XmlGameEdition edition = (XmlGameEdition)Get<TrackCatalog>().Edition;
             this.ButtonControls.OnClick = new Action<Button>(this.ButtonControls_Clicked);
             this.ButtonControls.SetEnabled(race.Camera() != null);
             this.ButtonRepair.OnClick = new Action<Button>(this.ButtonRepair_Clicked);
             this.ButtonRepair.isVisible = edition.InAppBilling;
             if (!race.IsActiveState())
             {
-                int gifts = GetState<SkiEconomy>().ClaimGift();
+                int gifts = Get<SkiEconomy>().ClaimGift();
                 if (gifts > 0)
                 {
                     NotificationPopup.Notification notification = new NotificationPopup.Notification();
@@ -109,14 +109,14 @@ namespace App.Screens
                     notification.Title = notification.Title.Replace("%x%", gifts.ToString());
                     notification.Description = Localization.Get("StateNotificationPopup.TextDesc.GiftRaceFinished");
                     notification.IconPath = Localization.Get("StateNotificationPopup.IconPath.GiftRaceFinished");
-                    GetState<NotificationPopup>().QueueNotification(notification);
+                    Get<NotificationPopup>().QueueNotification(notification);
                 }
             }
         }
 
-        public override void OnMessage(object value, ref bool handled)
+        public override void HandleEvent(object value, ref bool handled)
         {
-            base.OnMessage(value, ref handled);
+            base.HandleEvent(value, ref handled);
             if (value is ShopState.OpenRequest)
             {
                 ShopState.OpenRequest request = value as ShopState.OpenRequest;
@@ -134,7 +134,7 @@ namespace App.Screens
             }
             if (this.ShowSecondaryPopup)
             {
-                OpenState<PopupState>();
+                PushState<PopupState>();
                 this.ShowSecondaryPopup = false;
                 return true;
             }
@@ -143,7 +143,7 @@ namespace App.Screens
 
         public void OpenRaceSetup()
         {
-            OnEnter(GetState<BuyCreditsState>());
+            OnEnter(Get<BuyCreditsState>());
         }
 
         public void OpenRaceWithState(ServiceLocator continuer, bool receptive)
@@ -152,9 +152,9 @@ namespace App.Screens
             {
                 CanvasContent.isVisible = false;
             }
-            GetState<ShopState>().CloseCallback = new Action(this.OnShopClosed);
-            GetState<ShopState>().ShowUnownedFirst = receptive;
-            OnEnter(GetState<ShopState>());
+            Get<ShopState>().CloseCallback = new Action(this.OnShopClosed);
+            Get<ShopState>().ShowUnownedFirst = receptive;
+            OnEnter(Get<ShopState>());
             this.returnState = continuer;
         }
 

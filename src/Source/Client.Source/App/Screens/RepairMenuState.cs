@@ -25,13 +25,13 @@ namespace App.Screens
         {
             if (previous is BuyCreditsState)
             {
-                OnOpen(GetState<RepairState>());
+                OnOpen(Get<RepairState>());
             }
             else if (previous is ShopState)
             {
-                if (GetState<SkiEconomy>().CanRepairFully())
+                if (Get<SkiEconomy>().CanRepairFully())
                 {
-                    returnState = GetState<RepairState>();
+                    returnState = Get<RepairState>();
                 }
                 if (returnState != null)
                 {
@@ -53,31 +53,31 @@ namespace App.Screens
             base.OnButtonClicked(button);
             if (button == this.ButtonControls)
             {
-                OnOpen(GetState<ControlsState>());
+                OnOpen(Get<ControlsState>());
             }
             else if (button == this.ButtonRepair)
             {
-                GetState<HealthDisplayState>().ShowPage(HealthDisplayState.DisplayPage.Wait);
-                OnOpen(GetState<RepairState>());
+                Get<HealthDisplayState>().ShowPage(HealthDisplayState.DisplayPage.Wait);
+                OnOpen(Get<RepairState>());
             }
         }
 
-        public override void OnShow()
+        public override void OnEnter()
         {
             delay = 2f;
-            base.OnShow();
-            RaceTrackController race = GetState<RaceTrackController>();
-            XmlGameEdition edition = (XmlGameEdition)GetState<TrackCatalog>().CurrentEdition;
+            base.OnEnter();
+            RaceTrackController race = Get<RaceTrackController>();
+            XmlGameEdition edition = (XmlGameEdition)Get<TrackCatalog>().Edition;
             this.ButtonControls.OnClick = new Action<Button>(this.ButtonControls_Clicked);
             this.ButtonRepair.OnClick = new Action<Button>(this.ButtonRepair_Clicked);
             this.ButtonRepair.isVisible = edition.InAppBilling;
             this.ButtonControls.SetEnabled(race.Camera() != null);
-            this.OpenState<HealthDisplayState>().ShowPage(HealthDisplayState.DisplayPage.Health);
+            this.PushState<HealthDisplayState>().ShowPage(HealthDisplayState.DisplayPage.Health);
         }
 
-        public override void OnMessage(object value, ref bool handled)
+        public override void HandleEvent(object value, ref bool handled)
         {
-            base.OnMessage(value, ref handled);
+            base.HandleEvent(value, ref handled);
             if (value is ShopState.OpenRequest)
             {
                 ShopState.OpenRequest request = value as ShopState.OpenRequest;
@@ -85,7 +85,7 @@ namespace App.Screens
             }
         }
 
-        public override void OnBackRequested(ref bool cancel)
+        public override void HandleBackPressed(ref bool cancel)
         {
             cancel = true;
 
@@ -94,14 +94,14 @@ namespace App.Screens
 
         public void OpenRaceSetup()
         {
-            OnOpen(GetState<BuyCreditsState>());
+            OnOpen(Get<BuyCreditsState>());
         }
 
         public void OpenRaceWithState(ServiceLocator continuer, bool receptive)
         {
-            GetState<ShopState>().CloseCallback = new Action(OnShopClosed);
-            GetState<ShopState>().ShowUnownedFirst = receptive;
-            OnOpen(GetState<ShopState>());
+            Get<ShopState>().CloseCallback = new Action(OnShopClosed);
+            Get<ShopState>().ShowUnownedFirst = receptive;
+            OnOpen(Get<ShopState>());
             returnState = continuer;
         }
 

@@ -96,7 +96,7 @@ namespace AmbientAudio
         {
             if (this.IsReady())
             {
-                if (this.CanvasContent != null && !ServiceLocator.am<RaceTrackController>().IsActiveState())
+                if (this.CanvasContent != null && !ServiceLocator.Get<RaceTrackController>().IsActiveState())
                 {
                     this.CanvasContent.isVisible = true;
                 }
@@ -113,9 +113,9 @@ namespace AmbientAudio
             this.needsAdOffset = true;
         }
 
-        public override void OnSaveCompleted(GameMessage message)
+        public override void HandleMessage(GameMessage message)
         {
-            base.OnSaveCompleted(message);
+            base.HandleMessage(message);
             if (message is hL)
             {
                 hL rankingMessage = message as hL;
@@ -158,10 +158,10 @@ namespace AmbientAudio
             }
         }
 
-        public override void ResetState()
+        public override void OnExit()
         {
-            ServiceLocator.am<MenuStack>().Pop(this);
-            base.ResetState();
+            ServiceLocator.Get<MenuStack>().Pop(this);
+            base.OnExit();
             this.PendingMessages.Clear();
             this.BonusCode = string.Empty;
             this.showDelay = 5f;
@@ -171,7 +171,7 @@ namespace AmbientAudio
             this.PostMessage = null;
             this.needsAdOffset = false;
             this.IsPaused = false;
-            ServiceLocator.am<AdMobPluginManager>().SetVisible(false);
+            ServiceLocator.Get<AdMobPluginManager>().SetVisible(false);
             if (this.cameraTransform != null && this.cameraParent != null)
             {
                 this.cameraTransform.parent = this.cameraParent;
@@ -180,16 +180,16 @@ namespace AmbientAudio
             this.cameraParent = null;
         }
 
-        public override void Setup()
+        public override void OnEnter()
         {
-            base.Setup();
-            this.adMob = ServiceLocator.am<AdMobPluginManager>();
-            var raceTrack = ServiceLocator.am<RaceTrackController>();
-            this.edition = ServiceLocator.am<TrackCatalog>().aHw;
-            ServiceLocator.am<MenuStack>().Push(this);
-            this.hud = ServiceLocator.am<RaceHud>();
-            this.aL<RaceHud>().SetState(RaceHud.HudState.FINISHED);
-            this.a((ScreenState)GuiReader.LoadGui(this, "StateGameRaceFinished", null));
+            base.OnEnter();
+            this.adMob = ServiceLocator.Get<AdMobPluginManager>();
+            var raceTrack = ServiceLocator.Get<RaceTrackController>();
+            this.edition = ServiceLocator.Get<TrackCatalog>().Edition;
+            ServiceLocator.Get<MenuStack>().Push(this);
+            this.hud = ServiceLocator.Get<RaceHud>();
+            this.PushState<RaceHud>().SetState(RaceHud.HudState.FINISHED);
+            this.SetScreenState((ScreenState)GuiReader.LoadGui(this, "StateGameRaceFinished", null));
             ah();
             isTournament = (raceTrack.GetRaceType() == RaceType.TOURNAMENT);
             isTraining = (raceTrack.GetRaceType() == RaceType.TRAINING);
@@ -216,22 +216,22 @@ namespace AmbientAudio
             this.isOnlineTrack = false;
             if (raceTrack.IsDuelRace() == false)
             {
-                TrackSelectionMenu trackMenu = ServiceLocator.am<TrackSelectionMenu>();
+                TrackSelectionMenu trackMenu = ServiceLocator.Get<TrackSelectionMenu>();
                 this.isOnlineTrack = trackMenu.SelectedTrack.EJ;
             }
-            string webRankingUrl = Localization.a("EditionRankingUrl", string.Empty);
+            string webRankingUrl = Localization.GetOrDefault("EditionRankingUrl", string.Empty);
             ButtonWebRanking.isVisible = !this.isTraining && !string.IsNullOrEmpty(webRankingUrl);
             if (!string.IsNullOrEmpty(webRankingUrl))
             {
-                string nickname = ServiceLocator.am<ProfileManager>().GetCurrentProfile().Player.Nickname;
+                string nickname = ServiceLocator.Get<ProfileManager>().GetCurrentProfile().Player.Nickname;
                 string trackId = this.GetTrackRankingId();
                 if (trackId != string.Empty)
                 {
                     webRankingUrl = webRankingUrl.Replace("%nick%", nickname);
                     webRankingUrl = webRankingUrl.Replace("%id%", trackId);
-                    webRankingUrl = webRankingUrl.Replace("%lang%", ServiceLocator.am<UserConfigSection>().aC().Language);
+                    webRankingUrl = webRankingUrl.Replace("%lang%", ServiceLocator.Get<UserConfigSection>().GetConfig().Language);
                     ButtonWebRanking.OnClick = delegate {
-                        this.aL<WebViewPluginManager>().Invoke("Open", webRankingUrl);
+                        this.PushState<WebViewPluginManager>().Invoke("Open", webRankingUrl);
                     };
                 }
             }
@@ -253,14 +253,14 @@ namespace AmbientAudio
                 this.cameraTransform.localScale = Vector3.one;
             }
             this.CanvasContent.isVisible = false;
-            ServiceLocator.am<AdSlotRegistry>().ac();
+            ServiceLocator.Get<AdSlotRegistry>().CollectSlots();
             if (raceTrack.IsActiveState())
             {
                 return;
             }
             if (this.isTraining)
             {
-                this.LabelRankTitle.SetText(Localization.b("Training"));
+                this.LabelRankTitle.SetText(Localization.Get("Training"));
                 this.CanvasRankingSwitch.isVisible = false;
                 RaceGameData result = raceTrack.World().b().ke;
                 this.isNewBest = (this.BestResult == null);
@@ -277,7 +277,7 @@ namespace AmbientAudio
                 }
                 if (this.BestResult != null && this.isNewBest)
                 {
-                    ServiceLocator.am<RateDialogController>().OnBestTimeRecorded();
+                    ServiceLocator.Get<RateDialogController>().OnBestTimeRecorded();
                 }
                 RankingEntry item = new RankingEntry {
                     Name = result.Entry.amx,
@@ -311,7 +311,7 @@ namespace AmbientAudio
                     }
                 }
                 ShowRankingPage(new RankingPage(list, selectedIndex));
-                XmlGameOfflineProfile offlineGhosts = (XmlGameOfflineProfile)ServiceLocator.am<OfflineProfileService>().GetPlayerProfile();
+                XmlGameOfflineProfile offlineGhosts = (XmlGameOfflineProfile)ServiceLocator.Get<OfflineProfileService>().GetPlayerProfile();
                 XmlGameOfflineProfile.GhostDataPair storedGhost = offlineGhosts.GetTrainingGhost(raceTrack.TrackName, raceTrack.Weather, raceTrack.GameMode);
                 bool isBetter = storedGhost == null;
                 if (storedGhost != null)
@@ -335,21 +335,21 @@ namespace AmbientAudio
                         Time = result.GetTotalTime()
                     };
                     offlineGhosts.SetTrainingGhost(newGhost);
-                    ServiceLocator.am<OfflineProfileService>().ac();
+                    ServiceLocator.Get<OfflineProfileService>().Save();
                 }
             }
             else
             {
                 if (this.PendingMessages.Count == 0 && !string.IsNullOrEmpty(this.PostMessage))
                 {
-                    ServiceLocator.am<RateDialogController>().OnBestTimeRecorded();
+                    ServiceLocator.Get<RateDialogController>().OnBestTimeRecorded();
                 }
                 this.rankingPages = new List<RankingPage>
                 {
                     new RankingPage(this.OnlineRanking, this.FindPlayerIndex(this.OnlineRanking)),
                     new RankingPage(this.FriendRanking, this.FindPlayerIndex(this.FriendRanking))
                 };
-                Magic.Game.Common.Profile.XmlProfile profile = ServiceLocator.am<ProfileManager>().GetCurrentProfile();
+                Magic.Game.Common.Profile.XmlProfile profile = ServiceLocator.Get<ProfileManager>().GetCurrentProfile();
                 if (this.edition.IsFacebookEnabled() && profile.Player.SocialNetworkType == 2 && !string.IsNullOrEmpty(profile.Player.SocialId))
                 {
                     this.rankingPages.Add(new RankingPage());
@@ -357,15 +357,15 @@ namespace AmbientAudio
                 this.SwitchRankingPage(0);
                 if (this.isOnlineTrack || raceTrack.GameMode != GameMode.DEFAULT)
                 {
-                    this.LabelRankTitle.SetText(Localization.b("Online"));
+                    this.LabelRankTitle.SetText(Localization.Get("Online"));
                 }
                 else
                 {
-                    this.LabelRankTitle.SetText((!this.isTournament) ? Localization.b("Qualification") : Localization.b("Tournament"));
+                    this.LabelRankTitle.SetText((!this.isTournament) ? Localization.Get("Qualification") : Localization.Get("Tournament"));
                 }
                 this.UpdateProgress();
             }
-            this.LabelRankTitleSub.SetText(Localization.b(raceTrack.TrackName));
+            this.LabelRankTitleSub.SetText(Localization.Get(raceTrack.TrackName));
         }
 
         public override void TryOpenMenu(ref bool consume)
@@ -393,7 +393,7 @@ namespace AmbientAudio
             base.Update();
             if (this.needsAdOffset)
             {
-                if (this.adMob != null && this.adMob.IsLoaded() && this.aj() != null)
+                if (this.adMob != null && this.adMob.IsLoaded() && this.GetScreenState() != null)
                 {
                     if (this.adMob.ScreenHeight > 0)
                     {
@@ -463,14 +463,14 @@ namespace AmbientAudio
             }
             if (button == this.ButtonSettings)
             {
-                this.OnEnter(ServiceLocator.am<PlainAvatarOptions>());
+                this.OnEnter(ServiceLocator.Get<PlainAvatarOptions>());
             }
         }
 
         protected void OpenNextScreen()
         {
             this.IsReady();
-            this.aM<Cp>();
+            this.ChangeState<Cp>();
         }
 
         private int FindPlayerIndex(List<RankingEntry> entries)
@@ -573,7 +573,7 @@ namespace AmbientAudio
                 Color nameColor = label.GetQualifiedId();
                 nameColor.a = 1f;
                 label.SetTextColor(nameColor);
-                label.SetText(Localization.a(entry.Name, entry.Name));
+                label.SetText(Localization.GetOrDefault(entry.Name, entry.Name));
             }
             label = row.GetControlById<Label>("LabelSocialname");
             if (label != null)
@@ -602,12 +602,12 @@ namespace AmbientAudio
 
         private string GetTrackRankingId()
         {
-            RaceTrackController raceGame = ServiceLocator.am<RaceTrackController>();
+            RaceTrackController raceGame = ServiceLocator.Get<RaceTrackController>();
             if (raceGame.GetRaceType() == RaceType.TOURNAMENT)
             {
                 return raceGame.CarIndex.ToString();
             }
-            XmlTrackActivatorEntry[] tracks = ServiceLocator.am<UserConfigSection>().aC().TrackActivation.GetDecoded().Tracks;
+            XmlTrackActivatorEntry[] tracks = ServiceLocator.Get<UserConfigSection>().GetConfig().TrackActivation.GetDecoded().Tracks;
             XmlTrackActivatorEntry xmlEntry = tracks.FirstOrDefault(entry => entry.TrackId == raceGame.PlayerIndex && entry.WeatherId == (int)raceGame.Weather && entry.RaceClass == (int)raceGame.GameMode);
             return (xmlEntry == null) ? string.Empty : xmlEntry.Id.ToString();
         }
@@ -618,7 +618,7 @@ namespace AmbientAudio
             {
                 return this.ImageRanking.GetBottom();
             }
-            XmlAppEdition entryEdition = AppConfig.GetSection<XmlAppSectionEditions>().GetEdition(entry.Country);
+            XmlAppEdition entryEdition = Configuration.AppConfig.GetSection<XmlAppSectionEditions>().GetEdition(entry.Country);
             int locationId = entry.Level;
             if (entryEdition != null)
             {
@@ -649,15 +649,15 @@ namespace AmbientAudio
             this.IsReady();
             if (replay)
             {
-                RaceTrackController raceGame = ServiceLocator.am<RaceTrackController>();
-                ReplayStartState replayState = ServiceLocator.am<ReplayStartState>();
+                RaceTrackController raceGame = ServiceLocator.Get<RaceTrackController>();
+                ReplayStartState replayState = ServiceLocator.Get<ReplayStartState>();
                 replayState.ReplaySource = raceGame.World().b().ke;
                 replayState.ReplayData = raceGame.Ghosts.er;
-                this.aM<ReplayStartState>();
+                this.ChangeState<ReplayStartState>();
             }
             else
             {
-                this.aM<RaceStartMenuState>();
+                this.ChangeState<RaceStartMenuState>();
             }
         }
 
@@ -673,7 +673,7 @@ namespace AmbientAudio
             }
             if (this.rankingPageIndex == 2 && this.rankingPages.Count >= 2 && this.rankingPages[2].Entries == null)
             {
-                this.aL<hL>();
+                this.PushState<hL>();
                 return;
             }
             switch (this.rankingPageIndex)
@@ -686,8 +686,8 @@ namespace AmbientAudio
                     break;
                 case 1:
                 {
-                    int location = ServiceLocator.am<ProfileManager>().GetCurrentProfile().Player.Location;
-                    this.ImageRanking.SetTexture(this.GetEditionFlag(ServiceLocator.am<TrackCatalog>().aHw, location));
+                    int location = ServiceLocator.Get<ProfileManager>().GetCurrentProfile().Player.Location;
+                    this.ImageRanking.SetTexture(this.GetEditionFlag(ServiceLocator.Get<TrackCatalog>().Edition, location));
                     this.ImageRanking.isVisible = true;
                     this.ImageFb.isVisible = false;
                     this.fadeTimer = -1f;
@@ -705,7 +705,7 @@ namespace AmbientAudio
                 current.RemoveFromParent();
             }
             this.ShowRankingPage(this.rankingPages[this.rankingPageIndex]);
-            if (!this.aj().NeedsLayoutUpdate())
+            if (!this.GetScreenState().NeedsLayoutUpdate())
             {
                 this.CanvasRanking.RefreshLayout();
             }
@@ -725,7 +725,7 @@ namespace AmbientAudio
 
         private void UpdateMenuVisibility()
         {
-            if (this.CanvasContent.isVisible || this.alJ != null)
+            if (this.CanvasContent.isVisible || this.PreviousState != null)
             {
                 return;
             }
@@ -739,13 +739,13 @@ namespace AmbientAudio
             {
                 return;
             }
-            if (ServiceLocator.am<RaceTrackController>().IsActiveState())
+            if (ServiceLocator.Get<RaceTrackController>().IsActiveState())
             {
                 this.CanvasMenuBar.isVisible = true;
             }
             else if (this.isTraining || (!this.isTraining && !this.TryShowPendingMessage()))
             {
-                ServiceLocator.am<RaceHud>().HideAllObjects();
+                ServiceLocator.Get<RaceHud>().HideAllObjects();
                 this.CanvasContent.isVisible = true;
                 this.CanvasMenuBar.isVisible = true;
             }
@@ -765,14 +765,14 @@ namespace AmbientAudio
 
         protected virtual void ShowBonusMessage(string text)
         {
-            this.aL<ActiveResultDialog>().Text.SetText(text);
+            this.PushState<ActiveResultDialog>().Text.SetText(text);
         }
 
         protected virtual bool TryShowPendingMessage()
         {
             if (!string.IsNullOrEmpty(this.BonusCode))
             {
-                string text = Localization.a("LabelBonuscodeMessage", null);
+                string text = Localization.GetOrDefault("LabelBonuscodeMessage", null);
                 if (!string.IsNullOrEmpty(text))
                 {
                     text = text.Replace("[bonuscode]", this.BonusCode);
@@ -793,29 +793,29 @@ namespace AmbientAudio
             }
             if (!string.IsNullOrEmpty(this.PostMessage))
             {
-                bool flag = this.edition.IsFacebookEnabled() && ServiceLocator.am<ProfileManager>().GetCurrentProfile().Player.SocialNetworkType == 2 && !this.isTraining;
+                bool flag = this.edition.IsFacebookEnabled() && ServiceLocator.Get<ProfileManager>().GetCurrentProfile().Player.SocialNetworkType == 2 && !this.isTraining;
                 if (flag)
                 {
                     string text2 = this.PostMessage + " ";
-                    FacebookPostState postState = ServiceLocator.am<FacebookPostState>();
-                    RaceTrackController raceGame = ServiceLocator.am<RaceTrackController>();
+                    FacebookPostState postState = ServiceLocator.Get<FacebookPostState>();
+                    RaceTrackController raceGame = ServiceLocator.Get<RaceTrackController>();
                     if (raceGame.GetRaceType() == RaceType.TOURNAMENT)
                     {
-                        text2 += Localization.b("StateGameRaceFinished.ConfirmBestTimeT");
-                        postState.messageTemplate = Localization.b("StateGameRaceFinished.PostBestTimeT");
+                        text2 += Localization.Get("StateGameRaceFinished.ConfirmBestTimeT");
+                        postState.messageTemplate = Localization.Get("StateGameRaceFinished.PostBestTimeT");
                     }
                     else
                     {
-                        text2 += Localization.b("StateGameRaceFinished.ConfirmBestTimeQ");
-                        postState.messageTemplate = Localization.b("StateGameRaceFinished.PostBestTimeQ." + raceGame.GameMode);
+                        text2 += Localization.Get("StateGameRaceFinished.ConfirmBestTimeQ");
+                        postState.messageTemplate = Localization.Get("StateGameRaceFinished.PostBestTimeQ." + raceGame.GameMode);
                     }
-                    string str = Localization.b(raceGame.TrackName);
-                    string str2 = Localization.b(Enum.GetName(typeof(Weather), raceGame.Weather));
+                    string str = Localization.Get(raceGame.TrackName);
+                    string str2 = Localization.Get(Enum.GetName(typeof(Weather), raceGame.Weather));
                     postState.pendingMessage = text2.Replace("%t%", str);
                     postState.messageTemplate = postState.messageTemplate.Replace("%t%", str);
                     postState.messageTemplate = postState.messageTemplate.Replace("%w%", str2);
                     postState.messageTemplate = postState.messageTemplate.Replace("%time%", this.FormatTime(raceGame.World().b().ke.GetCurrentRound().en / 1000f));
-                    this.aL<FacebookPostState>();
+                    this.PushState<FacebookPostState>();
                 }
                 else
                 {
@@ -829,13 +829,13 @@ namespace AmbientAudio
 
         private void UpdateProgress()
         {
-            ProgressStore progressStore = ServiceLocator.am<ProgressStore>();
-            Dictionary<int, ProgressValue> dictionary = progressStore.aC();
+            ProgressStore progressStore = ServiceLocator.Get<ProgressStore>();
+            Dictionary<int, ProgressValue> dictionary = progressStore.GetProgress();
             if (dictionary == null)
             {
                 return;
             }
-            RaceTrackController raceGame = ServiceLocator.am<RaceTrackController>();
+            RaceTrackController raceGame = ServiceLocator.Get<RaceTrackController>();
             RaceGameData result = raceGame.World().b().ke;
             string name = result.Entry.amx;
             if (this.OnlineRanking == null)
@@ -846,24 +846,24 @@ namespace AmbientAudio
             {
                 if (this.OnlineRanking[i].Name.Equals(name))
                 {
-                    if (ServiceLocator.am<RaceTrackController>().GetRaceType() == RaceType.TOURNAMENT || ServiceLocator.am<RaceTrackController>().GetRaceType() == RaceType.TOURNAMENT_CLOSED)
+                    if (ServiceLocator.Get<RaceTrackController>().GetRaceType() == RaceType.TOURNAMENT || ServiceLocator.Get<RaceTrackController>().GetRaceType() == RaceType.TOURNAMENT_CLOSED)
                     {
-                        int tournamentId = ServiceLocator.am<RaceTrackController>().CarIndex;
+                        int tournamentId = ServiceLocator.Get<RaceTrackController>().CarIndex;
                         ProgressValue value;
                         if (dictionary.TryGetValue(tournamentId, out value))
                         {
-                            value.aJE = this.OnlineRanking[i].Score;
-                            value.aJd = this.OnlineRanking[i].Id;
+                            value.Points = this.OnlineRanking[i].Score;
+                            value.Rank = this.OnlineRanking[i].Id;
                         }
                         else
                         {
                             dictionary.Add(tournamentId, new ProgressValue
                             {
-                                aJC = tournamentId,
-                                aJc = true,
-                                aJD = true,
-                                aJE = this.OnlineRanking[i].Score,
-                                aJd = this.OnlineRanking[i].Id
+                                Id = tournamentId,
+                                IsUnlocked = true,
+                                IsActive = true,
+                                Points = this.OnlineRanking[i].Score,
+                                Rank = this.OnlineRanking[i].Id
                             });
                         }
                     }
@@ -877,15 +877,15 @@ namespace AmbientAudio
                                 ProgressValue value2;
                                 if (dictionary.TryGetValue(current, out value2))
                                 {
-                                    value2.aJc = true;
+                                    value2.IsUnlocked = true;
                                 }
                                 else
                                 {
                                     dictionary.Add(current, new ProgressValue
                                     {
-                                        aJC = current,
-                                        aJc = true,
-                                        aJD = true
+                                        Id = current,
+                                        IsUnlocked = true,
+                                        IsActive = true
                                     });
                                 }
                             }

@@ -110,7 +110,7 @@ namespace Geometry
 		public float Normalize()
 		{
 			float lengthSquared = this.X * this.X + this.Y * this.Y;
-			float length = AppControl.MathUtil.H(lengthSquared);
+			float length = AppControl.MathUtil.Sqrt(lengthSquared);
 			if (length > 1.1920929E-12f)
 			{
 				float inverseLength = 1f / length;
@@ -129,7 +129,7 @@ namespace Geometry
 		public static void Normalized(ref FloatVector2 vector, out FloatVector2 result)
 		{
 			float lengthSquared = vector.X * vector.X + vector.Y * vector.Y;
-			float inverseLength = 1f / AppControl.MathUtil.H(lengthSquared);
+			float inverseLength = 1f / AppControl.MathUtil.Sqrt(lengthSquared);
 			result.X = vector.X * inverseLength;
 			result.Y = vector.Y * inverseLength;
 		}
@@ -143,7 +143,7 @@ namespace Geometry
 		public float Length()
 		{
 			float lengthSquared = this.X * this.X + this.Y * this.Y;
-			float result = AppControl.MathUtil.H(lengthSquared);
+			float result = AppControl.MathUtil.Sqrt(lengthSquared);
 			return result;
 		}
 
@@ -175,9 +175,9 @@ namespace Geometry
 			return string.Concat(new string[]
 			{
 				"X=",
-				FloatFormatter.A(this.X),
+				FloatFormatter.Format(this.X),
 				" Y=",
-				FloatFormatter.A(this.Y)
+				FloatFormatter.Format(this.Y)
 			});
 		}
 
@@ -242,8 +242,8 @@ namespace Geometry
 
 		public static void Transform(ref FloatVector2 vector, ref DMatrix3 matrix, out FloatVector2 result)
 		{
-			float x = vector.X * matrix.afM + vector.Y * matrix.afn;
-			float y = vector.X * matrix.afm + vector.Y * matrix.afO;
+			float x = vector.X * matrix.M11 + vector.Y * matrix.M21;
+			float y = vector.X * matrix.M12 + vector.Y * matrix.M22;
 			result.X = x;
 			result.Y = y;
 		}

@@ -86,7 +86,7 @@ public class XmlAppEdition
     
     public bool IsFacebookEnabled()
     {
-        if (Global.TargetPlatform() == RuntimePlatform.OSXEditor)
+        if (Application.platform == RuntimePlatform.OSXEditor)
         {
             return this.Facebook && Global.IsDebugEnabled();
         }
@@ -124,9 +124,9 @@ public class XmlAppEdition
         if (!string.IsNullOrEmpty (tracks)) {
             // find track xml & xecond GameId if available
             XmlAppSectionTracks xmlAppTracks = AppConfig.GetSection<XmlAppSectionTracks>();
-            string secondGameId = ServiceLocator.am<AssetStreaming.AppConfig>().vT;
+            string secondGameId = ServiceLocator.Get<AssetStreaming.AppConfig>().GameId;
 
-            XmlGameSettings gameSettings = (XmlGameSettings)(ServiceLocator.am<TrackCatalog>().vt);
+            XmlGameSettings gameSettings = (XmlGameSettings)(ServiceLocator.Get<TrackCatalog>().Settings);
             string[] premiumTrackFilter = gameSettings.PremiumTracks.Split(new char[] { ',' });
             string[] bonusTrackFilter = gameSettings.BonusTracks.Split(new char[] { ',' });
 

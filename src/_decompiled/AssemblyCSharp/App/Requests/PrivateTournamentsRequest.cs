@@ -4,6 +4,7 @@ using Client.Network;
 using Configuration;
 using LightmapTransfer;
 using Magic.Game.Common;
+using User = Magic.Game.Common.User;
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -583,9 +584,9 @@ namespace App.Requests
 			AddParameter("location", l.LocationId);
 			AddParameter("clientedition", l.ClientEdition);
 			AddParameter("language", l.Language);
-			AddParameter("hardwareinfo", Global.DialogState().GetHardwareInfo());
-			AddParameter("devicehash", Global.DialogState().GetDeviceHash());
-			AddParameter("installationid", Global.InstallationId());
+			AddParameter("hardwareinfo", Global.DialogState.GetDeviceInfo());
+			AddParameter("devicehash", Global.DialogState.GetDeviceId());
+			AddParameter("installationid", Global.InstallationId);
 			AddParameter("infomode", l.InfoMode);
 		}
 

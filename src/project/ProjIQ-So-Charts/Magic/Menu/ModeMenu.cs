@@ -10,7 +10,7 @@ public class ModeMenu : LightmapTransfer.ServiceLocator
 	public Magic.Gui.Unity.Controls.Label LabelProfileName;
 
 	// read only in case of online tournament, others return null
-	public App.Commands.StartTournamentModeRequest.TournamentStartInfo TournamentInfo { get { return tournamentInfo != null && tournamentInfo.Note == am<App.Flow.ProfileManager>().GetCurrentProfile().Player.Nickname ? tournamentInfo : null; } set { if ((tournamentInfo = value) != null) tournamentInfo.Note = am<App.Flow.ProfileManager>().GetCurrentProfile().Player.Nickname; } }
+	public App.Commands.StartTournamentModeRequest.TournamentStartInfo TournamentInfo { get { return tournamentInfo != null && tournamentInfo.Note == Get<App.Flow.ProfileManager>().GetCurrentProfile().Player.Nickname ? tournamentInfo : null; } set { if ((tournamentInfo = value) != null) tournamentInfo.Note = Get<App.Flow.ProfileManager>().GetCurrentProfile().Player.Nickname; } }
 
 	protected Configuration.GameMessage ActiveScreen;
 	public System.Action GotoModePlayAction;
@@ -26,17 +26,17 @@ public class ModeMenu : LightmapTransfer.ServiceLocator
 		}
 		App.Flow.StateNetworkTransfer transfer = m as App.Flow.StateNetworkTransfer;
 		if (transfer != null && transfer.FindCommand<App.Commands.SetPropertyRequest>() != null) {
-			am<App.Flow.ProfileManager>().GetCurrentProfile().Settings.OnlineSaved = !transfer.IsTransferring();
-			aL<App.Flow.LoadingStatus>();
+			Get<App.Flow.ProfileManager>().GetCurrentProfile().Settings.OnlineSaved = !transfer.IsTransferring();
+			PushState<App.Flow.LoadingStatus>();
 			GotoModePlay();
 		}
 		base.HandleMessage(m);
 	}
 
-	public override void OnEnterState()
+	public override void OnEnter()
 	{
-		base.OnEnterState();
-		if (App.Globals.Global.TargetPlatform() != MagicPlatform.MOBILE) am<App.Registration.FullRegistrationMenu>(); else am<App.Registration.BasicRegistrationMenu>();
+		base.OnEnter();
+		if (App.Globals.Global.TargetPlatform != MagicPlatform.MOBILE) Get<App.Registration.FullRegistrationMenu>(); else Get<App.Registration.BasicRegistrationMenu>();
 		Lod.Enabled = false;
 	}
 
@@ -45,7 +45,7 @@ public class ModeMenu : LightmapTransfer.ServiceLocator
 		base.OnLateEnable();
 		Lod.CameraTransform = null;
 		Lod.Enabled = true;
-		a(Magic.Gui.Unity.Reader.GuiReader.LoadGui(this, "ModeMenu", null));
+		SetScreenState(Magic.Gui.Unity.Reader.GuiReader.LoadGui(this, "ModeMenu", null));
 		if (ButtonHelp != null) ButtonHelp.OnClick = OnHelpClicked;
 	}
 
@@ -56,20 +56,20 @@ public class ModeMenu : LightmapTransfer.ServiceLocator
 
 	public virtual void ContinueToPlay()
 	{
-		Magic.Game.Common.Profile.XmlProfile profile = am<App.Flow.ProfileManager>().GetCurrentProfile();
+		Magic.Game.Common.Profile.XmlProfile profile = Get<App.Flow.ProfileManager>().GetCurrentProfile();
 
 		if (!profile.IsDefaultProfile && profile.Settings.OnlineSaved == false)
 		{
 			// store local settings to server via idle loading state
-			App.Flow.StateNetworkTransfer s = am<App.Flow.StateNetworkTransfer>(); s.EnqueueCommand(new App.Commands.SetPropertyRequest(Property.APPEARANCE, profile.Settings.ToString())); s.isErrorMode = true;
-			e(s);
+			App.Flow.StateNetworkTransfer s = Get<App.Flow.StateNetworkTransfer>(); s.EnqueueCommand(new App.Commands.SetPropertyRequest(Property.APPEARANCE, profile.Settings.ToString())); s.isErrorMode = true;
+			AddChild(s);
 		}
 		else
 		{
-			ActiveScreen = wz.OfType<LightmapTransfer.ServiceLocator>().FirstOrDefault();
-			f(ActiveScreen);
+			ActiveScreen = Children.OfType<LightmapTransfer.ServiceLocator>().FirstOrDefault();
+			RemoveChild(ActiveScreen);
 			pendingLoadAction = ReturnToMenu;
-			aL<App.Flow.LoadingStatus>();
+			PushState<App.Flow.LoadingStatus>();
 
 			AssetStreaming.AssetBundleManager.DeleteUnusedAssets();
 			GC.Collect();
@@ -89,19 +89,19 @@ public class ModeMenu : LightmapTransfer.ServiceLocator
 
 	public virtual void SetMenuEnabled(bool m)
 	{
-		aj().isVisible = m;
+		GetScreenState().isVisible = m;
 	}
 
 	public void LoginWithProfile(Magic.Game.Common.Profile.XmlProfile profile)
 	{
-		am<App.Flow.LoginScreen>().SetCredentials(profile.Player.Nickname, profile.Player.Password);
-		aL<App.Flow.LoginScreen>();
+		Get<App.Flow.LoginScreen>().SetCredentials(profile.Player.Nickname, profile.Player.Password);
+		PushState<App.Flow.LoginScreen>();
 	}
 
 	void ShowInTopScreen<T>() where T : LightmapTransfer.ServiceLocator
 	{
-		LightmapTransfer.ServiceLocator top = wz.OfType<LightmapTransfer.ServiceLocator>().FirstOrDefault();
-		if (top != null) top.aL<T>();
+		LightmapTransfer.ServiceLocator top = Children.OfType<LightmapTransfer.ServiceLocator>().FirstOrDefault();
+		if (top != null) top.PushState<T>();
 	}
 
 	void OnHelpClicked(Magic.Gui.Unity.Controls.Button pgui)
@@ -112,9 +112,9 @@ public class ModeMenu : LightmapTransfer.ServiceLocator
 	void ReturnToMenu()
 	{
 		base.a(this);
-		App.Flow.LoadingStatus loading = am<App.Flow.LoadingStatus>();
+		App.Flow.LoadingStatus loading = Get<App.Flow.LoadingStatus>();
 		loading.alb = true;
-		e(loading);
+		AddChild(loading);
 		loading.alc = false;
 	}
 }

@@ -23,17 +23,17 @@ namespace App.Flow
 
 		public override void OnExit()
 		{
-			am<Geometry.MenuStack>().Pop(this);
+			Get<Geometry.MenuStack>().Pop(this);
 			base.OnExit();
 		}
 
 		public override void OnEnter()
 		{
 			base.OnEnter();
-			am<Geometry.MenuStack>().Push(this);
+			Get<Geometry.MenuStack>().Push(this);
 
-			abu = true; a(Magic.Gui.Unity.Reader.GuiReader.LoadGui(this, "StateMenuAgb", null));
-			aj().LayoutChanged = OnLayoutChanged;
+			abu = true; SetScreenState(Magic.Gui.Unity.Reader.GuiReader.LoadGui(this, "StateMenuAgb", null));
+			GetScreenState().LayoutChanged = OnLayoutChanged;
 			if (CanvasText != null) swipe = new Client.Network.InertialSwipe(CanvasText, Client.Network.SwipeBase.SwipeAxis.Vertical);
 			ButtonBack.OnClick = OnBackClicked;
 			ButtonNext.OnClick = OnNextClicked;
@@ -46,7 +46,7 @@ namespace App.Flow
 		public override void OnUpdate()
 		{
 			base.OnUpdate();
-			if (swipe != null && CanvasContent != null && CanvasContent.isVisible && !aa()) swipe.Update();
+			if (swipe != null && CanvasContent != null && CanvasContent.isVisible && !IsTransitioning()) swipe.Update();
 		}
 
 		void OnLayoutChanged()
@@ -56,13 +56,13 @@ namespace App.Flow
 
 		void OnBackClicked(Magic.Gui.Unity.Controls.Button pgui)
 		{
-			aM<App.Registration.SignupMenuState>();
+			ChangeState<App.Registration.SignupMenuState>();
 		}
 
 		void OnNextClicked(Magic.Gui.Unity.Controls.Button pgui)
 		{
-			am<App.Registration.RegistrationMenu>().IsEditing = true;
-			aM<App.Registration.RegistrationMenu>();
+			Get<App.Registration.RegistrationMenu>().IsEditing = true;
+			ChangeState<App.Registration.RegistrationMenu>();
 		}
 
 		void OnAcceptClicked(Magic.Gui.Unity.Controls.Button pgui)

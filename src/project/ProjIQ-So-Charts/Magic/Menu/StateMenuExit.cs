@@ -11,7 +11,7 @@ namespace App.Flow
 		public override void OnEnter()
 		{
 			base.OnEnter();
-			aL<ConfirmState>().Text.SetText(App.Globals.Localization.b("StateMenuExit.Text"));
+			PushState<ConfirmState>().Text.SetText(App.Globals.Localization.Get("StateMenuExit.Text"));
 		}
 
 		public override void HandleMessage(Configuration.GameMessage m)
@@ -25,7 +25,7 @@ namespace App.Flow
 				{
 					App.Globals.Global.Quit();
 				}
-				else aR();
+				else NextState();
 			}
 		}
 	}

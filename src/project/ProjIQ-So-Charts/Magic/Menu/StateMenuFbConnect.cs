@@ -20,17 +20,17 @@ namespace App.Flow
 			App.Globals.Global.LogCategory(LogCat.PLUGINS, "Fb connect success");
 			string convertedName = Convert.ToBase64String(Encoding.UTF8.GetBytes(meName));
 			App.Requests.FacebookConnectRequest p = new App.Requests.FacebookConnectRequest(socialId, convertedName);
-			am<StateNetworkTransfer>().EnqueueCommand(p); aL<StateNetworkTransfer>();
+			Get<StateNetworkTransfer>().EnqueueCommand(p); PushState<StateNetworkTransfer>();
 		}
 
 		protected override string GetStatusMessage()
 		{
-			return App.Globals.Localization.b("StateMenuFbConnect.Connect");
+			return App.Globals.Localization.Get("StateMenuFbConnect.Connect");
 		}
 
-		public override void OnMessage(Configuration.GameMessage h)
+		public override void HandleMessage(Configuration.GameMessage h)
 		{
-			base.OnMessage(h);
+			base.HandleMessage(h);
 
 			StateNetworkTransfer myev = h as StateNetworkTransfer;
 			if (myev != null)
@@ -40,15 +40,15 @@ namespace App.Flow
 					App.Requests.FacebookConnectRequest p = myev.FindCommand<App.Requests.FacebookConnectRequest>();
 					if (p != null && !p.HasError())
 					{
-						Magic.Game.Common.Profile.XmlProfile mypf = am<ProfileManager>().GetCurrentProfile();
+						Magic.Game.Common.Profile.XmlProfile mypf = Get<ProfileManager>().GetCurrentProfile();
 
 						mypf.Player.SocialNetworkType = 2; // facebook
 						mypf.Player.SocialId = p.GetErrorCode();
 						mypf.Player.SocialName = meName;
 
-						am<ProfileManager>().ac();
+						Get<ProfileManager>().Save();
 
-						string confirmationMsg = App.Globals.Localization.b("Facebook.Success");
+						string confirmationMsg = App.Globals.Localization.Get("Facebook.Success");
 						confirmationMsg = confirmationMsg.Replace("%name%", meName);
 
 						ShowStep(FacebookLoginState.FacebookLoginStep.LoggedIn, confirmationMsg);
@@ -62,30 +62,30 @@ namespace App.Flow
 
 		public override void OnEnter()
 		{
-			XmlAppEdition appEdition = am<Geometry.TrackCatalog>().aHw;
+			XmlAppEdition appEdition = Get<Geometry.TrackCatalog>().Edition;
 
 			if (!appEdition.IsFacebookEnabled())
 			{
-				aR();
+				NextState();
 				return;
 			}
 
-			string soId = am<ProfileManager>().GetCurrentProfile().Player.SocialId;
+			string soId = Get<ProfileManager>().GetCurrentProfile().Player.SocialId;
 			if (!string.IsNullOrEmpty(soId))
 			{
 				// known user - skip connect phase
-				aR();
+				NextState();
 				return;
 			}
 
-			pendingMessage = App.Globals.Localization.b("StateMenuFbConnect.Confirm");
+			pendingMessage = App.Globals.Localization.Get("StateMenuFbConnect.Confirm");
 
 			base.OnEnter();
 		}
 
 		protected override void OnLoginError()
 		{
-			Magic.Game.Common.Profile.XmlProfile mypf = am<ProfileManager>().GetCurrentProfile();
+			Magic.Game.Common.Profile.XmlProfile mypf = Get<ProfileManager>().GetCurrentProfile();
 			mypf.Player.SocialId = string.Empty;
 			mypf.Player.SocialName = string.Empty;
 			mypf.Player.SocialNetworkType = -1;

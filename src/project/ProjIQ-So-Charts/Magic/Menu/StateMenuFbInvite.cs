@@ -16,20 +16,20 @@ namespace App.Flow
 		{
 			string m = "\"message\":\"{0}\", \"title\":\"{1}\"";
 
-			m = string.Format(m, App.Globals.Localization.b("FacebookInvite.Message"), App.Globals.Localization.b("FacebookInvite.Title"));
+			m = string.Format(m, App.Globals.Localization.Get("FacebookInvite.Message"), App.Globals.Localization.Get("FacebookInvite.Title"));
 
 			App.Globals.Global.LogCategory(LogCat.PLUGINS, "calling invite friends");
-			this.aL<FbPluginManager>().Invoke("inviteFriends", new string[] { "{" + m + "}" });
+			this.PushState<FbPluginManager>().Invoke("inviteFriends", new string[] { "{" + m + "}" });
 		}
 
 		protected override string GetStatusMessage()
 		{
-			return App.Globals.Localization.b("StateMenuFbInvite.Message");
+			return App.Globals.Localization.Get("StateMenuFbInvite.Message");
 		}
 
-		public override void OnMessage(Configuration.GameMessage h)
+		public override void HandleMessage(Configuration.GameMessage h)
 		{
-			base.OnMessage(h);
+			base.HandleMessage(h);
 
 			FbPluginManager myev = h as FbPluginManager;
 			if (myev != null && myev.HasReturnValues())

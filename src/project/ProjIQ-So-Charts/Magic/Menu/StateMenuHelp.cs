@@ -10,7 +10,7 @@ namespace App.Flow
 
 		public override void OnExit()
 		{
-			am<ModeMenu>().SetHelpButtonEnabled(true);
+			Get<ModeMenu>().SetHelpButtonEnabled(true);
 			base.OnExit();
 		}
 
@@ -19,8 +19,8 @@ namespace App.Flow
 		{
 			base.OnEnter();
 
-			a(Magic.Gui.Unity.Reader.GuiReader.LoadGui(this, "StateMenuHelp", null));
-			am<ModeMenu>().SetHelpButtonEnabled(false);
+			SetScreenState(Magic.Gui.Unity.Reader.GuiReader.LoadGui(this, "StateMenuHelp", null));
+			Get<ModeMenu>().SetHelpButtonEnabled(false);
 
 		}
 	}

@@ -20,7 +20,7 @@ namespace App.Flow
 		{
 		}
 
-		public bool CanAutoLogin() { return !(abV is App.Registration.SignupMenuState) && !HasCredentials(); }
+		public bool CanAutoLogin() { return !(PreviousState is App.Registration.SignupMenuState) && !HasCredentials(); }
 		public bool GetLoginPending() { return loginPending; }
 		void SetLoginPending(bool value) { loginPending = value; }
 
@@ -34,8 +34,8 @@ namespace App.Flow
 				if (versionCheck.UpToDate)
 				{
 					string pwd = App.Globals.Global.EncodeForStorage(TextInputPassword.GetChildren());
-					am<StateNetworkTransfer>().Login(TextInputNickname.GetChildren(), pwd);
-					aL<StateNetworkTransfer>();
+					Get<StateNetworkTransfer>().Login(TextInputNickname.GetChildren(), pwd);
+					PushState<StateNetworkTransfer>();
 				}
 				return;
 			}
@@ -47,9 +47,9 @@ namespace App.Flow
 			{
 				if (!transfer.IsTransferring())
 				{
-					Circuits.GhostserverProtocol login = am<StateNetworkTransfer>().Session();
+					Circuits.GhostserverProtocol login = Get<StateNetworkTransfer>().Session();
 
-					Magic.Game.Common.Profile.XmlProfile profile = am<ProfileManager>().Login(login.Title, login.Subtitle);
+					Magic.Game.Common.Profile.XmlProfile profile = Get<ProfileManager>().Login(login.Title, login.Subtitle);
 
 					// store nameBase64, socialID, socialName, socialNetworkType
 					profile.Player.SocialId = login.Credit;
@@ -61,11 +61,11 @@ namespace App.Flow
 					if (profile.IsDefaultProfile || profile.Controls.OnlineSaved != false || profile.Settings.OnlineSaved != false) transfer.EnqueueCommand(new App.Requests.PropertiesRequest());
 
 					OnProfileLoaded(transfer);
-					e(transfer);
+					AddChild(transfer);
 				}
 				else if (HasCredentials())
 				{
-					aR();
+					NextState();
 				}
 
 				return;
@@ -75,7 +75,7 @@ namespace App.Flow
 			App.Requests.GetLocationCommand locationCmd = transfer.FindCommand<App.Requests.GetLocationCommand>();
 			if (locationCmd != null)
 			{
-				Magic.Game.Common.Profile.XmlProfile p = am<ProfileManager>().GetCurrentProfile();
+				Magic.Game.Common.Profile.XmlProfile p = Get<ProfileManager>().GetCurrentProfile();
 
 				if (!transfer.IsTransferring())
 				{
@@ -89,7 +89,7 @@ namespace App.Flow
 			App.Requests.PropertiesRequest properties = transfer.FindCommand<App.Requests.PropertiesRequest>();
 			if (properties != null)
 			{
-				Magic.Game.Common.Profile.XmlProfile current = am<ProfileManager>().GetCurrentProfile();
+				Magic.Game.Common.Profile.XmlProfile current = Get<ProfileManager>().GetCurrentProfile();
 
 				if (!transfer.IsTransferring())
 				{
@@ -100,7 +100,7 @@ namespace App.Flow
 						if (appearance != null)
 						{
 							current.Settings = appearance; current.Settings.OnlineSaved = true;
-							Configuration.GameMessage.A(new App.Requests.SettingsChanged(), true);
+							Configuration.GameMessage.Broadcast(new App.Requests.SettingsChanged(), true);
 						}
 					}
 
@@ -111,7 +111,7 @@ namespace App.Flow
 						if (controls != null)
 						{
 							current.Controls = controls; current.Controls.OnlineSaved = true;
-							Configuration.GameMessage.A(new App.Requests.SettingsChanged() { aJA = Property.CONTROLS }, true);
+							Configuration.GameMessage.Broadcast(new App.Requests.SettingsChanged() { aJA = Property.CONTROLS }, true);
 						}
 					}
 
@@ -121,20 +121,20 @@ namespace App.Flow
 				}
 
 				SetLoginPending(false);
-				am<ProfileManager>().ac();	// store player login details
+				Get<ProfileManager>().Save();	// store player login details
 
 				if (CanAutoLogin())
 				{
-					am<App.Registration.RegistrationMenu>().IsEditing = false;
-					aM<App.Registration.RegistrationMenu>();
+					Get<App.Registration.RegistrationMenu>().IsEditing = false;
+					ChangeState<App.Registration.RegistrationMenu>();
 				}
-				else aR();
+				else NextState();
 			}
 		}
 
 		public override void OnExit()
 		{
-			am<Geometry.MenuStack>().Pop(this);
+			Get<Geometry.MenuStack>().Pop(this);
 			pendingToken = pendingNick = pendingPassword = null;
 			base.OnExit();
 		}
@@ -142,7 +142,7 @@ namespace App.Flow
 		public override void OnEnter()
 		{
 			base.OnEnter();
-			am<Geometry.MenuStack>().Push(this);
+			Get<Geometry.MenuStack>().Push(this);
 
 			SetLoginPending(true);
 
@@ -153,21 +153,21 @@ namespace App.Flow
 				return;
 			}
 
-			abu = true; a(Magic.Gui.Unity.Reader.GuiReader.LoadGui(this, "StateMenuLogin", null));
+			abu = true; SetScreenState(Magic.Gui.Unity.Reader.GuiReader.LoadGui(this, "StateMenuLogin", null));
 			ButtonBack.OnClick = OnBackClicked;
 			ButtonNext.OnClick = OnNextClicked;
 			ButtonNext.SetEnabled(false);
 
 			if (ButtonPassword != null)
 			{
-				string url = App.Globals.Localization.b("ForgottenPwdLink");
-				url = url.Replace("%lang%", am<UserConfigSection>().aC().Language);
+				string url = App.Globals.Localization.Get("ForgottenPwdLink");
+				url = url.Replace("%lang%", Get<UserConfigSection>().GetConfig().Language);
 				if (string.IsNullOrEmpty(url)) ButtonPassword.SetEnabled(false);
 				else ButtonPassword.OnClick = i => { App.Globals.Global.LogCategoryMessage(LogCat.NETWORK, "opening ForgottenPwdLink " + url, null); UnityEngine.Application.OpenURL(url); };
 			}
 
-			Magic.Game.Common.Profile.XmlProfile profile = am<ProfileManager>().GetCurrentProfile();
-			if (!(abV is App.Registration.SignupMenuState) && !profile.IsDefaultProfile)
+			Magic.Game.Common.Profile.XmlProfile profile = Get<ProfileManager>().GetCurrentProfile();
+			if (!(PreviousState is App.Registration.SignupMenuState) && !profile.IsDefaultProfile)
 			{
 				TextInputNickname.SetText(profile.Player.Nickname);
 				TextInputNickname.SetEnabled(false);
@@ -190,13 +190,13 @@ namespace App.Flow
 
 		void OnBackClicked(Magic.Gui.Unity.Controls.Button pgui)
 		{
-			if (abV is App.Registration.SignupMenuState) aM<App.Registration.SignupMenuState>();
-			else aR();
+			if (PreviousState is App.Registration.SignupMenuState) ChangeState<App.Registration.SignupMenuState>();
+			else NextState();
 		}
 
 		void OnNextClicked(Magic.Gui.Unity.Controls.Button pgui)
 		{
-			aL<VersionCheckState>();
+			PushState<VersionCheckState>();
 		}
 
 		bool HasCredentials()
@@ -206,8 +206,8 @@ namespace App.Flow
 
 		void LoginDirect()
 		{
-			am<StateNetworkTransfer>().Login(pendingNick, pendingPassword);
-			aL<StateNetworkTransfer>();
+			Get<StateNetworkTransfer>().Login(pendingNick, pendingPassword);
+			PushState<StateNetworkTransfer>();
 		}
 	}
 }

@@ -23,7 +23,7 @@ namespace App.Registration
 				else
 				{
 					DeleteCancelled = true;
-					aR();
+					NextState();
 				}
 
 			}
@@ -37,27 +37,27 @@ namespace App.Registration
 		public override void OnEnter()
 		{
 			DeleteCancelled = false;
-			string m = App.Globals.Localization.b("StateMenuProfileDelete.Text");
-			m = string.Format(m, am<App.Flow.ProfileManager>().GetCurrentProfile().Player.Nickname);
-			aL<App.Flow.ConfirmState>().Text.SetText(m);
+			string m = App.Globals.Localization.Get("StateMenuProfileDelete.Text");
+			m = string.Format(m, Get<App.Flow.ProfileManager>().GetCurrentProfile().Player.Nickname);
+			PushState<App.Flow.ConfirmState>().Text.SetText(m);
 		}
 
 		void DeleteProfile()
 		{
-			if (!string.IsNullOrEmpty(am<App.Flow.ProfileManager>().GetCurrentProfile().Player.SocialId) && am<App.Flow.ProfileManager>().GetCurrentProfile().Player.SocialNetworkType == 2)
+			if (!string.IsNullOrEmpty(Get<App.Flow.ProfileManager>().GetCurrentProfile().Player.SocialId) && Get<App.Flow.ProfileManager>().GetCurrentProfile().Player.SocialNetworkType == 2)
 			{
-				this.aL<FbPluginManager>().Invoke("logout", new string[0]);
+				this.PushState<FbPluginManager>().Invoke("logout", new string[0]);
 
-				am<App.Flow.UserConfigSection>().aC().ShowSocialLogin = true;
+				Get<App.Flow.UserConfigSection>().GetConfig().ShowSocialLogin = true;
 			}
 
-			am<App.Flow.ProfileManager>().DeleteCurrentProfile();
+			Get<App.Flow.ProfileManager>().DeleteCurrentProfile();
 
-			Magic.Game.Common.Profile.XmlProfile current = am<App.Flow.ProfileManager>().GetCurrentProfile();
+			Magic.Game.Common.Profile.XmlProfile current = Get<App.Flow.ProfileManager>().GetCurrentProfile();
 			if (!current.IsDefaultProfile)
 			{
-				am<App.Flow.StateNetworkTransfer>().Login(current.Player.Nickname, current.Player.Password);
-				aL<App.Flow.StateNetworkTransfer>();
+				Get<App.Flow.StateNetworkTransfer>().Login(current.Player.Nickname, current.Player.Password);
+				PushState<App.Flow.StateNetworkTransfer>();
 			}
 			else
 			{
@@ -67,8 +67,8 @@ namespace App.Registration
 
 		void SaveAndClose()
 		{
-			am<App.Flow.ProfileManager>().ac();
-			aR();
+			Get<App.Flow.ProfileManager>().Save();
+			NextState();
 		}
 	}
 }

@@ -1,6 +1,7 @@
 using System;
 using UnityEngine;
 using AppControl;
+using MathUtil = AppControl.MathUtil;
 using Geometry;
 using App.Globals;
 using LightmapTransfer;
@@ -398,7 +399,7 @@ namespace HasOffers
 			else
 			{
 				Vector3Data offset = this.ContactOffset;
-				this.velocityWorld = ((PoweredNode)this).Coupling().Body().GetPointVelocity(offset);
+				this.velocityWorld = ((PoweredNode)this).Coupling().Body().PredictVelocity(offset);
 				this.ComputePatchAxes(out this.patchLongitudinal, out this.patchLateral, this.Hub.normal);
 			}
 		}

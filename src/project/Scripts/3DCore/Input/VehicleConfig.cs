@@ -1,5 +1,6 @@
 using UnityEngine;
 using AppControl;
+using MathUtil = AppControl.MathUtil;
 using Geometry;
 using App.Globals;
 using LightmapTransfer;

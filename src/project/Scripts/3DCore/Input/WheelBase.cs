@@ -1,6 +1,7 @@
 using System.Runtime.CompilerServices;
 using UnityEngine;
 using AppControl;
+using MathUtil = AppControl.MathUtil;
 using Geometry;
 using App.Globals;
 using LightmapTransfer;
@@ -193,7 +194,7 @@ namespace HasOffers
 			this.Parent = differential;
 			base.Resistance(this.Conductance().NominalRadius);
 			this.Reactance(this.Conductance().ContactScale);
-			return base.TryConnect(this.differential.GetOutputNode());
+			return base.TryConnect(this.differential.Coupling());
 		}
 
 		public void Integrate(float deltaTime)

@@ -40,10 +40,10 @@ namespace App.Screens
 			return anims;
 		}
 		
-		public override void OnShow()
+		public override void OnEnter()
 		{
 			this.edition = (XmlGameEdition)ServiceLocator.Get<TrackCatalog>().Edition;
-			base.OnShow();
+			base.OnEnter();
 
 			if (this.edition.InAppBilling)
 			{

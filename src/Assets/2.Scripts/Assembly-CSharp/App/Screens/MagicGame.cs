@@ -28,7 +28,7 @@ namespace App.Screens
 			
 			if (ServiceLocator.Get<RateDialogController>().ShouldShowRateDialog())
 			{
-				OpenState<RateAppState>();
+				PushState<RateAppState>();
 			}
 		}
 		

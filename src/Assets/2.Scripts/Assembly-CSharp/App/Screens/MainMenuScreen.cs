@@ -96,7 +96,7 @@ namespace App.Screens
 			}
 			if (this.edition.NewsFeed)
 			{
-				this.OpenState<LoadingNewsState>();
+				this.PushState<LoadingNewsState>();
 				LoadingNewsState newsFeed = ServiceLocator.Get<LoadingNewsState>();
 				newsFeed.loadedHandler = new LoadingNewsState.LoadedHandler(this.GetPendingItems);
 				newsFeed.Load(Localization.Get("StateMenuMain.NewsUrl"));
@@ -198,7 +198,7 @@ namespace App.Screens
 			{
 				if (newsLinks[newsIndex].Bounds.Contains(pos))
 				{
-					OpenState<WebViewPluginManager>().Invoke("Open", new string[]{ newsLinks[newsIndex].Caption });
+					PushState<WebViewPluginManager>().Invoke("Open", new string[]{ newsLinks[newsIndex].Caption });
 					return;
 				}
 			}
@@ -206,7 +206,7 @@ namespace App.Screens
 		
 		private void ProceedToTrackSelection()
 		{
-			OpenState<LoadingStatus>();
+			PushState<LoadingStatus>();
 			this.GetParentNode().AddChild(ServiceLocator.Get<TrackSelectionMenu>());
 		}
 		
@@ -219,7 +219,7 @@ namespace App.Screens
 			}
 			else
 			{
-				OpenState<MobileWalletState>();
+				PushState<MobileWalletState>();
 			}
 		}
 		

@@ -410,7 +410,7 @@ namespace App.Screens
 		
 		private void SetHudTexture(Texture2D texture)
 		{
-			if (this.playerElement.guiTexture != null && !Global.IsBatchMode())
+			if (this.playerElement.guiTexture != null && !Global.IsBatchMode)
 			{
 				this.playerElement.guiTexture.texture = texture;
 			}

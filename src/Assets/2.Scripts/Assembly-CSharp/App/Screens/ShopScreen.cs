@@ -81,9 +81,9 @@ namespace App.Screens
 			SaveProfile(new Action(this.ShowMainMenu), true);
 		}
 		
-		public override void OnSaveCompleted(GameMessage command)
+		public override void HandleMessage(GameMessage command)
 		{
-			base.OnSaveCompleted(command);
+			base.HandleMessage(command);
 			if (command is ShopConfirmState)
 			{
 				ShopConfirmState submitPurchaseCommand = command as ShopConfirmState;
@@ -99,9 +99,9 @@ namespace App.Screens
 			}
 		}
 		
-		public override void OnRefreshRequested(object s, ref bool handled)
+		public override void HandleEvent(object s, ref bool handled)
 		{
-			base.OnRefreshRequested(s, ref handled);
+			base.HandleEvent(s, ref handled);
 			if (this.coinStatusPanel != null)
 			{
 				this.coinStatusPanel.OnWalletEvent(s);
@@ -167,9 +167,9 @@ namespace App.Screens
 			}
 		}
 		
-		public override void Tick()
+		public override void OnUpdate()
 		{
-			base.Tick();
+			base.OnUpdate();
 
 			if (this.coinStatusPanel != null)
 			{
@@ -192,7 +192,7 @@ namespace App.Screens
 			
 			if (s)
 			{
-				OpenState<ActiveResultDialog>().Text.SetText(Localization.Get("StateGameShop.Purchased"));
+				PushState<ActiveResultDialog>().Text.SetText(Localization.Get("StateGameShop.Purchased"));
 				RefreshTournamentPanel();
 			}
 		}
@@ -214,17 +214,17 @@ namespace App.Screens
 			if (price > iab.GetConsumables().GetCount("c"))
 			{
 				openShopAfterError = true;
-				OpenState<ErrorState>().Text.SetText(Localization.Get("StateGameShop.NotEnoughCredits"));
+				PushState<ErrorState>().Text.SetText(Localization.Get("StateGameShop.NotEnoughCredits"));
 				return;
 			}
 			
-			var id = ServiceLocator.Get<global::AssetStreaming.AppConfig>().Settings.ProductIdentifier;
+			var id = ServiceLocator.Get<global::AssetStreaming.AppConfig>().Loader.ProductIdentifier;
 			var productItems = global::Configuration.AppConfig.GetSection<XmlInAppBilling>().GetItemsForApplication(id);
 			var item = productItems.Find(this.MatchesSelectedTrack);
 			if (item != null)
 			{
 				ServiceLocator.Get<ShopConfirmState>().Item = item;
-				OpenState<ShopConfirmState>();
+				PushState<ShopConfirmState>();
 			}
 		}
 
@@ -237,13 +237,13 @@ namespace App.Screens
 			}
 			else
 			{
-				OpenState<MobileWalletState>();
+				PushState<MobileWalletState>();
 			}
 		}
 		
 		private void ShowMainMenu()
 		{
-			this.SwitchState<global::App.Achievements.MainMenuScreen>();
+			this.ChangeState<global::App.Achievements.MainMenuScreen>();
 		}
 		
 		private void OnShopClicked(Button sender)

@@ -18,9 +18,7 @@ namespace Magic.Gui.Unity.Controls {
         private bool m_BeenEnabled = true;
 
         public object UserData;
-        public Action LayoutChanged;
         public Color tintColor = Color.white;
-        public bool isVisible = true;
         public bool widthIsPercent;
         public bool heightIsPercent;
         public bool isOccluded;
@@ -443,7 +441,7 @@ namespace Magic.Gui.Unity.Controls {
             return true;
         }
 
-        public void PropagateState(ServiceLocator state)
+        public override void PropagateState(ServiceLocator state)
         {
             if (GetState() != state)
             {
@@ -478,10 +476,10 @@ namespace Magic.Gui.Unity.Controls {
         ///------------------------------------------
         ///Methods (public / proctected )
         ///------------------------------------------
-        public virtual void Draw()
+        public override void Draw()
         {
             IntFireableRecommended();
-            if (!isVisible || Global.HideGui())
+            if (!isVisible || Global.HideGui)
             {
                 return;
             }
@@ -504,7 +502,7 @@ namespace Magic.Gui.Unity.Controls {
                 GUI.matrix = rotationMatrix.Value;
             }
 
-            GUI.enabled = !GetState().IsInputBlocked() && IsEffectivelyEnabled();
+            GUI.enabled = !GetState().IsTransitioning() && IsEffectivelyEnabled();
 
             Color backup_original_color = GUI.color;
             GUI.color = tintColor;
@@ -520,7 +518,7 @@ namespace Magic.Gui.Unity.Controls {
             AfterDraw();
         }
 
-        public void DispatchEvent(object evt, ref bool skipDefaultHandler)
+        public override void DispatchEvent(object evt, ref bool skipDefaultHandler)
         {
             HandleInput(evt, ref skipDefaultHandler);
             if (skipDefaultHandler)
@@ -538,7 +536,7 @@ namespace Magic.Gui.Unity.Controls {
             }
         }
 
-        public void InvokeLayout()     {
+        public override void InvokeLayout()     {
             if (GetParent() != null) {
                 Global.LogErrorMessage("InvokeLayout should only be called on Root control", null);
                 GetRoot().InvokeLayout();
@@ -796,7 +794,7 @@ namespace Magic.Gui.Unity.Controls {
             foreach (Control tmControl in controls)// go through our other elements
             {
                 // skip unusable controls (non active/visible/disabled)
-                if (tmControl == m_FocusedControl || !tmControl.isVisible || !tmControl.IsEffectivelyEnabled() || tmControl.GetState() == null || tmControl.GetState().IsInputBlocked() || tmControl.isOccluded || !tmControl.IsNavigableFlag())
+                if (tmControl == m_FocusedControl || !tmControl.isVisible || !tmControl.IsEffectivelyEnabled() || tmControl.GetState() == null || tmControl.GetState().IsTransitioning() || tmControl.isOccluded || !tmControl.IsNavigableFlag())
                     continue;
                 float d = ComputeNavigationScore(refControl, tmControl, keyDirection);
                 if (d < controlDistanceRef)
@@ -835,13 +833,12 @@ namespace Magic.Gui.Unity.Controls {
         ///this function will search into the whole control tree to find the specifed control type by the m_Id id.
         ///if it fails, then it returns null.
         ///</summary>
-        public TType GetControlById<TType>(string id)
-            where TType : Control
+        public override TType GetControlById<TType>(string id)
         {
             return GetControlById<TType>(id.GetHashCode());
         }
 
-        protected GUIStyle ApplyFocusStyle(GUIStyle style) {
+        protected internal GUIStyle ApplyFocusStyle(GUIStyle style) {
             if (!GuiHelper.AssertGUIStyleCat()) {
                 return style;
             }
@@ -1109,7 +1106,7 @@ namespace Magic.Gui.Unity.Controls {
         }
 
         protected virtual void HandleInput(object evt, ref bool skipDefaultHandler) {
-            if (this != m_FocusedControl || GetState() == null || !GetState().IsActive() || GetState().IsInputBlocked()) {
+            if (this != m_FocusedControl || GetState() == null || !GetState().IsActive() || GetState().IsTransitioning()) {
                 return;
             }
 
@@ -1117,7 +1114,7 @@ namespace Magic.Gui.Unity.Controls {
                 if (this is Button) {
                     Button button = m_FocusedControl as Button;
 
-                    if (IsEffectivelyEnabled() && IsVisibleInHierarchy() && button.OnClick != null && !button.GetState().IsInputBlocked()) {
+                    if (IsEffectivelyEnabled() && IsVisibleInHierarchy() && button.OnClick != null && !button.GetState().IsTransitioning()) {
                         skipDefaultHandler = true;
                         button.OnClick(button);
                     }
@@ -1141,7 +1138,7 @@ namespace Magic.Gui.Unity.Controls {
         }
 
         public virtual void DrawDebugOutline() {
-            if (Global.ShowGuiDebugBorder() && CanDrawDebugBox() && GetParent() != null) {
+            if (Global.ShowGuiDebugBorder && CanDrawDebugBox() && GetParent() != null) {
                 bool guiEnabled = GUI.enabled;
                 GUI.enabled = true;
                 GUI.Box(bounds, string.Empty, GuiHelper.ControlVisibilityStyle());
@@ -1203,7 +1200,7 @@ namespace Magic.Gui.Unity.Controls {
             }
         }
 
-        public bool NeedsLayoutUpdate()     {
+        public override bool NeedsLayoutUpdate()     {
             return (m_LastScreenSize.x != ActionQueue.GetScreenWidth() || m_LastScreenSize.y != DisplayInfo.GetScreenHeight());
         }
 
@@ -1278,13 +1275,13 @@ namespace Magic.Gui.Unity.Controls {
         }
 
         public virtual void RefreshTooltip(bool skipXmlParsing) {
-            tooltipText = Localization.GetText(GetQualifiedId() + ".TT", string.Empty);
+            tooltipText = Localization.GetOrDefault(GetQualifiedId() + ".TT", string.Empty);
         }
 
         public static void RefreshTooltipsInTree(GameMessage ctrl) {
             ServiceLocator locator = ctrl as ServiceLocator;
             if (locator != null) {
-                Control control = locator.GetRootControl() as Control;
+                Control control = locator.GetScreenState() as Control;
                 if (control != null) {
                     control.RefreshTooltipsRecursive();
                 }
@@ -1309,11 +1306,11 @@ namespace Magic.Gui.Unity.Controls {
 
             controlsUpdateCheckFrame = Time.frameCount;
             controls.Clear();
-            FindAllControlOnLayout(GameMessage.GetRootMessage());
+            FindAllControlOnLayout(GameMessage.GetRootNode());
             for (int i = 0; i < controls.Count; i++) {
                 Control control = controls[i];
                 control.isOccluded = false;
-                if (control.isVisible && control.IsEffectivelyEnabled() && !control.GetState().IsInputBlocked()) {
+                if (control.isVisible && control.IsEffectivelyEnabled() && !control.GetState().IsTransitioning()) {
                     for (int j = i + 1; j < controls.Count; j++) {
                         Control control2 = controls[j];
                         if (!control2.isVisible || !control2.overlapCheck) {
@@ -1402,7 +1399,7 @@ namespace Magic.Gui.Unity.Controls {
             foreach (GameMessage child in ctrl.Children) {
                 ServiceLocator childController = child as ServiceLocator;
                 if (childController != null) {
-                    Control childControl = (Control)childController.GetRootControl();
+                    Control childControl = (Control)childController.GetScreenState();
                     if (childControl != null) {
                         LinkChildWithRoot(childControl);
                     }

@@ -46,9 +46,9 @@ public class RequestBatch
 		{
             if (command.owner != null)
 			{
-                if (command.owner.ap())
+                if (command.owner.IsActive())
 				{
-                    command.owner.A(command);
+                    command.owner.OnCommandResult(command);
 				}
                 else
                 {

@@ -31,6 +31,11 @@ public class HttpConnection : IConnection
     }
 
     //--- Methods ---
+    public ConnectionState State
+    {
+        get { return _Url == null ? ConnectionState.DISCONNECTED : ConnectionState.CONNECTED; }
+    }
+
     public ServiceLocator GetOwner()
     {
         return _Owner;
@@ -40,11 +45,11 @@ public class HttpConnection : IConnection
     {
         _Url = url;
         _RetryCount = 0;
-        _ReadyTime = Global.ElapsedTime() + Global.SettingsDialog().GsSimulateNetworkDelay;
-        _Deadline = Global.ElapsedTime() + kTimeout;
+        _ReadyTime = Global.ElapsedTime + Global.SettingsDialog.GsSimulateNetworkDelay;
+        _Deadline = Global.ElapsedTime + kTimeout;
     }
 
-    public void Reset()
+    public void Release()
     {
     }
 
@@ -66,8 +71,8 @@ public class HttpConnection : IConnection
         Global.LogCategoryMessage(LogCat.NETWORK, "sending (http binary) to " + _Url, null);
         _Request = ConnectionFactory.Create();
         _Request.Start(_Url, payload);
-        _ReadyTime = Global.ElapsedTime() + Global.SettingsDialog().GsSimulateNetworkDelay;
-        _Deadline = Global.ElapsedTime() + kTimeout;
+        _ReadyTime = Global.ElapsedTime + Global.SettingsDialog.GsSimulateNetworkDelay;
+        _Deadline = Global.ElapsedTime + kTimeout;
     }
 
     public void SendRequest(string query)
@@ -84,21 +89,21 @@ public class HttpConnection : IConnection
         Global.LogCategoryMessage(LogCat.NETWORK, "network request: " + _Url, null);
         _Request = ConnectionFactory.Create();
         _Request.Start(url);
-        _ReadyTime = Global.ElapsedTime() + Global.SettingsDialog().GsSimulateNetworkDelay;
-        _Deadline = Global.ElapsedTime() + kTimeout;
+        _ReadyTime = Global.ElapsedTime + Global.SettingsDialog.GsSimulateNetworkDelay;
+        _Deadline = Global.ElapsedTime + kTimeout;
     }
 
     public bool Update()
     {
         if (_Request != null)
         {
-            if (_Request.a() != null)
+            if (_Request.Error != null)
             {
-                if (_RetryCount < kMaxRetries && _Request.B() < 0)
+                if (_RetryCount < kMaxRetries && _Request.ErrorStatus < 0)
                 {
                     if (_RetryCount == 0 && !_HasFailed)
                     {
-                        Global.LogCategoryMessage(LogCat.NETWORK, string.Format("ConnectionHttp('{1}'): transmission error '{0}' occured, starting with retry", _Request.a(), _Url), null);
+                        Global.LogCategoryMessage(LogCat.NETWORK, string.Format("ConnectionHttp('{1}'): transmission error '{0}' occured, starting with retry", _Request.Error, _Url), null);
                     }
 
                     _RetryCount++;
@@ -108,7 +113,7 @@ public class HttpConnection : IConnection
                 {
                     if (!_HasFailed)
                     {
-                        Global.LogErrorCategory(LogCat.NETWORK, string.Format("ConnectionHttp('{1}'): transmission error '{0}' occured, giving up", _Request.a(), _Url), null);
+                        Global.LogErrorCategory(LogCat.NETWORK, string.Format("ConnectionHttp('{1}'): transmission error '{0}' occured, giving up", _Request.Error, _Url), null);
                         _HasFailed = true;
                     }
                     return false;
@@ -119,7 +124,7 @@ public class HttpConnection : IConnection
                 _HasFailed = false;
             }
 
-            if (Global.ElapsedTime() > _Deadline && !_HasFailed)
+            if (Global.ElapsedTime > _Deadline && !_HasFailed)
             {
                 Global.LogErrorCategory(LogCat.NETWORK, "ConnectionHttp: a transmission timeout occured, giving up", null);
                 _HasFailed = true;
@@ -133,25 +138,25 @@ public class HttpConnection : IConnection
 
     public byte[] TryReceive()
     {
-        if (_ReadyTime > Global.ElapsedTime())
+        if (_ReadyTime > Global.ElapsedTime)
         {
             return null;
         }
 
         if (_Request != null)
         {
-            if (_Request.a() != null)
+            if (_Request.Error != null)
             {
                 if (!_ReceiveErrorLogged)
                 {
                     _ReceiveErrorLogged = true;
-                    Global.LogErrorCategory(LogCat.NETWORK, "ConnectionHTTP.Receive: " + _Request.a(), null);
+                    Global.LogErrorCategory(LogCat.NETWORK, "ConnectionHTTP.Receive: " + _Request.Error, null);
                 }
             }
-            else if (_Request.b())
+            else if (_Request.Finished)
             {
                 _ReceiveErrorLogged = false;
-                byte[] data = _Request.A();
+                byte[] data = _Request.ResponseBody;
                 _Request = null;
                 _LastQuery = string.Empty;
                 _LastPayload = null;

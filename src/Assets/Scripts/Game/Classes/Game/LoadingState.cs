@@ -15,9 +15,9 @@ namespace App.Registration
 
 		public virtual void WaitUntilReady()
 		{
-			if (!am<LoadingStatus>().ap())
+			if (!Get<LoadingStatus>().IsActive())
 			{
-				this.aL<LoadingStatus>();
+				this.PushState<LoadingStatus>();
 				AssetBundleManager.DeleteUnusedAssets();
 				GC.Collect();
 				this.LoadCompleted();

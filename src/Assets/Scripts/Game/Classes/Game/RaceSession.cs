@@ -39,7 +39,7 @@ namespace App.Registration
 		[System.Runtime.CompilerServices.SpecialName]
 		public float GetRemainingTime()
 		{
-			return this.GetEndTime() - Global.ElapsedTime();
+			return this.GetEndTime() - Global.ElapsedTime;
 		}
 
 		[System.Runtime.CompilerServices.SpecialName]
@@ -161,7 +161,7 @@ namespace App.Registration
 		public virtual void SetProgressAndEndTime(int m, float n)
 		{
 			this.SetRaceProgress(m);
-			this.SetEndTime(n + Global.ElapsedTime());
+			this.SetEndTime(n + Global.ElapsedTime);
 		}
 
 		public virtual void OnPausedChanged(bool m)

@@ -19,9 +19,9 @@ namespace AmbientAudio
 		{
 		}
 
-        public override void OnMessageReceived(GameMessage message)
+        public override void HandleMessage(GameMessage message)
         {
-            base.OnMessageReceived(message);
+            base.HandleMessage(message);
 
             StateNetworkTransfer mTransfer = message as StateNetworkTransfer;
             if (mTransfer != null && !mTransfer.IsTransferring())

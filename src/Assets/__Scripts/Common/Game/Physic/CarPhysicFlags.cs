@@ -86,11 +86,11 @@ namespace App.Replay
 
 		private bool LoadFromAsset()
 		{
-			double startTime = Global.ElapsedTime();
+			double startTime = Global.ElapsedTime;
 			bool result = false;
 			string text = "Physic/" + this.trackName + "/PhysicFlags.bytes";
 			TextAsset textAsset = AssetBundleManager.LoadTrackedAsset(null, text) as TextAsset;
-			double assetTime = Global.ElapsedTime();
+			double assetTime = Global.ElapsedTime;
 			if (textAsset != null)
 			{
 				List<FlagSet.SerializedLanes> list = null;
@@ -112,7 +112,7 @@ namespace App.Replay
 					{
 						this.Lanes[i].LaneFlags = list[i].Flags;
 					}
-					double deserializeTime = Global.ElapsedTime();
+					double deserializeTime = Global.ElapsedTime;
 					result = true;
 					Global.LogCategory(LogCat.PHYSICS, "flag loading done: lanes=" + this.Lanes.Count);
 					foreach (FlagLane current in this.Lanes)

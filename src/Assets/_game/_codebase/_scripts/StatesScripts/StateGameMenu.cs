@@ -68,7 +68,7 @@ public class MainMenuScreen: ProfileSaver {
 	/// <summary>
 	/// This method handle the message from some state.
 	/// </summary>
-	public override void OnSaveCompleted(GameMessage m) {
+	public override void HandleMessage(GameMessage m) {
 		if(m is StateNetworkTransfer) {
 			StateNetworkTransfer transfer = m as StateNetworkTransfer;
 			if(transfer != null) {
@@ -94,16 +94,16 @@ public class MainMenuScreen: ProfileSaver {
 			}
 		}
 
-		base.OnSaveCompleted(m);
+		base.HandleMessage(m);
 	}
 
-	public override void OnScreenClosing() {
+	public override void OnExit() {
 		ServiceLocator.Get<MenuStack>().Pop(this);
-		base.OnScreenClosing();
+		base.OnExit();
 		ServiceLocator.Get<ModeGameMenu>().EnabledCameraAds = false;
 	}
 
-	public override void FilterEvent(object m, ref Boolean n) {
+	public override void HandleEvent(object m, ref Boolean n) {
 		if(m is ProfileManager.ProfileChangedMessage || m is CultureMap.LocaleHelper) {
 			if(m is ProfileManager.ProfileChangedMessage && ServiceLocator.Get<ProfileManager>().GetCurrentProfile().IsDefaultProfile) {
 				ServiceLocator.Get<FriendDuelMenu>().PendingChallenges = 0;
@@ -111,10 +111,10 @@ public class MainMenuScreen: ProfileSaver {
 			RefreshProfileUi();
 		}
 
-		base.FilterEvent(m, ref n);
+		base.HandleEvent(m, ref n);
 	}
 
-	public override void InterceptBackKey(ref Boolean m) {
+	public override void HandleBackPressed(ref Boolean m) {
 		if(!ButtonBack.isVisible) {
 			m = true;
 			SaveProfile(ShowExit, true);
@@ -143,7 +143,7 @@ public class MainMenuScreen: ProfileSaver {
 		XmlGameUserConfig userConfig = (XmlGameUserConfig)ServiceLocator.Get<UserConfigSection>().GetConfig();
 		if(userConfig.MainMenuVisits > -1) {
 			userConfig.MainMenuVisits++;
-			ServiceLocator.Get<UserConfigSection>().SaveConfig();
+			ServiceLocator.Get<UserConfigSection>().Save();
 		}
 
 		userMenuController = CreateUserMenuSlider(ButtonToggleUserMenu, CanvasSubUserMenu, ImageUserUp, null, null);
@@ -357,11 +357,11 @@ public class MainMenuScreen: ProfileSaver {
 	}
 
 	private void OnPlayClicked(Button m) {
-		this.ReplaceState<ModeSelectionScreen>();
+		this.ChangeState<ModeSelectionScreen>();
 	}
 
 	private void OpenCredits() {
-		this.ReplaceState<CreditsMenu>();
+		this.ChangeState<CreditsMenu>();
 	}
 
 	private void SaveAndShowLoginScreen() {

@@ -100,7 +100,7 @@ public class ModeSelectionScreen: ProfileSaver {
 			userConfig.TrackTypeIsParallel = false;
 			userConfig.GameMode = (GameMode)currentMode;
 		}
-		ServiceLocator.Get<UserConfigSection>().SaveConfig();
+		ServiceLocator.Get<UserConfigSection>().Save();
 
 		base.SaveProfile(m, n);
 	}
@@ -108,7 +108,7 @@ public class ModeSelectionScreen: ProfileSaver {
 	/// <summary>
 	/// This method handle the message from some state.
 	/// </summary>
-	public override void OnSaveCompleted(GameMessage m) {
+	public override void HandleMessage(GameMessage m) {
 
 		if(m is StateNetworkTransfer) {
 			StateNetworkTransfer transfer = m as StateNetworkTransfer;
@@ -133,24 +133,24 @@ public class ModeSelectionScreen: ProfileSaver {
 			}
 		}
 		
-		base.OnSaveCompleted(m);
+		base.HandleMessage(m);
 	}
 	
-	public override void OnScreenClosing() {
-		ServiceLocator.Get<UserConfigSection>().SaveConfig();
+	public override void OnExit() {
+		ServiceLocator.Get<UserConfigSection>().Save();
 		ServiceLocator.Get<MenuStack>().Pop(this);
 		
-		base.OnScreenClosing();
+		base.OnExit();
 	}
 	
-	public override void FilterEvent(object m, ref Boolean n) {
+	public override void HandleEvent(object m, ref Boolean n) {
 		
 		if((m is ProfileManager.ProfileChangedMessage) || 
 		   (m is CultureMap.LocaleHelper) ) {
 			RefreshProfileUi();
 		}
 		
-		base.FilterEvent(m, ref n);
+		base.HandleEvent(m, ref n);
 	}
 	
 	/// <summary>
@@ -310,7 +310,7 @@ public class ModeSelectionScreen: ProfileSaver {
 	}
 
 	private void GoToMainMenu() {
-		this.ReplaceState<MainMenuScreen>();
+		this.ChangeState<MainMenuScreen>();
 	}
 	
 	private void OnTracksClicked(Button m) {
@@ -361,7 +361,7 @@ public class ModeSelectionScreen: ProfileSaver {
 	}
 	
 	private void OpenCredits() {
-		this.ReplaceState<CreditsMenu>();
+		this.ChangeState<CreditsMenu>();
 	}
 	
 	private void SaveAndShowLoginScreen() {

@@ -7,6 +7,7 @@ namespace App.Replay
 	using Geometry;
 	using UnityEngine;
 	using AppControl;
+	using MathUtil = AppControl.MathUtil;
 	using App.Globals;
 	using App.Controls;
 	using Magic.Game.Common.User;

@@ -14,7 +14,7 @@ namespace App.Achievements
         public override void RegisterAdServices()
         {
             base.RegisterAdServices();
-            GameMessage.Current().Attach(ServiceLocator.Get<LiveAssetLoader>());
+            GameMessage.GetRootNode().AddChild(ServiceLocator.Get<LiveAssetLoader>());
         }
     }
 }

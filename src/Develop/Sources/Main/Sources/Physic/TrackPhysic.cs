@@ -160,7 +160,7 @@ namespace App.Replay
         //--------------------
         private PhysicShapeData CreateShape( List<MeshFilter> meshfilter_list )
         {
-            MeshOctreeShape @params = physicWorld.shapeFactory.a( meshfilter_list[0].sharedMesh, meshfilter_list[0].transform ) as MeshOctreeShape;
+            MeshOctreeShape @params = physicWorld.shapeFactory.CreateMeshOctree( meshfilter_list[0].sharedMesh, meshfilter_list[0].transform ) as MeshOctreeShape;
             if ( @params != null )
             {
                 for ( int i = 1; i < meshfilter_list.Count; i++ )
@@ -179,7 +179,7 @@ namespace App.Replay
         //--------------------
         private PhysicShapeData CreateShape( MeshFilter meshfilter )
         {
-            MeshOctreeShape @params = physicWorld.shapeFactory.a( meshfilter.sharedMesh, meshfilter.transform ) as MeshOctreeShape;
+            MeshOctreeShape @params = physicWorld.shapeFactory.CreateMeshOctree( meshfilter.sharedMesh, meshfilter.transform ) as MeshOctreeShape;
             if ( @params != null )
             {
                 @params.GridBoxSize = 4.0f;
@@ -194,7 +194,7 @@ namespace App.Replay
         //--------------------
         private void Create()
         {
-            double start = Global.ElapsedTime();
+            double start = Global.ElapsedTime;
 
             Dictionary<string, List<PhysicShapeData>> shape_dic = new Dictionary<string, List<PhysicShapeData>>();
 
@@ -276,14 +276,14 @@ namespace App.Replay
                 shape_dic.Add( ObstacleCollisionKey, new List<PhysicShapeData>() { shape_magn } );
             }
 
-            double serialize_start = Global.ElapsedTime();
+            double serialize_start = Global.ElapsedTime;
             if ( Application.isEditor )
             {
                 //Editor Save
                 Save( shape_dic );
             }
 
-            double end = Global.ElapsedTime();
+            double end = Global.ElapsedTime;
 
             //-------------------------------------
             CreateObjects( shape_dic );
@@ -297,10 +297,10 @@ namespace App.Replay
         //--------------------
         private bool Load()
         {
-            double start = Global.ElapsedTime();
+            double start = Global.ElapsedTime;
             bool success = false;
             TextAsset asset = AssetBundleManager.LoadTrackedAsset( null, "Physic/" + path + "/" + FileName ) as TextAsset;
-            double getasset_start = Global.ElapsedTime();
+            double getasset_start = Global.ElapsedTime;
             if ( asset != null )
             {
                 Dictionary<string, List<PhysicShapeData>> shape_dic = null;
@@ -321,7 +321,7 @@ namespace App.Replay
 
                 if ( shape_dic != null && shape_dic.Count > 0 )
                 {
-                    double deserialize_start = Global.ElapsedTime();
+                    double deserialize_start = Global.ElapsedTime;
 
                     success = true;
                     Global.LogCategory( LogCat.PHYSICS, "physic loading done: " + shape_dic.Count );
@@ -329,7 +329,7 @@ namespace App.Replay
     
                     CreateObjects( shape_dic );
     
-                    double create_start = Global.ElapsedTime();
+                    double create_start = Global.ElapsedTime;
     
                     //-------------------------
                     Global.LogCategoryMessage( LogCat.PHYSICS, "Load Times: " );
@@ -461,7 +461,7 @@ namespace App.Replay
                 {
                     break;
                 }
-                Global.LogCategoryMessage( LogCat.PHYSICS, "track curve " + curves.Count + " length= " + track_curve.b() );
+                Global.LogCategoryMessage( LogCat.PHYSICS, "track curve " + curves.Count + " length= " + track_curve.GetLength() );
                 curves.Add( track_curve );
             }
 
@@ -476,12 +476,12 @@ namespace App.Replay
         //--------------------
         private bool Load()
         {
-            double start = Global.ElapsedTime();
+            double start = Global.ElapsedTime;
             //--
             bool success = false;
             string path = "Physic/" + this.path + "/" + FileName;
             TextAsset asset = AssetBundleManager.LoadTrackedAsset( null, path ) as TextAsset;
-            double getasset_start = Global.ElapsedTime();
+            double getasset_start = Global.ElapsedTime;
             if ( asset != null )
             {
                 // deserialization
@@ -501,7 +501,7 @@ namespace App.Replay
 
                 if ( curves != null)
                 {
-                    double deserialize_start = Global.ElapsedTime();
+                    double deserialize_start = Global.ElapsedTime;
 
                     success = true;
                     Global.LogCategory( LogCat.PHYSICS, "track curve loading done, path=" + path +", count=" + curves.Count );

@@ -14,7 +14,7 @@ public class IabAndroidPlugin : InAppBillingPlugin
 
 	protected override string GetProductSummary()
 	{
-		string storeId = ServiceLocator.Get<AssetStreaming.AppConfig>().Identifier.ProductIdentifier;
+		string storeId = ServiceLocator.Get<AssetStreaming.AppConfig>().Loader.ProductIdentifier;
 		List<XmlInAppProduct> products = Configuration.AppConfig.GetSection<XmlInAppBilling>().GetProductsForApplication(storeId);
 		string itemsString = string.Empty;
 		foreach (XmlInAppProduct item in products)

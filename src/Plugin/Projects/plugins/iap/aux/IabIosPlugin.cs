@@ -11,7 +11,7 @@ public class IabIosPlugin : InAppBillingPlugin
 {
 	protected override string GetProductSummary()
 	{
-		string storeId = ServiceLocator.Get<AssetStreaming.AppConfig>().Identifier.ProductIdentifier;
+		string storeId = ServiceLocator.Get<AssetStreaming.AppConfig>().Loader.ProductIdentifier;
 		List<XmlInAppProduct> products = Configuration.AppConfig.GetSection<XmlInAppBilling>().GetProductsForApplication(storeId);
 		string itemsString = string.Empty;
 		foreach (XmlInAppProduct item in products)
@@ -29,7 +29,7 @@ public class IabIosPlugin : InAppBillingPlugin
 	public override void Initialize(IPurchaseStore tihc)
 	{
 		billingListener = tihc;
-		string bundleId = ServiceLocator.Get<AssetStreaming.AppConfig>().Identifier.ProductIdentifier;
+		string bundleId = ServiceLocator.Get<AssetStreaming.AppConfig>().Loader.ProductIdentifier;
 		
 		string appsString = GetProductSummary();
 

@@ -101,9 +101,9 @@ public class LicensePluginManager : PluginManager
 		timer = new CoroutineRepeater();
 	}
 
-	public override void Tick()
+	public override void OnUpdate()
 	{
-		base.Tick();
+		base.OnUpdate();
 		timer.Update();
 	}
 
@@ -298,7 +298,7 @@ public class LicensePluginManager : PluginManager
 
 	protected void LogReturnValues()
 	{
-		GameMessage.Send(new LicenseGrant(), true);
+		GameMessage.Broadcast(new LicenseGrant(), true);
 		checkInProgress = false;
 		timer.Reset();
 	}
@@ -307,7 +307,7 @@ public class LicensePluginManager : PluginManager
 	{
 		LicenseDenial message = new LicenseDenial();
 		message.IsTransient = isTransient;
-		GameMessage.Send(message, true);
+		GameMessage.Broadcast(message, true);
 		checkInProgress = false;
 		timer.Reset();
 	}

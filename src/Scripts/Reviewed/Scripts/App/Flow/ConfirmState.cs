@@ -34,7 +34,7 @@ namespace App.Flow {
         public override void OnEnter()
         {
 			base.OnEnter();
-			SetScreen((ScreenState)GuiReader.LoadGui(this, "StateConfirm", null));
+			SetScreenState((ScreenState)GuiReader.LoadGui(this, "StateConfirm", null));
 			ServiceLocator.Get<MenuStack>().Push(this);
             ButtonOk.OnClick = new System.Action<Button>(this.DoOk);
             ButtonCancel.OnClick = new System.Action<Button>(this.DoOk);

@@ -14,9 +14,9 @@ namespace App.Flow {
         private bool notAllowed;
 		private Dialog dialog;
 		
-        public override void OnMessage(GameMessage message)
+        public override void HandleMessage(GameMessage message)
         {
-            base.OnMessage(message);
+            base.HandleMessage(message);
             CountryCommandState state = message as CountryCommandState;
             if (state != null)
             {
@@ -38,21 +38,21 @@ namespace App.Flow {
 
 		public override void OnEnter() {
 			base.OnEnter();
-            dialog = this.Show<Dialog>();
+            dialog = this.PushState<Dialog>();
 			dialog.OnClickOk = dialog.OnClickCancel = new Action(Skip);
 			dialog.OnClickAction = new Action(CloseState);
 			dialog.SetText(Localization.Get("StateCheckCountry.Text"));
 			dialog.SetButtonVisibility(true, true, false);
 
             var storage = new PersistentStorage();
-			CountryCode = storage.Find(CountryKey);
+			CountryCode = storage.Read(CountryKey);
 			if (!string.IsNullOrEmpty(CountryCode) && CheckGeoAllowed())
 			{
 				Proceed();
 			}
 			else
 			{
-				this.Show<CountryCommandState>();
+				this.PushState<CountryCommandState>();
 			}
 		}
 
@@ -68,13 +68,13 @@ namespace App.Flow {
 		public void SetCountry (string userCountry) {
 			this.CountryCode = userCountry;
 			var storage = new PersistentStorage();
-			storage.Set(CountryKey, userCountry);
+			storage.Write(CountryKey, userCountry);
 			if(CheckGeoAllowed()) {
 				Proceed();
 			} else {
 				notAllowed = true;
 				dialog.SetText(Localization.Get("StateCheckCountry.NotAllowed"));
-                dialog.SetButtonVisibility(false, Global.BuildTarget() != MagicBuildTarget.iPhone, true);
+                dialog.SetButtonVisibility(false, Global.BuildTarget != MagicBuildTarget.iPhone, true);
 			}
 		}
 
@@ -88,7 +88,7 @@ namespace App.Flow {
         }
 
         private bool CheckGeoAllowed () {
-			XmlGameSettings settings = (XmlGameSettings)ServiceLocator.Get<TrackCatalog>().SettingsFile;
+			XmlGameSettings settings = (XmlGameSettings)ServiceLocator.Get<TrackCatalog>().Settings;
 			if(string.IsNullOrEmpty(settings.RestrictedCountries)) { return true; }
 			var countries = settings.RestrictedCountries.Split(',');
             foreach(var country in countries) { if(country.Equals(CountryCode, StringComparison.OrdinalIgnoreCase)) { return true; } }
@@ -108,7 +108,7 @@ namespace App.Flow {
         {
             this.connectionError = true;
             dialog.SetText(Localization.Get("StateCheckCountry.Text.ConnectionError"));
-            dialog.SetActionButtonVisibility(false, Global.BuildTarget() != MagicBuildTarget.iPhone, true);
+            dialog.SetActionButtonVisibility(false, Global.BuildTarget != MagicBuildTarget.iPhone, true);
 		}
 
 		private void Proceed () {

@@ -8,7 +8,7 @@ namespace App.Flow {
 		private bool failed;
         public string CountryCode;
 
-		protected override void OnCommandResult (ClientCommand t) {
+		protected override void HandleResponse (ClientCommand t) {
             var cc = t as GetCountryCommand;
             if (cc == null)
             {

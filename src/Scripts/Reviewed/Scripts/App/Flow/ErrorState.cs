@@ -19,13 +19,13 @@ namespace App.Flow {
 		
 		public override void OnEnter() {
 			BlocksInput = true;
-			SetScreen((ScreenState)GuiReader.LoadGui(this, GetStateName(), null));
+			SetScreenState((ScreenState)GuiReader.LoadGui(this, GetStateName(), null));
 			ServiceLocator.Get<MenuStack>().Push(this);
             ButtonOk.OnClick = new System.Action<Button>(this.DoOk);
 			base.OnEnter();
 		}
 
-        public override void OnBackAllowed(ref bool t)
+        public override void HandleBackPressed(ref bool t)
         {
             t = true;
         }

@@ -14,9 +14,9 @@ namespace App.Flow {
                 return CurrentStep == FacebookLoginStep.LoggedIn;
 		}
 
-        public override void OnMessage(GameMessage message)
+        public override void HandleMessage(GameMessage message)
         {
-            base.OnMessage(message);
+            base.HandleMessage(message);
             FbPluginManager g = message as FbPluginManager;
 
             if ((g != null) && g.HasReturnValues())
@@ -91,11 +91,11 @@ namespace App.Flow {
                                 break;
                             }
 
-                            ServiceLocator.Get<UserConfigSection>().GetData().ShowSocialLogin = true;
+                            ServiceLocator.Get<UserConfigSection>().GetConfig().ShowSocialLogin = true;
                             ServiceLocator.Get<UserConfigSection>().Save();
                             ShowStep(FacebookLoginStep.Idle, GetStatusMessage());
 
-                            this.Show<FbPluginManager>().Invoke("logout", new string[0]);
+                            this.PushState<FbPluginManager>().Invoke("logout", new string[0]);
                             break;
                     }
                 }
@@ -170,15 +170,15 @@ namespace App.Flow {
 
 		protected virtual void RequestUserInfo()
         {
-			ServiceLocator.Get<UserConfigSection>().GetData().ShowSocialLogin = false;
+			ServiceLocator.Get<UserConfigSection>().GetConfig().ShowSocialLogin = false;
 			ServiceLocator.Get<UserConfigSection>().Save();
             Global.LogCategory(LogCat.PLUGINS, "calling getUserInfo");
-			this.Show<FbPluginManager>().Invoke("getUserInfo", new string[0]);
+			this.PushState<FbPluginManager>().Invoke("getUserInfo", new string[0]);
 		}
 
         protected virtual void RequestLogin()
         {
-			this.Show<FbPluginManager>().Invoke("login", new string[0]);
+			this.PushState<FbPluginManager>().Invoke("login", new string[0]);
 		}
 
         protected virtual void ShowStep(FacebookLoginStep state, string prompt)
@@ -187,7 +187,7 @@ namespace App.Flow {
 			OnlinePanel control = ServiceLocator.Get<OnlinePanel>();
             if (!control.IsActive())
             {
-				this.Show<OnlinePanel>();
+				this.PushState<OnlinePanel>();
 			}
             UpdateButtons();
             control.SetText(prompt);
@@ -220,11 +220,11 @@ namespace App.Flow {
         {
 			ShowStep(FacebookLoginStep.Idle, GetStatusMessage());
 
-			if (ServiceLocator.Get<UserConfigSection>().GetData().ShowSocialLogin) { 
-				this.Show<FbPluginManager>().Invoke("login", new string[0]);
+			if (ServiceLocator.Get<UserConfigSection>().GetConfig().ShowSocialLogin) { 
+				this.PushState<FbPluginManager>().Invoke("login", new string[0]);
 			} else {
 				Global.LogCategory(LogCat.PLUGINS, "calling getUserInfo");
-				this.Show<FbPluginManager>().Invoke("getUserInfo", new string[0]);
+				this.PushState<FbPluginManager>().Invoke("getUserInfo", new string[0]);
 			}
 		}
 

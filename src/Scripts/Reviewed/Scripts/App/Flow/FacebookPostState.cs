@@ -18,16 +18,16 @@ namespace App.Flow {
 			                     Localization.Get("FacebookPost.Desc"),
 			                     Localization.Get("FacebookPost.Pic"));
             Global.LogCategory(LogCat.PLUGINS, "calling post");
-			this.Show<FbPluginManager>().Invoke("post", new string[] { "{" + args + "}" });
+			this.PushState<FbPluginManager>().Invoke("post", new string[] { "{" + args + "}" });
 		}
 
 		protected override string GetStatusMessage() {
 			return Localization.Get("StateFbPost.Message");
 		}
 
-        public override void OnMessage(GameMessage message)
+        public override void HandleMessage(GameMessage message)
         {
-            base.OnMessage(message);
+            base.HandleMessage(message);
             FbPluginManager control = message as FbPluginManager;
             if ((control != null) && control.HasReturnValues())
             {
@@ -42,7 +42,7 @@ namespace App.Flow {
             }
         }
 
-        public override void OnBackAllowed(ref bool t)
+        public override void HandleBackPressed(ref bool t)
         {
             t = true;
         }

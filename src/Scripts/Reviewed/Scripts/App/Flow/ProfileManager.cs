@@ -11,33 +11,33 @@ namespace App.Flow {
         private static System.Predicate<Magic.Game.Common.Profile.XmlProfile> NonDefaultPredicate = (Magic.Game.Common.Profile.XmlProfile k) => !k.IsDefaultProfile;
 
 		public XmlProfile GetCurrentProfile() {
-                if ((GetData().ProfilList == null) || (GetData().ProfilList.Count == 0))
+                if ((GetConfig().ProfilList == null) || (GetConfig().ProfilList.Count == 0))
                 {
 					SetData(null);
 				}
-				if ((GetData().ProfilList != null) && (GetData().ProfilList.Count > 0)) { 
-					GetData().CurrentProfile = Mathf.Clamp(GetData().CurrentProfile, 0, GetData().ProfilList.Count - 1);
-					return GetData().ProfilList[GetData().CurrentProfile];
+				if ((GetConfig().ProfilList != null) && (GetConfig().ProfilList.Count > 0)) { 
+					GetConfig().CurrentProfile = Mathf.Clamp(GetConfig().CurrentProfile, 0, GetConfig().ProfilList.Count - 1);
+					return GetConfig().ProfilList[GetConfig().CurrentProfile];
 				}
 				return null;
 		}
 
 		public virtual XmlProfile Login(string nickname, string hashedPwd) {
 			XmlProfile result = null;
-			for (int i = 0; i < GetData().ProfilList.Count; ++i) {
-                if (GetData().ProfilList[i].Player.Nickname == nickname)
+			for (int i = 0; i < GetConfig().ProfilList.Count; ++i) {
+                if (GetConfig().ProfilList[i].Player.Nickname == nickname)
                 {
-					result = GetData().ProfilList[GetData().CurrentProfile = i];
+					result = GetConfig().ProfilList[GetConfig().CurrentProfile = i];
 					result.Player.Password = hashedPwd;
 					break;
 				}
 			}
 			var message = new ProfileChangedMessage();
 			if (result == null) {
-				GetData().ProfilList.Add(new XmlProfile(nickname, hashedPwd));
-				GetData().CurrentProfile = GetData().ProfilList.Count - 1;
+				GetConfig().ProfilList.Add(new XmlProfile(nickname, hashedPwd));
+				GetConfig().CurrentProfile = GetConfig().ProfilList.Count - 1;
 				RemoveDefaultProfilesIfUnnecessary();
-				result = GetData().ProfilList[GetData().CurrentProfile];
+				result = GetConfig().ProfilList[GetConfig().CurrentProfile];
 				message.IsNewProfile = true;
 			}
 			GameMessage.Broadcast(message, true);
@@ -48,13 +48,13 @@ namespace App.Flow {
 
 		public XmlProfile NextProfile()
         {
-			GetData().CurrentProfile = (++GetData().CurrentProfile) % GetData().ProfilList.Count;
+			GetConfig().CurrentProfile = (++GetConfig().CurrentProfile) % GetConfig().ProfilList.Count;
 			return this.GetCurrentProfile();
 		}
 
 		public XmlProfile PreviousProfile ()
         {
-			GetData().CurrentProfile = (--GetData().CurrentProfile + GetData().ProfilList.Count) % GetData().ProfilList.Count;
+			GetConfig().CurrentProfile = (--GetConfig().CurrentProfile + GetConfig().ProfilList.Count) % GetConfig().ProfilList.Count;
 			return this.GetCurrentProfile();
 		}
 		
@@ -64,16 +64,16 @@ namespace App.Flow {
 
         public void DeleteCurrentProfile()
         {
-			GetData().ProfilList.Remove(GetCurrentProfile());
-            if (GetData().ProfilList.Count > 0)
+			GetConfig().ProfilList.Remove(GetCurrentProfile());
+            if (GetConfig().ProfilList.Count > 0)
             {
-				GetData().CurrentProfile = (GetData().CurrentProfile % GetData().ProfilList.Count);
+				GetConfig().CurrentProfile = (GetConfig().CurrentProfile % GetConfig().ProfilList.Count);
 			}
 			GameMessage.Broadcast(new ProfileChangedMessage(), true);
 		}
 
         public virtual XmlProfile UpdateCurrentProfile(string nickname, string hashedPwd) {
-            XmlProfile xmlProfile = GetData().ProfilList[GetData().CurrentProfile];
+            XmlProfile xmlProfile = GetConfig().ProfilList[GetConfig().CurrentProfile];
 			xmlProfile.Player.Nickname = nickname;
 			xmlProfile.Player.Password = hashedPwd;
 			ServiceLocator.Get<OfflineProfileService>().SwitchProfile(nickname);
@@ -81,11 +81,11 @@ namespace App.Flow {
 		}
 
 		private void RemoveDefaultProfilesIfUnnecessary () {
-			for (int i = 0; i < GetData().ProfilList.Count; ++i) {
-				if (GetData().ProfilList[i].IsDefaultProfile) {
-					GetData().ProfilList.RemoveAt(i);
-					if (i < GetData().CurrentProfile) {
-						--GetData().CurrentProfile;
+			for (int i = 0; i < GetConfig().ProfilList.Count; ++i) {
+				if (GetConfig().ProfilList[i].IsDefaultProfile) {
+					GetConfig().ProfilList.RemoveAt(i);
+					if (i < GetConfig().CurrentProfile) {
+						--GetConfig().CurrentProfile;
 					}
 					--i;
 				}

@@ -15,8 +15,8 @@ namespace App.Flow {
         private Dialog dialog;
         private UpdateManager updateManager;
 
-		public override void OnMessage(GameMessage message) {
-			base.OnMessage(message);
+		public override void HandleMessage(GameMessage message) {
+			base.HandleMessage(message);
 			NextState();
 		}
 		
@@ -30,7 +30,7 @@ namespace App.Flow {
 			base.OnEnter();
             dialog = ServiceLocator.Get<Dialog>();
             updateTestTriggered = false;
-            if (!Global.CachedSettings().GsEnableUpdateManager)
+            if (!Global.CachedSettings.GsEnableUpdateManager)
             {
                 UpToDate = true;
                 NextState();
@@ -64,10 +64,10 @@ namespace App.Flow {
             dialog.OnClickOk = new Action(SetOnlineModeToDefaults);
 			dialog.OnClickAction = action;
 
-            if (GetScreen() == null)
+            if (GetScreenState() == null)
             {
-                SetScreen((ScreenState)GuiReader.LoadGui(this, "StateNetworkTransfer", null));
-                Global.Assert(GetScreen() != null);
+                SetScreenState((ScreenState)GuiReader.LoadGui(this, "StateNetworkTransfer", null));
+                Global.Assert(GetScreenState() != null);
             }
 
             ServiceLocator.Get<MenuStack>().Push(this);
@@ -79,9 +79,9 @@ namespace App.Flow {
             {
                 dialog.SetButtonVisibility(false, true, false);
             }
-            if (GetScreen() != null)
+            if (GetScreenState() != null)
             {
-                GetScreen().Show();
+                GetScreenState().Show();
             }
             SetLoadingIconVisibility(false);
 		}
@@ -95,14 +95,14 @@ namespace App.Flow {
         {
             if (meth == UpdateManager.SetOnlineModeResult.MAINBUNDLEUPDATE_REQUIRED)
             {
-                switch (Global.TargetPlatform())
+                switch (Global.TargetPlatform)
                 {
                     case MagicPlatform.MOBILE:
                         {
                             var text = "UpdateUrl";
                             var uri = Localization.Get(text);
-                            uri = uri.Replace("%bundleId%", ServiceLocator.Get<AppConfig>().Loader.ProductIdentifier);
-                            uri = uri.Replace("%platform%", Enum.GetName(typeof(MagicBuildTarget), Global.BuildTarget()));
+                            uri = uri.Replace("%bundleId%", ServiceLocator.Get<AssetStreaming.AppConfig>().Loader.ProductIdentifier);
+                            uri = uri.Replace("%platform%", Enum.GetName(typeof(MagicBuildTarget), Global.BuildTarget));
                             Global.LogCategoryMessage(LogCat.WEB, "opening url " + text + " = " + uri, null);
                             Application.OpenURL(uri);
                             break;
@@ -147,16 +147,16 @@ namespace App.Flow {
                         case UpdateManager.SetOnlineModeResult.MAINBUNDLEUPDATE_REQUIRED:
 							{
                                 this.ShowDialog(() => OnSetOnlineModeDone(result));
-								string platformName = (Global.TargetPlatform() != MagicPlatform.MOBILE)
-                                    ? Global.TargetPlatform().ToString()
-                                    : Global.BuildTarget().ToString();
+								string platformName = (Global.TargetPlatform != MagicPlatform.MOBILE)
+                                    ? Global.TargetPlatform.ToString()
+                                    : Global.BuildTarget.ToString();
                                 dialog.SetText(Localization.Get("StateCheckVersion." + result + "." + platformName));
 								break;
 							}
                         case UpdateManager.SetOnlineModeResult.RESTART_REQUIRED:
 							{
                                 this.ShowDialog(() => OnSetOnlineModeDone(result));
-                                dialog.SetText(Localization.Get("StateCheckVersion." + result + "." + Global.TargetPlatform()));
+                                dialog.SetText(Localization.Get("StateCheckVersion." + result + "." + Global.TargetPlatform));
 								break;
 							}
 						default:

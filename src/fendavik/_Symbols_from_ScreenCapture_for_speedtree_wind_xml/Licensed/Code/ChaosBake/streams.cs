@@ -113,7 +113,7 @@ namespace App.Registration
 
         protected float ReadHalf(byte[] data, int offset)
         {
-            hN newhalf = hN.A(data, offset);
+            System.Half newhalf = System.BitConverter.ToHalf(data, offset);
             float newfloat = (float)newhalf;
 
             return newfloat;
@@ -121,8 +121,8 @@ namespace App.Registration
 
         protected byte[] WriteHalf(float i)
         {
-            hN t = new hN(i);
-            return hN.d(t);
+            System.Half t = (System.Half)i;
+            return System.BitConverter.GetBytes(t);
         }
 
         public bool IsMarked(int i)

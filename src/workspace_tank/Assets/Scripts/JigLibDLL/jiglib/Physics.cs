@@ -8,9 +8,9 @@ namespace Circuits
 	{
 		public float GridBoxSize = 5f;
 		
-		private AssetStreaming.DL.Dl[] triangles;
+		private AssetStreaming.Octree.TriangleVertexIndices[] triangles;
 		
-		private AssetStreaming.DO[] vertices;
+		private AssetStreaming.Vec3[] vertices;
 		
 		private bool useGrid = true;
 
@@ -24,7 +24,7 @@ namespace Circuits
             if ((!mesh) || (mesh.vertices.Length <= 0) || (mesh.triangles.Length <= 0)) { return false; }
 
             int vertexOffset = vertices == null ? 0 : vertices.Length;
-            AssetStreaming.DO[] newVertices = new AssetStreaming.DO[vertexOffset + mesh.vertices.Length];
+            AssetStreaming.Vec3[] newVertices = new AssetStreaming.Vec3[vertexOffset + mesh.vertices.Length];
             if (vertices != null)
             {
                 vertices.CopyTo(newVertices, 0);
@@ -49,7 +49,7 @@ namespace Circuits
             App.Globals.Global.LogCategoryMessage(LogCat.PHYSICS, "convert triangles(" + mesh.triangles.Length + ")", null);
             int[] indices = mesh.triangles;
             int triangleOffset = triangles == null ? 0 : triangles.Length;
-            AssetStreaming.DL.Dl[] newTriangles = new AssetStreaming.DL.Dl[triangleOffset + (indices.Length / 3)];
+            AssetStreaming.Octree.TriangleVertexIndices[] newTriangles = new AssetStreaming.Octree.TriangleVertexIndices[triangleOffset + (indices.Length / 3)];
             if (triangles != null)
             {
                 triangles.CopyTo(newTriangles, 0);
@@ -57,7 +57,7 @@ namespace Circuits
             triangles = newTriangles;
             for (int i = 0; i < indices.Length; i += 3)
             {
-                AssetStreaming.DL.Dl triangle = new AssetStreaming.DL.Dl(indices[i] + vertexOffset, indices[i + 2] + vertexOffset, indices[i + 1] + vertexOffset);
+                AssetStreaming.Octree.TriangleVertexIndices triangle = new AssetStreaming.Octree.TriangleVertexIndices(indices[i] + vertexOffset, indices[i + 2] + vertexOffset, indices[i + 1] + vertexOffset);
                 triangles[triangleOffset + (i / 3)] = triangle;
             }
             return true;
@@ -68,15 +68,15 @@ namespace Circuits
 			if (!useGrid)
 			{
                 App.Globals.Global.LogCategoryMessage(LogCat.PHYSICS, "Warning: using normal JOctree instead of JGrid -> could lead to problems on big meshes.", null);
-				List<AssetStreaming.DO> vertexList = new List<AssetStreaming.DO>(vertices);
-				List<AssetStreaming.DL.Dl> triangleList = new List<AssetStreaming.DL.Dl>(triangles);
-				AssetStreaming.DL octree = new AssetStreaming.DL(vertexList, triangleList);
-				this.Mesh = new ClientFeatures.cr(octree);
+				List<AssetStreaming.Vec3> vertexList = new List<AssetStreaming.Vec3>(vertices);
+				List<AssetStreaming.Octree.TriangleVertexIndices> triangleList = new List<AssetStreaming.Octree.TriangleVertexIndices>(triangles);
+				AssetStreaming.Octree octree = new AssetStreaming.Octree(vertexList, triangleList);
+				this.Mesh = new ClientFeatures.MeshShape(octree);
 			}
 			else
 			{
                 App.Globals.Global.LogMessage("vertices: " + vertices.Length + " triangles: " + triangles.Length, null);
-				AssetStreaming.DJ grid = new AssetStreaming.DJ(vertices, triangles, this.GridBoxSize);
+				AssetStreaming.TriangleGrid grid = new AssetStreaming.TriangleGrid(vertices, triangles, this.GridBoxSize);
 				this.Mesh = new ClientFeatures.PhysicShapeData(grid);
 			}
 			vertices = null;
@@ -92,7 +92,7 @@ namespace Circuits
 		
 		public void SetPoint(Geometry.Vector3Data point)
 		{
-			this.Mesh = new ClientFeatures.cl(VectorConverter.ToDO(point));
+			this.Mesh = new ClientFeatures.PointShape(VectorConverter.ToDO(point));
 		}
 	}
 	
@@ -147,7 +147,7 @@ namespace Circuits
 	
 	public class CompoundShape : MeshShape, ICompoundShape
 	{
-        private List<ClientFeatures.cm.cN> children = new List<ClientFeatures.cm.cN>();
+        private List<ClientFeatures.CompoundShape.TransformedShape> children = new List<ClientFeatures.CompoundShape.TransformedShape>();
 
         public CompoundShape() : base()
         {
@@ -158,9 +158,9 @@ namespace Circuits
             if (!(shape is MeshShape)) { return; }
 			
             MeshShape meshShape = shape as MeshShape;
-            AssetStreaming.DO offset = VectorConverter.ToDO(position);
-            AssetStreaming.Dk orientation = VectorConverter.ToDkFromFb(rotation);
-            ClientFeatures.cm.cN child = new ClientFeatures.cm.cN(meshShape.Mesh, orientation, offset);
+            AssetStreaming.Vec3 offset = VectorConverter.ToDO(position);
+            AssetStreaming.Mat3 orientation = VectorConverter.ToDkFromFb(rotation);
+            ClientFeatures.CompoundShape.TransformedShape child = new ClientFeatures.CompoundShape.TransformedShape(meshShape.Mesh, orientation, offset);
             children.Add(child);
         }
 
@@ -169,7 +169,7 @@ namespace Circuits
             if (!(shape is MeshShape)) { return; }
 			
 			MeshShape target = shape as MeshShape;
-			foreach (ClientFeatures.cm.cN child in System.Linq.Enumerable.ToList(System.Linq.Enumerable.Where<ClientFeatures.cm.cN>(this.children, entry => object.ReferenceEquals(entry.A(), target.Mesh))))
+			foreach (ClientFeatures.CompoundShape.TransformedShape child in System.Linq.Enumerable.ToList(System.Linq.Enumerable.Where<ClientFeatures.CompoundShape.TransformedShape>(this.children, entry => object.ReferenceEquals(entry.Shape, target.Mesh))))
 			{
 				this.children.Remove(child);
 			}
@@ -179,7 +179,7 @@ namespace Circuits
 		{
 			if (children.Count > 0)
 			{
-				this.Mesh = new ClientFeatures.cm(children);
+				this.Mesh = new ClientFeatures.CompoundShape(children);
 			}
 		}
 	}
@@ -194,7 +194,7 @@ namespace Circuits
 		{
 			if ((!mesh) || (mesh.vertices.Length <= 0)) { return false; }
 			
-			List<AssetStreaming.DO> points = new List<AssetStreaming.DO>();
+			List<AssetStreaming.Vec3> points = new List<AssetStreaming.Vec3>();
 			foreach (var vertex in mesh.vertices)
 			{
 				var transformed = vertex;
@@ -205,10 +205,10 @@ namespace Circuits
 					transformed += transform.position;
 				}
 				
-				AssetStreaming.DO point = VectorConverter.FromVector3(transformed);
+				AssetStreaming.Vec3 point = VectorConverter.FromVector3(transformed);
 				points.Add(point);
 			}
-			this.Mesh = new ClientFeatures.cO(points);
+			this.Mesh = new ClientFeatures.ConvexHullShape(points);
 			return true;
 		}
 	}
@@ -234,7 +234,7 @@ namespace Circuits
 		
 		public void SetDimensions(float radius, float length)
 		{
-            this.Mesh = new ClientFeatures.co(radius, length);
+            this.Mesh = new ClientFeatures.CapsuleShape(radius, length);
         }
 	}
 	
@@ -246,7 +246,7 @@ namespace Circuits
 		
 		public void SetRadius(float radius)
 		{
-			this.Mesh = new ClientFeatures.cq(radius);
+			this.Mesh = new ClientFeatures.SphereShape(radius);
 		}
 	}
 	
@@ -289,19 +289,19 @@ namespace Circuits
 		
 		public static UnityEngine.Quaternion ToQuaternion(Geometry.RotationData rotation)
 		{
-			return new UnityEngine.Quaternion(rotation.afr, rotation.afS, rotation.afs, rotation.afR);
+			return new UnityEngine.Quaternion(rotation.X, rotation.Y, rotation.Z, rotation.W);
 		}
 		
 		public static UnityEngine.Quaternion ToQuaternionFromRotation(Geometry.DMatrix3 matrix)
 		{
-			Geometry.RotationData rotation = Geometry.RotationData.A(matrix);
-			return new UnityEngine.Quaternion(rotation.afr, rotation.afS, rotation.afs, rotation.afR);
+			Geometry.RotationData rotation = Geometry.RotationData.FromMatrix(matrix);
+			return new UnityEngine.Quaternion(rotation.X, rotation.Y, rotation.Z, rotation.W);
 		}
 		
 		public static Geometry.DMatrix3 ToRotation(UnityEngine.Quaternion quaternion)
 		{
 			Geometry.RotationData rotation = new Geometry.RotationData(quaternion.x, quaternion.y, quaternion.z, quaternion.w);
-			return Geometry.DMatrix3.a(rotation);
+			return Geometry.DMatrix3.FromQuaternion(rotation);
 		}
 	}
 	
@@ -407,8 +407,8 @@ namespace Circuits
 			else
 			{
 				blend = (rpm - lowerRpm) / (upperRpm - lowerRpm);
-				blend = AppControl.MathUtil.C(1f, blend);
-				blend = AppControl.MathUtil.b(0f, blend);
+				blend = AppControl.MathUtil.Min(1f, blend);
+				blend = AppControl.MathUtil.Max(0f, blend);
 			}
 			float torque = lowerTorque * (1f - blend) + (upperTorque * blend);
 			return torque;
@@ -626,7 +626,7 @@ namespace Circuits
 		
 		public float IsEnabled()
 		{
-			float angle = base.Coupling().ato * 0.017453292f * this.ratio;
+			float angle = base.Coupling().SteerAngle * 0.017453292f * this.ratio;
 			return angle;
 		}
 		
@@ -711,7 +711,7 @@ namespace Circuits
 			int count = 0;
 			if (throttle == 0f && !this.ramping)
 			{
-				this.speed = AppControl.MathUtil.b(this.speed, this.data.idleRpm);
+				this.speed = AppControl.MathUtil.Max(this.speed, this.data.idleRpm);
 				return ToNormalizedSpeed(this.speed);
 			}
 			for (int i = 0; i < 2; i++)
@@ -742,19 +742,19 @@ namespace Circuits
 				}
 			}
 			this.Current = current;
-			this.speed = AppControl.MathUtil.b(rpm, this.data.idleRpm);
+			this.speed = AppControl.MathUtil.Max(rpm, this.data.idleRpm);
 			this.Current = ToNormalizedSpeed(this.speed);
 			return current;
 		}
 		
-		public override bool TryConnect(HasOffers.Ja vehicle)
+		public override bool TryConnect(HasOffers.Vehicle vehicle)
 		{
 			bool connected = base.TryConnect(vehicle);
 			if (!connected)
 			{
 				return false;
 			}
-			data = vehicle.atp.aUq;
+			data = vehicle.Config.Tire;
 			if (data == null)
 			{
 				App.Globals.Global.Fail("Wheeled vehicle data has no engine part");
@@ -804,7 +804,7 @@ namespace Circuits
 			}
 			if (nextSpeed < this.speed)
 			{
-				if (AppControl.MathUtil.d(this.Coupling().B()) > 5f)
+				if (AppControl.MathUtil.Abs(this.Coupling().Speed()) > 5f)
 				{
 					this.Voltage = -this.speed * this.data.dragCoefficient;
 				}
@@ -913,16 +913,16 @@ namespace Circuits
 			}
 			current /= (float)count;
 			this.Current = current;
-			float ratio = this.ratios.A(this.gearIndex);
+			float ratio = this.ratios.GetRatio(this.gearIndex);
 			float result = current / ratio;
 			return result;
 		}
 		
-		public override bool TryConnect(HasOffers.Ja vehicle)
+		public override bool TryConnect(HasOffers.Vehicle vehicle)
 		{
 			if (base.TryConnect(vehicle))
 			{
-				this.ratios = vehicle.atp.auD;
+				this.ratios = vehicle.Config.WheelSpec;
 				return this.ratios != null;
 			}
 			return false;
@@ -945,7 +945,7 @@ namespace Circuits
 			{
 				UpdateAutoShift(timeStep);
 			}
-			float ratio = ratios.A(gearIndex);
+			float ratio = ratios.GetRatio(gearIndex);
 			if (ratio != 0f)
 			{
 				this.Voltage = this.Parent.Voltage / ratio;
@@ -967,7 +967,7 @@ namespace Circuits
 		
 		private float GetTorqueAtGear(int gear)
 		{
-			float ratio = this.ratios.A(gear);
+			float ratio = this.ratios.GetRatio(gear);
 			if (ratio == 0f)
 			{
 				return 0f;
@@ -985,7 +985,7 @@ namespace Circuits
 		private float GetLoadAtGear(int gear)
 		{
 			float load = 0f;
-            float ratio = ratios.A(gear);
+            float ratio = ratios.GetRatio(gear);
 			if (ratio == 0f)
 			{
 				return 0f;
@@ -1039,16 +1039,16 @@ namespace Circuits
 			do
 			{
 				repeatUp = false;
-				if (this.gearIndex < this.ratios.A() && engine.demand > 0f && this.Voltage > 0f)
+				if (this.gearIndex < this.ratios.GearCount() && engine.demand > 0f && this.Voltage > 0f)
 				{
 					int currentGear = this.gearIndex;
 					int nextGear = currentGear + 1;
 					float nextTorque = this.GetTorqueAtGear(nextGear);
 					float currentTorque = this.GetTorqueAtGear(currentGear);
-					float nextSpeed = this.Current / this.ratios.A(nextGear);
+					float nextSpeed = this.Current / this.ratios.GetRatio(nextGear);
 					float nextRpm = engine.ToRpm(nextSpeed);
-					nextTorque /= this.ratios.A(nextGear);
-					currentTorque /= this.ratios.A(currentGear);
+					nextTorque /= this.ratios.GetRatio(nextGear);
+					currentTorque /= this.ratios.GetRatio(currentGear);
 					if (nextTorque > currentTorque && nextRpm >= data.idleRpm)
 					{
 						this.gearIndex = nextGear;
@@ -1070,10 +1070,10 @@ namespace Circuits
 						int lowerGear = currentGear - 1;
 						float lowerTorque = this.GetTorqueAtGear(lowerGear);
 						float currentTorque = this.GetTorqueAtGear(currentGear);
-						float lowerSpeed = this.Current / this.ratios.A(lowerGear);
+						float lowerSpeed = this.Current / this.ratios.GetRatio(lowerGear);
 						float lowerRpm = engine.ToRpm(lowerSpeed);
-						lowerTorque /= this.ratios.A(lowerGear);
-						currentTorque /= this.ratios.A(currentGear);
+						lowerTorque /= this.ratios.GetRatio(lowerGear);
+						currentTorque /= this.ratios.GetRatio(currentGear);
 						if (lowerTorque > currentTorque && lowerRpm <= data.shiftRpm)
 						{
 							this.gearIndex = lowerGear;

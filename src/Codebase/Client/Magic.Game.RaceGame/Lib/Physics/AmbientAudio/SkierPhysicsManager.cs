@@ -83,12 +83,12 @@ namespace AmbientAudio
 			{
 				this.cameraController = new RaceCameraController(this.CameraObject, this.replayMode);
 			}
-			RaceTrackController session = ServiceLocator.am<RaceTrackController>();
+			RaceTrackController session = ServiceLocator.Get<RaceTrackController>();
 			string raceTrackName = session.TrackName;
 			Magic.Game.Common.User.Weather weather = session.Weather;
 			if (string.IsNullOrEmpty(raceTrackName))
 			{
-				RaceRunner runner = ServiceLocator.am<RaceRunner>();
+				RaceRunner runner = ServiceLocator.Get<RaceRunner>();
 				raceTrackName = runner.aNm;
 				weather = runner.aNN;
 			}
@@ -125,7 +125,7 @@ namespace AmbientAudio
 				simulate = (true && !isGhost);
 			}
 			
-			XmlAppTrack track = ServiceLocator.am<TrackCatalog>().aHw.GetTrack(raceTrackName);
+			XmlAppTrack track = ServiceLocator.Get<TrackCatalog>().Edition.GetTrack(raceTrackName);
 			XmlAppTrackAirfriction[] airfrictions = track.Airfrictions;
 			int laneIndex = data.GetCurrentRound().eo;
 			if (laneIndex < 0 || laneIndex >= this.trackCurves.curves.Count || laneIndex >= this.flags.Lanes.Count)
@@ -365,7 +365,7 @@ namespace AmbientAudio
 			this.CameraObject.GetComponentInChildren<Camera> ().enabled = true;
 						
 			this.SplineStartPosition = 0f;
-            XmlAppTrack track = ServiceLocator.am<TrackCatalog>().aHw.GetTrack(this.trackName);
+            XmlAppTrack track = ServiceLocator.Get<TrackCatalog>().Edition.GetTrack(this.trackName);
 			if (track != null)
 			{
 				this.SplineStartPosition = track.SplineStartPos;
@@ -378,7 +378,7 @@ namespace AmbientAudio
 			if (!this.InitializeCrashMap())
 			{
 				Global.LogErrorMessage("Init crash map failed.", null);
-				if (!Global.IsRuntimeFlagEnabled(AdConfig.aAM))
+				if (!Global.IsRuntimeFlagEnabled(AdConfig.TestMode))
 				{
                     raceTrack.HandleFatalError();
 					return;
@@ -482,7 +482,7 @@ namespace AmbientAudio
 				return;
 			}
 
-			RaceTrackController session = ServiceLocator.am<RaceTrackController>();
+			RaceTrackController session = ServiceLocator.Get<RaceTrackController>();
 			skier.HighQuality = highQuality;
 			skier.ReadyForRace = session.SkierParticles;
 			if (highQuality)
@@ -727,7 +727,7 @@ namespace AmbientAudio
 			{
 				return false;
 			}
-			RaceTrackController session = ServiceLocator.am<RaceTrackController>();
+			RaceTrackController session = ServiceLocator.Get<RaceTrackController>();
 			FeatureMap[] components = posMap.GetComponents<FeatureMap>();
 			foreach (var current in components)
 			{
@@ -850,6 +850,6 @@ namespace AmbientAudio
 		
 		private PhysicsWorld physicsWorld;
 
-		private RaceTrackController raceTrack = ServiceLocator.am<RaceTrackController>();
+		private RaceTrackController raceTrack = ServiceLocator.Get<RaceTrackController>();
 	}
 }

@@ -35,13 +35,13 @@ namespace AmbientAudio
         public override void StopSounds()
         {
             foreach (var sound in this.skiSounds)
-                sound.aA();
+                sound.Stop();
             this.skiSoundsPlaying = false;
-            this.landingSound.aA();
-            this.crashSound.aA();
-            this.flagHitSound.aA();
+            this.landingSound.Stop();
+            this.crashSound.Stop();
+            this.flagHitSound.Stop();
 
-            this.windSound.aA();
+            this.windSound.Stop();
         }
 
         public override void Update(bool triggerFlagSound)
@@ -65,7 +65,7 @@ namespace AmbientAudio
                         this.StopSounds();                        
                         if (Skier.CrashSpeed > 0)
                         {
-                            this.crashSound.z();
+                            this.crashSound.Play();
                         }
                         break;
                     }
@@ -79,7 +79,7 @@ namespace AmbientAudio
             }
   
             if(triggerFlagSound)
-                this.flagHitSound.z();
+                this.flagHitSound.Play();
 
             this.lastStatus = status;
         }
@@ -99,7 +99,7 @@ namespace AmbientAudio
             int pitch = (int)(25500f + speed * 300f);
             if (!this.windSound.IsPlaying)
             {
-                this.windSound.z();
+                this.windSound.Play();
             }
             this.windSound.Volume = windVolume;
             this.windSound.AudioSource.pitch = (float)pitch / 25500f;
@@ -134,7 +134,7 @@ namespace AmbientAudio
                 while (enumerator.MoveNext())
                 {
                     var sound = enumerator.Current;
-                    sound.b(fadeTime);
+                    sound.FadeOut(fadeTime);
                 }
                 this.skiSoundsPlaying = false;
             }
@@ -142,7 +142,7 @@ namespace AmbientAudio
             {
                 if (this.wasRacing && speed > 1f && this.landingSound != null)
                 {
-                    this.landingSound.z();
+                    this.landingSound.Play();
                 }
 
                 this.skiSounds[SoftSkiSound].Volume = softVolume * speedFactor;
@@ -152,9 +152,9 @@ namespace AmbientAudio
                 if (!this.skiSoundsPlaying)
                 {
                     this.skiSoundsPlaying = true;
-                    this.skiSounds[SoftSkiSound].a(fadeTime);
-                    this.skiSounds[HardSkiSound].a(fadeTime);
-                    this.skiSounds[NormalSkiSound].a(fadeTime);
+                    this.skiSounds[SoftSkiSound].FadeIn(fadeTime);
+                    this.skiSounds[HardSkiSound].FadeIn(fadeTime);
+                    this.skiSounds[NormalSkiSound].FadeIn(fadeTime);
                 }
             }
             this.wasRacing = racing;

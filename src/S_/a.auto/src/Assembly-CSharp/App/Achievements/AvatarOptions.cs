@@ -327,7 +327,7 @@ namespace App.Achievements
         /// </summary>
         public override void SaveAndRelease()
         {
-            Magic.Game.Common.Profile.XmlProfile profile = ServiceLocator.am<ProfileManager>().GetCurrentProfile();
+            Magic.Game.Common.Profile.XmlProfile profile = ServiceLocator.Get<ProfileManager>().GetCurrentProfile();
             SaveColor(DressColor1Key, dressColor1);
             SaveColor(DressColor2Key, dressColor2);
             string value;
@@ -337,7 +337,7 @@ namespace App.Achievements
                 profile.Settings.OnlineSaved = (OptionalValue<bool>)false;
             }
 
-            ServiceLocator.am<ProfileManager>().ac();
+            ServiceLocator.Get<ProfileManager>().Save();
             if (avatarCamera != null)
             {
                 avatarCamera.enabled = false;
@@ -387,9 +387,9 @@ namespace App.Achievements
         public override void LoadResources()
         {
             base.LoadResources();
-            ProfileService = ServiceLocator.am<ProfileManager>();
-            pathResolver = ServiceLocator.am<hM>();
-            XmlGameEdition xmlGameEdition = (XmlGameEdition)ServiceLocator.am<TrackCatalog>().aHw;
+            ProfileService = ServiceLocator.Get<ProfileManager>();
+            pathResolver = ServiceLocator.Get<hM>();
+            XmlGameEdition xmlGameEdition = (XmlGameEdition)ServiceLocator.Get<TrackCatalog>().Edition;
             if (xmlGameEdition.DressConfiguration != null)
             {
                 defaultDressId = xmlGameEdition.DressConfiguration.DefaultDressId;
@@ -436,9 +436,9 @@ namespace App.Achievements
             base.OnLateEnable();
             GameObject sceneRootNode = GameObject.Find("SkierScene");
             UnityEngine.Object.DontDestroyOnLoad(sceneRootNode);
-            a(GuiReader.LoadGui(this, "StateGameAvatar", null));
-            aj().LayoutChanged = ReleaseColorWheel;
-            aj().InvokeLayout();
+            SetScreenState(GuiReader.LoadGui(this, "StateGameAvatar", null));
+            GetScreenState().LayoutChanged = ReleaseColorWheel;
+            GetScreenState().InvokeLayout();
             colorWheel = new ColorWheel(ImageColorWheel, ImageColorPicker, SliderBrightness, CanvasColorInput);
             CanvasMain.isVisible = true;
             CanvasColorChooser.isVisible = false;
@@ -458,7 +458,7 @@ namespace App.Achievements
         /// </summary>
         public override void UpdateSelection()
         {
-            if (aj() != null && skierPrepared)
+            if (GetScreenState() != null && skierPrepared)
             {
                 if (CanvasColorChooser.isVisible)
                 {
@@ -544,7 +544,7 @@ namespace App.Achievements
         /// </summary>
         protected virtual void BuildFlagList()
         {
-            CanvasFlag.isVisible = ServiceLocator.am<TrackCatalog>().aHw.Locations.Length > 0;
+            CanvasFlag.isVisible = ServiceLocator.Get<TrackCatalog>().Edition.Locations.Length > 0;
             if (CanvasFlag.isVisible)
             {
                 foreach (Image current in this.CanvasFlagChooser.GetAllControlsByType<Image>())
@@ -553,7 +553,7 @@ namespace App.Achievements
                 }
 
                 flags = new List<FlagEntry>();
-                XmlAppLocation[] locations = ServiceLocator.am<TrackCatalog>().aHw.Locations;
+                XmlAppLocation[] locations = ServiceLocator.Get<TrackCatalog>().Edition.Locations;
                 for (int i = 0; i < locations.Length; i++)
                 {
                     FlagEntry flagEntry = CreateFlagEntry(i);
@@ -664,7 +664,7 @@ namespace App.Achievements
             }
             else if (canvas == CanvasFlagChooser)
             {
-                Magic.Game.Common.Profile.XmlProfile xmlProfile = ServiceLocator.am<ProfileManager>().GetCurrentProfile();
+                Magic.Game.Common.Profile.XmlProfile xmlProfile = ServiceLocator.Get<ProfileManager>().GetCurrentProfile();
                 savedLocation = xmlProfile.Player.Location;
                 foreach (FlagEntry current in this.flags)
                 {
@@ -757,7 +757,7 @@ namespace App.Achievements
                 }
                 else if (activeChooser == CanvasFlagChooser)
                 {
-                    Magic.Game.Common.Profile.XmlProfile xmlProfile = ServiceLocator.am<ProfileManager>().GetCurrentProfile();
+                    Magic.Game.Common.Profile.XmlProfile xmlProfile = ServiceLocator.Get<ProfileManager>().GetCurrentProfile();
                     xmlProfile.Player.Location = savedLocation;
                 }
                 else if (activeChooser == CanvasDressChooser)
@@ -824,7 +824,7 @@ namespace App.Achievements
                 for (int i = 0; i < array.Length; i++)
                 {
                     MaterialSwitcher materialSwitcher = array[i];
-                    XmlGameEdition xmlGameEdition = (XmlGameEdition)ServiceLocator.am<TrackCatalog>().aHw;
+                    XmlGameEdition xmlGameEdition = (XmlGameEdition)ServiceLocator.Get<TrackCatalog>().Edition;
                     if (xmlGameEdition.DressCustomization && materialSwitcher.Materials.Length > 3)
                     {
                         materialSwitcher.SetMaterial(MaterialSwitcher.EMaterial.CUSTOMIZER, true);
@@ -840,7 +840,7 @@ namespace App.Achievements
         /// <returns>The color.</returns>
         private Color LoadColor(string id)
         {
-            XmlDictionary<string> settings = ServiceLocator.am<ProfileManager>().GetCurrentProfile().Settings;
+            XmlDictionary<string> settings = ServiceLocator.Get<ProfileManager>().GetCurrentProfile().Settings;
             Color white = Color.white;
             string str2;
             if (settings.TryGetValue(id, out str2))
@@ -874,7 +874,7 @@ namespace App.Achievements
         /// <returns>The index.</returns>
         private int LoadDressIndex(string id)
         {
-            XmlDictionary<string> settings = ServiceLocator.am<ProfileManager>().GetCurrentProfile().Settings;
+            XmlDictionary<string> settings = ServiceLocator.Get<ProfileManager>().GetCurrentProfile().Settings;
             int num = 0;
             string s;
             if (settings.TryGetValue(id, out s))
@@ -914,18 +914,18 @@ namespace App.Achievements
         private void ShowMenuBar(bool visible = true)
         {
             CanvasMenuBar.isVisible = visible;
-            MainMenuScreen mainMenu = ServiceLocator.am<MainMenuScreen>();
-            RaceStartMenuState raceStart = ServiceLocator.am<RaceStartMenuState>();
-            TrackSelectionMenu trackSelection = ServiceLocator.am<TrackSelectionMenu>();
-            if (mainMenu.ap())
+            MainMenuScreen mainMenu = ServiceLocator.Get<MainMenuScreen>();
+            RaceStartMenuState raceStart = ServiceLocator.Get<RaceStartMenuState>();
+            TrackSelectionMenu trackSelection = ServiceLocator.Get<TrackSelectionMenu>();
+            if (mainMenu.IsActive())
             {
                 mainMenu.CanvasMenuBar.isVisible = !visible;
             }
-            else if (trackSelection.ap())
+            else if (trackSelection.IsActive())
             {
                 trackSelection.CanvasMenuBar.isVisible = !visible;
             }
-            else if (raceStart.ap())
+            else if (raceStart.IsActive())
             {
                 raceStart.CanvasMenuBar.isVisible = !visible;
             }
@@ -965,8 +965,8 @@ namespace App.Achievements
                 ImageDress.SetTexture(AssetBundleManager.LoadTrackedAsset(this, path) as Texture2D);
                 if (CanvasFlag.isVisible)
                 {
-                    XmlAppEdition xmlEdition = ServiceLocator.am<TrackCatalog>().aHw;
-                    int location = ServiceLocator.am<ProfileManager>().GetCurrentProfile().Player.Location;
+                    XmlAppEdition xmlEdition = ServiceLocator.Get<TrackCatalog>().Edition;
+                    int location = ServiceLocator.Get<ProfileManager>().GetCurrentProfile().Player.Location;
                     string text;
                     if (xmlEdition.Locations.Length > 0)
                     {
@@ -990,7 +990,7 @@ namespace App.Achievements
         /// <param name="color">The color.</param>
         private void SaveColor(string id, Color color)
         {
-            Magic.Game.Common.Profile.XmlProfile xmlProfile = ServiceLocator.am<ProfileManager>().GetCurrentProfile();
+            Magic.Game.Common.Profile.XmlProfile xmlProfile = ServiceLocator.Get<ProfileManager>().GetCurrentProfile();
             string text;
             string text2 = Magic.Game.Common.Profile.XmlProfile.ColorToString(color);
             if (!xmlProfile.Settings.TryGetValue(id, out text) || !text.Equals(text2))
@@ -1007,7 +1007,7 @@ namespace App.Achievements
         /// <param name="index">The index.</param>
         private void SaveIndex(string id, int index)
         {
-            Magic.Game.Common.Profile.XmlProfile xmlProfile = ServiceLocator.am<ProfileManager>().GetCurrentProfile();
+            Magic.Game.Common.Profile.XmlProfile xmlProfile = ServiceLocator.Get<ProfileManager>().GetCurrentProfile();
             string text;
             if (!xmlProfile.Settings.TryGetValue(id, out text) || !text.Equals(index.ToString()))
             {

@@ -10,7 +10,7 @@ namespace App.Achievements
     /// <summary>
     /// The preferences save state.
     /// </summary>
-    public class ProfileSaver : Ho
+    public class ProfileSaver : ProfileSaverBase
     {
         protected Action PendingCallback;
 
@@ -23,14 +23,14 @@ namespace App.Achievements
         {
             if (createProfile)
             {
-                U();
+                SaveLocalProfile();
             }
 
-            ServiceLocator.am<ArchiveMessage>().c();
-            Magic.Game.Common.Profile.XmlProfile xmlProfile = ServiceLocator.am<ProfileManager>().GetCurrentProfile();
+            ServiceLocator.Get<ArchiveMessage>().Synchronize();
+            Magic.Game.Common.Profile.XmlProfile xmlProfile = ServiceLocator.Get<ProfileManager>().GetCurrentProfile();
             if (!xmlProfile.IsDefaultProfile)
             {
-                StateNetworkTransfer transfer = ServiceLocator.am<StateNetworkTransfer>();
+                StateNetworkTransfer transfer = ServiceLocator.Get<StateNetworkTransfer>();
                 bool flag = false;
                 if (xmlProfile.Settings.OnlineSaved == false)
                 {
@@ -54,7 +54,7 @@ namespace App.Achievements
                 {
                     PendingCallback = action;
                     transfer.isErrorMode = true;
-                    e(transfer);
+                    AddChild(transfer);
                     return;
                 }
             }
@@ -69,7 +69,7 @@ namespace App.Achievements
         /// Marks the profile parts as saved online once the network transfer has finished.
         /// </summary>
         /// <param name="message">The message.</param>
-        public override void OnSaveCompleted(GameMessage message)
+        public override void HandleMessage(GameMessage message)
         {
             StateNetworkTransfer transfer = (object)message as StateNetworkTransfer;
             if (transfer != null)
@@ -77,7 +77,7 @@ namespace App.Achievements
                 SetLocationRequest locationRequest = transfer.FindCommand<SetLocationRequest>();
                 if (locationRequest != null)
                 {
-                    Magic.Game.Common.Profile.XmlProfile xmlProfile = ServiceLocator.am<ProfileManager>().GetCurrentProfile();
+                    Magic.Game.Common.Profile.XmlProfile xmlProfile = ServiceLocator.Get<ProfileManager>().GetCurrentProfile();
                     if (!transfer.IsTransferring())
                     {
                         xmlProfile.Player.OnlineSaved = true;
@@ -89,7 +89,7 @@ namespace App.Achievements
                 {
                     foreach (SetPropertyRequest request in requests)
                     {
-                        Magic.Game.Common.Profile.XmlProfile xmlProfile2 = ServiceLocator.am<ProfileManager>().GetCurrentProfile();
+                        Magic.Game.Common.Profile.XmlProfile xmlProfile2 = ServiceLocator.Get<ProfileManager>().GetCurrentProfile();
                         List<string> values = request.GetParameterValues();
                         if (values.Count > 0 && values[0].Equals(Property.APPEARANCE.ToString().ToLower()))
                         {
@@ -109,7 +109,7 @@ namespace App.Achievements
                 }
             }
 
-            base.OnSaveCompleted(message);
+            base.HandleMessage(message);
         }
     }
 }

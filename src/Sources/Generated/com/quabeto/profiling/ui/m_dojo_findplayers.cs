@@ -58,10 +58,10 @@ namespace App.Requests
 				{
 					string netString;
 					this.GetResponseValue(0, out netString);
-					ListParser listParser = new ListParser(ref netString);
+					ListReader listParser = new ListReader(ref netString);
 					while (listParser.MoveNext())
 					{
-						string text = listParser.Current();
+						string text = listParser.ReadString();
 						FindPlayersRequest.PlayerEntry result = new FindPlayersRequest.PlayerEntry();
 						bool flag = result.Parse(text);
 						if (!flag)

@@ -41,8 +41,8 @@ namespace Magic.Game.Common.User
     [ProtoBuf.ProtoContractAttribute()]
     public class XmlTrackActivatorContainer
     {
-        private Configuration.dO key_expo = new Configuration.dO("65537", 10);
-        private Configuration.dO key_modu = new Configuration.dO("111451145325065176002167808619958113478270398562863291395920450393914062574861989214661207993183798943401465389840296442395537813159957979188572133245650050730762175485197631830982696584111579142997164026637509674865526477750495976447411698423184561415746996458839837414178223829626770687448218290967783866283", 10);
+        private Configuration.BigNumber key_expo = new Configuration.BigNumber("65537", 10);
+        private Configuration.BigNumber key_modu = new Configuration.BigNumber("111451145325065176002167808619958113478270398562863291395920450393914062574861989214661207993183798943401465389840296442395537813159957979188572133245650050730762175485197631830982696584111579142997164026637509674865526477750495976447411698423184561415746996458839837414178223829626770687448218290967783866283", 10);
         [System.Xml.Serialization.XmlAttributeAttribute()]
         [ProtoBuf.ProtoMemberAttribute(1)]
         public String Encoded;
@@ -74,7 +74,7 @@ namespace Magic.Game.Common.User
                 this.xml = this.Decode(encodedNew);
                 if (this.xml != null) {
                     this.Encoded = encodedNew;
-                    ServiceLocator.am<UserConfigSection>().ac();
+                    ServiceLocator.Get<UserConfigSection>().Save();
                     return true;
                 }
             }
@@ -83,13 +83,13 @@ namespace Magic.Game.Common.User
 
         private XmlTrackActivator Decode(String encoded = null)
         {
-            if (Global.IsRuntimeFlagEnabled(AdConfig.aAM) && UseLocalXml)
+            if (Global.IsRuntimeFlagEnabled(AdConfig.TestMode) && UseLocalXml)
                 return XmlTools.LoadXml<XmlTrackActivator>("Assets/Resources/activetracks.xml", true);
 
             if (string.IsNullOrEmpty(encoded))
                 encoded = Encoded;
             
-            dr rsa = new dr(key_expo, key_modu, false);
+            RsaCipher rsa = new RsaCipher(key_expo, key_modu, false);
             String decodedResult = "";
             String[] encodedStrings = encoded.Split(new char[] { ',' });
             foreach (String encodedString in encodedStrings)
@@ -98,14 +98,14 @@ namespace Magic.Game.Common.User
                 try {
                 encodedBytes = System.Convert.FromBase64String(encodedString);
                 } catch (Exception) { Global.LogErrorMessage("decode error 1", null); return null; }
-                if (encodedBytes == null || encodedBytes.Length != (rsa.a())) {
+                if (encodedBytes == null || encodedBytes.Length != (rsa.GetInputSize())) {
                     Global.LogErrorMessage("decode error 2", null);
                     return null;
                 }
 
-                int DataLen = rsa.A() + 1;
+                int DataLen = rsa.GetOutputSize() + 1;
                 byte[] Data = new byte[DataLen];
-                rsa.a(encodedBytes, 0, Data, 0);
+                rsa.ProcessBlock(encodedBytes, 0, Data, 0);
                 
                 byte[] compressedBytes = null; // == NULL means ignore data until idx => first byte found is the first valid byte (padding)
                 int cbytesIdx = 0;
@@ -210,7 +210,7 @@ namespace Magic.Game.Common.User
             {
                 if (ServerTrackActivation == null)
                 {
-                    ServerTrackActivation = ServiceLocator.am<TrackCatalog>().aHw.TrackActivation;
+                    ServerTrackActivation = ServiceLocator.Get<TrackCatalog>().Edition.TrackActivation;
                 }
 
                 return ServerTrackActivation;

@@ -156,7 +156,7 @@ namespace App.Screens
 				new MemoryEntry(typeof(TrackSelectionMenu), "SC.MENU.", "Menu Track Selection Memory", 20f),
 				new ButtonTrigger(typeof(TrackSelectionMenu), "ButtonBack", string.Empty, 20f),
 				new DelayTrigger(typeof(MainMenuScreen), 11f, string.Empty, 20f),
-				new ActionTrigger(typeof(MainMenuScreen), () => GameMessage.Post(new EscapeKeyCommand(), true), string.Empty, 20f),
+				new ActionTrigger(typeof(MainMenuScreen), () => GameMessage.Broadcast(new EscapeKeyCommand(), true), string.Empty, 20f),
 				new ButtonTrigger(typeof(ConfirmState), "ButtonOk", string.Empty, 20f)
 			};
 		}

@@ -170,9 +170,9 @@ namespace App.Controls
             RefreshTrackStates();
         }
 
-        public override void OnSaveCompleted(GameMessage message)
+        public override void HandleMessage(GameMessage message)
         {
-            base.OnSaveCompleted(message);
+            base.HandleMessage(message);
 
             if (IsNavigationMessage(message))
             {
@@ -268,7 +268,7 @@ namespace App.Controls
                     if (!tournamentRequest.HasError() && tournamentRequest.Info != null)
                     {
                         m_TournamentInfo = tournamentRequest.Info;
-                        ServiceLocator.Get<UserConfigSection>().GetUserConfig().TournamentId = tournamentRequest.Info.Slots;
+                        ServiceLocator.Get<UserConfigSection>().GetConfig().TournamentId = tournamentRequest.Info.Slots;
 
                         if (!string.IsNullOrEmpty(m_TournamentInfo.Track))
                         {
@@ -359,9 +359,9 @@ namespace App.Controls
         public override void OnExit()
         {
             if (SelectedTrack != null && SelectedTrack.HasRaceAccess)
-                ServiceLocator.Get<UserConfigSection>().GetUserConfig().TrackName = string.Empty;
+                ServiceLocator.Get<UserConfigSection>().GetConfig().TrackName = string.Empty;
 
-            ServiceLocator.Get<UserConfigSection>().SaveConfig();
+            ServiceLocator.Get<UserConfigSection>().Save();
             ServiceLocator.Get<MenuStack>().Pop(this);
             TracksLoaded = false;
             base.OnExit();
@@ -371,11 +371,11 @@ namespace App.Controls
         {
             base.OnStart();
             ShowRaceCalendar = false;
-            UserConfig = ServiceLocator.Get<UserConfigSection>().GetUserConfig();
+            UserConfig = ServiceLocator.Get<UserConfigSection>().GetConfig();
             m_ProfileManager = ServiceLocator.Get<ProfileManager>();
         }
 
-        public override void OnRefreshRequested(object message, ref bool handled)
+        public override void HandleEvent(object message, ref bool handled)
         {
             if (message is ProfileManager.ProfileChangedMessage)
             {
@@ -396,7 +396,7 @@ namespace App.Controls
                 RefreshTournamentPanel();
                 RefreshProfileView();
             }
-            base.OnRefreshRequested(message, ref handled);
+            base.HandleEvent(message, ref handled);
         }
 
         protected override void OnLateEnable()
@@ -410,7 +410,7 @@ namespace App.Controls
 
             ServiceLocator.Get<ModeGameMenu>().EnabledCameraAds = false;
 
-            ((ServiceLocator) this).SetupGui((ScreenState) GuiReader.LoadGui(this, "StateMenuTrackSelection", GetScreenTags()));
+            ((ServiceLocator) this).SetScreenState((ScreenState) GuiReader.LoadGui(this, "StateMenuTrackSelection", GetScreenTags()));
             BindControls();
             BuildTrackPages();
 
@@ -507,9 +507,9 @@ namespace App.Controls
             }
         }
 
-        public override void Tick()
+        public override void OnUpdate()
         {
-            base.Tick();
+            base.OnUpdate();
 
             if (m_TrackSwipe != null && CanvasContent != null && CanvasContent.isVisible && !GetOverlayState())
                 m_TrackSwipe.Update();
@@ -970,7 +970,7 @@ namespace App.Controls
 
         private void CycleWeather()
         {
-            var userConfig = ServiceLocator.Get<UserConfigSection>().GetUserConfig();
+            var userConfig = ServiceLocator.Get<UserConfigSection>().GetConfig();
             WeatherIndex++;
             if (WeatherIndex >= WeatherCycle.Length)
                 WeatherIndex = 0;
@@ -985,7 +985,7 @@ namespace App.Controls
 
         private string FormatDate(DateTime dt)
         {
-            var language = ServiceLocator.Get<UserConfigSection>().GetUserConfig().Language;
+            var language = ServiceLocator.Get<UserConfigSection>().GetConfig().Language;
             var culture = ServiceLocator.Get<TrackCatalog>().Edition.Culture;
             var newCultureInfo = CultureMap.GetCulture(culture, language);
             return dt.ToString("g", newCultureInfo);
@@ -1001,7 +1001,7 @@ namespace App.Controls
             else if (m_SelectedButton == ButtonTournament)
             {
                 var trackId = ServiceLocator.Get<TrackCatalog>().GetTrackId(SelectedTrack.TrackName);
-                var gameMode = ServiceLocator.Get<UserConfigSection>().GetUserConfig().GameMode;
+                var gameMode = ServiceLocator.Get<UserConfigSection>().GetConfig().GameMode;
                 ServiceLocator.Get<StateNetworkTransfer>().EnqueueCommand(new StartTournamentModeRequest(null, trackId, gameMode));
                 PushState<StateNetworkTransfer>();
             }
@@ -1021,7 +1021,7 @@ namespace App.Controls
             if (m_SelectedButton == null)
                 return;
 
-            var userConfig = ServiceLocator.Get<UserConfigSection>().GetUserConfig();
+            var userConfig = ServiceLocator.Get<UserConfigSection>().GetConfig();
            
             if (m_SelectedButton == ButtonTraining)
             {
@@ -1029,11 +1029,11 @@ namespace App.Controls
             }
             else if (m_SelectedButton == ButtonQualification)
             {
-                userConfig.RaceType = (int) RaceType.QUALIFICATION;
+                userConfig.RaceType = (int) RaceType.QUALIFYING;
             }
             else if (m_SelectedButton == ButtonTournament)
             {
-                userConfig.RaceType = (int) RaceType.TOURNEY;
+                userConfig.RaceType = (int) RaceType.TOURNAMENT;
                 userConfig.Weather = m_TournamentInfo.Weather;
                 userConfig.TrackName = ServiceLocator.Get<TrackCatalog>().GetTrackName(m_TournamentInfo.Laps);
                 m_TournamentInfo = null;
@@ -1217,7 +1217,7 @@ namespace App.Controls
 
         private void SendTrackAnalytics()
         {
-            var userConfig = ServiceLocator.Get<UserConfigSection>().GetUserConfig();
+            var userConfig = ServiceLocator.Get<UserConfigSection>().GetConfig();
             string action = "loadtrack";
 
             var dict = new Dictionary<string, string>();

@@ -25,7 +25,7 @@ namespace Magic.Game.Common.Profile {
 		[XmlIgnore] public int Location {
 			get
 			{
-				XmlAppLocation[] locations = ServiceLocator.Get<TrackCatalog>().DataHolder.Locations;
+				XmlAppLocation[] locations = ServiceLocator.Get<TrackCatalog>().Edition.Locations;
 				if (locations.Length > 0)
 				{
                     if (locations.Any(new Func<XmlAppLocation, bool>(this.IsCurrentLocation)))

@@ -118,7 +118,7 @@ namespace Geometry
 				this.GetPurchases().Add(p);
 				if (p.IsBundle())
 				{
-					string productIdentifier = ServiceLocator.Get<AssetStreaming.AppConfig>().InAppTransactionRecord.ProductIdentifier;
+					string productIdentifier = ServiceLocator.Get<AssetStreaming.AppConfig>().Loader.ProductIdentifier;
 					List<XmlInAppProduct> productsForBundle = Configuration.AppConfig.GetSection<XmlInAppBilling>().GetProductsForBundle(productIdentifier, p.ProductId);
 					for (int i = 0; i < productsForBundle.Count; i++)
 					{
@@ -342,7 +342,7 @@ namespace Geometry
 				};
 				this.GetTransactions().Add(transactionRecord);
 				this.IsDirty = true;
-				GameMessage.Send(new InAppManager.InventoryHolder
+				GameMessage.Broadcast(new InAppManager.InventoryHolder
 				{
 					Item = transactionRecord
 				}, true);

@@ -35,8 +35,8 @@ namespace Geometry
 
 			public void Push(ServiceLocator screen)
 			{
-				bool flag = screen.closeModalScreenExternally() ? false : true;
-				if (!screen.closeModalScreenExternally())
+				bool flag = screen.BlocksInput ? false : true;
+				if (!screen.BlocksInput)
 				{
 					this.HideAll();
 				}
@@ -74,9 +74,9 @@ namespace Geometry
 
 			private bool getCanvasMenuBar(ServiceLocator screen, out Canvas canvas)
 			{
-				if (screen != null && screen.gameControl() != null)
+				if (screen != null && screen.GetScreenState() != null)
 				{
-					canvas = screen.gameControl().GetControlById<Canvas>("CanvasMenuBar");
+					canvas = screen.GetScreenState().GetControlById<Canvas>("CanvasMenuBar");
 					return canvas != null;
 				}
 				canvas = null;

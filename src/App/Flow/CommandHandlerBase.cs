@@ -1,0 +1,144 @@
+using System.Collections.Generic;
+using App.Globals;
+using Client.Network;
+using Configuration;
+using LightmapTransfer;
+
+namespace App.Flow
+{
+	/// <summary>
+	/// A state that sends its commands through StateNetworkTransfer and handles the answers: each answered command goes to
+	/// HandleResponse; a failed transfer is sent again up to RetryCount times, then the state finishes with an error.
+	/// Subclasses add their commands in OnEnter, call Run, and call OnFinish when they are done.
+	/// </summary>
+	public abstract class CommandHandlerBase : ServiceLocator
+	{
+		/// <summary>How many times a failed transfer is sent again.</summary>
+		public int RetryCount;
+
+		private readonly List<ClientCommand> commands = new List<ClientCommand>();
+
+		private bool waiting;
+
+		private bool hasError;
+
+		private bool canceled;
+
+		private int attempts;
+
+		public override void OnEnter()
+		{
+			base.OnEnter();
+			commands.Clear();
+			waiting = false;
+			hasError = false;
+			canceled = false;
+			attempts = 0;
+		}
+
+		public override void OnExit()
+		{
+			waiting = false;
+			base.OnExit();
+		}
+
+		public void AddCommand(ClientCommand command)
+		{
+			commands.Add(command);
+		}
+
+		/// <summary>
+		/// Sends the added commands: opens StateNetworkTransfer with them.
+		/// </summary>
+		public void Run()
+		{
+			attempts++;
+			StateNetworkTransfer transfer = Get<StateNetworkTransfer>();
+			foreach (ClientCommand command in commands)
+			{
+				command.SetErrorCode(ClientCommand.ErrorCodes.ERROR_OK);
+				transfer.EnqueueCommand(command);
+			}
+			waiting = true;
+			PushState<StateNetworkTransfer>();
+		}
+
+		public bool HasError()
+		{
+			return hasError;
+		}
+
+		public bool IsCanceled()
+		{
+			return canceled;
+		}
+
+		public override void HandleMessage(GameMessage child)
+		{
+			base.HandleMessage(child);
+			if (child is StateNetworkTransfer)
+			{
+				OnTransferClosed((StateNetworkTransfer)child);
+			}
+		}
+
+		public override void OnUpdate()
+		{
+			base.OnUpdate();
+			StateNetworkTransfer transfer = Get<StateNetworkTransfer>();
+			if (waiting && !transfer.IsActive())
+			{
+				OnTransferClosed(transfer);
+			}
+		}
+
+		/// <summary>
+		/// An answered command.
+		/// </summary>
+		protected abstract void HandleResponse(ClientCommand command);
+
+		/// <summary>
+		/// The state is done (HasError and IsCanceled tell how): closes it.
+		/// </summary>
+		protected virtual void OnFinish()
+		{
+			waiting = false;
+			NextState();
+		}
+
+		private void OnTransferClosed(StateNetworkTransfer transfer)
+		{
+			if (!waiting)
+			{
+				return;
+			}
+			waiting = false;
+
+			if (transfer.IsCompleted)
+			{
+				canceled = true;
+				OnFinish();
+				return;
+			}
+
+			bool failed = transfer.IsTransferring || commands.Exists(command => command.HasError());
+			if (failed)
+			{
+				if (attempts <= RetryCount)
+				{
+					Global.LogCategoryMessage(LogCat.NETWORK, GetType().Name + ": transfer failed, retrying", null);
+					Run();
+					return;
+				}
+				hasError = true;
+				OnFinish();
+				return;
+			}
+
+			foreach (ClientCommand command in commands)
+			{
+				HandleResponse(command);
+			}
+		}
+	}
+}

@@ -1,0 +1,13 @@
+namespace App.Flow
+{
+	/// <summary>
+	/// Which buttons the OnlinePanel shows.
+	/// </summary>
+	public enum OnlinePanelMode
+	{
+		None,
+		OkOnly,
+		CancelOnly,
+		OkCancel
+	}
+}

@@ -1,0 +1,86 @@
+using System;
+using App.Globals;
+using AppControl;
+using LightmapTransfer;
+using UnityEngine;
+
+namespace AssetStreaming
+{
+	/// <summary>
+	/// The running package: its name, its package template in the application configuration and the build's version info.
+	/// Loads the application configuration (Configuration.AppConfig) from the bundle that holds it.
+	/// </summary>
+	public class AppConfig : ServiceLocator
+	{
+		/// <summary>Asset bundle holding the application configuration sections</summary>
+		public const string ConfigBundleName = "AppConfig";
+
+		/// <summary>
+		/// Name of the package selected for this build (project settings).
+		/// </summary>
+		public string PackageName
+		{
+			get
+			{
+				return Global.SettingsDialog != null ? Global.SettingsDialog.BsSelectedPackage : null;
+			}
+		}
+
+		/// <summary>
+		/// The package template of this build from the application configuration (AppSectionPackages).
+		/// </summary>
+		public XmlAppPackage Package
+		{
+			get
+			{
+				if (!Configuration.AppConfig.HasSection<XmlAppSectionPackages>() || PackageName == null)
+				{
+					return null;
+				}
+				return Configuration.AppConfig.GetSection<XmlAppSectionPackages>().GetPackageTemplate(Global.BuildTarget, PackageName);
+			}
+		}
+
+		/// <summary>
+		/// Version info of the build (__VERSION__.txt): product identifier, main bundle version, default edition.
+		/// </summary>
+		public XmlBuildInfo Loader
+		{
+			get
+			{
+				return VersionInfo.ReadVersion();
+			}
+		}
+
+		/// <summary>
+		/// Id of this game among the games that share the track list (tracks with a GameId belong to one game only).
+		/// </summary>
+		public string GameId
+		{
+			get
+			{
+				XmlAppPackage package = Package;
+				return package != null ? package.TemplateId : null;
+			}
+		}
+
+		/// <summary>
+		/// Registers the configuration bundle and loads the application configuration from it.
+		/// </summary>
+		public void Load()
+		{
+			Get<AssetBundleManager>().QueueBundleLoad(this, ConfigBundleName, OnConfigBundleLoaded, OnConfigBundleFailed);
+			Configuration.AppConfig.Load(true);
+		}
+
+		private void OnConfigBundleLoaded()
+		{
+			Global.LogCategoryMessage(LogCat.STREAMING, "bundle " + ConfigBundleName + " loaded", null);
+		}
+
+		private void OnConfigBundleFailed()
+		{
+			Global.LogErrorCategory(LogCat.STREAMING, "bundle " + ConfigBundleName + " could not be loaded", null);
+		}
+	}
+}

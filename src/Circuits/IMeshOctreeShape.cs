@@ -1,0 +1,12 @@
+namespace Circuits
+{
+	/// <summary>
+	/// Collision shape of static meshes, gathered into one triangle set and then built into a searchable mesh.
+	/// </summary>
+	public interface IMeshOctreeShape
+	{
+		bool AddMesh(UnityEngine.Mesh mesh, UnityEngine.Transform transform);
+
+		void Build();
+	}
+}

@@ -1,0 +1,10 @@
+namespace Circuits
+{
+	/// <summary>
+	/// Sphere collision shape.
+	/// </summary>
+	public interface ISphereShape
+	{
+		void SetRadius(float radius);
+	}
+}

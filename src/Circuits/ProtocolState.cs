@@ -1,0 +1,11 @@
+namespace Circuits
+{
+	public enum ProtocolState
+	{
+		IDLE,
+		CONNECTING,
+		CONNECTING2,
+		CONNECTED,
+		RETRYABLE
+	}
+}

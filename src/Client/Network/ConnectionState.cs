@@ -1,0 +1,9 @@
+namespace Client.Network
+{
+	public enum ConnectionState
+	{
+		DISCONNECTED,
+		CONNECTING,
+		CONNECTED
+	}
+}

@@ -1,0 +1,67 @@
+using System.Collections.Generic;
+
+namespace LightmapTransfer
+{
+	/// <summary>
+	/// The volume of each group of sounds, the mute switch and the audio quality level that the sound emitters
+	/// play by.
+	/// </summary>
+	public class AudioService : ServiceLocator
+	{
+		/// <summary>
+		/// The groups whose volume the player sets apart.
+		/// </summary>
+		public enum SoundGroup
+		{
+			AMBIENCE,
+			MUSIC,
+		}
+
+		private readonly Dictionary<SoundGroup, float> volumes = new Dictionary<SoundGroup, float>();
+
+		private bool muted;
+
+		private int qualityLevel = 1;
+
+		/// <summary>
+		/// 0 plays the fewest sounds, 2 the most.
+		/// </summary>
+		public int QualityLevel
+		{
+			get { return qualityLevel; }
+		}
+
+		public bool IsMuted
+		{
+			get { return muted; }
+		}
+
+		public void SetVolume(SoundGroup group, float volume)
+		{
+			volumes[group] = UnityEngine.Mathf.Clamp01(volume);
+		}
+
+		/// <summary>
+		/// The volume a group plays at: 0 while muted, else its set volume (1 until set).
+		/// </summary>
+		public float GetVolume(SoundGroup group)
+		{
+			float volume;
+			if (muted)
+			{
+				return 0f;
+			}
+			return volumes.TryGetValue(group, out volume) ? volume : 1f;
+		}
+
+		public void SetMuted(bool mute)
+		{
+			muted = mute;
+		}
+
+		public void SetQualityLevel(int level)
+		{
+			qualityLevel = UnityEngine.Mathf.Clamp(level, 0, 2);
+		}
+	}
+}

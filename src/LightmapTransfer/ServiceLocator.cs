@@ -1,0 +1,420 @@
+using System;
+using System.Collections.Generic;
+using App.Globals;
+using Configuration;
+using Magic.Gui.Unity.Controls;
+using UnityEngine;
+
+namespace LightmapTransfer
+{
+	/// <summary>
+	/// A state of the application (the log calls it State): a node of the control tree with its GUI and its hooks.
+	/// Each state class has one instance, got through Get; opened states hang below the state that opened them.
+	/// </summary>
+	public class ServiceLocator : GameMessage
+	{
+		/// <summary>
+		/// Receives the tracking events of all states.
+		/// </summary>
+		public static ITrackingListener TrackingListener;
+
+		private static readonly Dictionary<Type, ServiceLocator> instances = new Dictionary<Type, ServiceLocator>();
+
+		private static int stateChangeFrame = -1;
+
+		private static int transitioningStates;
+
+		/// <summary>
+		/// Controls that hold the input of this state for themselves (e.g. while dragged).
+		/// </summary>
+		public List<Control> lockedControls = new List<Control>();
+
+		private readonly Scheduler scheduler = new Scheduler();
+
+		private ScreenState screenState;
+
+		private bool isInitialized;
+
+		private bool isTransitioning;
+
+		private bool lateEnablePending;
+
+		/// <summary>
+		/// The state is a modal popup over the screens below it: the MenuStack leaves them shown when it is pushed.
+		/// </summary>
+		public bool BlocksInput { get; set; }
+
+		/// <summary>
+		/// The state that opened or was replaced by this one.
+		/// </summary>
+		public ServiceLocator PreviousState { get; set; }
+
+		/// <summary>
+		/// The timed actions of this state.
+		/// </summary>
+		public Scheduler Scheduler
+		{
+			get { return scheduler; }
+		}
+
+		/// <summary>
+		/// Returns the one instance of T: the registered one, one found among the live objects, or a new one on its
+		/// own game object. It is initialized on first use.
+		/// </summary>
+		public static T Get<T>() where T : ServiceLocator
+		{
+			ServiceLocator instance;
+			if (!instances.TryGetValue(typeof(T), out instance) || instance == null)
+			{
+				instance = (T)FindObjectOfType(typeof(T));
+				if (instance == null)
+				{
+					GameObject gameObject = new GameObject(typeof(T).Name);
+					DontDestroyOnLoad(gameObject);
+					instance = gameObject.AddComponent<T>();
+				}
+				instances[typeof(T)] = instance;
+			}
+			instance.EnsureInitialized();
+			return (T)instance;
+		}
+
+		public static void TrackEvent(string eventName, Dictionary<string, string> parameters)
+		{
+			Global.LogCategoryMessage(LogCat.TRACKING, "TrackEvent " + eventName, null);
+			if (TrackingListener != null)
+			{
+				TrackingListener.LogEvent(eventName, parameters);
+			}
+		}
+
+		public static void TrackScreen(string screenName, Dictionary<string, string> parameters = null)
+		{
+			Global.LogCategoryMessage(LogCat.TRACKING, "TrackScreen " + screenName, null);
+			if (TrackingListener != null)
+			{
+				TrackingListener.LogPageView();
+				TrackingListener.LogEvent(screenName, parameters);
+			}
+		}
+
+		/// <summary>
+		/// True while a state is in a transition: the GUI takes no input then.
+		/// </summary>
+		public static bool IsInputBlocked()
+		{
+			return transitioningStates > 0;
+		}
+
+		/// <summary>
+		/// True in the frame in which a state was opened, replaced or closed: the click that did it is not handed to
+		/// the GUI that comes up.
+		/// </summary>
+		public static bool IsClickHandled()
+		{
+			return stateChangeFrame == Time.frameCount;
+		}
+
+		/// <summary>
+		/// Hands the back key to the active states, the most recently opened first, until one handles it.
+		/// </summary>
+		public static bool PressBack()
+		{
+			bool handled = false;
+			PressBack(GetRootNode(), ref handled);
+			return handled;
+		}
+
+		private static void PressBack(GameMessage node, ref bool handled)
+		{
+			List<GameMessage> children = new List<GameMessage>(node.Children);
+			for (int i = children.Count - 1; i >= 0 && !handled; i--)
+			{
+				if (children[i] != null && children[i].IsActive())
+				{
+					PressBack(children[i], ref handled);
+				}
+			}
+			ServiceLocator state = node as ServiceLocator;
+			if (!handled && state != null)
+			{
+				state.HandleBackPressed(ref handled);
+			}
+		}
+
+		/// <summary>
+		/// Opens T below this state and returns it.
+		/// </summary>
+		public T PushState<T>() where T : ServiceLocator
+		{
+			T state = Get<T>();
+			if (state == this)
+			{
+				return state;
+			}
+			state.PreviousState = this;
+			stateChangeFrame = Time.frameCount;
+			AddChild(state);
+			return state;
+		}
+
+		/// <summary>
+		/// Closes this state and opens T in its place.
+		/// </summary>
+		public T ChangeState<T>() where T : ServiceLocator
+		{
+			T state = Get<T>();
+			ChangeState(state);
+			return state;
+		}
+
+		/// <summary>
+		/// Closes this state and opens the given one in its place.
+		/// </summary>
+		public void ChangeState(ServiceLocator state)
+		{
+			GameMessage parent = GetParentNode();
+			if (state == null || state == this || parent == null)
+			{
+				return;
+			}
+			Global.LogCategoryMessage(LogCat.STATE, "State " + GetType().Name + " -> " + state.GetType().Name, null);
+			state.PreviousState = this;
+			stateChangeFrame = Time.frameCount;
+			parent.ReplaceChild(this, state);
+		}
+
+		/// <summary>
+		/// Closes this state; its parent hears of it through HandleMessage.
+		/// </summary>
+		public void NextState()
+		{
+			GameMessage parent = GetParentNode();
+			if (parent == null)
+			{
+				return;
+			}
+			stateChangeFrame = Time.frameCount;
+			parent.RemoveChild(this);
+			ServiceLocator parentState = parent as ServiceLocator;
+			if (parentState != null)
+			{
+				parentState.HandleMessage(this);
+			}
+		}
+
+		/// <summary>
+		/// Takes the GUI that GuiReader.LoadGui read for this state; each control whose id names a field of the state is set there.
+		/// </summary>
+		public void SetScreenState(ScreenState screen)
+		{
+			screenState = screen;
+			if (screen != null)
+			{
+				screen.PropagateState(this);
+			}
+		}
+
+		public ScreenState GetScreenState()
+		{
+			return screenState;
+		}
+
+		/// <summary>
+		/// True while this state is in a transition (e.g. a panel sliding): its controls take no input.
+		/// </summary>
+		public bool IsTransitioning()
+		{
+			return isTransitioning;
+		}
+
+		public void SetTransitioning(bool transitioning)
+		{
+			if (transitioning != isTransitioning)
+			{
+				transitioningStates += transitioning ? 1 : -1;
+				isTransitioning = transitioning;
+			}
+		}
+
+		/// <summary>
+		/// Called once, when the instance is first used.
+		/// </summary>
+		public override void Initialize()
+		{
+		}
+
+		/// <summary>
+		/// Puts the instance's working values to their start; called before Initialize.
+		/// </summary>
+		public virtual void ResetState()
+		{
+		}
+
+		/// <summary>
+		/// Called when the instance goes away.
+		/// </summary>
+		public virtual void Shutdown()
+		{
+		}
+
+		/// <summary>
+		/// Called when the state is opened.
+		/// </summary>
+		public virtual void OnEnter()
+		{
+		}
+
+		/// <summary>
+		/// Called when the state is closed.
+		/// </summary>
+		public virtual void OnExit()
+		{
+		}
+
+		/// <summary>
+		/// Called once a frame while the state is open.
+		/// </summary>
+		public virtual void OnUpdate()
+		{
+		}
+
+		/// <summary>
+		/// Called at the first update after the state was opened.
+		/// </summary>
+		protected virtual void OnLateEnable()
+		{
+		}
+
+		/// <summary>
+		/// A child state closed.
+		/// </summary>
+		public virtual void HandleMessage(GameMessage child)
+		{
+		}
+
+		/// <summary>
+		/// The back key was pressed; set handled to keep it from the states above.
+		/// </summary>
+		public virtual void HandleBackPressed(ref bool handled)
+		{
+		}
+
+		/// <summary>
+		/// A server command that this state sent got its answer.
+		/// </summary>
+		public virtual void OnCommandResult(object result)
+		{
+		}
+
+		/// <summary>
+		/// Draws the state's own status text over its GUI.
+		/// </summary>
+		public virtual void DrawStatus()
+		{
+		}
+
+		public override void Update()
+		{
+			base.Update();
+			scheduler.Update();
+			if (!IsActive())
+			{
+				return;
+			}
+			DeferredExecutor.RunPending(this);
+			if (lateEnablePending)
+			{
+				lateEnablePending = false;
+				OnLateEnable();
+			}
+			if (IsActive())
+			{
+				OnUpdate();
+			}
+		}
+
+		public virtual void LateUpdate()
+		{
+			scheduler.EndOfFrame();
+		}
+
+		public virtual void OnGUI()
+		{
+			if (IsActive())
+			{
+				if (screenState != null)
+				{
+					screenState.Draw();
+				}
+				DrawStatus();
+			}
+		}
+
+		/// <summary>
+		/// Hands a broadcast message to the controls of the state's GUI (keys, navigation, locale changes).
+		/// </summary>
+		public override void HandleEvent(object message, ref bool handled)
+		{
+			base.HandleEvent(message, ref handled);
+			if (!handled && screenState != null && IsActive())
+			{
+				screenState.DispatchEvent(message, ref handled);
+			}
+		}
+
+		public override void OnDestroy()
+		{
+			Shutdown();
+			SetTransitioning(false);
+			if (instances.ContainsKey(GetType()) && instances[GetType()] == this)
+			{
+				instances.Remove(GetType());
+			}
+			base.OnDestroy();
+		}
+
+		protected override void OnNodeEntered()
+		{
+			Global.LogCategoryMessage(LogCat.STATE, "State " + GetType().Name + " entered", null);
+			EnsureInitialized();
+			lateEnablePending = true;
+			OnEnter();
+		}
+
+		protected override void OnNodeLeft()
+		{
+			Global.LogCategoryMessage(LogCat.STATE, "State " + GetType().Name + " left", null);
+			lateEnablePending = false;
+			SetTransitioning(false);
+			OnExit();
+		}
+
+		/// <summary>
+		/// Forgets every instance that Get handed out, but the given one.
+		/// </summary>
+		protected static void ForgetInstances(ServiceLocator keep)
+		{
+			instances.Clear();
+			if (keep != null)
+			{
+				instances[keep.GetType()] = keep;
+			}
+		}
+
+		protected void EnsureInitialized()
+		{
+			if (!isInitialized)
+			{
+				isInitialized = true;
+				ResetState();
+				Initialize();
+			}
+		}
+
+		protected void ResetInitialized()
+		{
+			isInitialized = false;
+		}
+	}
+}

@@ -1,0 +1,127 @@
+// Stand-in of the Java BillingPlugin (Google Play in-app billing): there is no store, so it lists the configured products and answers every purchase as not paid, unless a test marks a product paid.
+using System;
+using System.Collections.Generic;
+using System.Text;
+
+namespace AndroidPlugins
+{
+	/// <summary>
+	/// Answers (to the game's billing plugin manager, "name;field;..."):
+	/// init/getProducts: "getProducts;base64(id;price;title;description;type);..." for each product the game configured;
+	/// purchase: "error;purchase" (not paid) or, for a product a test marked paid, "purchase;base64(order json);" once;
+	/// consumePurchase: "consumePurchases;productId;orderId"; openPurchases: "openPurchases;productId;orderId;timestamp;...";
+	/// loadInventory: "loadInventory;data"; saveInventory: "saveInventory".
+	/// </summary>
+	public class BillingPlugin : JavaPlugin
+	{
+		private class Product
+		{
+			public string Id;
+			public string Type;
+		}
+
+		private readonly List<Product> products = new List<Product>();
+		private readonly HashSet<string> paidProducts = new HashSet<string>();
+		private readonly List<string[]> ownedPurchases = new List<string[]>();
+		private string inventory = string.Empty;
+		private int nextOrder = 1;
+
+		public BillingPlugin() : base("IabAndroidPlugin") { }
+
+		/// <summary>The developer key the game passed to init.</summary>
+		public string PublicKey { get; private set; }
+
+		/// <summary>Test hook: the next purchase of this product is answered paid (once).</summary>
+		public void MarkPaid(string productId)
+		{
+			paidProducts.Add(productId);
+		}
+
+		/// <summary>items: "id;type;id;type..." of the products the game's configuration lists.</summary>
+		public void init(string publicKey, string items)
+		{
+			Record("init", publicKey, items);
+			PublicKey = publicKey;
+			products.Clear();
+			string[] fields = (items ?? string.Empty).Split(new[] { ';' }, StringSplitOptions.None);
+			for (int i = 0; i + 1 < fields.Length; i += 2)
+			{
+				products.Add(new Product { Id = fields[i], Type = fields[i + 1] });
+			}
+			AnswerProducts();
+		}
+
+		public void getProducts()
+		{
+			Record("getProducts");
+			AnswerProducts();
+		}
+
+		public void purchase(string productId, string developerPayload)
+		{
+			Record("purchase", productId, developerPayload);
+			if (!paidProducts.Remove(productId) || products.TrueForAll(p => p.Id != productId))
+			{
+				Answer("error", "purchase");
+				return;
+			}
+			string orderId = "standin-order-" + (nextOrder++);
+			long purchaseTime = (long)(DateTime.UtcNow - new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc)).TotalMilliseconds;
+			ownedPurchases.Add(new[] { productId, orderId, purchaseTime.ToString() });
+			string json = "{\"orderId\":\"" + orderId + "\",\"productId\":\"" + productId + "\",\"purchaseTime\":" + purchaseTime + ",\"purchaseState\":0,\"developerPayload\":\"" + developerPayload + "\",\"purchaseToken\":\"" + orderId + "\"}";
+			Answer("purchase", ToBase64(json), string.Empty);
+		}
+
+		public void consumePurchase(string productId)
+		{
+			Record("consumePurchase", productId);
+			string[] owned = ownedPurchases.Find(p => p[0] == productId);
+			if (owned == null)
+			{
+				Answer("error", "consume");
+				return;
+			}
+			ownedPurchases.Remove(owned);
+			Answer("consumePurchases", owned[0], owned[1]);
+		}
+
+		public void openPurchases()
+		{
+			Record("openPurchases");
+			List<string> fields = new List<string> { "openPurchases" };
+			foreach (string[] owned in ownedPurchases)
+			{
+				fields.AddRange(owned);
+			}
+			Answer(fields.ToArray());
+		}
+
+		public void loadInventory()
+		{
+			Record("loadInventory");
+			Answer("loadInventory", inventory);
+		}
+
+		public void saveInventory(string data)
+		{
+			Record("saveInventory", data);
+			inventory = data ?? string.Empty;
+			Answer("saveInventory");
+		}
+
+		private void AnswerProducts()
+		{
+			List<string> fields = new List<string> { "getProducts" };
+			foreach (Product product in products)
+			{
+				fields.Add(ToBase64(product.Id + ";;" + product.Id + ";;" + product.Type));
+			}
+			Answer(fields.ToArray());
+		}
+
+		private static string ToBase64(string text)
+		{
+			return Convert.ToBase64String(Encoding.UTF8.GetBytes(text));
+		}
+	}
+}

@@ -1,0 +1,806 @@
+// Stand-in of the game's server: the account, game, ranking and ghost commands, answered in the columns the game's parsers read.
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using System.Text;
+
+namespace GameServerStandIn
+{
+	/// <summary>
+	/// Runs each command of a batch against the server's state.
+	/// </summary>
+	public partial class Commands
+	{
+		/// <summary>What one batch carries from line to line: the session its authorize line opened.</summary>
+		public class Context
+		{
+			public Session Session;
+
+			public Player Player
+			{
+				get { return Session != null ? Session.Player : null; }
+			}
+		}
+
+		private delegate Reply Handler(Context context, Args args);
+
+		private readonly GameServer server;
+		private readonly Dictionary<string, Handler> handlers = new Dictionary<string, Handler>();
+		private readonly HashSet<string> needPlayer = new HashSet<string>();
+
+		public Commands(GameServer server)
+		{
+			this.server = server;
+
+			Add("authorize", Authorize, false);
+			Add("login", Login, false);
+			Add("register", Register, false);
+			Add("getregisterdata", GetRegisterData, true);
+			Add("setregisterdata", SetRegisterData, true);
+			Add("getcountry", GetCountry, false);
+			Add("getlocation", GetLocation, true);
+			Add("setlocation", SetLocation, true);
+			Add("getproperty", GetProperty, true);
+			Add("setproperty", SetProperty, true);
+			Add("getservertime", GetServerTime, false);
+			Add("newgame", NewGame, true);
+			Add("sendgame", SendGame, true);
+			Add("setprivatetournamentbesttime", SendGame, true);
+			Add("getranking", GetRanking, false);
+			Add("getbestrank", GetBestRank, true);
+			Add("getrankinfo", GetRankInfo, true);
+			Add("getghost", GetGhost, false);
+			Add("getghostpreview", GetGhost, false);
+			Add("getmultighosts", GetMultiGhosts, false);
+			Add("queryplayers", QueryPlayers, false);
+			Add("findplayers", FindPlayers, false);
+			Add("getuncheckedgames", GetUncheckedGames, false);
+			Add("setcheckedgame", SetCheckedGame, true);
+			Add("getachievements", GetAchievements, false);
+			Add("sendachievements", SendAchievements, true);
+			Add("getachievementconfig", GetAchievementConfig, false);
+			Add("getcompetitioncalendar", GetCompetitionCalendar, false);
+			Add("startqualifyingmode", StartQualifyingMode, true);
+			Add("starttournamentmode", StartTournamentMode, true);
+			Add("startvideomode", StartVideoMode, false);
+			Add("uploadprofile", UploadProfile, false);
+			Add("stats_diga", StatsDiga, false);
+			Add("errorproducer", ErrorProducer, false);
+			AddSocial();
+		}
+
+		private void Add(string name, Handler handler, bool withPlayer)
+		{
+			handlers[name] = handler;
+			if (withPlayer)
+			{
+				needPlayer.Add(name);
+			}
+		}
+
+		private ServerState State
+		{
+			get { return server.State; }
+		}
+
+		public Reply Run(Context context, string name, Dictionary<string, string> parameters)
+		{
+			Handler handler;
+			if (!handlers.TryGetValue(name, out handler))
+			{
+				return Reply.Error(ErrorCode.UNKNOWNCOMMAND, "unknown command " + name);
+			}
+
+			if (needPlayer.Contains(name) && context.Player == null)
+			{
+				return Reply.Error(ErrorCode.NOTLOGGEDIN, "not logged in");
+			}
+
+			try
+			{
+				return handler(context, new Args(parameters));
+			}
+			catch (ArgumentException e)
+			{
+				return Reply.Error(ErrorCode.WRONGARGUMENTS, e.Message);
+			}
+		}
+
+		/// <summary>
+		/// The parameters of one command line.
+		/// </summary>
+		private class Args
+		{
+			private readonly Dictionary<string, string> values;
+
+			public Args(Dictionary<string, string> values)
+			{
+				this.values = values;
+			}
+
+			public bool Has(string name)
+			{
+				return values.ContainsKey(name);
+			}
+
+			public string Str(string name, string fallback = null)
+			{
+				string value;
+				if (values.TryGetValue(name, out value))
+				{
+					return value;
+				}
+
+				if (fallback == null)
+				{
+					throw new ArgumentException("missing parameter " + name);
+				}
+
+				return fallback;
+			}
+
+			public int Int(string name, int? fallback = null)
+			{
+				string value;
+				int result;
+				if (values.TryGetValue(name, out value))
+				{
+					if (int.TryParse(value, NumberStyles.Integer, CultureInfo.InvariantCulture, out result))
+					{
+						return result;
+					}
+
+					throw new ArgumentException("parameter " + name + " is no number");
+				}
+
+				if (fallback == null)
+				{
+					throw new ArgumentException("missing parameter " + name);
+				}
+
+				return fallback.Value;
+			}
+
+			public long Long(string name)
+			{
+				long result;
+				if (!long.TryParse(Str(name), NumberStyles.Integer, CultureInfo.InvariantCulture, out result))
+				{
+					throw new ArgumentException("parameter " + name + " is no number");
+				}
+
+				return result;
+			}
+
+			/// <summary>The board a command names: a track with weather and race class, a tournament or a private tournament.</summary>
+			public string Board(string track = "track", string weather = "weather")
+			{
+				if (Has("privatetournamentid"))
+				{
+					return "pt" + Int("privatetournamentid");
+				}
+
+				if (Has("tournamentid"))
+				{
+					return "tour" + Int("tournamentid");
+				}
+
+				return ServerState.Board(Int(track), Int(weather, 0), Int("raceclass", 0));
+			}
+		}
+
+		// ---- accounts ----
+
+		private Reply Authorize(Context context, Args args)
+		{
+			int sessionId = args.Int("sessionid", 0);
+			int timestamp = args.Int("timestamp", 0);
+			if (sessionId == 0)
+			{
+				Player player;
+				if (args.Has("fbid"))
+				{
+					player = State.Players.FirstOrDefault(p => p.FbId == args.Str("fbid"));
+					if (player == null)
+					{
+						return Reply.Error(ErrorCode.AUTHORIZEFAILED, "unknown player");
+					}
+				}
+				else
+				{
+					player = State.FindPlayer(args.Str("nickname", string.Empty));
+					if (player == null)
+					{
+						return Reply.Error(ErrorCode.AUTHORIZEFAILED, "unknown player");
+					}
+
+					if (player.Password != args.Str("password", string.Empty))
+					{
+						return Reply.Error(ErrorCode.WRONGPASSWORD, "wrong password");
+					}
+				}
+
+				var session = new Session { Player = player, LastTimestamp = timestamp };
+				do
+				{
+					session.Id = State.Random.Next(1, int.MaxValue);
+				}
+				while (State.Sessions.ContainsKey(session.Id));
+				session.Token = session.Id.ToString("x8") + player.Id.ToString("x4");
+				State.Sessions[session.Id] = session;
+				player.InstallationId = args.Str("installationid", player.InstallationId);
+				return Reply.Error(ErrorCode.NEWSESSIONID, session.Id.ToString(CultureInfo.InvariantCulture));
+			}
+
+			Session known;
+			if (!State.Sessions.TryGetValue(sessionId, out known))
+			{
+				return Reply.Error(ErrorCode.NOTAUTHORIZED, "session unknown or expired");
+			}
+
+			if (timestamp <= known.LastTimestamp)
+			{
+				return Reply.Error(ErrorCode.ILLEGALTIMESTAMP, "illegal timestamp");
+			}
+
+			known.LastTimestamp = timestamp;
+			context.Session = known;
+			Player me = known.Player;
+			byte[] profile;
+			string profileText = State.Profiles.TryGetValue(me.Nick, out profile) ? Convert.ToBase64String(profile) : string.Empty;
+			return Reply.Ok(0, me.Nick, known.Token, me.Coins, profileText);
+		}
+
+		private Reply Login(Context context, Args args)
+		{
+			Player player = State.FindPlayer(args.Str("nick"));
+			if (player == null)
+			{
+				return Reply.Error(ErrorCode.AUTHORIZEFAILED, "unknown player");
+			}
+
+			if (player.Password != args.Str("password", string.Empty))
+			{
+				return Reply.Error(ErrorCode.WRONGPASSWORD, "wrong password");
+			}
+
+			return Reply.Ok(player.Nick);
+		}
+
+		private Reply Register(Context context, Args args)
+		{
+			string nick = args.Str("nick", string.Empty).Trim();
+			string fbid = args.Str("fbid", string.Empty);
+			if (nick.Length == 0 || nick.IndexOfAny(new[] { ',', '(', ')' }) >= 0)
+			{
+				return Reply.Error(ErrorCode.REG_NICK, "invalid nickname");
+			}
+
+			if (State.FindPlayer(nick) != null)
+			{
+				return Reply.Error(ErrorCode.REG_NICKNAMEEXISTS, "nickname exists");
+			}
+
+			if (args.Str("pass", string.Empty).Length == 0 && fbid.Length == 0)
+			{
+				return Reply.Error(ErrorCode.REG_PASSWORD, "password missing");
+			}
+
+			string email = args.Str("email", string.Empty);
+			if (email.Length > 0 && State.Players.Any(p => string.Equals(p.Email, email, StringComparison.OrdinalIgnoreCase)))
+			{
+				return Reply.Error(ErrorCode.REG_EMAILINUSE, "email in use");
+			}
+
+			var player = new Player { Id = State.NextId(), Nick = nick, Password = args.Str("pass", string.Empty), FbId = fbid.Length > 0 ? fbid : null };
+			ApplyRegisterData(player, args);
+			player.ClientEdition = args.Str("clientedition", string.Empty);
+			player.InstallationId = args.Str("installationid", string.Empty);
+			State.Players.Add(player);
+			return Reply.Ok();
+		}
+
+		private static void ApplyRegisterData(Player player, Args args)
+		{
+			player.Password = args.Str("pass", player.Password);
+			player.Email = args.Str("email", player.Email);
+			player.FirstName = args.Str("firstname", player.FirstName);
+			player.LastName = args.Str("lastname", player.LastName);
+			player.Birthday = args.Str("birthday", player.Birthday);
+			player.CountryId = args.Int("fk_country", player.CountryId);
+			player.Street = args.Str("street", player.Street);
+			player.StreetNumber = args.Str("streetnumber", player.StreetNumber);
+			player.Place = args.Str("place", player.Place);
+			player.ZipCode = args.Str("zipcode", player.ZipCode);
+			player.IsMale = args.Str("male", player.IsMale ? "1" : "0") != "0";
+			player.OptionalFields = args.Str("optional_fields", player.OptionalFields);
+			player.LocationId = args.Int("location", player.LocationId);
+			player.Language = args.Str("language", player.Language);
+			player.InfoMode = args.Str("infomode", player.InfoMode);
+		}
+
+		private Reply GetRegisterData(Context context, Args args)
+		{
+			Player p = context.Player;
+			return Reply.Ok(p.Nick, p.IsMale, p.Email, p.Password, p.Street, p.StreetNumber, p.Place, p.ZipCode, p.CountryId, p.Birthday, p.Language, p.InfoMode, p.ClientEdition, p.LocationId);
+		}
+
+		private Reply SetRegisterData(Context context, Args args)
+		{
+			string email = args.Str("email", string.Empty);
+			if (email.Length > 0 && State.Players.Any(p => p != context.Player && string.Equals(p.Email, email, StringComparison.OrdinalIgnoreCase)))
+			{
+				return Reply.Error(ErrorCode.REG_EMAILINUSE, "email in use");
+			}
+
+			ApplyRegisterData(context.Player, args);
+			return Reply.Ok();
+		}
+
+		private string CountryOf(Player player)
+		{
+			return player != null && player.CountryId != 0 ? player.CountryId.ToString(CultureInfo.InvariantCulture) : server.DefaultCountry;
+		}
+
+		private Reply GetCountry(Context context, Args args)
+		{
+			return Reply.Ok(CountryOf(context.Player));
+		}
+
+		private Reply GetLocation(Context context, Args args)
+		{
+			return Reply.Ok(context.Player.LocationId);
+		}
+
+		private Reply SetLocation(Context context, Args args)
+		{
+			context.Player.LocationId = args.Int("locationid");
+			return Reply.Ok();
+		}
+
+		private Reply GetProperty(Context context, Args args)
+		{
+			Player p = context.Player;
+			IEnumerable<string> names = args.Has("name") ? new[] { args.Str("name") } : p.Properties.Keys.OrderBy(k => k).ToArray();
+			return Reply.Ok(names.Select(n => "(" + n + "," + (p.Properties.ContainsKey(n) ? p.Properties[n] : "null") + ")").ToArray<object>());
+		}
+
+		private Reply SetProperty(Context context, Args args)
+		{
+			string value = args.Str("value");
+			if (Wire.FromBase64(value) == null)
+			{
+				return Reply.Error(ErrorCode.WRONGARGUMENTS, "value is not base64");
+			}
+
+			context.Player.Properties[args.Str("name").ToLowerInvariant()] = value;
+			return Reply.Ok();
+		}
+
+		private Reply GetServerTime(Context context, Args args)
+		{
+			return Reply.Ok(Wire.UnixMs(DateTime.UtcNow));
+		}
+
+		// ---- games and rankings ----
+
+		private Reply NewGame(Context context, Args args)
+		{
+			Player me = context.Player;
+			var game = new OpenGame();
+			if (args.Has("privatetournamentid"))
+			{
+				PrivateTournament tournament = State.PrivateTournaments.FirstOrDefault(t => t.Id == args.Int("privatetournamentid"));
+				if (tournament == null)
+				{
+					return Reply.Error(ErrorCode.PRIVATETOURNAMENT_ILLEGAL, "no such private tournament");
+				}
+
+				if (DateTime.UtcNow < tournament.Start)
+				{
+					return Reply.Error(ErrorCode.PRIVATETOURNAMENT_NOTSTARTED, "private tournament not started");
+				}
+
+				if (DateTime.UtcNow > tournament.End)
+				{
+					return Reply.Error(ErrorCode.PRIVATETOURNAMENT_OVER, "private tournament is over");
+				}
+
+				game.PrivateTournamentId = tournament.Id;
+				game.Track = tournament.TournamentId;
+			}
+			else if (!args.Has("tournamentid"))
+			{
+				game.Track = args.Int("track");
+				game.Weather = args.Int("weather", 0);
+				game.RaceClass = args.Int("raceclass", 0);
+			}
+
+			game.Board = args.Board();
+			me.Open = game;
+			GameRecord best = State.BestGame(me, game.Board);
+			return Reply.Ok(me.Coins, best != null ? best.TimeMs : 0);
+		}
+
+		private Reply SendGame(Context context, Args args)
+		{
+			Player me = context.Player;
+			OpenGame open = me.Open;
+			if (open == null)
+			{
+				return Reply.Error(ErrorCode.INVALID_STATE, "no game started");
+			}
+
+			if (args.Has("privatetournamentid") && open.PrivateTournamentId != args.Int("privatetournamentid"))
+			{
+				return Reply.Error(ErrorCode.PRIVATETOURNAMENT_ILLEGAL, "the game was started for another tournament");
+			}
+
+			int time = args.Int("time");
+			if (time <= 0)
+			{
+				return Reply.Error(ErrorCode.WRONGARGUMENTS, "invalid time");
+			}
+
+			GameRecord before = State.BestGame(me, open.Board);
+			int positionBefore = State.Position(me, open.Board);
+			var game = new GameRecord
+			{
+				Id = State.NextId(),
+				Player = me,
+				Board = open.Board,
+				Track = open.Track,
+				Weather = open.Weather,
+				RaceClass = open.RaceClass,
+				TimeMs = time,
+				Credit = args.Int("credit", 0),
+				Data = args.Str("data", string.Empty),
+				Submitted = DateTime.UtcNow
+			};
+			State.Games.Add(game);
+			me.Open = null;
+			me.GamesPlayed++;
+
+			var extras = new List<string>();
+			if (before == null || time < before.TimeMs)
+			{
+				extras.Add("personalbest");
+			}
+
+			int position = State.Position(me, open.Board);
+			if (position != positionBefore)
+			{
+				extras.Add("rank:" + position);
+			}
+
+			var values = new List<object> { game.Id, extras.Count };
+			values.AddRange(extras);
+			values.Add(position == 1 ? "first place" : "position " + position);
+			return Reply.Ok(values.ToArray());
+		}
+
+		/// <summary>(position,nick,score,seconds,country,track,weather,vehicle,level,base64 message): RankingEntry.ParseEntry.</summary>
+		private string Entry(GameRecord game, int position)
+		{
+			Player p = game.Player;
+			string vehicle = p.Properties.ContainsKey("appearance") ? "custom" : "default";
+			return Wire.Tuple(position, p.Nick, game.TimeMs, game.TimeMs / 1000.0, CountryOf(p), game.Track, game.Weather, vehicle, p.Level, Wire.Base64(game.Comment));
+		}
+
+		private List<string> Entries(IEnumerable<GameRecord> ranking, List<GameRecord> all)
+		{
+			return ranking.Select(g => Entry(g, all.IndexOf(g) + 1)).ToList();
+		}
+
+		private Reply GetRanking(Context context, Args args)
+		{
+			string board = args.Board();
+			int max = args.Int("maxquantity", 100);
+			List<GameRecord> ranking = State.Ranking(board);
+			IEnumerable<GameRecord> shown = ranking;
+			if (args.Int("rankingtype", 0) == 1)
+			{
+				if (context.Player == null)
+				{
+					return Reply.Error(ErrorCode.NOTLOGGEDIN, "not logged in");
+				}
+
+				shown = ranking.Where(g => g.Player == context.Player || context.Player.Friends.Contains(g.Player.Id));
+			}
+
+			string own = string.Empty;
+			if (context.Player != null)
+			{
+				own = Wire.List(Entries(ranking.Where(g => g.Player == context.Player), ranking));
+			}
+
+			return Reply.Ok(Wire.List(Entries(shown.Take(max), ranking)), own);
+		}
+
+		private Reply GetBestRank(Context context, Args args)
+		{
+			int best = State.Games.Where(g => g.Player == context.Player).Select(g => g.Board).Distinct()
+				.Select(b => State.Position(context.Player, b)).DefaultIfEmpty(0).Min();
+			return Reply.Ok(best);
+		}
+
+		private Reply GetRankInfo(Context context, Args args)
+		{
+			var infos = new List<string>();
+			foreach (int track in State.Games.Where(g => g.Player == context.Player && g.Board.StartsWith("t", StringComparison.Ordinal) && !g.Board.StartsWith("tour", StringComparison.Ordinal)).Select(g => g.Track).Distinct().OrderBy(t => t))
+			{
+				int position = State.Games.Where(g => g.Track == track && g.Player == context.Player).Select(g => g.Board).Distinct().Select(b => State.Position(context.Player, b)).Min();
+				int points = State.Games.Count(g => g.Track == track && g.Player == context.Player);
+				infos.Add(Wire.Tuple(track, position - 1, points, 1, 1));
+			}
+
+			return Reply.Ok(string.Join(",", infos));
+		}
+
+		private string GhostUrl(GameRecord game)
+		{
+			return server.BaseUrl + "/ghost/" + game.Id;
+		}
+
+		private Reply GetGhost(Context context, Args args)
+		{
+			string board = args.Board("trackid", "weatherid");
+			List<GameRecord> ranking = State.Ranking(board);
+			int mode = args.Int("mode", 0);
+			GameRecord own = context.Player != null ? ranking.FirstOrDefault(g => g.Player == context.Player) : null;
+			GameRecord ghost = null;
+			switch (mode)
+			{
+				case 1:
+					ghost = own == null ? ranking.LastOrDefault() : ranking.Where(g => g.TimeMs < own.TimeMs).LastOrDefault() ?? own;
+					break;
+				case 2:
+					ghost = ranking.FirstOrDefault();
+					break;
+				case 3:
+					int rank = args.Int("parameter");
+					ghost = rank >= 1 && rank <= ranking.Count ? ranking[rank - 1] : null;
+					break;
+				case 4:
+					ghost = ranking.FirstOrDefault(g => string.Equals(g.Player.Nick, args.Str("parameter"), StringComparison.OrdinalIgnoreCase));
+					break;
+				case 5:
+				case 6:
+				case 7:
+					int time = args.Int("parameter");
+					ghost = ranking.OrderBy(g => Math.Abs(g.TimeMs - time)).FirstOrDefault();
+					break;
+				default:
+					return Reply.Error(ErrorCode.WRONGARGUMENTS, "no ghost mode");
+			}
+
+			if (ghost == null)
+			{
+				return Reply.Error(ErrorCode.PLAYERNOTFOUND, "no ghost found");
+			}
+
+			var entries = new List<string> { Entry(ghost, ranking.IndexOf(ghost) + 1) };
+			if (own != null)
+			{
+				entries.Add(Entry(own, ranking.IndexOf(own) + 1));
+			}
+
+			return Reply.Ok(ghost.Player.Nick, GhostUrl(ghost), Wire.List(entries));
+		}
+
+		private Reply GetMultiGhosts(Context context, Args args)
+		{
+			string board = args.Board("trackid", "weatherid");
+			List<GameRecord> ranking = State.Ranking(board);
+			if (ranking.Count == 0)
+			{
+				return Reply.Error(ErrorCode.PLAYERNOTFOUND, "no ghosts on this track");
+			}
+
+			int high = args.Int("highrange", 1);
+			int low = args.Int("lowrange", ranking.Count);
+			int from = Math.Max(1, Math.Min(high, low));
+			int to = Math.Max(high, low);
+			var ghosts = ranking.Select((g, i) => new { Game = g, Position = i + 1 })
+				.Where(x => x.Position >= from && x.Position <= to && x.Game.Player != context.Player)
+				.Take(args.Int("numghosts", 1))
+				.Select(x => Wire.Tuple(x.Game.Player.Nick, GhostUrl(x.Game), Entry(x.Game, x.Position)));
+			return Reply.Ok(Entry(ranking[0], 1), Wire.List(ghosts));
+		}
+
+		private Reply QueryPlayers(Context context, Args args)
+		{
+			string pattern = args.Str("pattern", string.Empty);
+			if (pattern.Length < 1)
+			{
+				return Reply.Error(ErrorCode.PATTERN_TOO_SHORT, "pattern too short");
+			}
+
+			string board = args.Has("tournamentid") ? args.Board() : ServerState.Board(args.Int("trackid"), args.Int("weatherid", 0), args.Int("raceclass", 0));
+			List<GameRecord> ranking = State.Ranking(board);
+			List<string> found = Entries(ranking.Where(g => g.Player.Nick.IndexOf(pattern, StringComparison.OrdinalIgnoreCase) >= 0), ranking);
+			return Reply.Ok(Wire.Bare(found), found.Count);
+		}
+
+		private Reply FindPlayers(Context context, Args args)
+		{
+			string pattern = args.Str("pattern", string.Empty);
+			if (pattern.Length < 1)
+			{
+				return Reply.Error(ErrorCode.PATTERN_TOO_SHORT, "pattern too short");
+			}
+
+			return Reply.Ok(Wire.List(State.Players.Where(p => p.Nick.IndexOf(pattern, StringComparison.OrdinalIgnoreCase) >= 0).Select(p => Wire.Tuple(p.Id, p.Nick))));
+		}
+
+		private Reply GetUncheckedGames(Context context, Args args)
+		{
+			string board = args.Board();
+			List<GameRecord> ranking = State.Ranking(board);
+			int min = args.Int("minrankingpos", 1);
+			int max = args.Int("maxrankingpos", ranking.Count);
+			int maxLevel = args.Int("maxlevel", int.MaxValue);
+			var games = ranking.Select((g, i) => new { Game = g, Position = i + 1 })
+				.Where(x => !x.Game.Checked && x.Position >= Math.Min(min, max) && x.Position <= Math.Max(min, max) && x.Game.Player.Level <= maxLevel)
+				.Take(args.Int("maxquantity", 10))
+				.Select(x => string.Join(",", x.Game.Player.Nick, x.Game.Track, x.Game.Weather, x.Position, x.Position, x.Game.Comment, x.Game.Credit))
+				.ToArray<object>();
+			return Reply.Ok(games);
+		}
+
+		private Reply SetCheckedGame(Context context, Args args)
+		{
+			Player player = State.FindPlayer(args.Str("nick"));
+			if (player == null)
+			{
+				return Reply.Error(ErrorCode.PLAYERNOTFOUND, "player not found");
+			}
+
+			GameRecord game = State.BestGame(player, args.Board());
+			if (game == null)
+			{
+				return Reply.Error(ErrorCode.PLAYERNOTFOUND, "the player has no game there");
+			}
+
+			game.Checked = true;
+			game.Comment = args.Str("comment", string.Empty);
+			return Reply.Ok();
+		}
+
+		// ---- achievements and configuration ----
+
+		private Reply GetAchievements(Context context, Args args)
+		{
+			Player player = State.FindPlayer(args.Str("nick"));
+			if (player == null)
+			{
+				return Reply.Error(ErrorCode.PLAYERNOTFOUND, "player not found");
+			}
+
+			string triggered = string.Join(",", player.Achievements.OrderBy(a => a.Key).Select(a => Wire.Tuple(a.Key, a.Value)));
+			string tracks = string.Join(",", State.Games.Where(g => g.Player == player && g.Board.StartsWith("t", StringComparison.Ordinal) && !g.Board.StartsWith("tour", StringComparison.Ordinal))
+				.GroupBy(g => g.Board).Select(g => g.First()).Select(g => Wire.Tuple(g.Id, g.Credit, 0, g.Track, g.Weather)));
+			string tournaments = string.Join(",", State.Games.Where(g => g.Player == player && (g.Board.StartsWith("tour", StringComparison.Ordinal) || g.Board.StartsWith("pt", StringComparison.Ordinal)))
+				.GroupBy(g => g.Board).Select(g => g.First()).Select(g => Wire.Tuple(g.Id, g.Credit, player.Level, g.Weather, g.Track, TournamentOf(g.Board))));
+			return Reply.Ok(player.Nick, triggered, tracks, tournaments);
+		}
+
+		private static int TournamentOf(string board)
+		{
+			int id;
+			string digits = new string(board.SkipWhile(c => !char.IsDigit(c)).ToArray());
+			return int.TryParse(digits, out id) ? id : 0;
+		}
+
+		private Reply SendAchievements(Context context, Args args)
+		{
+			string list = args.Str("achievements", string.Empty);
+			if (!string.Equals(Crypto.AchievementHash(args.Int("credit", 0), list), args.Str("ahash", string.Empty), StringComparison.OrdinalIgnoreCase))
+			{
+				return Reply.Error(ErrorCode.WRONGPACKETHASH, "wrong achievement hash");
+			}
+
+			foreach (string item in Wire.Items(list))
+			{
+				List<string> pair = Wire.Items(item);
+				int id, value;
+				if (pair.Count != 2 || !int.TryParse(pair[0], out id) || !int.TryParse(pair[1], out value))
+				{
+					return Reply.Error(ErrorCode.WRONGARGUMENTS, "invalid achievement " + item);
+				}
+
+				context.Player.Achievements[id] = value;
+			}
+
+			return Reply.Ok();
+		}
+
+		/// <summary>The weather windows (id,level,weather,to,from): one for each board that has games, open around the latest game.</summary>
+		private Reply GetAchievementConfig(Context context, Args args)
+		{
+			var windows = State.Games.Where(g => g.Board.StartsWith("t", StringComparison.Ordinal) && !g.Board.StartsWith("tour", StringComparison.Ordinal))
+				.GroupBy(g => g.Board).Select(g => g.OrderBy(x => x.Id).Last())
+				.Select(g => Wire.Tuple(g.Track, g.Player.Level, g.Weather, g.Submitted.Hour + 1, g.Submitted.Hour));
+			return Reply.Ok(string.Join(",", windows));
+		}
+
+		private Reply GetCompetitionCalendar(Context context, Args args)
+		{
+			string edition = args.Str("edition", string.Empty);
+			string calendar;
+			server.Calendars.TryGetValue(edition, out calendar);
+			return Reply.Ok(Wire.UnixMs(DateTime.UtcNow), calendar ?? string.Empty, edition);
+		}
+
+		private Reply StartQualifyingMode(Context context, Args args)
+		{
+			GameRecord last = State.Games.Where(g => g.Player == context.Player).OrderBy(g => g.Id).LastOrDefault();
+			if (last == null)
+			{
+				return Reply.Error(ErrorCode.NOTOURNAMENT, "no qualifying track");
+			}
+
+			return Reply.Ok(last.Track, last.RaceClass);
+		}
+
+		private Reply StartTournamentMode(Context context, Args args)
+		{
+			int track = args.Int("trackid");
+			PrivateTournament tournament = State.PrivateTournaments.Where(t => t.TournamentId == track && t.End > DateTime.UtcNow).OrderBy(t => t.Start).FirstOrDefault();
+			if (tournament == null)
+			{
+				return Reply.Error(ErrorCode.NOTOURNAMENT, "no tournament on this track");
+			}
+
+			int slots = State.Games.Where(g => g.Board == tournament.Board).Select(g => g.Player).Distinct().Count();
+			return Reply.Ok("tournament " + tournament.Id, tournament.Owner.Level, tournament.Properties, DateTime.UtcNow < tournament.Start, 0, track, 1, 0, slots,
+				Wire.UnixMs(tournament.Start), Wire.UnixMs(tournament.End));
+		}
+
+		/// <summary>The video modes a replay can be rendered in (name,width,height,fps,quality).</summary>
+		private Reply StartVideoMode(Context context, Args args)
+		{
+			var modes = new[] { new object[] { "480p", 854, 480, 30, 70 }, new object[] { "720p", 1280, 720, 30, 80 } };
+			var values = new List<object> { modes.Length };
+			foreach (object[] mode in modes)
+			{
+				values.AddRange(mode);
+			}
+
+			return Reply.Ok(values.ToArray());
+		}
+
+		private Reply UploadProfile(Context context, Args args)
+		{
+			string name = args.Str("name");
+			if (State.Profiles.ContainsKey(name))
+			{
+				return Reply.Error(ErrorCode.WRONGARGUMENTS, "profile id in use");
+			}
+
+			try
+			{
+				State.Profiles[name] = Convert.FromBase64String(args.Str("data"));
+			}
+			catch (FormatException)
+			{
+				return Reply.Error(ErrorCode.WRONGARGUMENTS, "data is not base64");
+			}
+
+			return Reply.Ok();
+		}
+
+		private Reply StatsDiga(Context context, Args args)
+		{
+			State.Stats.Add(args.Str("edition", string.Empty) + ":" + args.Str("data"));
+			return Reply.Ok();
+		}
+
+		private Reply ErrorProducer(Context context, Args args)
+		{
+			int code = args.Int("errorcode", ErrorCode.WRONGARGUMENTS);
+			return code == 0 ? Reply.Ok() : Reply.Error(code, "error " + code + " as requested");
+		}
+	}
+}

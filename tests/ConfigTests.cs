@@ -1,0 +1,167 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using App.Globals;
+using AssetStreaming;
+using Configuration;
+using Geometry;
+using LightmapTransfer;
+using UnityEngine;
+using Xunit;
+
+/// <summary>
+/// Starts the engine stand-in on a copy of data/ and loads the project and application configuration as the game does.
+/// </summary>
+internal static class GameData
+{
+	public static string Start()
+	{
+		string copy = Path.Combine(Path.GetTempPath(), "gamedata-" + Guid.NewGuid().ToString("N"));
+		CopyFolder(FindDataFolder(), copy);
+		EngineHost.Reset();
+		EngineHost.Setup(copy, Path.Combine(copy, "persistent"), RuntimePlatform.LinuxPlayer, 800, 480);
+		Global.InitCachedSettings();
+		ServiceLocator.Get<AssetStreaming.AppConfig>().Load();
+		return copy;
+	}
+
+	private static string FindDataFolder()
+	{
+		for (DirectoryInfo dir = new DirectoryInfo(AppContext.BaseDirectory); dir != null; dir = dir.Parent)
+		{
+			string data = Path.Combine(dir.FullName, "data");
+			if (Directory.Exists(Path.Combine(data, "Resources")))
+			{
+				return data;
+			}
+		}
+		throw new DirectoryNotFoundException("data/Resources not found above " + AppContext.BaseDirectory);
+	}
+
+	private static void CopyFolder(string from, string to)
+	{
+		Directory.CreateDirectory(to);
+		foreach (string file in Directory.GetFiles(from))
+		{
+			File.Copy(file, Path.Combine(to, Path.GetFileName(file)));
+		}
+		foreach (string dir in Directory.GetDirectories(from))
+		{
+			CopyFolder(dir, Path.Combine(to, Path.GetFileName(dir)));
+		}
+	}
+}
+
+[Collection("Engine")]
+public class ConfigTests
+{
+	private class MissingBundleOwner
+	{
+	}
+
+	[Fact]
+	public void ConfigurationGivesTheEditionAndItsTracks()
+	{
+		GameData.Start();
+
+		TrackCatalog catalog = ServiceLocator.Get<TrackCatalog>();
+		XmlGameEdition edition = Assert.IsType<XmlGameEdition>(catalog.Edition);
+
+		Assert.Equal("int", edition.Id);
+		Assert.Equal(new[] { "en", "de" }, edition.Languages);
+		Assert.Equal(new[] { 1, 2 }, edition.Locations.Select(k => k.Id).ToArray());
+		Assert.Equal(new[] { "Kitzbuehel", "Wengen" }, edition.GetTracks().Select(k => k.Name).ToArray());
+		Assert.True(edition.GetTrack("Wengen").IsPremium);
+		Assert.False(edition.GetTrack("Kitzbuehel").IsPremium);
+		Assert.Equal(2, catalog.GetTrackId("Wengen"));
+		Assert.Equal("Kitzbuehel", catalog.GetTrackName(1));
+		Assert.Equal(-1, catalog.GetTrackId("Streif"));
+		Assert.Equal(new[] { "en", "de" }, catalog.Settings.Languages);
+	}
+
+	[Fact]
+	public void UnknownEditionKeepsTheDefaultOne()
+	{
+		GameData.Start();
+		TrackCatalog catalog = ServiceLocator.Get<TrackCatalog>();
+
+		catalog.SetEdition("nowhere");
+
+		Assert.Equal("int", catalog.Edition.Id);
+	}
+
+	[Fact]
+	public void ServerUrlFollowsTheServerSetting()
+	{
+		GameData.Start();
+		TrackCatalog catalog = ServiceLocator.Get<TrackCatalog>();
+		string live = catalog.GetServerUrl(0);
+		string test;
+		try
+		{
+			Global.CachedSettings.GsServer = (int)ServerType.TEST;
+			test = catalog.GetServerUrl(0);
+		}
+		finally
+		{
+			Global.CachedSettings.GsServer = (int)ServerType.LIVE;
+		}
+
+		Assert.StartsWith("http://127.0.0.1:", live);
+		Assert.StartsWith("http://127.0.0.1:", test);
+		Assert.NotEqual(live, test);
+		Assert.Null(catalog.GetServerUrl(7));
+	}
+
+	[Fact]
+	public void BundleThatIsNotThereFailsItsRequest()
+	{
+		GameData.Start();
+		AssetBundleManager bundles = ServiceLocator.Get<AssetBundleManager>();
+		bool loaded = false;
+		bool failed = false;
+
+		bundles.QueueBundleLoad(ServiceLocator.Get<AssetStreaming.AppConfig>(), "NoSuchBundle", () => loaded = true, () => failed = true);
+		for (int i = 0; i < 200 && !failed && !loaded; i++)
+		{
+			bundles.Update();
+			Thread.Sleep(10);
+		}
+
+		Assert.True(failed);
+		Assert.False(loaded);
+		Assert.Null(bundles.GetBundleContent("NoSuchBundle", false));
+	}
+
+	[Fact]
+	public void SectionsOfABundleThatIsNotThereAreMissing()
+	{
+		GameData.Start();
+
+		ConfigManager.GetInstance().Load<MissingBundleOwner>(null, "NoSuchBundle", null, false);
+
+		Assert.False(ConfigManager.GetInstance().HasSection<XmlAppSectionEditions>(typeof(MissingBundleOwner)));
+		Assert.True(ConfigManager.GetInstance().HasSection<XmlAppSectionEditions>(typeof(Configuration.AppConfig)));
+	}
+
+	[Fact]
+	public void LiveAssetsThatCannotBeDownloadedLeaveTheBundledConfiguration()
+	{
+		GameData.Start();
+		LiveAssetLoader loader = ServiceLocator.Get<LiveAssetLoader>();
+		bool? failed = null;
+
+		loader.LoadArchive(error => failed = error);
+		for (int i = 0; i < 500 && failed == null; i++)
+		{
+			loader.Update();
+			Thread.Sleep(10);
+		}
+
+		Assert.True(failed);
+		Assert.False(loader.IsLoaded);
+		Assert.Null(LiveAssetLoader.GetLiveAssetBytes("AppConfig/AppSectionEditions.xml"));
+		Assert.Equal("int", ServiceLocator.Get<TrackCatalog>().Edition.Id);
+	}
+}
