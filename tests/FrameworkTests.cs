@@ -180,9 +180,8 @@ public class FrameworkTests
 	[Fact]
 	public void BootLoaderInitializesTheRootAndLeavesOnlyOne()
 	{
-		GameObject boot = new GameObject("ControlNode");
-		GameMessage first = boot.AddComponent<GameMessage>();
-		boot.AddComponent<BootLoader>();
+		GameMessage first = new GameObject("ControlNode").AddComponent<GameMessage>();
+		new GameObject("Boot").AddComponent<BootLoader>();
 		new GameObject("ControlNode").AddComponent<GameMessage>();
 
 		EngineHost.Frame();

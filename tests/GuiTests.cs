@@ -67,6 +67,7 @@ public class GuiTests : IDisposable
 		File.WriteAllText(Path.Combine(gui, "StateGuiTestOverlay.xml"), Layout);
 		EngineHost.Setup(dataPath, Path.Combine(dataPath, "persistent"), RuntimePlatform.LinuxPlayer, 800, 600);
 		EngineHost.Reset();
+		Global.InitCachedSettings();
 		LoadStrings(new Dictionary<string, string>
 		{
 			{ "StateGuiTest.LabelTitle", "Main title" },
@@ -143,6 +144,22 @@ public class GuiTests : IDisposable
 		EngineHost.Frames(3);
 		Assert.Equal(0, screen.Clicks);
 
+		Rect rect = screen.ButtonOk.GetBounds();
+		EngineHost.Click(rect.center.x, rect.center.y);
+		EngineHost.Frames(3);
+		Assert.Equal(1, screen.Clicks);
+	}
+
+	[Fact]
+	public void ReopenedScreenBindsItsNewControls()
+	{
+		GuiTestScreen screen = Open();
+		Button first = screen.ButtonOk;
+		screen.NextState();
+		EngineHost.Frames(2);
+
+		Assert.Same(screen, Open());
+		Assert.NotSame(first, screen.ButtonOk);
 		Rect rect = screen.ButtonOk.GetBounds();
 		EngineHost.Click(rect.center.x, rect.center.y);
 		EngineHost.Frames(3);

@@ -47,6 +47,7 @@ namespace Configuration
 					rootNode = new GameObject("ControlNode").AddComponent<GameMessage>();
 				}
 				rootNode.isActiveNode = true;
+				DontDestroyOnLoad(rootNode.gameObject);
 			}
 			return rootNode;
 		}

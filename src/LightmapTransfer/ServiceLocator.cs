@@ -208,10 +208,29 @@ namespace LightmapTransfer
 		/// </summary>
 		public void SetScreenState(ScreenState screen)
 		{
+			if (screenState != null && screenState != screen)
+			{
+				ReleaseControls();
+			}
 			screenState = screen;
 			if (screen != null)
 			{
 				screen.PropagateState(this);
+			}
+		}
+
+		/// <summary>
+		/// Empties the fields that hold controls of this state's former GUI, so that the next GUI binds to them afresh.
+		/// </summary>
+		private void ReleaseControls()
+		{
+			foreach (System.Reflection.FieldInfo field in GetType().GetFields())
+			{
+				Control control = field.GetValue(this) as Control;
+				if (control != null && control.GetState() == this)
+				{
+					field.SetValue(this, null);
+				}
 			}
 		}
 
@@ -287,6 +306,61 @@ namespace LightmapTransfer
 		}
 
 		/// <summary>
+		/// Loads a scene through the asset bundles, added to the loaded ones or in their place; OnSceneLoaded follows.
+		/// </summary>
+		public void LoadScene(string sceneId, bool additive)
+		{
+			Get<AssetStreaming.AssetBundleManager>().LoadScene(this, sceneId, delegate
+			{
+				OnSceneLoaded(sceneId);
+			}, delegate
+			{
+				Global.LogErrorMessage("State " + GetType().Name + " could not load scene " + sceneId, null);
+			}, additive);
+		}
+
+		/// <summary>
+		/// Asks for an asset bundle to be loaded for this state.
+		/// </summary>
+		public void LoadBundle(string bundleId)
+		{
+			Get<AssetStreaming.AssetBundleManager>().QueueBundleLoad(this, bundleId, null, delegate
+			{
+				Global.LogErrorMessage("State " + GetType().Name + " could not load bundle " + bundleId, null);
+			});
+		}
+
+		/// <summary>
+		/// Runs the action once every bundle and scene asked for is loaded.
+		/// </summary>
+		public void RunAfterLoading(string actionName, Json.PostLoadingAction action)
+		{
+			Get<AssetStreaming.AssetBundleManager>().SchedulePostLoadingAction(this, actionName, action, null, null);
+		}
+
+		/// <summary>
+		/// A scene that LoadScene asked for is loaded.
+		/// </summary>
+		protected virtual void OnSceneLoaded(string sceneId)
+		{
+		}
+
+		/// <summary>
+		/// Called when the application comes back to the foreground while the state is open.
+		/// </summary>
+		public virtual void OnResume()
+		{
+		}
+
+		public virtual void OnApplicationPause(bool paused)
+		{
+			if (!paused && IsActive())
+			{
+				OnResume();
+			}
+		}
+
+		/// <summary>
 		/// A child state closed.
 		/// </summary>
 		public virtual void HandleMessage(GameMessage child)
@@ -312,6 +386,18 @@ namespace LightmapTransfer
 		/// </summary>
 		public virtual void DrawStatus()
 		{
+		}
+
+		/// <summary>
+		/// A state's component runs (Update, OnGUI) only while the state is open.
+		/// </summary>
+		public override void Awake()
+		{
+			base.Awake();
+			if (!IsActive())
+			{
+				enabled = false;
+			}
 		}
 
 		public override void Update()
@@ -378,6 +464,7 @@ namespace LightmapTransfer
 		{
 			Global.LogCategoryMessage(LogCat.STATE, "State " + GetType().Name + " entered", null);
 			EnsureInitialized();
+			enabled = true;
 			lateEnablePending = true;
 			OnEnter();
 		}
@@ -388,6 +475,10 @@ namespace LightmapTransfer
 			lateEnablePending = false;
 			SetTransitioning(false);
 			OnExit();
+			if (!IsActive())
+			{
+				enabled = false;
+			}
 		}
 
 		/// <summary>

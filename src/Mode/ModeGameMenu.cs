@@ -57,7 +57,7 @@ public class ModeGameMenu : ModeMenu
         this.GetDressColor("DressColor2");
         this.GetDressId();
         base.AddChild(this.ActiveScreen ?? ServiceLocator.Get<MainMenuScreen>());
-        this.B("Menu", false);
+        this.LoadScene("Menu", false);
     }
 
     protected override void OnLateEnable()
@@ -72,9 +72,9 @@ public class ModeGameMenu : ModeMenu
         }
     }
 
-    protected override void OnMenuEvent(string message)
+    protected override void OnSceneLoaded(string message)
     {
-        base.OnMenuEvent(message);
+        base.OnSceneLoaded(message);
         this.ShowMenuPanel();
     }
 

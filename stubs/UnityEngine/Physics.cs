@@ -138,5 +138,10 @@ namespace UnityEngine
 			if (!isKinematic)
 				velocity += transform.rotation * force / mass * Time.fixedDeltaTime;
 		}
+
+		public void AddRelativeForce(float x, float y, float z)
+		{
+			AddRelativeForce(new Vector3(x, y, z));
+		}
 	}
 }

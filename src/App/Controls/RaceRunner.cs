@@ -21,13 +21,13 @@ namespace App.Controls
 
 		protected bool IsRetryAllowed()
 		{
-			return this.isParallelTrack || this.aNl == Magic.Game.Common.User.GameMode.MINIMODE_ROWDY;
+			return this.isParallelTrack || this.RaceGameMode == Magic.Game.Common.User.GameMode.MINIMODE_ROWDY;
 		}
 
 		public override void ValidateRun()
 		{
 			UnityEngine.Time.timeScale = 1f;
-			UncheckedGamesRequest.UncheckedGame racedata = this.aNp.UncheckedGames[this.aNP];
+			UncheckedGamesRequest.UncheckedGame racedata = this.GamesRequest.UncheckedGames[this.GameIndex];
 			bool flag = true;
 			if (this.RaceData == null)
 			{
@@ -82,23 +82,23 @@ namespace App.Controls
 			{
 				Global.LogMessage("validation succeeded, nick=" + this.RaceData.Entry.amx, null);
 			}
-			if (this.aNo || (validProgramError < 0 && this.aNO))
+			if (this.StopAfterEachGame || (validProgramError < 0 && this.StopOnFailure))
 			{
-				this.aNq = racedata.Credit + 1;
-				this.aNr = hk.aNt;
+				this.ResumeCredit = racedata.Credit + 1;
+				this.State = CheckState.Stopped;
 				return;
 			}
 			racedata.IsChecked = flag;
 			SetCheckedGameRequest value;
-			if (this.aNM > -1)
+			if (this.TournamentId > -1)
 			{
-				value = new SetCheckedGameRequest(this, this.aNM, racedata.Nick, validProgramError, string.Empty, racedata.MaxRankingPos);
+				value = new SetCheckedGameRequest(this, this.TournamentId, racedata.Nick, validProgramError, string.Empty, racedata.MaxRankingPos);
 			}
 			else
 			{
-				value = new SetCheckedGameRequest(this, this.ah(), (int)this.aNN, racedata.Nick, validProgramError, string.Empty, racedata.MaxRankingPos, this.aNl);
+				value = new SetCheckedGameRequest(this, this.GetTrackId(), (int)this.TrackWeather, racedata.Nick, validProgramError, string.Empty, racedata.MaxRankingPos, this.RaceGameMode);
 			}
-			this.aNP++;
+			this.GameIndex++;
 			Global.LogMessage("4" + flag, null);
 			ServiceLocator.Get<StateNetworkTransfer>().EnqueueCommand(value);
 			this.PushState<StateNetworkTransfer>();
@@ -117,7 +117,7 @@ namespace App.Controls
 				quality = 1;
 			}
 			bool doVelocityMotionblur = quality != 0;
-			this.Controller = new SkierPhysicsManager(this.aNm, this.aNl, doVelocityMotionblur);
+			this.Controller = new SkierPhysicsManager(this.TrackName, this.RaceGameMode, doVelocityMotionblur);
 			this.Controller.InitializePhysics();
 			this.Controller.InitializeTrack(gameObject);
 			this.Controller.Reset();
@@ -134,11 +134,11 @@ namespace App.Controls
 				this.DisposeController();
 				this.CreateController();
 				this.Controller.StartAllSkiers();
-				this.aNr = hk.aNU;
+				this.State = CheckState.Racing;
 				return;
 			}
 			Global.LogErrorMessage("could not parse racedata '" + game.Comment + "', disqualifying", null);
-			this.aNr = hk.aNu;
+			this.State = CheckState.RaceOver;
 		}
 
 		public override void Cleanup()
@@ -151,14 +151,14 @@ namespace App.Controls
 		public override void StartLoading()
 		{
 			base.StartLoading();
-			this.C(0);
-			Global.LogCategoryMessage(LogCat.PHYSICS, "start loading track " + this.aNm, null);
-			this.B(this.aNm, false);
-			this.I("Physic" + this.aNm);
+			this.SetGameIndex(0);
+			Global.LogCategoryMessage(LogCat.PHYSICS, "start loading track " + this.TrackName, null);
+			this.LoadScene(this.TrackName, false);
+			this.LoadBundle("Physic" + this.TrackName);
 			GameObject gameObject = GameObject.Find("SkierScene");
 			if (!gameObject)
 			{
-				this.B("Skier", true);
+				this.LoadScene("Skier", true);
 			}
 			LoadingStatus status = ServiceLocator.Get<LoadingStatus>();
 			if (!status.IsActive())
@@ -166,21 +166,21 @@ namespace App.Controls
 				this.AddChild(status);
 				status.alc = false;
 			}
-			this.isParallelTrack = (ServiceLocator.Get<TrackCatalog>().Edition as XmlGameEdition).IsParallelTrack(this.aNm);
+			this.isParallelTrack = (ServiceLocator.Get<TrackCatalog>().Edition as XmlGameEdition).IsParallelTrack(this.TrackName);
 			RaceTrackController raceTrack = ServiceLocator.Get<RaceTrackController>();
-			raceTrack.TrackName = this.aNm;
-			raceTrack.PlayerIndex = this.ah();
-			raceTrack.Weather = this.aNN;
-			raceTrack.GameMode = this.aNl;
+			raceTrack.TrackName = this.TrackName;
+			raceTrack.PlayerIndex = this.GetTrackId();
+			raceTrack.Weather = this.TrackWeather;
+			raceTrack.GameMode = this.RaceGameMode;
 			raceTrack.ParallelTrack = this.isParallelTrack;
-			this.A("InitWorld", new PostLoadingAction(this.InitWorld));
+			this.RunAfterLoading("InitWorld", new PostLoadingAction(this.InitWorld));
 		}
 
 		protected override void SendLogin()
 		{
 			base.SendLogin();
 			Global.LogMessage("sending login", null);
-			ServiceLocator.Get<StateNetworkTransfer>().Login(this.aNL, Global.EncodeForStorage(this.aNk));
+			ServiceLocator.Get<StateNetworkTransfer>().Login(this.Nick, Global.EncodeForStorage(this.Password));
 			this.PushState<StateNetworkTransfer>();
 		}
 
@@ -201,19 +201,19 @@ namespace App.Controls
 						return;
 					}
 					this.parallelRunCount = 0;
-					this.aNr = hk.aNu;
+					this.State = CheckState.RaceOver;
 				}
 				if (this.Controller.CameraTargetSkier().GetStatus() == SkierBase.SkierStatus.CRASHING && !this.IsRetryAllowed())
 				{
-					this.aNr = hk.aNu;
+					this.State = CheckState.RaceOver;
 				}
 				if (this.Controller.CameraTargetSkier().GetProfile() && !this.IsRetryAllowed())
 				{
-					this.aNr = hk.aNu;
+					this.State = CheckState.RaceOver;
 				}
 				if (this.Controller.SimulationTime > this.RaceDuration)
 				{
-					this.aNr = hk.aNu;
+					this.State = CheckState.RaceOver;
 				}
 			}
 		}
@@ -246,7 +246,7 @@ namespace App.Controls
 				WeatherAwareBehaviour component = gameObject2.GetComponent<WeatherAwareBehaviour>();
 				if (component != null)
 				{
-					component.ApplyWeatherAndQuality(this.aNN, null, false);
+					component.ApplyWeatherAndQuality(this.TrackWeather, null, false);
 				}
 			}
 			GameObject gameObject3 = GameObject.Find("ShadowBlob");

@@ -78,6 +78,7 @@ namespace App.Globals
 		public override void Awake()
 		{
 			base.Awake();
+			enabled = true;
 			instance = this;
 			if (Skin == null)
 			{

@@ -5,8 +5,6 @@ using Configuration;
 using Geometry;
 using App.Flow;
 using App.Requests;
-using Magic.Game.Hw.Data.Cached;
-using Magic.Game.Hw.Data.Dynamically;
 using Magic.Gui.Unity.Controls;
 
 namespace App.Achievements

@@ -42,7 +42,7 @@ namespace App.Flow
 		public override void OnEnter()
 		{
 			base.OnEnter();
-            isModal = true;
+            BlocksInput = true;
             ServiceLocator.Get<MenuStack>().Push(this);
 			if (UnityEngine.Application.platform == UnityEngine.RuntimePlatform.IPhonePlayer)
 			{

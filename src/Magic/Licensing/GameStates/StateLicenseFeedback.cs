@@ -22,7 +22,7 @@ namespace App.Flow
 		public override void OnEnter()
 		{
 			base.OnEnter();
-			this.isModal = true;
+			this.BlocksInput = true;
 			List<string> controls = null;
 			this.SetScreenState(GuiReader.LoadGui(this, "StateNetworkTransfer", controls));
 			this.Text.SetText(Localization.Get("StateLicenseFeedback.Text"));

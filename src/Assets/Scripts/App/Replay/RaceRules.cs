@@ -32,7 +32,7 @@ namespace App.Replay
 			bool flag = RaceKind == Magic.Game.Common.User.RaceType.QUALIFYING || RaceKind == Magic.Game.Common.User.RaceType.TOURNAMENT;
 			if (flag)
 			{
-				Reporter.A(AmbientAudio.DisqualifiedScreen.DisqualifiedReason.REASON_CRASH);
+				Reporter.Disqualify(AmbientAudio.DisqualifiedScreen.DisqualifiedReason.REASON_CRASH);
 			}
 		}
 		
@@ -41,7 +41,7 @@ namespace App.Replay
 			bool flag = RaceKind == Magic.Game.Common.User.RaceType.QUALIFYING || RaceKind == Magic.Game.Common.User.RaceType.TOURNAMENT;
 			if (flag)
 			{
-				Reporter.A(AmbientAudio.DisqualifiedScreen.DisqualifiedReason.REASON_FLAGMISSED);
+				Reporter.Disqualify(AmbientAudio.DisqualifiedScreen.DisqualifiedReason.REASON_FLAGMISSED);
 			}
 		}
 	}

@@ -1,10 +1,6 @@
 using System;
 using App.Flow;
 using App.Globals;
-using Basics.Device.Physics;
-using Basics.Gui.Flash;
-using Basics.Sound;
-using Basics.System;
 using Circuits;
 using Configuration;
 using Geometry;
@@ -16,7 +12,7 @@ using UnityEngine;
 
 namespace App.Registration
 {
-	public class AppBootstrap : AppRestarter
+	public class AppBootstrap : App.Achievements.LobbyScreen
 	{
 		public static XmlAppQuality DeviceQuality;
 
@@ -28,16 +24,16 @@ namespace App.Registration
 		{
 			base.RegisterScreens();
 			base.GetParentNode().RemoveChild(ServiceLocator.Get<ProtocolManager>());
-			base.GetParentNode().RemoveChild(ServiceLocator.Get<hM>());
+			base.GetParentNode().RemoveChild(ServiceLocator.Get<TextureReplacements>());
 			base.GetParentNode().RemoveChild(ServiceLocator.Get<AdSlotRegistry>());
 		}
 
 		public override void Initialize()
 		{
 			base.Initialize();
-			if (ZK.acw != null)
+			if (WebPageParameters.Current != null)
 			{
-				string str = ZK.acw.a("versionhash");
+				string str = WebPageParameters.Current.Get("versionhash");
 				if (str.Length > 0 && str != "OK")
 				{
 					Global.LogMessage("got versionhash " + str);
@@ -53,8 +49,8 @@ namespace App.Registration
 			UpdateLocalizationVariables();
 			ApplySoundSettings();
 			GameMessage.GetRootNode().AddChild(ServiceLocator.Get<ProtocolManager>());
-			GameMessage.GetRootNode().AddChild(ServiceLocator.Get<hM>());
-			ServiceLocator.Get<hM>().aNX = ServiceLocator.Get<TrackCatalog>().Edition.Id;
+			GameMessage.GetRootNode().AddChild(ServiceLocator.Get<TextureReplacements>());
+			ServiceLocator.Get<TextureReplacements>().Edition = ServiceLocator.Get<TrackCatalog>().Edition.Id;
 			Magic.Gui.Unity.Reader.GuiReader.RegisterControlFactory(AdImage.Create);
 			GameMessage.GetRootNode().AddChild(ServiceLocator.Get<MenuStack>());
 			GameMessage.GetRootNode().AddChild(ServiceLocator.Get<ProgressStore>());

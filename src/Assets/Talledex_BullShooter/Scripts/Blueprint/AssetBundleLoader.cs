@@ -1,13 +1,8 @@
 using System;
 using App.Flow;
 using App.Globals;
-using Basics.Asset;
-using Basics.Event;
-using Basics.Gui.Flash;
-using Basics.Video;
 using Configuration;
 using LightmapTransfer;
-using Magic.Game.Common.Network;
 using Magic.Game.Common.User;
 using UnityEngine;
 

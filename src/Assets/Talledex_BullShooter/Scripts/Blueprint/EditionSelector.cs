@@ -12,9 +12,9 @@ namespace App.Registration
 		{
 		}
 
-		public override void ApplyEdition()
+		public override void OnEnter()
 		{
-			base.ApplyEdition();
+			base.OnEnter();
 			ChooseStartupEdition();
 			NextState();
 		}

@@ -4,8 +4,6 @@ using System.Linq;
 using System.Threading;
 using App.Flow;
 using App.Globals;
-using Basics.Asset;
-using Basics.System;
 using Configuration;
 using Geometry;
 using LightmapTransfer;
@@ -20,9 +18,9 @@ namespace App.Registration
 		{
 		}
 
-		public override void OnSceneLoaded(GameMessage message)
+		public override void HandleMessage(GameMessage message)
 		{
-			base.OnSceneLoaded(message);
+			base.HandleMessage(message);
 			if (message is EditionSelector)
 			{
 				InitializeLanguage();

@@ -44,15 +44,15 @@ namespace App.Registration
 		{
 		}
 
-		public override void RestoreGuiColor()
+		public override void OnExit()
 		{
 			GUI.color = savedGuiColor;
-			base.RestoreGuiColor();
+			base.OnExit();
 		}
 
-		public override void InitializeSplash()
+		public override void OnEnter()
 		{
-			base.InitializeSplash();
+			base.OnEnter();
 			ResetFade();
 			blackTexture = new Texture2D(1, 1);
 			blackTexture.SetPixels(new Color[1]
@@ -63,9 +63,9 @@ namespace App.Registration
 			blackTexture.Apply(updateMipmaps: false, makeNoLongerReadable: true);
 		}
 
-		public override void DrawSplash()
+		public override void OnGUI()
 		{
-			base.DrawSplash();
+			base.OnGUI();
 			UpdateScreenSize();
 			screenRect = new Rect(0f, 0f, screenWidth, screenHeight);
 			GUI.DrawTexture(screenRect, blackTexture, ScaleMode.ScaleAndCrop);
@@ -89,9 +89,9 @@ namespace App.Registration
 			}
 		}
 
-		public override void UpdateFade()
+		public override void OnUpdate()
 		{
-			base.UpdateFade();
+			base.OnUpdate();
 			if (elapsed > totalDuration && alpha <= 0f)
 			{
 				currentTexture = null;
@@ -139,8 +139,8 @@ namespace App.Registration
 			int height = 0;
 			if (!Global.IsDebugEnabled())
 			{
-				width = DisplayInfo.aB();
-				height = DisplayInfo.z();
+				width = DisplayInfo.GetScreenWidth();
+				height = DisplayInfo.GetScreenHeight();
 			}
 			if (width == 0)
 			{
@@ -160,7 +160,7 @@ namespace App.Registration
 		private void Finish()
 		{
 			NextState();
-			A(this);
+			AssetStreaming.AssetBundleManager.ReleaseOwnerAssets(this);
 		}
 
 		private static string StripExtension(string file)

@@ -203,13 +203,13 @@ namespace Geometry {
             /// <param name="weatherID">use 0 if no weather available.</param>
             /// <param name="gameModeClass">current car class</param>
             /// <param name="raceType"></param><param name="time"></param><param name="meters"></param><param name="starts"></param><param name="finishes"></param><param name="laps"></param><param name="topSpeed"></param><param name="maxJumpDist"></param><param name="crashes"></param>
-            public PlayerStats2(int trackID, int tournamentID, int weatherID, User.GameMode gameModeClass, User.RaceType raceType, int time, int meters, int starts, int finishes, int laps, int topSpeed, int maxJumpDist, int crashes) {
+            public PlayerStats2(int trackID, int tournamentID, int weatherID, Magic.Game.Common.User.GameMode gameModeClass, Magic.Game.Common.User.RaceType raceType, int time, int meters, int starts, int finishes, int laps, int topSpeed, int maxJumpDist, int crashes) {
                 RaceClass = (int)gameModeClass;
                 TrackId = trackID;
                 TournamentId = tournamentID;
                 Weather = weatherID;
                 IsUnknownRace = 0;
-                if ((int)raceType == 0 || raceType == User.RaceType.UNDEFINED) {
+                if ((int)raceType == 0 || raceType == Magic.Game.Common.User.RaceType.UNDEFINED) {
                     IsUnknownRace = 1;
                 }
                 Time = time;
@@ -327,7 +327,7 @@ namespace Geometry {
         }
 
 
-        public void AddStats(int k, int l, int m, User.GameMode n, User.RaceType o, int p, int q, int r, int s, int t, int u, int v, int w) {
+        public void AddStats(int k, int l, int m, Magic.Game.Common.User.GameMode n, Magic.Game.Common.User.RaceType o, int p, int q, int r, int s, int t, int u, int v, int w) {
             PlayerStats2 stats = new PlayerStats2(k, l, m, n, o, p, q, r, s, t, u, v, w);
             foreach (PlayerStats2 current in from c in PlayerStats where c.IsSameKey(stats) select c) {
                 current.Merge(stats);

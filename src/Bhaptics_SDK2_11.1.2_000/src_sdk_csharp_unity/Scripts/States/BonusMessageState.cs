@@ -61,7 +61,7 @@ namespace App.Screens
     public override void OnEnter()
     {
       base.OnEnter();
-      this.NeedsMasterCanvas = true;
+      this.BlocksInput = true;
 
       this.SetActionPressed(false);
 
@@ -107,7 +107,7 @@ namespace App.Screens
     /// <param name="sender">The sender</param>
     private void OnCancelClick(GUI.Button sender)
     {
-      this.CleanUpGui();
+      this.NextState();
     }
 
     /// <summary>
@@ -117,7 +117,7 @@ namespace App.Screens
     private void OnActionClick(GUI.Button sender)
     {
       this.SetActionPressed(true);
-      this.CleanUpGui();
+      this.NextState();
     }
   }
 }

@@ -73,7 +73,7 @@ namespace App.Screens
 
         if (ServiceLocator.Get<MobileWalletPopup>().IsActive())
         {
-          ServiceLocator.Get<MobileWalletPopup>().CleanUpGui();
+          ServiceLocator.Get<MobileWalletPopup>().NextState();
         }
 
         ServiceLocator.Get<BonusMessageState>().bonusType = "gfp";

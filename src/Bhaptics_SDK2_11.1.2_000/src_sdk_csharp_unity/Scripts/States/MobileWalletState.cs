@@ -63,7 +63,7 @@ namespace App.Screens
         }
         else
         {
-          CleanUpGui();
+          NextState();
         }
       }
     }
@@ -77,7 +77,7 @@ namespace App.Screens
         return;
 
       if (!this.walletPopup.IsActive())
-        ((GameMessage)this).ShowChild(this.walletPopup);
+        ((GameMessage)this).AddChild(this.walletPopup);
 
       InAppManager.InventoryState state = this.inAppManager.GetState();
       // do not differentiate between an additional error message --> use the state
@@ -86,7 +86,7 @@ namespace App.Screens
       switch (state)
       {
         case InAppManager.InventoryState.Empty:
-          this.CleanUpGui();
+          this.NextState();
           return;
         case InAppManager.InventoryState.Ready:
           this.walletPopup.SetTitleStyle(MobileWalletPopup.WalletTitleStyle.Status);

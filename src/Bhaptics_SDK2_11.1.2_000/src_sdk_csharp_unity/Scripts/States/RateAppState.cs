@@ -48,7 +48,7 @@ namespace App.Screens
     public override void OnEnter()
     {
       base.OnEnter();
-      this.NeedsMasterCanvas = true;
+      this.BlocksInput = true;
       SetScreenState((ScreenState)GuiReader.LoadGui(this, "StateGameRateApp", null));
 
       ServiceLocator.Get<MenuStack>().Push(this);
@@ -89,7 +89,7 @@ namespace App.Screens
         ServiceLocator.Get<RateDialogController>().DisableRateDialog();
       }
 
-      CleanUpGui();
+      NextState();
     }
 
     /// <summary>

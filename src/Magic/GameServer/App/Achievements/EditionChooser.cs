@@ -10,12 +10,12 @@ namespace App.Achievements
         public Magic.Gui.Unity.Controls.Button ButtonAt;
         public Magic.Gui.Unity.Controls.Button ButtonDe;
 
-        public override void ApplyEdition()
+        public override void OnEnter()
         {
             string[] editions;
             if ((editions = ((XmlGameSettings)ServiceLocator.Get<TrackCatalog>().Settings).Editions) == null || editions.Length <= 1)
             {
-                base.ApplyEdition();
+                base.OnEnter();
                 return;
             }
             Global.LogWarningCategory(LogCat.DEFAULT, "Edition Chooser not supported", null);

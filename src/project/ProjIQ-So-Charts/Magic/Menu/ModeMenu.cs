@@ -111,7 +111,7 @@ public class ModeMenu : LightmapTransfer.ServiceLocator
 
 	void ReturnToMenu()
 	{
-		base.a(this);
+		AssetStreaming.AssetBundleManager.ReleaseOwnerAssets(this);
 		App.Flow.LoadingStatus loading = Get<App.Flow.LoadingStatus>();
 		loading.alb = true;
 		AddChild(loading);

@@ -111,7 +111,7 @@ namespace App.Flow
 						if (controls != null)
 						{
 							current.Controls = controls; current.Controls.OnlineSaved = true;
-							Configuration.GameMessage.Broadcast(new App.Requests.SettingsChanged() { aJA = Property.CONTROLS }, true);
+							Configuration.GameMessage.Broadcast(new App.Requests.SettingsChanged() { ChangedProperty = Property.CONTROLS }, true);
 						}
 					}
 

@@ -54,28 +54,28 @@ namespace App.Screens
 				this.ButtonExit.isVisible = false;
 				this.CanvasContent.isVisible = false;
 
-				this.OpenSubState(ServiceLocator.Get<ShopState>());
+				this.ShowSubScreen(ServiceLocator.Get<ShopState>());
 			}
 		}
 		
-		protected override void OnHide()
+		protected override void ShowContent()
 		{
-			base.OnHide();
+			base.ShowContent();
 			this.ActivateNewsSwipe();
 		}
 		
-		public override void OnScreenClosing()
+		public override void OnExit()
 		{
 			this.newsSwipe = null;
 			this.inAppManager = null;
 			this.coinStatusPanel = null;
 			
-			base.OnScreenClosing();
+			base.OnExit();
 		}
 		
-		public override void FilterEvent(object message, ref bool handled)
+		public override void HandleEvent(object message, ref bool handled)
 		{
-			base.FilterEvent(message, ref handled);
+			base.HandleEvent(message, ref handled);
 
 			if (this.coinStatusPanel != null)
 			{

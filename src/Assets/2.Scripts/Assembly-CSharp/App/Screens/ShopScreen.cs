@@ -59,7 +59,7 @@ namespace App.Screens
 			{
 				this.CanvasContent.isVisible = false;
 
-				this.OpenSubState(ServiceLocator.Get<ShopState>());
+				this.ShowSubScreen(ServiceLocator.Get<ShopState>());
 			}
 		}
 		

@@ -7,7 +7,6 @@ using UnityEngine;
 using Magic.Gui.Unity.Controls;
 using Magic.Game.Common.Profile;
 using Magic.Game.Common.User;
-using Magic.Game.Common.Xml;
 using Magic.Gui.Unity.Reader;
 
 using App.Flow;
@@ -19,7 +18,7 @@ using Geometry;
 using LightmapTransfer;
 
 namespace App.Achievements {
-public class MainMenuScreen: ProfileSaver {
+public class MainMenuScreen: MenuScreen {
 	public Button         ButtonToggleUserMenu;
 	public Canvas         CanvasSubUserMenu;
 	public Image          ImageUserUp;
@@ -60,7 +59,7 @@ public class MainMenuScreen: ProfileSaver {
 		/////////////////////////////////////////////
 
 	protected override void OnBackRequested() {
-		if(IsTop()) {
+		if(CloseSubScreen()) {
 			ShowContent();
 		}
 	}

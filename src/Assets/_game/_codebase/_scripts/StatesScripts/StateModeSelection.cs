@@ -5,7 +5,6 @@ using UnityEngine;
 using Magic.Gui.Unity.Controls;
 using Magic.Game.Common.Profile;
 using Magic.Game.Common.User;
-using Magic.Game.Common.Xml;
 using Magic.Gui.Unity.Reader;
 
 using App.Controls;
@@ -17,7 +16,7 @@ using Geometry;
 using LightmapTransfer;
 
 namespace App.Achievements {
-public class ModeSelectionScreen: ProfileSaver {
+public class ModeSelectionScreen: MenuScreen {
 	
 	public Button   ButtonTracks;
 	public Button   ButtonSettings;
@@ -77,7 +76,7 @@ public class ModeSelectionScreen: ProfileSaver {
 	protected PanelSlider userMenuController;
 	
 	protected override void OnBackRequested() {
-		if(IsTop()) {
+		if(CloseSubScreen()) {
 			CanvasContent.isVisible = true;
 		} else {
 			SaveProfile(GoToMainMenu, true);

@@ -56,7 +56,7 @@ namespace App.Flow {
 			}
 		}
 
-		public override void OnGui() {
+		public override void OnGUI() {
 			if (!(Global.IsRuntimeFlagEnabled(AdConfig.Mobile) || Global.IsRuntimeFlagEnabled(AdConfig.Editor))) {
 				return;
 			}
@@ -84,7 +84,7 @@ namespace App.Flow {
 
         private void CloseState()
         {
-            this.Close<CountryCheckState>();
+            this.NextState();
         }
 
         private bool CheckGeoAllowed () {

@@ -57,7 +57,7 @@ namespace App.Flow {
             }
             if (!dialog.IsActive())
             {
-                this.Activate(dialog);
+                this.AddChild(dialog);
             }
 
 			dialog.OnClickCancel = new Action(SetOnlineModeToDefaults);
@@ -125,7 +125,7 @@ namespace App.Flow {
         }
 
 		private void OnUpdateDeclined () {
-			this.Close<VersionCheckState>();
+			this.NextState();
             this.ShowDialog(null);
         }
 

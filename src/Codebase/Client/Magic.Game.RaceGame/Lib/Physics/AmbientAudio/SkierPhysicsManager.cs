@@ -89,8 +89,8 @@ namespace AmbientAudio
 			if (string.IsNullOrEmpty(raceTrackName))
 			{
 				RaceRunner runner = ServiceLocator.Get<RaceRunner>();
-				raceTrackName = runner.aNm;
-				weather = runner.aNN;
+				raceTrackName = runner.TrackName;
+				weather = runner.TrackWeather;
 			}
 			
 			SkiSettings settings = data.GetSettings();

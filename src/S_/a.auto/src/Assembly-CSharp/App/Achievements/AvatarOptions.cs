@@ -3,12 +3,14 @@ using App.Controls;
 using App.Flow;
 using App.Globals;
 using App.Registration;
+using App.Requests;
 using AssetStreaming;
 using Client.Network;
 using Configuration;
 using Geometry;
 using Json;
 using LightmapTransfer;
+using ProfileManager = App.Flow.ProfileManager;
 using Magic.Game.Common.Profile;
 using Magic.Gui.Unity.Controls;
 using Magic.Gui.Unity.Reader;
@@ -161,7 +163,7 @@ namespace App.Achievements
         /// <summary>
         /// The texture path resolver.
         /// </summary>
-        private hM pathResolver;
+        private TextureReplacements pathResolver;
 
         /// <summary>
         /// The main avatar camera.
@@ -286,9 +288,9 @@ namespace App.Achievements
         /// <summary>
         /// Prepares the skier for rendering in the avatar scene.
         /// </summary>
-        public override void PrepareSkierRender()
+        public override void LateUpdate()
         {
-            base.PrepareSkierRender();
+            base.LateUpdate();
             if (isBuilt && skierPrepared == false)
             {
                 SetLayerRecursive(SkierModel, sceneRoot.layer);
@@ -325,7 +327,7 @@ namespace App.Achievements
         /// <summary>
         /// Called when the state is left. Allows the state to save values.
         /// </summary>
-        public override void SaveAndRelease()
+        public override void OnExit()
         {
             Magic.Game.Common.Profile.XmlProfile profile = ServiceLocator.Get<ProfileManager>().GetCurrentProfile();
             SaveColor(DressColor1Key, dressColor1);
@@ -378,17 +380,17 @@ namespace App.Achievements
             isBuilt = false;
             skierPrepared = false;
             Z();
-            base.SaveAndRelease();
+            base.OnExit();
         }
 
         /// <summary>
         /// Called when the state is entered.
         /// </summary>
-        public override void LoadResources()
+        public override void OnEnter()
         {
-            base.LoadResources();
+            base.OnEnter();
             ProfileService = ServiceLocator.Get<ProfileManager>();
-            pathResolver = ServiceLocator.Get<hM>();
+            pathResolver = ServiceLocator.Get<TextureReplacements>();
             XmlGameEdition xmlGameEdition = (XmlGameEdition)ServiceLocator.Get<TrackCatalog>().Edition;
             if (xmlGameEdition.DressConfiguration != null)
             {
@@ -396,14 +398,14 @@ namespace App.Achievements
                 dressCount = xmlGameEdition.DressConfiguration.DressCount;
             }
 
-            B("OptionsAvatar", true);
+            LoadScene("OptionsAvatar", true);
             GameObject gameObject = GameObject.Find("SkierScene");
             if (!gameObject)
             {
-                B("Skier", true);
+                LoadScene("Skier", true);
             }
 
-            A("InitScene", new PostLoadingAction(SpawnSkierAvatar));
+            RunAfterLoading("InitScene", new PostLoadingAction(SpawnSkierAvatar));
         }
 
         /// <summary>
@@ -419,7 +421,7 @@ namespace App.Achievements
             {
                 ReloadSettings();
             }
-            else if (settingsChanged != null && settingsChanged.aJA == 0)
+            else if (settingsChanged != null && settingsChanged.ChangedProperty == Property.APPEARANCE)
             {
                 ReloadSettings();
             }
@@ -456,7 +458,7 @@ namespace App.Achievements
         /// <summary>
         /// Called every frame.
         /// </summary>
-        public override void UpdateSelection()
+        public override void OnUpdate()
         {
             if (GetScreenState() != null && skierPrepared)
             {
@@ -685,7 +687,7 @@ namespace App.Achievements
                 {
                     Image controlById = CanvasDressChooser.GetControlById<Image>("ImageDress" + i);
                     controlById.tintColor.a = ((i == dressIndex) ? 1f : 0.3f);
-                    string text = pathResolver.H("Gui/Textures/Dress" + i + ".png");
+                    string text = pathResolver.Resolve("Gui/Textures/Dress" + i + ".png");
                     controlById.SetTexture(AssetBundleManager.LoadTrackedAsset(this, text) as Texture2D);
                 }
             }
@@ -961,7 +963,7 @@ namespace App.Achievements
             {
                 ImageColor1.tintColor = dressColor1;
                 ImageColor2.tintColor = dressColor2;
-                string path = pathResolver.H("Gui/Textures/Dress" + dressIndex + ".png");
+                string path = pathResolver.Resolve("Gui/Textures/Dress" + dressIndex + ".png");
                 ImageDress.SetTexture(AssetBundleManager.LoadTrackedAsset(this, path) as Texture2D);
                 if (CanvasFlag.isVisible)
                 {

@@ -13,13 +13,14 @@ using Client.Network;
 using Configuration;
 using Geometry;
 using LightmapTransfer;
+using ProfileManager = App.Flow.ProfileManager;
 using Magic.Game.Common.User;
 using Magic.Gui.Unity.Controls;
 using Magic.Gui.Unity.Reader;
 
 namespace App.Controls
 {
-    public class TrackSelectionMenu : ProfileSaver
+    public class TrackSelectionMenu : MenuScreen
     {
         #region sub classes
 
@@ -147,7 +148,7 @@ namespace App.Controls
             return UserConfig.TrackActivation.GetDecoded().Tracks;
         }
 
-        protected override void OnBackPressed()
+        protected override void OnBackRequested()
         {
             if (CloseSubScreen())
                 CanvasContent.isVisible = true;
@@ -367,9 +368,9 @@ namespace App.Controls
             base.OnExit();
         }
 
-        public override void OnStart()
+        public override void OnEnter()
         {
-            base.OnStart();
+            base.OnEnter();
             ShowRaceCalendar = false;
             UserConfig = ServiceLocator.Get<UserConfigSection>().GetConfig();
             m_ProfileManager = ServiceLocator.Get<ProfileManager>();
@@ -427,7 +428,7 @@ namespace App.Controls
             TextPremium.isVisible = false;
             TextUnlock.isVisible = false;
 
-            UserMenu = CreatePanelSlider(ButtonToggleUserMenu, CanvasSubUserMenu, ImageUserUp, null, null);
+            UserMenu = CreateUserMenuSlider(ButtonToggleUserMenu, CanvasSubUserMenu, ImageUserUp, null, null);
 
             m_TrackSwipe = new SwipeAnimator(CanvasTrackSwipe, SwipeBase.SwipeAxis.Horizontal, SwipeAnimator.SnapAlignment.Center);
             m_TrackSwipe.IndexChanged = OnPageSwiped;
@@ -1339,7 +1340,7 @@ namespace App.Controls
 
         private void OnBackClicked(Button button)
         {
-            OnBackPressed();
+            OnBackRequested();
         }
 
         private void OnSettingsClicked(Button button)
