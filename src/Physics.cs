@@ -425,5 +425,7 @@ namespace Circuits
 		public abstract CollisionShape CreateSphere(float radius);
 		
 		public abstract CollisionShape CreateMeshOctree(UnityEngine.Mesh mesh, UnityEngine.Transform transform);
+		
+		public abstract CollisionShape CreateBox(Geometry.Vector3Data halfExtents);
 	}
 }

@@ -76,7 +76,7 @@ namespace AmbientAudio
                 this.restartOffset = 5f;
                 this.snapshots = new List<SkierSnapshot>();
             }
-            if ((base.Context.GetCurrentRound().eO.D().Count > 0))
+            if ((base.Context.GetCurrentRound().KeyEvents.GetStateEvents().Count > 0))
             {
                 this.HasAsyncPhysics = true;
             }
@@ -84,71 +84,71 @@ namespace AmbientAudio
             this.airFrictions = airfriction;
             this.airFrictionIndex = -1;
             this.launchController = new LaunchController(base.LevelData, this, this.skier);
-            this.launchController.Target = base.ContextProvider.FinishCurves.A(saveData.GetCurrentRound().eo);
-            this.launchController.Curves = base.ContextProvider.EndPosition.A(saveData.GetCurrentRound().eo);
+            this.launchController.Target = base.ContextProvider.FinishCurves.GetEndPosition(saveData.GetCurrentRound().LaneIndex);
+            this.launchController.Curves = base.ContextProvider.EndPosition.GetCurves(saveData.GetCurrentRound().LaneIndex);
         }
 
-        public Vector3Data GetStatus()
+        public Vector3Data GetHeading()
         {
             return this.skier.RearPosition();
         }
 
-        public bool GetProfile()
+        public bool HasMissedFlag()
         {
             return this.flagMissed;
         }
 
-        protected void SetRacing(bool value)
+        protected void SetMissedFlag(bool value)
         {
             this.flagMissed = value;
         }
 
-        public bool IsStopped()
+        public bool IsCrashing()
         {
             return (this.CrashTimer > 0f);
         }
 
-        public bool IsRacing()
+        public bool IsBraking()
         {
             return this.skier.IsBraking();
         }
 
-        public bool GetLevelIndex()
+        public bool IsLanded()
         {
             return this.skier.IsLanded();
         }
 
-        public float ApplyLodQuality()
+        public float KneeAngle()
         {
             return this.skier.KneeAngle();
         }
 
-        public float EnableRagdoll()
+        public float BodyLean()
         {
             return this.skier.BodyLean();
         }
 
-        public float EnterGhostMode()
+        public float SlipAngle()
         {
             return this.skier.SlipAngle;
         }
 
-        public float FreezePhysics()
+        public float SlipSpeed()
         {
             return this.skier.SlipSpeed();
         }
 
-        public float RefreshCustomization()
+        public float RollAngle()
         {
             return this.skier.RollAngle();
         }
 
-        public Vector3Data ApplyEquipment()
+        public Vector3Data Position()
         {
             return this.skier.Position();
         }
 
-        public Vector3Data StopShadow()
+        public Vector3Data PreviousPosition()
         {
             return this.skier.PreviousPosition();
         }
@@ -237,13 +237,13 @@ namespace AmbientAudio
             {
                 var pos = this.skier.ContactPoint2();
                 pos.Y += 0.15f;
-                base.ShadowBlob.A(pos, this.skier.SurfaceNormal(), this.skier.BrakeLevel());
+                base.ShadowBlob.SetSamples(pos, this.skier.SurfaceNormal(), this.skier.BrakeLevel());
             }
             if ((base.RacingLineRenderer != null))
             {
                 var pos2 = this.skier.ContactPoint2();
                 pos2.Y += 0.125f;
-                base.RacingLineRenderer.A(pos2, this.skier.FrontPosition());
+                base.RacingLineRenderer.AddSplinePoint(pos2, this.skier.FrontPosition());
             }
             if (base.ReadyForRace)
             {
@@ -289,13 +289,13 @@ namespace AmbientAudio
                 {
                     if (((base.LevelData.stepCount % 300) == 0))
                     {
-                        base.Context.GetCurrentRound().eO.A(base.LevelData.stepCount, this.skier.Position());
+                        base.Context.GetCurrentRound().KeyEvents.AddStateEvent(base.LevelData.stepCount, this.skier.Position());
                     }
                 }
                 else
                 {
                     Vector3Data recorded;
-                    var flag = base.Context.GetCurrentRound().eO.A(base.LevelData.stepCount, out recorded);
+                    var flag = base.Context.GetCurrentRound().KeyEvents.ReadStateEvent(base.LevelData.stepCount, out recorded);
                     if ((flag && (recorded != this.skier.Position())))
                     {
                         Global.LogErrorMessage(("Physic is asynchron! " + base.LevelData.stepCount), null);
@@ -308,41 +308,41 @@ namespace AmbientAudio
 
         public override void UpdateMovement(float time, float dt)
         {
-            this.PhysicsReset = base.PhysicsState.HasChanged();
+            this.PhysicsReset = base.PhysicsState.HasChanged;
             if (this.PhysicsReset)
             {
                 base.PhysicsState.Reset();
                 base.Movement.Reset();
                 if (base.ShadowBlob)
                 {
-                    base.ShadowBlob.A(this.skier.ContactPoint2(), this.skier.SurfaceNormal(), 0f);
-                    base.ShadowBlob.A(this.skier.ContactPoint2(), this.skier.SurfaceNormal(), 0f);
+                    base.ShadowBlob.SetSamples(this.skier.ContactPoint2(), this.skier.SurfaceNormal(), 0f);
+                    base.ShadowBlob.SetSamples(this.skier.ContactPoint2(), this.skier.SurfaceNormal(), 0f);
                 }
                 if (base.RacingLineRenderer)
                 {
-                    base.RacingLineRenderer.A(this.skier.ContactPoint2(), this.skier.FrontPosition());
-                    base.RacingLineRenderer.A(this.skier.ContactPoint2(), this.skier.FrontPosition());
-                    base.RacingLineRenderer.A(false, false);
+                    base.RacingLineRenderer.AddSplinePoint(this.skier.ContactPoint2(), this.skier.FrontPosition());
+                    base.RacingLineRenderer.AddSplinePoint(this.skier.ContactPoint2(), this.skier.FrontPosition());
+                    base.RacingLineRenderer.AddSegment(false, false);
                 }
             }
             if (!base.Ragdoll)
             {
                 base.BaseTransform.position = base.PhysicsState.SampleVector(dt).ToVector3();
-                base.BaseTransform.rotation = base.PhysicsState.SampleRotation(dt).A();
+                base.BaseTransform.rotation = base.PhysicsState.SampleRotation(dt).ToQuaternion();
             }
             else
             {
                 if ((base.GetStatus() <= SkierStatus.STARTANIMATION) || (base.GetStatus() == SkierStatus.FINISHANIMATION))
                 {
-                    base.Ragdoll.d(true);
-                    base.Ragdoll.a(this.skier.Ski());
+                    base.Ragdoll.SetRequested(true);
+                    base.Ragdoll.SimulateStep(this.skier.Ski());
                 }
                 base.Setup.SkierAnimationRoot.transform.position = base.Setup.SkierRig.transform.position;
             }
             base.UpdateMovement(time, dt);
             if ((base.ShadowBlob != null))
             {
-                base.ShadowBlob.A(dt);
+                base.ShadowBlob.ApplyManualTime(dt);
             }
             this.UpdateSkiTracks();
             this.UpdateRacingLineRenderer(dt);
@@ -375,7 +375,7 @@ namespace AmbientAudio
 
         public override void ExitGhostMode()
         {
-            if (this.IsStopped())
+            if (this.IsCrashing())
             {
                 base.IsGhosted = false;
             }
@@ -391,8 +391,8 @@ namespace AmbientAudio
             base.SetStatus(SkierStatus.STARTANIMATION);
             if (base.Ragdoll)
             {
-                base.Ragdoll.d(true);
-                base.Ragdoll.D(false);
+                base.Ragdoll.SetRequested(true);
+                base.Ragdoll.SetSolverFlag(false);
             }
             if ((this.snapshots != null))
             {
@@ -407,7 +407,7 @@ namespace AmbientAudio
             this.skier.Launch(initialPos, initialRot, setInitialV);
             if (base.Ragdoll != null)
             {
-                base.Ragdoll.A(this.skier.Ski());
+                base.Ragdoll.ResetRig(this.skier.Ski());
             }
             base.PhysicsState.SetVector(this.skier.Position());
             base.PhysicsState.SetRotation(initialRot);
@@ -440,7 +440,7 @@ namespace AmbientAudio
             this.skier.Launch(position, RotationData.FromMatrix(rot), setInitialV);
             if (base.Ragdoll != null)
             {
-                base.Ragdoll.A(this.skier.Ski());
+                base.Ragdoll.ResetRig(this.skier.Ski());
             }
             var num3 = this.skier.ForwardSpeed();
             this.skier.ApplyVelocity(direction * num3);
@@ -452,7 +452,7 @@ namespace AmbientAudio
         {
             var num = base.LevelData.stepCount;
             Global.LogCategoryMessage(LogCat.PHYSICS, ("CutFutureOff: " + num), null);
-            base.Context.GetCurrentRound().eO.B(num);
+            base.Context.GetCurrentRound().KeyEvents.TruncateFrom(num);
             for (var i = this.snapshots.Count - 1; i >= 0; i--)
             {
                 if (this.snapshots[i].Frame > num)
@@ -480,25 +480,25 @@ namespace AmbientAudio
                     this.snapshotIndex = idx;
                     if (flag)
                     {
-                        base.Context.GetCurrentRound().eO.D(base.LevelData.stepCount);
-                        base.Context.GetCurrentRound().eO.c(base.LevelData.stepCount);
+                        base.Context.GetCurrentRound().KeyEvents.RewindKeyTo(base.LevelData.stepCount);
+                        base.Context.GetCurrentRound().KeyEvents.RewindStateTo(base.LevelData.stepCount);
                     }
                     else
                     {
-                        base.Context.GetCurrentRound().eO.C(base.LevelData.stepCount);
-                        base.Context.GetCurrentRound().eO.b(base.LevelData.stepCount);
+                        base.Context.GetCurrentRound().KeyEvents.AdvanceKeyTo(base.LevelData.stepCount);
+                        base.Context.GetCurrentRound().KeyEvents.AdvanceStateTo(base.LevelData.stepCount);
                     }
-                    base.SetActive(this.IsStopped(), Vector3Data.Zero);
-                    if ((base.Ragdoll != null) && !this.IsStopped())
+                    base.SetActive(this.IsCrashing(), Vector3Data.Zero);
+                    if ((base.Ragdoll != null) && !this.IsCrashing())
                     {
                         if (base.GetStatus() == SkierStatus.RACING)
                         {
                             this.ragdollBlendTimer = 0.5f;
-                            base.Ragdoll.d(true);
+                            base.Ragdoll.SetRequested(true);
                         }
-                        base.Ragdoll.A(skier.Ski());
-                        base.Ragdoll.Qz = skier.NetForce;
-                        base.Ragdoll.a(skier.Ski());
+                        base.Ragdoll.ResetRig(skier.Ski());
+                        base.Ragdoll.externalForce = skier.NetForce;
+                        base.Ragdoll.SimulateStep(skier.Ski());
                     }
                 }
             }
@@ -519,7 +519,7 @@ namespace AmbientAudio
             if (base.Ragdoll != null)
             {
                 this.ragdollBlendTimer = 0.5f;
-                base.Ragdoll.d(true);
+                base.Ragdoll.SetRequested(true);
             }
         }
 
@@ -542,9 +542,9 @@ namespace AmbientAudio
 
         private bool CheckCrash()
         {
-            if ((this.skier.GroundHit2().hitSurface.aSO == 1))
+            if ((this.skier.GroundHit2().hitSurface.MaterialId == 1))
             {
-                if (!this.IsStopped())
+                if (!this.IsCrashing())
                 {
                     Global.LogCategoryMessage(LogCat.PHYSICS, "Skicrash: ground obstacle.", null);
                 }
@@ -554,7 +554,7 @@ namespace AmbientAudio
             }
             if ((this.skier.NormalSpeed() < -10f))
             {
-                if (!this.IsStopped())
+                if (!this.IsCrashing())
                 {
                     Global.LogCategoryMessage(LogCat.PHYSICS, "Skicrash: backwards driving", null);
                 }
@@ -565,7 +565,7 @@ namespace AmbientAudio
             var flag = base.GetProfile().CheckCrashMap();
             if (flag)
             {
-                if (!this.IsStopped())
+                if (!this.IsCrashing())
                 {
                     Global.LogCategoryMessage(LogCat.PHYSICS, "Skicrash: crashmap", null);
                 }
@@ -576,7 +576,7 @@ namespace AmbientAudio
             {
                 if (this.TrackCollider.hasContacts)
                 {
-                    if (!this.IsStopped())
+                    if (!this.IsCrashing())
                     {
                         Global.LogCategoryMessage(LogCat.PHYSICS, "Skicrash: obsticles", null);
                     }
@@ -597,12 +597,12 @@ namespace AmbientAudio
                 var num3 = 1f + (4f*t);
                 var target = (this.skier.Position() + (vector5*num3)) + force;
                 SweepHit hit;
-                base.ContextProvider.TrackSimulation().A("trackColl", true);
+                base.ContextProvider.TrackSimulation.SetGhost("trackColl", true);
                 var flag2 = base.LevelData.Sweep(out hit, src, target);
-                base.ContextProvider.TrackSimulation().A("trackColl", false);
-                if (flag2 && (hit.hitSurface.aSO == 1))
+                base.ContextProvider.TrackSimulation.SetGhost("trackColl", false);
+                if (flag2 && (hit.hitSurface.MaterialId == 1))
                 {
-                    if (!this.IsStopped())
+                    if (!this.IsCrashing())
                     {
                         Global.LogCategoryMessage(LogCat.PHYSICS, "Skicrash: obstacle", null);
                     }
@@ -611,7 +611,7 @@ namespace AmbientAudio
                     return true;
                 }
             }
-            if (!this.IsStopped() && base.GetProfile().CheckSkiCrash())
+            if (!this.IsCrashing() && base.GetProfile().CheckSkiCrash())
             {
                 this.Crash();
                 return true;
@@ -639,7 +639,7 @@ namespace AmbientAudio
             {
                 var item = new NullRecord();
                 base.GetProfile().Events.Add(item);
-                base.Context.GetCurrentRound().em += 1;
+                base.Context.GetCurrentRound().Score += 1;
                 this.CrashTimer = this.crashDuration;
             }
             base.SetActive(true, skier.Velocity());
@@ -647,12 +647,12 @@ namespace AmbientAudio
 
         private void ResetRoundStats()
         {
-            base.Context.GetCurrentRound().eM.Clear();
-            base.Context.GetCurrentRound().em = 0;
-            base.Context.GetCurrentRound().eN = 0;
-            base.Context.GetCurrentRound().en = 0;
-            base.Context.GetCurrentRound().A(0);
-            base.Context.GetCurrentRound().a(0);
+            base.Context.GetCurrentRound().CheckPointTimes.Clear();
+            base.Context.GetCurrentRound().Score = 0;
+            base.Context.GetCurrentRound().Distance = 0;
+            base.Context.GetCurrentRound().FinalTime = 0;
+            base.Context.GetCurrentRound().SetMaxJumpDistance(0);
+            base.Context.GetCurrentRound().SetTopSpeed(0);
         }
 
         private void Finish(bool missed)
@@ -677,7 +677,7 @@ namespace AmbientAudio
 
         private void UpdatePhysics()
         {
-            if ((base.Context.GetCurrentRound().eP > 0) && (base.LevelData.stepCount > base.Context.GetCurrentRound().eP))
+            if ((base.Context.GetCurrentRound().FinishFrame > 0) && (base.LevelData.stepCount > base.Context.GetCurrentRound().FinishFrame))
             {
                 if (base.GetStatus() < SkierStatus.STOPPED)
                 {
@@ -697,12 +697,12 @@ namespace AmbientAudio
                     base.SetStatus(SkierStatus.RACING);
                     if (base.Ragdoll)
                     {
-                        base.Ragdoll.d(false);
-                        base.Ragdoll.D(true);
+                        base.Ragdoll.SetRequested(false);
+                        base.Ragdoll.SetSolverFlag(true);
                     }
                 }
                 var num = base.LevelData.timeStep;
-                if ((!this.missedFinish && (base.GetStatus() >= SkierStatus.FINISHED)) && !this.IsStopped())
+                if ((!this.missedFinish && (base.GetStatus() >= SkierStatus.FINISHED)) && !this.IsCrashing())
                 {
                     this.launchController.Update(num);
                 }
@@ -723,16 +723,16 @@ namespace AmbientAudio
                     this.ApplyInput();
                     this.UpdateAirFriction();
                     this.skier.ForcedWeather = base.GetProfile().SampleRewindValue();
-                    base.ContextProvider.TrackSimulation().A("obstacleColl", true);
+                    base.ContextProvider.TrackSimulation.SetGhost("obstacleColl", true);
                     this.skier.Step();
-                    base.ContextProvider.TrackSimulation().A("obstacleColl", false);
+                    base.ContextProvider.TrackSimulation.SetGhost("obstacleColl", false);
                     if ((this.TrackCollider != null))
                     {
-                        this.TrackCollider.motion.a(this.skier.Position(), this.skier.SurfaceFrame());
+                        this.TrackCollider.motion.Set(this.skier.Position(), this.skier.SurfaceFrame());
                         this.TrackCollider.ApplyState();
-                        base.ContextProvider.TrackSimulation().A("trackColl", true);
+                        base.ContextProvider.TrackSimulation.SetGhost("trackColl", true);
                         base.LevelData.UpdateObject(this.TrackCollider);
-                        base.ContextProvider.TrackSimulation().A("trackColl", false);
+                        base.ContextProvider.TrackSimulation.SetGhost("trackColl", false);
                     }
                     if ((base.Ragdoll != null))
                     {
@@ -741,15 +741,15 @@ namespace AmbientAudio
                             this.ragdollBlendTimer -= num;
                             if ((this.ragdollBlendTimer <= 0f))
                             {
-                                base.Ragdoll.d(false);
+                                base.Ragdoll.SetRequested(false);
                             }
                         }
-                        base.Ragdoll.Qz = this.skier.NetForce;
-                        base.Ragdoll.a(this.skier.Ski());
+                        base.Ragdoll.externalForce = this.skier.NetForce;
+                        base.Ragdoll.SimulateStep(this.skier.Ski());
                     }
                     if (!this.skier.IsGrounded)
                     {
-                        if (!this.IsStopped())
+                        if (!this.IsCrashing())
                         {
                             Global.LogCategoryMessage(LogCat.PHYSICS, "Skicrash: missing ground", null);
                         }
@@ -766,7 +766,7 @@ namespace AmbientAudio
                         {
                             if (base.GetProfile().IsWaitingToStart())
                             {
-                                this.SetRacing(true);
+                                this.SetMissedFlag(true);
                                 this.MissedFlagTimeout = 1.5f;
                                 base.Movement.FinishTriggered = true;
                                 base.Movement.IsMissedLeft = base.GetProfile().IsGoalReached();
@@ -797,15 +797,15 @@ namespace AmbientAudio
             if ((!this.skier.IsBraking() && this.skier.IsLanded()))
             {
                 var num = (int) (this.skier.BodyLean() * 1000f);
-                if (num > base.Context.GetCurrentRound().A())
+                if (num > base.Context.GetCurrentRound().GetMaxJumpDistance())
                 {
-                    base.Context.GetCurrentRound().A(num);
+                    base.Context.GetCurrentRound().SetMaxJumpDistance(num);
                 }
             }
             var num2 = (int) (this.skier.ForwardSpeed() * 1000f);
-            if (num2 > base.Context.GetCurrentRound().a())
+            if (num2 > base.Context.GetCurrentRound().GetTopSpeed())
             {
-                base.Context.GetCurrentRound().a(num2);
+                base.Context.GetCurrentRound().SetTopSpeed(num2);
             }
         }
 
@@ -813,7 +813,7 @@ namespace AmbientAudio
         {
             this.SetRecordedSpeed(this.GetProgress());
             this.SetProgress(base.GetProfile().EstimateSpeed());
-            base.Context.GetCurrentRound().eN = (int) this.GetProgress();
+            base.Context.GetCurrentRound().Distance = (int) this.GetProgress();
         }
 
         private void UpdateAirFriction()
@@ -866,7 +866,7 @@ namespace AmbientAudio
                 Global.LogMessage(string.Format("InputThrottle={0,16:X} InputSteerAnalog={1,16:X}", BitConverter.DoubleToInt64Bits(base.TertiaryRate), BitConverter.DoubleToInt64Bits(base.PrimaryRate)), null);
             }
             var flag = base.LevelData.GetElapsedTime() <= 1f;
-            var flag2 = (base.LevelData.GetElapsedTime() > 1f) && (base.LevelData.GetElapsedTime() <= 3f) && !this.IsStopped();
+            var flag2 = (base.LevelData.GetElapsedTime() > 1f) && (base.LevelData.GetElapsedTime() <= 3f) && !this.IsCrashing();
             if (base.LevelData.GetElapsedTime() <= 3f)
             {
                 this.skier.SteerInput = 0f;
@@ -913,7 +913,7 @@ namespace AmbientAudio
                 direction = this.skier.RearPosition();
             }
             var rotation = Quaternion.LookRotation(direction.ToVector3());
-            var num = (base.Movement == null) ? 0.5f : base.Movement.UprightAmount();
+            var num = (base.Movement == null) ? 0.5f : base.Movement.UprightAmount;
             this.CameraHeight = Mathf.Lerp(1.6f, 1.1f, num);
             var src = new Vector3Data(0f, this.CameraHeight, 0f);
             var tr = this.skier.Position() + src;
@@ -938,7 +938,7 @@ namespace AmbientAudio
         {
             if ((base.RacingLineRenderer != null))
             {
-                base.RacingLineRenderer.A(time);
+                base.RacingLineRenderer.UpdateAtTime(time);
             }
         }
 
@@ -947,7 +947,7 @@ namespace AmbientAudio
             foreach (SkierTracks tracks in base.Tracks)
             {
                 var paused = tracks.Paused;
-                if ((this.skier.IsBraking() || (this.GetDistance() < 10f)) || this.IsStopped())
+                if ((this.skier.IsBraking() || (this.GetDistance() < 10f)) || this.IsCrashing())
                 {
                     if ((this.skier.IsBraking() && !this.skier.IsLanded()))
                     {
@@ -963,10 +963,10 @@ namespace AmbientAudio
                     }
                     tracks.Paused = false;
                     var alpha = this.skier.TurnRate() * 5f;
-                    var num3 = (this.lastRollAngle + this.RefreshCustomization())/2f;
-                    var num4 = (this.lastSlipSpeed + this.FreezePhysics())/2f;
-                    this.lastRollAngle = this.RefreshCustomization();
-                    this.lastSlipSpeed = this.FreezePhysics();
+                    var num3 = (this.lastRollAngle + this.RollAngle())/2f;
+                    var num4 = (this.lastSlipSpeed + this.SlipSpeed())/2f;
+                    this.lastRollAngle = this.RollAngle();
+                    this.lastSlipSpeed = this.SlipSpeed();
                     var num5 = 0f;
                     if (Mathf.Abs(num3) > Mathf.Abs(num4))
                     {
@@ -1019,7 +1019,7 @@ namespace AmbientAudio
 
             public void Restore(SkierPhysicsController controller)
             {
-                controller.SetRacing(this.WasPaused);
+                controller.SetMissedFlag(this.WasPaused);
                 controller.PhysicsState.SetVector(this.SavedVelocity.CurrentVector());
                 controller.PhysicsState.SetRotation(this.SavedVelocity.CurrentRotation());
                 controller.CameraTrack.CopyFrom(this.SavedPosition);
@@ -1036,27 +1036,27 @@ namespace AmbientAudio
                 controller.SetStatus(this.status);
                 controller.IsForcedStopped = this.forcedStopped;
                 this.profileState.CopyTo(((SkierBase) controller).GetProfile());
-                controller.Context.GetCurrentRound().eM.Clear();
-                controller.Context.GetCurrentRound().eM.AddRange(this.flagHits);
-                controller.Context.GetCurrentRound().em = this.crashCount;
-                controller.Context.GetCurrentRound().eN = this.roundProgress;
-                controller.Context.GetCurrentRound().en = this.roundValue;
-                controller.Context.GetCurrentRound().A(this.maxJump);
-                controller.Context.GetCurrentRound().a(this.topSpeed);
+                controller.Context.GetCurrentRound().CheckPointTimes.Clear();
+                controller.Context.GetCurrentRound().CheckPointTimes.AddRange(this.flagHits);
+                controller.Context.GetCurrentRound().Score = this.crashCount;
+                controller.Context.GetCurrentRound().Distance = this.roundProgress;
+                controller.Context.GetCurrentRound().FinalTime = this.roundValue;
+                controller.Context.GetCurrentRound().SetMaxJumpDistance(this.maxJump);
+                controller.Context.GetCurrentRound().SetTopSpeed(this.topSpeed);
                 if (controller.Ragdoll != null)
                 {
-                    controller.Ragdoll.d(this.ragdollFlag);
+                    controller.Ragdoll.SetRequested(this.ragdollFlag);
                 }
                 this.animatorState.Restore(controller.Movement);
                 if ((controller.Ragdoll != null))
                 {
-                    controller.Ragdoll.A(this.ragdollPose);
+                    controller.Ragdoll.RestoreSnapshot(this.ragdollPose);
                 }
             }
 
             public void Capture(SkierPhysicsController controller)
             {
-                this.WasPaused = controller.GetProfile();
+                this.WasPaused = controller.HasMissedFlag();
                 this.SavedVelocity = new DoubleBufferedPose(true);
                 this.SavedVelocity.CopyFrom(controller.PhysicsState);
                 this.SavedPosition = new DoubleBufferedPose(true);
@@ -1078,21 +1078,21 @@ namespace AmbientAudio
                 this.profileState = ((SkierBase) controller).GetProfile().CreateState();
                 this.profileState.CopyFrom(((SkierBase) controller).GetProfile());
                 this.flagHits = new List<int>();
-                this.flagHits.AddRange(controller.Context.GetCurrentRound().eM);
-                this.crashCount = controller.Context.GetCurrentRound().em;
-                this.roundProgress = controller.Context.GetCurrentRound().eN;
-                this.roundValue = controller.Context.GetCurrentRound().en;
-                this.maxJump = controller.Context.GetCurrentRound().A();
-                this.topSpeed = controller.Context.GetCurrentRound().a();
+                this.flagHits.AddRange(controller.Context.GetCurrentRound().CheckPointTimes);
+                this.crashCount = controller.Context.GetCurrentRound().Score;
+                this.roundProgress = controller.Context.GetCurrentRound().Distance;
+                this.roundValue = controller.Context.GetCurrentRound().FinalTime;
+                this.maxJump = controller.Context.GetCurrentRound().GetMaxJumpDistance();
+                this.topSpeed = controller.Context.GetCurrentRound().GetTopSpeed();
                 if ((controller.Ragdoll != null))
                 {
-                    this.ragdollFlag = controller.Ragdoll.Z();
+                    this.ragdollFlag = controller.Ragdoll.GetRequested();
                 }
                 this.animatorState = new App.Replay.SkierAnimator.AnimatorSnapshot();
                 this.animatorState.Capture(controller.Movement);
                 if ((controller.Ragdoll != null))
                 {
-                    this.ragdollPose = controller.Ragdoll.aa();
+                    this.ragdollPose = controller.Ragdoll.CaptureSnapshot();
                 }
             }
         }

@@ -87,14 +87,14 @@ namespace App.Replay
 		protected override void ComputeTargetTime()
 		{
 			base.BestTargetTime = 0;
-			using (List<GetGhostCommand.GhostInfo>.Enumerator enumerator = base.TrackData.eq.GetEnumerator())
+			using (List<GetGhostCommand.GhostInfo>.Enumerator enumerator = base.TrackData.ActiveSkiers.GetEnumerator())
 			{
 				while (enumerator.MoveNext())
 				{
 					GetGhostCommand.GhostInfo current = enumerator.Current;
-					if (current.Entry.aiB > base.BestTargetTime)
+					if (current.Entry.Score > base.BestTargetTime)
 					{
-						base.BestTargetTime = current.Entry.aiB;
+						base.BestTargetTime = current.Entry.Score;
 					}
 				}
 			}
@@ -139,15 +139,15 @@ namespace App.Replay
 		protected override bool TryPassCheckpoint()
 		{
 			float checkpointTime = base.CheckpointTimes[base.CheckpointIndex];
-			if (base.GameContext.k() < checkpointTime)
+			if (base.GameContext.GetProgress() < checkpointTime)
 			{
 				return false;
 			}
-			float fraction = (checkpointTime - base.GameContext.l()) / (base.GameContext.k() - base.GameContext.l());
+			float fraction = (checkpointTime - base.GameContext.GetRecordedSpeed()) / (base.GameContext.GetProgress() - base.GameContext.GetRecordedSpeed());
 			float overshoot = base.TimeSource.timeStep * fraction;
 			float elapsed = base.TimeSource.GetElapsedTime();
 			int passTime = (int)((elapsed + overshoot) * 1000f);
-			base.GameContext.ke.a().eM.Add(passTime);
+			base.GameContext.Context.GetCurrentRound().CheckPointTimes.Add(passTime);
 			base.CheckpointIndex++;
 			this.segmentTime -= overshoot;
 			float segmentRatio = (float)((double)this.segmentTime / 240.0);
@@ -177,7 +177,7 @@ namespace App.Replay
 			events.Add(record);
 			if (base.CheckpointIndex >= base.CheckpointTimes.Count)
 			{
-				base.GameContext.A(10f, false);
+				base.GameContext.SetSpeed(10f, false);
 				base.CheckpointIndex = 0;
 				base.FlagIndex = 0;
 				base.FlagCursor = 0;
@@ -224,9 +224,9 @@ namespace App.Replay
 			if (this.remainingTime <= 0f)
 			{
 				this.messageTimer = 10f;
-				base.GameContext.ke.a().en = (int)((this.totalTime + this.remainingTime) * 1000.0);
+				base.GameContext.Context.GetCurrentRound().FinalTime = (int)((this.totalTime + this.remainingTime) * 1000.0);
 				Global.LogMessage("finaltime = " + (int)((this.totalTime + this.remainingTime) * 1000.0), null);
-				int difference = base.GameContext.ke.a().en - base.BestTargetTime;
+				int difference = base.GameContext.Context.GetCurrentRound().FinalTime - base.BestTargetTime;
 				if (base.BestTargetTime == 0 || difference >= 0)
 				{
 					base.FinishPlace = 1;

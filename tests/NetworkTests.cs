@@ -26,10 +26,7 @@ namespace Tests
 		public override void HandleEvent(object message, ref bool handled)
 		{
 			base.HandleEvent(message, ref handled);
-			lock (Events)
-			{
-				Events.Add(message);
-			}
+			Events.Add(message);
 		}
 
 		public override void OnCommandResult(object result)
@@ -40,17 +37,16 @@ namespace Tests
 	}
 
 	/// <summary>
-	/// The game's protocol stack (ClientCommand, RequestBatch, GhostserverProtocol, HttpConnection, HttpRequest) against
-	/// the game server stand-in, started in this process on a free loopback port.
+	/// Runs the game's protocol stack (ClientCommand, RequestBatch, GhostserverProtocol, HttpConnection, HttpRequest)
+	/// against the game server stand-in, started in this process on a free loopback port.
 	/// </summary>
-	[Collection("Network")]
-	public class NetworkTests : IDisposable
+	public abstract class NetworkTestBase : IDisposable
 	{
-		private readonly GameServer server;
+		protected readonly GameServer server;
 
-		private readonly NetworkProbeState probe;
+		protected readonly NetworkProbeState probe;
 
-		public NetworkTests()
+		protected NetworkTestBase()
 		{
 			Global.InitCachedSettings();
 			server = new GameServer();
@@ -66,12 +62,20 @@ namespace Tests
 			server.Stop();
 		}
 
-		private string Url
+		protected string Url
 		{
 			get { return server.BaseUrl + "/ghostserver"; }
 		}
 
-		private static void Pump(ProtocolHandler protocol, Func<bool> done)
+		protected void AddPlayer(string nick, string password, int location = 0)
+		{
+			lock (server.Sync)
+			{
+				server.State.Players.Add(new Player { Id = server.State.NextId(), Nick = nick, Password = password, LocationId = location });
+			}
+		}
+
+		protected static void Pump(ProtocolHandler protocol, Func<bool> done)
 		{
 			Stopwatch watch = Stopwatch.StartNew();
 			while (!done())
@@ -82,7 +86,10 @@ namespace Tests
 			}
 		}
 
-		private GhostserverProtocol Connect(string url, string nick, string password)
+		/// <summary>
+		/// Logs in as the game does (StateNetworkTransfer.PerformLogin): an active protocol authorizes in two phases.
+		/// </summary>
+		protected GhostserverProtocol Connect(string url, string nick, string password)
 		{
 			var protocol = new GhostserverProtocol(new HttpConnection(probe), url, 0);
 			protocol.Title = nick;
@@ -98,7 +105,7 @@ namespace Tests
 			return protocol;
 		}
 
-		private void Run(GhostserverProtocol protocol, params ClientCommand[] commands)
+		protected void Run(GhostserverProtocol protocol, params ClientCommand[] commands)
 		{
 			var batch = new RequestBatch();
 			foreach (ClientCommand command in commands)
@@ -109,24 +116,16 @@ namespace Tests
 			protocol.Send(batch);
 			Pump(protocol, () => commands.All(command => probe.Answered.Contains(command)));
 		}
+	}
 
-		private void Register(string nick, string password)
-		{
-			var protocol = new GhostserverProtocol(new HttpConnection(probe), Url, 0);
-			protocol.SetActive(false);
-			var register = new RegisterRequest(probe, new RegistrationData { Nick = nick, Password = password, Email = nick + "@example.org" });
-			Run(protocol, register);
-			Assert.False(register.HasError(), register.GetErrorMessage());
-			protocol.Disconnect();
-		}
-
+	[Collection("Network")]
+	public class NetworkTests : NetworkTestBase
+	{
 		[Fact]
 		public void Batch_of_two_commands_is_answered_line_by_line_and_each_parser_reads_its_answer()
 		{
-			Register("anna", "secret");
+			AddPlayer("anna", "secret", 7);
 			GhostserverProtocol protocol = Connect(Url, "anna", "secret");
-			var setLocation = new App.Commands.SetLocationRequest(7);
-			Run(protocol, setLocation);
 
 			var country = new GetCountryCommand();
 			var location = new GetLocationCommand();
@@ -141,7 +140,7 @@ namespace Tests
 		[Fact]
 		public void Registered_player_authorizes_and_gets_a_session()
 		{
-			Register("bert", "pass1");
+			AddPlayer("bert", "pass1");
 			GhostserverProtocol protocol = Connect(Url, "bert", "pass1");
 
 			Assert.True(protocol.IsConnected());
@@ -153,7 +152,7 @@ namespace Tests
 		[Fact]
 		public void Wrong_password_gets_the_wrong_password_error_and_no_session()
 		{
-			Register("carl", "right");
+			AddPlayer("carl", "right");
 			GhostserverProtocol protocol = Connect(Url, "carl", "wrong");
 
 			ErrorMessage error = probe.Events.OfType<ErrorMessage>().Single();
@@ -172,62 +171,31 @@ namespace Tests
 			Assert.False(protocol.IsConnected());
 		}
 
-		private void Race(GhostserverProtocol protocol, int track, int timeMs)
-		{
-			var newGame = new NewGameRequest(probe, track, 0);
-			Run(protocol, newGame);
-			Assert.False(newGame.HasError(), newGame.GetErrorMessage());
-			var sendGame = new SendGameRequest(probe, new SendGameRequest.GameResultData { Time = timeMs, Data = "replay" });
-			Run(protocol, sendGame);
-			Assert.False(sendGame.HasError(), sendGame.GetErrorMessage());
-		}
-
 		[Fact]
-		public void Games_sent_with_sendgame_show_up_in_getranking_fastest_first()
+		public void Command_that_needs_a_player_is_refused_without_a_login()
 		{
-			Register("dora", "d");
-			Register("emil", "e");
-			GhostserverProtocol dora = Connect(Url, "dora", "d");
-			GhostserverProtocol emil = Connect(Url, "emil", "e");
+			AddPlayer("dina", "d", 5);
+			var protocol = new GhostserverProtocol(new HttpConnection(probe), Url, 0);
+			protocol.SetActive(false);
 
-			Race(dora, 3, 65000);
-			Race(emil, 3, 61500);
-			Race(dora, 3, 63000);
-			Race(emil, 4, 50000);
+			var location = new GetLocationCommand();
+			var country = new GetCountryCommand();
+			Run(protocol, location, country);
 
-			var ranking = new GetRankingCommand(probe, 3, 0, 10);
-			Run(dora, ranking);
-
-			Assert.False(ranking.HasError());
-			Assert.Equal(new[] { "emil", "dora" }, ranking.Results.Select(entry => entry.Name).ToArray());
-			Assert.Equal(new[] { 61.5f, 63.0f }, ranking.Results.Select(entry => entry.Time).ToArray());
-			Assert.Equal(new[] { 1, 2 }, ranking.Results.Select(entry => entry.Id).ToArray());
-			Assert.Equal("dora", ranking.TournamentResults.Single().Name);
-		}
-
-		[Fact]
-		public void Sendgame_without_newgame_is_refused()
-		{
-			Register("fred", "f");
-			GhostserverProtocol protocol = Connect(Url, "fred", "f");
-
-			var sendGame = new SendGameRequest(probe, new SendGameRequest.GameResultData { Time = 60000, Data = "replay" });
-			Run(protocol, sendGame);
-
-			Assert.Equal(ClientCommand.ErrorCodes.ERROR_INVALID_STATE, sendGame.GetErrorCode());
+			Assert.Equal(ClientCommand.ErrorCodes.ERROR_NOTLOGGEDIN, location.GetErrorCode());
+			Assert.False(country.HasError());
+			Assert.Equal(server.DefaultCountry, country.Country);
 		}
 
 		[Fact]
 		public void Encrypted_path_round_trips()
 		{
-			Register("gina", "g");
-			string url = server.BaseUrl + "/ghostserver/encrypted";
-			GhostserverProtocol protocol = Connect(url, "gina", "g");
+			AddPlayer("gina", "g", 42);
+			GhostserverProtocol protocol = Connect(server.BaseUrl + "/ghostserver/encrypted", "gina", "g");
 			Assert.True(protocol.IsConnected());
 
 			var location = new GetLocationCommand();
 			var country = new GetCountryCommand();
-			Run(protocol, new App.Commands.SetLocationRequest(42));
 			Run(protocol, location, country);
 
 			Assert.Equal(42, location.Location);
@@ -237,7 +205,7 @@ namespace Tests
 		[Fact]
 		public void Dropped_connection_becomes_retryable_and_the_retry_gets_the_answer()
 		{
-			Register("hugo", "h");
+			AddPlayer("hugo", "h", 3);
 			GhostserverProtocol protocol = Connect(Url, "hugo", "h");
 			int port = server.Port;
 			server.Stop();
@@ -257,6 +225,7 @@ namespace Tests
 			Pump(protocol, () => probe.Answered.Contains(location));
 
 			Assert.False(location.HasError());
+			Assert.Equal(3, location.Location);
 			Assert.True(protocol.IsConnected());
 		}
 	}

@@ -37,7 +37,7 @@ namespace AmbientAudio {
 				return;
 			}
 
-			if (((App.Replay.SkierBase) Input.World.CameraTargetSkier).IsStopped()) {
+			if (((App.Replay.SkierBase) Input.World().CameraTargetSkier).IsStopped()) {
 				for (int i = 0; i < 6; i++) {
 					CurrentControls[i] = 0f;
 				}

@@ -61,10 +61,10 @@ namespace AmbientAudio {
 					Controller.Movement.UseAlternateFinish = AlternateFinish;
 					SkierBody.IsCrashed = true;
 					SkierBody.ApplyVelocity(Geometry.Vector3Data.Zero);
-					SkierBody.Ski.KK = Geometry.Vector3Data.Zero;
-					SkierBody.Ski.KF = Geometry.Vector3Data.Zero;
-					SkierBody.Ski.Kf = Geometry.Vector3Data.Zero;
-					SkierBody.Ski.KJ = Geometry.Vector3Data.Zero;
+					SkierBody.Ski().Force = Geometry.Vector3Data.Zero;
+					SkierBody.Ski().Momentum = Geometry.Vector3Data.Zero;
+					SkierBody.Ski().WorldInertia = Geometry.Vector3Data.Zero;
+					SkierBody.Ski().Torque = Geometry.Vector3Data.Zero;
 				}
 			}
 		}
@@ -75,12 +75,12 @@ namespace AmbientAudio {
 			
 			if (Elapsed == 0f) {
 				SkierBody.IsCrashed = true;
-				StartVelocity = SkierBody.Velocity;
-				StartVelocity.A(1, 0f);
-				StartSpeed = StartVelocity.Magnitude;
-				StartPosition = Controller.ApplyEquipment();
-				StartDirection = Controller.GetStatus();
-				if (SkierBody.NormalSpeed < 0f) {
+				StartVelocity = SkierBody.Velocity();
+				StartVelocity[1] = 0f;
+				StartSpeed = StartVelocity.Magnitude();
+				StartPosition = Controller.Position();
+				StartDirection = Controller.GetHeading();
+				if (SkierBody.NormalSpeed() < 0f) {
 					Reversed = true;
 					StartDirection.Y = 0f;
 					StartDirection *= -1f;
@@ -124,7 +124,7 @@ namespace AmbientAudio {
 			float groundOffset = 0.12f;
 			bool hasHit = World.Sweep(out hit, rayStart, rayEnd);
 			if (hasHit) {
-				position.A(1, hit.point.Y + groundOffset);
+				position[1] = hit.point.Y + groundOffset;
 				if (Normals == null) {
 					Normals = new Geometry.Vector3Data[10];
 					for (int i = 0; i < Normals.Length; i++) {
@@ -146,9 +146,9 @@ namespace AmbientAudio {
 			}
 			
 			averageNormal.NormalizeInPlace();
-			Geometry.Vector3Data correction = (position - Controller.ApplyEquipment()) / deltaTime;
+			Geometry.Vector3Data correction = (position - Controller.Position()) / deltaTime;
 			velocity += correction;
-			SkierBody.Ski.C(velocity * SkierBody.Ski.KI);
+			SkierBody.Ski().SetMomentum(velocity * SkierBody.Ski().Mass);
 			Geometry.Vector3Data up = averageNormal;
 			Geometry.Vector3Data forward = direction;
 			forward.NormalizeInPlace();
@@ -157,13 +157,13 @@ namespace AmbientAudio {
 			right.NormalizeInPlace();
 			forward.NormalizeInPlace();
 			App.Replay.Matrix3x3 orientation = new App.Replay.Matrix3x3(right, up, forward, true);
-			App.Replay.Matrix3x3 rotation = orientation * SkierBody.Ski.Kj.Transposed;
+			App.Replay.Matrix3x3 rotation = orientation * SkierBody.Ski().Attitude.Transposed();
 			Geometry.Vector3Data axis;
 			float angle;
 			rotation.ToAxisAngle(out axis, out angle);
 			axis = axis * angle / deltaTime;
-			Geometry.Vector3Data angularVelocity = SkierBody.Ski.Kk.Inverse * axis;
-			SkierBody.Ski.KJ = angularVelocity;
+			Geometry.Vector3Data angularVelocity = SkierBody.Ski().WorldInverseInertia.Inverse() * axis;
+			SkierBody.Ski().Torque = angularVelocity;
 			float finishMargin = 0f;
 			if (time >= Duration - finishMargin && !Finished) {
 				Finished = true;
@@ -172,10 +172,10 @@ namespace AmbientAudio {
 				Controller.Movement.UseAlternateFinish = AlternateFinish;
 				SkierBody.IsCrashed = true;
 				SkierBody.ApplyVelocity(Geometry.Vector3Data.Zero);
-				SkierBody.Ski.KK = Geometry.Vector3Data.Zero;
-				SkierBody.Ski.KF = Geometry.Vector3Data.Zero;
-				SkierBody.Ski.Kf = Geometry.Vector3Data.Zero;
-				SkierBody.Ski.KJ = Geometry.Vector3Data.Zero;
+				SkierBody.Ski().Force = Geometry.Vector3Data.Zero;
+				SkierBody.Ski().Momentum = Geometry.Vector3Data.Zero;
+				SkierBody.Ski().WorldInertia = Geometry.Vector3Data.Zero;
+				SkierBody.Ski().Torque = Geometry.Vector3Data.Zero;
 			}
 		}
 		
@@ -213,7 +213,7 @@ namespace AmbientAudio {
 		}
 		
 		private void Start() {
-			Curve = FindNearestCurve(Controller.ApplyEquipment());
+			Curve = FindNearestCurve(Controller.Position());
 			if (Follower != null) {
 				Follower.SetEnabled(true);
 			}

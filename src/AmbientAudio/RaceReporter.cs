@@ -1,7 +1,10 @@
 namespace AmbientAudio
 {
+	using App.Flow;
 	using App.Globals;
+	using App.Replay;
 	using LightmapTransfer;
+	using UnityEngine;
 
 	/// <summary>
 	/// The state that runs while a race is on: it ends the race, either finished or disqualified (crash, missed flag, or
@@ -18,6 +21,40 @@ namespace AmbientAudio
 		/// The race was restarted rather than started from the menu.
 		/// </summary>
 		public bool IsRestart;
+
+		/// <summary>
+		/// Seconds from the gameplay's start to the skiers' start.
+		/// </summary>
+		public const float StartDelaySeconds = 3f;
+
+		/// <summary>
+		/// The speeds a replay runs at; index 1 is real time.
+		/// </summary>
+		protected static readonly float[] ReplaySpeeds = new float[] { 0.5f, 1f, 2f, 4f };
+
+		protected RaceTrackController Race;
+
+		/// <summary>
+		/// The skier the player drives (or whose replay runs).
+		/// </summary>
+		protected SkierPhysicsController Skier;
+
+		protected XmlGameUserConfig Config;
+
+		protected int ReplaySpeedIndex = 1;
+
+		/// <summary>
+		/// What a crash or a missed flag costs in this race.
+		/// </summary>
+		protected RaceRules Rules;
+
+		private float startTime;
+
+		private bool started;
+
+		private bool crashReported;
+
+		private bool flagMissReported;
 
 		private float timeLimit;
 
@@ -44,7 +81,7 @@ namespace AmbientAudio
 			Global.LogMessage("race disqualified: " + reason, null);
 			DisqualifiedScreen screen = Get<DisqualifiedScreen>();
 			screen.Reason = reason;
-			PushState<DisqualifiedScreen>();
+			ChangeState<DisqualifiedScreen>();
 		}
 
 		/// <summary>
@@ -60,14 +97,104 @@ namespace AmbientAudio
 			OnRaceCompleted();
 		}
 
+		/// <summary>
+		/// The run is over: a replay or a training goes to the results, a race that counts sends its data first.
+		/// </summary>
 		protected virtual void OnRaceCompleted()
 		{
+			if (Race.IsActiveState() || Race.IsTraining())
+			{
+				ChangeState<RaceFinishedScreen>();
+			}
+			else
+			{
+				ChangeState<RaceLoadState>();
+			}
+		}
+
+		/// <summary>
+		/// Seconds before the skiers start.
+		/// </summary>
+		protected virtual float GetStartDelay()
+		{
+			return StartDelaySeconds;
+		}
+
+		/// <summary>
+		/// Pauses the race and opens the pause menu.
+		/// </summary>
+		public virtual void ShowPauseMenu()
+		{
+			if (raceOver || Race.IsPausedState())
+			{
+				return;
+			}
+			Race.OnPausedChanged(true);
+			PushState<MemoryScreen>();
+		}
+
+		/// <summary>
+		/// The HUD's pit area was touched: the race stops for the menu.
+		/// </summary>
+		protected virtual void ShowPitMenu()
+		{
+			ShowPauseMenu();
+		}
+
+		/// <summary>
+		/// Lets the race run on (a menu over it closed) or holds it.
+		/// </summary>
+		protected void SetRunning(bool running)
+		{
+			Race.OnPausedChanged(!running);
+		}
+
+		/// <summary>
+		/// Runs the replay one step faster or slower.
+		/// </summary>
+		protected void ChangeReplaySpeed(bool faster)
+		{
+			ReplaySpeedIndex = Mathf.Clamp(ReplaySpeedIndex + (faster ? 1 : -1), 0, ReplaySpeeds.Length - 1);
+			Race.SetTimeScale(ReplaySpeeds[ReplaySpeedIndex]);
+			SpeedControls player = Get<RaceHud>().Widget as SpeedControls;
+			if (player != null && player.TextSpeed != null)
+			{
+				player.TextSpeed.text = ReplaySpeeds[ReplaySpeedIndex] + "x";
+			}
+		}
+
+		/// <summary>
+		/// Starts the run anew.
+		/// </summary>
+		protected void RestartRace()
+		{
+			ChangeState<RaceRestartState>();
+		}
+
+		public override void HandleBackPressed(ref bool handled)
+		{
+			base.HandleBackPressed(ref handled);
+			if (!handled)
+			{
+				handled = true;
+				ShowPauseMenu();
+			}
 		}
 
 		public override void OnEnter()
 		{
 			base.OnEnter();
 			raceOver = false;
+			Race = Get<RaceTrackController>();
+			Config = (XmlGameUserConfig)Get<UserConfigSection>().GetConfig();
+			Skier = Race.World() != null ? Race.World().FocusSkier : null;
+			Rules = RaceRules.Create(Race.GameMode, Race.GetRaceType());
+			ReplaySpeedIndex = 1;
+			started = false;
+			crashReported = false;
+			flagMissReported = false;
+			startTime = Global.ElapsedTime + GetStartDelay();
+			Race.OnPausedChanged(false);
 		}
 
 		public override void OnExit()
@@ -84,6 +211,38 @@ namespace AmbientAudio
 			if (IsEnabled && timeLimit > 0f && Global.ElapsedTime > timeLimit)
 			{
 				Disqualify(DisqualifiedScreen.DisqualifiedReason.REASON_TIMEOUT);
+			}
+			if (raceOver || Race == null || Race.World() == null || Race.IsPausedState())
+			{
+				return;
+			}
+			if (!started)
+			{
+				if (Global.ElapsedTime < startTime)
+				{
+					return;
+				}
+				started = true;
+				Race.World().StartAllSkiers();
+			}
+			if (Skier == null || !IsEnabled)
+			{
+				return;
+			}
+			SkierBase.SkierStatus status = Skier.GetStatus();
+			if (!crashReported && (status == SkierBase.SkierStatus.CRASHING || status == SkierBase.SkierStatus.FINISHEDCRASH))
+			{
+				crashReported = true;
+				Rules.ReportCrash();
+			}
+			if (!raceOver && !flagMissReported && Skier.HasMissedFlag())
+			{
+				flagMissReported = true;
+				Rules.ReportFlagMissed(null);
+			}
+			if (!raceOver && (status == SkierBase.SkierStatus.FINISHED || status == SkierBase.SkierStatus.FINISHANIMATION))
+			{
+				FinishRace();
 			}
 		}
 	}

@@ -67,7 +67,7 @@ namespace AmbientAudio
                 var num = Skier.GetDistance() / 30f;
                 num = Mathf.Min(num, 1f);
                 this.skiSound.Volume = num;
-                var flag = Skier.IsRacing();
+                var flag = Skier.IsBraking();
                 if ((this.wasOnGround != flag))
                 {
                     if (flag)

@@ -29,10 +29,10 @@ namespace AmbientAudio {
 			}
 			float slip = Mathf.Abs(SkierBody.Speed - SkierBody.Height);
 			float intensity = 0f;
-			if (Mathf.Abs(Controller.RefreshCustomization()) > Mathf.Abs(Controller.FreezePhysics())) {
-				intensity = Mathf.Min(1f, Mathf.Abs(Controller.RefreshCustomization() - Controller.FreezePhysics()) / 5f);
+			if (Mathf.Abs(Controller.RollAngle()) > Mathf.Abs(Controller.SlipSpeed())) {
+				intensity = Mathf.Min(1f, Mathf.Abs(Controller.RollAngle() - Controller.SlipSpeed()) / 5f);
 			}
-			if (!Controller.IsRacing() && !Controller.IsStopped() && intensity > 0f) {
+			if (!Controller.IsBraking() && !Controller.IsCrashing() && intensity > 0f) {
 				float speedScale = (Controller.GetDistance() - 5f) / 20f;
 				speedScale = Mathf.Clamp(speedScale, 0.5f, 1.25f);
 				Vector3 vector = SkierBody.FrontPosition.ToVector3() * slip * speedScale * 0.5f + SkierBody.RearPosition.ToVector3();

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using App.Globals;
 using AppControl;
 using LightmapTransfer;
@@ -62,6 +63,21 @@ namespace AssetStreaming
 				XmlAppPackage package = Package;
 				return package != null ? package.TemplateId : null;
 			}
+		}
+
+		/// <summary>
+		/// URLs of the servers that the game synchronizes with: the package's server list of the type selected in the settings.
+		/// </summary>
+		public string[] SyncUrls()
+		{
+			XmlAppPackage package = Package;
+			if (package == null || package.Servers == null || package.Servers.Length == 0)
+			{
+				return new string[0];
+			}
+			int serverType = Global.CachedSettings != null ? Global.CachedSettings.GsServer : 0;
+			XmlAppServer server = package.Servers.FirstOrDefault(k => (int)k.Type == serverType) ?? package.Servers[0];
+			return server.UrlList.Split(',').Select(url => url.Trim()).Where(url => url.Length > 0).ToArray();
 		}
 
 		/// <summary>

@@ -184,6 +184,21 @@ namespace Configuration
 		}
 
 		/// <summary>
+		/// Returns the first child node that matches.
+		/// </summary>
+		public GameMessage FindChild(Predicate<GameMessage> match)
+		{
+			foreach (GameMessage child in children)
+			{
+				if (child != null && match(child))
+				{
+					return child;
+				}
+			}
+			return null;
+		}
+
+		/// <summary>
 		/// A broadcast message reached this node; set handled to stop it here.
 		/// </summary>
 		public virtual void HandleEvent(object message, ref bool handled)

@@ -25,7 +25,7 @@ namespace App.Registration
 
     public override void OnEnter()
     {
-      this.abu = true;
+      this.BlocksInput = true;
       Get<MenuStack>().Push(this);
       this.SetScreenState((ScreenState) GuiReader.LoadGui((ServiceLocator) this, "StateMenuQuickHelp", (System.Collections.Generic.List<string>) null));
       this.ButtonOk.OnClick = new System.Action<Button>(this.OnOkClick);

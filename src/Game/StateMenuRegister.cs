@@ -14,6 +14,7 @@ namespace App.Registration
   using System;
   using System.Collections.Generic;
   using System.Text.RegularExpressions;
+  using ProfileManager = App.Flow.ProfileManager;
 
   public class RegistrationMenu : ServiceLocator
   {
@@ -91,7 +92,7 @@ namespace App.Registration
         this.NextState();
       }
       StateNetworkTransfer o = m as StateNetworkTransfer;
-      if (o != null && !o.IsTransferring())
+      if (o != null && !o.IsTransferring)
       {
         SetRegisterDataRequest p = o.FindCommand<SetRegisterDataRequest>();
         if (o.HasRegisterCommand() || p != null)
@@ -103,9 +104,9 @@ namespace App.Registration
         if (o.IsQueueEmpty())
         {
           this.TrackOnlineEvent(true);
-          GhostserverProtocol q = ServiceLocator.Get<StateNetworkTransfer>().Session();
-          Global.Assert(o.IsTransferring() || q != null);
-          if (!o.IsTransferring() && q != null)
+          GhostserverProtocol q = ServiceLocator.Get<StateNetworkTransfer>().Session;
+          Global.Assert(o.IsTransferring || q != null);
+          if (!o.IsTransferring && q != null)
           {
             ProfileManager s = ServiceLocator.Get<ProfileManager>();
             XmlProfile t = ServiceLocator.Get<ProfileManager>().GetCurrentProfile();
@@ -137,7 +138,7 @@ namespace App.Registration
     {
       base.OnEnter();
       this.SetWaiting(true);
-      this.abu = true;
+      this.BlocksInput = true;
       this.SetScreenState((ScreenState) GuiReader.LoadGui((ServiceLocator) this, "StateMenuRegister", (List<string>) null));
       Get<MenuStack>().Push(this);
       this.ButtonBack.OnClick = new System.Action<Button>(this.OnBackClick);
@@ -175,13 +176,13 @@ namespace App.Registration
         Label label = control.GetControlById<Label>("LabelColorRegisterGood");
         if (label != null)
         {
-          RegistrationMenu.OkColor = label.H();
+          RegistrationMenu.OkColor = label.GetQualifiedId();
           label.GetParent().GetChildren().Remove(label);
         }
         label = control.GetControlById<Label>("LabelColorRegisterBad");
         if (label != null)
         {
-          RegistrationMenu.ErrorColor = label.H();
+          RegistrationMenu.ErrorColor = label.GetQualifiedId();
           label.GetParent().GetChildren().Remove(label);
         }
       }

@@ -13,6 +13,7 @@ namespace App.Registration
   using System.Collections.Generic;
   using System.Globalization;
   using System.Text.RegularExpressions;
+  using ProfileManager = App.Flow.ProfileManager;
 
   public class FullRegistrationMenu : RegistrationMenu
   {
@@ -118,7 +119,7 @@ namespace App.Registration
     {
       base.HandleMessage(m);
       StateNetworkTransfer n = m as StateNetworkTransfer;
-      if (n != null && !n.IsTransferring())
+      if (n != null && !n.IsTransferring)
       {
         RegisterDataRequest o = n.FindCommand<RegisterDataRequest>();
         if (o != null)

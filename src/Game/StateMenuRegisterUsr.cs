@@ -10,6 +10,7 @@ namespace App.Registration
   using Magic.Game.Common.Profile;
   using Magic.Game.Common.User;
   using Magic.Gui.Unity.Controls;
+  using ProfileManager = App.Flow.ProfileManager;
 
   public class BasicRegistrationMenu : RegistrationMenu
   {
@@ -46,7 +47,7 @@ namespace App.Registration
     {
       base.HandleMessage(m);
       StateNetworkTransfer n = m as StateNetworkTransfer;
-      if (n != null && !n.IsTransferring())
+      if (n != null && !n.IsTransferring)
       {
         RegisterDataRequest a = n.FindCommand<RegisterDataRequest>();
         if (a != null)

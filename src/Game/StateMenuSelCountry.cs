@@ -34,7 +34,7 @@ namespace App.Registration
 
     public override void OnEnter()
     {
-      this.abu = true;
+      this.BlocksInput = true;
       this.SetScreenState((ScreenState) GuiReader.LoadGui((ServiceLocator) this, "StateMenuSelCountry", (List<string>) null));
       ((Control) (object) this.GetScreenState()).LayoutChanged = new System.Action(this.OnLayoutChanged);
       Get<MenuStack>().Push(this);

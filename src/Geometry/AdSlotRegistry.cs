@@ -14,7 +14,7 @@ namespace Geometry
 	{
 		private readonly List<AdSlotBase> primarySlots = new List<AdSlotBase>();
 		private readonly List<AdSlotBase> secondarySlots = new List<AdSlotBase>();
-		private ProfileManager statistics;
+		private ProfileStatsManager statistics;
 		private bool ready;
 
 		public List<AdSlotBase> PrimarySlots
@@ -38,9 +38,9 @@ namespace Geometry
 		/// <summary>
 		/// The ad statistics of the local profiles.
 		/// </summary>
-		public ProfileManager Statistics
+		public ProfileStatsManager Statistics
 		{
-			get { return statistics ?? (statistics = new ProfileManager()); }
+			get { return statistics ?? (statistics = new ProfileStatsManager()); }
 		}
 
 		/// <summary>

@@ -240,6 +240,27 @@ namespace LightmapTransfer
 		}
 
 		/// <summary>
+		/// True once the instance was initialized.
+		/// </summary>
+		public bool IsInited
+		{
+			get { return isInitialized; }
+		}
+
+		/// <summary>
+		/// True while the state is open and its first update after opening ran (its GUI and data are read by then).
+		/// </summary>
+		public bool IsDataReaded
+		{
+			get { return isInitialized && IsActive() && !lateEnablePending; }
+		}
+
+		/// <summary>
+		/// Set by a state whose data could not be read.
+		/// </summary>
+		public bool DataError { get; protected set; }
+
+		/// <summary>
 		/// True while this state is in a transition (e.g. a panel sliding): its controls take no input.
 		/// </summary>
 		public bool IsTransitioning()
@@ -336,6 +357,18 @@ namespace LightmapTransfer
 		public void RunAfterLoading(string actionName, Json.PostLoadingAction action)
 		{
 			Get<AssetStreaming.AssetBundleManager>().SchedulePostLoadingAction(this, actionName, action, null, null);
+		}
+
+		/// <summary>
+		/// Shows or hides the loading icon of the state's GUI (its ImageSpinner), where it has one.
+		/// </summary>
+		protected void SetLoadingIconVisibility(bool visible)
+		{
+			Image icon = screenState != null ? screenState.GetControlById<Image>("ImageSpinner") : null;
+			if (icon != null)
+			{
+				icon.isVisible = visible;
+			}
 		}
 
 		/// <summary>

@@ -8,6 +8,7 @@ using LightmapTransfer;
 using Magic.Game.Common.Profile;
 using System;
 using UnityEngine;
+using ProfileManager = App.Flow.ProfileManager;
 public class ModeGameMenu : ModeMenu
 {
     private Camera mCameraAds;

@@ -7,10 +7,10 @@ namespace AndroidPlugins
 {
 	/// <summary>
 	/// Answers (to the game's billing plugin manager, "name;field;..."):
-	/// init/getProducts: "getProducts;base64(id;price;title;description;type);..." for each product the game configured;
+	/// init/getProducts: "getProducts;base64(id;title;description;price;owned);..." for each product the game configured;
 	/// purchase: "error;purchase" (not paid) or, for a product a test marked paid, "purchase;base64(order json);" once;
 	/// consumePurchase: "consumePurchases;productId;orderId"; openPurchases: "openPurchases;productId;orderId;timestamp;...";
-	/// loadInventory: "loadInventory;data"; saveInventory: "saveInventory".
+	/// restoreInventory: "restoreInventory". setValue/getValue keep values in the plugin's storage.
 	/// </summary>
 	public class BillingPlugin : JavaPlugin
 	{
@@ -23,7 +23,7 @@ namespace AndroidPlugins
 		private readonly List<Product> products = new List<Product>();
 		private readonly HashSet<string> paidProducts = new HashSet<string>();
 		private readonly List<string[]> ownedPurchases = new List<string[]>();
-		private string inventory = string.Empty;
+		private readonly Dictionary<string, string> storage = new Dictionary<string, string>();
 		private int nextOrder = 1;
 
 		public BillingPlugin() : base("IabAndroidPlugin") { }
@@ -96,17 +96,23 @@ namespace AndroidPlugins
 			Answer(fields.ToArray());
 		}
 
-		public void loadInventory()
+		public void restoreInventory()
 		{
-			Record("loadInventory");
-			Answer("loadInventory", inventory);
+			Record("restoreInventory");
+			Answer("restoreInventory");
 		}
 
-		public void saveInventory(string data)
+		public void setValue(string key, string value)
 		{
-			Record("saveInventory", data);
-			inventory = data ?? string.Empty;
-			Answer("saveInventory");
+			Record("setValue", key, value);
+			storage[key] = value;
+		}
+
+		public string getValue(string key)
+		{
+			Record("getValue", key);
+			string value;
+			return storage.TryGetValue(key, out value) ? value : string.Empty;
 		}
 
 		private void AnswerProducts()
@@ -114,7 +120,7 @@ namespace AndroidPlugins
 			List<string> fields = new List<string> { "getProducts" };
 			foreach (Product product in products)
 			{
-				fields.Add(ToBase64(product.Id + ";;" + product.Id + ";;" + product.Type));
+				fields.Add(ToBase64(product.Id + ";" + product.Id + ";;;0"));
 			}
 			Answer(fields.ToArray());
 		}

@@ -15,5 +15,11 @@ namespace AndroidPlugins
 			OpenedUrls.Add(url);
 			Answer("close");
 		}
+
+		/// <summary>Forgets the login that the web view's pages hold; no page is held here, so it is only recorded.</summary>
+		public void ResetAuthToken()
+		{
+			Record("ResetAuthToken");
+		}
 	}
 }

@@ -68,7 +68,7 @@ namespace GameServerStandIn
 			State.Duels.Add(duel);
 			int opponentRank = ranking.IndexOf(opponent) + 1;
 			GameRecord myBest = State.BestGame(me, opponentGame.Board);
-			return Reply.Ok(duel.Id, myRank, opponent.Id, opponent.Level, Wire.Tuple(me.Nick, me.DuelPoints), opponentGame.Track, opponentGame.Weather, 1, opponentGame.TimeMs,
+			return Reply.Ok(duel.Id, opponentGame.Track, opponentGame.Weather, opponentGame.RaceClass, Wire.Tuple(me.Nick, me.DuelPoints), opponent.Nick, opponentGame.Data, 1, opponentGame.TimeMs,
 				DuelEntry(opponent, opponentRank, opponentGame.TimeMs / 1000f), DuelEntry(me, myRank, myBest != null ? myBest.TimeMs / 1000f : -1f));
 		}
 
@@ -80,8 +80,8 @@ namespace GameServerStandIn
 				return Reply.Error(ErrorCode.DUEL_NOT_AVAILABLE, "duel not available");
 			}
 
-			int time;
-			if (!int.TryParse(args.Str("result"), NumberStyles.Integer, CultureInfo.InvariantCulture, out time) || time <= 0)
+			int time = ResultTime(args.Str("result"));
+			if (time <= 0)
 			{
 				return Reply.Error(ErrorCode.WRONGARGUMENTS, "invalid result");
 			}
@@ -137,6 +137,14 @@ namespace GameServerStandIn
 			return Wire.Tuple(p.Nick, CountryOf(p), p.Level, "default", string.Empty);
 		}
 
+		/// <summary>The time in a duel's result: "(time_ms,61234)" from a friend duel, "(nick,61234)" from a public one.</summary>
+		private static int ResultTime(string result)
+		{
+			List<string> items = Wire.Items(result);
+			int time;
+			return items.Count > 0 && int.TryParse(items[items.Count - 1], NumberStyles.Integer, CultureInfo.InvariantCulture, out time) ? time : -1;
+		}
+
 		private Reply FriendDuelChallenge(Context context, Args args)
 		{
 			Player me = context.Player;
@@ -152,15 +160,15 @@ namespace GameServerStandIn
 				return Reply.Error(ErrorCode.DUEL_NOT_AVAILABLE, "race a track before you challenge a friend");
 			}
 
-			var duel = new FriendDuel { Id = State.NextId(), Challenger = me, Opponent = friend, Track = last.Track, Weather = last.Weather, ChallengerTimeMs = last.TimeMs, Created = DateTime.UtcNow };
+			var duel = new FriendDuel { Id = State.NextId(), Challenger = me, Opponent = friend, Track = last.Track, Weather = last.Weather, RaceClass = last.RaceClass, Created = DateTime.UtcNow };
 			State.FriendDuels.Add(duel);
-			return Reply.Ok(duel.Id, State.Position(me, last.Board), friend.Id, friend.Level, duel.Laps, duel.ChallengerTimeMs);
+			return Reply.Ok(duel.Id, duel.Track, duel.Weather, duel.RaceClass, duel.Laps, last.TimeMs);
 		}
 
 		private Reply AcceptFriendDuel(Context context, Args args)
 		{
 			FriendDuel duel = State.FriendDuels.FirstOrDefault(d => d.Id == args.Int("friendduelid") && d.Opponent == context.Player);
-			if (duel == null || duel.Declined)
+			if (duel == null || duel.Declined || duel.ChallengerTimeMs < 0)
 			{
 				return Reply.Error(ErrorCode.DUEL_NOT_AVAILABLE, "duel not available");
 			}
@@ -177,7 +185,7 @@ namespace GameServerStandIn
 			}
 
 			duel.Accepted = true;
-			return Reply.Ok(duel.Id, duel.ChallengerTimeMs, duel.Track, duel.Weather, Wire.Tuple(duel.Challenger.Nick, duel.ChallengerTimeMs), Item(duel.Challenger), Item(duel.Opponent));
+			return Reply.Ok(duel.Id, duel.ChallengerTimeMs, duel.Challenger.Nick, duel.ChallengerData, Wire.Tuple(duel.Challenger.Nick, duel.ChallengerTimeMs), Item(duel.Challenger), Item(duel.Opponent));
 		}
 
 		private Reply SendFriendDuel(Context context, Args args)
@@ -195,7 +203,7 @@ namespace GameServerStandIn
 			{
 				time = int.MaxValue;
 			}
-			else if (!int.TryParse(args.Str("result"), NumberStyles.Integer, CultureInfo.InvariantCulture, out time) || time <= 0)
+			else if ((time = ResultTime(args.Str("result"))) <= 0)
 			{
 				return Reply.Error(ErrorCode.WRONGARGUMENTS, "invalid result");
 			}
@@ -203,19 +211,21 @@ namespace GameServerStandIn
 			if (me == duel.Challenger)
 			{
 				duel.ChallengerTimeMs = time;
+				duel.ChallengerData = args.Str("gamestream", string.Empty);
 			}
 			else
 			{
 				duel.OpponentTimeMs = time;
+				duel.OpponentData = args.Str("gamestream", string.Empty);
 			}
 
 			if (!duel.Finished)
 			{
-				return Reply.Ok(duel.Id, "waiting for the opponent", 0, 0);
+				return Reply.Ok(duel.Id);
 			}
 
 			bool won = duel.Winner == me;
-			return Reply.Ok(duel.Id, won ? "you won" : "you lost", won ? 1 : 2, 1);
+			return Reply.Ok(duel.Id, won ? "you won" : "you lost", won ? 1 : 2, won ? 1 : 0);
 		}
 
 		private Reply GetFriendDuel(Context context, Args args)
@@ -226,8 +236,8 @@ namespace GameServerStandIn
 				return Reply.Error(ErrorCode.DUEL_NOT_AVAILABLE, "duel not available");
 			}
 
-			return Reply.Ok(duel.Challenger.Id, duel.Challenger.Nick, Wire.Tuple(duel.Challenger.Nick, duel.ChallengerTimeMs),
-				duel.Opponent.Id, duel.Opponent.Nick, Wire.Tuple(duel.Opponent.Nick, duel.OpponentTimeMs), Item(duel.Challenger), Item(duel.Opponent));
+			return Reply.Ok(duel.Challenger.Nick, duel.ChallengerData, Wire.Tuple(duel.Challenger.Nick, duel.ChallengerTimeMs),
+				duel.Opponent.Nick, duel.OpponentData, Wire.Tuple(duel.Opponent.Nick, duel.OpponentTimeMs), Item(duel.Challenger), Item(duel.Opponent));
 		}
 
 		private int[] HeadToHead(Player me, Player other)
@@ -239,11 +249,10 @@ namespace GameServerStandIn
 		private Reply GetFriendDuels(Context context, Args args)
 		{
 			Player me = context.Player;
-			var duels = State.FriendDuels.Where(d => !d.Declined && (d.Challenger == me || d.Opponent == me)).Select(d =>
+			var duels = State.FriendDuels.Where(d => !d.Declined && (d.Challenger == me || d.Opponent == me && d.ChallengerTimeMs >= 0)).Select(d =>
 			{
-				Player other = d.Challenger == me ? d.Opponent : d.Challenger;
-				int[] stats = HeadToHead(me, other);
-				return Wire.Tuple(d.Id, other.Nick, "default", State.Position(me, ServerState.Board(d.Track, d.Weather, 0)), other.Id, other.Level, d.Winner == me, Wire.UnixMs(d.Created), stats[0], stats[1]);
+				int[] stats = HeadToHead(d.Challenger, d.Opponent);
+				return Wire.Tuple(d.Id, d.Challenger.Nick, d.Opponent.Nick, d.Track, d.Weather, d.RaceClass, d.Finished ? 1 : 0, Wire.UnixMs(d.Created), stats[0], stats[1]);
 			});
 			return Reply.Ok(Wire.List(duels));
 		}
@@ -263,7 +272,7 @@ namespace GameServerStandIn
 		private Reply GetNumInvitations(Context context, Args args)
 		{
 			Player me = context.Player;
-			int duels = State.FriendDuels.Count(d => d.Opponent == me && !d.Accepted && !d.Declined);
+			int duels = State.FriendDuels.Count(d => d.Opponent == me && d.ChallengerTimeMs >= 0 && !d.Accepted && !d.Declined);
 			int groups = State.Groups.Count(g => g.Roles.ContainsKey(me.Id) && g.Roles[me.Id] == GroupRank.Invited);
 			return Reply.Ok(duels + groups);
 		}

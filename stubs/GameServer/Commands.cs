@@ -538,9 +538,10 @@ namespace GameServerStandIn
 			return Reply.Ok(string.Join(",", infos));
 		}
 
+		/// <summary>The ghost as the game reads it into GhostInfo.Url: the replay that was sent with the game (RaceGameData, base64).</summary>
 		private string GhostUrl(GameRecord game)
 		{
-			return server.BaseUrl + "/ghost/" + game.Id;
+			return game.Data;
 		}
 
 		private Reply GetGhost(Context context, Args args)

@@ -16,7 +16,7 @@ namespace GameServerStandIn
 	/// hex digest of the command lines; under a path that holds "/encrypted" each line is encrypted and base64 coded, and so is the
 	/// whole answer. The answer has one line per command, "&lt;name&gt;;&lt;errorcode&gt;;&lt;values…&gt;".
 	/// </summary>
-	public class GameServer
+	public partial class GameServer
 	{
 		private readonly object sync = new object();
 		private TcpListener listener;
@@ -262,6 +262,11 @@ namespace GameServerStandIn
 
 					return Encoding.UTF8.GetBytes(game.Data);
 				}
+			}
+
+			if (path.EndsWith("IabRedeem.php", StringComparison.Ordinal))
+			{
+				return Redeem(query, out status);
 			}
 
 			string text = Encoding.UTF8.GetString(body);

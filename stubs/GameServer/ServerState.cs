@@ -133,8 +133,11 @@ namespace GameServerStandIn
 		public int Laps = 1;
 		public bool Accepted;
 		public bool Declined;
+		public int RaceClass;
 		public int ChallengerTimeMs = -1;
 		public int OpponentTimeMs = -1;
+		public string ChallengerData = string.Empty;
+		public string OpponentData = string.Empty;
 		public DateTime Created;
 
 		public bool Finished

@@ -29,7 +29,7 @@ namespace App.Achievements {
 				return;
 			}
 
-			this.abu = true;
+			this.BlocksInput = true;
 
 			Get<MenuStack>().Push(this);
 

@@ -9,7 +9,7 @@ using Geometry;
 using Magic.Gui.Unity.Controls;
 using UnityEngine;
 using Canvas = Magic.Gui.Unity.Controls.Canvas;
-using RaceType = Magic.Game.Common.Race.RaceType;
+using RaceType = Magic.Game.Common.User.RaceType;
 using User = Magic.Game.Common.User;
 
 namespace App.Achievements {
@@ -52,14 +52,14 @@ namespace App.Achievements {
 			hintsActive = false;
 		}
 
-		protected
+		public
 		override void OnEnter() {
 			base.OnEnter();
 
 			hintsActive = true;
 
 			adManager = Get<AdMobPluginManager>();
-			adManager.SetPosition(AdMobPluginManager.Je.Visible, AdMobPluginManager.JE.Right);
+			adManager.SetPosition(AdMobPluginManager.BannerState.Visible, AdMobPluginManager.HorizontalAlignment.Right);
 			adManager.SetVisible(true);
 			adManager.RequestNewAd();
 
@@ -68,7 +68,7 @@ namespace App.Achievements {
 			config = (XmlGameUserConfig)Get<UserConfigSection>().GetConfig();
 
 			modeKey = config.GameMode != User.GameMode.DEFAULT ? "ModeRowdy" : "ModeDefault";
-			raceTypeKey = config.RaceType != 0 ? config.RaceType != RaceType.QUALIFYING ? "Tournament"
+			raceTypeKey = config.RaceType != 0 ? (RaceType)config.RaceType != RaceType.QUALIFYING ? "Tournament"
 																							   : "Qualification"
 											   : "Training";
 

@@ -10,6 +10,7 @@ using Magic.Gui.Unity.Reader;
 using UnityEngine;
 using Canvas = Magic.Gui.Unity.Controls.Canvas;
 using UserProfile = Magic.Game.Common.Profile.XmlProfile;
+using ProfileManager = App.Flow.ProfileManager;
 
 namespace App.Achievements {
 	public class LocationState: ServiceLocator {
@@ -33,7 +34,7 @@ namespace App.Achievements {
 		public
 		override void OnEnter() {
 			base.OnEnter();
-			this.abu = true;
+			this.BlocksInput = true;
 			Get<MenuStack>().Push(this);
 			
 			XmlGameUserConfig config = (XmlGameUserConfig)Get<UserConfigSection>().GetConfig();

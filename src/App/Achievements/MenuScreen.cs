@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using App.Globals;
 using App.Registration;
+using Configuration;
+using Geometry;
 using LightmapTransfer;
 using Magic.Gui.Unity.Controls;
 using Canvas = Magic.Gui.Unity.Controls.Canvas;
@@ -19,6 +21,13 @@ namespace App.Achievements
 		/// </summary>
 		protected ServiceLocator currentSubScreen;
 
+		/// <summary>
+		/// The bar of menu buttons; the MenuStack shows it for the screen on top.
+		/// </summary>
+		public Canvas CanvasMenuBar;
+
+		private Control focusedControl;
+
 		private readonly List<PanelSlider> sliders = new List<PanelSlider>();
 
 		private ScreenState laidOutScreen;
@@ -26,7 +35,7 @@ namespace App.Achievements
 		/// <summary>
 		/// Opens a sub screen in place of the content; the one shown before is closed.
 		/// </summary>
-		protected void ShowSubScreen(ServiceLocator screen)
+		protected virtual void ShowSubScreen(ServiceLocator screen)
 		{
 			CloseSubScreen();
 			currentSubScreen = screen;
@@ -36,7 +45,7 @@ namespace App.Achievements
 		/// <summary>
 		/// Closes the sub screen; false if none was shown.
 		/// </summary>
-		protected bool CloseSubScreen()
+		protected virtual bool CloseSubScreen()
 		{
 			ServiceLocator screen = currentSubScreen;
 			currentSubScreen = null;
@@ -45,7 +54,38 @@ namespace App.Achievements
 				return false;
 			}
 			RemoveChild(screen);
+			if (focusedControl != null)
+			{
+				focusedControl.SetFocus(true);
+				focusedControl = null;
+			}
 			return true;
+		}
+
+		/// <summary>
+		/// Keeps the control that opened a sub screen: it takes the focus again when the sub screen closes.
+		/// </summary>
+		protected void RememberFocus(Control control)
+		{
+			focusedControl = control;
+		}
+
+		/// <summary>
+		/// True while the screen's GUI is not shown.
+		/// </summary>
+		protected bool IsHidden()
+		{
+			return GetScreenState() == null || !GetScreenState().isVisible;
+		}
+
+		/// <summary>
+		/// Shows the menu bar of the GUI just loaded as the MenuStack has it for this screen.
+		/// </summary>
+		protected void InitMenuBar()
+		{
+			MenuStack menuStack = Get<MenuStack>();
+			bool onTop = menuStack.GetMenuStack() != null && menuStack.GetMenuStack().Count > 0 && menuStack.GetMenuStack()[menuStack.GetMenuStack().Count - 1] == this;
+			menuStack.SetVisible(this, onTop && !IsHidden());
 		}
 
 		/// <summary>
@@ -74,6 +114,64 @@ namespace App.Achievements
 		}
 
 		/// <summary>
+		/// Sets each control of the screen's GUI into the field its id names.
+		/// </summary>
+		protected void BindControls()
+		{
+			ScreenState screen = GetScreenState();
+			if (screen != null)
+			{
+				screen.PropagateState(this);
+			}
+		}
+
+		/// <summary>
+		/// Moves from this screen to another one in its place.
+		/// </summary>
+		protected ScreenNavigator GetNavigator()
+		{
+			return new ScreenNavigator(this);
+		}
+
+		/// <summary>
+		/// The state on top of this screen: its most recently opened open child state (the deepest one), else itself.
+		/// </summary>
+		protected ServiceLocator GetTopState()
+		{
+			ServiceLocator top = this;
+			ServiceLocator child = LastOpenChild(top);
+			while (child != null)
+			{
+				top = child;
+				child = LastOpenChild(top);
+			}
+			return top;
+		}
+
+		/// <summary>
+		/// True while a state other than the sub screen lies over this screen.
+		/// </summary>
+		protected bool GetOverlayState()
+		{
+			ServiceLocator top = GetTopState();
+			return top != this && top != currentSubScreen;
+		}
+
+		private static ServiceLocator LastOpenChild(ServiceLocator state)
+		{
+			ServiceLocator last = null;
+			foreach (GameMessage child in state.Children)
+			{
+				ServiceLocator childState = child as ServiceLocator;
+				if (childState != null && childState.IsActive())
+				{
+					last = childState;
+				}
+			}
+			return last;
+		}
+
+		/// <summary>
 		/// The web view that the menus open pages in.
 		/// </summary>
 		protected WebViewPluginManager GetWeb()
@@ -94,6 +192,7 @@ namespace App.Achievements
 		public override void OnExit()
 		{
 			currentSubScreen = null;
+			focusedControl = null;
 			sliders.Clear();
 			laidOutScreen = null;
 			base.OnExit();

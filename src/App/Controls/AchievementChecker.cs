@@ -2,6 +2,7 @@ using AmbientAudio;
 using App.Globals;
 using App.Registration;
 using App.Replay;
+using Configuration;
 using LightmapTransfer;
 using UnityEngine;
 
@@ -25,9 +26,9 @@ namespace App.Controls
 			base.Shutdown();
 		}
 
-		public override void Start()
+		public override void OnEnter()
 		{
-			base.Start();
+			base.OnEnter();
 			this.track = ServiceLocator.Get<RaceTrackController>();
 			if (this.track.IsActiveState() || (int)this.track.GetRaceType() == 0)
 			{
@@ -38,16 +39,16 @@ namespace App.Controls
 			this.achievements = ServiceLocator.Get<AchievementManager>();
 		}
 
-		public override void Check()
+		public override void OnUpdate()
 		{
-			base.Check();
+			base.OnUpdate();
 			if (this.speedAchieved)
 			{
 				return;
 			}
-			if (this.GetRun() != null && !this.GetRun().IsStopped() && this.track != null && this.track.World() != null && this.track.World().PhysicsWorld() != null)
+			if (this.GetRun() != null && !this.GetRun().IsStopped() && this.track != null && this.track.World() != null && this.track.World().PhysicsWorld != null)
 			{
-				float num = this.track.World().PhysicsWorld().b();
+				float num = this.track.World().PhysicsWorld.GetElapsedTime();
 				num = Mathf.Max(num, 0f);
 				if (num >= 540f)
 				{
@@ -113,7 +114,7 @@ namespace App.Controls
 			{
 				return;
 			}
-			if (this.GetRun().Context.a().CheckPointTimes.Count < this.track.World().Checkpoints.Count)
+			if (this.GetRun().Context.GetCurrentRound().CheckPointTimes.Count < this.track.World().Checkpoints.Count)
 			{
 				return;
 			}
@@ -123,7 +124,7 @@ namespace App.Controls
 				if (!entry.IsLocal)
 				{
 					RaceGameData rivalData = entry.RaceData;
-					if (this.GetRun().Context.a().FinalTime >= rivalData.GetCurrentRound().FinalTime)
+					if (this.GetRun().Context.GetCurrentRound().FinalTime >= rivalData.GetCurrentRound().FinalTime)
 					{
 						return;
 					}
@@ -133,7 +134,7 @@ namespace App.Controls
 					}
 					for (int j = 0; j < this.track.World().Checkpoints.Count - 1; j++)
 					{
-						if (this.GetRun().Context.a().CheckPointTimes[j] <= rivalData.GetCurrentRound().CheckPointTimes[j])
+						if (this.GetRun().Context.GetCurrentRound().CheckPointTimes[j] <= rivalData.GetCurrentRound().CheckPointTimes[j])
 						{
 							return;
 						}
@@ -149,7 +150,7 @@ namespace App.Controls
 			{
 				return;
 			}
-			if (this.GetRun().GetProfile().I() == 0)
+			if (this.GetRun().GetProfile().GetFlagIndex() == 0)
 			{
 				this.achievements.TriggerAchievement(50);
 			}
@@ -167,7 +168,7 @@ namespace App.Controls
 				if (!entry.IsLocal)
 				{
 					RaceGameData rivalData = entry.RaceData;
-					if (rivalData.GetCurrentRound().FinalTime == this.GetRun().Context.a().FinalTime)
+					if (rivalData.GetCurrentRound().FinalTime == this.GetRun().Context.GetCurrentRound().FinalTime)
 					{
 						this.achievements.TriggerAchievement(46);
 						break;
@@ -186,7 +187,7 @@ namespace App.Controls
 
 		private void CheckFirstRun()
 		{
-			if (this.GetRun().Context.a().Score == 0 && this.achievements.AddProgress(47, 1) == 10)
+			if (this.GetRun().Context.GetCurrentRound().Score == 0 && this.achievements.AddProgress(47, 1) == 10)
 			{
 				this.achievements.TriggerAchievement(47);
 			}
@@ -198,7 +199,7 @@ namespace App.Controls
 			{
 				return;
 			}
-			if (this.GetRun().GetProfile().I() == this.GetRun().GetProfile().Hk.Count)
+			if (this.GetRun().GetProfile().GetFlagIndex() == this.GetRun().GetProfile().Flags.Count)
 			{
 				this.achievements.TriggerAchievement(51);
 			}

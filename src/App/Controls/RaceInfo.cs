@@ -134,7 +134,7 @@ namespace App.Controls
 			}
 		}
 
-		public bool hasWinner;
+		public bool ForceReload;
 
 		public GetRankingCommand.RankingEntry LeaderRank;
 
@@ -156,7 +156,7 @@ namespace App.Controls
 				RaceGameData.TryParse(result.Url, out this.RaceData);
 				if (this.Skier.IsValid)
 				{
-					this.RaceData.Entry.amx = Localization.Get("Trainer");
+					this.RaceData.Entry.EntryName = Localization.Get("Trainer");
 					this.Skier.Entry.Name = Localization.Get("Trainer");
 				}
 			}

@@ -72,5 +72,10 @@ namespace App.Controls
 
 		[ProtoMember(9)]
 		protected int topSpeed;
+
+		/// <summary>
+		/// The physics step at which the skier crossed the finish; 0 while the round is not finished.
+		/// </summary>
+		public int FinishFrame;
 	}
 }

@@ -34,22 +34,22 @@ namespace App.Controls
 				Global.LogWarning("validation failed, racedata==null", null);
 				flag = false;
 			}
-			else if (this.Controller.CameraTargetSkier().GetStatus() == SkierBase.SkierStatus.CRASHING && !this.IsRetryAllowed())
+			else if (this.Controller.CameraTargetSkier.GetStatus() == SkierBase.SkierStatus.CRASHING && !this.IsRetryAllowed())
 			{
 				Global.LogWarning(string.Concat(new object[]
 				{
 					"validation failed, nick=",
-					this.RaceData.Entry.amx,
+					this.RaceData.Entry.EntryName,
 					", skier crashed"
 				}), null);
 				flag = false;
 			}
-			else if (this.Controller.CameraTargetSkier().GetProfile() && !this.IsRetryAllowed())
+			else if (this.Controller.CameraTargetSkier.HasMissedFlag() && !this.IsRetryAllowed())
 			{
 				Global.LogWarning(string.Concat(new object[]
 				{
 					"validation failed, nick=",
-					this.RaceData.Entry.amx,
+					this.RaceData.Entry.EntryName,
 					", skier missed flag"
 				}), null);
 				flag = false;
@@ -59,7 +59,7 @@ namespace App.Controls
 				Global.LogWarning(string.Concat(new object[]
 				{
 					"validation failed, nick=",
-					this.RaceData.Entry.amx,
+					this.RaceData.Entry.EntryName,
 					", final time does not match (server time ",
 					racedata.Track,
 					", replay time ",
@@ -69,7 +69,7 @@ namespace App.Controls
 			}
 			else if (this.Controller.SimulationTime > this.RaceData.GetCurrentRound().FinalTime)
 			{
-				Global.LogWarning("validation failed, nick=" + this.RaceData.Entry.amx + ", final time is wrong", null);
+				Global.LogWarning("validation failed, nick=" + this.RaceData.Entry.EntryName + ", final time is wrong", null);
 				flag = false;
 			}
 			int validProgramError = 2;
@@ -80,7 +80,7 @@ namespace App.Controls
 			}
 			else
 			{
-				Global.LogMessage("validation succeeded, nick=" + this.RaceData.Entry.amx, null);
+				Global.LogMessage("validation succeeded, nick=" + this.RaceData.Entry.EntryName, null);
 			}
 			if (this.StopAfterEachGame || (validProgramError < 0 && this.StopOnFailure))
 			{
@@ -190,7 +190,7 @@ namespace App.Controls
 			{
 				UnityEngine.Time.timeScale = 99f;
 				this.Controller.Update();
-				if (this.Controller.CameraTargetSkier().IsStopped())
+				if (this.Controller.CameraTargetSkier.IsStopped())
 				{
 					if (this.isParallelTrack && this.parallelRunCount < 1)
 					{
@@ -203,11 +203,11 @@ namespace App.Controls
 					this.parallelRunCount = 0;
 					this.State = CheckState.RaceOver;
 				}
-				if (this.Controller.CameraTargetSkier().GetStatus() == SkierBase.SkierStatus.CRASHING && !this.IsRetryAllowed())
+				if (this.Controller.CameraTargetSkier.GetStatus() == SkierBase.SkierStatus.CRASHING && !this.IsRetryAllowed())
 				{
 					this.State = CheckState.RaceOver;
 				}
-				if (this.Controller.CameraTargetSkier().GetProfile() && !this.IsRetryAllowed())
+				if (this.Controller.CameraTargetSkier.HasMissedFlag() && !this.IsRetryAllowed())
 				{
 					this.State = CheckState.RaceOver;
 				}

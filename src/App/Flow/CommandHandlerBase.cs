@@ -68,6 +68,14 @@ namespace App.Flow
 			return hasError;
 		}
 
+		/// <summary>
+		/// The command added last.
+		/// </summary>
+		public ClientCommand GetLastCommand()
+		{
+			return commands.Count > 0 ? commands[commands.Count - 1] : null;
+		}
+
 		public bool IsCanceled()
 		{
 			return canceled;

@@ -4,6 +4,7 @@ namespace App.Flow
 	using Magic.Gui.Unity.Controls;
 	using Magic.Gui.Unity.Reader;
 	using App.Globals;
+	using Geometry;
 	using LightmapTransfer;
 
 	/// <summary>

@@ -175,18 +175,18 @@ namespace App.Globals
 		{
 			base.OnUpdate();
 			HandleDebugKey();
-			if (Input.GetKeyDown(KeyCode.Escape) && !GameMessage.Broadcast(new EscapeKeyCommand(), true))
+			if (Input2.GetKeyDown(KeyCode.Escape) && !GameMessage.Broadcast(new EscapeKeyCommand(), true))
 			{
 				ServiceLocator.PressBack();
 			}
 			foreach (KeyCode key in NavigationKeys)
 			{
-				if (Input.GetKeyDown(key))
+				if (Input2.GetKeyDown(key))
 				{
 					GameMessage.Broadcast(new KeyCommand(key), true);
 				}
 			}
-			if (Input.GetKeyDown(KeyCode.Return) || Input.GetKeyDown(KeyCode.KeypadEnter))
+			if (Input2.GetKeyDown(KeyCode.Return) || Input2.GetKeyDown(KeyCode.KeypadEnter))
 			{
 				GameMessage.Broadcast(new KeyInput(KeyCode.Return), true);
 			}

@@ -20,10 +20,41 @@ namespace App.Globals
 
 		public void WriteObject<T>(string key, T value)
 		{
+			Write(key, Save<T>(value));
+		}
+
+		/// <summary>
+		/// Returns an object as the text that ReadObject and Load read (its protobuf bytes in Base64).
+		/// </summary>
+		public string Save<T>(T value)
+		{
 			using (MemoryStream stream = new MemoryStream())
 			{
 				Serializer.Serialize<T>(stream, value);
-				Write(key, Convert.ToBase64String(stream.ToArray()));
+				return Convert.ToBase64String(stream.ToArray());
+			}
+		}
+
+		/// <summary>
+		/// Returns the object of a text that Save wrote, or the default where it can't be read.
+		/// </summary>
+		public T Load<T>(string text)
+		{
+			if (string.IsNullOrEmpty(text))
+			{
+				return default(T);
+			}
+			try
+			{
+				using (MemoryStream stream = new MemoryStream(Convert.FromBase64String(text)))
+				{
+					return Serializer.Deserialize<T>(stream);
+				}
+			}
+			catch (Exception exception)
+			{
+				Global.LogErrorMessage("StorageBackend: value unreadable: " + exception.Message, null);
+				return default(T);
 			}
 		}
 

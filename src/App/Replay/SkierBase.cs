@@ -263,7 +263,7 @@ namespace App.Replay {
         }
 
         public virtual void Reset() {
-            this.Context.GetCurrentRound().eO.D( 0 );
+            this.Context.GetCurrentRound().KeyEvents.RewindKeyTo( 0 );
         }
 
         public void SetGhostTarget( SkierBase target ) {
@@ -386,7 +386,7 @@ namespace App.Replay {
                 Global.LogErrorMessage( "Could not find ShadowBlobCaster", null );
             } else {
                 this.ShadowBlob.ManualMode = true;
-                this.ShadowBlob.RegisterTrackColliders( this.ContextProvider.TrackSimulation().KX.Rg );
+                this.ShadowBlob.RegisterTrackColliders( this.ContextProvider.TrackSimulation.Setup.SecondObjects );
             }
 
             Tracks = ModelInstance.GetComponentsInChildren<SkierTracks>();
@@ -415,8 +415,8 @@ namespace App.Replay {
         public void ApplyEquipment() {
             SkiEquipSwitcher[] equipSwitchers = ModelInstance.GetComponentsInChildren<SkiEquipSwitcher>();
             foreach ( SkiEquipSwitcher equipSwitcher in equipSwitchers ) {
-                SkierAppearance appearance = (SkierAppearance)( this.Context.aNa );
-                equipSwitcher.SetTextureAndTint( appearance.Variant, this.Context.GetSettings().FE * 0.01f, this.Context.GetSettings().Ff * 0.01f, this.Context.GetSettings().FF * 0.01f );
+                SkierAppearance appearance = (SkierAppearance)( this.Context.Timing );
+                equipSwitcher.SetTextureAndTint( appearance.Variant, this.Context.GetSettings().Speed * 0.01f, this.Context.GetSettings().Stability * 0.01f, this.Context.GetSettings().Jump * 0.01f );
             }
         }
 
@@ -454,7 +454,7 @@ namespace App.Replay {
                 }
             }
 
-            foreach ( GameObject mountain in this.ContextProvider.TrackSimulation().KX.Rg ) {
+            foreach ( GameObject mountain in this.ContextProvider.TrackSimulation.Setup.SecondObjects ) {
                 if ( mountain != null ) {
                     if ( this.TrackColliders == null ) {
                         this.TrackColliders = new List<MeshCollider>();
@@ -502,7 +502,7 @@ namespace App.Replay {
             XmlGameEdition gameEdition = (XmlGameEdition)ServiceLocator.Get<TrackCatalog>().Edition;
             if ( customizers == null || !gameEdition.DressCustomization ) { return; }
             foreach ( DressCustomizer customizer in customizers ) {
-                SkierAppearance realSkier = ( this.Context.aNa as SkierAppearance );
+                SkierAppearance realSkier = ( this.Context.Timing as SkierAppearance );
                 if ( realSkier != null ) {
                     customizer.Color0 = realSkier.DressColor1;
                     customizer.Color1 = realSkier.DressColor2;

@@ -15,7 +15,7 @@ using System.Collections.Generic;
 using Magic.Gui.Unity.Controls;
 namespace App.Controls
 {
-	public class DuelResultScreen : ProfileSaver
+	public class DuelResultScreen : MenuScreen
 	{
 		public Button ButtonHome;
 
@@ -57,13 +57,13 @@ namespace App.Controls
 		public override void OnEnter()
 		{
 			base.OnEnter();
-			this.abu = true;
+			this.BlocksInput = true;
 			ServiceLocator.Get<RaceTrackController>().OnPausedChanged(true);
 			ServiceLocator.Get<MenuStack>().Push(this);
 			this.BuildLayout();
 		}
 
-		public override void CanLeave(ref bool m)
+		public override void HandleBackPressed(ref bool m)
 		{
 			m = true;
 		}
@@ -84,11 +84,11 @@ namespace App.Controls
 			if (this.GetParentNode() is ServiceLocator)
 			{
 				RaceTrackController m = ServiceLocator.Get<RaceTrackController>();
-				m.World().j();
+				m.World().BeginFinish();
 
 				ReplayStartState replayState = ServiceLocator.Get<ReplayStartState>();
-				replayState.ReplaySource = m.World().b().ke;
-				replayState.ReplayData = m.Ghosts.er;
+				replayState.ReplaySource = m.World().FocusSkier.Context;
+				replayState.ReplayData = m.Ghosts.LeaderRank;
 				ChangeState<ReplayStartState>();
 			}
 		}
@@ -101,7 +101,7 @@ namespace App.Controls
 			{
 				(!flag && !flag2) ? "new" : "next"
 			}));
-			ah();
+			InitMenuBar();
 			if (NeedsRefresh)
 			{
 				ServiceLocator.Get<MenuStack>().SetVisible(this, false);
@@ -109,7 +109,7 @@ namespace App.Controls
 			}
 			this.ButtonHome.OnClick = new Action<Button>(this.OnHomeClicked);
 			this.ButtonReplay.OnClick = new Action<Button>(this.OnReplayClicked);
-			this.ButtonReplay.SetEnabled(ServiceLocator.Get<RaceTrackController>().World().B());
+			this.ButtonReplay.SetEnabled(ServiceLocator.Get<RaceTrackController>().World().IsRunning);
 			if (this.ButtonNextDuel != null)
 			{
 				this.ButtonNextDuel.OnClick = new Action<Button>(this.OnNextDuelClicked);
@@ -121,8 +121,8 @@ namespace App.Controls
 			GetScreenState().Show();
 			RaceTrackController cg = ServiceLocator.Get<RaceTrackController>();
 			DuelBase duel = cg.Replay;
-			this.LabelP1.SetText(duel.PlayerItem.aIZ);
-			this.LabelP2.SetText(duel.OpponentItem.aIZ);
+			this.LabelP1.SetText(duel.PlayerItem.Name);
+			this.LabelP2.SetText(duel.OpponentItem.Name);
 			this.ImageDuel.SetTexture(AssetBundleManager.LoadTrackedAsset(this, "Gui/Textures/BackgroundDuel" + ((!duel.IsReady) ? "P2Wins.png" : "P1Wins.png")) as Texture2D);
 			if (cg.GetRaceType() == Magic.Game.Common.User.RaceType.DUEL_FRIEND)
 			{
@@ -139,13 +139,13 @@ namespace App.Controls
 			}
 			else if (duel.IsReady)
 			{
-				this.LabelWinsP1.SetText((duel.PlayerItem.aiC + 1).ToString());
-				this.LabelWinsP2.SetText(duel.OpponentItem.aiC.ToString());
+				this.LabelWinsP1.SetText((duel.PlayerItem.Points + 1).ToString());
+				this.LabelWinsP2.SetText(duel.OpponentItem.Points.ToString());
 			}
 			else
 			{
-				this.LabelWinsP1.SetText(duel.PlayerItem.aiC.ToString());
-				this.LabelWinsP2.SetText(duel.OpponentItem.aiC.ToString());
+				this.LabelWinsP1.SetText(duel.PlayerItem.Points.ToString());
+				this.LabelWinsP2.SetText(duel.OpponentItem.Points.ToString());
 			}
 		}
 

@@ -83,9 +83,9 @@ namespace App.Achievements
 
         #region "Inherited"
 
-        public override void HandleUpdate(GameMessage Message)
+        public override void HandleMessage(GameMessage Message)
         {
-            base.HandleUpdate(Message);
+            base.HandleMessage(Message);
 
             if (Message is StateNetworkTransfer)
             {
@@ -243,7 +243,7 @@ namespace App.Achievements
             }
         }
 
-        public override void SaveSettings()
+        public override void OnExit()
         {
             Config.FriendDuelNick = TextInputName.GetChildren();
 
@@ -251,7 +251,7 @@ namespace App.Achievements
 
             Get<OfflineProfileService>().Save();
 
-            base.SaveSettings();
+            base.OnExit();
         }
 
         protected override void OnLateEnable()
@@ -783,7 +783,7 @@ namespace App.Achievements
 
             Get<ModeMenu>().ContinueToPlay();
 
-            Get<RaceTrackController>().Ghosts.SetGhosts(null);
+            Get<RaceTrackController>().Ghosts.SetSkiers(null);
 
             if (!string.IsNullOrEmpty(RequestModeChallenge.Weather))
             {
@@ -794,19 +794,19 @@ namespace App.Achievements
                 Ghost.IsValid = false;
                 Ghost.Entry = RequestModeChallenge.OpponentItem;
 
-                Get<RaceTrackController>().Ghosts.Add(Ghost);
+                Get<RaceTrackController>().Ghosts.AddSkier(Ghost);
             }
 
-            Get<RaceTrackController>().Ghosts.Add(RequestModeChallenge.PlayerItem);
+            Get<RaceTrackController>().Ghosts.SetRankInfo(RequestModeChallenge.PlayerItem);
 
             Get<RaceTrackController>().StartMode = RequestModeChallenge.PlayerItem;
         }
 
         private void AddReplay(GetFriendDuelRequest Request)
         {
-            var Nick = !Request.Result.Player.Ranking.Name.Equals(NickPlayer)
-                ? Request.Result.Player.Ranking.Name
-                : Request.Result.Opponent.Ranking.Name;
+            var Nick = !Request.Result.Challenger.Item.Name.Equals(NickPlayer)
+                ? Request.Result.Challenger.Item.Name
+                : Request.Result.Opponent.Item.Name;
 
             var Duel = GroupInfos[Nick].FirstOrDefault(X => X.Id.Equals(Request.FriendDuelId));
 
@@ -892,7 +892,7 @@ namespace App.Achievements
             {
                 NickCurrent = Nick;
 
-                Request.Recording.Reset();
+                Request.Recording.Resolve();
 
                 RequestModeChallenge = new DuelBase();
                 RequestModeChallenge.Id = Request.Id;
@@ -900,10 +900,10 @@ namespace App.Achievements
                 RequestModeChallenge.Opponent = Request.Seed;
                 RequestModeChallenge.Rank = Request.Slot;
 
-                RequestModeChallenge.PlayerItem = Request.Recording.Player.Ranking;
-                RequestModeChallenge.OpponentItem = Request.Recording.Opponent.Ranking;
-                RequestModeChallenge.Weather = Request.Recording.Opponent.GhostUrl;
-                RequestModeChallenge.Track = Request.Recording.Opponent.GhostOwner;
+                RequestModeChallenge.PlayerItem = Request.Recording.Challenger.Item;
+                RequestModeChallenge.OpponentItem = Request.Recording.Opponent.Item;
+                RequestModeChallenge.Weather = Request.Recording.Opponent.Name;
+                RequestModeChallenge.Track = Request.Recording.Opponent.Id;
 
                 StartRace(true);
             }

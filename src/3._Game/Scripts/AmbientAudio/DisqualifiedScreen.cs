@@ -8,7 +8,7 @@ namespace AmbientAudio {
 	using System;
 	using UnityEngine;
 
-	public class DisqualifiedScreen: ProfileSaver {
+	public class DisqualifiedScreen: MenuScreen {
 		public Button ButtonBack;
 		public Button ButtonReplay;
 		public Button ButtonRestart;
@@ -21,21 +21,21 @@ namespace AmbientAudio {
 		protected float delay = 2.0f;
 		public Text TextReason;
 		public DisqualifiedReason Reason;
-		protected override void OnOpen( ServiceLocator previous ) {
-			base.OnOpen (previous);
+		protected override void ShowSubScreen( ServiceLocator previous ) {
+			base.ShowSubScreen (previous);
 			isInteractive = false;
 		}
 
-		protected override void HandleBack() {
-			if (CanDismiss ()) {
+		protected override void OnBackRequested() {
+			if (CloseSubScreen ()) {
 				CanvasContent.isVisible = true;
 			} else {
 				SaveProfile (OnBackSaved, true);
 			}
 		}
 
-		protected override void OnClose() {
-			base.OnClose ();
+		protected override void LayoutPages() {
+			base.LayoutPages ();
 			m_PendingBannerOffset = true;
 		}
 
@@ -61,7 +61,7 @@ namespace AmbientAudio {
 
 			ServiceLocator.Get<MenuStack> ().Push (this);
 
-			BindControls ();
+			InitMenuBar ();
 
 			ButtonRestart.OnClick = new Action<Button>(OnRestartClicked);
 			ButtonReplay.OnClick = new Action<Button>(OnReplayClicked );
@@ -81,19 +81,19 @@ namespace AmbientAudio {
 			}
 
 			ServiceLocator.Get<RaceHud> ().HideAllObjects ();
-			m_AutoPauseTime = Global.ElapsedTime () + delay;
+			m_AutoPauseTime = Global.ElapsedTime + delay;
 		}
 
-		protected override bool CanDismiss() {
-			if (base.CanDismiss ()) {
+		protected override bool CloseSubScreen() {
+			if (base.CloseSubScreen ()) {
 				isInteractive = true;
 				return true;
 			}
 			return false;
 		}
 		
-		public override void UpdateAdState() {
-			base.UpdateAdState ();
+		public override void OnUpdate() {
+			base.OnUpdate ();
 			if(m_PendingBannerOffset && m_AdManager != null && m_AdManager.IsLoaded() && GetScreenState() != null && m_AdManager.ScreenHeight > 0){
 				CanvasContent.SetY( CanvasContent.GetBounds().y + m_AdManager.ScreenHeight );
 				m_PendingBannerOffset = false;
@@ -106,8 +106,8 @@ namespace AmbientAudio {
 			}
 
 			RaceTrackController game = ServiceLocator.Get<RaceTrackController> ();
-			if (!game.IsPausedState () && Global.ElapsedTime () > m_AutoPauseTime) {
-				game.World ().Stop ();
+			if (!game.IsPausedState () && Global.ElapsedTime > m_AutoPauseTime) {
+				game.World().BeginFinish();
 				game.OnPausedChanged (true);
 			}
 		}
@@ -116,17 +116,17 @@ namespace AmbientAudio {
 			CanvasContent.isVisible = false;
 
 			if (sender == ButtonSettings) {
-				OnOpen( ServiceLocator.Get<PlainAvatarOptions>() );
+				ShowSubScreen( ServiceLocator.Get<PlainAvatarOptions>() );
 			}
 		}
 
 		void Leave( bool replay ) {
 			if( replay ) {
 				RaceTrackController game = ServiceLocator.Get<RaceTrackController> ();
-				game.World (). Stop ();
+				game.World().BeginFinish();
 				ReplayStartState state = ServiceLocator.Get<ReplayStartState> ();
-				state.ReplaySource = game.World ().GetPlayer ().Context;
-				state.ReplayData = game.Ghosts.Replay;
+				state.ReplaySource = game.World().FocusSkier.Context;
+				state.ReplayData = game.Ghosts.LeaderRank;
 				ChangeState<ReplayStartState> ();
 			} else {
 				ChangeState<RaceStartMenuState> ();
@@ -150,7 +150,7 @@ namespace AmbientAudio {
 		}
 
 		void OnBackClicked( Button sender ) {
-			HandleBack ();
+			OnBackRequested ();
 		}
 		
 		void OnSettingsClicked( Button button ) {

@@ -173,7 +173,7 @@ namespace AmbientAudio {
 
 			foreach (TargetCameraBase cam in m_Cameras) {
 				cam.Target = m_Target.CamTarget;
-				cam.TargetDirection = m_Target.GetStatus().ToVector3();
+				cam.TargetDirection = m_Target.GetHeading().ToVector3();
 				cam.TargetVelocity = Vector3.zero;
 				cam.Reset ();
 			}
@@ -201,7 +201,7 @@ namespace AmbientAudio {
 		}
 
 		public void ApplySkierState( float iInterpolationFactor ) {
-			Vector3Data direction = m_Target.GetStatus();
+			Vector3Data direction = m_Target.GetHeading();
 			Vector3 forward = direction.ToVector3();
 			Vector3 velocity = m_Target.GetNormal().ToVector3();
 

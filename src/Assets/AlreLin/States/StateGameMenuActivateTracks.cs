@@ -35,7 +35,7 @@ namespace App.Achievements
       StateNetworkTransfer controller = (object) message as StateNetworkTransfer;
       if ((UnityEngine.Object) controller != (UnityEngine.Object) null)
       {
-        if (controller.IsTransferring())
+        if (controller.IsTransferring)
         {
           Result = TrackActivationResult.ActivationResult.RESULT_UPDATE_FAILED;
           NextState();
@@ -68,7 +68,7 @@ namespace App.Achievements
     public override void OnEnter()
     {
       base.OnEnter();
-      abu = true;
+      BlocksInput = true;
       ServiceLocator.Get<MenuStack>().Push(this);
       this.Result = ActivationResult.RESULT_CANCEL;
 

@@ -12,7 +12,7 @@ using Magic.Gui.Unity.Controls;
 
 namespace App.Achievements
 {
-  public class DuelMenu : ProfileSaver
+  public class DuelMenu : MenuScreen
   {
     private Button pendingButton;
     public Button ButtonBack;
@@ -24,9 +24,9 @@ namespace App.Achievements
     public bool IsReady;
     public RaceType SelectedRaceType = RaceType.UNDEFINED;
 
-    protected override void ShowDefaultContent()
+    protected override void OnBackRequested()
     {
-      if (this.CheckInvitations())
+      if (this.CloseSubScreen())
         this.CanvasContent.isVisible = true;
       else
         this.ChangeState<MainMenuScreen>();
@@ -100,9 +100,9 @@ namespace App.Achievements
         this.OpenSubmenu(button);
     }
 
-    protected override bool CheckInvitations()
+    protected override bool CloseSubScreen()
     {
-      bool b = base.CheckInvitations();
+      bool b = base.CloseSubScreen();
       if (b)
         this.UpdateInvitations();
       return b;
@@ -112,9 +112,9 @@ namespace App.Achievements
     {
       this.CanvasContent.isVisible = false;
       if (button == this.ButtonPublicDuel)
-        this.A((ServiceLocator) ServiceLocator.Get<PublicDuelMenu>());
+        this.ShowSubScreen((ServiceLocator) ServiceLocator.Get<PublicDuelMenu>());
       else if (button == this.ButtonFriendDuel)
-        this.A((ServiceLocator) ServiceLocator.Get<FriendDuelMenu>());
+        this.ShowSubScreen((ServiceLocator) ServiceLocator.Get<FriendDuelMenu>());
     }
 
     private void OnPublicDuelClick(Button button)
@@ -129,7 +129,7 @@ namespace App.Achievements
 
     private void OnBackClick(Button button)
     {
-      this.ShowDefaultContent();
+      this.OnBackRequested();
     }
   }
 }

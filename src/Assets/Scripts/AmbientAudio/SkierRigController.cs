@@ -328,7 +328,7 @@ namespace AmbientAudio
 
         public void SetWorldFlag(bool value)
         {
-            mRagdoll.SetWorldFlag(value);
+            mRagdoll.SetFrozen(value);
         }
 
         public void SimulateStep(PhysicBody target)
@@ -408,7 +408,7 @@ namespace AmbientAudio
             if (outputTransform != null)
             {
                 outputTransform.position = mRootBody.Position.ToVector3();
-                outputTransform.rotation = mRootBody.Attitude.ToQuaternion().ToUnityQuaternion();
+                outputTransform.rotation = mRootBody.Attitude.ToQuaternion().ToQuaternion();
             }
         }
 

@@ -108,7 +108,7 @@ public class RadioButtonAction : TimedCheck
             }
         }
 
-        if (this._Button != null && this._Button.IsEffectivelyEnabled() && this._Button.isVisible)
+        if (this._Button != null && ((Magic.Gui.Unity.Controls.Control)this._Button).IsEffectivelyEnabled() && this._Button.isVisible)
         {
             this._Button.SetEnabled(!this._Button.GetBottom());
 
@@ -171,7 +171,7 @@ public class TextInputAction : TimedCheck
             }
         }
 
-        if (this._TextInput != null && this._TextInput.IsEffectivelyEnabled() && this._TextInput.isVisible)
+        if (this._TextInput != null && ((Magic.Gui.Unity.Controls.Control)this._TextInput).IsEffectivelyEnabled() && this._TextInput.isVisible)
         {
             this._TextInput.SetText(this._Text);
 

@@ -11,6 +11,14 @@ public class WebViewPluginManager : PluginManager
 		return "WebViewPlugin";
 	}
 
+	/// <summary>
+	/// Forgets the login that the web view's pages hold.
+	/// </summary>
+	public void ResetAuthToken()
+	{
+		Invoke("ResetAuthToken");
+	}
+
 	protected override string InvokeWithOutput(string methodName, out string resultMessage, params string[] args)
 	{
 		switch (methodName)

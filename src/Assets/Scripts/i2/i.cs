@@ -20,7 +20,7 @@ namespace App.Commands {
             string o;
             XmlInAppProduct p;
             string s, t;
-            JW u;
+            JsonRecord u;
             string w;
             IabAndroidManager.InventoryItemMatcher q =new IabAndroidManager.InventoryItemMatcher();
             n = this.SplitEscaped(m);
@@ -43,9 +43,9 @@ namespace App.Commands {
                     if (!q.Item.Owned) {
                         Global.LogCategory(LogCat.IN_APP_PURCHASE, "purchase of product " + q.Item.ProductId + " could not be veryified");
                     }
-                    u = JW.A(s);
+                    u = JsonRecord.Parse(s);
                     if (u != null) {
-                        u.A("productId", out w);
+                        u.Get("productId", out w);
                         if (q.Item.ProductId != w) {
                             Global.LogCategory(LogCat.IN_APP_PURCHASE, "productId of purchase does not match json data");
                             q.Item.Owned = false;
@@ -79,8 +79,8 @@ namespace App.Commands {
             base.Refresh();
         }
 
-        public override void OnCreate () {
-            base.OnCreate();
+        public override void Initialize () {
+            base.Initialize();
             IabAndroidPlugin m = ServiceLocator.Get<IabAndroidPlugin>();
             this.AddChild(m);
             Billing = m;
@@ -97,7 +97,7 @@ namespace App.Commands {
                 return false;
             }
             Global.LogCategory(LogCat.IN_APP_PURCHASE, "28");
-            JW p=JW.A(n);
+            JsonRecord p=JsonRecord.Parse(n);
             if (p == null) {
                 Global.LogErrorCategory (LogCat.IN_APP_PURCHASE, "failed to parse " + n, null);
                 this.RaiseResult (InAppManager.IabResult.ERROR_GENERAL);
@@ -105,7 +105,7 @@ namespace App.Commands {
             }
             string q, s;
             long t;
-            p.A("productId", out q).A("orderId", out s).A("purchaseTime", out t);
+            p.Get("productId", out q).Get("orderId", out s).Get("purchaseTime", out t);
             m = new string[]{ "purchase", q, s, t.ToString() };
             return base.HandlePurchase(m);
         }
@@ -127,12 +127,12 @@ namespace App.Commands {
         }
 
         protected bool ConfirmPurchase(string m, string n) {
-            dS o=new dS();
+            Sha1Hash o=new Sha1Hash();
             byte[] p = o.ComputeHash (Encoding.UTF8.GetBytes (m));
             Byte[] q = Convert.FromBase64String (n);
-            dr s =new dr(new dO (keyExponent), new dO (keyModulus), false);
-            Byte[] t = new Byte[s.A()];
-            s.a(q, 0, t, 0);
+            RsaCipher s =new RsaCipher(new BigNumber (keyExponent), new BigNumber (keyModulus), false);
+            Byte[] t = new Byte[s.GetOutputSize()];
+            s.ProcessBlock(q, 0, t, 0);
             bool u = true;
             for (int v = 0; v < p.Length; v++) {
                 u = u && p[v] == t[t.Length - p.Length + v];
@@ -218,8 +218,8 @@ namespace App.Commands {
             base.Refresh();
         }
 
-        public override void OnCreate () {
-            base.OnCreate();
+        public override void Initialize () {
+            base.Initialize();
             IabIosPlugin m = ServiceLocator.Get<IabIosPlugin>();
             this.AddChild(m);
             Billing = m;

@@ -19,9 +19,9 @@ namespace App.Replay
     public override void ResetState()
     {
       base.ResetState();
-      float num1 = this.GameContext.EnterGhostMode();
+      float num1 = this.GameContext.SlipAngle();
       float num2 = 0.001f - num1 * 0.002f * 0.1f;
-      if (!this.GameContext.IsRacing())
+      if (!this.GameContext.IsBraking())
       {
         if (this.racingFrames > 0)
         {
@@ -42,7 +42,7 @@ namespace App.Replay
       float num1 = 0.5f;
       float num2 = 0.1f;
       float num3 = 0.8f;
-      SkiSettings settings = this.GameContext.Context.b();
+      SkiSettings settings = this.GameContext.Context.GetSettings();
       this.SkiStats.Jump = (int) ((double) settings.Jump * (1.0 - (double) num1 + (double) this.performance * (double) num1));
       this.SkiStats.Stability = (int) ((double) settings.Stability * (1.0 - (double) num2 + (double) this.performance * (double) num2));
       this.SkiStats.Speed = (int) ((double) settings.Speed * (1.0 - (double) num3 + (double) this.performance * (double) num3));

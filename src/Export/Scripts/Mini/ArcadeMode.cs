@@ -105,7 +105,7 @@ namespace App.Replay
         if ((double) this.skiBoostTimer <= 0.0)
         {
           Global.LogMessage("restore ski settings");
-          this.SkiStats = new SkiSettings(this.GameContext.Context.b());
+          this.SkiStats = new SkiSettings(this.GameContext.Context.GetSettings());
           this.SetLocked(true);
         }
       }
@@ -118,7 +118,7 @@ namespace App.Replay
             this.SetRenderersEnabled(this.items[index].Instance, true);
           else
             this.SetRenderersEnabled(this.items[index].Instance, false);
-          if ((double) (position - this.GameContext.ApplyEquipment()).SqrMagnitude() < (double) num2)
+          if ((double) (position - this.GameContext.Position()).SqrMagnitude() < (double) num2)
           {
             ArcadeMode.ItemKind kind = this.items[index].Kind;
             if (kind == ArcadeMode.ItemKind.Interrogation)
@@ -148,25 +148,25 @@ namespace App.Replay
                 break;
               case ArcadeMode.ItemKind.Agile:
                 Global.LogMessage("collected agile ski");
-                this.SkiStats.Jump = this.GameContext.Context.b().Jump;
-                this.SkiStats.Speed = this.GameContext.Context.b().Speed + 30;
-                this.SkiStats.Stability = this.GameContext.Context.b().Stability;
+                this.SkiStats.Jump = this.GameContext.Context.GetSettings().Jump;
+                this.SkiStats.Speed = this.GameContext.Context.GetSettings().Speed + 30;
+                this.SkiStats.Stability = this.GameContext.Context.GetSettings().Stability;
                 this.SetLocked(true);
                 this.skiBoostTimer = 7f;
                 break;
               case ArcadeMode.ItemKind.Edgy:
                 Global.LogMessage("collected edgy ski");
-                this.SkiStats.Jump = this.GameContext.Context.b().Jump;
-                this.SkiStats.Speed = this.GameContext.Context.b().Speed;
-                this.SkiStats.Stability = this.GameContext.Context.b().Stability + 50;
+                this.SkiStats.Jump = this.GameContext.Context.GetSettings().Jump;
+                this.SkiStats.Speed = this.GameContext.Context.GetSettings().Speed;
+                this.SkiStats.Stability = this.GameContext.Context.GetSettings().Stability + 50;
                 this.SetLocked(true);
                 this.skiBoostTimer = 7f;
                 break;
               case ArcadeMode.ItemKind.Fast:
                 Global.LogMessage("collected fast ski");
-                this.SkiStats.Jump = this.GameContext.Context.b().Jump + 50;
-                this.SkiStats.Speed = this.GameContext.Context.b().Speed;
-                this.SkiStats.Stability = this.GameContext.Context.b().Stability;
+                this.SkiStats.Jump = this.GameContext.Context.GetSettings().Jump + 50;
+                this.SkiStats.Speed = this.GameContext.Context.GetSettings().Speed;
+                this.SkiStats.Stability = this.GameContext.Context.GetSettings().Stability;
                 this.SetLocked(true);
                 this.skiBoostTimer = 7f;
                 break;

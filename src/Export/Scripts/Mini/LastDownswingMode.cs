@@ -16,7 +16,7 @@ namespace App.Replay
       bool flag;
       int num2;
       float num3;
-      for (flag = this.GameContext.Context.a().eO.A(((SkierBase) this.GameContext).GetLevelIndex() - 30, out num2, out num3); flag; flag = this.GameContext.Context.a().eO.A(((SkierBase) this.GameContext).GetLevelIndex() - 30, out num2, out num3))
+      for (flag = this.GameContext.Context.GetCurrentRound().KeyEvents.ReadKeyEvent(((SkierBase) this.GameContext).GetLevelIndex() - 30, out num2, out num3); flag; flag = this.GameContext.Context.GetCurrentRound().KeyEvents.ReadKeyEvent(((SkierBase) this.GameContext).GetLevelIndex() - 30, out num2, out num3))
       {
         switch (num2)
         {

@@ -229,8 +229,8 @@ namespace App.Replay
       int num = int.MaxValue;
       foreach (GetGhostCommand.GhostInfo current in this.TrackData.ActiveSkiers)
       {
-        if (current.Entry != null && current.Entry.aiB < num)
-          num = current.Entry.aiB;
+        if (current.Entry != null && current.Entry.Score < num)
+          num = current.Entry.Score;
       }
       if (num >= int.MaxValue)
         return;
@@ -242,7 +242,7 @@ namespace App.Replay
       if ((Object) this.GroundMap == (Object) null)
         return -1f;
       Color c;
-      if (!this.GroundMap.TrySampleFeature(this.GameContext.ApplyEquipment(), out c, true))
+      if (!this.GroundMap.TrySampleFeature(this.GameContext.Position(), out c, true))
         return -1f;
       return c.a;
     }
@@ -252,10 +252,10 @@ namespace App.Replay
       if ((Object) this.CrashMap != (Object) null)
       {
         Color c;
-        bool flag = this.CrashMap.TrySampleFeature(this.GameContext.ApplyEquipment(), out c, false);
+        bool flag = this.CrashMap.TrySampleFeature(this.GameContext.Position(), out c, false);
         if (!flag || !((double) c.a >= (double) this.CrashLimit))
         {
-          if (!this.GameContext.IsStopped())
+          if (!this.GameContext.IsCrashing())
             Global.LogCategoryMessage(LogCat.PHYSICS, "CrashMap value: " + (object) c.a + " limit: " + (object) this.CrashLimit + " worked: " + (object) flag);
           this.SetCrashed(true);
           return true;
@@ -294,12 +294,12 @@ namespace App.Replay
       float fraction = (checkpointTime - this.GameContext.GetRecordedSpeed()) / (this.GameContext.GetProgress() - this.GameContext.GetRecordedSpeed());
       int timeStamp = (int) ((elapsed + this.TimeSource.timeStep * fraction) * 1000f);
       this.Events.Add((RecordBase) new SectorRecord(this.CheckpointIndex, timeStamp, false));
-      this.GameContext.Context.a().eM.Add(timeStamp);
+      this.GameContext.Context.GetCurrentRound().CheckPointTimes.Add(timeStamp);
       ++this.CheckpointIndex;
       if (this.CheckpointIndex >= this.CheckpointTimes.Count)
       {
         Global.LogCategory(LogCat.PHYSICS, "Finish, finaltime = " + (object) timeStamp);
-        this.GameContext.Context.a().en = timeStamp;
+        this.GameContext.Context.GetCurrentRound().FinalTime = timeStamp;
         int num = this.BestTargetTime - timeStamp;
         if (this.BestTargetTime == 0 || num >= 0)
           this.FinishPlace = 1;
@@ -326,7 +326,7 @@ namespace App.Replay
     {
       int num;
       float dist;
-      for (bool flag = this.GameContext.Context.a().eO.A(((SkierBase) this.GameContext).GetLevelIndex(), out num, out dist); flag; flag = this.GameContext.Context.a().eO.A(((SkierBase) this.GameContext).GetLevelIndex(), out num, out dist))
+      for (bool flag = this.GameContext.Context.GetCurrentRound().KeyEvents.ReadKeyEvent(((SkierBase) this.GameContext).GetLevelIndex(), out num, out dist); flag; flag = this.GameContext.Context.GetCurrentRound().KeyEvents.ReadKeyEvent(((SkierBase) this.GameContext).GetLevelIndex(), out num, out dist))
       {
         switch (num)
         {
@@ -398,7 +398,7 @@ namespace App.Replay
 
     public virtual float EstimateSpeed()
     {
-      float num1 = (this.GameContext.ApplyEquipment() - this.GameContext.StopShadow()).Magnitude();
+      float num1 = (this.GameContext.Position() - this.GameContext.PreviousPosition()).Magnitude();
       float num2 = 2f * num1;
       float num3 = this.GameContext.GetProgress() - num2 - 1f;
       float num4 = this.GameContext.GetProgress() + num2 + 1f;
@@ -406,7 +406,7 @@ namespace App.Replay
       float num6 = MathUtil.Min(num5, this.GameContext.PathSpline.GetLength());
       float num7 = MathUtil.Max(num4, 0.0f);
       float num8 = MathUtil.Min(num7, this.GameContext.PathSpline.GetLength());
-      return this.GameContext.PathSpline.FindNearestPosition(this.GameContext.ApplyEquipment(), num6, num8, false);
+      return this.GameContext.PathSpline.FindNearestPosition(this.GameContext.Position(), num6, num8, false);
     }
 
     public virtual void UpdateProgress()
@@ -416,16 +416,16 @@ namespace App.Replay
       this.TryPreviewCheckpoint();
       while (this.CheckpointIndex < this.CheckpointTimes.Count && this.TryPassCheckpoint())
         ;
-      if (this.GameContext.IsRacing())
+      if (this.GameContext.IsBraking())
       {
-        if ((double) this.GameContext.ApplyLodQuality() < 10.0 && (double) this.GameContext.EnableRagdoll() >= 10.0)
-          this.Events.Add((RecordBase) new TimedRecord(this.GameContext.IsRacing(), this.GameContext.EnableRagdoll()));
+        if ((double) this.GameContext.KneeAngle() < 10.0 && (double) this.GameContext.BodyLean() >= 10.0)
+          this.Events.Add((RecordBase) new TimedRecord(this.GameContext.IsBraking(), this.GameContext.BodyLean()));
       }
       else
       {
-        if (!this.GameContext.GetLevelIndex() || (double) this.GameContext.ApplyLodQuality() < 10.0)
+        if (!this.GameContext.IsLanded() || (double) this.GameContext.KneeAngle() < 10.0)
           return;
-        this.Events.Add((RecordBase) new TimedRecord(this.GameContext.IsRacing(), this.GameContext.EnableRagdoll()));
+        this.Events.Add((RecordBase) new TimedRecord(this.GameContext.IsBraking(), this.GameContext.BodyLean()));
       }
     }
 

@@ -19,7 +19,7 @@ namespace App.Replay
 
     public override float EstimateSpeed()
     {
-      return this.GameContext.PathSpline.FindNearestPosition(this.GameContext.ApplyEquipment(), false);
+      return this.GameContext.PathSpline.FindNearestPosition(this.GameContext.Position(), false);
     }
   }
 }

@@ -79,9 +79,9 @@ namespace App.Achievements
 
 		protected static float dimmedAlpha = 0.3f;
 
-		public override void OnContextSet(GameMessage message)
+		public override void HandleMessage(GameMessage message)
 		{
-			base.OnContextSet(message);
+			base.HandleMessage(message);
 			StateNetworkTransfer transfer = message as StateNetworkTransfer;
 			if (transfer != null)
 			{
@@ -98,10 +98,9 @@ namespace App.Achievements
 			}
 		}
 
-		public override void OnLoad()
+		public override void OnEnter()
 		{
-			base.OnLoad();
-			this.isPersistent = true;
+			base.OnEnter();
 			this.repository = ServiceLocator.Get<AchievementManager>();
 			this.achievementConfig = Configuration.AppConfig.GetSection<XmlAppSectionAchievements>();
 			this.RequestData();
@@ -317,15 +316,15 @@ namespace App.Achievements
 			else
 			{
 				string prefix = "AchievementTri";
-				this.TextName.SetText(Localization.Get(prefix + item.record.Id.ToString()));
-				string description = Localization.Get(prefix + "Desc" + item.record.Id.ToString());
+				this.TextName.SetText(Localization.Get(prefix + item.record.id.ToString()));
+				string description = Localization.Get(prefix + "Desc" + item.record.id.ToString());
 				string hint = Localization.GetOrDefault(prefix + "Hint", string.Empty);
 				if (!string.IsNullOrEmpty(hint))
 				{
 					description = description + " " + hint;
 				}
 				this.TextDescription.SetText(description);
-				this.TextValue.SetText(item.record.Value + " x");
+				this.TextValue.SetText(item.record.appId + " x");
 			}
 		}
 
@@ -352,12 +351,12 @@ namespace App.Achievements
 						entry = this.repository.GetCollectibleAchievements().FirstOrDefault(new Func<AchievementTournamentEntry, bool>(matcher.MatchesAchievement));
 						if (entry == null)
 						{
-							entry = new AchievementTournamentEntry(Convert.ToInt32(matcher.achievement.Id), matcher.achievement.Value, levelId, matcher.achievement.WeatherId, matcher.achievement.Track, matcher.achievement.Tournament);
+							entry = new AchievementTournamentEntry(Convert.ToInt32(matcher.achievement.id), matcher.achievement.appId, levelId, matcher.achievement.WeatherId, matcher.achievement.Track, matcher.achievement.Tournament);
 						}
 					}
 					else
 					{
-						entry = new AchievementTournamentEntry(Convert.ToInt32(matcher.achievement.Id), 0, levelId, matcher.achievement.WeatherId, 0, 0);
+						entry = new AchievementTournamentEntry(Convert.ToInt32(matcher.achievement.id), 0, levelId, matcher.achievement.WeatherId, 0, 0);
 					}
 					string prefix = string.Empty;
 					if (this.selectedItem.icon != null)
@@ -387,7 +386,7 @@ namespace App.Achievements
 				Localization.Get(string.Concat(new object[]
 				{
 					prefix,
-					matcher.achievement.Id,
+					matcher.achievement.id,
 					"_",
 					matcher.achievement.WeatherId
 				})),
@@ -398,13 +397,13 @@ namespace App.Achievements
 			{
 				prefix,
 				"Desc",
-				matcher.achievement.Id,
+				matcher.achievement.id,
 				"_",
 				matcher.achievement.WeatherId
 			}));
 			if (window == null)
 			{
-				window = new WeatherWindow(matcher.achievement.Id, matcher.achievement.Level, matcher.achievement.WeatherId, matcher.achievement.Track, matcher.achievement.Tournament);
+				window = new WeatherWindow(matcher.achievement.id, matcher.achievement.Level, matcher.achievement.WeatherId, matcher.achievement.Track, matcher.achievement.Tournament);
 			}
 			int target = window.To;
 			description = description.Replace("%c%", target.ToString());
@@ -416,14 +415,14 @@ namespace App.Achievements
 			{
 				prefix,
 				"Value",
-				matcher.achievement.Id,
+				matcher.achievement.id,
 				"_",
 				matcher.achievement.WeatherId
 			}));
-			valueText = valueText.Replace("%c%", matcher.achievement.Value.ToString());
-			valueText = valueText.Replace("%m%", (matcher.achievement.Value * 0.001f).ToString("0.00"));
-			valueText = valueText.Replace("%km%", (matcher.achievement.Value * 0.001f).ToString("0.00"));
-			valueText = valueText.Replace("%t%", this.FormatTime(matcher.achievement.Value));
+			valueText = valueText.Replace("%c%", matcher.achievement.appId.ToString());
+			valueText = valueText.Replace("%m%", (matcher.achievement.appId * 0.001f).ToString("0.00"));
+			valueText = valueText.Replace("%km%", (matcher.achievement.appId * 0.001f).ToString("0.00"));
+			valueText = valueText.Replace("%t%", this.FormatTime(matcher.achievement.appId));
 			this.TextValue.SetText(valueText);
 		}
 
@@ -520,14 +519,14 @@ namespace App.Achievements
 				if (entry != null)
 				{
 					TournamentRankMatcher rankMatcher = new TournamentRankMatcher();
-					rankMatcher.rankingId = entry.Id;
+					rankMatcher.rankingId = entry.id;
 					XmlAppTournamentAchievement bestTournament = this.achievementConfig.Tournaments.FirstOrDefault(new Func<XmlAppTournamentAchievement, bool>(rankMatcher.MatchesRankingId));
 					if (list.Count > 1)
 					{
 						foreach (AchievementTrackEntry candidate in list)
 						{
 							TournamentIdMatcher idMatcher = new TournamentIdMatcher();
-							idMatcher.tournamentId = candidate.Id.ToString();
+							idMatcher.tournamentId = candidate.id.ToString();
 							XmlAppTournamentAchievement tournament = this.achievementConfig.Tournaments.FirstOrDefault(new Func<XmlAppTournamentAchievement, bool>(idMatcher.MatchesTournamentId));
 							if (tournament.Ranking < bestTournament.Ranking)
 							{
@@ -602,7 +601,7 @@ namespace App.Achievements
 			}
 			if (needsTransfer)
 			{
-				((GameMessage)this).SwitchTo(ServiceLocator.Get<StateNetworkTransfer>());
+				this.AddChild(ServiceLocator.Get<StateNetworkTransfer>());
 				return;
 			}
 			this.SetupScreen();
@@ -629,8 +628,8 @@ namespace App.Achievements
 						this.ApplyImageAlpha(image, item, false);
 						return false;
 					}
-					this.ApplyImageAlpha(image, item, record.Value >= window.To);
-					return record.Value >= window.To;
+					this.ApplyImageAlpha(image, item, record.appId >= window.To);
+					return record.appId >= window.To;
 				}
 				else
 				{
@@ -640,12 +639,12 @@ namespace App.Achievements
 			}
 			if (record is TriggeredAchievementRecord)
 			{
-				bool hasTriggered = ServiceLocator.Get<OfflineProfileService>().GetPlayerProfile().Achievements.HasTriggeredAchievement(record.Id);
-				this.ApplyImageAlpha(image, item, hasTriggered || record.Value > 0);
-				return hasTriggered || record.Value > 0;
+				bool hasTriggered = ServiceLocator.Get<OfflineProfileService>().GetPlayerProfile().Achievements.HasTriggeredAchievement(record.id);
+				this.ApplyImageAlpha(image, item, hasTriggered || record.appId > 0);
+				return hasTriggered || record.appId > 0;
 			}
-			this.ApplyImageAlpha(image, item, record.Value > 0);
-			return record.Value > 0;
+			this.ApplyImageAlpha(image, item, record.appId > 0);
+			return record.appId > 0;
 		}
 
 		private void FillPage(Canvas canvas, int pageIndex, int pageSize)
@@ -719,7 +718,7 @@ namespace App.Achievements
 
 			internal bool MatchesAchievement(AchievementTournamentEntry candidate)
 			{
-				return candidate.Id == this.achievement.Id && candidate.WeatherId == this.achievement.WeatherId && candidate.Level == Convert.ToInt32(this.level.Id);
+				return candidate.id == this.achievement.id && candidate.WeatherId == this.achievement.WeatherId && candidate.Level == Convert.ToInt32(this.level.Id);
 			}
 
 			public int levelIndex;
@@ -733,7 +732,7 @@ namespace App.Achievements
 		{
 			internal bool MatchesEntry(WeatherWindow candidate)
 			{
-				return candidate.Level == this.achievement.Level && candidate.Id == this.achievement.Id && candidate.Weather == this.achievement.WeatherId;
+				return candidate.Level == this.achievement.Level && candidate.Id == this.achievement.id && candidate.Weather == this.achievement.WeatherId;
 			}
 
 			public AchievementTournamentEntry achievement;
@@ -743,7 +742,7 @@ namespace App.Achievements
 		{
 			internal bool MatchesIdAndWeather(AchievementTournamentEntry candidate)
 			{
-				return candidate.Id.ToString().Equals(this.idText) && candidate.WeatherId == this.weather;
+				return candidate.id.ToString().Equals(this.idText) && candidate.WeatherId == this.weather;
 			}
 
 			internal bool MatchesLevelId(XmlAppAchievementLevel candidate)
@@ -792,7 +791,7 @@ namespace App.Achievements
 		{
 			internal bool MatchesTriggeredRecord(TriggeredAchievementRecord candidate)
 			{
-				return candidate.Id.ToString().Equals(this.triggerId);
+				return candidate.id.ToString().Equals(this.triggerId);
 			}
 
 			internal bool MatchesTriggerId(XmlAppTriggeredAchievement candidate)
@@ -807,7 +806,7 @@ namespace App.Achievements
 		{
 			internal bool MatchesLevelEntry(WeatherWindow candidate)
 			{
-				return candidate.Level == this.achievement.Level && candidate.Id == this.achievement.Id && candidate.Weather == this.achievement.WeatherId;
+				return candidate.Level == this.achievement.Level && candidate.Id == this.achievement.id && candidate.Weather == this.achievement.WeatherId;
 			}
 
 			public AchievementTournamentEntry achievement;

@@ -22,7 +22,7 @@ namespace App.Controls
 	using Magic.Game.Common.User;
 	using UE = UnityEngine;
 	
-	public class RaceFinishedDuelState : ProfileSaver
+	public class RaceFinishedDuelState : MenuScreen
 	{
 		private const float FadeDuration = 0.5f;
 		private const float FadeInterval = 3f;
@@ -118,20 +118,20 @@ namespace App.Controls
 			this.autoContinueTimer = 5f;
 		}
 		
-		protected override void ApplyMenuState(ServiceLocator m)
+		protected override void ShowSubScreen(ServiceLocator m)
 		{
-			base.ApplyMenuState(m);
+			base.ShowSubScreen(m);
 			
-			if (PreviousState != null)
+			if (currentSubScreen != null)
 			{
 				ButtonHome.isVisible = false;
 				ButtonBack.isVisible = true;
 			}
 		}
 		
-		protected override void RefreshNavigation()
+		protected override void OnBackRequested()
 		{
-			if (this.U())
+			if (this.CloseSubScreen())
 			{
 				if (this.CanvasContent != null && !Get<RaceTrackController>().IsActiveState())
 				{
@@ -147,9 +147,9 @@ namespace App.Controls
 			}
 		}
 		
-		protected override void MarkAdPending()
+		protected override void LayoutPages()
 		{
-			base.MarkAdPending();
+			base.LayoutPages();
 			this.adOffsetPending = true;
 		}
 		
@@ -157,22 +157,22 @@ namespace App.Controls
 		{
 			base.HandleMessage(m);
 			
-			if (m is hL)
+			if (m is FacebookRankingState)
 			{
-				hL n = m as hL;
+				FacebookRankingState n = m as FacebookRankingState;
 				
-				if (n.aNv != null)
+				if (n.Entries != null)
 				{
 					int o = 0;
 					
-					for (int p = 0; p < n.aNv.Count; p++)
+					for (int p = 0; p < n.Entries.Count; p++)
 					{
-						if (n.aNv[p].Id > 0)
+						if (n.Entries[p].Id > 0)
 						{
-							n.aNv[p].Id = p + 1;
+							n.Entries[p].Id = p + 1;
 						}
 						
-						if (n.aNv[p].Name.Equals(this.playerName))
+						if (n.Entries[p].Name.Equals(this.playerName))
 						{
 							o = p;
 						}
@@ -180,24 +180,24 @@ namespace App.Controls
 					
 					int q = !this.adManager.IsLoaded() ? 9 : 7;
 					
-					if (n.aNv.Count > q)
+					if (n.Entries.Count > q)
 					{
-						GetRankingCommand.RankingEntry r = n.aNv[o];
-						n.aNv = n.aNv.GetRange(0, q);
+						GetRankingCommand.RankingEntry r = n.Entries[o];
+						n.Entries = n.Entries.GetRange(0, q);
 						
 						if (o >= q)
 						{
-							n.aNv[n.aNv.Count - 1] = r;
+							n.Entries[n.Entries.Count - 1] = r;
 						}
 						
-						o = n.aNv.FindIndex(new Predicate<GetRankingCommand.RankingEntry>(this.IsPlayerEntry));
+						o = n.Entries.FindIndex(new Predicate<GetRankingCommand.RankingEntry>(this.IsPlayerEntry));
 					}
 					
-					this.rankingPages[2].Players = n.aNv;
+					this.rankingPages[2].Players = n.Entries;
 					this.rankingPages[2].SelectedIndex = o;
 				}
 				
-				if (n.aG())
+				if (n.HasResults())
 				{
 					this.SwitchRanking(2);
 				}
@@ -256,7 +256,7 @@ namespace App.Controls
 			list2.Add(this.isPublicDuel || !this.race.Replay.IsFinished ? (!this.isPublicDuel && !flag1 ? "new" : "next") : "replay");
 			List<string> list = list2;
 			this.SetScreenState((ScreenState)GuiReader.LoadGui(this, "StateGameRaceFinishedDuel", list));
-			this.ah();
+			this.InitMenuBar();
 			
 			if (this.ButtonNextDuel != null)
 			{
@@ -316,15 +316,15 @@ namespace App.Controls
 			
 			this.CanvasMenuBar.isVisible = false;
 			this.menuBarVisible = false;
-			this.playerName = this.race.World().A().Context.Entry.amx;
+			this.playerName = this.race.World().CameraTargetSkier.Context.Entry.EntryName;
 			this.fadeTimer = -1f;
 			UE.GameObject gameObject = UE.GameObject.Find("EndCamera");
 			
 			if (gameObject != null)
 			{
-				this.race.World().J();
-				this.race.World().NH.GetComponent<TargetCameraBase>().Pause = true;
-				this.cameraTransform = this.race.World().NH.transform;
+				this.race.World().BeginFinish();
+				this.race.World().CameraObject.GetComponent<TargetCameraBase>().Pause = true;
+				this.cameraTransform = this.race.World().CameraObject.transform;
 				this.cameraParent = this.cameraTransform.parent;
 				this.cameraTransform.parent = gameObject.transform;
 				this.cameraTransform.localPosition = UE.Vector3.zero;
@@ -340,8 +340,8 @@ namespace App.Controls
 				return;
 			}
 			
-			this.playerData = this.race.World().b().Context;
-			SkierPhysicsController cc = global::System.Linq.Enumerable.FirstOrDefault<SkierPhysicsController>(this.race.World().c(), new Func<SkierPhysicsController, bool>(this.IsOpponent));
+			this.playerData = this.race.World().FocusSkier.Context;
+			SkierPhysicsController cc = global::System.Linq.Enumerable.FirstOrDefault<SkierPhysicsController>(this.race.World().Skiers, new Func<SkierPhysicsController, bool>(this.IsOpponent));
 			
 			if (cc != null)
 			{
@@ -439,7 +439,7 @@ namespace App.Controls
 			
 			if (m == this.ButtonSettings)
 			{
-				this.ApplyMenuState(Get<PlainAvatarOptions>());
+				this.ShowSubScreen(Get<PlainAvatarOptions>());
 			}
 		}
 		
@@ -457,13 +457,13 @@ namespace App.Controls
 		
 		protected void OpenRaceHub()
 		{
-			this.U();
-			this.ChangeState<Cp>();
+			this.CloseSubScreen();
+			this.ChangeState<RaceRestartState>();
 		}
 		
 		protected virtual bool HasBlockingPopup()
 		{
-			return this.A(new Predicate<GameMessage>(IsBlockingPopup)) != null || this.CanvasDuelResult.isVisible;
+			return this.FindChild(new Predicate<GameMessage>(IsBlockingPopup)) != null || this.CanvasDuelResult.isVisible;
 		}
 		
 		protected virtual void ShowMessage(string m)
@@ -746,14 +746,14 @@ namespace App.Controls
 		
 		private void ExitToNextState(bool m)
 		{
-			this.U();
+			this.CloseSubScreen();
 			
 			if (m)
 			{
 				RaceTrackController cg = Get<RaceTrackController>();
 				ReplayStartState ct = Get<ReplayStartState>();
-				ct.ReplaySource = cg.World().b().Context;
-				ct.ReplayData = cg.Ghosts.er;
+				ct.ReplaySource = cg.World().FocusSkier.Context;
+				ct.ReplayData = cg.Ghosts.LeaderRank;
 				this.ChangeState<ReplayStartState>();
 			}
 			else
@@ -775,7 +775,7 @@ namespace App.Controls
 			
 			if (this.rankingIndex == 2 && this.rankingPages.Count >= 2 && this.rankingPages[2].Players == null)
 			{
-				this.PushState<hL>();
+				this.PushState<FacebookRankingState>();
 				return;
 			}
 			
@@ -821,7 +821,7 @@ namespace App.Controls
 		
 		private void TryContinue()
 		{
-			if (this.CanvasContent.isVisible || this.PreviousState != null)
+			if (this.CanvasContent.isVisible || this.currentSubScreen != null)
 			{
 				return;
 			}
@@ -895,7 +895,7 @@ namespace App.Controls
 		
 		private void OnBackPressed(Magic.Gui.Unity.Controls.Button button)
 		{
-			this.RefreshNavigation();
+			this.OnBackRequested();
 		}
 		
 		private void OnRankingPressed(Magic.Gui.Unity.Controls.Button button)
@@ -905,7 +905,7 @@ namespace App.Controls
 		
 		private void OnSettingsPressed(Magic.Gui.Unity.Controls.Button button)
 		{
-			this.alh.A(this, () => this.OnButtonPressed(button));
+			DeferredExecutor.Run(this, () => this.OnButtonPressed(button));
 		}
 		
 		private void OnHomePressed(Magic.Gui.Unity.Controls.Button button)
@@ -915,7 +915,7 @@ namespace App.Controls
 		
 		private bool IsOpponent(SkierPhysicsController skier)
 		{
-			return skier != this.race.World().b();
+			return skier != this.race.World().FocusSkier;
 		}
 		
 		private bool IsPlayerEntry(GetRankingCommand.RankingEntry m)

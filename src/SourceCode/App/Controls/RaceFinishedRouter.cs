@@ -47,7 +47,7 @@ namespace App.Controls
                     loStateGameFinished.GlobalRankings = loResultData.FirstRankings;
                     loStateGameFinished.LocalRankings = loResultData.SecondRankings;
     
-                    Get<PublicDuelMenu>().SetRanking(loResultData.SecondRankings);
+                    Get<PublicDuelMenu>().Ranking = loResultData.SecondRankings;
                 }
     
                 GetNumInvitationsRequest loFriendDuelMessage = loMessageResultCode.FindCommand<GetNumInvitationsRequest>();
@@ -71,7 +71,7 @@ namespace App.Controls
                 {
                     Get<RaceTrackController>().Replay.IsReady = loFriendNewDuelMessage.Succeeded;
     
-                    this.a(Get<RaceFinishedDuelState>());
+                    this.ChangeState(Get<RaceFinishedDuelState>());
                 }
                 else
                 {
@@ -81,11 +81,11 @@ namespace App.Controls
                     {
                         Get<RaceFinishedDuelState>().FriendDuelData = loFriendResponseDuelMessage.Response;
     
-                        this.a(Get<RaceFinishedDuelState>());
+                        this.ChangeState(Get<RaceFinishedDuelState>());
                     }
                     else
                     {
-                        this.a(Get<RaceFinishedDuelState>());
+                        this.ChangeState(Get<RaceFinishedDuelState>());
                     }
                 }
             }
@@ -114,7 +114,7 @@ namespace App.Controls
     
             loGameInfo.SetProgressAndEndTime(0, 0.0f);
     
-            loGameInfo.Ghosts.A((List<GetGhostCommand.GhostInfo>)null);
+            loGameInfo.Ghosts.SetSkiers((List<GetGhostCommand.GhostInfo>)null);
     
         }
     
@@ -126,7 +126,7 @@ namespace App.Controls
         {
             RaceTrackController loGameInfo = Get<RaceTrackController>();
     
-            RaceGameData finishedTime = loGameInfo.World().b().Context;
+            RaceGameData finishedTime = loGameInfo.World().FocusSkier.Context;
     
             if (finishedTime.Credit == 0)
             {

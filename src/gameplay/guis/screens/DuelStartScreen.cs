@@ -19,7 +19,7 @@ using LightmapTransfer;
 
 namespace App.Controls
 {
-	public class DuelStartScreen : ProfileSaver
+	public class DuelStartScreen : MenuScreen
 	{
 		public Magic.Gui.Unity.Controls.Canvas CanvasContent			= null;
 
@@ -60,20 +60,20 @@ namespace App.Controls
 		{
 		}
 		
-		protected override void UpdateButtonVisibility(ServiceLocator a_cs)
+		protected override void ShowSubScreen(ServiceLocator a_cs)
 		{
-			base.UpdateButtonVisibility(a_cs);
+			base.ShowSubScreen(a_cs);
 			m_adShowing = false;
-			if( CalledBy != null )
+			if( currentSubScreen != null )
 			{
 				ButtonSurrender.isVisible = false;
 				ButtonBack.isVisible = true;
 			}
 		}
 
-		protected override void UpdateMenuState()
+		protected override void OnBackRequested()
 		{
-			if( TryProcessInput() )
+			if( CloseSubScreen() )
 			{
 				if( CanvasContent != null ) CanvasContent.isVisible = true;
 				ButtonSurrender.isVisible = true;
@@ -139,7 +139,7 @@ namespace App.Controls
 			m_menuStack = ServiceLocator.Get<MenuStack>();
 			m_menuStack.Push(this);
 			
-			m_overlayShown = base.IsOverlayShown();
+			m_overlayShown = base.IsHidden();
 
 			m_ad = ServiceLocator.Get<AdMobPluginManager>();
 
@@ -156,7 +156,7 @@ namespace App.Controls
 			LoadingStatus a_model = ServiceLocator.Get<LoadingStatus>(); 
 			if( a_model.isFriendMatch() )
 			{
-				m_track.Open("InitScene",new PostLoadingAction(SetupDuelScreen));
+				m_track.RunAfterLoading("InitScene",new PostLoadingAction(SetupDuelScreen));
 			}
 			else
 			{
@@ -189,15 +189,15 @@ namespace App.Controls
 		{
 			if( !CanvasMenuBar.isVisible ) return;
 			a_isTouched = true;
-			UpdateMenuState();
+			OnBackRequested();
 			
 		}
 		
-		protected override bool TryProcessInput()
+		protected override bool CloseSubScreen()
 		{
-			ServiceLocator a_cs = CalledBy;
+			ServiceLocator a_cs = currentSubScreen;
 			
-			if( base.TryProcessInput() )
+			if( base.CloseSubScreen() )
 			{
 				m_adShowing = true;
 				if( a_cs is AvatarOptions )
@@ -235,12 +235,12 @@ namespace App.Controls
 			{
 				m_ad.SetVisible(m_adShowing);
 			}
-			if (GetShadow() != null)
+			if (GetScreenState() != null)
 			{
-				if (m_overlayShown != IsOverlayShown())
+				if (m_overlayShown != IsHidden())
 				{
-					bool visible = !IsOverlayShown();
-					m_overlayShown = IsOverlayShown();
+					bool visible = !IsHidden();
+					m_overlayShown = IsHidden();
 					m_menuStack.SetVisible(this,visible);
 				}
 				UpdateTimeBar();
@@ -255,20 +255,20 @@ namespace App.Controls
 		protected virtual void OnMenuButtonClicked(Magic.Gui.Unity.Controls.Button a_sender)
 		{
 			if( CanvasContent != null ) CanvasContent.isVisible = false;
-			FocusControl(a_sender);
+			RememberFocus(a_sender);
 			
 			if(a_sender == ButtonSettings)
 			{
-				UpdateButtonVisibility(ServiceLocator.Get<PlainAvatarOptions>());
+				ShowSubScreen(ServiceLocator.Get<PlainAvatarOptions>());
 			}
 			else if(a_sender == ButtonSki)
 			{
 				ServiceLocator.Get<SkiAdvancedScreen>().SetSettings(ServiceLocator.Get<RaceTrackController>().GetSessionSettings());
-				UpdateButtonVisibility(ServiceLocator.Get<SkiAdvancedScreen>());
+				ShowSubScreen(ServiceLocator.Get<SkiAdvancedScreen>());
 			}
 			else if(a_sender == ButtonAvatar)
 			{
-				UpdateButtonVisibility(ServiceLocator.Get<AvatarOptions>());
+				ShowSubScreen(ServiceLocator.Get<AvatarOptions>());
 			}
 		}
 		
@@ -288,7 +288,7 @@ namespace App.Controls
 			{
 				return false;
 			}
-			else if( !ct.World().InGame	)
+			else if( !ct.World().IsTrackReady	)
 			{
 				return false;
 			}
@@ -300,7 +300,7 @@ namespace App.Controls
 			{
 				ct.SpawnSkier();
 			}
-			ct.Ghosts.Clear();
+			ct.Ghosts.ApplyPending();
 			
 			ServiceLocator.Get<RaceHud>().Reset();
 			
@@ -310,9 +310,9 @@ namespace App.Controls
 			string strBike						= ( (bool)xmlEdition.DressCustomization )? "avatar": "non-avatar";
 			
 			List<string> descriptorList			= new List<string>(new string[]{strBike});
-			Load((ScreenState)GuiReader.LoadGui(this,"StateGameRaceStartDuel",descriptorList));
+			SetScreenState((ScreenState)GuiReader.LoadGui(this,"StateGameRaceStartDuel",descriptorList));
 			
-			OnPlacementReady();
+			InitMenuBar();
 			
 			ButtonBack.isVisible = false;
 			
@@ -341,12 +341,12 @@ namespace App.Controls
 				LabelWinsP2.SetText(a_cg.Replay.OpponentItem.Wins.ToString());
 			}
 			
-			GetShadow().Hide();
+			GetScreenState().Show();
 			
 			m_camcut = UnityEngine.GameObject.Find("StartMenuCam");
 			if (m_camcut != null)
 			{
-				m_camera = ct.World().CurrentCamera;
+				m_camera = ct.World().CameraObject;
 				m_cameraParent = m_camera.transform.parent;
 				// locate camera to its cut view
 				m_camera.transform.parent = m_camcut.transform;
@@ -365,7 +365,7 @@ namespace App.Controls
 		
 		private void SendAskSurrenderEvent()
 		{
-			PushState<ConfirmState>().Text.Set(Localization.Get("Duel.AskSurrender"));
+			PushState<ConfirmState>().Text.SetText(Localization.Get("Duel.AskSurrender"));
 		}
 		
 		private void SwitchToReporter( )
@@ -387,7 +387,7 @@ namespace App.Controls
 		
 		private void OnClickedBack(Magic.Gui.Unity.Controls.Button a_sender)
 		{
-			UpdateMenuState();
+			OnBackRequested();
 		}
 
 		private void UpdateTimeBar()
@@ -458,7 +458,7 @@ namespace App.Controls
 			LoadingStatus a_model = ServiceLocator.Get<LoadingStatus>(); 
 			if( a_model.isFriendMatch() )
 			{
-				m_track.Open("InitScene",new PostLoadingAction(LoadReplay));
+				m_track.RunAfterLoading("InitScene",new PostLoadingAction(LoadReplay));
 			}
 			else
 			{
@@ -474,7 +474,7 @@ namespace App.Controls
 			{
 				return false;
 			}
-			else if( !ct.World().InGame	)
+			else if( !ct.World().IsTrackReady	)
 			{
 				return false;
 			}
@@ -542,8 +542,8 @@ namespace App.Controls
 			
 			if( ServiceLocator.Get<RaceTrackController>().GetRaceType() == Magic.Game.Common.User.RaceType.DUEL_FRIEND )
 			{
-				RaceGameData result		= ServiceLocator.Get<RaceTrackController>().World().GetLocalPlayer().GameData;
-				int seed				= result.Seed;
+				RaceGameData result		= ServiceLocator.Get<RaceTrackController>().World().FocusSkier.Context;
+				int seed				= result.Credit;
 				if(  0 == seed )
 				{
 					seed				= ServiceLocator.Get<RaceTrackController>().GetRaceProgress( );

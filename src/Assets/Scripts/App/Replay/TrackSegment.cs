@@ -56,8 +56,8 @@ namespace App.Replay
 			nearEdge = false;
 			Geometry.Vector3Data direction = EndPoint - StartPoint;
 			Geometry.FloatVector2 normal = new Geometry.FloatVector2(direction.Z, -direction.X);
-			Geometry.Vector3Data current = skier.ApplyEquipment();
-			Geometry.Vector3Data previous = skier.StopShadow();
+			Geometry.Vector3Data current = skier.Position();
+			Geometry.Vector3Data previous = skier.PreviousPosition();
 			Geometry.Vector3Data movement = current - previous;
 			Plane2 plane = new Plane2(normal, Geometry.FloatVector2.Dot(normal, new Geometry.FloatVector2(StartPoint.X, StartPoint.Z)));
 			if (AppControl.MathUtil.Sign(plane.GetSignedDistance(new Geometry.FloatVector2(previous.X, previous.Z))) != AppControl.MathUtil.Sign(plane.GetSignedDistance(new Geometry.FloatVector2(current.X, current.Z))))

@@ -54,7 +54,7 @@ namespace App.Screens
             }
             this.ButtonReplayOwnGhost.SetEnabled(!string.IsNullOrEmpty(data));
             this.ButtonDelete.SetEnabled(!string.IsNullOrEmpty(data));
-            this.showGhostToggle.Visible(!string.IsNullOrEmpty(data));
+            this.showGhostToggle.Visible = !string.IsNullOrEmpty(data);
             this.CanvasShowGhost.SetEnabled(!string.IsNullOrEmpty(data));
         }
 
@@ -66,7 +66,7 @@ namespace App.Screens
             this.offlineProfile.RemoveTrainingGhost(trackName, weather, mode);
             this.ButtonReplayOwnGhost.SetEnabled(false);
             this.ButtonDelete.SetEnabled(false);
-            this.showGhostToggle.Visible(false);
+            this.showGhostToggle.Visible = false;
             this.CanvasShowGhost.SetEnabled(false);
         }
 
@@ -98,7 +98,7 @@ namespace App.Screens
             if (RaceGameData.TryParse(n.Url, out s.ReplaySource))
             {
                 s.IsRestart = true;
-                this.raceTrack.aQ();
+                this.raceTrack.CloseStates();
                 ((GameMessage) this.raceTrack).AddChild(s);
             }
             else

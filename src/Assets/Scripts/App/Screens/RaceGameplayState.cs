@@ -23,9 +23,9 @@ namespace App.Screens
             XmlGameEdition freeEdition = (XmlGameEdition)ServiceLocator.Get<TrackCatalog>().Edition;
             if (freeEdition.InAppBilling)
             {
-                if ((this.on != null) && (this.on.World() != null))
+                if ((this.Race != null) && (this.Race.World() != null))
                 {
-                    RaceGameData raceData = this.on.World().b().Context;
+                    RaceGameData raceData = this.Race.World().FocusSkier.Context;
                     int num = raceData.GetTotalDistance() * 0x3e8;
                     ServiceLocator.Get<SkiEconomy>().AddGiftProgress(num);
                 }
@@ -43,7 +43,7 @@ namespace App.Screens
 
         protected override void ShowPitMenu()
         {
-            if (base.A((GameMessage x) => x is ControlHintState))
+            if (base.FindChild((GameMessage x) => x is ControlHintState))
             {
                 this.RemoveChild(ServiceLocator.Get<ControlHintState>());
             }
@@ -55,7 +55,7 @@ namespace App.Screens
             base.HandleMessage(n);
             if ((n is MemoryScreen) || (n is ControlHintState))
             {
-                this.F(true);
+                this.SetRunning(true);
             }
         }
 
@@ -65,24 +65,24 @@ namespace App.Screens
             this.hud = ServiceLocator.Get<global::AmbientAudio.RaceHud>() as RaceHud;
             this.healthDisplay = ServiceLocator.Get<HealthDisplayState>();
             this.checkHealth = ServiceLocator.Get<CheckHealthState>();
-            ControlSchemeInput z = this.on.Camera() as ControlSchemeInput;
+            ControlSchemeInput z = this.Race.Camera() as ControlSchemeInput;
             if (((z != null) && z.GetCameraTilt()) && (z.ResetSent() is AccelerometerControl))
             {
-                MobileTiltCam componentInChildren = this.on.World().NH.GetComponentInChildren<MobileTiltCam>();
-                if ((componentInChildren != null) && !this.on.IsActiveState())
+                MobileTiltCam componentInChildren = this.Race.World().CameraObject.GetComponentInChildren<MobileTiltCam>();
+                if ((componentInChildren != null) && !this.Race.IsActiveState())
                 {
                     componentInChildren.Enabled = true;
                 }
             }
-            if (!this.on.IsActiveState())
+            if (!this.Race.IsActiveState())
             {
                 this.PushState<ControlHintState>();
             }
-            if (this.on.IsActiveState())
+            if (this.Race.IsActiveState())
             {
-                this.op = 1;
+                this.ReplaySpeedIndex = 1;
                 RaceHud raceHud = ServiceLocator.Get<global::AmbientAudio.RaceHud>() as RaceHud;
-                raceHud.GetReplayPlayer().TextSpeed.text = oQ[op] + "x";
+                raceHud.GetReplayPlayer().TextSpeed.text = ReplaySpeeds[ReplaySpeedIndex] + "x";
             }
             this.PushState<CheckHealthState>();
         }
@@ -90,27 +90,27 @@ namespace App.Screens
         public override void HandleEvent(object n, ref bool s)
         {
             base.HandleEvent(n, ref s);
-            if ((n is ControlsState.ControlsTransition) && (this.on.Camera() != null))
+            if ((n is ControlsState.ControlsTransition) && (this.Race.Camera() != null))
             {
-                ControlSchemeInput z = this.on.Camera() as ControlSchemeInput;
-                MobileTiltCam componentInChildren = this.on.World().NH.GetComponentInChildren<MobileTiltCam>();
-                if ((componentInChildren != null) && !this.on.IsActiveState())
+                ControlSchemeInput z = this.Race.Camera() as ControlSchemeInput;
+                MobileTiltCam componentInChildren = this.Race.World().CameraObject.GetComponentInChildren<MobileTiltCam>();
+                if ((componentInChildren != null) && !this.Race.IsActiveState())
                 {
                     bool flag = (z.ResetSent() is AccelerometerControl) && z.GetCameraTilt();
                     componentInChildren.Enabled = flag;
                 }
             }
-            else if (n is ShopState.axc)
+            else if (n is ShopState.OpenRequest)
             {
-                ShopState.axc ec = n as ShopState.axc;
+                ShopState.OpenRequest ec = n as ShopState.OpenRequest;
                 this.ChangeState<RaceStartState>();
-                ServiceLocator.Get<RaceStartState>().OpenRaceWithState(ec.p, false);
+                ServiceLocator.Get<RaceStartState>().OpenRaceWithState(ec.ReturnState, false);
             }
         }
 
         public override void ShowPauseMenu()
         {
-            if (base.A((GameMessage x) => x is ControlHintState))
+            if (base.FindChild((GameMessage x) => x is ControlHintState))
             {
                 this.RemoveChild(ServiceLocator.Get<ControlHintState>());
             }
@@ -125,21 +125,21 @@ namespace App.Screens
             }
             if (Application.isEditor)
             {
-                if (!this.on.IsActiveState() && Input.GetKeyDown(KeyCode.R) && !this.restartKeyHeld)
+                if (!this.Race.IsActiveState() && Input.GetKeyDown(KeyCode.R) && !this.restartKeyHeld)
                 {
                     this.restartKeyHeld = true;
-                    this.aa();
+                    this.RestartRace();
                     return;
                 }
                 this.restartKeyHeld = false;
             }
-            if ((this.on != null) && !this.on.IsPausedState() && (this.oM != null))
+            if ((this.Race != null) && !this.Race.IsPausedState() && (this.Skier != null))
             {
                 if (!this.healthDisplay.IsActive())
                 {
                     this.AddChild(this.healthDisplay);
                 }
-                switch (((SkierBase) this.oM).GetStatus())
+                switch (((SkierBase) this.Skier).GetStatus())
                 {
                     case SkierBase.SkierStatus.CRASHING:
                     case SkierBase.SkierStatus.BEFORE_START:
@@ -159,17 +159,17 @@ namespace App.Screens
 
                 case RaceHud.HudTouchAction.Camera:
                 {
-                    bool flag = !this.oK.FirstPerson;
-                    this.on.World().A(!flag ? RaceCameraController.CameraRole.Chase : RaceCameraController.CameraRole.FirstPerson);
-                    this.oK.FirstPerson = flag;
+                    bool flag = !this.Config.FirstPerson;
+                    this.Race.World().TrySetCameraMode(!flag ? RaceCameraController.CameraRole.FollowGame : RaceCameraController.CameraRole.FirstPerson);
+                    this.Config.FirstPerson = flag;
                     break;
                 }
                 case RaceHud.HudTouchAction.Restart:
-                    this.D(true);
+                    this.ChangeReplaySpeed(true);
                     break;
 
                 case RaceHud.HudTouchAction.Finish:
-                    this.D(false);
+                    this.ChangeReplaySpeed(false);
                     break;
             }
             base.OnUpdate();

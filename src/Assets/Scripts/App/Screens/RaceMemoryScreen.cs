@@ -17,33 +17,33 @@ namespace App.Screens
             base.OnMenuButtonClicked(n);
             if (n == this.ButtonControls)
             {
-                this.OnPreviousStateSet(ServiceLocator.Get<ControlsState>());
+                this.ShowSubScreen(ServiceLocator.Get<ControlsState>());
             }
         }
 
-        protected override void OnPreviousStateSet(ServiceLocator n)
+        protected override void ShowSubScreen(ServiceLocator n)
         {
-            this.previousState = this.PreviousState;
-            base.OnPreviousStateSet(n);
+            this.previousState = this.currentSubScreen;
+            base.ShowSubScreen(n);
         }
 
-        protected override void RequestBack()
+        protected override void OnBackRequested()
         {
-            if (this.PreviousState is BuyCreditsState)
+            if (this.currentSubScreen is BuyCreditsState)
             {
-                this.OnPreviousStateSet(ServiceLocator.Get<RaceRepairState>());
+                this.ShowSubScreen(ServiceLocator.Get<RaceRepairState>());
             }
-            else if (this.PreviousState is ShopState)
+            else if (this.currentSubScreen is ShopState)
             {
                 if (ServiceLocator.Get<SkiEconomy>().CanRepairFully())
                 {
                     this.previousState = ServiceLocator.Get<RaceRepairState>();
                 }
-                this.OnPreviousStateSet(this.previousState);
+                this.ShowSubScreen(this.previousState);
             }
             else
             {
-                base.RequestBack();
+                base.OnBackRequested();
             }
         }
 

@@ -56,7 +56,7 @@ namespace App.Screens
             if (n is ShopConfirmState)
             {
                 ShopConfirmState s = n as ShopConfirmState;
-                if (s.IsConfirmed())
+                if (s.IsConfirmed)
                 {
                     this.economy.Repair();
                 }
@@ -113,8 +113,8 @@ namespace App.Screens
 
         private string GetSkiName()
         {
-            Inventory s = ServiceLocator.Get<Game>().IabManager.ad();
-            if (s.GetConsumables().A("ss") > 0)
+            Inventory s = ServiceLocator.Get<Game>().IabManager.GetInventory();
+            if (s.GetConsumables().GetAmount("ss") > 0)
             {
                 return "ss";
             }
@@ -135,18 +135,18 @@ namespace App.Screens
 
         private bool HasHigherSki(string n)
         {
-            Inventory t = ServiceLocator.Get<Game>().IabManager.ad();
+            Inventory t = ServiceLocator.Get<Game>().IabManager.GetInventory();
             if (n == "s1")
             {
-                return (t.GetConsumables().A("s2") > 0) || (t.GetConsumables().A("s3") > 0);
+                return (t.GetConsumables().GetAmount("s2") > 0) || (t.GetConsumables().GetAmount("s3") > 0);
             }
-            return ((n == "s2") && (t.GetConsumables().A("s3") > 0));
+            return ((n == "s2") && (t.GetConsumables().GetAmount("s3") > 0));
         }
 
         private bool IsTopOwnedSki(string n)
         {
-            Inventory s = ServiceLocator.Get<Game>().IabManager.ad();
-            bool flag = s.GetConsumables().A(n) > 0;
+            Inventory s = ServiceLocator.Get<Game>().IabManager.GetInventory();
+            bool flag = s.GetConsumables().GetAmount(n) > 0;
             bool flag2 = this.HasHigherSki(n);
             return (flag && !flag2);
         }

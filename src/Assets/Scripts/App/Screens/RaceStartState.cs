@@ -13,19 +13,19 @@ namespace App.Screens
         public Button ButtonRepair;
         private ServiceLocator previousState;
 
-        protected override void OnPreviousStateSet(ServiceLocator n)
+        protected override void ShowSubScreen(ServiceLocator n)
         {
-            this.previousState = this.PreviousState;
-            base.OnPreviousStateSet(n);
+            this.previousState = this.currentSubScreen;
+            base.ShowSubScreen(n);
         }
 
-        protected override void RequestBack()
+        protected override void OnBackRequested()
         {
-            if (this.PreviousState is BuyCreditsState)
+            if (this.currentSubScreen is BuyCreditsState)
             {
-                this.OnPreviousStateSet(ServiceLocator.Get<RaceRepairState>());
+                this.ShowSubScreen(ServiceLocator.Get<RaceRepairState>());
             }
-            else if (this.PreviousState is ShopState)
+            else if (this.currentSubScreen is ShopState)
             {
                 if (ServiceLocator.Get<SkiEconomy>().CanRepairFully())
                 {
@@ -33,16 +33,16 @@ namespace App.Screens
                 }
                 if (this.previousState != null)
                 {
-                    this.OnPreviousStateSet(this.previousState);
+                    this.ShowSubScreen(this.previousState);
                 }
                 else
                 {
-                    this.TryHandleBack();
+                    this.CloseSubScreen();
                 }
             }
             else
             {
-                base.RequestBack();
+                base.OnBackRequested();
             }
         }
 
@@ -51,11 +51,11 @@ namespace App.Screens
             base.OnMenuButtonClicked(n);
             if (n == this.ButtonControls)
             {
-                this.OnPreviousStateSet(ServiceLocator.Get<ControlsState>());
+                this.ShowSubScreen(ServiceLocator.Get<ControlsState>());
             }
             else if (n == this.ButtonRepair)
             {
-                this.OnPreviousStateSet(ServiceLocator.Get<RaceRepairState>());
+                this.ShowSubScreen(ServiceLocator.Get<RaceRepairState>());
             }
         }
 
@@ -81,29 +81,29 @@ namespace App.Screens
         public override void HandleEvent(object n, ref bool s)
         {
             base.HandleEvent(n, ref s);
-            if (n is ShopState.axc)
+            if (n is ShopState.OpenRequest)
             {
-                ShopState.axc ec = n as ShopState.axc;
-                this.OpenRaceWithState(ec.p, false);
+                ShopState.OpenRequest ec = n as ShopState.OpenRequest;
+                this.OpenRaceWithState(ec.ReturnState, false);
             }
         }
 
         public void OpenBuyCredits()
         {
-            this.OnPreviousStateSet(ServiceLocator.Get<BuyCreditsState>());
+            this.ShowSubScreen(ServiceLocator.Get<BuyCreditsState>());
         }
 
         public void OpenRaceWithState(ServiceLocator n, bool s)
         {
             ServiceLocator.Get<ShopState>().CloseCallback = new System.Action(this.OnShopClosed);
             ServiceLocator.Get<ShopState>().ShowUnownedFirst = s;
-            this.OnPreviousStateSet(ServiceLocator.Get<ShopState>());
+            this.ShowSubScreen(ServiceLocator.Get<ShopState>());
             this.previousState = n;
         }
 
         private void OnShopClosed()
         {
-            this.RequestBack();
+            this.OnBackRequested();
         }
 
         private void OnRepairButtonClicked(Button n)

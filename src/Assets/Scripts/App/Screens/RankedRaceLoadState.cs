@@ -20,7 +20,7 @@ namespace App.Screens
         public override void HandleMessage(GameMessage n)
         {
             App.Flow.StateNetworkTransfer reqResponse = n as App.Flow.StateNetworkTransfer;
-            if ((reqResponse != null) && !reqResponse.IsTransferring())
+            if ((reqResponse != null) && !reqResponse.IsTransferring)
             {
                 App.Requests.GetBestRankCommand rankCommand = reqResponse.FindCommand<App.Requests.GetBestRankCommand>();
                 if (rankCommand != null)

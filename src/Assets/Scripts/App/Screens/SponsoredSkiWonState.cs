@@ -13,7 +13,7 @@ namespace App.Screens
         public override void OnEnter()
         {
             base.OnEnter();
-            this.abu = true;
+            this.BlocksInput = true;
             this.SetScreenState(GuiReader.LoadGui(this, "StateGameRaceSponsoredSki", null));
             this.Text.SetText(Localization.Get(((Control) this.Text).GetQualifiedId() + ".Won"));
             this.ButtonOk.OnClick = new System.Action<Button>(this.OnOkClicked);

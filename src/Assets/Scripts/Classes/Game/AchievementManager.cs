@@ -183,15 +183,15 @@ namespace App.Registration
 				{
 					return false;
 				}
-				return this.GetCollectibleAchievements().Find((AchievementTournamentEntry k) => k.aIe == entry.aIe && k.Level == entry.Level && k.WeatherId == entry.WeatherId && k.aIF > k.Track) != null;
+				return this.GetCollectibleAchievements().Find((AchievementTournamentEntry k) => k.id == entry.id && k.Level == entry.Level && k.WeatherId == entry.WeatherId && k.appId > k.Track) != null;
 			}
 			else
 			{
-				if (this.GetTournamentAchievements().Find((AchievementTrackEntry q) => q.aIe == m.aIe) != null)
+				if (this.GetTournamentAchievements().Find((AchievementTrackEntry q) => q.id == m.id) != null)
 				{
 					return true;
 				}
-				return this.GetTriggeredAchievements().Find((TriggeredAchievementRecord r) => r.aIe == m.aIe) != null;
+				return this.GetTriggeredAchievements().Find((TriggeredAchievementRecord r) => r.id == m.id) != null;
 			}
 		}
 
@@ -316,16 +316,16 @@ namespace App.Registration
 					while (enumerator.MoveNext())
 					{
 						int num2 = enumerator.Current;
-						bool flag = triggered.Any((TriggeredAchievementRecord k) => k.aIe == num2);
+						bool flag = triggered.Any((TriggeredAchievementRecord k) => k.id == num2);
 						if (!flag)
 						{
 							TriggeredAchievementRecord gG = new TriggeredAchievementRecord(num2, 1);
 							Global.LogCategory(LogCat.ACHIEVEMENTS, string.Concat(new object[]
 							{
 								"adding triggered achievement from profile for display: ",
-								gG.aIe,
+								gG.id,
 								" ",
-								gG.aIF
+								gG.appId
 							}));
 							triggered.Add(gG);
 						}
@@ -431,7 +431,7 @@ namespace App.Registration
 					hu.TryQueueAchievement(achievement);
 					if (Get<OfflineProfileService>().GetPlayerProfile().ReceivedAchievements)
 					{
-						this.giftTotal += Get<ProfileServiceBase>().Resolve(achievement.aIe, achievement.Level, achievement.WeatherId);
+						this.giftTotal += Get<ProfileServiceBase>().Resolve(achievement.id, achievement.Level, achievement.WeatherId);
 					}
 					else
 					{
@@ -467,7 +467,7 @@ namespace App.Registration
 					hu.TryQueueAchievement(achievement);
 					if (Get<OfflineProfileService>().GetPlayerProfile().ReceivedAchievements)
 					{
-						this.giftTotal += Get<ProfileServiceBase>().Resolve(achievement.aIe, 0, achievement.Tournament);
+						this.giftTotal += Get<ProfileServiceBase>().Resolve(achievement.id, 0, achievement.Tournament);
 					}
 					else
 					{

@@ -29,7 +29,7 @@ namespace App.Registration
 
 		public override void OnEnter()
 		{
-			this.abu = true;
+			this.BlocksInput = true;
 			Get<MenuStack>().Push(this);
 			this.SetScreenState((ScreenState)GuiReader.LoadGui(this, "StateMenuSignup", this.GetGuiStateNames()));
 			this.ButtonBack.OnClick = new Action<Magic.Gui.Unity.Controls.Button>(this.OnBackClicked);

@@ -46,7 +46,7 @@ namespace AmbientAudio
         {
             handled = true;
 
-            ChangeState<RacePauseState>();
+            ChangeState<MemoryScreen>();
         }
 
         private void ResumeRace()
@@ -63,7 +63,7 @@ namespace AmbientAudio
 
         private void OnBackClicked(Button button)
         {
-            ChangeState<RacePauseState>();
+            ChangeState<MemoryScreen>();
         }
     }
 }

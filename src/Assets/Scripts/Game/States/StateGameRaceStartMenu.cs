@@ -11,10 +11,12 @@ using LightmapTransfer;
 using Magic.Game.Common.User;
 using Magic.Gui.Unity.Controls;
 using Magic.Gui.Unity.Reader;
+using LoadingState = App.Registration.LoadingState;
+using ProfileManager = App.Flow.ProfileManager;
 
 namespace AmbientAudio
 {
-	public class RaceStartMenuState : ProfileSaver
+	public class RaceStartMenuState : MenuScreen
 	{
 		[Platform(new MagicPlatform[] { })]
 		public Button ButtonAvatar;
@@ -43,17 +45,17 @@ namespace AmbientAudio
 		{
 		}
 
-        protected override void OnPreviousStateSet(ServiceLocator state)
+        protected override void ShowSubScreen(ServiceLocator state)
         {
-            base.OnPreviousStateSet(state);
+            base.ShowSubScreen(state);
 			adsVisible = false;
         }
 
-        protected override void RequestBack()
+        protected override void OnBackRequested()
         {
-            if (!TryHandleBack())
+            if (!CloseSubScreen())
             {
-                CloseAndRun(ShowLoadingIfNotReady, true);
+                SaveProfile(ShowLoadingIfNotReady, true);
             }
         }
 
@@ -162,7 +164,7 @@ namespace AmbientAudio
 
             handled = true;
 
-            RequestBack();
+            OnBackRequested();
         }
 
         protected override void OnLateEnable()
@@ -172,10 +174,10 @@ namespace AmbientAudio
 			ServiceLocator.TrackEvent("racestartmenu", null);
         }
 
-        protected override bool TryHandleBack()
+        protected override bool CloseSubScreen()
         {
-            ServiceLocator mPreviousState = PreviousState;
-            if (base.TryHandleBack())
+            ServiceLocator mPreviousState = currentSubScreen;
+            if (base.CloseSubScreen())
             {
                 adsVisible = true;
                 if (mPreviousState is AvatarOptions)
@@ -235,17 +237,17 @@ namespace AmbientAudio
         {
 			if (ServiceLocator.Get<RaceTrackController>().IsTraining())
 			{
-				OnPreviousStateSet(ServiceLocator.Get<RaceFinishedDialog>());
+				ShowSubScreen(ServiceLocator.Get<RaceFinishedDialog>());
 			}
 			else
 			{
-            	OnPreviousStateSet(ServiceLocator.Get<RaceFinishedHud>());
+            	ShowSubScreen(ServiceLocator.Get<RaceFinishedHud>());
 			}
         }
 
         protected virtual void StartRace()
         {
-            CloseAndRun(OnStartRequested, true);
+            SaveProfile(OnStartRequested, true);
         }
 		
         protected virtual void OnMenuButtonClicked(Button button)
@@ -254,12 +256,12 @@ namespace AmbientAudio
 			
             if (button == ButtonSettings)
             {
-                OnPreviousStateSet(ServiceLocator.Get<PlainAvatarOptions>());
+                ShowSubScreen(ServiceLocator.Get<PlainAvatarOptions>());
             }
             else if (button == ButtonSki)
             {
                 ServiceLocator.Get<SkiAdvancedScreen>().SetSettings(ServiceLocator.Get<RaceTrackController>().GetSessionSettings());
-                OnPreviousStateSet(ServiceLocator.Get<SkiAdvancedScreen>());
+                ShowSubScreen(ServiceLocator.Get<SkiAdvancedScreen>());
             }
             else if (button == ButtonGhost)
             {
@@ -267,7 +269,7 @@ namespace AmbientAudio
             }
             else if (button == ButtonAvatar)
             {
-                OnPreviousStateSet(ServiceLocator.Get<AvatarOptions>());
+                ShowSubScreen(ServiceLocator.Get<AvatarOptions>());
             }
         }
 
@@ -282,7 +284,7 @@ namespace AmbientAudio
         protected virtual bool SetupStartMenu()
         {
             RaceTrackController mTrack = ServiceLocator.Get<RaceTrackController>();
-            if (mTrack.World() == null || !mTrack.World().IsLoaded)
+            if (mTrack.World() == null || !mTrack.World().IsTrackReady)
             {
                 return false;
             }
@@ -295,11 +297,11 @@ namespace AmbientAudio
                 mTrack.SpawnSkier();
             }
 
-            mTrack.Ghosts.Reset();
+            mTrack.Ghosts.ApplyPending();
 			
 			ServiceLocator.Get<RaceHud>().Reset();
 
-            XmlGameEdition ge = ServiceLocator.Get<TrackCatalog>().Edition;
+            XmlGameEdition ge = (XmlGameEdition)ServiceLocator.Get<TrackCatalog>().Edition;
             string tmp_type = ge.DressCustomization ? "avatar" : "non-avatar";
             SetScreenState(GuiReader.LoadGui(this, "StateGameRaceStartMenu", new System.Collections.Generic.List<string>(2){tmp_type}));
             
@@ -323,7 +325,7 @@ namespace AmbientAudio
             startMenuCamera = UnityEngine.GameObject.Find("StartMenuCam");
             if (startMenuCamera != null)
             {
-                skierObject = mTrack.World().SkierObject;
+                skierObject = mTrack.World().CameraObject;
                 skierParent = skierObject.transform.parent;
                 skierObject.transform.parent = startMenuCamera.transform;
                 skierObject.transform.localPosition = UnityEngine.Vector3.zero;
@@ -336,7 +338,7 @@ namespace AmbientAudio
                 startMenuCamera.animation.Play();
             }
 
-            ServiceLocator.Get<AdMobPluginManager>().SetPosition(AdMobPluginManager.AdVisibility.Visible, AdMobPluginManager.AdAlignment.Right);
+            ServiceLocator.Get<AdMobPluginManager>().SetPosition(AdMobPluginManager.BannerState.Visible, AdMobPluginManager.HorizontalAlignment.Right);
 
             return true;
         }
@@ -397,7 +399,7 @@ namespace AmbientAudio
         
         private void OnBackClicked(Button button)
         {
-            RequestBack();
+            OnBackRequested();
         }
         
         private void OnSettingsClicked(Button button)

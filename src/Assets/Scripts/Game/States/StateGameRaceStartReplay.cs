@@ -33,16 +33,16 @@ namespace AmbientAudio
 
 			if (IsRestart)
 			{
-				mTrack.Ghosts.AddGhosts(null);
+				mTrack.Ghosts.SetPendingSkiers(null);
 				mTrack.Ghosts.ForceReload = true;
 			}
 			
 			if (ReplayData == null)
 			{
                 ReplayData = new GetRankingCommand.RankingEntry();
-                ReplayData.Name = ReplaySource.Entry.PlayerName;
+                ReplayData.Name = ReplaySource.Entry.EntryName;
                 ReplayData.Score = ReplaySource.GetTotalTime();
-                ReplayData.Country = ReplaySource.Entry.Country;
+                ReplayData.Country = ReplaySource.Entry.EntryId;
 			}
 
             ReplaySource.CurrentRoundIndex = 0;

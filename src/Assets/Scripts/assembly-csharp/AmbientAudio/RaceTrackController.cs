@@ -98,9 +98,9 @@ namespace AmbientAudio
 		{
 			App.Registration.RaceEntryInfo entry = new App.Registration.RaceEntryInfo();
 			App.Flow.ProfileManager profiles = LightmapTransfer.ServiceLocator.Get<App.Flow.ProfileManager>();
-			entry.amx = profiles.GetCurrentProfile().Player.Nickname;
-			entry.amX = LightmapTransfer.ServiceLocator.Get<Geometry.TrackCatalog>().Edition.Id;
-			entry.amw = profiles.GetCurrentProfile().Player.Location;
+			entry.EntryName = profiles.GetCurrentProfile().Player.Nickname;
+			entry.EntryId = LightmapTransfer.ServiceLocator.Get<Geometry.TrackCatalog>().Edition.Id;
+			entry.EntryVersion = profiles.GetCurrentProfile().Player.Location;
 			App.Controls.SkierAppearance appearance = new App.Controls.SkierAppearance(profiles.GetCurrentProfile().Settings);
 			App.Controls.SkiSettings settings = new App.Controls.SkiSettings(this.GameMode, this.TrackName, this.Weather);
 			int startValue = 0;
@@ -144,16 +144,16 @@ namespace AmbientAudio
 			}
 		}
 		
-		protected override void OnStateChanged(Configuration.GameMessage previous, Configuration.GameMessage next)
+		public override void ReplaceChild(Configuration.GameMessage previous, Configuration.GameMessage next)
 		{
-			base.OnStateChanged(previous, next);
+			base.ReplaceChild(previous, next);
 			if (LightmapTransfer.ServiceLocator.Get<App.Controls.AchievementChecker>().IsActive())
 			{
 				LightmapTransfer.ServiceLocator.Get<App.Controls.AchievementChecker>().OnStateChanged(previous, next);
 			}
 		}
 		
-		public override void DestroySceneObjects()
+		public override void OnExit()
 		{
 			this.Ghosts.Clear();
 			this.Replay = null;
@@ -175,12 +175,12 @@ namespace AmbientAudio
 			{
 				UnityEngine.Object.Destroy(arcadeSymbols);
 			}
-			base.DestroySceneObjects();
+			base.OnExit();
 		}
 		
-		public override void OnInitialize()
+		public override void OnEnter()
 		{
-			base.OnInitialize();
+			base.OnEnter();
 			this.ApplyQualitySettings();
 			XmlGameUserConfig config = LightmapTransfer.ServiceLocator.Get<App.Flow.UserConfigSection>().GetConfig() as XmlGameUserConfig;
 			if (config == null)
@@ -203,9 +203,9 @@ namespace AmbientAudio
 				App.Controls.TrackSelectionMenu menu = LightmapTransfer.ServiceLocator.Get<App.Controls.TrackSelectionMenu>();
 				if (menu.SelectedTrack != null)
 				{
-					if (menu.SelectedTrack.El != null)
+					if (menu.SelectedTrack.UnlockActivator != null)
 					{
-						this.Weather = (Magic.Game.Common.User.Weather)menu.SelectedTrack.El.WeatherId;
+						this.Weather = (Magic.Game.Common.User.Weather)menu.SelectedTrack.UnlockActivator.WeatherId;
 					}
 					else
 					{
@@ -232,27 +232,27 @@ namespace AmbientAudio
 			App.Globals.Global.LogCategoryMessage(LogCat.PHYSICS, "start loading track " + this.TrackName, null);
 			if (isDesktop)
 			{
-				this.I("TrackSound");
-				this.I("TrackAssets");
-				this.I("TrackCrowd");
-				this.I("TrackVeg");
-				this.I("TrackCommon");
+				this.LoadBundle("TrackSound");
+				this.LoadBundle("TrackAssets");
+				this.LoadBundle("TrackCrowd");
+				this.LoadBundle("TrackVeg");
+				this.LoadBundle("TrackCommon");
 			}
-			this.B(this.TrackName, false);
+			this.LoadScene(this.TrackName, false);
 			if (this.Quality >= RaceTrackController.GameQuality.NORMAL)
 			{
-				this.B(this.TrackName + "Hq", true);
+				this.LoadScene(this.TrackName + "Hq", true);
 			}
-			this.B("Hud", true);
+			this.LoadScene("Hud", true);
 			if (!isDesktop)
 			{
-				this.I("Sounds");
+				this.LoadBundle("Sounds");
 			}
-			this.I("Physic" + this.TrackName);
+			this.LoadBundle("Physic" + this.TrackName);
 			UnityEngine.GameObject skierScene = UnityEngine.GameObject.Find("SkierScene");
 			if (!skierScene)
 			{
-				this.B("Skier", true);
+				this.LoadScene("Skier", true);
 			}
 			else
 			{
@@ -260,7 +260,7 @@ namespace AmbientAudio
 			}
 			if (this.GameMode == Magic.Game.Common.User.GameMode.MINIMODE_ARCADE)
 			{
-				this.B("Arcade", true);
+				this.LoadScene("Arcade", true);
 			}
 			App.Flow.LoadingStatus status = LightmapTransfer.ServiceLocator.Get<App.Flow.LoadingStatus>();
 			if (!status.IsActive())
@@ -268,9 +268,9 @@ namespace AmbientAudio
 				((Configuration.GameMessage)this).AddChild(status);
 				status.alc = false;
 			}
-			this.A("InitWorld", new Json.PostLoadingAction(this.InitWorld));
-			this.A("CookShadersEnable", new Json.PostLoadingAction(this.EnableShaderCooking));
-			this.A("CookShadersDisable", new Json.PostLoadingAction(this.DisableShaderCooking));
+			this.RunAfterLoading("InitWorld", new Json.PostLoadingAction(this.InitWorld));
+			this.RunAfterLoading("CookShadersEnable", new Json.PostLoadingAction(this.EnableShaderCooking));
+			this.RunAfterLoading("CookShadersDisable", new Json.PostLoadingAction(this.DisableShaderCooking));
 			this.SetWorld(new SkierPhysicsManager(this.TrackName, this.GameMode, isDesktop));
 			if (this.IsDuelRace() && this.Replay != null)
 			{
@@ -304,7 +304,7 @@ namespace AmbientAudio
 			global::LightmapTransfer.ServiceLocator.TrackScreen("loadtrack");
 		}
 		
-		protected override void HandleMessage(string message)
+		protected override void OnSceneLoaded(string message)
 		{
 		}
 		
@@ -324,23 +324,23 @@ namespace AmbientAudio
 				return;
 			}
 			{
-				using (System.Collections.Generic.List<SkierPhysicsController>.Enumerator enumerator = this.World().Skiers().GetEnumerator())
+				using (System.Collections.Generic.List<SkierPhysicsController>.Enumerator enumerator = this.World().Skiers.GetEnumerator())
 				{
 					while (enumerator.MoveNext())
 					{
 						App.Replay.SkierBase skier = enumerator.Current;
 						if (skier.Driver != null)
 						{
-							skier.Driver.a();
+							skier.Driver.StopSounds();
 						}
 					}
 				}
 			}
 		}
 		
-		public override void UpdateSession()
+		public override void OnUpdate()
 		{
-			base.UpdateSession();
+			base.OnUpdate();
 			if (this.IsLoaded)
 			{
 				this.HandleFatalError();
@@ -348,9 +348,9 @@ namespace AmbientAudio
 			}
 			if (!this.IsPausedState() && this.World() != null && this.World().IsTrackReady)
 			{
-				if (this.Camera() != null && this.World().IsRunning() && (int)((App.Replay.SkierBase)this.World().CameraTargetSkier()).GetStatus() < 7)
+				if (this.Camera() != null && this.World().IsRunning && (int)((App.Replay.SkierBase)this.World().CameraTargetSkier).GetStatus() < 7)
 				{
-					this.Camera().Update(ref this.gameData.GetCurrentRound().KeyEvents, this.World().PhysicsWorld().asA);
+					this.Camera().Update(ref this.gameData.GetCurrentRound().KeyEvents, this.World().PhysicsWorld.stepCount);
 				}
 				this.World().Update();
 			}
@@ -380,6 +380,17 @@ namespace AmbientAudio
 		{
 		}
 		
+		/// <summary>
+		/// Closes the states open below the race (its menus and checkers), so that another can take their place.
+		/// </summary>
+		public void CloseStates()
+		{
+			foreach (Configuration.GameMessage child in new List<Configuration.GameMessage>(this.Children))
+			{
+				this.RemoveChild(child);
+			}
+		}
+		
 		public void SpawnSkier()
 		{
 			App.Requests.GetGhostCommand.GhostInfo info = default(App.Requests.GetGhostCommand.GhostInfo);
@@ -393,7 +404,7 @@ namespace AmbientAudio
 			}
 			this.Ghosts.AddEntry(info, index, true);
 			App.Controls.AchievementChecker checker = LightmapTransfer.ServiceLocator.Get<App.Controls.AchievementChecker>();
-			checker.SetRun(this.World().Skiers()[index]);
+			checker.SetRun(this.World().Skiers[index]);
 			if (checker.IsActive())
 			{
 				checker.Reset();
@@ -535,10 +546,10 @@ namespace AmbientAudio
 		
 		public void ApplySettings(App.Controls.SkiSettings settings)
 		{
-			if (this.World() != null && this.World().CameraTargetSkier() != null)
+			if (this.World() != null && this.World().CameraTargetSkier != null)
 			{
-				this.World().CameraTargetSkier().ApplyProfile(settings);
-				((App.Replay.SkierBase)this.World().CameraTargetSkier()).ApplyEquipment();
+				this.World().CameraTargetSkier.ApplyProfile(settings);
+				((App.Replay.SkierBase)this.World().CameraTargetSkier).ApplyEquipment();
 			}
 		}
 		
@@ -616,7 +627,7 @@ namespace AmbientAudio
 				return;
 			}
 			int location = LightmapTransfer.ServiceLocator.Get<App.Flow.ProfileManager>().GetCurrentProfile().Player.Location;
-			this.gameData.Entry.amw = location;
+			this.gameData.Entry.EntryVersion = location;
 			App.Controls.SkierAppearance appearance = new App.Controls.SkierAppearance(LightmapTransfer.ServiceLocator.Get<App.Flow.ProfileManager>().GetCurrentProfile().Settings);
 			this.gameData.Timing = appearance;
 			if (this.World() != null && this.World().IsTrackReady)

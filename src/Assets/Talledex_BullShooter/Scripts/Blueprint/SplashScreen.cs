@@ -127,7 +127,7 @@ namespace App.Registration
 				string text = packageTemplate.Preprocessing.FileMappings.Where((XmlAppFileMapping mapping) => mapping.Target.Equals(target) && (mapping.Platforms == null || BuildTargetExtensions.ContainsTarget(mapping.Platforms, Global.BuildTarget))).Select((XmlAppFileMapping mapping) => mapping.Source).FirstOrDefault();
 				if (text != null)
 				{
-					return AssetLoader.A(text) as Texture2D;
+					return AssetLoader.LoadAsset(text) as Texture2D;
 				}
 			}
 			return null;

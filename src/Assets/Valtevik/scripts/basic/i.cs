@@ -13,12 +13,12 @@ using System.Security.Cryptography;
 
 
 namespace Geometry {
-    public class ProfileManager {
+    public class ProfileStatsManager {
         protected ProfileStats CurrentProfile;
         protected List<ProfileStats> Profiles = new List<ProfileStats>();
 
 
-        public ProfileManager() {
+        public ProfileStatsManager() {
 
             LoadProfiles();
         }

@@ -94,7 +94,7 @@ namespace App.Screens
     {
       if (this.inAppManager.GetInventory() != null)
       {
-        int coins = this.inAppManager.GetInventory().GetBalances().GetInt("c");
+        int coins = this.inAppManager.GetInventory().GetConsumables().GetAmount("c");
         this.labelCoins.SetText(ServiceLocator.Get<SkiEconomy>().QueryName(coins, false));
       }
     }

@@ -102,8 +102,8 @@ namespace App.Screens
 
       GameMessage.Broadcast(new CultureMap.LocaleHelper(), true);
 
-      if (ServiceLocator.Get<StateNetworkTransfer>().Session() != null) 
-        ServiceLocator.Get<StateNetworkTransfer>().Session().Language = this.GameUser.Language; 
+      if (ServiceLocator.Get<StateNetworkTransfer>().Session != null) 
+        ServiceLocator.Get<StateNetworkTransfer>().Session.ServerPath = this.GameUser.Language; 
       
       this.UpdateGui();
     }

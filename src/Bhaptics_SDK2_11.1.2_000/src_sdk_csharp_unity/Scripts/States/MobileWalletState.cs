@@ -35,9 +35,9 @@ namespace App.Screens
       this.UpdateStatus();
     }
 
-    public override void Refresh()
+    public override void OnUpdate()
     {
-      base.Refresh();
+      base.OnUpdate();
       this.UpdateStatus();
     }
 
@@ -45,9 +45,9 @@ namespace App.Screens
     /// Handles dialog result events
     /// </summary>
     /// <param name="sender">The sender</param>
-    public override void HandlePopupResult(GameMessage sender)
+    public override void HandleMessage(GameMessage sender)
     {
-      base.HandlePopupResult(sender);
+      base.HandleMessage(sender);
 
       if (sender is MobileWalletPopup)
       {

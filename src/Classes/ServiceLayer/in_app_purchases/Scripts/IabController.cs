@@ -35,10 +35,15 @@ namespace App.Commands
             return this.m_status;
         }
 
+        public string getPublicKey()
+        {
+            return RsaKeys.PublicKey;
+        }
+
         #region members
         public PrefsFileStorage Options = new PrefsFileStorage();
         protected Geometry.Inventory Inventory;
-        protected BillingPlugin Billing;
+        protected InAppBillingPlugin Billing;
         protected List<InAppManager.InventoryProduct> Products;
         protected InAppManager.Purchase PendingPurchase;
         List<InAppManager.RedeemRequest> m_redeemRequests = new List<InAppManager.RedeemRequest>();
@@ -224,9 +229,9 @@ namespace App.Commands
 
         //Functions
 
-        public override void A(object data, ref bool bPropagateToSubcomponents)
+        public override void HandleEvent(object data, ref bool bPropagateToSubcomponents)
         {
-            base.A(data, ref bPropagateToSubcomponents);
+            base.HandleEvent(data, ref bPropagateToSubcomponents);
 
             if(data is RedeemEvent)
             {
@@ -235,9 +240,9 @@ namespace App.Commands
             }
         }
 
-        public override void b()
+        public override void OnUpdate()
         {
-            base.b();
+            base.OnUpdate();
 
             for (int i = this.m_redeemRequests.Count - 1; i >= 0; i--)
             {
@@ -310,7 +315,7 @@ namespace App.Commands
 
         public void Persist()
         {
-            this.Billing.aH();
+            this.Billing.ConsumePendingPurchase();
         }
 
         protected bool CreatePurchaseFromParams(string product, string orderId, string timestamp, out InAppManager.Purchase purchase)
@@ -338,7 +343,7 @@ namespace App.Commands
 
         public virtual void StartBilling()
         {
-            this.Billing.ah();
+            this.Billing.RestoreInventory();
         }
 
         protected void RaiseResult(InAppManager.IabResult result)
@@ -350,7 +355,7 @@ namespace App.Commands
 
         public void StopBilling()
         {
-            this.Billing.aI();
+            this.Billing.RequestProducts();
         }
 
         public virtual void Refresh()
@@ -360,12 +365,12 @@ namespace App.Commands
 
         public virtual void ConsumeProduct(string productId)
         {
-            this.Billing.H(productId);
+            this.Billing.ConsumePurchase(productId);
         }
 
         public void ReportConsumption(string productId)
         {
-            this.Billing.h(productId);
+            this.Billing.Purchase(productId);
         }
 
 
@@ -544,7 +549,7 @@ namespace App.Commands
                 string url = cl.GetServerUrl(2);
 
                 StringBuilder parameters = new StringBuilder("?");
-                parameters.Append("devicehash=" + Global.DialogState.A());
+                parameters.Append("devicehash=" + Global.DialogState.GetDeviceId());
                 parameters.Append("&edition=" + ServiceLocator.Get<TrackCatalog>().Edition.Id);
                 parameters.Append("&installationid=" + Global.InstallationId);
                 parameters.Append("&itemid=" + pc.ProductId);
@@ -581,7 +586,7 @@ namespace App.Commands
 
         public virtual void ConfirmPurchase(string productId, string devPayload)
         {
-            this.Billing.B(productId, devPayload);
+            this.Billing.SetValue(productId, devPayload);
         }
 
         public virtual void OnConsumed(string error)
@@ -590,7 +595,7 @@ namespace App.Commands
 
         public void SaveState()
         {
-            this.Billing.ai();
+            this.Billing.RequestOpenPurchases();
         }
 
 

@@ -14,7 +14,7 @@ namespace Magic.Game.Common.User
 		CASH = 5,
 		PRIVATETOURNAMENT = 6,
 		DUEL_PUBLIC = 7,
-		DUEL_FRIEND = 8,
+		DUEL_FRIEND = 10,
 		VIDEO = 9,
 	}
 }

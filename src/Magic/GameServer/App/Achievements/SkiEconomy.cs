@@ -13,7 +13,7 @@ using UnityEngine;
 
 namespace App.Achievements
 {
-    public class SkiEconomy : ProfileServiceBase, Fb
+    public class SkiEconomy : ProfileServiceBase, IDebugPanel
     {
         public const string CoinsKey = "c";
         public const string ItemPrefix = "a";
@@ -154,14 +154,14 @@ namespace App.Achievements
             this.mRaceTrack = ServiceLocator.Get<RaceTrackController>();
             this.mRaceFinishedScreen = ServiceLocator.Get<RaceFinishedScreen>();
             this.mDisqualifiedScreen = ServiceLocator.Get<DisqualifiedScreen>();
-            this.mEconomyState = (this.GetInAppManager().Options.b<StampedCounts>("e") ?? new StampedCounts());
-            ServiceLocator.Get<FC>().A("Economy", this);
+            this.mEconomyState = (this.GetInAppManager().Options.ReadObject<StampedCounts>("e") ?? new StampedCounts());
+            ServiceLocator.Get<DebugPanelRegistry>().Register("Economy", this);
             this.ResetRepairNotification();
         }
 
-        public override void HandleChange(object message, ref bool handled)
+        public override void HandleEvent(object message, ref bool handled)
         {
-            base.HandleChange(message, ref handled);
+            base.HandleEvent(message, ref handled);
             if (message is LiveAssetLoader.LiveAssetsUpdatedMessage)
             {
                 this.mEconomy = AppConfig.GetSection<XmlEconomy>();
@@ -258,7 +258,7 @@ namespace App.Achievements
 
         public void ResetEconomyState()
         {
-            this.GetInAppManager().Options.A("e");
+            this.GetInAppManager().Options.Delete("e");
             this.mEconomyState = new StampedCounts();
         }
 
@@ -813,7 +813,7 @@ namespace App.Achievements
             {
                 return;
             }
-            this.GetInAppManager().Options.A<StampedCounts>("e", this.mEconomyState);
+            this.GetInAppManager().Options.WriteObject<StampedCounts>("e", this.mEconomyState);
             this.GetInAppManager().GetInventory().Save();
             this.mLastSaveTime = Global.PrimaryMetric;
         }
@@ -845,7 +845,7 @@ namespace App.Achievements
             {
                 return;
             }
-            fP transfer = ServiceLocator.Get<fP>();
+            VirtualPurchaseTransfer transfer = ServiceLocator.Get<VirtualPurchaseTransfer>();
             archive.EnqueueTransfer((ServiceLocator)transfer);
         }
 
@@ -858,7 +858,7 @@ namespace App.Achievements
             }
             if (this.GetInAppManager().GetInventory().IsDirty)
             {
-                archive.EnqueueTransfer((ServiceLocator)ServiceLocator.Get<fQ>());
+                archive.EnqueueTransfer((ServiceLocator)ServiceLocator.Get<InventoryTransfer>());
             }
         }
 

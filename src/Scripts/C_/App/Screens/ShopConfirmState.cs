@@ -31,7 +31,7 @@ namespace App.Screens
     public override void OnEnter()
     {
       base.OnEnter();
-      this.abu = true;
+      this.BlocksInput = true;
       Get<MenuStack>().Push(this);
       if (this.Item == null)
       {
@@ -84,7 +84,7 @@ namespace App.Screens
         return this.economy.GetRepairCost();
       }
 
-      return Get<InAppManager>().GetInventory().GetConsumables().A("c");
+      return Get<InAppManager>().GetInventory().GetConsumables().GetAmount("c");
     }
 
     private void closeWithButton(Button button)

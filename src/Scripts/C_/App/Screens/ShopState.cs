@@ -57,7 +57,7 @@ namespace App.Screens
       }
     }
 
-    public override void Cleanup()
+    public override void OnExit()
     {
       Scheduler.Cancel();
       this.CloseCallback = null;
@@ -68,13 +68,13 @@ namespace App.Screens
         this.pages = null;
       }
       this.ShowUnownedFirst = false;
-      base.Cleanup();
+      base.OnExit();
     }
 
     public override void OnEnter()
     {
       base.OnEnter();
-      B("shop", null);
+      TrackEvent("shop", null);
       this.megapackPurchased = false;
       Get<InAppManager>().RedeemPurchases();
       this.economy = Get<SkiEconomy>();
@@ -110,12 +110,12 @@ namespace App.Screens
         InAppManager.PurchaseEvent purchaseEvent = s as InAppManager.PurchaseEvent;
         Global.LogCategory(LogCat.IN_APP_PURCHASE, "StateGameShop: purchase successful: " + purchaseEvent.CompletedPurchase);
         Dictionary<string, string> parameters = Get<SkiEconomy>().GetTrackingParameters();
-        parameters.Add("product", purchaseEvent.CompletedPurchase.aku);
+        parameters.Add("product", purchaseEvent.CompletedPurchase.ProductId);
         parameters.Add("parent", this.getParentName());
-        B("purchase", parameters);
+        TrackEvent("purchase", parameters);
         Get<HasOffersPluginManager>().ReportFirstDeposit();
         this.products = Get<Game>().IabManager.GetProducts();
-        if (purchaseEvent.CompletedPurchase.aku == "megapack")
+        if (purchaseEvent.CompletedPurchase.ProductId == "megapack")
         {
           this.megapackPurchased = true;
         }
@@ -161,7 +161,7 @@ namespace App.Screens
         this.spinner.Update();
       }
 
-      if (this.megapackPurchased && this.inventory != null && this.inventory.GetConsumables().A("mp") > 0)
+      if (this.megapackPurchased && this.inventory != null && this.inventory.GetConsumables().GetAmount("mp") > 0)
       {
         this.update();
         this.megapackPurchased = false;
@@ -171,7 +171,7 @@ namespace App.Screens
     private void confirmItemPurchase(XmlInAppItem s)
     {
       int price = this.economy.GetItemCredits(s.Id, string.Empty, 0, true);
-      int coins = this.inventory.GetConsumables().A("c");
+      int coins = this.inventory.GetConsumables().GetAmount("c");
       if (price > coins)
       {
         this.PushState<ErrorState>().Text.SetText(Localization.Get("StateGameShop.NotEnoughCredits"));
@@ -328,7 +328,7 @@ namespace App.Screens
       ScreenState s = ((ServiceLocator)((GameMessage)this).GetParentNode()).GetScreenState();
       if (s != null)
       {
-        return s.A();
+        return ((Control) s).GetId();
       }
 
       return ((GameMessage)this).GetParentNode().GetType().Name;
@@ -376,10 +376,10 @@ namespace App.Screens
       Inventory t = Get<Game>().IabManager.GetInventory();
       if (s.Id == "s1")
       {
-        return t.GetConsumables().A("s2") > 0 || t.GetConsumables().A("s3") > 0;
+        return t.GetConsumables().GetAmount("s2") > 0 || t.GetConsumables().GetAmount("s3") > 0;
       }
 
-      return s.Id == "s2" && t.GetConsumables().A("s3") > 0;
+      return s.Id == "s2" && t.GetConsumables().GetAmount("s3") > 0;
     }
 
     private void layoutPages()
@@ -428,12 +428,12 @@ namespace App.Screens
     private string getRequiredItem(XmlInAppItem s)
     {
       Inventory t = Get<Game>().IabManager.GetInventory();
-      if (s.Id == "s2" && t.GetConsumables().A("s1") == 0)
+      if (s.Id == "s2" && t.GetConsumables().GetAmount("s1") == 0)
       {
         return "s1";
       }
 
-      if (s.Id == "s3" && t.GetConsumables().A("s2") == 0)
+      if (s.Id == "s3" && t.GetConsumables().GetAmount("s2") == 0)
       {
         return "s2";
       }
@@ -479,7 +479,7 @@ namespace App.Screens
       Entry t = this.findEntry(s.Id);
       if (t != null)
       {
-        bool owned = s.Type == XmlInAppItemTypes.BUY_ONCE && this.inventory.GetConsumables().A(s.Id) > 0;
+        bool owned = s.Type == XmlInAppProduct.InAppType.NON_CONSUMABLE && this.inventory.GetConsumables().GetAmount(s.Id) > 0;
         bool obsolete = this.isObsolete(s);
         t.ButtonBuy.isVisible = false;
         t.ImageObsolete.isVisible = obsolete;
@@ -494,7 +494,7 @@ namespace App.Screens
         }
         else
         {
-          string requiredText = Localization.Get(t.TextRequired.GetQualifiedId());
+          string requiredText = Localization.Get(((Control) t.TextRequired).GetQualifiedId());
           requiredText = requiredText.Replace("%item%", Localization.Get("StateGameShop.TextTitle." + requiredItem));
           t.TextRequired.SetText(requiredText);
           t.TextRequired.isVisible = true;
@@ -528,6 +528,14 @@ namespace App.Screens
     private static bool isTieredEntry(Entry s)
     {
       return s.IsTieredItem();
+    }
+
+    /// <summary>
+    /// A broadcast asking the screen on top to open the shop; the shop returns to ReturnState when it closes.
+    /// </summary>
+    public class OpenRequest
+    {
+      public ServiceLocator ReturnState;
     }
 
     public class Entry

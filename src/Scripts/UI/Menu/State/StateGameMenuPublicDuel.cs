@@ -250,7 +250,7 @@ namespace App.Controls
 			ServiceLocator.Get<RaceTrackController>().Replay = _ghostRank;
 
 			_userConfig.GameMode = (GameMode)_ghostRank.Level;
-			_userConfig.RaceType = RaceType.DUEL_PUBLIC;
+			_userConfig.RaceType = (int)RaceType.DUEL_PUBLIC;
 			_userConfig.Weather = _ghostRank.Opponent;
 
 			var track = editionXml.GetTracks().FirstOrDefault(t => t.Id == _ghostRank.Rank);
@@ -268,8 +268,8 @@ namespace App.Controls
             ServiceLocator.Get<LoadingStatus>().PersonalGhostCollection = ServiceLocator.Get<DuelMenu>();
             ServiceLocator.Get<ModeMenu>().ContinueToPlay();
 
-			ServiceLocator.Get<RaceTrackController>().Ghosts.SetRealGhost(realGhost);
-			ServiceLocator.Get<RaceTrackController>().Ghosts.SetGameSetup(_ghostRank.PlayerItem);
+			ServiceLocator.Get<RaceTrackController>().Ghosts.SetSkiers(new List<GetGhostCommand.GhostInfo> { realGhost });
+			ServiceLocator.Get<RaceTrackController>().Ghosts.SetRankInfo(_ghostRank.PlayerItem);
 			ServiceLocator.Get<RaceTrackController>().StartMode = _ghostRank.PlayerItem;
 		}
 

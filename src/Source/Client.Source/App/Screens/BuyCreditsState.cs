@@ -26,7 +26,7 @@ namespace App.Screens
             if (message is ShopConfirmState)
             {
                 var continuer = message as ShopConfirmState;
-                if (continuer.IsConfirmed())
+                if (continuer.IsConfirmed)
                 {
                     Get<SkiEconomy>().Repair();
                     StateHolder holder = new StateHolder();
@@ -45,7 +45,7 @@ namespace App.Screens
 
             if (edition.InAppBilling)
             {
-                int price = Get<InAppManager>().GetInventory().GetWallet().GetCount("c");
+                int price = Get<InAppManager>().GetInventory().GetConsumables().GetAmount("c");
 
                 this.LabelPrice.SetText(Get<SkiEconomy>().QueryName(price, false));
 
@@ -53,7 +53,7 @@ namespace App.Screens
                 this.ButtonShop.OnClick = this.ButtonShop_Clicked;
                 this.CanvasRepair.SetEnabled(price > 0);
 
-                this.ImageCoin.tintColor.a = (this.ButtonRepair.IsEffectivelyEnabled() ? 1.0f : 0.65f);
+                this.ImageCoin.tintColor.a = (((Control)this.ButtonRepair).IsEffectivelyEnabled() ? 1.0f : 0.65f);
             }
         }
 

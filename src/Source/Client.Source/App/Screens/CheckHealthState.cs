@@ -29,11 +29,13 @@ namespace App.Screens
 
         private bool isLowHealth;
 
+        protected bool CheckResult;
+
         private SkiEconomy economy;
 
         private static Action<Button> shopClickHandler;
 
-        protected override void CloseScreen()
+        protected void CloseScreen()
         {
             if (GetParentNode() is ServiceLocator)
             {
@@ -47,10 +49,10 @@ namespace App.Screens
             if (message is ShopConfirmState)
             {
                 var continuer = message as ShopConfirmState;
-                if (continuer.IsConfirmed())
+                if (continuer.IsConfirmed)
                 {
                     this.economy.Repair();
-                    if (this.economy.IsHealthActive())
+                    if (this.economy.IsEnabled())
                     {
                         SkiSettings sponsorRepair = Get<RaceTrackController>().GetSessionSettings();
                         sponsorRepair.Revision = Get<SkiEconomy>().GetFrictionCost();
@@ -77,7 +79,7 @@ namespace App.Screens
 
             this.economy = Get<SkiEconomy>();
 
-            if (!this.economy.IsHealthActive() || Get<RaceTrackController>().IsActiveState())
+            if (!this.economy.IsEnabled() || Get<RaceTrackController>().IsActiveState())
             {
                 this.NextState();
                 return;
@@ -113,7 +115,7 @@ namespace App.Screens
             else
             {
                 this.CloseScreen();
-                Get<StartMenuScreen>().Refresh();
+                Get<RaceStartState>().OpenBuyCredits();
             }
         }
 

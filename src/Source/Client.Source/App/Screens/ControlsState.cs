@@ -209,7 +209,7 @@ namespace App.Screens
         private void BuildSchemePages()
         {
             this.schemes = new List<ControlsState.SchemeEntry>();
-            Control parent = this.GetScreenState();
+            ScreenState parent = this.GetScreenState();
             Canvas byId = parent.GetControlById<Canvas>("CanvasControl");
             byId.isVisible = false;
             using (var enumerator = this.input.GetSchemes().GetEnumerator())

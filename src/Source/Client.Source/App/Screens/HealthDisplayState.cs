@@ -150,13 +150,13 @@ namespace App.Screens
             if (value <= healthRequired)
             {
                 float t = (float)value / (float)healthRequired;
-                this.ImageFill.tintColor = Color.Lerp(this.LabelColor0.GetTextColor(), this.LabelColor10.GetTextColor(), t);
+                this.ImageFill.tintColor = Color.Lerp(this.LabelColor0.GetQualifiedId(), this.LabelColor10.GetQualifiedId(), t);
                 return;
             }
-            this.ImageFill.tintColor = this.LabelColor100.GetTextColor();
+            this.ImageFill.tintColor = this.LabelColor100.GetQualifiedId();
         }
 
-        public override void ForwardBackRequest(ref bool cancel)
+        public override void HandleBackPressed(ref bool cancel)
         {
             if (GetParentNode() != null && GetParentNode() is ServiceLocator)
             {

@@ -22,10 +22,10 @@ namespace App.Screens
         private ServiceLocator returnState;
         private static Predicate<GameMessage> popupPredicate;
 
-        protected override void OnEnter(ServiceLocator next)
+        protected override void ShowSubScreen(ServiceLocator next)
         {
-            this.returnState = this.previous;
-            if (next is RepairState || next is ShopState || next is BuyCreditsState)
+            this.returnState = this.currentSubScreen;
+            if (next is RaceRepairState || next is ShopState || next is BuyCreditsState)
             {
                 Get<HealthDisplayState>().ShowPage(HealthDisplayState.DisplayPage.Wait);
             }
@@ -33,33 +33,33 @@ namespace App.Screens
             {
                 Get<HealthDisplayState>().ShowPage(HealthDisplayState.DisplayPage.Wallet);
             }
-            base.OnEnter(next);
+            base.ShowSubScreen(next);
         }
 
-        protected override void ShowContent()
+        protected override void OnBackRequested()
         {
-            if (this.previous is BuyCreditsState)
+            if (this.currentSubScreen is BuyCreditsState)
             {
-                this.OnEnter(Get<RepairState>());
+                this.ShowSubScreen(Get<RaceRepairState>());
             }
-            else if (this.previous is ShopState)
+            else if (this.currentSubScreen is ShopState)
             {
                 if (Get<SkiEconomy>().CanRepairFully())
                 {
-                    this.returnState = Get<RepairState>();
+                    this.returnState = Get<RaceRepairState>();
                 }
                 if (this.returnState != null)
                 {
-                    this.OnEnter(this.returnState);
+                    this.ShowSubScreen(this.returnState);
                 }
                 else
                 {
-                    this.IsReady();
+                    this.CloseSubScreen();
                 }
             }
             else
             {
-                base.ShowContent();
+                base.OnBackRequested();
             }
             if (this.CanvasContent != null && this.CanvasContent.isVisible)
             {
@@ -72,11 +72,11 @@ namespace App.Screens
             base.HandleButton(button);
             if (button == this.ButtonControls)
             {
-                this.OnEnter(Get<ControlsState>());
+                this.ShowSubScreen(Get<ControlsState>());
             }
             else if (button == this.ButtonRepair)
             {
-                this.OnEnter(Get<RepairState>());
+                this.ShowSubScreen(Get<RaceRepairState>());
             }
         }
 
@@ -134,7 +134,7 @@ namespace App.Screens
             }
             if (this.ShowSecondaryPopup)
             {
-                PushState<PopupState>();
+                PushState<SponsoredSkiWonState>();
                 this.ShowSecondaryPopup = false;
                 return true;
             }
@@ -143,7 +143,7 @@ namespace App.Screens
 
         public void OpenRaceSetup()
         {
-            OnEnter(Get<BuyCreditsState>());
+            ShowSubScreen(Get<BuyCreditsState>());
         }
 
         public void OpenRaceWithState(ServiceLocator continuer, bool receptive)
@@ -154,18 +154,18 @@ namespace App.Screens
             }
             Get<ShopState>().CloseCallback = new Action(this.OnShopClosed);
             Get<ShopState>().ShowUnownedFirst = receptive;
-            OnEnter(Get<ShopState>());
+            ShowSubScreen(Get<ShopState>());
             this.returnState = continuer;
         }
 
         private void OnShopClosed()
         {
-            this.ShowContent();
+            this.OnBackRequested();
         }
 
         private static bool IsPopupState(GameMessage message)
         {
-            return message is PopupState;
+            return message is SponsoredSkiWonState;
         }
 
         private void ButtonControls_Clicked(Button button)

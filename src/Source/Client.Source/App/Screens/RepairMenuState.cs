@@ -15,36 +15,36 @@ namespace App.Screens
 
         private ServiceLocator returnState;
 
-        protected override void OnOpen(ServiceLocator next)
+        protected override void ShowSubScreen(ServiceLocator next)
         {
-            returnState = previous;
-            base.OnOpen(next);
+            returnState = currentSubScreen;
+            base.ShowSubScreen(next);
         }
 
-        protected override void HandleBack()
+        protected override void OnBackRequested()
         {
-            if (previous is BuyCreditsState)
+            if (currentSubScreen is BuyCreditsState)
             {
-                OnOpen(Get<RepairState>());
+                ShowSubScreen(Get<RaceRepairState>());
             }
-            else if (previous is ShopState)
+            else if (currentSubScreen is ShopState)
             {
                 if (Get<SkiEconomy>().CanRepairFully())
                 {
-                    returnState = Get<RepairState>();
+                    returnState = Get<RaceRepairState>();
                 }
                 if (returnState != null)
                 {
-                    OnOpen(returnState);
+                    ShowSubScreen(returnState);
                 }
                 else
                 {
-                    CanDismiss();
+                    CloseSubScreen();
                 }
             }
             else
             {
-                base.HandleBack();
+                base.OnBackRequested();
             }
         }
 
@@ -53,12 +53,12 @@ namespace App.Screens
             base.OnButtonClicked(button);
             if (button == this.ButtonControls)
             {
-                OnOpen(Get<ControlsState>());
+                ShowSubScreen(Get<ControlsState>());
             }
             else if (button == this.ButtonRepair)
             {
                 Get<HealthDisplayState>().ShowPage(HealthDisplayState.DisplayPage.Wait);
-                OnOpen(Get<RepairState>());
+                ShowSubScreen(Get<RaceRepairState>());
             }
         }
 
@@ -89,25 +89,25 @@ namespace App.Screens
         {
             cancel = true;
 
-            HandleBack();
+            OnBackRequested();
         }
 
         public void OpenRaceSetup()
         {
-            OnOpen(Get<BuyCreditsState>());
+            ShowSubScreen(Get<BuyCreditsState>());
         }
 
         public void OpenRaceWithState(ServiceLocator continuer, bool receptive)
         {
             Get<ShopState>().CloseCallback = new Action(OnShopClosed);
             Get<ShopState>().ShowUnownedFirst = receptive;
-            OnOpen(Get<ShopState>());
+            ShowSubScreen(Get<ShopState>());
             returnState = continuer;
         }
 
         private void OnShopClosed()
         {
-            HandleBack();
+            OnBackRequested();
         }
 
         private void ButtonControls_Clicked(Button button)

@@ -21,10 +21,11 @@ using Canvas=Magic.Gui.Unity.Controls.Canvas;
 using Image=Magic.Gui.Unity.Controls.Image;
 using Label=Magic.Gui.Unity.Controls.Label;
 using RankingEntry=App.Requests.GetRankingCommand.RankingEntry;
+using ProfileManager=App.Flow.ProfileManager;
 
 namespace AmbientAudio
 {
-    public class RaceFinishedScreen : ProfileSaver
+    public class RaceFinishedScreen : MenuScreen
     {
         public List<string> PendingMessages = new List<string>();
         public List<RankingEntry> FriendRanking;
@@ -86,15 +87,15 @@ namespace AmbientAudio
         private const float SwitchInterval = 3f;
         private static Predicate<GameMessage> popupMessagePredicate;
 
-        protected override void OnEnter(ServiceLocator state)
+        protected override void ShowSubScreen(ServiceLocator state)
         {
-            base.OnEnter(state);
+            base.ShowSubScreen(state);
             this.IsPaused = false;
         }
 
-        protected override void ShowContent()
+        protected override void OnBackRequested()
         {
-            if (this.IsReady())
+            if (this.CloseSubScreen())
             {
                 if (this.CanvasContent != null && !ServiceLocator.Get<RaceTrackController>().IsActiveState())
                 {
@@ -107,47 +108,47 @@ namespace AmbientAudio
             }
         }
 
-        protected override void OnResumed()
+        protected override void LayoutPages()
         {
-            base.OnResumed();
+            base.LayoutPages();
             this.needsAdOffset = true;
         }
 
         public override void HandleMessage(GameMessage message)
         {
             base.HandleMessage(message);
-            if (message is hL)
+            if (message is FacebookRankingState)
             {
-                hL rankingMessage = message as hL;
-                if (rankingMessage.aNv != null)
+                FacebookRankingState rankingMessage = message as FacebookRankingState;
+                if (rankingMessage.Entries != null)
                 {
                     int num = 0;
-                    for (int i = 0; i < rankingMessage.aNv.Count; i++)
+                    for (int i = 0; i < rankingMessage.Entries.Count; i++)
                     {
-                        if (rankingMessage.aNv[i].Id > 0)
+                        if (rankingMessage.Entries[i].Id > 0)
                         {
-                            rankingMessage.aNv[i].Id = i + 1;
+                            rankingMessage.Entries[i].Id = i + 1;
                         }
-                        if (rankingMessage.aNv[i].Name.Equals(this.playerName))
+                        if (rankingMessage.Entries[i].Name.Equals(this.playerName))
                         {
                             num = i;
                         }
                     }
                     int num2 = (!this.adMob.IsLoaded()) ? 9 : 7;
-                    if (rankingMessage.aNv.Count > num2)
+                    if (rankingMessage.Entries.Count > num2)
                     {
-                        RankingEntry item = rankingMessage.aNv[num];
-                        rankingMessage.aNv = rankingMessage.aNv.GetRange(0, num2);
+                        RankingEntry item = rankingMessage.Entries[num];
+                        rankingMessage.Entries = rankingMessage.Entries.GetRange(0, num2);
                         if (num >= num2)
                         {
-                            rankingMessage.aNv[rankingMessage.aNv.Count - 1] = item;
+                            rankingMessage.Entries[rankingMessage.Entries.Count - 1] = item;
                         }
-                        num = rankingMessage.aNv.FindIndex(new Predicate<RankingEntry>(this.IsPlayerEntry));
+                        num = rankingMessage.Entries.FindIndex(new Predicate<RankingEntry>(this.IsPlayerEntry));
                     }
-                    this.rankingPages[2].Entries = rankingMessage.aNv;
+                    this.rankingPages[2].Entries = rankingMessage.Entries;
                     this.rankingPages[2].SelectedIndex = num;
                 }
-                if (rankingMessage.aG())
+                if (rankingMessage.HasResults())
                 {
                     this.SwitchRankingPage(2);
                 }
@@ -190,7 +191,7 @@ namespace AmbientAudio
             this.hud = ServiceLocator.Get<RaceHud>();
             this.PushState<RaceHud>().SetState(RaceHud.HudState.FINISHED);
             this.SetScreenState((ScreenState)GuiReader.LoadGui(this, "StateGameRaceFinished", null));
-            ah();
+            InitMenuBar();
             isTournament = (raceTrack.GetRaceType() == RaceType.TOURNAMENT);
             isTraining = (raceTrack.GetRaceType() == RaceType.TRAINING);
 
@@ -205,19 +206,19 @@ namespace AmbientAudio
                     }, true);
             };
             ButtonBack.OnClick = delegate {
-                this.ShowContent();
+                this.OnBackRequested();
             };
             ButtonRanking.OnClick = delegate {
                 this.SwitchRankingPage();
             };
             ButtonSettings.OnClick = delegate(Button button) {
-                this.alh.A(this, delegate { this.HandleButton(button); });
+                DeferredExecutor.Run(this, delegate { this.HandleButton(button); });
             };
             this.isOnlineTrack = false;
             if (raceTrack.IsDuelRace() == false)
             {
                 TrackSelectionMenu trackMenu = ServiceLocator.Get<TrackSelectionMenu>();
-                this.isOnlineTrack = trackMenu.SelectedTrack.EJ;
+                this.isOnlineTrack = trackMenu.SelectedTrack.IsBonus;
             }
             string webRankingUrl = Localization.GetOrDefault("EditionRankingUrl", string.Empty);
             ButtonWebRanking.isVisible = !this.isTraining && !string.IsNullOrEmpty(webRankingUrl);
@@ -237,15 +238,15 @@ namespace AmbientAudio
             }
             this.CanvasMenuBar.isVisible = false;
             this.menuBarVisible = false;
-            this.playerName = raceTrack.World().A().ke.Entry.amx;
+            this.playerName = raceTrack.World().FocusSkier.Context.Entry.EntryName;
             this.fadeTimer = -1f;
 
             GameObject gameObject = GameObject.Find("EndCamera");
             if (gameObject != null)
             {
-                raceTrack.World().J();
-                raceTrack.World().NH.GetComponent<TargetCameraBase>().Pause = true;
-                this.cameraTransform = raceTrack.World().NH.transform;
+                raceTrack.World().BeginFinish();
+                raceTrack.World().CameraObject.GetComponent<TargetCameraBase>().Pause = true;
+                this.cameraTransform = raceTrack.World().CameraObject.transform;
                 this.cameraParent = this.cameraTransform.parent;
                 this.cameraTransform.parent = gameObject.transform;
                 this.cameraTransform.localPosition = Vector3.zero;
@@ -262,7 +263,7 @@ namespace AmbientAudio
             {
                 this.LabelRankTitle.SetText(Localization.Get("Training"));
                 this.CanvasRankingSwitch.isVisible = false;
-                RaceGameData result = raceTrack.World().b().ke;
+                RaceGameData result = raceTrack.World().FocusSkier.Context;
                 this.isNewBest = (this.BestResult == null);
                 if (this.BestResult != null)
                 {
@@ -280,9 +281,9 @@ namespace AmbientAudio
                     ServiceLocator.Get<RateDialogController>().OnBestTimeRecorded();
                 }
                 RankingEntry item = new RankingEntry {
-                    Name = result.Entry.amx,
-                    Country = result.Entry.amX,
-                    Level = result.Entry.amw,
+                    Name = result.Entry.EntryName,
+                    Country = result.Entry.EntryId,
+                    Level = result.Entry.EntryVersion,
                     Score = result.GetTotalTime(),
                     Id = (!this.isNewBest) ? 2 : 1,
                     Time = -1f
@@ -294,9 +295,9 @@ namespace AmbientAudio
                 int selectedIndex = 0;
                 if (this.BestResult != null)
                 {
-                    best.Name = this.BestResult.Entry.amx;
-                    best.Country = this.BestResult.Entry.amX;
-                    best.Level = this.BestResult.Entry.amw;
+                    best.Name = this.BestResult.Entry.EntryName;
+                    best.Country = this.BestResult.Entry.EntryId;
+                    best.Level = this.BestResult.Entry.EntryVersion;
                     best.Score = this.BestResult.GetTotalTime();
                     best.Id = (!this.isNewBest) ? 1 : 2;
                     best.Time = -1f;
@@ -368,19 +369,19 @@ namespace AmbientAudio
             this.LabelRankTitleSub.SetText(Localization.Get(raceTrack.TrackName));
         }
 
-        public override void TryOpenMenu(ref bool consume)
+        public override void HandleBackPressed(ref bool consume)
         {
             if (!this.CanvasMenuBar.isVisible)
             {
                 return;
             }
             consume = true;
-            this.ShowContent();
+            this.OnBackRequested();
         }
 
-        protected override bool IsReady()
+        protected override bool CloseSubScreen()
         {
-            if (base.IsReady())
+            if (base.CloseSubScreen())
             {
                 this.IsPaused = true;
                 return true;
@@ -463,14 +464,14 @@ namespace AmbientAudio
             }
             if (button == this.ButtonSettings)
             {
-                this.OnEnter(ServiceLocator.Get<PlainAvatarOptions>());
+                this.ShowSubScreen(ServiceLocator.Get<PlainAvatarOptions>());
             }
         }
 
         protected void OpenNextScreen()
         {
-            this.IsReady();
-            this.ChangeState<Cp>();
+            this.CloseSubScreen();
+            this.ChangeState<RaceRestartState>();
         }
 
         private int FindPlayerIndex(List<RankingEntry> entries)
@@ -646,13 +647,13 @@ namespace AmbientAudio
 
         private void LeaveScreen(bool replay)
         {
-            this.IsReady();
+            this.CloseSubScreen();
             if (replay)
             {
                 RaceTrackController raceGame = ServiceLocator.Get<RaceTrackController>();
                 ReplayStartState replayState = ServiceLocator.Get<ReplayStartState>();
-                replayState.ReplaySource = raceGame.World().b().ke;
-                replayState.ReplayData = raceGame.Ghosts.er;
+                replayState.ReplaySource = raceGame.World().FocusSkier.Context;
+                replayState.ReplayData = raceGame.Ghosts.LeaderRank;
                 this.ChangeState<ReplayStartState>();
             }
             else
@@ -673,7 +674,7 @@ namespace AmbientAudio
             }
             if (this.rankingPageIndex == 2 && this.rankingPages.Count >= 2 && this.rankingPages[2].Entries == null)
             {
-                this.PushState<hL>();
+                this.PushState<FacebookRankingState>();
                 return;
             }
             switch (this.rankingPageIndex)
@@ -725,7 +726,7 @@ namespace AmbientAudio
 
         private void UpdateMenuVisibility()
         {
-            if (this.CanvasContent.isVisible || this.PreviousState != null)
+            if (this.CanvasContent.isVisible || this.currentSubScreen != null)
             {
                 return;
             }
@@ -760,7 +761,7 @@ namespace AmbientAudio
                     return message is ActiveResultDialog || message is FacebookPostState;
                 };
             }
-            return (bool)this.A(RaceFinishedScreen.popupMessagePredicate);
+            return this.FindAncestor(RaceFinishedScreen.popupMessagePredicate) != null;
         }
 
         protected virtual void ShowBonusMessage(string text)
@@ -814,7 +815,7 @@ namespace AmbientAudio
                     postState.pendingMessage = text2.Replace("%t%", str);
                     postState.messageTemplate = postState.messageTemplate.Replace("%t%", str);
                     postState.messageTemplate = postState.messageTemplate.Replace("%w%", str2);
-                    postState.messageTemplate = postState.messageTemplate.Replace("%time%", this.FormatTime(raceGame.World().b().ke.GetCurrentRound().en / 1000f));
+                    postState.messageTemplate = postState.messageTemplate.Replace("%time%", this.FormatTime(raceGame.World().FocusSkier.Context.GetCurrentRound().FinalTime / 1000f));
                     this.PushState<FacebookPostState>();
                 }
                 else
@@ -836,8 +837,8 @@ namespace AmbientAudio
                 return;
             }
             RaceTrackController raceGame = ServiceLocator.Get<RaceTrackController>();
-            RaceGameData result = raceGame.World().b().ke;
-            string name = result.Entry.amx;
+            RaceGameData result = raceGame.World().FocusSkier.Context;
+            string name = result.Entry.EntryName;
             if (this.OnlineRanking == null)
             {
                 return;

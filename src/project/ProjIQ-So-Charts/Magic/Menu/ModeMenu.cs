@@ -26,7 +26,7 @@ public class ModeMenu : LightmapTransfer.ServiceLocator
 		}
 		App.Flow.StateNetworkTransfer transfer = m as App.Flow.StateNetworkTransfer;
 		if (transfer != null && transfer.FindCommand<App.Commands.SetPropertyRequest>() != null) {
-			Get<App.Flow.ProfileManager>().GetCurrentProfile().Settings.OnlineSaved = !transfer.IsTransferring();
+			Get<App.Flow.ProfileManager>().GetCurrentProfile().Settings.OnlineSaved = !transfer.IsTransferring;
 			PushState<App.Flow.LoadingStatus>();
 			GotoModePlay();
 		}
@@ -37,14 +37,14 @@ public class ModeMenu : LightmapTransfer.ServiceLocator
 	{
 		base.OnEnter();
 		if (App.Globals.Global.TargetPlatform != MagicPlatform.MOBILE) Get<App.Registration.FullRegistrationMenu>(); else Get<App.Registration.BasicRegistrationMenu>();
-		Lod.Enabled = false;
+		LevelOfDetail.Enabled = false;
 	}
 
 	protected override void OnLateEnable()
 	{
 		base.OnLateEnable();
-		Lod.CameraTransform = null;
-		Lod.Enabled = true;
+		LevelOfDetail.CameraTransform = null;
+		LevelOfDetail.Enabled = true;
 		SetScreenState(Magic.Gui.Unity.Reader.GuiReader.LoadGui(this, "ModeMenu", null));
 		if (ButtonHelp != null) ButtonHelp.OnClick = OnHelpClicked;
 	}

@@ -32,7 +32,7 @@ namespace App.Flow
 			base.OnEnter();
 			Get<Geometry.MenuStack>().Push(this);
 
-			abu = true; SetScreenState(Magic.Gui.Unity.Reader.GuiReader.LoadGui(this, "StateMenuAgb", null));
+			BlocksInput = true; SetScreenState(Magic.Gui.Unity.Reader.GuiReader.LoadGui(this, "StateMenuAgb", null));
 			GetScreenState().LayoutChanged = OnLayoutChanged;
 			if (CanvasText != null) swipe = new Client.Network.InertialSwipe(CanvasText, Client.Network.SwipeBase.SwipeAxis.Vertical);
 			ButtonBack.OnClick = OnBackClicked;
@@ -68,7 +68,7 @@ namespace App.Flow
 		void OnAcceptClicked(Magic.Gui.Unity.Controls.Button pgui)
 		{
 			Magic.Gui.Unity.Controls.Image i = ImageAccepted;
-			bool enable = !ButtonNext.IsEffectivelyEnabled(); ButtonNext.SetEnabled(enable); i.isVisible = enable;
+			bool enable = !((Magic.Gui.Unity.Controls.Control)ButtonNext).IsEffectivelyEnabled(); ButtonNext.SetEnabled(enable); i.isVisible = enable;
 			ImageDeclined.isVisible = !ImageAccepted.isVisible;
 		}
 	}

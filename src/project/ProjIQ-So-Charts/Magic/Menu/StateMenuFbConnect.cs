@@ -35,7 +35,7 @@ namespace App.Flow
 			StateNetworkTransfer myev = h as StateNetworkTransfer;
 			if (myev != null)
 			{
-				if (!myev.IsTransferring())
+				if (!myev.IsTransferring)
 				{
 					App.Requests.FacebookConnectRequest p = myev.FindCommand<App.Requests.FacebookConnectRequest>();
 					if (p != null && !p.HasError())

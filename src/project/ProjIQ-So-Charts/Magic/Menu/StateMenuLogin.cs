@@ -45,9 +45,9 @@ namespace App.Flow
 
 			if (transfer.IsQueueEmpty())
 			{
-				if (!transfer.IsTransferring())
+				if (!transfer.IsTransferring)
 				{
-					Circuits.GhostserverProtocol login = Get<StateNetworkTransfer>().Session();
+					Circuits.GhostserverProtocol login = Get<StateNetworkTransfer>().Session;
 
 					Magic.Game.Common.Profile.XmlProfile profile = Get<ProfileManager>().Login(login.Title, login.Subtitle);
 
@@ -77,7 +77,7 @@ namespace App.Flow
 			{
 				Magic.Game.Common.Profile.XmlProfile p = Get<ProfileManager>().GetCurrentProfile();
 
-				if (!transfer.IsTransferring())
+				if (!transfer.IsTransferring)
 				{
 					// initialize location
 					p.Player.Location = locationCmd.Location;
@@ -91,7 +91,7 @@ namespace App.Flow
 			{
 				Magic.Game.Common.Profile.XmlProfile current = Get<ProfileManager>().GetCurrentProfile();
 
-				if (!transfer.IsTransferring())
+				if (!transfer.IsTransferring)
 				{
 					string appearanceString; if (properties.Values.TryGetValue(Property.APPEARANCE, out appearanceString))
 					{
@@ -153,7 +153,7 @@ namespace App.Flow
 				return;
 			}
 
-			abu = true; SetScreenState(Magic.Gui.Unity.Reader.GuiReader.LoadGui(this, "StateMenuLogin", null));
+			BlocksInput = true; SetScreenState(Magic.Gui.Unity.Reader.GuiReader.LoadGui(this, "StateMenuLogin", null));
 			ButtonBack.OnClick = OnBackClicked;
 			ButtonNext.OnClick = OnNextClicked;
 			ButtonNext.SetEnabled(false);

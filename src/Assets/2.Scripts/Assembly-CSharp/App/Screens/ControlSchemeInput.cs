@@ -105,7 +105,7 @@ namespace App.Screens
 			this.CurrentControls[0] = h;
 			this.CurrentControls[4] = vincr;
 			this.CurrentControls[1] = v;
-			this.CurrentControls[3] = ((!Input.GetKey(KeyCode.F5)) ? 0f : 1f);
+			this.CurrentControls[3] = ((!UnityEngine.Input.GetKey(KeyCode.F5)) ? 0f : 1f);
 		}
 		
 		public bool SaveSettings()

@@ -9,6 +9,7 @@ namespace App.Screens
 	using HasOffers;
 	using LightmapTransfer;
 	using UnityEngine;
+	using ProfileManager = App.Flow.ProfileManager;
 	
 	public class MagicGame : Game
 	{

@@ -122,7 +122,7 @@ namespace App.Screens
 		{
 			base.OnUpdate();
 
-			if (this.newsSwipe != null && this.CanvasContent != null && this.CanvasContent.isVisible && DeferredExecutor.IsIdle() && !this.IsBusy())
+			if (this.newsSwipe != null && this.CanvasContent != null && this.CanvasContent.isVisible && DeferredExecutor.IsIdle() && !this.IsTransitioning())
 			{
 				this.newsSwipe.Update();
 			}
@@ -166,7 +166,7 @@ namespace App.Screens
 				{
 					newsText += "\n";
 				}
-				newsText += feed.GetItems()[newsIndex].Text + "\n\n";
+				newsText += feed.GetItems()[newsIndex].Title + "\n\n";
 				TextNews.SetText(newsText);
 				float newCanvasHeight = TextNews.GetBounds().height;
 
@@ -180,7 +180,7 @@ namespace App.Screens
 				curButtonRect.height = deltaHeight;
 
 				LayoutInfo info = new LayoutInfo();
-				info.Caption = feed.GetItems()[newsIndex].Url;
+				info.Caption = feed.GetItems()[newsIndex].Link;
 				info.Bounds = curButtonRect;
 				newsLinks.Add(info);
 			}

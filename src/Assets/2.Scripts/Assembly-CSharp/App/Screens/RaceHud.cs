@@ -168,7 +168,7 @@ namespace App.Screens
 			this.cameraButton.SetVisible(false);
 			if (this.Opponent != null)
 			{
-				bool isAhead = this.LocalRacer.Recorder.GetStats().ElapsedMs >= this.Opponent.GetStats().ElapsedMs;
+				bool isAhead = this.LocalRacer.Context.GetCurrentRound().FinalTime >= this.Opponent.Context.GetCurrentRound().FinalTime;
 				this.SetHudTexture((!isAhead) ? this.TextureHudTimeGreen : this.TextureHudTimeRed);
 			}
 		}
@@ -304,10 +304,10 @@ namespace App.Screens
 			base.UpdateDistance();
 		}
 		
-		public override void Tick()
+		public override void OnUpdate()
 		{
-			base.Tick();
-			if (!this.IsActive)
+			base.OnUpdate();
+			if (!this.IsActive())
 			{
 				return;
 			}

@@ -17,7 +17,7 @@ namespace App.Screens
 			ControlSchemeInput controlMechanism = this.Camera() as ControlSchemeInput;
 			ServiceLocator.Get<global::AmbientAudio.RaceHud>().OnRaceEvent(controlMechanism.ResetSent());
 			
-			controlMechanism.ResetSent().SetThumbBounds(ServiceLocator.Get<global::AmbientAudio.RaceHud>().Widget2() as TouchControls);
+			controlMechanism.ResetSent().SetThumbBounds(ServiceLocator.Get<global::AmbientAudio.RaceHud>().Widget as TouchControls);
 		}
 		
 		protected override void SetRacingLinesVisible(bool flag)

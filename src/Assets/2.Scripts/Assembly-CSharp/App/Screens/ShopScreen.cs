@@ -44,7 +44,7 @@ namespace App.Screens
 		
 		protected override void OnPageSwiped(int dotsPage, int dotsCount)
 		{
-			this.SelectedTrack = this.TrackPages[dotsPage].Items[0];
+			this.SelectedTrack = this.TrackPages[dotsPage].Tracks[0];
 			if (dotsPage == dotsCount)
 			{
 				return;
@@ -87,7 +87,7 @@ namespace App.Screens
 			if (command is ShopConfirmState)
 			{
 				ShopConfirmState submitPurchaseCommand = command as ShopConfirmState;
-				if (submitPurchaseCommand.IsConfirmed())
+				if (submitPurchaseCommand.IsConfirmed)
 				{
 					this.CompletePurchase();
 				}
@@ -140,7 +140,7 @@ namespace App.Screens
 			if (skin.IsPremium)
 			{
 				Inventory iab = ServiceLocator.Get<Game>().IabManager.GetInventory();
-				bool isSkinPurchased = iab.GetConsumables().GetCount(skin.TrackName) > 0;
+				bool isSkinPurchased = iab.GetConsumables().GetAmount(skin.TrackName) > 0;
 				return skin.IsPremium && isSkinPurchased;
 			}
 			return base.IsTrackLocked(skin);
@@ -161,7 +161,7 @@ namespace App.Screens
 				int silverAmount = this.economy.GetItemCredits(this.SelectedTrack.TrackName, string.Empty, 0, true);
 				this.LabelTrackCoins.SetText(this.economy.QueryName(silverAmount, false));
 
-				string v3 = Localization.Get(this.TextPremium.GetQualifiedId());
+				string v3 = Localization.Get(((Control)this.TextPremium).GetQualifiedId());
 				v3 = v3.Replace("%c%", silverAmount.ToString());
 				this.TextPremium.SetText(v3);
 			}
@@ -205,13 +205,13 @@ namespace App.Screens
 				return;
 			}
 			
-			bool isAssetOwned = iab.GetConsumables().GetCount(this.SelectedTrack.TrackName) > 0;
+			bool isAssetOwned = iab.GetConsumables().GetAmount(this.SelectedTrack.TrackName) > 0;
 			if (isAssetOwned)
 			{
 				return;
 			}
 			int price = this.economy.GetItemCredits(this.SelectedTrack.TrackName, string.Empty, 0, true);
-			if (price > iab.GetConsumables().GetCount("c"))
+			if (price > iab.GetConsumables().GetAmount("c"))
 			{
 				openShopAfterError = true;
 				PushState<ErrorState>().Text.SetText(Localization.Get("StateGameShop.NotEnoughCredits"));

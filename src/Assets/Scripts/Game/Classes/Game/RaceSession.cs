@@ -92,9 +92,9 @@ namespace App.Registration
 
 		public abstract void Begin();
 
-		public override void OnInitialize()
+		public override void OnEnter()
 		{
-			base.OnInitialize();
+			base.OnEnter();
 			this.GameMode = Magic.Game.Common.User.GameMode.DEFAULT;
 			this.SetRaceProgress(0);
 			this.SetEndTime(0f);

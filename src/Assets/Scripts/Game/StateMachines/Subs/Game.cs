@@ -24,7 +24,7 @@ namespace AmbientAudio
             base.HandleMessage(message);
 
             StateNetworkTransfer mTransfer = message as StateNetworkTransfer;
-            if (mTransfer != null && !mTransfer.IsTransferring())
+            if (mTransfer != null && !mTransfer.IsTransferring)
             {
                 RaceTrackController mTrack = ServiceLocator.Get<RaceTrackController>();
                 RaceFinishedScreen mFinishedScreen = ServiceLocator.Get<RaceFinishedScreen>();
@@ -68,14 +68,14 @@ namespace AmbientAudio
 
                 foreach (var ghostCommand in mTransfer.FindCommands<GetGhostCommand>())
                 {
-                    mTrack.Ghosts.AddGhosts(ghostCommand.Ghost);
+                    mTrack.Ghosts.QueueSkier(ghostCommand.Ghost);
                     mTrack.StartMode = ghostCommand.Opponent;
                 }
 
                 GetMultiGhostsCommand mMultiGhosts = mTransfer.FindCommand<GetMultiGhostsCommand>();
                 if (mMultiGhosts != null)
                 {
-                    mTrack.Ghosts.SetGhosts(mMultiGhosts.Ghosts);
+                    mTrack.Ghosts.SetPendingSkiers(mMultiGhosts.Ghosts);
                     mTrack.StartMode = mMultiGhosts.Leader;
                 }
 
@@ -95,16 +95,16 @@ namespace AmbientAudio
                     mFinishedScreen.PlayerIds = mReward.Sectors;
 
 					// Transition with user reward display
-					SwitchTo(mFinishedScreen);
+					ChangeState(mFinishedScreen);
                 }
                 else
                 {
-					SwitchTo(mFinishedScreen);
+					ChangeState(mFinishedScreen);
 				}
             }
             else
             {
-                SwitchTo(ServiceLocator.Get<RaceStartMenuState>());
+                ChangeState(ServiceLocator.Get<RaceStartMenuState>());
             }
         }
 
@@ -120,13 +120,13 @@ namespace AmbientAudio
 
             mTrack.SetProgressAndEndTime(0, 0f);
 
-            mTrack.Ghosts.SetGhosts(null);
+            mTrack.Ghosts.SetPendingSkiers(null);
         }
 
         protected virtual void SendRaceData()
         {
             RaceTrackController mTrack = ServiceLocator.Get<RaceTrackController>();
-            RaceGameData mDone = mTrack.World().GetRecorder().Data;
+            RaceGameData mDone = mTrack.World().FocusSkier.Context;
 
             if (mDone.Credit == 0)
             {
@@ -139,9 +139,9 @@ namespace AmbientAudio
             int mOfflineTimeBonus = mTrack.GameMode == GameMode.MINIMODE_TIMEATTACK || !Global.IsRuntimeFlagEnabled(AdConfig.TimeBonus) ? 0 : 3600000;
             mRewardData.Time = mDone.GetTotalTime() + mOfflineTimeBonus;
 
-            XmlGameEdition mGameEdition = ServiceLocator.Get<TrackCatalog>().Edition;
+            XmlGameEdition mGameEdition = (XmlGameEdition)ServiceLocator.Get<TrackCatalog>().Edition;
             XmlGameUserConfig mGameUserConfig = (XmlGameUserConfig)ServiceLocator.Get<UserConfigSection>().GetConfig();
-            GetRankingCommand.RankingType mTrigger = mGameEdition.Locations.Length > 0 ? GetRankingCommand.RankingType.Location : GetRankingCommand.RankingType.Global;
+            GetRankingCommand.RankingType mTrigger = mGameEdition.Locations.Length > 0 ? GetRankingCommand.RankingType.Friends : GetRankingCommand.RankingType.Default;
 
             ClientCommand mBestResult = ServiceLocator.Get<AchievementManager>().CreateSendCommand();
             if (mBestResult != null)

@@ -16,6 +16,7 @@ using Client.Network;
 using Configuration;
 using Geometry;
 using LightmapTransfer;
+using ProfileManager = App.Flow.ProfileManager;
 
 namespace App.Achievements {
 public class MainMenuScreen: MenuScreen {

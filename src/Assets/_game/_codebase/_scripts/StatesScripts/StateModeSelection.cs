@@ -14,6 +14,7 @@ using App.Registration;
 using Configuration;
 using Geometry;
 using LightmapTransfer;
+using ProfileManager = App.Flow.ProfileManager;
 
 namespace App.Achievements {
 public class ModeSelectionScreen: MenuScreen {

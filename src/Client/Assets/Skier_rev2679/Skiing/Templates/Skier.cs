@@ -473,7 +473,7 @@ namespace App.Replay
 				this.missCount++;
 				return false;
 			}
-			if (this.groundHit.hitSurface.id != this.groundSurfaceId) {
+			if (this.groundHit.hitSurface.MaterialId != this.groundSurfaceId) {
 				return true;
 			}
 			if (found) {
@@ -615,7 +615,7 @@ namespace App.Replay
 			this.body.InverseSpin = this.savedInverseSpin;
 			this.body.Position = this.savedPosition;
 			this.body.Attitude = this.savedAttitude;
-			this.body.InverseWorldInertia = this.savedInverseInertia;
+			this.body.WorldInverseInertia = this.savedInverseInertia;
 		}
 
 		private void SaveState ()
@@ -623,7 +623,7 @@ namespace App.Replay
 			this.savedPosition = this.body.Position;
 			this.savedAttitude = this.body.Attitude;
 			this.savedInverseSpin = this.body.InverseSpin;
-			this.savedInverseInertia = this.body.InverseWorldInertia;
+			this.savedInverseInertia = this.body.WorldInverseInertia;
 		}
 
 		private void UpdateBand ()
@@ -729,14 +729,14 @@ namespace App.Replay
 			Vector3Data right = this.body.Attitude.GetColumn (0);
 			Vector3Data up = this.body.Attitude.GetColumn (1);
 			Vector3Data load = this.smoothedAcceleration + new Vector3Data (0f, 19.620001f, 0f);
-			Vector3Data flatRight = right - right.Get (1) * Vector3Data.Up;
-			load.Set (1, 9.810000f);
+			Vector3Data flatRight = right - right[1] * Vector3Data.Up;
+			load[1] = 9.810000f;
 			flatRight.NormalizeInPlace ();
 			load.NormalizeInPlace ();
 			float loadSide = Vector3Data.Dot (flatRight, load);
-			float loadUp = load.Get (1);
+			float loadUp = load[1];
 			float upSide = Vector3Data.Dot (flatRight, up);
-			float upUp = up.Get (1);
+			float upUp = up[1];
 			float currentAngle = MathUtil.Atan2 (upUp, upSide);
 			float targetAngle = (MathUtil.Atan2 (loadUp, loadSide) - 1.5707964f) * Skier.TuningFactor + 1.5707964f;
 			if (targetAngle > 2.5132742f) {
@@ -770,7 +770,7 @@ namespace App.Replay
 			bool onGround = !this.IsBraking ();
 			Vector3Data drag = currentVelocity;
 			float speed = drag.NormalizeInPlace ();
-			Vector3Data spin = this.body.InverseWorldInertia * this.body.Torque;
+			Vector3Data spin = this.body.WorldInverseInertia * this.body.Torque;
 			if (this.AirTime > 0f) {
 				this.airTimer += dt;
 			} else {

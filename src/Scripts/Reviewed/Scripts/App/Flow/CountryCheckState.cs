@@ -26,7 +26,7 @@ namespace App.Flow {
 				}
                 else if (state.HasError())
                 {
-					string err = state.GetLastCommand().GetErrorText();
+					string err = state.GetLastCommand().GetErrorMessage();
 					ConnectionFailed(err);
                 }
                 else
@@ -114,7 +114,7 @@ namespace App.Flow {
 		private void Proceed () {
 			if(!IsActive()) { return; }
 			if(RedirectState != null) {
-				this.SwitchTo(RedirectState);
+				this.ChangeState(RedirectState);
 			} else {
                 this.NextState();
 			}

@@ -130,6 +130,19 @@ namespace Circuits
 			return shape;
 		}
 		
+		public override CollisionShape CreateBox(Geometry.Vector3Data halfExtents)
+		{
+			List<AssetStreaming.Vec3> corners = new List<AssetStreaming.Vec3>();
+			for (int i = 0; i < 8; i++)
+			{
+				Geometry.Vector3Data corner = new Geometry.Vector3Data(((i & 1) != 0) ? halfExtents.X : -halfExtents.X, ((i & 2) != 0) ? halfExtents.Y : -halfExtents.Y, ((i & 4) != 0) ? halfExtents.Z : -halfExtents.Z);
+				corners.Add(VectorConverter.ToDO(corner));
+			}
+			MeshPointShape shape = new MeshPointShape();
+			shape.Mesh = new ClientFeatures.ConvexHullShape(corners);
+			return shape;
+		}
+		
 		public override CollisionShape CreateSphere(float radius)
 		{
 			SphereShape shape = new SphereShape();

@@ -127,7 +127,7 @@ namespace AmbientAudio
 			
 			XmlAppTrack track = ServiceLocator.Get<TrackCatalog>().Edition.GetTrack(raceTrackName);
 			XmlAppTrackAirfriction[] airfrictions = track.Airfrictions;
-			int laneIndex = data.GetCurrentRound().eo;
+			int laneIndex = data.GetCurrentRound().LaneIndex;
 			if (laneIndex < 0 || laneIndex >= this.trackCurves.curves.Count || laneIndex >= this.flags.Lanes.Count)
 			{
 				Global.LogErrorMessage("invalid lane idx " + laneIndex, null);
@@ -201,10 +201,10 @@ namespace AmbientAudio
 			}
 			
 			this.CameraTargetSkier.CutFutureSnapshots();
-			int finishFrame = this.CameraTargetSkier.Context.a().eP;
+			int finishFrame = this.CameraTargetSkier.Context.GetCurrentRound().FinishFrame;
 			if (finishFrame > 0 && this.PhysicsWorld.stepCount < finishFrame)
 			{				
-				this.CameraTargetSkier.Context.a().eP = 0;
+				this.CameraTargetSkier.Context.GetCurrentRound().FinishFrame = 0;
 			}
 		}
 
@@ -535,9 +535,9 @@ namespace AmbientAudio
 			{
 				return;
 			}
-			if (this.CameraTargetSkier.Context.a().eP <= 0)
+			if (this.CameraTargetSkier.Context.GetCurrentRound().FinishFrame <= 0)
 			{
-				this.CameraTargetSkier.Context.a().eP = this.PhysicsWorld.stepCount;
+				this.CameraTargetSkier.Context.GetCurrentRound().FinishFrame = this.PhysicsWorld.stepCount;
 			}
 		}
 
@@ -595,7 +595,7 @@ namespace AmbientAudio
 			int lastFinishFrame = -1;
 			foreach (var skier in this.Skiers)
 			{
-				int finishFrame = skier.Context.a().eP;
+				int finishFrame = skier.Context.GetCurrentRound().FinishFrame;
 				if (lastFinishFrame != 0)
 				{
 					if (finishFrame == 0)
@@ -609,9 +609,9 @@ namespace AmbientAudio
 				}
 				if (skier != this.FocusSkier && this.FocusSkier != null && finishFrame > 0 && finishFrame >= this.PhysicsWorld.stepCount)
 				{
-					Vector3Data skierPosition = skier.PhysicsState.b();
+					Vector3Data skierPosition = skier.PhysicsState.CurrentVector();
 					Vector3 offset;
-					Vector3Data focusPosition = this.FocusSkier.PhysicsState.b();
+					Vector3Data focusPosition = this.FocusSkier.PhysicsState.CurrentVector();
 					offset = skierPosition.ToVector3() - focusPosition.ToVector3();
 					if (!skier.IsGhosted && offset.sqrMagnitude > skier.MaxLodDistance * skier.MaxLodDistance)
 					{
@@ -752,7 +752,7 @@ namespace AmbientAudio
 				{
 					weatherName = "SNOW";
 				}
-				this.GroundFeatureMap.TextureSwitchAndLoad.E(weatherName);
+				this.GroundFeatureMap.TextureSwitchAndLoad.SwitchToTextureById(weatherName);
 				this.GroundFeatureMap.InitializeFromMesh();
 			}
 

@@ -103,10 +103,10 @@ namespace AmbientAudio
             }
             this.windSound.Volume = windVolume;
             this.windSound.AudioSource.pitch = (float)pitch / 25500f;
-            float smoothedFirst = (this.lastFirstValue + Skier.RefreshCustomization()) * 0.5f;
-            float smoothedSecond = (lastSecondValue + Skier.FreezePhysics()) * 0.5f;
-            this.lastFirstValue = Skier.RefreshCustomization();
-            lastSecondValue = Skier.FreezePhysics();
+            float smoothedFirst = (this.lastFirstValue + Skier.RollAngle()) * 0.5f;
+            float smoothedSecond = (lastSecondValue + Skier.SlipSpeed()) * 0.5f;
+            this.lastFirstValue = Skier.RollAngle();
+            lastSecondValue = Skier.SlipSpeed();
             float hardVolume = 0f;
             if (Mathf.Abs(smoothedFirst) > Mathf.Abs(smoothedSecond))
             {
@@ -127,7 +127,7 @@ namespace AmbientAudio
             {
                 speedFactor = 1f;
             }
-            bool racing = Skier.IsRacing();
+            bool racing = Skier.IsBraking();
             if (racing && !this.wasRacing)
             {
                 var enumerator = this.skiSounds.AsEnumerable().GetEnumerator();

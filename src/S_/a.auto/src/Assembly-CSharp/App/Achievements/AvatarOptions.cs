@@ -379,7 +379,7 @@ namespace App.Achievements
             avatarCamera = null;
             isBuilt = false;
             skierPrepared = false;
-            Z();
+            AssetStreaming.AssetBundleManager.ReleaseOwnerAssets(this);
             base.OnExit();
         }
 
@@ -465,7 +465,7 @@ namespace App.Achievements
                 if (CanvasColorChooser.isVisible)
                 {
                     colorWheel.Update();
-                    Color color = colorWheel.SelectedColor();
+                    Color color = colorWheel.SelectedColor;
                     if (chosenColor != color)
                     {
                         chosenColor = color;
@@ -528,7 +528,7 @@ namespace App.Achievements
                 }
             }
 
-            base.UpdateSelection();
+            base.OnUpdate();
         }
 
         /// <summary>
@@ -662,7 +662,7 @@ namespace App.Achievements
                 Color color = LoadColor(activeColorSetting);
                 savedColor = color;
                 chosenColor = color;
-                colorWheel.SelectedColor(color);
+                colorWheel.SelectedColor = color;
             }
             else if (canvas == CanvasFlagChooser)
             {

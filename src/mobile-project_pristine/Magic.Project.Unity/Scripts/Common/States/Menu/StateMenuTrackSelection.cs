@@ -194,7 +194,7 @@ namespace App.Controls
                 {
                     ShowVersionCheck();
                 }
-                else if (PreviousScreen is AchievementsScreen)
+                else if (currentSubScreen is AchievementsScreen)
                 {
                     ServiceLocator.Get<AchievementsScreen>().Refresh();
                 }
@@ -229,7 +229,7 @@ namespace App.Controls
             {
                 var rankInfoRequest = transfer.FindCommand<RankInfoRequest>();
 
-                if (rankInfoRequest != null && !rankInfoRequest.HasError() && !transfer.IsTransferring())
+                if (rankInfoRequest != null && !rankInfoRequest.HasError() && !transfer.IsTransferring)
                 {
                     ServiceLocator.Get<ProgressStore>().SetRankInfos(rankInfoRequest.RankInfos);
 
@@ -242,14 +242,14 @@ namespace App.Controls
 
                 var videoModeRequest = transfer.FindCommand<StartVideoModeRequest>();
 
-                if (!transfer.IsTransferring() && videoModeRequest != null && !videoModeRequest.HasError())
+                if (!transfer.IsTransferring && videoModeRequest != null && !videoModeRequest.HasError())
                 {
                     ServiceLocator.Get<ProgressStore>().VideoModes = videoModeRequest.VideoModes;
                 }
 
                 var qualifyingRequest = transfer.FindCommand<StartQualifyingModeRequest>();
 
-                if (!transfer.IsTransferring() && qualifyingRequest != null && !qualifyingRequest.HasError())
+                if (!transfer.IsTransferring && qualifyingRequest != null && !qualifyingRequest.HasError())
                 {
                     if (!string.IsNullOrEmpty(qualifyingRequest.TrackId) && !ServiceLocator.Get<ModeGameMenu>().MessageOfTheDay.Equals(qualifyingRequest.TrackId))
                     {
@@ -264,7 +264,7 @@ namespace App.Controls
 
                 var tournamentRequest = transfer.FindCommand<StartTournamentModeRequest>();
 
-                if (!transfer.IsTransferring() && tournamentRequest != null)
+                if (!transfer.IsTransferring && tournamentRequest != null)
                 {
                     if (!tournamentRequest.HasError() && tournamentRequest.Info != null)
                     {
@@ -319,12 +319,12 @@ namespace App.Controls
 
             if (activationResult != null)
             {
-                if (activationResult.Result == TrackActivationResult.ActivationResult.RESULT_OK ||
+                if (activationResult.Result == TrackActivationResult.ActivationResult.RESULT_TRACK_ACTIVE ||
                     activationResult.Result == TrackActivationResult.ActivationResult.RESULT_TRACK_INACTIVE)
                 {
                     RefreshTrackStates();
 
-                    if (activationResult.Result == TrackActivationResult.ActivationResult.RESULT_OK)
+                    if (activationResult.Result == TrackActivationResult.ActivationResult.RESULT_TRACK_ACTIVE)
                         StartSelectedMode();
                     return;
                 }
@@ -552,17 +552,17 @@ namespace App.Controls
             }
             else if (button == ButtonSettings)
             {
-                OpenScreen(ServiceLocator.Get<PlainAvatarOptions>());
+                ShowSubScreen(ServiceLocator.Get<PlainAvatarOptions>());
             }
             else if (button == ButtonAvatar)
             {
                 ButtonBack.isVisible = true;
-                OpenScreen(ServiceLocator.Get<AvatarOptions>());
+                ShowSubScreen(ServiceLocator.Get<AvatarOptions>());
             }
             else if (button == ButtonAchievements)
             {
                 ButtonBack.isVisible = true;
-                OpenScreen(ServiceLocator.Get<AchievementsScreen>());
+                ShowSubScreen(ServiceLocator.Get<AchievementsScreen>());
             }
         }
 
@@ -789,9 +789,9 @@ namespace App.Controls
                 {
                     var progress = SelectedTrack.TournamentProgress;
 
-                    if (progress != null && progress.BestTime > 0 && progress.Rank > 0)
+                    if (progress != null && progress.Points > 0 && progress.Rank > 0)
                     {
-                        var bestTime = progress.BestTime;
+                        var bestTime = progress.Points;
                         var seconds = bestTime / 1000f;
                         var minutes = (int) (seconds / 60f);
                         seconds -= minutes * 60;

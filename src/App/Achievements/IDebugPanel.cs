@@ -1,0 +1,10 @@
+namespace App.Achievements
+{
+	/// <summary>
+	/// A service that can show a debug view over the game.
+	/// </summary>
+	public interface IDebugPanel
+	{
+		void SetDebugVisible(bool visible);
+	}
+}

@@ -1,0 +1,305 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using App.Achievements;
+using App.Controls;
+using App.Flow;
+using App.Globals;
+using App.Registration;
+using App.Screens;
+using Configuration;
+using GameServerStandIn;
+using Geometry;
+using LightmapTransfer;
+using Magic.Game.Common.User;
+using Magic.Gui.Unity.Controls;
+using UnityEngine;
+using Xunit;
+
+/// <summary>
+/// The application object whose layers are recorded in the order the application runs them.
+/// </summary>
+public class RecordingGame : MagicGame
+{
+	public static readonly List<string> Calls = new List<string>();
+
+	public override void Initialize()
+	{
+		Calls.Add("initialize");
+		base.Initialize();
+	}
+
+	public override void InitializeServices()
+	{
+		Calls.Add("services");
+		base.InitializeServices();
+	}
+
+	public override void RegisterServices()
+	{
+		Calls.Add("register services");
+		base.RegisterServices();
+	}
+
+	public override void RegisterAdServices()
+	{
+		Calls.Add("bundle services");
+		base.RegisterAdServices();
+	}
+
+	protected override void OnLateEnable()
+	{
+		Calls.Add("late enable");
+		base.OnLateEnable();
+	}
+}
+
+/// <summary>
+/// The track selection, with its pages open to the test.
+/// </summary>
+public class TrackSelectionProbe : TrackSelectionMenu
+{
+	public List<TrackItem> Tracks
+	{
+		get { return TrackPages == null ? new List<TrackItem>() : TrackPages.SelectMany(page => page.Tracks).ToList(); }
+	}
+}
+
+/// <summary>
+/// The start and the menus: the application object run by the stand-in's frame loop on a copy of data/, with the
+/// game server stand-in on a free loopback port where a job talks to the server.
+/// </summary>
+[Collection("Engine")]
+public class AppTests : IDisposable
+{
+	private readonly string dataPath;
+
+	private GameServer server;
+
+	public AppTests()
+	{
+		dataPath = Path.Combine(Path.GetTempPath(), "apptests-" + Guid.NewGuid().ToString("N"));
+		EngineHost.Reset();
+		RecordingGame.Calls.Clear();
+	}
+
+	public void Dispose()
+	{
+		EngineHost.Reset();
+		if (server != null)
+		{
+			server.Stop();
+		}
+		try
+		{
+			Directory.Delete(dataPath, true);
+		}
+		catch (IOException)
+		{
+		}
+	}
+
+	/// <summary>
+	/// Copies data/ for the test; with a server, the server list points at its port.
+	/// </summary>
+	private void CopyData(bool withServer)
+	{
+		string source = null;
+		for (DirectoryInfo dir = new DirectoryInfo(AppContext.BaseDirectory); dir != null && source == null; dir = dir.Parent)
+		{
+			if (Directory.Exists(Path.Combine(dir.FullName, "data", "Resources")))
+			{
+				source = Path.Combine(dir.FullName, "data");
+			}
+		}
+		Assert.NotNull(source);
+		if (withServer)
+		{
+			server = new GameServer();
+			server.Start(0);
+		}
+		foreach (string file in Directory.GetFiles(source, "*", SearchOption.AllDirectories))
+		{
+			string target = Path.Combine(dataPath, Path.GetRelativePath(source, file));
+			Directory.CreateDirectory(Path.GetDirectoryName(target));
+			if (server != null && file.EndsWith(".xml"))
+			{
+				File.WriteAllText(target, File.ReadAllText(file).Replace("http://127.0.0.1:5080", server.BaseUrl));
+			}
+			else
+			{
+				File.Copy(file, target);
+			}
+		}
+	}
+
+	/// <summary>
+	/// Runs frames until the condition holds, giving the server time to answer.
+	/// </summary>
+	private static void RunUntil(Func<bool> condition, string what, int maxFrames = 3000)
+	{
+		Stopwatch watch = Stopwatch.StartNew();
+		for (int i = 0; i < maxFrames && !condition(); i++)
+		{
+			Host.Program.Frame();
+			if (i > 60)
+			{
+				Thread.Sleep(2);
+			}
+			Assert.True(watch.Elapsed < TimeSpan.FromSeconds(60), "timed out waiting for " + what);
+		}
+		Assert.True(condition(), "never reached: " + what);
+	}
+
+	/// <summary>
+	/// The boot scene, then, once the boot loader loaded the Init scene, the recording application object.
+	/// </summary>
+	private RecordingGame StartRecordingGame(bool withServer)
+	{
+		CopyData(withServer);
+		Host.Program.Setup(dataPath, Path.Combine(dataPath, "persistent"), RuntimePlatform.LinuxPlayer, 800, 480);
+		Host.Program.Boot();
+		for (int i = 0; i < 10 && Array.IndexOf(Host.Program.InitScenes, Application.loadedLevelName) < 0; i++)
+		{
+			EngineHost.Frame();
+		}
+		Assert.Contains(Application.loadedLevelName, Host.Program.InitScenes);
+		RecordingGame game = new GameObject("MagicGame").AddComponent<RecordingGame>();
+		EngineHost.Frames(3);
+		return game;
+	}
+
+	private static void Click(string text)
+	{
+		Host.Program.Frame();
+		Assert.True(EngineHost.ClickText(text), "nothing clickable shows \"" + text + "\": " + EngineHost.ScreenText());
+		Host.Program.Frames(3);
+	}
+
+	[Fact]
+	public void TheApplicationRunsItsLayersInOrderAndOpensTheCountryCheck()
+	{
+		RecordingGame game = StartRecordingGame(false);
+
+		Assert.Equal(new[] { "initialize", "services", "register services", "bundle services", "late enable" }, RecordingGame.Calls.ToArray());
+		Assert.Same(game, AppRestarter.GetInstance());
+		Assert.False(string.IsNullOrEmpty(ServiceLocator.Get<TrackCatalog>().Edition.Id));
+		CountryCheckState countryCheck = ServiceLocator.Get<CountryCheckState>();
+		Assert.True(countryCheck.IsActive());
+		Assert.Same(game, countryCheck.GetParentNode());
+	}
+
+	[Fact]
+	public void TheRegistrationFormRefusesABadNickAndEmailAndSendsAValidOne()
+	{
+		StartRecordingGame(true);
+		RunUntil(() => ServiceLocator.Get<ModeMenu>().IsActive(), "the mode menu");
+		BasicRegistrationMenu form = ServiceLocator.Get<BasicRegistrationMenu>();
+		form.IsEditing = true;
+		AppRestarter.GetInstance().PushState<BasicRegistrationMenu>();
+		Host.Program.Frames(2);
+
+		form.TextInputPassword.SetText("secret1");
+		form.TextInputConfirm.SetText("secret1");
+		form.TextInputNickname.SetText("no spaces");
+		form.TextInputEmail.SetText("skier@example.com");
+		Host.Program.Frames(2);
+		Assert.False(((Control)form.ButtonNext).IsEffectivelyEnabled());
+
+		form.TextInputNickname.SetText("Skier_42");
+		form.TextInputEmail.SetText("skier@example");
+		Host.Program.Frames(2);
+		Assert.False(((Control)form.ButtonNext).IsEffectivelyEnabled());
+
+		form.TextInputEmail.SetText("skier@example.com");
+		Host.Program.Frames(2);
+		Assert.True(((Control)form.ButtonNext).IsEffectivelyEnabled());
+		Click("Register");
+		RunUntil(() =>
+		{
+			lock (server.Sync)
+			{
+				return server.State.FindPlayer("Skier_42") != null;
+			}
+		}, "the registration on the server");
+	}
+
+	[Fact]
+	public void TheOptionsMusicAndSoundSwitchesChangeTheUserConfig()
+	{
+		StartRecordingGame(false);
+		AppRestarter.GetInstance().PushState<GameOptionsState>();
+		Host.Program.Frames(2);
+		XmlUserConfig config = ServiceLocator.Get<UserConfigSection>().GetConfig();
+		Func<AudioService.SoundGroup, float> volume = group =>
+		{
+			SoundGroupPair pair = config.SoundVolumes.Find(p => p.Id == group.ToString());
+			return pair == null ? 1f : pair.Value;
+		};
+
+		Click("Music");
+		Assert.Equal(0f, volume(AudioService.SoundGroup.MUSIC));
+		Assert.Equal(1f, volume(AudioService.SoundGroup.AMBIENCE));
+
+		Click("Sound");
+		Assert.Equal(0f, volume(AudioService.SoundGroup.AMBIENCE));
+
+		Click("Music");
+		Assert.Equal(1f, volume(AudioService.SoundGroup.MUSIC));
+		Assert.Equal(0f, ServiceLocator.Get<AudioService>().GetVolume(AudioService.SoundGroup.AMBIENCE));
+	}
+
+	[Fact]
+	public void TheTrackSelectionOffersTheEditionsTracksAndLocksThoseTheActivationLocks()
+	{
+		StartRecordingGame(false);
+		string activation = Path.Combine(dataPath, "Resources", "activetracks.xml");
+		File.WriteAllText(activation, File.ReadAllText(activation).Replace("<Enabled>true</Enabled>\n\t\t\t<EndTime>4102444800000</EndTime>\n\t\t\t<Id>2</Id>", "<Enabled>false</Enabled>\n\t\t\t<EndTime>4102444800000</EndTime>\n\t\t\t<Id>2</Id>"));
+		Global.CachedSettings.GsRuntimeFlags[(int)AdConfig.TestMode] = true;
+		XmlTrackActivatorContainer.UseLocalXml = true;
+		try
+		{
+			TrackSelectionProbe menu = new GameObject("TrackSelection").AddComponent<TrackSelectionProbe>();
+			AppRestarter.GetInstance().PushState<TrackSelectionProbe>();
+			RunUntil(() => menu.TracksLoaded, "the track pages", 30);
+
+			string[] editionTracks = ServiceLocator.Get<TrackCatalog>().Edition.GetTracks().Select(track => track.Name).ToArray();
+			Assert.Equal(editionTracks, menu.Tracks.Select(track => track.TrackName).ToArray());
+			Assert.True(menu.Tracks.Single(track => track.TrackId == 1).HasRaceAccess);
+			Assert.False(menu.Tracks.Single(track => track.TrackId == 2).HasRaceAccess);
+		}
+		finally
+		{
+			XmlTrackActivatorContainer.UseLocalXml = false;
+		}
+	}
+
+	[Fact]
+	public void TheStartProgramBootsToTheMainMenuOnceTheLicenceIsAccepted()
+	{
+		CopyData(true);
+		Host.Program.Setup(dataPath, Path.Combine(dataPath, "persistent"), RuntimePlatform.LinuxPlayer, 800, 480);
+		Host.Program.Boot();
+		RunUntil(() => ServiceLocator.Get<LicenseState>().IsActive(), "the licence screen");
+		Assert.False(string.IsNullOrEmpty(ServiceLocator.Get<CountryCheckState>().CountryCode));
+
+		Host.Program.Frames(30);
+		Assert.True(ServiceLocator.Get<LicenseState>().IsActive());
+		Assert.False(ServiceLocator.Get<LocationState>().IsActive());
+
+		Click("OK");
+		Assert.False(ServiceLocator.Get<LicenseState>().IsActive());
+		Assert.True(((XmlGameUserConfig)ServiceLocator.Get<UserConfigSection>().GetConfig()).AcceptedLicense);
+		RunUntil(() => ServiceLocator.Get<LocationState>().IsActive(), "the location screen", 30);
+
+		Click("OK");
+		App.Achievements.MainMenuScreen mainMenu = ServiceLocator.Get<App.Achievements.MainMenuScreen>();
+		Assert.True(mainMenu.IsActive());
+		Assert.False(ServiceLocator.Get<LocationState>().IsActive());
+		Host.Program.Frame();
+		Assert.NotNull(EngineHost.FindDrawn("Options"));
+	}
+}

@@ -1,0 +1,155 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Security.Cryptography;
+using AndroidPlugins;
+using App.Flow;
+using App.Globals;
+using Configuration;
+using LightmapTransfer;
+using UnityEngine;
+using Xunit;
+
+/// <summary>
+/// Starts the engine stand-in as an Android device on a copy of data/, with the Java plugin stand-ins registered,
+/// and loads the project and application configuration as the game does.
+/// </summary>
+internal static class AndroidDevice
+{
+	public static string Start()
+	{
+		string copy = Path.Combine(Path.GetTempPath(), "android-" + Guid.NewGuid().ToString("N"));
+		CopyFolder(FindDataFolder(), copy);
+		EngineHost.Reset();
+		EngineHost.Setup(copy, Path.Combine(copy, "persistent"), RuntimePlatform.Android, 800, 480);
+		ServiceLocator.TrackingListener = null;
+		AndroidPlugin.Register();
+		Global.InitCachedSettings();
+		ServiceLocator.Get<AssetStreaming.AppConfig>().Load();
+		return copy;
+	}
+
+	public static void Stop(string copy)
+	{
+		EngineHost.Reset();
+		ServiceLocator.TrackingListener = null;
+		Directory.Delete(copy, true);
+	}
+
+	private static string FindDataFolder()
+	{
+		for (DirectoryInfo dir = new DirectoryInfo(AppContext.BaseDirectory); dir != null; dir = dir.Parent)
+		{
+			string data = Path.Combine(dir.FullName, "data");
+			if (Directory.Exists(Path.Combine(data, "Resources")))
+			{
+				return data;
+			}
+		}
+		throw new DirectoryNotFoundException("data/Resources not found above " + AppContext.BaseDirectory);
+	}
+
+	private static void CopyFolder(string from, string to)
+	{
+		Directory.CreateDirectory(to);
+		foreach (string file in Directory.GetFiles(from))
+		{
+			File.Copy(file, Path.Combine(to, Path.GetFileName(file)));
+		}
+		foreach (string dir in Directory.GetDirectories(from))
+		{
+			CopyFolder(dir, Path.Combine(to, Path.GetFileName(dir)));
+		}
+	}
+}
+
+/// <summary>Hears the broadcasts, as the application does.</summary>
+public class LicenceListener : ServiceLocator
+{
+	public readonly List<object> Heard = new List<object>();
+
+	public override void HandleEvent(object message, ref bool handled)
+	{
+		base.HandleEvent(message, ref handled);
+		Heard.Add(message);
+	}
+}
+
+[Collection("Engine")]
+public class PluginTests : IDisposable
+{
+	private readonly string data;
+
+	public PluginTests()
+	{
+		data = AndroidDevice.Start();
+	}
+
+	public void Dispose()
+	{
+		AndroidDevice.Stop(data);
+	}
+
+	/// <summary>A public key in the form the licence check reads (X.509 SubjectPublicKeyInfo of a 2048-bit RSA key).</summary>
+	internal static string NewPublicKey()
+	{
+		using (RSA rsa = RSA.Create(2048))
+		{
+			return Convert.ToBase64String(rsa.ExportSubjectPublicKeyInfo());
+		}
+	}
+
+	internal static LicensePluginManager StartLicensing()
+	{
+		LicensePluginManager licence = ServiceLocator.Get<LicensePluginManager>();
+		GameMessage.GetRootNode().AddChild(licence);
+		licence.StartLicensing("com.example.ski", SystemInfo.deviceUniqueIdentifier, NewPublicKey());
+		return licence;
+	}
+
+	[Fact]
+	public void Licensed_answer_whose_signature_does_not_verify_is_refused()
+	{
+		LicenceListener listener = ServiceLocator.Get<LicenceListener>();
+		GameMessage.GetRootNode().AddChild(listener);
+		LicensePluginManager licence = StartLicensing();
+		EngineHost.Frames(4);
+		listener.Heard.Clear();
+
+		licence.CheckLicense(false);
+		string check = AndroidPlugin.LicenseForwarder.Calls.Last(c => c.StartsWith("CheckLicense("));
+		string nonce = check.Substring("CheckLicense(".Length).TrimEnd(')');
+		string signedData = "0|" + nonce + "|com.example.ski|" + AndroidPlugin.LicenseForwarder.VersionCode + "|user|0";
+		string forgedSignature = Convert.ToBase64String(Enumerable.Repeat((byte)0x5a, 256).ToArray());
+		licence.gameObject.SendMessage("Callback", "data;0;" + signedData + ";" + forgedSignature);
+
+		Assert.Empty(listener.Heard.OfType<LicensePluginManager.LicenseGrant>());
+		Assert.Single(listener.Heard.OfType<LicensePluginManager.LicenseDenial>());
+	}
+
+	[Fact]
+	public void Tracking_event_named_by_the_game_reaches_the_tracking_plugin_with_its_parameters()
+	{
+		GameMessage.GetRootNode().AddChild(ServiceLocator.Get<FlurryPluginManager>());
+		ServiceLocator.Get<FlurryPluginManager>().StartSession("flurry-key");
+
+		ServiceLocator.TrackEvent("loadtrack", new Dictionary<string, string> { { "track", "7" }, { "weather", "snow" } });
+
+		Assert.Equal("flurry-key", AndroidPlugin.FlurryPlugin.ApiKey);
+		FlurryPlugin.TrackedEvent tracked = Assert.Single(AndroidPlugin.FlurryPlugin.Events);
+		Assert.Equal("loadtrack", tracked.Name);
+		Assert.Equal("7", tracked.Parameters["track"]);
+		Assert.Equal("snow", tracked.Parameters["weather"]);
+	}
+
+	[Fact]
+	public void Tracking_events_before_the_session_starts_are_not_sent()
+	{
+		GameMessage.GetRootNode().AddChild(ServiceLocator.Get<FlurryPluginManager>());
+
+		ServiceLocator.TrackEvent("menu", null);
+
+		Assert.Empty(AndroidPlugin.FlurryPlugin.Events);
+	}
+}

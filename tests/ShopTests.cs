@@ -1,0 +1,225 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Text;
+using System.Threading;
+using App.Achievements;
+using App.Commands;
+using App.Flow;
+using App.Globals;
+using Configuration;
+using GameServerStandIn;
+using Geometry;
+using LightmapTransfer;
+using UnityEngine;
+using Xunit;
+
+/// <summary>
+/// The economy and the in-app billing as the application joins them: the game started by the host on a copy of data/
+/// whose edition sells in-app, with an economy section, and the game server stand-in (whose redeem address is the
+/// purchase check: an order counts as paid only after the test marked its product paid) on a free loopback port.
+/// </summary>
+[Collection("Engine")]
+public class ShopTests : IDisposable
+{
+	private const string EconomySection =
+		"<?xml version=\"1.0\" encoding=\"utf-8\"?>\n" +
+		"<Economy StartFriction=\"0.02\" StopFriction=\"0.2\" FinishGiftKm0=\"50\" FinishGiftDecay=\"0.5\" SponsoredRankPercentage=\"10\">\n" +
+		"\t<Items>\n" +
+		"\t\t<XmlEconomyItem Id=\"sr\" Credits=\"0\" Level=\"0\" />\n" +
+		"\t\t<XmlEconomyItem Id=\"s2\" Credits=\"500\" Level=\"0\" />\n" +
+		"\t</Items>\n" +
+		"\t<Skis>\n" +
+		"\t\t<XmlEconomySki Id=\"default\" HealthPointsMax=\"100\" HealthPointsPerCrash=\"30\" HealthPointsPerCredit=\"2\" HealthPointsPerHour=\"1\" HealthPointsThreshold=\"50\" />\n" +
+		"\t</Skis>\n" +
+		"</Economy>\n";
+
+	private readonly string dataPath = Path.Combine(Path.GetTempPath(), "shoptests-" + Guid.NewGuid().ToString("N"));
+
+	private GameServer server;
+
+	private SkiEconomy economy;
+
+	private InAppManager manager;
+
+	public ShopTests()
+	{
+		EngineHost.Reset();
+	}
+
+	public void Dispose()
+	{
+		EngineHost.Reset();
+		if (server != null)
+		{
+			server.Stop();
+		}
+		try
+		{
+			Directory.Delete(dataPath, true);
+		}
+		catch (IOException)
+		{
+		}
+	}
+
+	private void StartGame()
+	{
+		server = new GameServer();
+		server.Start(0);
+		server.ProductVouchers["credits_1"] = new Dictionary<string, int> { { "c", 10000 } };
+		string source = null;
+		for (DirectoryInfo dir = new DirectoryInfo(AppContext.BaseDirectory); dir != null && source == null; dir = dir.Parent)
+		{
+			if (Directory.Exists(Path.Combine(dir.FullName, "data", "Resources")))
+			{
+				source = Path.Combine(dir.FullName, "data");
+			}
+		}
+		Assert.NotNull(source);
+		foreach (string file in Directory.GetFiles(source, "*", SearchOption.AllDirectories))
+		{
+			string target = Path.Combine(dataPath, Path.GetRelativePath(source, file));
+			Directory.CreateDirectory(Path.GetDirectoryName(target));
+			if (file.EndsWith(".xml"))
+			{
+				string text = File.ReadAllText(file).Replace("http://127.0.0.1:5080", server.BaseUrl);
+				text = text.Replace("<InAppBilling>false</InAppBilling>", "<InAppBilling>true</InAppBilling>");
+				text = text.Replace("<Products>", "<Products>\n\t\t\t\t<Product Id=\"credits_1\" Type=\"CONSUMABLE\" Image=\"coins\">\n\t\t\t\t\t<References />\n\t\t\t\t</Product>");
+				text = text.Replace("<Name>AppConfig/InAppBilling.xml</Name>", "<Name>AppConfig/InAppBilling.xml</Name>\n\t\t<Name>AppConfig/Economy.xml</Name>");
+				File.WriteAllText(target, text);
+			}
+			else
+			{
+				File.Copy(file, target);
+			}
+		}
+		File.WriteAllText(Path.Combine(dataPath, "Resources", "__PRECACHED_BUNDLES__", "AppConfig", "Economy.xml"), EconomySection);
+
+		Host.Program.Setup(dataPath, Path.Combine(dataPath, "persistent"), RuntimePlatform.LinuxPlayer, 800, 480);
+		Host.Program.Boot();
+		RunUntil(() => AppRestarter.GetInstance() != null && ServiceLocator.Get<SkiEconomy>().IsActive(), "the economy in the application");
+		economy = ServiceLocator.Get<SkiEconomy>();
+		manager = ServiceLocator.Get<InAppManager>();
+		RunUntil(() => manager.GetProducts() != null && manager.GetProducts().Any(p => p.ProductId == "credits_1"), "the store's products");
+		economy.SetEnabled(true);
+		Host.Program.Frames(45);
+	}
+
+	private static void RunUntil(Func<bool> condition, string what, int maxFrames = 3000)
+	{
+		Stopwatch watch = Stopwatch.StartNew();
+		for (int i = 0; i < maxFrames && !condition(); i++)
+		{
+			Host.Program.Frame();
+			if (i > 60)
+			{
+				Thread.Sleep(2);
+			}
+			Assert.True(watch.Elapsed < TimeSpan.FromSeconds(60), "timed out waiting for " + what);
+		}
+		Assert.True(condition(), "never reached: " + what);
+	}
+
+	private int Coins()
+	{
+		return manager.GetInventory().GetConsumables().GetAmount("c");
+	}
+
+	private void Buy(string productId)
+	{
+		PurchaseState purchase = AppRestarter.GetInstance().PushState<PurchaseState>();
+		purchase.BeginPurchase(productId);
+	}
+
+	[Fact]
+	public void A_crash_takes_the_skis_crash_points_and_a_repair_paid_in_coins_restores_them()
+	{
+		StartGame();
+		economy.ResetHealth();
+		manager.GetInventory().GetConsumables().SetAmount("c", 40);
+		Assert.Equal(100, economy.GetCurrentHealth());
+
+		economy.ApplyDamage();
+
+		Assert.Equal(70, economy.GetCurrentHealth());
+		Assert.Equal(15, economy.GetRepairCost());
+		Assert.True(economy.CanRepairFully());
+
+		economy.Repair();
+
+		Assert.Equal(100, economy.GetCurrentHealth());
+		Assert.Equal(25, Coins());
+		Assert.Equal(0, economy.GetRepairCost());
+	}
+
+	[Fact]
+	public void A_repair_that_costs_more_than_the_coins_restores_what_the_coins_pay_and_takes_them_all()
+	{
+		StartGame();
+		economy.ResetHealth();
+		economy.ApplyDamage();
+		economy.ApplyDamage();
+		manager.GetInventory().GetConsumables().SetAmount("c", 10);
+		Assert.Equal(40, economy.GetCurrentHealth());
+		Assert.False(economy.CanRepairFully());
+
+		economy.Repair();
+
+		Assert.Equal(0, Coins());
+		Assert.Equal(60, economy.GetCurrentHealth());
+	}
+
+	[Fact]
+	public void A_purchase_the_store_does_not_report_paid_adds_no_coins()
+	{
+		StartGame();
+		int before = Coins();
+
+		Buy("credits_1");
+		RunUntil(() => manager.GetInventory().GetPurchases().Count == 1 && manager.GetState() == InAppManager.InventoryState.Failed, "the refused redemption");
+
+		Assert.Equal(before, Coins());
+		Assert.Equal(InAppManager.PurchaseState.NOT_REDEEMED, manager.GetInventory().GetPurchases()[0].State);
+	}
+
+	[Fact]
+	public void A_paid_purchase_adds_the_products_coins_once_and_a_second_delivery_of_the_order_adds_nothing()
+	{
+		StartGame();
+		int before = Coins();
+		server.MarkPaid("credits_1");
+
+		Buy("credits_1");
+		RunUntil(() => Coins() == before + 10000, "the coins of the paid order");
+		InAppManager.Purchase bought = manager.GetInventory().GetPurchases().Single();
+		Assert.Equal(InAppManager.PurchaseState.REDEEMED, bought.State);
+
+		server.MarkPaid("credits_1");
+		string json = "{\"orderId\":\"" + bought.OrderId + "\",\"productId\":\"credits_1\",\"purchaseTime\":" + bought.Timestamp + ",\"purchaseState\":0}";
+		ServiceLocator.Get<IabAndroidPlugin>().gameObject.SendMessage("Callback", "purchase;" + Convert.ToBase64String(Encoding.UTF8.GetBytes(json)) + ";");
+		Host.Program.Frames(120);
+
+		Assert.Equal(before + 10000, Coins());
+		Assert.Single(manager.GetInventory().GetPurchases());
+	}
+
+	[Fact]
+	public void The_shop_refuses_an_item_the_player_cannot_afford_and_sells_it_once_the_coins_suffice()
+	{
+		StartGame();
+		XmlInAppItem ski = new XmlInAppItem { Id = "s2", Type = XmlInAppProduct.InAppType.NON_CONSUMABLE };
+		manager.GetInventory().GetConsumables().SetAmount("c", 499);
+
+		Assert.False(economy.PurchaseItem(ski, 1, "test"));
+		Assert.Equal(499, Coins());
+		Assert.Equal(0, manager.GetInventory().GetConsumables().GetAmount("s2"));
+
+		manager.GetInventory().GetConsumables().SetAmount("c", 500);
+		Assert.True(economy.PurchaseItem(ski, 1, "test"));
+		Assert.Equal(0, Coins());
+		Assert.Equal(1, manager.GetInventory().GetConsumables().GetAmount("s2"));
+	}
+}
