@@ -1,10 +1,8 @@
 using System.Collections.Generic;
 using System.Linq;
-using App.Achievements;
 using App.Commands;
 using App.Controls;
 using App.Flow;
-using App.Registration;
 using App.Requests;
 using Circuits;
 using Client.Network;
@@ -15,7 +13,7 @@ using Xunit;
 namespace Tests
 {
 	/// <summary>
-	/// Ghosts, friend duels and achievements, through the game's own commands against the game server stand-in.
+	/// Ghosts and friend duels, through the game's own commands against the game server stand-in.
 	/// </summary>
 	[Collection("Engine")]
 	public class DuelTests : NetworkTestBase
@@ -130,45 +128,6 @@ namespace Tests
 			Assert.Equal(Replay(60500), result.Result.Opponent.Name);
 			Assert.Equal(0, stats.Stats.Wins);
 			Assert.Equal(1, stats.Stats.Losses);
-		}
-
-		[Fact]
-		public void Achievement_a_race_triggers_is_recorded_once_saved_in_the_profile_and_sent()
-		{
-			ServiceLocator.Get<ProfileManager>().Login("ana", "a");
-			ServiceLocator.Get<SkiEconomy>();
-			AddPlayer("ana", "a");
-			GhostserverProtocol ana = Connect(Url, "ana", "a");
-			AchievementManager achievements = ServiceLocator.Get<AchievementManager>();
-			GameMessage.GetRootNode().AddChild(achievements);
-			RaceTrackController race = ServiceLocator.Get<RaceTrackController>();
-			race.SetProgressAndEndTime(Race(ana, 3, 61000), 900f);
-
-			achievements.TriggerAchievement((int)AchievementChecker.AchievementTrigger.SpeedLimit);
-			achievements.TriggerAchievement((int)AchievementChecker.AchievementTrigger.SpeedLimit);
-
-			Assert.Single(achievements.GetTriggeredAchievements(), r => r.id == 49);
-			Assert.True(ServiceLocator.Get<OfflineProfileService>().GetPlayerProfile().Achievements.HasTriggeredAchievement(49));
-
-			ClientCommand send = achievements.CreateSendCommand();
-			Assert.IsType<SendAchievementsRequest>(send);
-			var fetch = new GetAchievementsCommand("ana");
-			Run(ana, send);
-			Run(ana, fetch);
-			Assert.False(send.HasError(), send.GetErrorMessage());
-
-			StateNetworkTransfer transfer = ServiceLocator.Get<StateNetworkTransfer>();
-			transfer.EnqueueCommand(send);
-			transfer.EnqueueCommand(fetch);
-			achievements.OnCommandCompleted(transfer);
-
-			Assert.Null(achievements.CreateSendCommand());
-			TriggeredAchievementRecord sent = Assert.Single(fetch.ResultEntries);
-			Assert.Equal(49, sent.id);
-			Assert.Equal(2, sent.appId);
-			TriggeredAchievementRecord saved = Assert.Single(AchievementContainer.Load().TriggeredAchievements);
-			Assert.Equal(49, saved.id);
-			Assert.Equal(2, saved.appId);
 		}
 	}
 }

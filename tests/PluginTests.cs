@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Security.Cryptography;
+using AmbientAudio;
 using AndroidPlugins;
 using App.Flow;
 using App.Globals;
@@ -126,6 +127,45 @@ public class PluginTests : IDisposable
 
 		Assert.Empty(listener.Heard.OfType<LicensePluginManager.LicenseGrant>());
 		Assert.Single(listener.Heard.OfType<LicensePluginManager.LicenseDenial>());
+	}
+
+	[Fact]
+	public void Rate_dialog_asks_after_three_best_times_and_not_again_once_rated()
+	{
+		RateDialogController rate = ServiceLocator.Get<RateDialogController>();
+		GameMessage.GetRootNode().AddChild(rate);
+
+		rate.OnBestTimeRecorded();
+		rate.OnBestTimeRecorded();
+		Assert.False(rate.ShouldShowRateDialog());
+		rate.OnBestTimeRecorded();
+		Assert.True(rate.ShouldShowRateDialog());
+
+		rate.DisableRateDialog();
+		rate.OnBestTimeRecorded();
+		Assert.False(rate.ShouldShowRateDialog());
+	}
+
+	[Fact]
+	public void Rate_dialog_asked_later_waits_for_twice_the_app_starts()
+	{
+		RateDialogController rate = ServiceLocator.Get<RateDialogController>();
+		GameMessage.GetRootNode().AddChild(rate);
+		rate.OnLaterSelected();
+
+		for (int start = 1; start < 14; start++)
+		{
+			GameMessage.GetRootNode().RemoveChild(rate);
+			GameMessage.GetRootNode().AddChild(rate);
+			for (int race = 0; race < 3; race++)
+			{
+				rate.OnBestTimeRecorded();
+			}
+			Assert.False(rate.ShouldShowRateDialog(), "asked at app start " + start);
+		}
+		GameMessage.GetRootNode().RemoveChild(rate);
+		GameMessage.GetRootNode().AddChild(rate);
+		Assert.True(rate.ShouldShowRateDialog());
 	}
 
 	[Fact]

@@ -100,7 +100,7 @@ public class ShopTests : IDisposable
 
 		Host.Program.Setup(dataPath, Path.Combine(dataPath, "persistent"), RuntimePlatform.LinuxPlayer, 800, 480);
 		Host.Program.Boot();
-		RunUntil(() => AppRestarter.GetInstance() != null && ServiceLocator.Get<SkiEconomy>().IsActive(), "the economy in the application");
+		RunUntil(() => UnityEngine.Object.FindObjectOfType(typeof(SkiEconomy)) is SkiEconomy started && started.IsActive(), "the economy in the application");
 		economy = ServiceLocator.Get<SkiEconomy>();
 		manager = ServiceLocator.Get<InAppManager>();
 		RunUntil(() => manager.GetProducts() != null && manager.GetProducts().Any(p => p.ProductId == "credits_1"), "the store's products");

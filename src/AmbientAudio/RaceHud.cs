@@ -32,6 +32,12 @@ namespace AmbientAudio
 		{
 			private bool visible = true;
 
+			public bool Visible
+			{
+				get { return IsVisible(); }
+				set { SetVisible(value); }
+			}
+
 			public virtual bool IsVisible()
 			{
 				return visible;

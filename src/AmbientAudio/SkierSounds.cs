@@ -19,10 +19,10 @@ namespace AmbientAudio
 
         public SkierSounds(SkierPhysicsController skier, Magic.Game.Common.User.Weather weather) : base(skier, weather)
         {
-            this.skiSound = SoundRig.SoundRigInstance.SoundSki.gameObject.GetComponent<ScriptSoundGroup>();
-            this.landingSound = SoundRig.SoundRigInstance.SoundLanding.gameObject.GetComponent<ScriptSoundGroup>();
-            this.crashSound = SoundRig.SoundRigInstance.SoundCrashing.gameObject.GetComponent<ScriptSoundGroup>();
-            this.flagHitSound = SoundRig.SoundRigInstance.SoundFlagHit.gameObject.GetComponent<ScriptSoundGroup>();
+            this.skiSound = Skier.BaseSetup.SoundSki.gameObject.GetComponent<ScriptSoundGroup>();
+            this.landingSound = Skier.BaseSetup.SoundLanding.gameObject.GetComponent<ScriptSoundGroup>();
+            this.crashSound = Skier.BaseSetup.SoundCrashing.gameObject.GetComponent<ScriptSoundGroup>();
+            this.flagHitSound = Skier.BaseSetup.SoundFlagHit.gameObject.GetComponent<ScriptSoundGroup>();
             var path = DefaultSoundPath;
             if (weather == Magic.Game.Common.User.Weather.SNOW)
             {

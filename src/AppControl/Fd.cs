@@ -32,8 +32,13 @@ namespace AppControl
 			base.Start();
 		}
 
+		/// <summary>
+		/// Reads the project settings and the application configuration, then initializes the application.
+		/// </summary>
 		public override void Initialize()
 		{
+			Global.InitCachedSettings();
+			Get<AssetStreaming.AppConfig>().Load();
 			base.Initialize();
 			pendingBundles.Clear();
 			bundlesDone = false;

@@ -75,7 +75,7 @@ namespace App.Controls
 			ServiceLocator.Get<ModeGameMenu>().SetActiveScreen(ServiceLocator.Get<DuelMenu>());
 			if (!ServiceLocator.Get<LoadingStatus>().IsActive())
 			{
-				ServiceLocator.Get<LoadingState>().WaitUntilReady();
+				ServiceLocator.Get<App.Registration.LoadingState>().WaitUntilReady();
 			}
 		}
 

@@ -95,13 +95,13 @@ namespace App.Achievements
                 {
                     var ListGroups = Transfer.FindCommands<GetGroupCommand>();
 
-                    if (!Transfer.IsTransferring())
+                    if (!Transfer.IsTransferring)
                         foreach (var Group in ListGroups)
                             AddGroup(Group);
 
                     var InfoList = Transfer.FindCommand<GetFriendDuelsRequest>();
 
-                    if (!Transfer.IsTransferring() &&
+                    if (!Transfer.IsTransferring &&
                         InfoList != null)
                     {
                         NillGroupInfos(InfoList.Duels);
@@ -127,7 +127,7 @@ namespace App.Achievements
                         InitSwipe();
                     }
 
-                    if (!Transfer.IsTransferring() &&
+                    if (!Transfer.IsTransferring &&
                         IsInit)
                     {
                         IsInit = false;

@@ -301,7 +301,7 @@ namespace AmbientAudio {
 						m_CurrentCamera.Pause = m_Pause;
 					}
 					m_CurrentCamera.Reset();
-					m_Target.PhysicsState.AcknowledgeReset ();
+					m_Target.PhysicsState.Reset ();
 
 					m_PendingTwoDimension = true;
 

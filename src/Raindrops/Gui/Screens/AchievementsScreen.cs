@@ -85,7 +85,7 @@ namespace App.Achievements
 			StateNetworkTransfer transfer = message as StateNetworkTransfer;
 			if (transfer != null)
 			{
-				if (!transfer.IsTransferring())
+				if (!transfer.IsTransferring)
 				{
 					this.repository.OnCommandCompleted(transfer);
 					GetAchievementConfigCommand command = transfer.FindCommand<GetAchievementConfigCommand>();

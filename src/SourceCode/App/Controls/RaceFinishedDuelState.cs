@@ -451,7 +451,7 @@ namespace App.Controls
 			
 			if (!Get<LoadingStatus>().IsActive())
 			{
-				Get<LoadingState>().WaitUntilReady();
+				Get<App.Registration.LoadingState>().WaitUntilReady();
 			}
 		}
 		

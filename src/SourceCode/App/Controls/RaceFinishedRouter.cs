@@ -36,7 +36,7 @@ namespace App.Controls
     
             StateNetworkTransfer loMessageResultCode = pMessage as StateNetworkTransfer;
     
-            if (loMessageResultCode != null && !loMessageResultCode.IsTransferring())
+            if (loMessageResultCode != null && !loMessageResultCode.IsTransferring)
             {
                 RaceFinishedDuelState loStateGameFinished = Get<RaceFinishedDuelState>();
     
@@ -98,7 +98,7 @@ namespace App.Controls
     
                 if (!Get<LoadingStatus>().IsActive())
                 {
-                    Get<LoadingState>().WaitUntilReady();
+                    Get<App.Registration.LoadingState>().WaitUntilReady();
                 }
             }
         }

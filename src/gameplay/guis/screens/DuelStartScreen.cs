@@ -119,7 +119,7 @@ namespace App.Controls
 				TargetCameraBase camera = m_camera.GetComponent<TargetCameraBase>();
 				camera.Pause = false;
 				camera.Reset();
-				camera.Update(0f);
+				camera.UpdateCamera(0f);
 			}
 
 			m_camera = null;
@@ -276,7 +276,7 @@ namespace App.Controls
 		{
 			if( !ServiceLocator.Get<LoadingStatus>().isFriendMatch() )
 			{
-				ServiceLocator.Get<LoadingState>().WaitUntilReady();
+				ServiceLocator.Get<App.Registration.LoadingState>().WaitUntilReady();
 			}
 		}
 		
@@ -337,8 +337,8 @@ namespace App.Controls
 			}
 			else
 			{
-				LabelWinsP1.SetText(a_cg.Replay.PlayerItem.Wins.ToString());
-				LabelWinsP2.SetText(a_cg.Replay.OpponentItem.Wins.ToString());
+				LabelWinsP1.SetText(a_cg.Replay.PlayerItem.Points.ToString());
+				LabelWinsP2.SetText(a_cg.Replay.OpponentItem.Points.ToString());
 			}
 			
 			GetScreenState().Show();
@@ -489,8 +489,8 @@ namespace App.Controls
 			);
 			
 			RaceGameData gameData;
-			RaceGameData.TryParse(duelReplay.Recording.Header.GameData,out gameData);
-			ct.SetSession(gameData,duelReplay.Recording.Header.Opponent);
+			RaceGameData.TryParse(duelReplay.Recording.Challenger.Name,out gameData);
+			ct.SetSession(gameData,duelReplay.Recording.Challenger.Item);
 			ct.OnActiveChanged(true);
 			
 			if( !ct.ParallelTrack )
@@ -523,7 +523,7 @@ namespace App.Controls
 			StateNetworkTransfer eventResult = a_event as StateNetworkTransfer;
 			if( eventResult != null )
 			{
-				if( !eventResult.IsTransferring() )
+				if( !eventResult.IsTransferring )
 				{
 					SendFriendDuelRequest replayDone = eventResult.FindCommand<SendFriendDuelRequest>();
 					if( replayDone != null )

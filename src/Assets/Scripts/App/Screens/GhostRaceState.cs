@@ -31,7 +31,7 @@ namespace App.Screens
         {
             base.HandleMessage(n);
             StateNetworkTransfer s = n as StateNetworkTransfer;
-            if ((s != null) && !s.IsTransferring())
+            if ((s != null) && !s.IsTransferring)
             {
                 GetGhostCommand t = s.FindCommand<GetGhostCommand>();
                 if (t != null)

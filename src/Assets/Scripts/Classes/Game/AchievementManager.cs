@@ -197,7 +197,7 @@ namespace App.Registration
 
 		public void OnCommandCompleted(StateNetworkTransfer m)
 		{
-			if (m.IsTransferring())
+			if (m.IsTransferring)
 			{
 				return;
 			}

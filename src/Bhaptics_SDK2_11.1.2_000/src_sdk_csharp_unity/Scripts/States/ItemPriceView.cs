@@ -56,21 +56,21 @@ namespace App.Screens
     {
       int price = 0;
       bool duplicated = false;
-      if (mapping.Record is AchievementTournamentEntry)
+      if (mapping.record is AchievementTournamentEntry)
       {
-        AchievementTournamentEntry tournamentEntry = mapping.Record as AchievementTournamentEntry;
-        price = ServiceLocator.Get<SkiEconomy>().QueryIndex(tournamentEntry.ProductId, tournamentEntry.Level != 54 ? tournamentEntry.Level : 40, tournamentEntry.WeatherId);
+        AchievementTournamentEntry tournamentEntry = mapping.record as AchievementTournamentEntry;
+        price = ServiceLocator.Get<SkiEconomy>().QueryIndex(tournamentEntry.id, tournamentEntry.Level != 54 ? tournamentEntry.Level : 40, tournamentEntry.WeatherId);
       }
-      else if (mapping.Record is AchievementTrackEntry)
+      else if (mapping.record is AchievementTrackEntry)
       {
         price = ServiceLocator.Get<SkiEconomy>().QueryIndex(39, 0, -1);
       }
       else
       {
-        price = ServiceLocator.Get<SkiEconomy>().QueryIndex(mapping.Record.ProductId, 0, -1);
+        price = ServiceLocator.Get<SkiEconomy>().QueryIndex(mapping.record.id, 0, -1);
       }
 
-      duplicated = ServiceLocator.Get<AchievementManager>().HasAchievement(mapping.Record);
+      duplicated = ServiceLocator.Get<AchievementManager>().HasAchievement(mapping.record);
 
       // Hide price if already owns
       this.CanvasPrice.isVisible = !this.isSelectedUnlocked && price > 0 && !duplicated;

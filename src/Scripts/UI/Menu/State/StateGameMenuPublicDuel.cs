@@ -43,7 +43,7 @@ namespace App.Controls
 
 			if (message is StateNetworkTransfer) {
 				var transfer = message as StateNetworkTransfer;
-				if (transfer != null && transfer.IsTransferring() == false) {
+				if (transfer != null && transfer.IsTransferring == false) {
 					var duelRequest = transfer.FindCommand<AcquireDuelRequest>();
 					if (duelRequest != null) {
 						if (duelRequest.HasError() == false) {

@@ -49,7 +49,7 @@ namespace AmbientAudio
             base.Update(triggerFlagSound);
 
             SkierBase.SkierStatus status = ((SkierBase)Skier).GetStatus();
-            if ((int)status >= (int)SkierBase.SkierStatus.RUNNING && status <= SkierBase.SkierStatus.TICKTACKTOE)
+            if ((int)status >= (int)SkierBase.SkierStatus.STARTANIMATION && status <= SkierBase.SkierStatus.RACING)
             {
                 this.UpdateSkiSounds();
             }

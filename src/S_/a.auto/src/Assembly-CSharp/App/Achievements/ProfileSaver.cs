@@ -78,7 +78,7 @@ namespace App.Achievements
                 if (locationRequest != null)
                 {
                     Magic.Game.Common.Profile.XmlProfile xmlProfile = ServiceLocator.Get<ProfileManager>().GetCurrentProfile();
-                    if (!transfer.IsTransferring())
+                    if (!transfer.IsTransferring)
                     {
                         xmlProfile.Player.OnlineSaved = true;
                     }

@@ -1,0 +1,240 @@
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using LightmapTransfer;
+using UnityEngine;
+
+namespace Host
+{
+	/// <summary>
+	/// The start program: sets up the engine stand-in, creates the objects that the game's scenes hold (the boot scene's
+	/// BootLoader, then the Init scene's application object MagicGame once the boot loader loaded that scene), runs
+	/// frames and feeds them the input of a script, printing the game's log and, on `screen`, what the GUI drew.
+	/// </summary>
+	public static class Program
+	{
+		/// <summary>
+		/// The scene that the boot loader loads; it holds the application object.
+		/// </summary>
+		public static readonly string[] InitScenes = { "Init", "Init__PRECACHED__" };
+
+		/// <summary>
+		/// The objects of the Init scene: the application, and the states that stand there for the base classes the
+		/// code asks for (the game's mode menu, main menu and options screen). A class that is not in the build is left out.
+		/// </summary>
+		public static readonly string[] InitSceneObjects =
+		{
+			"App.Screens.MagicGame",
+			"ModeGameMenu",
+			"App.Screens.MainMenuScreen",
+			"App.Screens.GameOptionsState",
+		};
+
+		public const int DefaultWidth = 800;
+
+		public const int DefaultHeight = 480;
+
+		private static bool initSceneLoaded;
+
+		public static int Main(string[] args)
+		{
+			RuntimePlatform platform = DefaultPlatform();
+			string dataPath = null;
+			string persistentPath = null;
+			string scriptPath = null;
+			for (int i = 0; i < args.Length; i++)
+			{
+				switch (args[i])
+				{
+					case "--platform":
+						platform = (RuntimePlatform)Enum.Parse(typeof(RuntimePlatform), args[++i], true);
+						break;
+					case "--data":
+						dataPath = args[++i];
+						break;
+					case "--persistent":
+						persistentPath = args[++i];
+						break;
+					default:
+						scriptPath = args[i];
+						break;
+				}
+			}
+			Setup(dataPath ?? FindDataFolder(), persistentPath ?? Path.Combine(Path.GetTempPath(), "magic-ski-host", "persistent"), platform, DefaultWidth, DefaultHeight);
+			TextReader script = scriptPath != null ? new StreamReader(scriptPath) : Console.In;
+			Boot();
+			Run(script, Console.Out);
+			EngineHost.Shutdown();
+			return 0;
+		}
+
+		/// <summary>
+		/// This machine's player, as the engine would run on it.
+		/// </summary>
+		public static RuntimePlatform DefaultPlatform()
+		{
+			if (OperatingSystem.IsWindows())
+			{
+				return RuntimePlatform.WindowsPlayer;
+			}
+			if (OperatingSystem.IsMacOS())
+			{
+				return RuntimePlatform.OSXPlayer;
+			}
+			return RuntimePlatform.LinuxPlayer;
+		}
+
+		/// <summary>
+		/// The engine's part before the first scene: the data folder, a writable persistent folder, the platform and
+		/// the screen; on Android the Java plugins are registered.
+		/// </summary>
+		public static void Setup(string dataPath, string persistentPath, RuntimePlatform platform, int width, int height)
+		{
+			EngineHost.Setup(dataPath, persistentPath, platform, width, height);
+			initSceneLoaded = false;
+			if (platform == RuntimePlatform.Android)
+			{
+				AndroidPlugins.AndroidPlugin.Register();
+			}
+		}
+
+		/// <summary>
+		/// Loads the boot scene: its one object, the boot loader.
+		/// </summary>
+		public static void Boot()
+		{
+			new GameObject("BootLoader").AddComponent<BootLoader>();
+		}
+
+		/// <summary>
+		/// Runs one frame, then brings in the objects of a scene that the frame loaded.
+		/// </summary>
+		public static void Frame()
+		{
+			EngineHost.Frame();
+			if (!initSceneLoaded && Array.IndexOf(InitScenes, Application.loadedLevelName) >= 0)
+			{
+				LoadInitScene();
+			}
+		}
+
+		/// <summary>
+		/// Creates the objects of the Init scene, the application first.
+		/// </summary>
+		public static void LoadInitScene()
+		{
+			initSceneLoaded = true;
+			foreach (string typeName in InitSceneObjects)
+			{
+				Type type = typeof(BootLoader).Assembly.GetType(typeName);
+				if (type == null)
+				{
+					Debug.LogWarning("Init scene: " + typeName + " is not in the build");
+					continue;
+				}
+				GameObject gameObject = new GameObject(type.Name);
+				gameObject.AddComponent(type);
+			}
+		}
+
+		public static void Frames(int count)
+		{
+			for (int i = 0; i < count && !EngineHost.QuitRequested; i++)
+			{
+				Frame();
+			}
+		}
+
+		/// <summary>
+		/// Runs the script's commands, one a line, until its end, `quit` or the game quits.
+		/// </summary>
+		public static void Run(TextReader script, TextWriter output)
+		{
+			Frame();
+			string line;
+			while (!EngineHost.QuitRequested && (line = script.ReadLine()) != null)
+			{
+				line = line.Trim();
+				if (line.Length == 0 || line.StartsWith("#"))
+				{
+					continue;
+				}
+				output.WriteLine("> " + line);
+				if (!Execute(line, output))
+				{
+					break;
+				}
+			}
+		}
+
+		/// <summary>
+		/// Runs one command; false on `quit`.
+		/// </summary>
+		public static bool Execute(string line, TextWriter output)
+		{
+			int space = line.IndexOf(' ');
+			string command = (space < 0 ? line : line.Substring(0, space)).ToLowerInvariant();
+			string rest = space < 0 ? string.Empty : line.Substring(space + 1).Trim();
+			string[] words = rest.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+			switch (command)
+			{
+				case "wait":
+					Frames(words.Length > 0 ? int.Parse(words[0], CultureInfo.InvariantCulture) : 1);
+					break;
+				case "click":
+					float x;
+					float y;
+					if (words.Length == 2 && float.TryParse(words[0], NumberStyles.Float, CultureInfo.InvariantCulture, out x) && float.TryParse(words[1], NumberStyles.Float, CultureInfo.InvariantCulture, out y))
+					{
+						EngineHost.Click(x, y);
+					}
+					else if (!EngineHost.ClickText(rest))
+					{
+						output.WriteLine("nothing clickable shows \"" + rest + "\"");
+						break;
+					}
+					Frames(2);
+					break;
+				case "key":
+					EngineHost.Key((KeyCode)Enum.Parse(typeof(KeyCode), rest, true));
+					Frames(2);
+					break;
+				case "type":
+					EngineHost.Type(rest);
+					Frames(1);
+					break;
+				case "tilt":
+					EngineHost.Tilt(new Vector3(Parse(words, 0), Parse(words, 1), Parse(words, 2)));
+					break;
+				case "screen":
+					output.Write(EngineHost.ScreenText());
+					break;
+				case "quit":
+					return false;
+				default:
+					output.WriteLine("unknown command: " + command);
+					break;
+			}
+			return true;
+		}
+
+		private static float Parse(string[] words, int index)
+		{
+			return words.Length > index ? float.Parse(words[index], CultureInfo.InvariantCulture) : 0f;
+		}
+
+		private static string FindDataFolder()
+		{
+			for (string dir = Directory.GetCurrentDirectory(); dir != null; dir = Path.GetDirectoryName(dir))
+			{
+				string data = Path.Combine(dir, "data");
+				if (Directory.Exists(data) && Directory.Exists(Path.Combine(dir, "host")))
+				{
+					return data;
+				}
+			}
+			return Path.Combine(AppContext.BaseDirectory, "data");
+		}
+	}
+}
