@@ -1,9 +1,13 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.Globalization;
 using System.IO;
+using System.Linq;
+using System.Threading;
 using LightmapTransfer;
 using UnityEngine;
+using Debug = UnityEngine.Debug;
 
 namespace Host
 {
@@ -20,22 +24,43 @@ namespace Host
 		public static readonly string[] InitScenes = { "Init", "Init__PRECACHED__" };
 
 		/// <summary>
-		/// The objects of the Init scene: the application, and the states that stand there for the base classes the
-		/// code asks for (the game's mode menu, main menu and options screen). A class that is not in the build is left out.
+		/// The application object of the Init scene.
+		/// </summary>
+		public const string ApplicationObject = "App.Screens.MagicGame";
+
+		/// <summary>
+		/// The states of the Init scene that stand there for the base classes the code asks for: the game's mode menu,
+		/// main menu, options screen and economy. The platform's in-app and push managers are added by LoadInitSceneStates.
 		/// </summary>
 		public static readonly string[] InitSceneObjects =
 		{
-			"App.Screens.MagicGame",
 			"ModeGameMenu",
 			"App.Screens.MainMenuScreen",
 			"App.Screens.GameOptionsState",
+			"App.Achievements.SkiEconomy",
 		};
+
+		/// <summary>
+		/// The platform's in-app manager, billing plugin and push manager: the iOS ones on iPhone, else the Android
+		/// ones, as the application picks them.
+		/// </summary>
+		public static readonly string[] IosSceneObjects = { "App.Commands.IabIosManager", "IabIosPlugin", "PushMessageIosManager" };
+
+		public static readonly string[] OtherSceneObjects = { "App.Commands.IabAndroidManager", "IabAndroidPlugin", "PushMessageAndroidManager" };
 
 		public const int DefaultWidth = 800;
 
 		public const int DefaultHeight = 480;
 
 		private static bool initSceneLoaded;
+
+		/// <summary>
+		/// Frames take the real time they stand for (the program's own runs), so that the server's answers come in
+		/// the frames a player would see them.
+		/// </summary>
+		public static bool RealTime;
+
+		private static readonly Stopwatch clock = Stopwatch.StartNew();
 
 		public static int Main(string[] args)
 		{
@@ -62,6 +87,7 @@ namespace Host
 				}
 			}
 			Setup(dataPath ?? FindDataFolder(), persistentPath ?? Path.Combine(Path.GetTempPath(), "magic-ski-host", "persistent"), platform, DefaultWidth, DefaultHeight);
+			RealTime = true;
 			TextReader script = scriptPath != null ? new StreamReader(scriptPath) : Console.In;
 			Boot();
 			Run(script, Console.Out);
@@ -112,7 +138,16 @@ namespace Host
 		/// </summary>
 		public static void Frame()
 		{
+			long start = clock.ElapsedMilliseconds;
 			EngineHost.Frame();
+			if (RealTime)
+			{
+				int rest = (int)(EngineHost.FrameStep * 1000f) - (int)(clock.ElapsedMilliseconds - start);
+				if (rest > 0)
+				{
+					Thread.Sleep(rest);
+				}
+			}
 			if (!initSceneLoaded && Array.IndexOf(InitScenes, Application.loadedLevelName) >= 0)
 			{
 				LoadInitScene();
@@ -120,22 +155,35 @@ namespace Host
 		}
 
 		/// <summary>
-		/// Creates the objects of the Init scene, the application first.
+		/// Creates the objects of the Init scene: its states, then the application.
 		/// </summary>
 		public static void LoadInitScene()
 		{
 			initSceneLoaded = true;
-			foreach (string typeName in InitSceneObjects)
+			LoadInitSceneStates();
+			CreateObject(ApplicationObject);
+		}
+
+		/// <summary>
+		/// Creates the states of the Init scene, with the platform's managers. A class that is not in the build is left out.
+		/// </summary>
+		public static void LoadInitSceneStates()
+		{
+			foreach (string typeName in InitSceneObjects.Concat(Application.platform == RuntimePlatform.IPhonePlayer ? IosSceneObjects : OtherSceneObjects))
 			{
-				Type type = typeof(BootLoader).Assembly.GetType(typeName);
-				if (type == null)
-				{
-					Debug.LogWarning("Init scene: " + typeName + " is not in the build");
-					continue;
-				}
-				GameObject gameObject = new GameObject(type.Name);
-				gameObject.AddComponent(type);
+				CreateObject(typeName);
 			}
+		}
+
+		private static void CreateObject(string typeName)
+		{
+			Type type = typeof(BootLoader).Assembly.GetType(typeName);
+			if (type == null)
+			{
+				Debug.LogWarning("Init scene: " + typeName + " is not in the build");
+				return;
+			}
+			new GameObject(type.Name).AddComponent(type);
 		}
 
 		public static void Frames(int count)

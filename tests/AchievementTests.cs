@@ -1,4 +1,7 @@
-using System.Linq;
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Threading;
 using App.Achievements;
 using App.Flow;
 using App.Registration;
@@ -7,6 +10,7 @@ using Circuits;
 using Client.Network;
 using Configuration;
 using LightmapTransfer;
+using UnityEngine;
 using Xunit;
 
 namespace Tests
@@ -22,25 +26,93 @@ namespace Tests
 	}
 
 	/// <summary>
-	/// Achievements: triggered in a race, kept in the player's profile through AchievementContainer, sent with sendachievements.
+	/// Achievements in the application that the host starts (its economy pays the achievements' gifts): triggered in a
+	/// race, kept in the player's profile through AchievementContainer, sent with sendachievements to the game server stand-in.
 	/// </summary>
 	[Collection("Engine")]
-	public class AchievementTests : NetworkTestBase
+	public class AchievementTests : NetworkTestBase, IDisposable
 	{
 		// AchievementChecker.AchievementTrigger.SpeedLimit: a run longer than nine minutes.
 		private const int SpeedLimit = 49;
 
-		// Runs before NetworkTestBase's constructor: the engine and the game's data are set up before the server and the probe.
-		private readonly string dataFolder = GameData.Start();
+		private const string EconomySection =
+			"<?xml version=\"1.0\" encoding=\"utf-8\"?>\n" +
+			"<Economy StartFriction=\"0.02\" StopFriction=\"0.2\" FinishGiftKm0=\"50\" FinishGiftDecay=\"0.5\" SponsoredRankPercentage=\"10\">\n" +
+			"\t<Items>\n\t\t<XmlEconomyItem Id=\"a49\" Credits=\"25\" Level=\"0\" />\n\t</Items>\n" +
+			"</Economy>\n";
+
+		// Runs before NetworkTestBase's constructor: the engine starts empty.
+		private readonly bool engineReset = ResetEngine();
+
+		private readonly string dataPath = Path.Combine(Path.GetTempPath(), "achievementtests-" + Guid.NewGuid().ToString("N"));
+
+		private static bool ResetEngine()
+		{
+			EngineHost.Reset();
+			return true;
+		}
+
+		public AchievementTests()
+		{
+			string source = null;
+			for (DirectoryInfo dir = new DirectoryInfo(AppContext.BaseDirectory); dir != null && source == null; dir = dir.Parent)
+			{
+				if (Directory.Exists(Path.Combine(dir.FullName, "data", "Resources")))
+				{
+					source = Path.Combine(dir.FullName, "data");
+				}
+			}
+			Assert.NotNull(source);
+			foreach (string file in Directory.GetFiles(source, "*", SearchOption.AllDirectories))
+			{
+				string target = Path.Combine(dataPath, Path.GetRelativePath(source, file));
+				Directory.CreateDirectory(Path.GetDirectoryName(target));
+				string text = file.EndsWith(".xml") ? File.ReadAllText(file).Replace("http://127.0.0.1:5080", server.BaseUrl).Replace("<InAppBilling>false</InAppBilling>", "<InAppBilling>true</InAppBilling>") : null;
+				if (text != null)
+				{
+					File.WriteAllText(target, text.Replace("<Name>AppConfig/InAppBilling.xml</Name>", "<Name>AppConfig/InAppBilling.xml</Name>\n\t\t<Name>AppConfig/Economy.xml</Name>"));
+				}
+				else
+				{
+					File.Copy(file, target);
+				}
+			}
+			File.WriteAllText(Path.Combine(dataPath, "Resources", "__PRECACHED_BUNDLES__", "AppConfig", "Economy.xml"), EconomySection);
+			Host.Program.Setup(dataPath, Path.Combine(dataPath, "persistent"), RuntimePlatform.LinuxPlayer, 800, 480);
+			Host.Program.Boot();
+			Stopwatch watch = Stopwatch.StartNew();
+			while (!(UnityEngine.Object.FindObjectOfType(typeof(SkiEconomy)) is SkiEconomy economy && economy.IsActive()))
+			{
+				Assert.True(watch.Elapsed < TimeSpan.FromSeconds(60), "the application did not start its economy");
+				Host.Program.Frame();
+				Thread.Sleep(1);
+			}
+		}
+
+		void IDisposable.Dispose()
+		{
+			Dispose();
+			EngineHost.Reset();
+			try
+			{
+				Directory.Delete(dataPath, true);
+			}
+			catch (IOException)
+			{
+			}
+		}
 
 		private AchievementManager StartAsPlayer(string nick, string password, out GhostserverProtocol protocol)
 		{
 			ServiceLocator.Get<ProfileManager>().Login(nick, password);
-			ServiceLocator.Get<SkiEconomy>();
 			AddPlayer(nick, password);
 			protocol = Connect(Url, nick, password);
 			AchievementManager achievements = ServiceLocator.Get<AchievementManager>();
-			GameMessage.GetRootNode().AddChild(achievements);
+			if (!achievements.IsActive())
+			{
+				GameMessage.GetRootNode().AddChild(achievements);
+			}
+			achievements.OnPlayerChanged();
 			return achievements;
 		}
 
@@ -49,7 +121,7 @@ namespace Tests
 			var newGame = new NewGameRequest(probe, 3, 0);
 			Run(protocol, newGame);
 			Assert.False(newGame.HasError(), newGame.GetErrorMessage());
-			ServiceLocator.Get<CreditedRace>().SetProgressAndEndTime(newGame.Balance, 900f);
+			ServiceLocator.Get<CreditedRace>().SetProgressAndEndTime(newGame.Balance, newGame.Seconds);
 		}
 
 		private static StateNetworkTransfer Answered(params ClientCommand[] commands)

@@ -47,7 +47,7 @@ namespace Tests
 			GhostserverProtocol ana = Connect(Url, "ana", "a");
 			GhostserverProtocol ben = Connect(Url, "ben", "b");
 			Race(ana, 3, 61250);
-			Race(ben, 4, 59000);
+			Race(ben, 3, 63000);
 
 			var fetch = new GetGhostCommand(probe, GetGhostCommand.GhostModes.BEST, string.Empty, 3, 0);
 			Run(ben, fetch);
@@ -58,6 +58,7 @@ namespace Tests
 
 			// The race takes the ghost as RaceGhostLoadState hands it over, and lines it up beside the player's own skier.
 			var race = new RaceInfo();
+			race.SetPendingSkiers(null);
 			race.QueueSkier(fetch.Ghost);
 			race.ApplyPending();
 			GetGhostCommand.GhostInfo ghostInfo = Assert.Single(race.ActiveSkiers);
@@ -69,6 +70,7 @@ namespace Tests
 			Assert.Equal(61250, ghost.RaceData.GetCurrentRound().FinalTime);
 			Assert.Equal(1, race.IndexOfSkier(1));
 			Assert.Equal("ana", race.GetRankInfo(1).Name);
+			Assert.Equal("ben", race.GetRankInfo(0).Name);
 		}
 
 		[Fact]

@@ -245,7 +245,7 @@ namespace Configuration
 			OnNodeEntered();
 			foreach (GameMessage child in children.ToArray())
 			{
-				if (child != null && child.parentNode == this && !child.isActiveNode)
+				if (child != null && child.parentNode == this && !child.isActiveNode && isActiveNode)
 				{
 					child.EnterTree();
 				}

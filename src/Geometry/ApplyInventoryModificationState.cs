@@ -99,7 +99,7 @@ public class ApplyInventoryModificationState : ServiceLocator {
 
     void Complete() {
         InAppManager manager = ServiceLocator.Get<InAppManager>();
-        manager.GetInventory().Apply(modification);
+        manager.GetInventory().GetConsumables().MergeFrom(modification);
         manager.GetInventory().Save();
         modification = null;
         SetFinished(true);
@@ -115,7 +115,7 @@ public class ApplyInventoryModificationState : ServiceLocator {
         view.SetState(true, true, false);
 
         modification = InventoryCounts.Parse(Payload, out string errorMessage);
-        var diffable = Global.ProtoClone<InventoryCounts>(ServiceLocator.Get<InAppManager>().GetInventory().GetCounts());
+        var diffable = Global.ProtoClone<InventoryCounts>(ServiceLocator.Get<InAppManager>().GetInventory().GetConsumables());
         diffable.MergeFrom(modification);
         InventoryRequest request = ServiceLocator.Get<InventoryRequest>();
         string targetCurrency = ServiceLocator.Get<ProfileServiceBase>().GetLabel();

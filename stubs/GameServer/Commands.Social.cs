@@ -68,7 +68,7 @@ namespace GameServerStandIn
 			State.Duels.Add(duel);
 			int opponentRank = ranking.IndexOf(opponent) + 1;
 			GameRecord myBest = State.BestGame(me, opponentGame.Board);
-			return Reply.Ok(duel.Id, opponentGame.Track, opponentGame.Weather, opponentGame.RaceClass, Wire.Tuple(me.Nick, me.DuelPoints), opponent.Nick, opponentGame.Data, 1, opponentGame.TimeMs,
+			return Reply.Ok(duel.Id, opponentGame.Track, opponentGame.Weather, opponentGame.RaceClass, Wire.Tuple(me.Nick, me.DuelPoints), opponent.Nick, opponentGame.Data, duel.Id, RunWindowMs,
 				DuelEntry(opponent, opponentRank, opponentGame.TimeMs / 1000f), DuelEntry(me, myRank, myBest != null ? myBest.TimeMs / 1000f : -1f));
 		}
 
@@ -162,7 +162,7 @@ namespace GameServerStandIn
 
 			var duel = new FriendDuel { Id = State.NextId(), Challenger = me, Opponent = friend, Track = last.Track, Weather = last.Weather, RaceClass = last.RaceClass, Created = DateTime.UtcNow };
 			State.FriendDuels.Add(duel);
-			return Reply.Ok(duel.Id, duel.Track, duel.Weather, duel.RaceClass, duel.Laps, last.TimeMs);
+			return Reply.Ok(duel.Id, duel.Track, duel.Weather, duel.RaceClass, duel.Id, RunWindowMs);
 		}
 
 		private Reply AcceptFriendDuel(Context context, Args args)
@@ -185,7 +185,7 @@ namespace GameServerStandIn
 			}
 
 			duel.Accepted = true;
-			return Reply.Ok(duel.Id, duel.ChallengerTimeMs, duel.Challenger.Nick, duel.ChallengerData, Wire.Tuple(duel.Challenger.Nick, duel.ChallengerTimeMs), Item(duel.Challenger), Item(duel.Opponent));
+			return Reply.Ok(duel.Id, RunWindowMs, duel.Challenger.Nick, duel.ChallengerData, Wire.Tuple(duel.Challenger.Nick, duel.ChallengerTimeMs), Item(duel.Challenger), Item(duel.Opponent));
 		}
 
 		private Reply SendFriendDuel(Context context, Args args)

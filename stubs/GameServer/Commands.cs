@@ -385,6 +385,10 @@ namespace GameServerStandIn
 
 		// ---- games and rankings ----
 
+		/// <summary>How long a credit that newgame, acquireduel or a friend duel hands out stays good for a run (the game's RaceSession end time).</summary>
+		private const int RunWindowMs = 15 * 60 * 1000;
+
+		/// <summary>(credit,ms): the credit of the run and how long it may take to send it.</summary>
 		private Reply NewGame(Context context, Args args)
 		{
 			Player me = context.Player;
@@ -419,8 +423,7 @@ namespace GameServerStandIn
 
 			game.Board = args.Board();
 			me.Open = game;
-			GameRecord best = State.BestGame(me, game.Board);
-			return Reply.Ok(me.Coins, best != null ? best.TimeMs : 0);
+			return Reply.Ok(State.NextId(), RunWindowMs);
 		}
 
 		private Reply SendGame(Context context, Args args)

@@ -114,14 +114,19 @@ namespace App.Achievements
 		}
 
 		/// <summary>
-		/// Sets each control of the screen's GUI into the field its id names.
+		/// Lays the controls of the screen's GUI out, once the screen holds them in its fields.
 		/// </summary>
 		protected void BindControls()
 		{
 			ScreenState screen = GetScreenState();
 			if (screen != null)
 			{
-				screen.PropagateState(this);
+				laidOutScreen = screen;
+				if (screen.LayoutChanged == null)
+				{
+					screen.LayoutChanged = LayoutPages;
+				}
+				screen.InvokeLayout();
 			}
 		}
 

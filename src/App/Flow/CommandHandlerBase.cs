@@ -48,16 +48,24 @@ namespace App.Flow
 		}
 
 		/// <summary>
-		/// Sends the added commands: opens StateNetworkTransfer with them.
+		/// Sends the added commands: opens StateNetworkTransfer with them (logged in for an online profile, else without a login).
 		/// </summary>
 		public void Run()
 		{
 			attempts++;
 			StateNetworkTransfer transfer = Get<StateNetworkTransfer>();
+			bool online = !Get<ProfileManager>().GetCurrentProfile().IsDefaultProfile;
 			foreach (ClientCommand command in commands)
 			{
 				command.SetErrorCode(ClientCommand.ErrorCodes.ERROR_OK);
-				transfer.EnqueueCommand(command);
+				if (online)
+				{
+					transfer.EnqueueCommand(command);
+				}
+				else
+				{
+					transfer.EnqueueOfflineCommand(command);
+				}
 			}
 			waiting = true;
 			PushState<StateNetworkTransfer>();

@@ -1,0 +1,177 @@
+using System.Collections.Generic;
+using AmbientAudio;
+using App.Controls;
+using App.Registration;
+using App.Replay;
+using Geometry;
+using LightmapTransfer;
+using UnityEngine;
+using Xunit;
+
+/// <summary>
+/// Races on the plain track (data/Resources/Physic/Kitzbuehel): the scene objects that the track and skier scenes would
+/// bring (track root with its camera, the crash map, the skier model and its base) are laid out here, the physics come
+/// from the shipped files, and SkierPhysicsManager simulates the skier from a recorded input stream.
+/// </summary>
+internal sealed class PlainRace
+{
+	public SkierPhysicsManager Manager;
+
+	public RaceGameData Data;
+
+	/// <summary>
+	/// Lays out the scene: the slope's crash map is clear between x = -off and x = off and marks everything beyond.
+	/// </summary>
+	public static void LayOutScene(float off)
+	{
+		GameObject track = new GameObject("Track");
+		GameObject camera = new GameObject("Camera");
+		camera.transform.parent = track.transform;
+		camera.AddComponent<Camera>();
+		camera.AddComponent<SmoothFollowGame>();
+
+		GameObject posMap = new GameObject("posMap0");
+		posMap.transform.parent = track.transform;
+		Mesh plane = new Mesh();
+		plane.vertices = new Vector3[] { new Vector3(-30f, 0f, -50f), new Vector3(30f, 0f, -50f), new Vector3(-30f, 0f, 700f), new Vector3(30f, 0f, 700f) };
+		plane.triangles = new int[] { 0, 2, 1, 1, 2, 3 };
+		posMap.AddComponent<MeshFilter>().sharedMesh = plane;
+		Texture2D bitmap = new Texture2D(60, 75);
+		Color[] pixels = new Color[60 * 75];
+		for (int y = 0; y < 75; y++)
+		{
+			for (int x = 0; x < 60; x++)
+			{
+				float worldX = 29.5f - x;
+				pixels[y * 60 + x] = (Mathf.Abs(worldX) < off) ? Color.white : new Color(0f, 0f, 0f, 0f);
+			}
+		}
+		bitmap.SetPixels(pixels);
+		FeatureMap map = posMap.AddComponent<FeatureMap>();
+		map.Name = "CrashMap";
+		map.Bitmap = bitmap;
+		map.InitializeFromMesh();
+
+		GameObject skierBase = new GameObject("SkierModel_Base");
+		SkierBaseSetup baseSetup = skierBase.AddComponent<SkierBaseSetup>();
+		baseSetup.CamTarget = Part(skierBase, "CamTarget");
+		baseSetup.SoundBaseNode = Part(skierBase, "Sound");
+		baseSetup.SkierMountPoint = Part(skierBase, "Mount");
+		baseSetup.SoundLanding = Sound(skierBase, "Landing");
+		baseSetup.SoundCrashing = Sound(skierBase, "Crashing");
+		baseSetup.SoundFlagHit = Sound(skierBase, "FlagHit");
+		baseSetup.SoundWindDesktop = Sound(skierBase, "Wind");
+		baseSetup.SoundSki = Sound(skierBase, "Ski");
+		baseSetup.SoundSkiDesktopHard = Sound(skierBase, "SkiHard");
+		baseSetup.SoundSkiDesktopSoft = Sound(skierBase, "SkiSoft");
+
+		GameObject model = new GameObject("SkierModel");
+		SkierSetup setup = model.AddComponent<SkierSetup>();
+		setup.CamTargetRoot = Part(model, "CamTargetRoot");
+		setup.SkierRig = Part(model, "Rig");
+		setup.MeshesRoot = Part(setup.SkierRig.gameObject, "Meshes");
+		setup.MeshesRoot.gameObject.AddComponent<LevelOfDetail>().Distances = new float[] { 20f, 60f, 150f };
+		setup.LeftFoot = Part(setup.SkierRig.gameObject, "LeftFoot");
+		setup.RightFoot = Part(setup.SkierRig.gameObject, "RightFoot");
+		setup.SkierAnimationRoot = Part(model, "AnimationRoot");
+		Animation animation = setup.SkierAnimationRoot.gameObject.AddComponent<Animation>();
+		List<string> clips = new List<string> { "bind_pose", "finish_loose", "finish_loose2", "finish_loose3", "finish_win", "finish_win2", "missed_flag_left", "missed_flag_right", "start", "start_prepare", "jump0", "jump1", "jump2" };
+		for (int i = 10; i <= 156; i++)
+		{
+			clips.Add(i.ToString());
+		}
+		foreach (string clip in clips)
+		{
+			animation.AddClip(new AnimationClip(), clip);
+		}
+		setup.ShadowBlobMaterialSwitcher = Part(model, "ShadowBlob").gameObject;
+		setup.ShadowBlobMaterial = new Material((Shader)null);
+	}
+
+	private static Transform Sound(GameObject parent, string name)
+	{
+		Transform part = Part(parent, name);
+		part.gameObject.AddComponent<ScriptSoundGroup>();
+		return part;
+	}
+
+	private static Transform Part(GameObject parent, string name)
+	{
+		GameObject part = new GameObject(name);
+		part.transform.parent = parent.transform;
+		return part.transform;
+	}
+
+	/// <summary>
+	/// A race on the plain track: the skier tucks from the start and steers by the given (frame, value) events.
+	/// </summary>
+	public static RaceGameData Recording(params float[] steering)
+	{
+		RaceEntryInfo entry = new RaceEntryInfo();
+		entry.EntryName = "racer";
+		SkiSettings settings = new SkiSettings();
+		settings.Speed = 34;
+		settings.Stability = 33;
+		settings.Jump = 33;
+		settings.Course = SkierTests.PlainTrack;
+		RaceGameData data = new RaceGameData(RaceData.DataType.DATATYPE_TRAINING, 7, entry, new SkierAppearance(), settings, Magic.Game.Common.User.GameMode.DEFAULT);
+		RaceRound round = new RaceRound();
+		round.KeyEvents.AddKeyEvent(1, 0, 1f);
+		for (int i = 0; i + 1 < steering.Length; i += 2)
+		{
+			round.KeyEvents.AddKeyEvent((int)steering[i], 1, steering[i + 1]);
+		}
+		data.Rounds.Add(round);
+		return data;
+	}
+
+	/// <summary>
+	/// Simulates the recorded race as the race checker does, until the skier stops or maxSeconds of race time pass.
+	/// </summary>
+	public static PlainRace Run(RaceGameData data, float maxSeconds)
+	{
+		RaceTrackController session = ServiceLocator.Get<RaceTrackController>();
+		session.TrackName = SkierTests.PlainTrack;
+		session.Weather = Magic.Game.Common.User.Weather.SUN;
+		session.GameMode = Magic.Game.Common.User.GameMode.DEFAULT;
+		PlainRace race = new PlainRace();
+		race.Data = data;
+		race.Manager = new SkierPhysicsManager(SkierTests.PlainTrack, Magic.Game.Common.User.GameMode.DEFAULT, true);
+		race.Manager.InitializePhysics();
+		race.Manager.InitializeTrack(GameObject.Find("Track"));
+		race.Manager.Reset();
+		race.Manager.MaxFrameStep = 2f;
+		Assert.Equal(0, race.Manager.AddSkier(data, false));
+		race.Manager.StartAllSkiers();
+		while (race.Manager.SimulationTime < maxSeconds && !race.Manager.CameraTargetSkier.IsStopped() && race.Manager.CameraTargetSkier.GetStatus() != SkierBase.SkierStatus.CRASHING)
+		{
+			EngineHost.Frame();
+			race.Manager.Update();
+		}
+		return race;
+	}
+}
+
+[Collection("Engine")]
+public class SkierRaceTests
+{
+	[Fact]
+	public void ASkierDrivenByARecordedStreamFinishesWithATimeAndTheSameStreamGivesTheSameTime()
+	{
+		GameData.Start();
+		PlainRace.LayOutScene(25f);
+		PlainRace first = PlainRace.Run(PlainRace.Recording(120f, 0.2f, 150f, 0f), 120f);
+
+		SkierPhysicsController skier = first.Manager.CameraTargetSkier;
+		Assert.True(skier.GetStatus() >= SkierBase.SkierStatus.FINISHED, "status " + skier.GetStatus());
+		Assert.False(skier.HasMissedFlag());
+		int time = first.Data.GetCurrentRound().FinalTime;
+		Assert.InRange(time, 10000, 120000);
+		Assert.Equal(5, first.Data.GetCurrentRound().CheckPointTimes.Count);
+
+		RaceGameData again;
+		Assert.True(RaceGameData.TryParse(PlainRace.Recording(120f, 0.2f, 150f, 0f).Serialize(), out again));
+		PlainRace second = PlainRace.Run(again, 120f);
+		Assert.Equal(time, second.Data.GetCurrentRound().FinalTime);
+	}
+}
