@@ -165,10 +165,12 @@ namespace Host
 		}
 
 		/// <summary>
-		/// Creates the states of the Init scene, with the platform's managers. A class that is not in the build is left out.
+		/// Creates the states of the Init scene, with the platform's managers; like the states the game creates, they
+		/// outlive the levels it loads. A class that is not in the build is left out.
 		/// </summary>
 		public static void LoadInitSceneStates()
 		{
+			initSceneLoaded = true;
 			foreach (string typeName in InitSceneObjects.Concat(Application.platform == RuntimePlatform.IPhonePlayer ? IosSceneObjects : OtherSceneObjects))
 			{
 				CreateObject(typeName);
@@ -183,7 +185,9 @@ namespace Host
 				Debug.LogWarning("Init scene: " + typeName + " is not in the build");
 				return;
 			}
-			new GameObject(type.Name).AddComponent(type);
+			GameObject gameObject = new GameObject(type.Name);
+			gameObject.AddComponent(type);
+			UnityEngine.Object.DontDestroyOnLoad(gameObject);
 		}
 
 		public static void Frames(int count)

@@ -16,16 +16,6 @@ using Xunit;
 namespace Tests
 {
 	/// <summary>
-	/// The race whose credit the achievements are sent with (RaceTrackController in the game).
-	/// </summary>
-	public class CreditedRace : RaceSession
-	{
-		public override void Begin()
-		{
-		}
-	}
-
-	/// <summary>
 	/// Achievements in the application that the host starts (its economy pays the achievements' gifts): triggered in a
 	/// race, kept in the player's profile through AchievementContainer, sent with sendachievements to the game server stand-in.
 	/// </summary>
@@ -79,6 +69,8 @@ namespace Tests
 			}
 			File.WriteAllText(Path.Combine(dataPath, "Resources", "__PRECACHED_BUNDLES__", "AppConfig", "Economy.xml"), EconomySection);
 			Host.Program.Setup(dataPath, Path.Combine(dataPath, "persistent"), RuntimePlatform.LinuxPlayer, 800, 480);
+			// NetworkTestBase read the project settings before the data folder was set: read them from this one.
+			ProjectConfig.Load();
 			Host.Program.Boot();
 			Stopwatch watch = Stopwatch.StartNew();
 			while (!(UnityEngine.Object.FindObjectOfType(typeof(SkiEconomy)) is SkiEconomy economy && economy.IsActive()))
@@ -87,6 +79,9 @@ namespace Tests
 				Host.Program.Frame();
 				Thread.Sleep(1);
 			}
+			// The boot loader destroyed the states that stood before it, the probe among them.
+			probe = ServiceLocator.Get<NetworkProbeState>();
+			GameMessage.GetRootNode().AddChild(probe);
 		}
 
 		void IDisposable.Dispose()
@@ -121,7 +116,7 @@ namespace Tests
 			var newGame = new NewGameRequest(probe, 3, 0);
 			Run(protocol, newGame);
 			Assert.False(newGame.HasError(), newGame.GetErrorMessage());
-			ServiceLocator.Get<CreditedRace>().SetProgressAndEndTime(newGame.Balance, newGame.Seconds);
+			ServiceLocator.Get<RaceSession>().SetProgressAndEndTime(newGame.Balance, newGame.Seconds);
 		}
 
 		private static StateNetworkTransfer Answered(params ClientCommand[] commands)
@@ -169,7 +164,7 @@ namespace Tests
 		{
 			GhostserverProtocol ana;
 			AchievementManager achievements = StartAsPlayer("ana", "a", out ana);
-			ServiceLocator.Get<CreditedRace>().SetProgressAndEndTime(0, 900f);
+			ServiceLocator.Get<RaceSession>().SetProgressAndEndTime(0, 900f);
 
 			achievements.TriggerAchievement(SpeedLimit);
 

@@ -55,6 +55,15 @@ public class RecordingGame : MagicGame
 		Calls.Add("late enable");
 		base.OnLateEnable();
 	}
+
+	public override void HandleMessage(Configuration.GameMessage message)
+	{
+		if (message is CountryCheckState)
+		{
+			Calls.Add("country check");
+		}
+		base.HandleMessage(message);
+	}
 }
 
 /// <summary>
@@ -89,21 +98,16 @@ public class AppTests : IDisposable
 		dataPath = Path.Combine(Path.GetTempPath(), "apptests-" + Guid.NewGuid().ToString("N"));
 		EngineHost.Reset();
 		RecordingGame.Calls.Clear();
+		Host.Program.RealTime = true;
 	}
 
 	public void Dispose()
 	{
+		Host.Program.RealTime = false;
 		EngineHost.Reset();
 		if (server != null)
 		{
 			server.Stop();
-		}
-		try
-		{
-			Directory.Delete(dataPath, true);
-		}
-		catch (IOException)
-		{
 		}
 	}
 
@@ -150,13 +154,9 @@ public class AppTests : IDisposable
 		for (int i = 0; i < maxFrames && !condition(); i++)
 		{
 			Host.Program.Frame();
-			if (i > 60)
-			{
-				Thread.Sleep(2);
-			}
 			Assert.True(watch.Elapsed < TimeSpan.FromSeconds(60), "timed out waiting for " + what);
 		}
-		Assert.True(condition(), "never reached: " + what);
+		Assert.True(condition(), "never reached: " + what + "\n" + string.Join("\n", EngineHost.Exceptions.Select(e => e.GetType().Name + ": " + e.Message + " " + e.StackTrace)));
 	}
 
 	/// <summary>
@@ -178,24 +178,51 @@ public class AppTests : IDisposable
 		return game;
 	}
 
+	/// <summary>
+	/// The start program's own start, with the server stand-in, up to the licence screen over the main menu; the
+	/// action runs once the Init scene's objects are there.
+	/// </summary>
+	private void StartGame(Action onInitScene = null)
+	{
+		CopyData(true);
+		Host.Program.Setup(dataPath, Path.Combine(dataPath, "persistent"), RuntimePlatform.LinuxPlayer, 800, 480);
+		Host.Program.Boot();
+		RunUntil(() => Array.IndexOf(Host.Program.InitScenes, Application.loadedLevelName) >= 0, "the Init scene", 10);
+		if (onInitScene != null)
+		{
+			onInitScene();
+		}
+		RunUntil(() => ServiceLocator.Get<LicenseState>().IsActive(), "the licence screen");
+	}
+
+	private static void AcceptLicenceAndLocation()
+	{
+		Click("OK");
+		RunUntil(() => ServiceLocator.Get<LocationState>().IsActive(), "the location screen", 30);
+		Click("OK");
+		RunUntil(() => !ServiceLocator.Get<LocationState>().IsActive(), "the main menu", 30);
+	}
+
 	private static void Click(string text)
 	{
 		Host.Program.Frame();
 		Assert.True(EngineHost.ClickText(text), "nothing clickable shows \"" + text + "\": " + EngineHost.ScreenText());
-		Host.Program.Frames(3);
+		Host.Program.Frames(6);
 	}
 
 	[Fact]
 	public void TheApplicationRunsItsLayersInOrderAndOpensTheCountryCheck()
 	{
-		RecordingGame game = StartRecordingGame(false);
-
-		Assert.Equal(new[] { "initialize", "services", "register services", "late enable" }, RecordingGame.Calls.Where(call => call != "bundle services").ToArray());
+		RecordingGame game = StartRecordingGame(true);
 		Assert.Same(game, AppRestarter.GetInstance());
 		Assert.False(string.IsNullOrEmpty(ServiceLocator.Get<TrackCatalog>().Edition.Id));
+
+		RunUntil(() => ServiceLocator.Get<ModeMenu>().IsActive(), "the mode menu");
+		Assert.Equal(new[] { "initialize", "services", "register services", "late enable", "country check" }, RecordingGame.Calls.Where(call => call != "bundle services").ToArray());
 		CountryCheckState countryCheck = ServiceLocator.Get<CountryCheckState>();
-		Assert.True(countryCheck.IsActive());
-		Assert.Same(game, countryCheck.GetParentNode());
+		Assert.False(countryCheck.IsActive());
+		Assert.False(string.IsNullOrEmpty(countryCheck.CountryCode));
+		Assert.Same(game, ServiceLocator.Get<ModeMenu>().GetParentNode());
 	}
 
 	[Fact]
@@ -236,9 +263,9 @@ public class AppTests : IDisposable
 	[Fact]
 	public void TheOptionsMusicAndSoundSwitchesChangeTheUserConfig()
 	{
-		StartRecordingGame(false);
-		AppRestarter.GetInstance().PushState<GameOptionsState>();
-		Host.Program.Frames(2);
+		StartGame();
+		AcceptLicenceAndLocation();
+		Click("Options");
 		XmlUserConfig config = ServiceLocator.Get<UserConfigSection>().GetConfig();
 		Func<AudioService.SoundGroup, float> volume = group =>
 		{
@@ -261,39 +288,48 @@ public class AppTests : IDisposable
 	[Fact]
 	public void TheTrackSelectionOffersTheEditionsTracksAndLocksThoseTheActivationLocks()
 	{
-		StartRecordingGame(false);
-		string activation = Path.Combine(dataPath, "Resources", "activetracks.xml");
-		File.WriteAllText(activation, File.ReadAllText(activation).Replace("<Enabled>true</Enabled>\n\t\t\t<EndTime>4102444800000</EndTime>\n\t\t\t<Id>2</Id>", "<Enabled>false</Enabled>\n\t\t\t<EndTime>4102444800000</EndTime>\n\t\t\t<Id>2</Id>"));
-		if (Global.CachedSettings.GsRuntimeFlags == null)
+		TrackSelectionProbe menu = null;
+		StartGame(() =>
 		{
-			Global.CachedSettings.GsRuntimeFlags = new bool[Enum.GetValues(typeof(AdConfig)).Length];
-		}
-		Global.CachedSettings.GsRuntimeFlags[(int)AdConfig.TestMode] = true;
-		XmlTrackActivatorContainer.UseLocalXml = true;
+			menu = new GameObject("TrackSelection").AddComponent<TrackSelectionProbe>();
+			string activation = Path.Combine(dataPath, "Resources", "activetracks.xml");
+			File.WriteAllText(activation, File.ReadAllText(activation).Replace("<Enabled>true</Enabled>\n\t\t\t<EndTime>4102444800000</EndTime>\n\t\t\t<Id>2</Id>", "<Enabled>false</Enabled>\n\t\t\t<EndTime>4102444800000</EndTime>\n\t\t\t<Id>2</Id>"));
+			Assert.Contains("<Enabled>false</Enabled>", File.ReadAllText(activation));
+		});
 		try
 		{
-			TrackSelectionProbe menu = new GameObject("TrackSelection").AddComponent<TrackSelectionProbe>();
-			AppRestarter.GetInstance().PushState<TrackSelectionProbe>();
-			RunUntil(() => menu.Loaded, "the track pages", 30);
+			AcceptLicenceAndLocation();
+			if (Global.CachedSettings.GsRuntimeFlags == null)
+			{
+				Global.CachedSettings.GsRuntimeFlags = new bool[Enum.GetValues(typeof(AdConfig)).Length];
+			}
+			Global.CachedSettings.GsRuntimeFlags[(int)AdConfig.TestMode] = true;
+			XmlTrackActivatorContainer.UseLocalXml = true;
+			Click("Classic");
+			RunUntil(() => menu.Loaded, "the track pages", 60);
 
 			string[] editionTracks = ServiceLocator.Get<TrackCatalog>().Edition.GetTracks().Select(track => track.Name).ToArray();
+			Assert.NotEmpty(editionTracks);
 			Assert.Equal(editionTracks, menu.Tracks.Select(track => track.TrackName).ToArray());
-			Assert.True(menu.Tracks.Single(track => track.TrackId == 1).HasRaceAccess);
-			Assert.False(menu.Tracks.Single(track => track.TrackId == 2).HasRaceAccess);
+			TrackSelectionMenu.TrackItem open = menu.Tracks.Single(track => track.TrackId == 1);
+			TrackSelectionMenu.TrackItem locked = menu.Tracks.Single(track => track.TrackId == 2);
+			Assert.False(open.ImageLocked.isVisible);
+			Assert.True(open.LabelName.isVisible);
+			Assert.True(locked.ImageLocked.isVisible);
+			Assert.True(locked.LabelNameLocked.isVisible);
+			Assert.False(locked.LabelName.isVisible);
 		}
 		finally
 		{
 			XmlTrackActivatorContainer.UseLocalXml = false;
+			Global.CachedSettings.GsRuntimeFlags[(int)AdConfig.TestMode] = false;
 		}
 	}
 
 	[Fact]
 	public void TheStartProgramBootsToTheMainMenuOnceTheLicenceIsAccepted()
 	{
-		CopyData(true);
-		Host.Program.Setup(dataPath, Path.Combine(dataPath, "persistent"), RuntimePlatform.LinuxPlayer, 800, 480);
-		Host.Program.Boot();
-		RunUntil(() => ServiceLocator.Get<LicenseState>().IsActive(), "the licence screen");
+		StartGame();
 		Assert.False(string.IsNullOrEmpty(ServiceLocator.Get<CountryCheckState>().CountryCode));
 
 		Host.Program.Frames(30);
@@ -311,5 +347,6 @@ public class AppTests : IDisposable
 		Assert.False(ServiceLocator.Get<LocationState>().IsActive());
 		Host.Program.Frame();
 		Assert.NotNull(EngineHost.FindDrawn("Options"));
+		Assert.Null(EngineHost.FindDrawn("OK"));
 	}
 }

@@ -21,6 +21,7 @@ internal static class GameData
 		CopyFolder(FindDataFolder(), copy);
 		EngineHost.Reset();
 		EngineHost.Setup(copy, Path.Combine(copy, "persistent"), RuntimePlatform.LinuxPlayer, 800, 480);
+		ProjectConfig.Load();
 		Global.InitCachedSettings();
 		ServiceLocator.Get<AssetStreaming.AppConfig>().Load();
 		return copy;

@@ -44,7 +44,7 @@ namespace Tests
 	{
 		protected readonly GameServer server;
 
-		protected readonly NetworkProbeState probe;
+		protected NetworkProbeState probe;
 
 		protected NetworkTestBase()
 		{

@@ -8,6 +8,7 @@ using AndroidPlugins;
 using App.Flow;
 using App.Globals;
 using Configuration;
+using GameServerStandIn;
 using LightmapTransfer;
 using UnityEngine;
 using Xunit;
@@ -18,14 +19,16 @@ using Xunit;
 /// </summary>
 internal static class AndroidDevice
 {
-	public static string Start()
+	/// <summary>With a server, the copy's server list points at its port.</summary>
+	public static string Start(GameServer server = null)
 	{
 		string copy = Path.Combine(Path.GetTempPath(), "android-" + Guid.NewGuid().ToString("N"));
-		CopyFolder(FindDataFolder(), copy);
+		CopyFolder(FindDataFolder(), copy, server);
 		EngineHost.Reset();
 		EngineHost.Setup(copy, Path.Combine(copy, "persistent"), RuntimePlatform.Android, 800, 480);
 		ServiceLocator.TrackingListener = null;
 		AndroidPlugin.Register();
+		ProjectConfig.Load();
 		Global.InitCachedSettings();
 		ServiceLocator.Get<AssetStreaming.AppConfig>().Load();
 		return copy;
@@ -51,16 +54,24 @@ internal static class AndroidDevice
 		throw new DirectoryNotFoundException("data/Resources not found above " + AppContext.BaseDirectory);
 	}
 
-	private static void CopyFolder(string from, string to)
+	private static void CopyFolder(string from, string to, GameServer server)
 	{
 		Directory.CreateDirectory(to);
 		foreach (string file in Directory.GetFiles(from))
 		{
-			File.Copy(file, Path.Combine(to, Path.GetFileName(file)));
+			string target = Path.Combine(to, Path.GetFileName(file));
+			if (server != null && file.EndsWith(".xml"))
+			{
+				File.WriteAllText(target, File.ReadAllText(file).Replace("http://127.0.0.1:5080", server.BaseUrl));
+			}
+			else
+			{
+				File.Copy(file, target);
+			}
 		}
 		foreach (string dir in Directory.GetDirectories(from))
 		{
-			CopyFolder(dir, Path.Combine(to, Path.GetFileName(dir)));
+			CopyFolder(dir, Path.Combine(to, Path.GetFileName(dir)), server);
 		}
 	}
 }

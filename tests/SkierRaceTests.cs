@@ -3,6 +3,7 @@ using AmbientAudio;
 using App.Controls;
 using App.Registration;
 using App.Replay;
+using App.Requests;
 using Geometry;
 using LightmapTransfer;
 using UnityEngine;
@@ -29,6 +30,7 @@ internal sealed class PlainRace
 		camera.transform.parent = track.transform;
 		camera.AddComponent<Camera>();
 		camera.AddComponent<SmoothFollowGame>();
+		camera.AddComponent<SmoothLookAtGame>();
 
 		GameObject posMap = new GameObject("posMap0");
 		posMap.transform.parent = track.transform;
@@ -155,23 +157,108 @@ internal sealed class PlainRace
 [Collection("Engine")]
 public class SkierRaceTests
 {
+	/// <summary>
+	/// Tucks from the start, a small steer after the start phase, and straight on through the five gates.
+	/// </summary>
+	private static readonly float[] Straight = new float[] { 120f, 0.2f, 150f, 0f };
+
 	[Fact]
 	public void ASkierDrivenByARecordedStreamFinishesWithATimeAndTheSameStreamGivesTheSameTime()
 	{
 		GameData.Start();
 		PlainRace.LayOutScene(25f);
-		PlainRace first = PlainRace.Run(PlainRace.Recording(120f, 0.2f, 150f, 0f), 120f);
+		PlainRace first = PlainRace.Run(PlainRace.Recording(Straight), 60f);
 
 		SkierPhysicsController skier = first.Manager.CameraTargetSkier;
-		Assert.True(skier.GetStatus() >= SkierBase.SkierStatus.FINISHED, "status " + skier.GetStatus());
+		Assert.Equal(SkierBase.SkierStatus.FINISHED, skier.GetStatus());
 		Assert.False(skier.HasMissedFlag());
+		Assert.Equal(5, skier.GetProfile().GetFlagIndex());
+		Assert.Equal(0, first.Data.GetCurrentRound().Score);
 		int time = first.Data.GetCurrentRound().FinalTime;
-		Assert.InRange(time, 10000, 120000);
-		Assert.Equal(5, first.Data.GetCurrentRound().CheckPointTimes.Count);
+		Assert.InRange(time, 10000, 60000);
+		List<int> checkpoints = first.Data.GetCurrentRound().CheckPointTimes;
+		Assert.Equal(first.Manager.Checkpoints.Count, checkpoints.Count);
+		Assert.Equal(time, checkpoints[checkpoints.Count - 1]);
+		Assert.True(checkpoints[0] < checkpoints[1] && checkpoints[1] < time);
 
 		RaceGameData again;
-		Assert.True(RaceGameData.TryParse(PlainRace.Recording(120f, 0.2f, 150f, 0f).Serialize(), out again));
-		PlainRace second = PlainRace.Run(again, 120f);
+		Assert.True(RaceGameData.TryParse(PlainRace.Recording(Straight).Serialize(), out again));
+		PlainRace second = PlainRace.Run(again, 60f);
 		Assert.Equal(time, second.Data.GetCurrentRound().FinalTime);
+		Assert.Equal(checkpoints, second.Data.GetCurrentRound().CheckPointTimes);
+	}
+
+	[Fact]
+	public void ASkierSteeredPastAGateMissesItAndARaceThatCountsIsDisqualified()
+	{
+		GameData.Start();
+		PlainRace.LayOutScene(25f);
+		PlainRace race = PlainRace.Run(PlainRace.Recording(400f, -0.5f, 600f, 0.5f, 800f, 0f), 60f);
+
+		SkierPhysicsController skier = race.Manager.CameraTargetSkier;
+		Assert.True(skier.HasMissedFlag());
+		Assert.Contains(skier.GetProfile().Events, e => e is FlagRecord);
+		Assert.NotEqual(SkierBase.SkierStatus.CRASHING, skier.GetStatus());
+
+		DisqualifiedScreen screen = ServiceLocator.Get<DisqualifiedScreen>();
+		screen.Reason = DisqualifiedScreen.DisqualifiedReason.REASON_TIMEOUT;
+		RaceRules.Create(Magic.Game.Common.User.GameMode.DEFAULT, Magic.Game.Common.User.RaceType.TRAINING).ReportFlagMissed(null);
+		Assert.Equal(DisqualifiedScreen.DisqualifiedReason.REASON_TIMEOUT, screen.Reason);
+		RaceRules.Create(Magic.Game.Common.User.GameMode.DEFAULT, Magic.Game.Common.User.RaceType.QUALIFYING).ReportFlagMissed(null);
+		Assert.Equal(DisqualifiedScreen.DisqualifiedReason.REASON_FLAGMISSED, screen.Reason);
+	}
+
+	[Fact]
+	public void ASkierSteeredOffTheSlopeCrashesAndTheRaceCheckerRejectsTheGame()
+	{
+		GameData.Start();
+		PlainRace.LayOutScene(25f);
+		PlainRace race = PlainRace.Run(PlainRace.Recording(400f, 1f), 60f);
+
+		SkierPhysicsController skier = race.Manager.CameraTargetSkier;
+		Assert.Equal(SkierBase.SkierStatus.CRASHING, skier.GetStatus());
+		Assert.InRange(skier.Position().X, 20f, 30f);
+		Assert.Equal(1, race.Data.GetCurrentRound().Score);
+		Assert.Equal(0, race.Data.GetTotalTime());
+
+		Assert.False(Check(race.Data.Serialize(), race.Data.GetTotalTime()).IsChecked);
+	}
+
+	/// <summary>
+	/// Runs the race checker over one unchecked game, as its update loop takes it from the game list to the verdict.
+	/// </summary>
+	private static UncheckedGamesRequest.UncheckedGame Check(string comment, int reportedTime)
+	{
+		RaceRunner runner = new RaceRunner();
+		runner.TrackName = SkierTests.PlainTrack;
+		runner.TrackWeather = Magic.Game.Common.User.Weather.SUN;
+		runner.RaceGameMode = Magic.Game.Common.User.GameMode.DEFAULT;
+		runner.GamesRequest = new UncheckedGamesRequest(runner, runner.GetTrackId(), 0, 0, 100, 2, 10);
+		UncheckedGamesRequest.UncheckedGame game = new UncheckedGamesRequest.UncheckedGame("racer", reportedTime, 0, 0, 100, comment, 7);
+		runner.GamesRequest.UncheckedGames.Add(game);
+		runner.State = RaceSessionBase.CheckState.NextGame;
+		for (int frame = 0; frame < 100000 && runner.State != RaceSessionBase.CheckState.Reporting; frame++)
+		{
+			EngineHost.Frame();
+			runner.OnUpdate();
+		}
+		Assert.Equal(RaceSessionBase.CheckState.Reporting, runner.State);
+		Assert.Equal(1, runner.GameIndex);
+		return game;
+	}
+
+	[Fact]
+	public void TheRaceCheckerAcceptsAnHonestGameAndRejectsOneWhoseTimeDiffersFromItsResimulation()
+	{
+		GameData.Start();
+		PlainRace.LayOutScene(25f);
+		PlainRace played = PlainRace.Run(PlainRace.Recording(Straight), 60f);
+		int time = played.Data.GetTotalTime();
+		Assert.True(time > 0);
+
+		Assert.True(Check(played.Data.Serialize(), time).IsChecked);
+
+		played.Data.GetCurrentRound().FinalTime = time - 1500;
+		Assert.False(Check(played.Data.Serialize(), time - 1500).IsChecked);
 	}
 }

@@ -107,7 +107,8 @@ namespace ClientFeatures
 
 		/// <summary>
 		/// Ray against the shape in its own frame: origin + fraction * delta is the first point hit, normal the surface normal there.
-		/// The default marches along the ray testing whether the point is inside the shape, then narrows the crossing down.
+		/// The default marches along the part of the ray within the shape's bounds testing whether the point is inside the shape, then
+		/// narrows the crossing down.
 		/// </summary>
 		public virtual bool Raycast(ref Vec3 origin, ref Vec3 delta, out float fraction, out Vec3 normal)
 		{
@@ -123,14 +124,21 @@ namespace ClientFeatures
 			{
 				return false;
 			}
-			int steps = (int)Math.Min(Math.Ceiling(length / (smallest * 0.25f)), 4096.0);
-			float previous = 0f;
+			float margin = smallest * 0.01f;
+			float enter = 0f;
+			float exit = 1f;
+			if (!Shape.ClipToSlab(origin.X, delta.X, box.Min.X - margin, box.Max.X + margin, ref enter, ref exit) || !Shape.ClipToSlab(origin.Y, delta.Y, box.Min.Y - margin, box.Max.Y + margin, ref enter, ref exit) || !Shape.ClipToSlab(origin.Z, delta.Z, box.Min.Z - margin, box.Max.Z + margin, ref enter, ref exit))
+			{
+				return false;
+			}
+			int steps = (int)Math.Min(Math.Ceiling((exit - enter) * length / (smallest * 0.25f)), 4096.0);
+			float previous = enter;
 			for (int i = 0; i <= steps; i++)
 			{
-				float t = (float)i / (float)Math.Max(steps, 1);
+				float t = enter + (exit - enter) * (float)i / (float)Math.Max(steps, 1);
 				if (this.ContainsPoint(origin + delta * t))
 				{
-					if (i == 0)
+					if (i == 0 && enter <= 0f)
 					{
 						return false;
 					}
@@ -164,6 +172,22 @@ namespace ClientFeatures
 				previous = t;
 			}
 			return false;
+		}
+
+		/// <summary>
+		/// Narrows the ray's span [enter, exit] to where it lies between min and max on one axis; false when nothing is left.
+		/// </summary>
+		private static bool ClipToSlab(float origin, float delta, float min, float max, ref float enter, ref float exit)
+		{
+			if (Math.Abs(delta) < 1E-12f)
+			{
+				return origin >= min && origin <= max;
+			}
+			float first = (min - origin) / delta;
+			float second = (max - origin) / delta;
+			enter = Math.Max(enter, Math.Min(first, second));
+			exit = Math.Min(exit, Math.Max(first, second));
+			return enter <= exit;
 		}
 
 		/// <summary>

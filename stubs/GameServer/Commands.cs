@@ -705,7 +705,7 @@ namespace GameServerStandIn
 				return Reply.Error(ErrorCode.WRONGPACKETHASH, "wrong achievement hash");
 			}
 
-			foreach (string item in Wire.Items(list))
+			foreach (string item in Wire.Items("(" + list + ")"))
 			{
 				List<string> pair = Wire.Items(item);
 				int id, value;

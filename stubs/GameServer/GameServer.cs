@@ -233,7 +233,7 @@ namespace GameServerStandIn
 			string path = target;
 			string query = null;
 			Uri absolute;
-			if (Uri.TryCreate(target, UriKind.Absolute, out absolute))
+			if (!target.StartsWith("/", StringComparison.Ordinal) && Uri.TryCreate(target, UriKind.Absolute, out absolute))
 			{
 				path = absolute.AbsolutePath;
 				query = absolute.Query.TrimStart('?');

@@ -114,7 +114,7 @@ namespace App.Achievements
 		}
 
 		/// <summary>
-		/// Lays the controls of the screen's GUI out, once the screen holds them in its fields.
+		/// Binds the screen's GUI to the screen: a change of its layout lays the pages out anew.
 		/// </summary>
 		protected void BindControls()
 		{
@@ -126,7 +126,6 @@ namespace App.Achievements
 				{
 					screen.LayoutChanged = LayoutPages;
 				}
-				screen.InvokeLayout();
 			}
 		}
 

@@ -8,7 +8,16 @@ namespace App.Globals
 	/// </summary>
 	public class ChecksumEngine
 	{
-		private readonly IncrementalHash hash = IncrementalHash.CreateHash(HashAlgorithmName.MD5);
+		private readonly IncrementalHash hash;
+
+		public ChecksumEngine() : this(HashAlgorithmName.MD5)
+		{
+		}
+
+		protected ChecksumEngine(HashAlgorithmName algorithm)
+		{
+			hash = IncrementalHash.CreateHash(algorithm);
+		}
 
 		public void Update(byte[] data)
 		{

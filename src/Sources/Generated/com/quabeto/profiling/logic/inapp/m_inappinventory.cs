@@ -252,7 +252,6 @@ namespace Geometry
 						if (num > 0)
 						{
 							this.GrantConsumable(ITEM_KEY_BILLING, 0, item.Id, num);
-							this.AddItem(item.Id, num);
 						}
 					}
 					this.Save();
