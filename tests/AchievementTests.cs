@@ -44,29 +44,8 @@ namespace Tests
 
 		public AchievementTests()
 		{
-			string source = null;
-			for (DirectoryInfo dir = new DirectoryInfo(AppContext.BaseDirectory); dir != null && source == null; dir = dir.Parent)
-			{
-				if (Directory.Exists(Path.Combine(dir.FullName, "data", "Resources")))
-				{
-					source = Path.Combine(dir.FullName, "data");
-				}
-			}
-			Assert.NotNull(source);
-			foreach (string file in Directory.GetFiles(source, "*", SearchOption.AllDirectories))
-			{
-				string target = Path.Combine(dataPath, Path.GetRelativePath(source, file));
-				Directory.CreateDirectory(Path.GetDirectoryName(target));
-				string text = file.EndsWith(".xml") ? File.ReadAllText(file).Replace("http://127.0.0.1:5080", server.BaseUrl).Replace("<InAppBilling>false</InAppBilling>", "<InAppBilling>true</InAppBilling>") : null;
-				if (text != null)
-				{
-					File.WriteAllText(target, text.Replace("<Name>AppConfig/InAppBilling.xml</Name>", "<Name>AppConfig/InAppBilling.xml</Name>\n\t\t<Name>AppConfig/Economy.xml</Name>"));
-				}
-				else
-				{
-					File.Copy(file, target);
-				}
-			}
+			GameData.CopyFolder(dataPath, text => text.Replace("http://127.0.0.1:5080", server.BaseUrl).Replace("<InAppBilling>false</InAppBilling>", "<InAppBilling>true</InAppBilling>")
+				.Replace("<Name>AppConfig/InAppBilling.xml</Name>", "<Name>AppConfig/InAppBilling.xml</Name>\n\t\t<Name>AppConfig/Economy.xml</Name>"));
 			File.WriteAllText(Path.Combine(dataPath, "Resources", "__PRECACHED_BUNDLES__", "AppConfig", "Economy.xml"), EconomySection);
 			Host.Program.Setup(dataPath, Path.Combine(dataPath, "persistent"), RuntimePlatform.LinuxPlayer, 800, 480);
 			// NetworkTestBase read the project settings before the data folder was set: read them from this one.

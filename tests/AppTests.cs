@@ -116,33 +116,12 @@ public class AppTests : IDisposable
 	/// </summary>
 	private void CopyData(bool withServer)
 	{
-		string source = null;
-		for (DirectoryInfo dir = new DirectoryInfo(AppContext.BaseDirectory); dir != null && source == null; dir = dir.Parent)
-		{
-			if (Directory.Exists(Path.Combine(dir.FullName, "data", "Resources")))
-			{
-				source = Path.Combine(dir.FullName, "data");
-			}
-		}
-		Assert.NotNull(source);
 		if (withServer)
 		{
 			server = new GameServer();
 			server.Start(0);
 		}
-		foreach (string file in Directory.GetFiles(source, "*", SearchOption.AllDirectories))
-		{
-			string target = Path.Combine(dataPath, Path.GetRelativePath(source, file));
-			Directory.CreateDirectory(Path.GetDirectoryName(target));
-			if (server != null && file.EndsWith(".xml"))
-			{
-				File.WriteAllText(target, File.ReadAllText(file).Replace("http://127.0.0.1:5080", server.BaseUrl));
-			}
-			else
-			{
-				File.Copy(file, target);
-			}
-		}
+		GameData.CopyFolder(dataPath, server == null ? null : text => text.Replace("http://127.0.0.1:5080", server.BaseUrl));
 	}
 
 	/// <summary>

@@ -18,7 +18,7 @@ internal static class GameData
 	public static string Start()
 	{
 		string copy = Path.Combine(Path.GetTempPath(), "gamedata-" + Guid.NewGuid().ToString("N"));
-		CopyFolder(FindDataFolder(), copy);
+		CopyFolder(copy);
 		EngineHost.Reset();
 		EngineHost.Setup(copy, Path.Combine(copy, "persistent"), RuntimePlatform.LinuxPlayer, 800, 480);
 		ProjectConfig.Load();
@@ -40,16 +40,24 @@ internal static class GameData
 		throw new DirectoryNotFoundException("data/Resources not found above " + AppContext.BaseDirectory);
 	}
 
-	private static void CopyFolder(string from, string to)
+	/// <summary>
+	/// Copies data/ to a folder; editXml, where given, rewrites each XML file's text on the way.
+	/// </summary>
+	public static void CopyFolder(string to, Func<string, string> editXml = null)
 	{
-		Directory.CreateDirectory(to);
-		foreach (string file in Directory.GetFiles(from))
+		string from = FindDataFolder();
+		foreach (string file in Directory.GetFiles(from, "*", SearchOption.AllDirectories))
 		{
-			File.Copy(file, Path.Combine(to, Path.GetFileName(file)));
-		}
-		foreach (string dir in Directory.GetDirectories(from))
-		{
-			CopyFolder(dir, Path.Combine(to, Path.GetFileName(dir)));
+			string target = Path.Combine(to, Path.GetRelativePath(from, file));
+			Directory.CreateDirectory(Path.GetDirectoryName(target));
+			if (editXml != null && file.EndsWith(".xml"))
+			{
+				File.WriteAllText(target, editXml(File.ReadAllText(file)));
+			}
+			else
+			{
+				File.Copy(file, target);
+			}
 		}
 	}
 }

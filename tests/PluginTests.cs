@@ -23,7 +23,7 @@ internal static class AndroidDevice
 	public static string Start(GameServer server = null)
 	{
 		string copy = Path.Combine(Path.GetTempPath(), "android-" + Guid.NewGuid().ToString("N"));
-		CopyFolder(FindDataFolder(), copy, server);
+		GameData.CopyFolder(copy, server == null ? null : text => text.Replace("http://127.0.0.1:5080", server.BaseUrl));
 		EngineHost.Reset();
 		EngineHost.Setup(copy, Path.Combine(copy, "persistent"), RuntimePlatform.Android, 800, 480);
 		ServiceLocator.TrackingListener = null;
@@ -39,40 +39,6 @@ internal static class AndroidDevice
 		EngineHost.Reset();
 		ServiceLocator.TrackingListener = null;
 		Directory.Delete(copy, true);
-	}
-
-	private static string FindDataFolder()
-	{
-		for (DirectoryInfo dir = new DirectoryInfo(AppContext.BaseDirectory); dir != null; dir = dir.Parent)
-		{
-			string data = Path.Combine(dir.FullName, "data");
-			if (Directory.Exists(Path.Combine(data, "Resources")))
-			{
-				return data;
-			}
-		}
-		throw new DirectoryNotFoundException("data/Resources not found above " + AppContext.BaseDirectory);
-	}
-
-	private static void CopyFolder(string from, string to, GameServer server)
-	{
-		Directory.CreateDirectory(to);
-		foreach (string file in Directory.GetFiles(from))
-		{
-			string target = Path.Combine(to, Path.GetFileName(file));
-			if (server != null && file.EndsWith(".xml"))
-			{
-				File.WriteAllText(target, File.ReadAllText(file).Replace("http://127.0.0.1:5080", server.BaseUrl));
-			}
-			else
-			{
-				File.Copy(file, target);
-			}
-		}
-		foreach (string dir in Directory.GetDirectories(from))
-		{
-			CopyFolder(dir, Path.Combine(to, Path.GetFileName(dir)), server);
-		}
 	}
 }
 

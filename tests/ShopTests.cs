@@ -70,32 +70,10 @@ public class ShopTests : IDisposable
 		server = new GameServer();
 		server.Start(0);
 		server.ProductVouchers["credits_1"] = new Dictionary<string, int> { { "c", 10000 } };
-		string source = null;
-		for (DirectoryInfo dir = new DirectoryInfo(AppContext.BaseDirectory); dir != null && source == null; dir = dir.Parent)
-		{
-			if (Directory.Exists(Path.Combine(dir.FullName, "data", "Resources")))
-			{
-				source = Path.Combine(dir.FullName, "data");
-			}
-		}
-		Assert.NotNull(source);
-		foreach (string file in Directory.GetFiles(source, "*", SearchOption.AllDirectories))
-		{
-			string target = Path.Combine(dataPath, Path.GetRelativePath(source, file));
-			Directory.CreateDirectory(Path.GetDirectoryName(target));
-			if (file.EndsWith(".xml"))
-			{
-				string text = File.ReadAllText(file).Replace("http://127.0.0.1:5080", server.BaseUrl);
-				text = text.Replace("<InAppBilling>false</InAppBilling>", "<InAppBilling>true</InAppBilling>");
-				text = text.Replace("<Products>", "<Products>\n\t\t\t\t<Product Id=\"credits_1\" Type=\"CONSUMABLE\" Image=\"coins\">\n\t\t\t\t\t<References />\n\t\t\t\t</Product>");
-				text = text.Replace("<Name>AppConfig/InAppBilling.xml</Name>", "<Name>AppConfig/InAppBilling.xml</Name>\n\t\t<Name>AppConfig/Economy.xml</Name>");
-				File.WriteAllText(target, text);
-			}
-			else
-			{
-				File.Copy(file, target);
-			}
-		}
+		GameData.CopyFolder(dataPath, text => text.Replace("http://127.0.0.1:5080", server.BaseUrl)
+			.Replace("<InAppBilling>false</InAppBilling>", "<InAppBilling>true</InAppBilling>")
+			.Replace("<Products>", "<Products>\n\t\t\t\t<Product Id=\"credits_1\" Type=\"CONSUMABLE\" Image=\"coins\">\n\t\t\t\t\t<References />\n\t\t\t\t</Product>")
+			.Replace("<Name>AppConfig/InAppBilling.xml</Name>", "<Name>AppConfig/InAppBilling.xml</Name>\n\t\t<Name>AppConfig/Economy.xml</Name>"));
 		File.WriteAllText(Path.Combine(dataPath, "Resources", "__PRECACHED_BUNDLES__", "AppConfig", "Economy.xml"), EconomySection);
 
 		Host.Program.Setup(dataPath, Path.Combine(dataPath, "persistent"), RuntimePlatform.LinuxPlayer, 800, 480);
