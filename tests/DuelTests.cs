@@ -1,13 +1,18 @@
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using System.Reflection;
 using App.Commands;
 using App.Controls;
 using App.Flow;
+using App.Replay;
 using App.Requests;
+using AmbientAudio;
 using Circuits;
 using Client.Network;
 using Configuration;
 using LightmapTransfer;
+using UnityEngine;
 using Xunit;
 
 namespace Tests
@@ -28,12 +33,12 @@ namespace Tests
 			return data.Serialize();
 		}
 
-		private int Race(GhostserverProtocol protocol, int track, int timeMs)
+		private int Race(GhostserverProtocol protocol, int track, int timeMs, string data = null)
 		{
 			var newGame = new NewGameRequest(probe, track, 0);
 			Run(protocol, newGame);
 			Assert.False(newGame.HasError(), newGame.GetErrorMessage());
-			var sendGame = new SendGameRequest(probe, new SendGameRequest.GameResultData { Credit = newGame.Balance, Time = timeMs, Data = Replay(timeMs) });
+			var sendGame = new SendGameRequest(probe, new SendGameRequest.GameResultData { Credit = newGame.Balance, Time = timeMs, Data = data ?? Replay(timeMs) });
 			Run(protocol, sendGame);
 			Assert.False(sendGame.HasError(), sendGame.GetErrorMessage());
 			return newGame.Balance;
@@ -46,31 +51,47 @@ namespace Tests
 			AddPlayer("ben", "b");
 			GhostserverProtocol ana = Connect(Url, "ana", "a");
 			GhostserverProtocol ben = Connect(Url, "ben", "b");
-			Race(ana, 3, 61250);
-			Race(ben, 3, 63000);
+			PlainRace.LayOutScene(25f);
+			RaceGameData anaRun = PlainRace.Run(PlainRace.Recording(120f, 0.2f, 150f, 0f), 60f).Data;
+			int anaTime = anaRun.GetTotalTime();
+			Assert.True(anaTime > 0);
+			Race(ana, 3, anaTime, anaRun.Serialize());
+			Race(ben, 3, anaTime + 1750);
 
 			var fetch = new GetGhostCommand(probe, GetGhostCommand.GhostModes.BEST, string.Empty, 3, 0);
 			Run(ben, fetch);
 
 			Assert.False(fetch.HasError(), fetch.GetErrorMessage());
 			Assert.Equal("ana", fetch.Ghost.Owner);
-			Assert.Equal(Replay(61250), fetch.Ghost.Url);
+			Assert.Equal(anaRun.Serialize(), fetch.Ghost.Url);
 
-			// The race takes the ghost as RaceGhostLoadState hands it over, and lines it up beside the player's own skier.
-			var race = new RaceInfo();
-			race.SetPendingSkiers(null);
-			race.QueueSkier(fetch.Ghost);
-			race.ApplyPending();
-			GetGhostCommand.GhostInfo ghostInfo = Assert.Single(race.ActiveSkiers);
-			RaceInfo.RaceEntry player = race.AddEntry(new GetGhostCommand.GhostInfo { Url = Replay(63000), Entry = fetch.Opponent }, 0, true);
-			RaceInfo.RaceEntry ghost = race.AddEntry(ghostInfo, 1, false);
+			// The race takes the ghost as RaceGhostLoadState hands it over, and starts it beside the player's skier.
+			RaceTrackController session = ServiceLocator.Get<RaceTrackController>();
+			session.Ghosts.Clear();
+			session.Ghosts.SetPendingSkiers(null);
+			session.Ghosts.QueueSkier(fetch.Ghost);
+			session.Ghosts.ApplyPending();
+			GetGhostCommand.GhostInfo ghostInfo = Assert.Single(session.Ghosts.ActiveSkiers);
+			RaceGameData ghostData;
+			Assert.True(RaceGameData.TryParse(ghostInfo.Url, out ghostData));
+			RaceGameData benRun = PlainRace.Recording(120f, 0.2f, 150f, 0f);
+			benRun.GetCurrentRound().KeyEvents.AddKeyEvent(300, 0, 0f);
+			PlainRace race = PlainRace.Run(benRun, 60f, ghostData);
+			session.Ghosts.AddEntry(new GetGhostCommand.GhostInfo { Url = race.Data.Serialize(), Entry = fetch.Opponent }, 0, true);
+			session.Ghosts.AddEntry(ghostInfo, 1, false);
 
-			Assert.True(player.IsLocal);
-			Assert.False(ghost.IsLocal);
-			Assert.Equal(61250, ghost.RaceData.GetCurrentRound().FinalTime);
-			Assert.Equal(1, race.IndexOfSkier(1));
-			Assert.Equal("ana", race.GetRankInfo(1).Name);
-			Assert.Equal("ben", race.GetRankInfo(0).Name);
+			Assert.Equal(2, race.Manager.Skiers.Count);
+			SkierPhysicsController ghost = race.Manager.Skiers[1];
+			Assert.NotSame(ghost, race.Manager.CameraTargetSkier);
+			Assert.Same(ghostData, ghost.Context);
+			Assert.Equal(SkierBase.SkierStatus.FINISHED, race.Manager.CameraTargetSkier.GetStatus());
+			Assert.Contains(ghost.GetStatus(), new[] { SkierBase.SkierStatus.FINISHED, SkierBase.SkierStatus.FINISHEDCRASH });
+			Assert.Equal(5, ghost.GetProfile().GetFlagIndex());
+			Assert.Contains(ghost.GetProfile().Events, e => e is SectorRecord);
+			Assert.Equal(anaTime, ghostData.GetCurrentRound().FinalTime);
+			Assert.True(race.Data.GetTotalTime() > anaTime, "player " + race.Data.GetTotalTime() + " ghost " + anaTime);
+			Assert.Equal("ana", session.Ghosts.GetRankInfo(1).Name);
+			Assert.Equal("ben", session.Ghosts.GetRankInfo(0).Name);
 		}
 
 		[Fact]
@@ -130,6 +151,38 @@ namespace Tests
 			Assert.Equal(Replay(60500), result.Result.Opponent.Name);
 			Assert.Equal(0, stats.Stats.Wins);
 			Assert.Equal(1, stats.Stats.Losses);
+
+			// Ben's race as FriendDuelMenu started it after the accept, and the answer to his run as the finish screen takes it over.
+			RaceTrackController session = ServiceLocator.Get<RaceTrackController>();
+			BindingFlags inherited = BindingFlags.NonPublic | BindingFlags.Instance;
+			typeof(RaceTrackController).GetMethod("SetWorld", inherited).Invoke(session, new object[] { new SkierPhysicsManager(SkierTests.PlainTrack, Magic.Game.Common.User.GameMode.DEFAULT, true) });
+			typeof(RaceTrackController).GetMethod("SetRaceType", inherited).Invoke(session, new object[] { Magic.Game.Common.User.RaceType.DUEL_FRIEND });
+			session.Replay = new DuelBase { PlayerItem = accept.SecondPlayer, OpponentItem = accept.FirstPlayer, Wins = 0, Losses = 0 };
+			session.Replay.IsReady = benRun.Response.Finished;
+			File.WriteAllText(Path.Combine(dataFolder, "Resources", "Gui", "StateGameRaceDuelResult.xml"), ResultLayout);
+
+			DuelResultScreen screen = App.Globals.AppRestarter.GetInstance().PushState<DuelResultScreen>();
+			EngineHost.Frames(2);
+			Assert.True(screen.LabelP1 != null, string.Join("\n", EngineHost.Exceptions.Select(e => e.GetType().Name + ": " + e.Message + " " + e.StackTrace)));
+
+			Assert.Equal("ben", screen.LabelP1.GetChildren());
+			Assert.Equal("ana", screen.LabelP2.GetChildren());
+			Assert.Equal("1", screen.LabelWinsP1.GetChildren());
+			Assert.Equal("0", screen.LabelWinsP2.GetChildren());
 		}
+
+		private const string ResultLayout =
+			"<?xml version=\"1.0\" encoding=\"utf-8\"?>\n" +
+			"<mx:Application xmlns:fx=\"http://ns.adobe.com/mxml/2009\" xmlns:mx=\"library://ns.adobe.com/flex/mx\">\n" +
+			"\t<mx:Image id=\"ImageBackground\" left=\"0\" top=\"0\" right=\"0\" bottom=\"0\"/>\n" +
+			"\t<mx:Image id=\"ImageDuel\" left=\"100\" top=\"60\" width=\"600\" height=\"300\"/>\n" +
+			"\t<mx:Label id=\"LabelP1\" left=\"120\" top=\"80\" width=\"200\" height=\"30\"/>\n" +
+			"\t<mx:Label id=\"LabelP2\" left=\"480\" top=\"80\" width=\"200\" height=\"30\"/>\n" +
+			"\t<mx:Label id=\"LabelWinsP1\" left=\"120\" top=\"200\" width=\"200\" height=\"30\"/>\n" +
+			"\t<mx:Label id=\"LabelWinsP2\" left=\"480\" top=\"200\" width=\"200\" height=\"30\"/>\n" +
+			"\t<mx:Button id=\"ButtonHome\" left=\"100\" top=\"400\" width=\"120\" height=\"40\"/>\n" +
+			"\t<mx:Button id=\"ButtonReplay\" left=\"340\" top=\"400\" width=\"120\" height=\"40\"/>\n" +
+			"\t<mx:Button id=\"ButtonNewDuel\" left=\"580\" top=\"400\" width=\"120\" height=\"40\"/>\n" +
+			"</mx:Application>\n";
 	}
 }

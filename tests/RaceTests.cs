@@ -36,12 +36,39 @@ public class RaceTests
 	/// </summary>
 	private static App.Screens.RaceSession StartRace()
 	{
+		return StartRace<App.Screens.RaceSession>();
+	}
+
+	private static T StartRace<T>() where T : App.Screens.RaceSession
+	{
 		string data = GameData.Start();
 		File.WriteAllText(Path.Combine(data, "Resources", "Gui", "StateGameRaceDisqualified.xml"), DisqualifiedLayout);
 		ServiceLocator.Get<ProfileManager>().Login("skier", "secret1");
-		App.Screens.RaceSession race = new GameObject("Game").AddComponent<App.Screens.RaceSession>();
+		T race = new GameObject("Game").AddComponent<T>();
 		race.SetTimeScale(1f);
 		return race;
+	}
+
+	/// <summary>
+	/// The race session on the plain track: its scene laid out and its physics world set up as the session's loading
+	/// sets them before the start menu opens.
+	/// </summary>
+	private sealed class PlainTrackSession : App.Screens.RaceSession
+	{
+		public void LoadPlainTrack()
+		{
+			PlainRace.LayOutScene(25f);
+			SetWorld(PlainRace.CreateWorld(GameMode.DEFAULT));
+		}
+	}
+
+	/// <summary>
+	/// The race session's frame: the engine's frame, then the session's update that feeds the controls to the world.
+	/// </summary>
+	private static void RaceFrame(RaceTrackController race)
+	{
+		EngineHost.Frame();
+		race.OnUpdate();
 	}
 
 	/// <summary>
@@ -55,21 +82,80 @@ public class RaceTests
 		return reporter;
 	}
 
+	/// <summary>
+	/// The scheme chosen in the profile is the one the race steers with: its left key reaches the skier's input stream.
+	/// </summary>
 	[Fact]
-	public void TheSchemeChosenInTheProfileIsTheOneTheRaceSteersWith()
+	public void ASteerLeftOnTheChosenSchemeGivesTheSkierALeftInput()
 	{
-		App.Screens.RaceSession race = StartRace();
+		PlainTrackSession race = StartRace<PlainTrackSession>();
 		ServiceLocator.Get<ProfileManager>().GetCurrentProfile().Controls["CurrentScheme"] = "Digital";
+		race.LoadPlainTrack();
+		RaceGameData session = PlainRace.Recording();
+		session.Rounds[0] = new RaceRound();
+		race.SetSession(session, null);
+		race.OnActiveChanged(false);
+		race.SpawnSkier();
+		Assert.IsType<SideButtonsControl>(((ControlSchemeInput)race.Camera()).ResetSent());
+		StartGameplay();
+		SkierPhysicsController skier = race.World().CameraTargetSkier;
+		for (int frame = 0; frame < 1000 && !race.World().IsRunning; frame++)
+		{
+			Thread.Sleep(10);
+			RaceFrame(race);
+		}
+		while (race.World().SimulationTime < 4f)
+		{
+			RaceFrame(race);
+		}
+		Assert.Equal(0f, skier.GetProfile().PenaltyTime);
 
-		ControlSchemeInput input = Assert.IsType<ControlSchemeInput>(race.CreateCameraRig());
-		PedalControl scheme = input.ResetSent();
-
-		Assert.IsType<SideButtonsControl>(scheme);
-		Assert.Equal("Digital", scheme.Name);
 		EngineHost.Key(KeyCode.LeftArrow);
-		EngineHost.Frame();
-		scheme.Update();
-		Assert.Equal(-1f, scheme.GetKeyboardSteer());
+		RaceFrame(race);
+		Assert.Equal(-1f, skier.GetProfile().PenaltyTime);
+		RaceFrame(race);
+		Assert.Equal(0f, skier.GetProfile().PenaltyTime);
+	}
+
+	private const string TimeAttackConfig =
+		"<?xml version=\"1.0\" encoding=\"utf-8\"?>\n" +
+		"<GameMiniModes>\n" +
+		"\t<TimeAttack>\n" +
+		"\t\t<TimeAttackInfo TrackName=\"Kitzbuehel\">\n" +
+		"\t\t\t<TimeAttackItems>\n" +
+		"\t\t\t\t<TimeAttackItem BonusTime=\"5\"/>\n" +
+		"\t\t\t\t<TimeAttackItem BonusTime=\"5\"/>\n" +
+		"\t\t\t\t<TimeAttackItem BonusTime=\"5\"/>\n" +
+		"\t\t\t\t<TimeAttackItem BonusTime=\"5\"/>\n" +
+		"\t\t\t</TimeAttackItems>\n" +
+		"\t\t</TimeAttackInfo>\n" +
+		"\t</TimeAttack>\n" +
+		"</GameMiniModes>\n";
+
+	/// <summary>
+	/// TimeAttack on the plain track with 5 s to start with: the run ends when they run out, long before the finish.
+	/// </summary>
+	[Fact]
+	public void TheTimeAttackLimitEndsTheRunWhenItRunsOut()
+	{
+		string data = Path.Combine(Path.GetTempPath(), "gamedata-" + System.Guid.NewGuid().ToString("N"));
+		GameData.CopyFolder(data, text => text.Replace("</Names>", "\t<Name>AppConfig/GameMiniModes.xml</Name>\n\t</Names>"));
+		File.WriteAllText(Path.Combine(data, "Resources", "__PRECACHED_BUNDLES__", "AppConfig", "GameMiniModes.xml"), TimeAttackConfig);
+		EngineHost.Reset();
+		EngineHost.Setup(data, Path.Combine(data, "persistent"), RuntimePlatform.LinuxPlayer, 800, 480);
+		ProjectConfig.Load();
+		Global.InitCachedSettings();
+		ServiceLocator.Get<AssetStreaming.AppConfig>().Load();
+		Assert.NotNull(Configuration.AppConfig.GetSection<XmlGameMiniModes>());
+		PlainRace.LayOutScene(25f);
+		PlainRace race = PlainRace.Run(PlainRace.Recording(GameMode.MINIMODE_TIMEATTACK, 120f, 0.2f, 150f, 0f), 60f);
+
+		SkierPhysicsController skier = race.Manager.CameraTargetSkier;
+		Assert.IsType<TimeAttackMode>(skier.GetProfile());
+		Assert.True(skier.GetProfile().IsRaceOver());
+		Assert.Equal(SkierBase.SkierStatus.FINISHEDCRASH, skier.GetStatus());
+		Assert.InRange(race.Data.GetCurrentRound().FinalTime, 4990, 5010);
+		Assert.InRange(race.Manager.SimulationTime, 5f, 6f);
 	}
 
 	[Fact]

@@ -109,6 +109,14 @@ internal sealed class PlainRace
 	/// </summary>
 	public static RaceGameData Recording(params float[] steering)
 	{
+		return Recording(Magic.Game.Common.User.GameMode.DEFAULT, steering);
+	}
+
+	/// <summary>
+	/// The same race in the given game mode.
+	/// </summary>
+	public static RaceGameData Recording(Magic.Game.Common.User.GameMode mode, params float[] steering)
+	{
 		RaceEntryInfo entry = new RaceEntryInfo();
 		entry.EntryName = "racer";
 		SkiSettings settings = new SkiSettings();
@@ -116,7 +124,7 @@ internal sealed class PlainRace
 		settings.Stability = 33;
 		settings.Jump = 33;
 		settings.Course = SkierTests.PlainTrack;
-		RaceGameData data = new RaceGameData(RaceData.DataType.DATATYPE_TRAINING, 7, entry, new SkierAppearance(), settings, Magic.Game.Common.User.GameMode.DEFAULT);
+		RaceGameData data = new RaceGameData(RaceData.DataType.DATATYPE_TRAINING, 7, entry, new SkierAppearance(), settings, mode);
 		RaceRound round = new RaceRound();
 		round.KeyEvents.AddKeyEvent(1, 0, 1f);
 		for (int i = 0; i + 1 < steering.Length; i += 2)
@@ -128,22 +136,36 @@ internal sealed class PlainRace
 	}
 
 	/// <summary>
-	/// Simulates the recorded race as the race checker does, until the skier stops or maxSeconds of race time pass.
+	/// The physics world of the plain track on the laid-out scene, set up as the race session's InitWorld does.
 	/// </summary>
-	public static PlainRace Run(RaceGameData data, float maxSeconds)
+	public static SkierPhysicsManager CreateWorld(Magic.Game.Common.User.GameMode mode)
 	{
 		RaceTrackController session = ServiceLocator.Get<RaceTrackController>();
 		session.TrackName = SkierTests.PlainTrack;
 		session.Weather = Magic.Game.Common.User.Weather.SUN;
-		session.GameMode = Magic.Game.Common.User.GameMode.DEFAULT;
+		session.GameMode = mode;
+		SkierPhysicsManager world = new SkierPhysicsManager(SkierTests.PlainTrack, mode, true);
+		world.InitializePhysics();
+		world.InitializeTrack(GameObject.Find("Track"));
+		world.Reset();
+		world.MaxFrameStep = 2f;
+		return world;
+	}
+
+	/// <summary>
+	/// Simulates the recorded race as the race checker does, until the skier stops or maxSeconds of race time pass; the
+	/// ghosts' races are replayed beside it, added as the race adds the ghosts it fetched.
+	/// </summary>
+	public static PlainRace Run(RaceGameData data, float maxSeconds, params RaceGameData[] ghosts)
+	{
 		PlainRace race = new PlainRace();
 		race.Data = data;
-		race.Manager = new SkierPhysicsManager(SkierTests.PlainTrack, Magic.Game.Common.User.GameMode.DEFAULT, true);
-		race.Manager.InitializePhysics();
-		race.Manager.InitializeTrack(GameObject.Find("Track"));
-		race.Manager.Reset();
-		race.Manager.MaxFrameStep = 2f;
+		race.Manager = CreateWorld(data.GetGameMode());
 		Assert.Equal(0, race.Manager.AddSkier(data, false));
+		foreach (RaceGameData ghost in ghosts)
+		{
+			Assert.Equal(race.Manager.Skiers.Count, race.Manager.AddSkier(ghost, true));
+		}
 		race.Manager.StartAllSkiers();
 		while (race.Manager.SimulationTime < maxSeconds && !race.Manager.CameraTargetSkier.IsStopped() && race.Manager.CameraTargetSkier.GetStatus() != SkierBase.SkierStatus.CRASHING)
 		{
