@@ -15,10 +15,10 @@ using Xunit;
 /// </summary>
 internal static class GameData
 {
-	public static string Start()
+	public static string Start(Func<string, string> editXml = null)
 	{
 		string copy = Path.Combine(Path.GetTempPath(), "gamedata-" + Guid.NewGuid().ToString("N"));
-		CopyFolder(copy);
+		CopyFolder(copy, editXml);
 		EngineHost.Reset();
 		EngineHost.Setup(copy, Path.Combine(copy, "persistent"), RuntimePlatform.LinuxPlayer, 800, 480);
 		ProjectConfig.Load();
@@ -157,7 +157,12 @@ public class ConfigTests
 	[Fact]
 	public void LiveAssetsThatCannotBeDownloadedLeaveTheBundledConfiguration()
 	{
-		GameData.Start();
+		// The live assets' address points at a loopback port that nothing listens on.
+		System.Net.Sockets.TcpListener closed = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+		closed.Start();
+		int port = ((System.Net.IPEndPoint)closed.LocalEndpoint).Port;
+		closed.Stop();
+		GameData.Start(text => text.Replace("http://127.0.0.1:5080/updates", "http://127.0.0.1:" + port + "/updates"));
 		LiveAssetLoader loader = ServiceLocator.Get<LiveAssetLoader>();
 		bool? failed = null;
 
