@@ -50,6 +50,11 @@ namespace LightmapTransfer
 		public ServiceLocator PreviousState { get; set; }
 
 		/// <summary>
+		/// The state outlives the levels that are loaded while it is open (as every state that Get made does).
+		/// </summary>
+		protected bool isPersistent;
+
+		/// <summary>
 		/// The timed actions of this state.
 		/// </summary>
 		public Scheduler Scheduler

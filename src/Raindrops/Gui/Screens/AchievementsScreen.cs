@@ -101,6 +101,7 @@ namespace App.Achievements
 		public override void OnEnter()
 		{
 			base.OnEnter();
+			this.isPersistent = true;
 			this.repository = ServiceLocator.Get<AchievementManager>();
 			this.achievementConfig = Configuration.AppConfig.GetSection<XmlAppSectionAchievements>();
 			this.RequestData();
