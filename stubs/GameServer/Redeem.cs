@@ -1,9 +1,11 @@
 // Stand-in of the game server's in-app redemption (IabRedeem.php): there is no store to ask, so an order counts as paid only after a test marked its product paid.
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Security;
 using System.Text;
+using System.Xml.Linq;
 
 namespace GameServerStandIn
 {
@@ -15,6 +17,34 @@ namespace GameServerStandIn
 		private readonly Dictionary<string, int> paidProducts = new Dictionary<string, int>();
 
 		private readonly HashSet<string> redeemedOrders = new HashSet<string>();
+
+		/// <summary>
+		/// Reads the products that the game sells from its data folder (AppConfig's InAppBilling.xml): a consumable
+		/// grants the coins ("c") of the economy's item of the same id (Economy.xml), any other product no items.
+		/// </summary>
+		public void LoadProducts(string dataFolder)
+		{
+			string config = Path.Combine(dataFolder, "Resources", "__PRECACHED_BUNDLES__", "AppConfig");
+			Dictionary<string, int> credits = new Dictionary<string, int>();
+			if (File.Exists(Path.Combine(config, "Economy.xml")))
+			{
+				foreach (XElement item in XDocument.Load(Path.Combine(config, "Economy.xml")).Descendants("XmlEconomyItem"))
+				{
+					credits[(string)item.Attribute("Id")] = (int)item.Attribute("Credits");
+				}
+			}
+			lock (sync)
+			{
+				foreach (XElement product in XDocument.Load(Path.Combine(config, "InAppBilling.xml")).Descendants("Product"))
+				{
+					string id = (string)product.Attribute("Id");
+					int coins;
+					ProductVouchers[id] = (string)product.Attribute("Type") == "CONSUMABLE" && credits.TryGetValue(id, out coins)
+						? new Dictionary<string, int> { { "c", coins } }
+						: new Dictionary<string, int>();
+				}
+			}
+		}
 
 		/// <summary>Test hook: the store reports the next order of this product as paid (once a call).</summary>
 		public void MarkPaid(string productId)

@@ -1,3 +1,4 @@
+using App.Commands;
 using App.Flow;
 using App.Globals;
 using Configuration;
@@ -9,7 +10,8 @@ namespace App.Achievements
 {
 	/// <summary>
 	/// Starts the in-app session of an edition with in-app billing: a device not yet registered with the shop server
-	/// uploads its economy's inventory there, then the session closes and the start goes on.
+	/// uploads its economy's start inventory there and keeps the same counts on the device; once the device is registered
+	/// the economy is enabled (its inventory is then kept in step with the server), the session closes and the start goes on.
 	/// </summary>
 	public class AppSession : ServiceLocator
 	{
@@ -24,6 +26,7 @@ namespace App.Achievements
 			XmlUserConfig config = Get<UserConfigSection>().GetConfig();
 			if (config.ShopServerRegistered && !aHL)
 			{
+				Get<SkiEconomy>().SetEnabled(true);
 				NextState();
 				return;
 			}
@@ -45,6 +48,10 @@ namespace App.Achievements
 				aHL = false;
 				Get<UserConfigSection>().GetConfig().ShopServerRegistered = true;
 				Get<UserConfigSection>().Save();
+				Inventory inventory = Get<InAppManager>().GetInventory();
+				inventory.GetConsumables().MergeFrom(Get<SkiEconomy>().GetScene());
+				inventory.Save();
+				Get<SkiEconomy>().SetEnabled(true);
 			}
 			else
 			{
