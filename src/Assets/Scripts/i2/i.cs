@@ -115,7 +115,13 @@ namespace App.Commands {
         }
 
         protected void ConsumeProduct(string m) {
-            Byte[] n = Convert.FromBase64String (m);
+            Byte[] n;
+            try {
+                n = Convert.FromBase64String (m);
+            } catch (FormatException) {
+                Global.LogErrorMessage ("IabAndroidManager: the public key is no base-64 key, purchases cannot be verified", null);
+                return;
+            }
             keyModulus = new Byte[256];
             keyExponent = new Byte[3];
             for (int o = 0; o < 256; o++) {
