@@ -640,6 +640,7 @@ namespace AmbientAudio
                 var item = new NullRecord();
                 base.GetProfile().Events.Add(item);
                 base.Context.GetCurrentRound().Score += 1;
+                base.GetProfile().ReportEvent(item);
                 this.CrashTimer = this.crashDuration;
             }
             base.SetActive(true, skier.Velocity());

@@ -308,7 +308,18 @@ namespace App.Replay
         this.ResetStats();
         this.SetPaused(true);
       }
+      this.ReportEvent(this.Events[this.Events.Count - 1]);
       return true;
+    }
+
+    /// <summary>
+    /// Hands an event of this run, once the run's times hold it, to the achievement checker that watches this run.
+    /// </summary>
+    public void ReportEvent(RecordBase record)
+    {
+      App.Controls.AchievementChecker checker = ServiceLocator.Get<App.Controls.AchievementChecker>();
+      if (checker.IsActive() && checker.GetRun() == this.GameContext)
+        checker.OnRaceEvent(record);
     }
 
     protected virtual void TryPreviewCheckpoint()
