@@ -1,16 +1,21 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Threading;
 using App.Achievements;
 using App.Flow;
+using App.Globals;
 using App.Registration;
 using App.Requests;
 using Circuits;
 using Client.Network;
 using Configuration;
 using LightmapTransfer;
+using Magic.Gui.Unity.Controls;
 using UnityEngine;
+using Canvas = Magic.Gui.Unity.Controls.Canvas;
+using Image = Magic.Gui.Unity.Controls.Image;
 using Xunit;
 
 namespace Tests
@@ -25,12 +30,6 @@ namespace Tests
 		// AchievementChecker.AchievementTrigger.SpeedLimit: a run longer than nine minutes.
 		private const int SpeedLimit = 49;
 
-		private const string EconomySection =
-			"<?xml version=\"1.0\" encoding=\"utf-8\"?>\n" +
-			"<Economy StartFriction=\"0.02\" StopFriction=\"0.2\" FinishGiftKm0=\"50\" FinishGiftDecay=\"0.5\" SponsoredRankPercentage=\"10\">\n" +
-			"\t<Items>\n\t\t<XmlEconomyItem Id=\"a49\" Credits=\"25\" Level=\"0\" />\n\t</Items>\n" +
-			"</Economy>\n";
-
 		// Runs before NetworkTestBase's constructor: the engine starts empty.
 		private readonly bool engineReset = ResetEngine();
 
@@ -44,9 +43,7 @@ namespace Tests
 
 		public AchievementTests()
 		{
-			GameData.CopyFolder(dataPath, text => text.Replace("http://127.0.0.1:5080", server.BaseUrl).Replace("<InAppBilling>false</InAppBilling>", "<InAppBilling>true</InAppBilling>")
-				.Replace("<Name>AppConfig/InAppBilling.xml</Name>", "<Name>AppConfig/InAppBilling.xml</Name>\n\t\t<Name>AppConfig/Economy.xml</Name>"));
-			File.WriteAllText(Path.Combine(dataPath, "Resources", "__PRECACHED_BUNDLES__", "AppConfig", "Economy.xml"), EconomySection);
+			GameData.CopyFolder(dataPath, text => text.Replace("http://127.0.0.1:5080", server.BaseUrl));
 			Host.Program.Setup(dataPath, Path.Combine(dataPath, "persistent"), RuntimePlatform.LinuxPlayer, 800, 480);
 			// NetworkTestBase read the project settings before the data folder was set: read them from this one.
 			ProjectConfig.Load();
@@ -136,6 +133,41 @@ namespace Tests
 			TriggeredAchievementRecord saved = Assert.Single(AchievementContainer.Load().TriggeredAchievements);
 			Assert.Equal(SpeedLimit, saved.id);
 			Assert.Equal(2, saved.appId);
+		}
+
+		private static string OpenAchievementsScreen()
+		{
+			AchievementsScreen screen = ServiceLocator.Get<AchievementsScreen>();
+			AppRestarter.GetInstance().PushState<AchievementsScreen>();
+			Stopwatch watch = Stopwatch.StartNew();
+			while (screen.GetScreenState() == null || !EngineHost.ScreenText().Contains("Kitzbuehel"))
+			{
+				Assert.True(watch.Elapsed < TimeSpan.FromSeconds(30), "the achievements screen did not show: " + EngineHost.ScreenText());
+				Host.Program.Frame();
+				Thread.Sleep(1);
+			}
+			string text = EngineHost.ScreenText();
+			// The fourth image of the first page: the achievement SpeedLimit (after the track and two others).
+			Vector2 image = screen.CanvasSwipeContent.GetControlById<Canvas>("Content0").GetAllControlsByType<Image>().ElementAt(3).GetCenter();
+			EngineHost.Click(image.x, image.y);
+			Host.Program.Frames(3);
+			text += EngineHost.ScreenText();
+			screen.NextState();
+			return text;
+		}
+
+		[Fact]
+		public void The_achievements_screen_shows_the_track_and_the_achievements_logged_out_and_an_earned_one_logged_in()
+		{
+			Assert.Contains("Take part in a tournament on Kitzbuehel.", OpenAchievementsScreen());
+
+			GhostserverProtocol ana;
+			AchievementManager achievements = StartAsPlayer("ana", "a", out ana);
+			achievements.TriggerAchievement(SpeedLimit);
+			string loggedIn = OpenAchievementsScreen();
+
+			Assert.Contains("Slow and steady", loggedIn);
+			Assert.Contains("Stay on the track for more than nine minutes.", loggedIn);
 		}
 
 		[Fact]

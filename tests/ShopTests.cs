@@ -24,18 +24,6 @@ using Xunit;
 [Collection("Engine")]
 public class ShopTests : IDisposable
 {
-	private const string EconomySection =
-		"<?xml version=\"1.0\" encoding=\"utf-8\"?>\n" +
-		"<Economy StartFriction=\"0.02\" StopFriction=\"0.2\" FinishGiftKm0=\"50\" FinishGiftDecay=\"0.5\" SponsoredRankPercentage=\"10\">\n" +
-		"\t<Items>\n" +
-		"\t\t<XmlEconomyItem Id=\"sr\" Credits=\"0\" Level=\"0\" />\n" +
-		"\t\t<XmlEconomyItem Id=\"s2\" Credits=\"500\" Level=\"0\" />\n" +
-		"\t</Items>\n" +
-		"\t<Skis>\n" +
-		"\t\t<XmlEconomySki Id=\"default\" HealthPointsMax=\"100\" HealthPointsPerCrash=\"30\" HealthPointsPerCredit=\"2\" HealthPointsPerHour=\"1\" HealthPointsThreshold=\"50\" />\n" +
-		"\t</Skis>\n" +
-		"</Economy>\n";
-
 	private readonly string dataPath = Path.Combine(Path.GetTempPath(), "shoptests-" + Guid.NewGuid().ToString("N"));
 
 	private GameServer server;
@@ -65,25 +53,67 @@ public class ShopTests : IDisposable
 		}
 	}
 
-	private void StartGame()
+	private void StartGame(RuntimePlatform platform = RuntimePlatform.LinuxPlayer)
 	{
 		server = new GameServer();
 		server.Start(0);
-		server.ProductVouchers["credits_1"] = new Dictionary<string, int> { { "c", 10000 } };
-		GameData.CopyFolder(dataPath, text => text.Replace("http://127.0.0.1:5080", server.BaseUrl)
-			.Replace("<InAppBilling>false</InAppBilling>", "<InAppBilling>true</InAppBilling>")
-			.Replace("<Products>", "<Products>\n\t\t\t\t<Product Id=\"credits_1\" Type=\"CONSUMABLE\" Image=\"coins\">\n\t\t\t\t\t<References />\n\t\t\t\t</Product>")
-			.Replace("<Name>AppConfig/InAppBilling.xml</Name>", "<Name>AppConfig/InAppBilling.xml</Name>\n\t\t<Name>AppConfig/Economy.xml</Name>"));
-		File.WriteAllText(Path.Combine(dataPath, "Resources", "__PRECACHED_BUNDLES__", "AppConfig", "Economy.xml"), EconomySection);
+		GameData.CopyFolder(dataPath, text => text.Replace("http://127.0.0.1:5080", server.BaseUrl));
+		server.LoadProducts(dataPath);
 
-		Host.Program.Setup(dataPath, Path.Combine(dataPath, "persistent"), RuntimePlatform.LinuxPlayer, 800, 480);
+		Host.Program.Setup(dataPath, Path.Combine(dataPath, "persistent"), platform, 800, 480);
 		Host.Program.Boot();
-		RunUntil(() => UnityEngine.Object.FindObjectOfType(typeof(SkiEconomy)) is SkiEconomy started && started.IsActive(), "the economy in the application");
+		RunUntil(() => UnityEngine.Object.FindObjectOfType(typeof(SkiEconomy)) is SkiEconomy started && started.IsEnabled(), "the economy, enabled once the device is registered");
 		economy = ServiceLocator.Get<SkiEconomy>();
 		manager = ServiceLocator.Get<InAppManager>();
 		RunUntil(() => manager.GetProducts() != null && manager.GetProducts().Any(p => p.ProductId == "credits_1"), "the store's products");
-		economy.SetEnabled(true);
 		Host.Program.Frames(45);
+	}
+
+	private static void Click(string text)
+	{
+		RunUntil(() => EngineHost.ClickText(text), "a control that shows \"" + text + "\"", 300);
+		Host.Program.Frames(30);
+	}
+
+	/// <summary>
+	/// From the main menu (after the licence and location screens), the shop's products, a purchase of the coins and
+	/// what the screen shows when the store's answer is not paid.
+	/// </summary>
+	private string BuyCoinsFromTheShop(RuntimePlatform platform)
+	{
+		StartGame(platform);
+		Click("OK");
+		Click("OK");
+		Click("Shop");
+		string shop = EngineHost.ScreenText();
+		Assert.Contains("Mega Pack", shop);
+		Assert.Contains("10,000 coins", shop);
+		Click(manager.GetProducts().Single(p => p.ProductId == "credits_1").Title);
+		RunUntil(() => manager.GetState() == InAppManager.InventoryState.Failed || EngineHost.ScreenText().Contains("The purchase failed."), "the store's answer");
+		Host.Program.Frames(30);
+		Assert.Equal(100, Coins());
+		return EngineHost.ScreenText();
+	}
+
+	[Fact]
+	public void The_shops_coins_bought_on_the_desktop_are_refused_as_unpaid_and_the_wallet_shows_the_open_purchase()
+	{
+		string refusal = BuyCoinsFromTheShop(RuntimePlatform.LinuxPlayer);
+
+		Assert.Contains("The server did not confirm the purchase.", refusal);
+		Click("OK");
+		Click("Wallet");
+		Assert.Contains("A purchase could not be delivered yet.", EngineHost.ScreenText());
+		Assert.Equal(InAppManager.PurchaseState.NOT_REDEEMED, manager.GetInventory().GetPurchases().Single().State);
+	}
+
+	[Fact]
+	public void The_shops_coins_bought_on_android_are_refused_by_the_store_and_nothing_is_owed()
+	{
+		string refusal = BuyCoinsFromTheShop(RuntimePlatform.Android);
+
+		Assert.Contains("The purchase failed.", refusal);
+		Assert.Empty(manager.GetInventory().GetPurchases());
 	}
 
 	private static void RunUntil(Func<bool> condition, string what, int maxFrames = 3000)
