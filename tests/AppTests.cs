@@ -58,7 +58,8 @@ public class RecordingGame : MagicGame
 
 	public override void HandleMessage(Configuration.GameMessage message)
 	{
-		if (message is CountryCheckState)
+		// The country check, or the in-app session it hands over to in an edition that sells in-app.
+		if (message is CountryCheckState || (message is ServiceLocator state && state.PreviousState is CountryCheckState))
 		{
 			Calls.Add("country check");
 		}
