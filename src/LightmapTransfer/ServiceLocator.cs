@@ -33,6 +33,10 @@ namespace LightmapTransfer
 
 		private ScreenState screenState;
 
+		private ScreenState initialScreenState;
+
+		private bool screenReleased;
+
 		private bool isInitialized;
 
 		private bool isTransitioning;
@@ -208,10 +212,11 @@ namespace LightmapTransfer
 		/// </summary>
 		public void SetScreenState(ScreenState screen)
 		{
-			if (screenState != null && screenState != screen)
+			if ((screenState != null || screenReleased) && screenState != screen)
 			{
 				ReleaseControls();
 			}
+			screenReleased = false;
 			screenState = screen;
 			if (screen != null)
 			{
@@ -508,6 +513,13 @@ namespace LightmapTransfer
 			lateEnablePending = false;
 			SetTransitioning(false);
 			OnExit();
+			if (screenState != initialScreenState)
+			{
+				// The GUI of this visit goes with it (the controls stay bound until the next GUI is set); one that
+				// Initialize loaded stays for every visit.
+				screenState = null;
+				screenReleased = true;
+			}
 			if (!IsActive())
 			{
 				enabled = false;
@@ -533,6 +545,7 @@ namespace LightmapTransfer
 				isInitialized = true;
 				ResetState();
 				Initialize();
+				initialScreenState = screenState;
 			}
 		}
 

@@ -96,6 +96,8 @@ namespace Circuits
 				{
 					this.pendingBatches.RemoveAt(0);
 				}
+				this.currentBatch = null;
+				this.SendNext();
 				return;
 			
 			case 50:
@@ -151,7 +153,7 @@ namespace Circuits
 
         protected string SendError(ClientCommand k)
 		{
-            string str = string.Empty;
+            string str = "command=" + k.GetCommandName() + (k.GetParameterNames().Count > 0 ? "&" : string.Empty);
             for (int i = 0; i < k.GetParameterNames().Count; i++)
 			{
                 str = str + Encode(k.GetParameterNames()[i]) + '=' + Encode(k.GetParameterValues()[i]);
@@ -176,6 +178,7 @@ namespace Circuits
 				}
 				aVar.AddResponse(array2[0], array2[1]);
 			}
+			aVar.ProcessResponse();
 			return true;
 		}
 
@@ -259,7 +262,6 @@ namespace Circuits
             this.currentBatch = this.pendingBatches[0];
             byte[] data = this.SerializeBatch(this.currentBatch);
 			this.owner.SendBinary(data);
-			this.pendingBatches.RemoveAt(0);
 		}
 	}
 }

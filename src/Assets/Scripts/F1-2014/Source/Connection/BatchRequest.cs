@@ -89,6 +89,9 @@ public class RequestBatch
     public ClientCommand.ErrorCodes GetErrorCode()
 	{
         ClientCommand command = FindFirstFailed();
+        if (command == null)
+            return ClientCommand.ErrorCodes.ERROR_OK;
+
         return command.GetErrorCode();
 	}
 
