@@ -328,4 +328,28 @@ public class AppTests : IDisposable
 		Assert.NotNull(EngineHost.FindDrawn("Options"));
 		Assert.Null(EngineHost.FindDrawn("OK"));
 	}
+
+	[Fact]
+	public void TwoRequestErrorsInARowAreEachShownAndDismissedWithOk()
+	{
+		StartGame();
+		AcceptLicenceAndLocation();
+		lock (server.Sync)
+		{
+			server.State.Players.Add(new Player { Id = server.State.NextId(), Nick = "anna", Password = "a" });
+		}
+		ServiceLocator.Get<ProfileManager>().Login("anna", "a");
+		App.Achievements.MainMenuScreen menu = ServiceLocator.Get<App.Achievements.MainMenuScreen>();
+		StateNetworkTransfer transfer = ServiceLocator.Get<StateNetworkTransfer>();
+
+		foreach (Client.Network.ClientCommand request in new Client.Network.ClientCommand[] { new App.Commands.SetFriendRequest(menu, "nobody", true), new App.Requests.FindPlayersRequest(menu, string.Empty) })
+		{
+			transfer.EnqueueCommand(request);
+			menu.PushState<StateNetworkTransfer>();
+			RunUntil(() => request.HasError() && EngineHost.FindDrawn("Ok") != null, "the error of " + request.GetCommandName());
+			Click("Ok");
+			Assert.False(transfer.IsActive());
+			Assert.False(ServiceLocator.IsInputBlocked());
+		}
+	}
 }
