@@ -2,8 +2,12 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
+using AmbientAudio;
 using App.Achievements;
+using App.Controls;
+using App.Replay;
 using App.Flow;
 using App.Globals;
 using App.Registration;
@@ -159,6 +163,18 @@ namespace Tests
 		[Fact]
 		public void The_achievements_screen_shows_the_track_and_the_achievements_logged_out_and_an_earned_one_logged_in()
 		{
+			// The licence and the location screens, accepted.
+			for (int ok = 0; ok < 2; ok++)
+			{
+				Stopwatch watch = Stopwatch.StartNew();
+				while (!EngineHost.ClickText("OK"))
+				{
+					Assert.True(watch.Elapsed < TimeSpan.FromSeconds(30), "no OK: " + EngineHost.ScreenText());
+					Host.Program.Frame();
+					Thread.Sleep(1);
+				}
+				Host.Program.Frames(10);
+			}
 			Assert.Contains("Take part in a tournament on Kitzbuehel.", OpenAchievementsScreen());
 
 			GhostserverProtocol ana;
@@ -168,6 +184,50 @@ namespace Tests
 
 			Assert.Contains("Slow and steady", loggedIn);
 			Assert.Contains("Stay on the track for more than nine minutes.", loggedIn);
+		}
+
+		[Fact]
+		public void A_run_that_leaves_the_slope_before_its_first_gate_earns_NoJumps_with_its_popups_and_the_server_keeps_it()
+		{
+			const int NoJumps = 50;
+			GhostserverProtocol ana;
+			AchievementManager achievements = StartAsPlayer("ana", "a", out ana);
+			RaceForCredit(ana);
+			Stopwatch watch = Stopwatch.StartNew();
+			while (!ServiceLocator.Get<SkiEconomy>().IsEnabled())
+			{
+				Assert.True(watch.Elapsed < TimeSpan.FromSeconds(60), "the economy was not enabled");
+				Host.Program.Frame();
+				Thread.Sleep(1);
+			}
+			int coins = ServiceLocator.Get<App.Commands.InAppManager>().GetInventory().GetConsumables().GetAmount(SkiEconomy.CoinsKey);
+			// The race as RaceTrackController.SpawnSkier sets it up: a qualifying run on the plain track, watched by the checker.
+			PlainRace.LayOutScene(25f);
+			SkierPhysicsManager world = PlainRace.CreateWorld(Magic.Game.Common.User.GameMode.DEFAULT);
+			RaceTrackController track = ServiceLocator.Get<RaceTrackController>();
+			BindingFlags inherited = BindingFlags.NonPublic | BindingFlags.Instance;
+			typeof(RaceTrackController).GetMethod("SetWorld", inherited).Invoke(track, new object[] { world });
+			typeof(RaceTrackController).GetMethod("SetRaceType", inherited).Invoke(track, new object[] { Magic.Game.Common.User.RaceType.QUALIFYING });
+			Assert.Equal(0, world.AddSkier(PlainRace.Recording(2f, 1f), false));
+			AchievementChecker checker = ServiceLocator.Get<AchievementChecker>();
+			checker.SetRun(world.Skiers[0]);
+			GameMessage.GetRootNode().AddChild(checker);
+			world.StartAllSkiers();
+			while (world.SimulationTime < 30f && world.CameraTargetSkier.GetStatus() != SkierBase.SkierStatus.CRASHING)
+			{
+				EngineHost.Frame();
+				world.Update();
+			}
+			Host.Program.Frames(3);
+
+			Assert.True(ServiceLocator.Get<OfflineProfileService>().GetPlayerProfile().Achievements.HasTriggeredAchievement(NoJumps));
+			Assert.Contains("Achievement: Feet on the ground", EngineHost.ScreenText());
+			Assert.Equal(coins + 25, ServiceLocator.Get<App.Commands.InAppManager>().GetInventory().GetConsumables().GetAmount(SkiEconomy.CoinsKey));
+			ClientCommand send = achievements.CreateSendCommand();
+			Run(ana, send);
+			var fetch = new GetAchievementsCommand("ana");
+			Run(ana, fetch);
+			Assert.Contains(fetch.ResultEntries, r => r.id == NoJumps);
 		}
 
 		[Fact]

@@ -271,6 +271,8 @@ public class AppTests : IDisposable
 		TrackSelectionProbe menu = null;
 		StartGame(() =>
 		{
+			// The probe stands in the Init scene in place of the track selection the scene holds.
+			UnityEngine.Object.DestroyImmediate(((Component)UnityEngine.Object.FindObjectOfType(typeof(TrackSelectionMenu))).gameObject);
 			menu = new GameObject("TrackSelection").AddComponent<TrackSelectionProbe>();
 			string activation = Path.Combine(dataPath, "Resources", "activetracks.xml");
 			File.WriteAllText(activation, File.ReadAllText(activation).Replace("<Enabled>true</Enabled>\n\t\t\t<EndTime>4102444800000</EndTime>\n\t\t\t<Id>2</Id>", "<Enabled>false</Enabled>\n\t\t\t<EndTime>4102444800000</EndTime>\n\t\t\t<Id>2</Id>"));
