@@ -5,6 +5,8 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Threading;
+using App.Globals;
+using HasOffers;
 using LightmapTransfer;
 using UnityEngine;
 using Debug = UnityEngine.Debug;
@@ -29,8 +31,15 @@ namespace Host
 		public const string ApplicationObject = "App.Screens.MagicGame";
 
 		/// <summary>
-		/// The states of the Init scene that stand there for the base classes the code asks for: the game's mode menu,
-		/// main menu, options screen and economy. The platform's in-app and push managers are added by LoadInitSceneStates.
+		/// The asset bundle manager of the Init scene: an object of the scene that runs from the start (it loads the
+		/// bundles and scenes asked for), not a state that waits to be opened.
+		/// </summary>
+		public const string BundleManagerObject = "AssetStreaming.AssetBundleManager";
+
+		/// <summary>
+		/// The states of the Init scene that stand there for the base classes the code asks for (Get&lt;Base&gt;() finds
+		/// the subclass in the scene): for each base that the code asks for and that has a concrete subclass which
+		/// nothing else creates, that subclass. The platform's in-app and push managers are added by LoadInitSceneStates.
 		/// </summary>
 		public static readonly string[] InitSceneObjects =
 		{
@@ -38,6 +47,25 @@ namespace Host
 			"App.Screens.MainMenuScreen",
 			"App.Screens.GameOptionsState",
 			"App.Achievements.SkiEconomy",
+			"App.Achievements.LoadingState",
+			"App.Achievements.EditionChooser",
+			"App.Achievements.RedirectState",
+			"App.Screens.GiftAwareProfileManager",
+			"App.Screens.LoginRegisterScreen",
+			"App.Screens.FacebookConnectState",
+			"App.Screens.FbGiftState",
+			"App.Screens.ShopScreen",
+			"App.Screens.ItemPriceView",
+			"App.Screens.RaceSession",
+			"App.Screens.RankedRaceLoadState",
+			"App.Screens.RaceStartState",
+			"App.Screens.RaceHud",
+			"App.Screens.RaceGameplayState",
+			"App.Screens.RaceMemoryScreen",
+			"App.Screens.RaceFinishedState",
+			"App.Screens.GhostRaceState",
+			"App.Screens.GhostTrainingState",
+			"App.Screens.RepairMenuState",
 		};
 
 		/// <summary>
@@ -60,6 +88,11 @@ namespace Host
 		/// </summary>
 		public static bool RealTime;
 
+		/// <summary>
+		/// The game's UI autotest (started by the application under TestMode) runs only when asked for (--autotest).
+		/// </summary>
+		public static bool Autotest;
+
 		private static readonly Stopwatch clock = Stopwatch.StartNew();
 
 		public static int Main(string[] args)
@@ -68,6 +101,7 @@ namespace Host
 			string dataPath = null;
 			string persistentPath = null;
 			string scriptPath = null;
+			bool testMode = false;
 			for (int i = 0; i < args.Length; i++)
 			{
 				switch (args[i])
@@ -81,12 +115,19 @@ namespace Host
 					case "--persistent":
 						persistentPath = args[++i];
 						break;
+					case "--test-mode":
+						testMode = true;
+						break;
+					case "--autotest":
+						testMode = Autotest = true;
+						break;
 					default:
 						scriptPath = args[i];
 						break;
 				}
 			}
 			Setup(dataPath ?? FindDataFolder(), persistentPath ?? Path.Combine(Path.GetTempPath(), "magic-ski-host", "persistent"), platform, DefaultWidth, DefaultHeight);
+			SetTestMode(testMode);
 			RealTime = true;
 			TextReader script = scriptPath != null ? new StreamReader(scriptPath) : Console.In;
 			Boot();
@@ -118,11 +159,33 @@ namespace Host
 		public static void Setup(string dataPath, string persistentPath, RuntimePlatform platform, int width, int height)
 		{
 			EngineHost.Setup(dataPath, persistentPath, platform, width, height);
+			EngineHost.LevelLoading = SceneTable.Load;
 			initSceneLoaded = false;
 			if (platform == RuntimePlatform.Android)
 			{
 				AndroidPlugins.AndroidPlugin.Register();
 			}
+		}
+
+		/// <summary>
+		/// Switches the game's TestMode runtime flag (in the project settings that the game reads its runtime flags
+		/// from) and its local track activation (Resources/activetracks.xml) on or off, as a test build of the game has them.
+		/// </summary>
+		public static void SetTestMode(bool on)
+		{
+			if (Global.CachedSettings == null)
+			{
+				Global.InitCachedSettings();
+			}
+			if (on)
+			{
+				Global.CachedSettings.SetRuntimeFlags(new[] { AdConfig.TestMode });
+			}
+			else
+			{
+				Global.SetRuntimeFlag(AdConfig.TestMode, false);
+			}
+			Magic.Game.Common.User.XmlTrackActivatorContainer.UseLocalXml = on;
 		}
 
 		/// <summary>
@@ -152,6 +215,11 @@ namespace Host
 			{
 				LoadInitScene();
 			}
+			if (!Autotest && GameLauncher.Report != null)
+			{
+				UnityEngine.Object.DestroyImmediate(GameObject.Find("GameLauncher"));
+				Global.logFilter = null;
+			}
 		}
 
 		/// <summary>
@@ -160,6 +228,7 @@ namespace Host
 		public static void LoadInitScene()
 		{
 			initSceneLoaded = true;
+			CreateObject(BundleManagerObject).enabled = true;
 			LoadInitSceneStates();
 			CreateObject(ApplicationObject);
 		}
@@ -177,17 +246,17 @@ namespace Host
 			}
 		}
 
-		private static void CreateObject(string typeName)
+		private static MonoBehaviour CreateObject(string typeName)
 		{
 			Type type = typeof(BootLoader).Assembly.GetType(typeName);
 			if (type == null)
 			{
 				Debug.LogWarning("Init scene: " + typeName + " is not in the build");
-				return;
+				return null;
 			}
 			GameObject gameObject = new GameObject(type.Name);
-			gameObject.AddComponent(type);
 			UnityEngine.Object.DontDestroyOnLoad(gameObject);
+			return (MonoBehaviour)gameObject.AddComponent(type);
 		}
 
 		public static void Frames(int count)

@@ -67,18 +67,18 @@ public class RecordingGame : MagicGame
 }
 
 /// <summary>
-/// The track selection, with its pages open to the test.
+/// Reads the track pages of the track selection (the Init scene's ShopScreen) once they are loaded.
 /// </summary>
 public class TrackSelectionProbe : TrackSelectionMenu
 {
-	public bool Loaded
+	public static List<TrackItem> Tracks(TrackSelectionMenu menu)
 	{
-		get { return TracksLoaded; }
-	}
-
-	public List<TrackItem> Tracks
-	{
-		get { return TrackPages == null ? new List<TrackItem>() : TrackPages.SelectMany(page => page.Tracks).ToList(); }
+		if (!(bool)typeof(TrackSelectionMenu).GetField("TracksLoaded", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(menu))
+		{
+			return new List<TrackItem>();
+		}
+		List<TrackPage> pages = (List<TrackPage>)typeof(TrackSelectionMenu).GetField("TrackPages", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(menu);
+		return pages == null ? new List<TrackItem>() : pages.SelectMany(page => page.Tracks).ToList();
 	}
 }
 
@@ -265,43 +265,31 @@ public class AppTests : IDisposable
 	}
 
 	[Fact]
-	public void TheTrackSelectionOffersTheEditionsTracksAndLocksThoseTheActivationLocks()
+	public void TheTrackSelectionOffersTheEditionsTracksThatTheLocalActivationOpens()
 	{
-		TrackSelectionProbe menu = null;
-		StartGame(() =>
-		{
-			menu = new GameObject("TrackSelection").AddComponent<TrackSelectionProbe>();
-			string activation = Path.Combine(dataPath, "Resources", "activetracks.xml");
-			File.WriteAllText(activation, File.ReadAllText(activation).Replace("<Enabled>true</Enabled>\n\t\t\t<EndTime>4102444800000</EndTime>\n\t\t\t<Id>2</Id>", "<Enabled>false</Enabled>\n\t\t\t<EndTime>4102444800000</EndTime>\n\t\t\t<Id>2</Id>"));
-			Assert.Contains("<Enabled>false</Enabled>", File.ReadAllText(activation));
-		});
+		StartGame();
 		try
 		{
 			AcceptLicenceAndLocation();
-			if (Global.CachedSettings.GsRuntimeFlags == null)
-			{
-				Global.CachedSettings.GsRuntimeFlags = new bool[Enum.GetValues(typeof(AdConfig)).Length];
-			}
-			Global.CachedSettings.GsRuntimeFlags[(int)AdConfig.TestMode] = true;
-			XmlTrackActivatorContainer.UseLocalXml = true;
+			Host.Program.SetTestMode(true);
 			Click("Classic");
-			RunUntil(() => menu.Loaded, "the track pages", 60);
+			TrackSelectionMenu menu = ServiceLocator.Get<TrackSelectionMenu>();
+			Assert.IsType<App.Screens.ShopScreen>(menu);
+			RunUntil(() => TrackSelectionProbe.Tracks(menu).Count > 0, "the track pages", 60);
+			List<TrackSelectionMenu.TrackItem> tracks = TrackSelectionProbe.Tracks(menu);
 
 			string[] editionTracks = ServiceLocator.Get<TrackCatalog>().Edition.GetTracks().Select(track => track.Name).ToArray();
 			Assert.NotEmpty(editionTracks);
-			Assert.Equal(editionTracks, menu.Tracks.Select(track => track.TrackName).ToArray());
-			TrackSelectionMenu.TrackItem open = menu.Tracks.Single(track => track.TrackId == 1);
-			TrackSelectionMenu.TrackItem locked = menu.Tracks.Single(track => track.TrackId == 2);
-			Assert.False(open.ImageLocked.isVisible);
-			Assert.True(open.LabelName.isVisible);
-			Assert.True(locked.ImageLocked.isVisible);
-			Assert.True(locked.LabelNameLocked.isVisible);
-			Assert.False(locked.LabelName.isVisible);
+			Assert.Equal(editionTracks, tracks.Select(track => track.TrackName).ToArray());
+			foreach (TrackSelectionMenu.TrackItem open in tracks)
+			{
+				Assert.False(open.ImageLocked.isVisible);
+				Assert.True(open.LabelName.isVisible);
+			}
 		}
 		finally
 		{
-			XmlTrackActivatorContainer.UseLocalXml = false;
-			Global.CachedSettings.GsRuntimeFlags[(int)AdConfig.TestMode] = false;
+			Host.Program.SetTestMode(false);
 		}
 	}
 

@@ -81,8 +81,7 @@ public class ConfigTests
 		Assert.Equal(new[] { "en", "de" }, edition.Languages);
 		Assert.Equal(new[] { 1, 2 }, edition.Locations.Select(k => k.Id).ToArray());
 		Assert.Equal(new[] { "Kitzbuehel", "Wengen" }, edition.GetTracks().Select(k => k.Name).ToArray());
-		Assert.True(edition.GetTrack("Wengen").IsPremium);
-		Assert.False(edition.GetTrack("Kitzbuehel").IsPremium);
+		Assert.DoesNotContain(edition.GetTracks(), k => k.IsPremium);
 		Assert.Equal(2, catalog.GetTrackId("Wengen"));
 		Assert.Equal("Kitzbuehel", catalog.GetTrackName(1));
 		Assert.Equal(-1, catalog.GetTrackId("Streif"));

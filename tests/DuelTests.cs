@@ -51,7 +51,7 @@ namespace Tests
 			AddPlayer("ben", "b");
 			GhostserverProtocol ana = Connect(Url, "ana", "a");
 			GhostserverProtocol ben = Connect(Url, "ben", "b");
-			PlainRace.LayOutScene(25f);
+			PlainRace.LoadScenes();
 			RaceGameData anaRun = PlainRace.Run(PlainRace.Recording(120f, 0.2f, 150f, 0f), 60f).Data;
 			int anaTime = anaRun.GetTotalTime();
 			Assert.True(anaTime > 0);

@@ -98,11 +98,11 @@ public class PluginAppTests : IDisposable
 
 		Click(mainMenu.ButtonFbConnect);
 		FacebookConnectScreen connect = ServiceLocator.Get<FacebookConnectScreen>();
-		OnlinePanel panel = ServiceLocator.Get<OnlinePanel>();
-		RunUntil(() => panel.IsActive(), "the Facebook confirmation");
+		BonusMessageState confirmation = ServiceLocator.Get<BonusMessageState>();
+		RunUntil(() => confirmation.IsActive(), "the Facebook confirmation");
 		Assert.Same(mainMenu, connect.GetParentNode());
-		Assert.Same(connect, panel.GetParentNode());
-		Click(panel.ButtonOk);
+		Assert.Same(connect, confirmation.GetParentNode());
+		Click(confirmation.ButtonAction);
 		RunUntil(() => connect.IsLoggedIn(), "the Facebook connection");
 
 		Assert.Equal(new[] { "login()", "getUserInfo()" }, AndroidPlugin.FacebookPlugin.Calls.Where(c => !c.StartsWith("init(")).ToArray());

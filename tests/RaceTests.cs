@@ -57,7 +57,7 @@ public class RaceTests
 	{
 		public void LoadPlainTrack()
 		{
-			PlainRace.LayOutScene(25f);
+			PlainRace.LoadScenes();
 			SetWorld(PlainRace.CreateWorld(GameMode.DEFAULT));
 		}
 	}
@@ -147,7 +147,7 @@ public class RaceTests
 		Global.InitCachedSettings();
 		ServiceLocator.Get<AssetStreaming.AppConfig>().Load();
 		Assert.NotNull(Configuration.AppConfig.GetSection<XmlGameMiniModes>());
-		PlainRace.LayOutScene(25f);
+		PlainRace.LoadScenes();
 		PlainRace race = PlainRace.Run(PlainRace.Recording(GameMode.MINIMODE_TIMEATTACK, 120f, 0.2f, 150f, 0f), 60f);
 
 		SkierPhysicsController skier = race.Manager.CameraTargetSkier;

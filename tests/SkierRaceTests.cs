@@ -10,9 +10,8 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// Races on the plain track (data/Resources/Physic/Kitzbuehel): the scene objects that the track and skier scenes would
-/// bring (track root with its camera, the crash map, the skier model and its base) are laid out here, the physics come
-/// from the shipped files, and SkierPhysicsManager simulates the skier from a recorded input stream.
+/// Races on the plain track (data/Resources/Physic/Kitzbuehel): the track and skier scenes come from the start program's
+/// scene table, the physics from the shipped files, and SkierPhysicsManager simulates the skier from a recorded input stream.
 /// </summary>
 internal sealed class PlainRace
 {
@@ -21,87 +20,12 @@ internal sealed class PlainRace
 	public RaceGameData Data;
 
 	/// <summary>
-	/// Lays out the scene: the slope's crash map is clear between x = -off and x = off and marks everything beyond.
+	/// Loads the plain track's scene and the skier's scene through the start program's scene table.
 	/// </summary>
-	public static void LayOutScene(float off)
+	public static void LoadScenes()
 	{
-		GameObject track = new GameObject("Track");
-		GameObject camera = new GameObject("Camera");
-		camera.transform.parent = track.transform;
-		camera.AddComponent<Camera>();
-		camera.AddComponent<SmoothFollowGame>();
-		camera.AddComponent<SmoothLookAtGame>();
-
-		GameObject posMap = new GameObject("posMap0");
-		posMap.transform.parent = track.transform;
-		Mesh plane = new Mesh();
-		plane.vertices = new Vector3[] { new Vector3(-30f, 0f, -50f), new Vector3(30f, 0f, -50f), new Vector3(-30f, 0f, 700f), new Vector3(30f, 0f, 700f) };
-		plane.triangles = new int[] { 0, 2, 1, 1, 2, 3 };
-		posMap.AddComponent<MeshFilter>().sharedMesh = plane;
-		Texture2D bitmap = new Texture2D(60, 75);
-		Color[] pixels = new Color[60 * 75];
-		for (int y = 0; y < 75; y++)
-		{
-			for (int x = 0; x < 60; x++)
-			{
-				float worldX = 29.5f - x;
-				pixels[y * 60 + x] = (Mathf.Abs(worldX) < off) ? Color.white : new Color(0f, 0f, 0f, 0f);
-			}
-		}
-		bitmap.SetPixels(pixels);
-		FeatureMap map = posMap.AddComponent<FeatureMap>();
-		map.Name = "CrashMap";
-		map.Bitmap = bitmap;
-		map.InitializeFromMesh();
-
-		GameObject skierBase = new GameObject("SkierModel_Base");
-		SkierBaseSetup baseSetup = skierBase.AddComponent<SkierBaseSetup>();
-		baseSetup.CamTarget = Part(skierBase, "CamTarget");
-		baseSetup.SoundBaseNode = Part(skierBase, "Sound");
-		baseSetup.SkierMountPoint = Part(skierBase, "Mount");
-		baseSetup.SoundLanding = Sound(skierBase, "Landing");
-		baseSetup.SoundCrashing = Sound(skierBase, "Crashing");
-		baseSetup.SoundFlagHit = Sound(skierBase, "FlagHit");
-		baseSetup.SoundWindDesktop = Sound(skierBase, "Wind");
-		baseSetup.SoundSki = Sound(skierBase, "Ski");
-		baseSetup.SoundSkiDesktopHard = Sound(skierBase, "SkiHard");
-		baseSetup.SoundSkiDesktopSoft = Sound(skierBase, "SkiSoft");
-
-		GameObject model = new GameObject("SkierModel");
-		SkierSetup setup = model.AddComponent<SkierSetup>();
-		setup.CamTargetRoot = Part(model, "CamTargetRoot");
-		setup.SkierRig = Part(model, "Rig");
-		setup.MeshesRoot = Part(setup.SkierRig.gameObject, "Meshes");
-		setup.MeshesRoot.gameObject.AddComponent<LevelOfDetail>().Distances = new float[] { 20f, 60f, 150f };
-		setup.LeftFoot = Part(setup.SkierRig.gameObject, "LeftFoot");
-		setup.RightFoot = Part(setup.SkierRig.gameObject, "RightFoot");
-		setup.SkierAnimationRoot = Part(model, "AnimationRoot");
-		Animation animation = setup.SkierAnimationRoot.gameObject.AddComponent<Animation>();
-		List<string> clips = new List<string> { "bind_pose", "finish_loose", "finish_loose2", "finish_loose3", "finish_win", "finish_win2", "missed_flag_left", "missed_flag_right", "start", "start_prepare", "jump0", "jump1", "jump2" };
-		for (int i = 10; i <= 156; i++)
-		{
-			clips.Add(i.ToString());
-		}
-		foreach (string clip in clips)
-		{
-			animation.AddClip(new AnimationClip(), clip);
-		}
-		setup.ShadowBlobMaterialSwitcher = Part(model, "ShadowBlob").gameObject;
-		setup.ShadowBlobMaterial = new Material((Shader)null);
-	}
-
-	private static Transform Sound(GameObject parent, string name)
-	{
-		Transform part = Part(parent, name);
-		part.gameObject.AddComponent<ScriptSoundGroup>();
-		return part;
-	}
-
-	private static Transform Part(GameObject parent, string name)
-	{
-		GameObject part = new GameObject(name);
-		part.transform.parent = parent.transform;
-		return part.transform;
+		Host.SceneTable.Load(SkierTests.PlainTrack);
+		Host.SceneTable.Load("Skier");
 	}
 
 	/// <summary>
@@ -188,7 +112,7 @@ public class SkierRaceTests
 	public void ASkierDrivenByARecordedStreamFinishesWithATimeAndTheSameStreamGivesTheSameTime()
 	{
 		GameData.Start();
-		PlainRace.LayOutScene(25f);
+		PlainRace.LoadScenes();
 		PlainRace first = PlainRace.Run(PlainRace.Recording(Straight), 60f);
 
 		SkierPhysicsController skier = first.Manager.CameraTargetSkier;
@@ -214,7 +138,7 @@ public class SkierRaceTests
 	public void ASkierSteeredPastAGateMissesItAndARaceThatCountsIsDisqualified()
 	{
 		GameData.Start();
-		PlainRace.LayOutScene(25f);
+		PlainRace.LoadScenes();
 		PlainRace race = PlainRace.Run(PlainRace.Recording(400f, -0.5f, 600f, 0.5f, 800f, 0f), 60f);
 
 		SkierPhysicsController skier = race.Manager.CameraTargetSkier;
@@ -234,7 +158,7 @@ public class SkierRaceTests
 	public void ASkierSteeredOffTheSlopeCrashesAndTheRaceCheckerRejectsTheGame()
 	{
 		GameData.Start();
-		PlainRace.LayOutScene(25f);
+		PlainRace.LoadScenes();
 		PlainRace race = PlainRace.Run(PlainRace.Recording(400f, 1f), 60f);
 
 		SkierPhysicsController skier = race.Manager.CameraTargetSkier;
@@ -273,7 +197,7 @@ public class SkierRaceTests
 	public void TheRaceCheckerAcceptsAnHonestGameAndRejectsOneWhoseTimeDiffersFromItsResimulation()
 	{
 		GameData.Start();
-		PlainRace.LayOutScene(25f);
+		PlainRace.LoadScenes();
 		PlainRace played = PlainRace.Run(PlainRace.Recording(Straight), 60f);
 		int time = played.Data.GetTotalTime();
 		Assert.True(time > 0);

@@ -161,7 +161,7 @@ namespace UnityEngine
 		private static readonly Dictionary<string, int> s_LevelIndexes = new Dictionary<string, int>();
 		private static bool s_PendingAdditive;
 
-		/// <summary>Unloads every object not marked DontDestroyOnLoad and records the level (at the end of the frame when called during one); a level of the stand-in brings no objects.</summary>
+		/// <summary>Unloads every object not marked DontDestroyOnLoad and records the level (at the end of the frame when called during one); the level's objects come from EngineHost.LevelLoading.</summary>
 		public static void LoadLevel(string name)
 		{
 			if (EngineHost.InFrame)
@@ -223,6 +223,8 @@ namespace UnityEngine
 			if (!s_LevelIndexes.ContainsKey(name))
 				s_LevelIndexes[name] = s_LevelIndexes.Count;
 			s_LoadedLevel = s_LevelIndexes[name];
+			if (EngineHost.LevelLoading != null)
+				EngineHost.LevelLoading(name);
 			foreach (MonoBehaviour mb in EngineHost.LiveBehaviours())
 			{
 				if (mb.m_Awoken && !mb.m_Destroyed)

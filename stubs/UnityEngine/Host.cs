@@ -78,6 +78,9 @@ namespace UnityEngine
 			set { Application.s_SystemLanguage = value; }
 		}
 
+		/// <summary>The scene table of the caller: called with a level's name when it loads, it brings the objects that the level holds (the stand-in has no scene files).</summary>
+		public static Action<string> LevelLoading;
+
 		/// <summary>True while a frame runs.</summary>
 		public static bool InFrame { get; private set; }
 

@@ -1,0 +1,169 @@
+using System.Collections.Generic;
+using AmbientAudio;
+using App.Replay;
+using AssetStreaming;
+using UnityEngine;
+
+namespace Host
+{
+	/// <summary>
+	/// The scenes of the game as plain objects: no scene file and no art is shipped, so when a level loads, the engine
+	/// stand-in calls Load with its name and it makes the bare GameObjects, with the game's own components, that the
+	/// game's code looks up in that scene (by name or component).
+	/// </summary>
+	public static class SceneTable
+	{
+		/// <summary>
+		/// Half the width of the clear slope on the tracks' crash maps: beyond it the skier crashes.
+		/// </summary>
+		public const float SlopeHalfWidth = 25f;
+
+		/// <summary>
+		/// The clips of the skier's animation (the clips by number are the skier's poses).
+		/// </summary>
+		private static readonly string[] SkierClips = { "bind_pose", "finish_loose", "finish_loose2", "finish_loose3", "finish_win", "finish_win2", "missed_flag_left", "missed_flag_right", "start", "start_prepare", "jump0", "jump1", "jump2" };
+
+		/// <summary>
+		/// Brings the objects of a level; a level that the game ships inside the application carries the precached
+		/// suffix. A level not named here brings nothing.
+		/// </summary>
+		public static void Load(string level)
+		{
+			string scene = level.EndsWith(AssetBundleManager.PrecachedSuffix) ? level.Substring(0, level.Length - AssetBundleManager.PrecachedSuffix.Length) : level;
+			switch (scene)
+			{
+				case "Menu":
+					Menu();
+					break;
+				case "Hud":
+					Hud();
+					break;
+				case "Skier":
+					Skier();
+					break;
+				case "OptionsAvatar":
+					new GameObject("OptionsAvatar");
+					break;
+				case "Kitzbuehel":
+				case "Wengen":
+					Track();
+					break;
+			}
+		}
+
+		/// <summary>
+		/// The menu's scene: its root with the camera of the menu's ads and the listener that the menu switches on.
+		/// </summary>
+		private static void Menu()
+		{
+			GameObject menu = new GameObject("Menu");
+			menu.AddComponent<AudioListener>();
+			Part(menu, "CameraAds").gameObject.AddComponent<Camera>();
+		}
+
+		/// <summary>
+		/// The HUD's scene: its root, the input node that the HUD hides at the finish, and its ad slot.
+		/// </summary>
+		private static void Hud()
+		{
+			GameObject hud = new GameObject("HudScene");
+			Part(hud, "Input");
+			AdSlotGui slot = Part(hud, "AdSlot").gameObject.AddComponent<AdSlotGui>();
+			slot.SceneName = "Hud";
+			slot.Id = 0;
+		}
+
+		/// <summary>
+		/// A track's scene: the track root with its camera (the camera components the race looks for on it), and the
+		/// crash map posMap0, clear on the slope (|x| below SlopeHalfWidth, 750 m down) and marking everything beyond.
+		/// </summary>
+		private static void Track()
+		{
+			GameObject track = new GameObject("Track");
+			GameObject camera = Part(track, "Camera").gameObject;
+			camera.AddComponent<Camera>();
+			camera.AddComponent<AudioListener>();
+			camera.AddComponent<SmoothFollowGame>();
+			camera.AddComponent<SmoothLookAtGame>();
+			camera.AddComponent<ReplayCameraControl>();
+
+			GameObject posMap = Part(track, "posMap0").gameObject;
+			Mesh plane = new Mesh();
+			plane.vertices = new Vector3[] { new Vector3(-30f, 0f, -50f), new Vector3(30f, 0f, -50f), new Vector3(-30f, 0f, 700f), new Vector3(30f, 0f, 700f) };
+			plane.triangles = new int[] { 0, 2, 1, 1, 2, 3 };
+			posMap.AddComponent<MeshFilter>().sharedMesh = plane;
+			Texture2D bitmap = new Texture2D(60, 75);
+			Color[] pixels = new Color[60 * 75];
+			for (int y = 0; y < 75; y++)
+			{
+				for (int x = 0; x < 60; x++)
+				{
+					float worldX = 29.5f - x;
+					pixels[y * 60 + x] = (Mathf.Abs(worldX) < SlopeHalfWidth) ? Color.white : new Color(0f, 0f, 0f, 0f);
+				}
+			}
+			bitmap.SetPixels(pixels);
+			FeatureMap map = posMap.AddComponent<FeatureMap>();
+			map.Name = "CrashMap";
+			map.Bitmap = bitmap;
+			map.InitializeFromMesh();
+		}
+
+		/// <summary>
+		/// The skier's scene: the skier's base with its sound nodes, and the skier model
+		/// with its rig, level-of-detail distances, animation clips and shadow blob.
+		/// </summary>
+		private static void Skier()
+		{
+			GameObject root = new GameObject("SkierScene");
+			GameObject skierBase = Part(root, "SkierModel_Base").gameObject;
+			SkierBaseSetup baseSetup = skierBase.AddComponent<SkierBaseSetup>();
+			baseSetup.CamTarget = Part(skierBase, "CamTarget");
+			baseSetup.SoundBaseNode = Part(skierBase, "Sound");
+			baseSetup.SkierMountPoint = Part(skierBase, "Mount");
+			baseSetup.SoundLanding = Sound(skierBase, "Landing");
+			baseSetup.SoundCrashing = Sound(skierBase, "Crashing");
+			baseSetup.SoundFlagHit = Sound(skierBase, "FlagHit");
+			baseSetup.SoundWindDesktop = Sound(skierBase, "Wind");
+			baseSetup.SoundSki = Sound(skierBase, "Ski");
+			baseSetup.SoundSkiDesktopHard = Sound(skierBase, "SkiHard");
+			baseSetup.SoundSkiDesktopSoft = Sound(skierBase, "SkiSoft");
+
+			GameObject model = Part(root, "SkierModel").gameObject;
+			SkierSetup setup = model.AddComponent<SkierSetup>();
+			setup.CamTargetRoot = Part(model, "CamTargetRoot");
+			setup.SkierRig = Part(model, "Rig");
+			setup.MeshesRoot = Part(setup.SkierRig.gameObject, "Meshes");
+			setup.MeshesRoot.gameObject.AddComponent<LevelOfDetail>().Distances = new float[] { 20f, 60f, 150f };
+			setup.LeftFoot = Part(setup.SkierRig.gameObject, "LeftFoot");
+			setup.RightFoot = Part(setup.SkierRig.gameObject, "RightFoot");
+			setup.SkierAnimationRoot = Part(model, "AnimationRoot");
+			Animation animation = setup.SkierAnimationRoot.gameObject.AddComponent<Animation>();
+			List<string> clips = new List<string>(SkierClips);
+			for (int i = 10; i <= 156; i++)
+			{
+				clips.Add(i.ToString());
+			}
+			foreach (string clip in clips)
+			{
+				animation.AddClip(new AnimationClip(), clip);
+			}
+			setup.ShadowBlobMaterialSwitcher = Part(model, "ShadowBlob").gameObject;
+			setup.ShadowBlobMaterial = new Material((Shader)null);
+		}
+
+		private static Transform Sound(GameObject parent, string name)
+		{
+			Transform part = Part(parent, name);
+			part.gameObject.AddComponent<ScriptSoundGroup>();
+			return part;
+		}
+
+		private static Transform Part(GameObject parent, string name)
+		{
+			GameObject part = new GameObject(name);
+			part.transform.parent = parent.transform;
+			return part.transform;
+		}
+	}
+}
