@@ -62,12 +62,48 @@ namespace Host
 		}
 
 		/// <summary>
-		/// The HUD's scene: its root, the input node that the HUD hides at the finish, and its ad slot.
+		/// The HUD's elements (text over a texture) that the race HUD finds by name.
+		/// </summary>
+		private static readonly string[] HudElements = { "HudSpeed", "HudPlayer", "HudGhost", "HudOnlineTime", "HudReplay", "ButtonCamera", "SpeedText" };
+
+		/// <summary>
+		/// The HUD's input node: each control scheme's touch areas (node, then its texture), and the replay's speed buttons.
+		/// </summary>
+		private static readonly string[][] HudInputs =
+		{
+			new[] { "InputPad", "InputPadBackground", "InputPadThumb" },
+			new[] { "InputBrake", "Brake" },
+			new[] { "InputThrottle", "Throttle" },
+			new[] { "InputLeft", "Left" },
+			new[] { "InputRight", "Right" },
+			new[] { "Replay" },
+			new[] { "ButtonSlower", "Slower" },
+			new[] { "ButtonFaster", "Faster" },
+			new[] { "ReplaySpeed", "Speed" },
+		};
+
+		/// <summary>
+		/// The HUD's scene: its root with the HUD's elements, the input node with the touch controls and replay buttons,
+		/// and its ad slot. The textures are blank placeholders of their size.
 		/// </summary>
 		private static void Hud()
 		{
 			GameObject hud = new GameObject("HudScene");
-			Part(hud, "Input");
+			foreach (string name in HudElements)
+			{
+				GameObject element = Part(hud, name).gameObject;
+				element.AddComponent<GUIText>();
+				element.AddComponent<GUITexture>().texture = new Texture2D(128, 32);
+			}
+			GameObject input = Part(hud, "Input").gameObject;
+			foreach (string[] names in HudInputs)
+			{
+				GameObject node = Part(input, names[0]).gameObject;
+				for (int i = 1; i < names.Length; i++)
+				{
+					Part(node, names[i]).gameObject.AddComponent<GUITexture>().texture = new Texture2D(64, 64);
+				}
+			}
 			AdSlotGui slot = Part(hud, "AdSlot").gameObject.AddComponent<AdSlotGui>();
 			slot.SceneName = "Hud";
 			slot.Id = 0;
@@ -111,7 +147,7 @@ namespace Host
 
 		/// <summary>
 		/// The skier's scene: the skier's base with its sound nodes, and the skier model
-		/// with its rig, level-of-detail distances, animation clips and shadow blob.
+		/// with its rig, level-of-detail distances, animation clips and shadow blob caster.
 		/// </summary>
 		private static void Skier()
 		{
@@ -149,6 +185,7 @@ namespace Host
 				animation.AddClip(new AnimationClip(), clip);
 			}
 			setup.ShadowBlobMaterialSwitcher = Part(model, "ShadowBlob").gameObject;
+			setup.ShadowBlobMaterialSwitcher.AddComponent<ShadowBlobCaster>();
 			setup.ShadowBlobMaterial = new Material((Shader)null);
 		}
 

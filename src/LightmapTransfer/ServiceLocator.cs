@@ -345,7 +345,9 @@ namespace LightmapTransfer
 		/// </summary>
 		public void LoadBundle(string bundleId)
 		{
-			Get<AssetStreaming.AssetBundleManager>().QueueBundleLoad(this, bundleId, null, delegate
+			Get<AssetStreaming.AssetBundleManager>().QueueBundleLoad(this, bundleId, delegate
+			{
+			}, delegate
 			{
 				Global.LogErrorMessage("State " + GetType().Name + " could not load bundle " + bundleId, null);
 			});
@@ -356,7 +358,12 @@ namespace LightmapTransfer
 		/// </summary>
 		public void RunAfterLoading(string actionName, Json.PostLoadingAction action)
 		{
-			Get<AssetStreaming.AssetBundleManager>().SchedulePostLoadingAction(this, actionName, action, null, null);
+			Get<AssetStreaming.AssetBundleManager>().SchedulePostLoadingAction(this, actionName, action, delegate
+			{
+			}, delegate
+			{
+				Global.LogErrorMessage("State " + GetType().Name + " could not run " + actionName + " after loading", null);
+			});
 		}
 
 		/// <summary>
