@@ -16,22 +16,8 @@ using Xunit;
 [Collection("Engine")]
 public class RaceTests
 {
-	private const string DisqualifiedLayout =
-		"<?xml version=\"1.0\" encoding=\"utf-8\"?>\n" +
-		"<mx:Application xmlns:fx=\"http://ns.adobe.com/mxml/2009\" xmlns:mx=\"library://ns.adobe.com/flex/mx\">\n" +
-		"\t<mx:Canvas id=\"CanvasContent\" left=\"0\" top=\"0\" width=\"800\" height=\"400\">\n" +
-		"\t\t<mx:Text id=\"TextReason\" left=\"100\" top=\"100\" width=\"600\" height=\"40\"/>\n" +
-		"\t\t<mx:Button id=\"ButtonRestart\" left=\"100\" top=\"200\" width=\"150\" height=\"40\"/>\n" +
-		"\t\t<mx:Button id=\"ButtonReplay\" left=\"300\" top=\"200\" width=\"150\" height=\"40\"/>\n" +
-		"\t</mx:Canvas>\n" +
-		"\t<mx:Canvas id=\"CanvasMenuBar\" left=\"0\" bottom=\"0\" width=\"800\" height=\"60\">\n" +
-		"\t\t<mx:Button id=\"ButtonBack\" left=\"10\" top=\"10\" width=\"120\" height=\"40\"/>\n" +
-		"\t\t<mx:Button id=\"ButtonSettings\" right=\"10\" top=\"10\" width=\"120\" height=\"40\"/>\n" +
-		"\t</mx:Canvas>\n" +
-		"</mx:Application>\n";
-
 	/// <summary>
-	/// The game's data with the disqualification screen's layout, a player logged in, and the race session of the
+	/// The game's data, a player logged in, and the race session of the
 	/// edition (the object the race scene holds) at real time speed.
 	/// </summary>
 	private static App.Screens.RaceSession StartRace()
@@ -41,8 +27,7 @@ public class RaceTests
 
 	private static T StartRace<T>() where T : App.Screens.RaceSession
 	{
-		string data = GameData.Start();
-		File.WriteAllText(Path.Combine(data, "Resources", "Gui", "StateGameRaceDisqualified.xml"), DisqualifiedLayout);
+		GameData.Start();
 		ServiceLocator.Get<ProfileManager>().Login("skier", "secret1");
 		T race = new GameObject("Game").AddComponent<T>();
 		race.SetTimeScale(1f);
@@ -117,35 +102,13 @@ public class RaceTests
 		Assert.Equal(0f, skier.GetProfile().PenaltyTime);
 	}
 
-	private const string TimeAttackConfig =
-		"<?xml version=\"1.0\" encoding=\"utf-8\"?>\n" +
-		"<GameMiniModes>\n" +
-		"\t<TimeAttack>\n" +
-		"\t\t<TimeAttackInfo TrackName=\"Kitzbuehel\">\n" +
-		"\t\t\t<TimeAttackItems>\n" +
-		"\t\t\t\t<TimeAttackItem BonusTime=\"5\"/>\n" +
-		"\t\t\t\t<TimeAttackItem BonusTime=\"5\"/>\n" +
-		"\t\t\t\t<TimeAttackItem BonusTime=\"5\"/>\n" +
-		"\t\t\t\t<TimeAttackItem BonusTime=\"5\"/>\n" +
-		"\t\t\t</TimeAttackItems>\n" +
-		"\t\t</TimeAttackInfo>\n" +
-		"\t</TimeAttack>\n" +
-		"</GameMiniModes>\n";
-
 	/// <summary>
 	/// TimeAttack on the plain track with 5 s to start with: the run ends when they run out, long before the finish.
 	/// </summary>
 	[Fact]
 	public void TheTimeAttackLimitEndsTheRunWhenItRunsOut()
 	{
-		string data = Path.Combine(Path.GetTempPath(), "gamedata-" + System.Guid.NewGuid().ToString("N"));
-		GameData.CopyFolder(data, text => text.Replace("</Names>", "\t<Name>AppConfig/GameMiniModes.xml</Name>\n\t</Names>"));
-		File.WriteAllText(Path.Combine(data, "Resources", "__PRECACHED_BUNDLES__", "AppConfig", "GameMiniModes.xml"), TimeAttackConfig);
-		EngineHost.Reset();
-		EngineHost.Setup(data, Path.Combine(data, "persistent"), RuntimePlatform.LinuxPlayer, 800, 480);
-		ProjectConfig.Load();
-		Global.InitCachedSettings();
-		ServiceLocator.Get<AssetStreaming.AppConfig>().Load();
+		GameData.Start();
 		Assert.NotNull(Configuration.AppConfig.GetSection<XmlGameMiniModes>());
 		PlainRace.LoadScenes();
 		PlainRace race = PlainRace.Run(PlainRace.Recording(GameMode.MINIMODE_TIMEATTACK, 120f, 0.2f, 150f, 0f), 60f);
