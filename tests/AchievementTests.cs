@@ -202,7 +202,7 @@ namespace Tests
 			}
 			int coins = ServiceLocator.Get<App.Commands.InAppManager>().GetInventory().GetConsumables().GetAmount(SkiEconomy.CoinsKey);
 			// The race as RaceTrackController.SpawnSkier sets it up: a qualifying run on the plain track, watched by the checker.
-			PlainRace.LayOutScene(25f);
+			PlainRace.LoadScenes();
 			SkierPhysicsManager world = PlainRace.CreateWorld(Magic.Game.Common.User.GameMode.DEFAULT);
 			RaceTrackController track = ServiceLocator.Get<RaceTrackController>();
 			BindingFlags inherited = BindingFlags.NonPublic | BindingFlags.Instance;
