@@ -194,9 +194,10 @@ namespace Tests
 			AchievementManager achievements = StartAsPlayer("ana", "a", out ana);
 			RaceForCredit(ana);
 			Stopwatch watch = Stopwatch.StartNew();
-			while (!ServiceLocator.Get<SkiEconomy>().IsEnabled())
+			// Until the menu's level replaced the Init scene (a level load takes the race's scene objects with it).
+			while (!ServiceLocator.Get<SkiEconomy>().IsEnabled() || Host.Program.InitScenes.Contains(Application.loadedLevelName))
 			{
-				Assert.True(watch.Elapsed < TimeSpan.FromSeconds(60), "the economy was not enabled");
+				Assert.True(watch.Elapsed < TimeSpan.FromSeconds(60), "the economy was not enabled or the menu not loaded");
 				Host.Program.Frame();
 				Thread.Sleep(1);
 			}
