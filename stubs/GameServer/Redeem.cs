@@ -86,6 +86,10 @@ namespace GameServerStandIn
 					if (!paidProducts.TryGetValue(product, out paid) || paid == 0)
 					{
 						status = 402;
+						if (Log != null)
+						{
+							Log("redeem " + product + " " + order + ": not paid");
+						}
 						return Encoding.ASCII.GetBytes("order not paid");
 					}
 					paidProducts[product] = paid - 1;
