@@ -194,6 +194,12 @@ namespace GameServerStandIn
 
 		private Reply Authorize(Context context, Args args)
 		{
+			Reply outdated = CheckVersion(args);
+			if (outdated != null)
+			{
+				return outdated;
+			}
+
 			int sessionId = args.Int("sessionid", 0);
 			int timestamp = args.Int("timestamp", 0);
 			if (sessionId == 0)

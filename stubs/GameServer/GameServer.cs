@@ -264,6 +264,11 @@ namespace GameServerStandIn
 				}
 			}
 
+			if (IsUpdatePath(path))
+			{
+				return ServeUpdate(path, out status);
+			}
+
 			if (path.EndsWith("IabRedeem.php", StringComparison.Ordinal))
 			{
 				return Redeem(query, out status);

@@ -11,11 +11,23 @@ namespace GameServerStandIn
 			int port;
 			if (args.Length < 1 || !int.TryParse(args[0], out port) || port <= 0 || port > 65535)
 			{
-				Console.Error.WriteLine("usage: GameServer <port>");
+				Console.Error.WriteLine("usage: GameServer <port> [--version <product identifier>/<main bundle version>] [--updates <folder>]");
 				return 2;
 			}
 
 			var server = new GameServer();
+			for (int i = 1; i + 1 < args.Length; i += 2)
+			{
+				if (args[i] == "--version")
+				{
+					server.CurrentVersionHash = GameServer.VersionHash(args[i + 1]);
+				}
+				else if (args[i] == "--updates")
+				{
+					server.UpdatesFolder = args[i + 1];
+				}
+			}
+
 			server.Log = Console.WriteLine;
 			server.Start(port);
 			Console.WriteLine("game server stand-in listening on http://127.0.0.1:" + server.Port + "/ (Ctrl+C stops it)");

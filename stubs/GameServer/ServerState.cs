@@ -13,6 +13,7 @@ namespace GameServerStandIn
 		public const int OK = 0;
 		public const int NOTAUTHORIZED = 1;
 		public const int NEWSESSIONID = 2;
+		public const int INVALIDVERSION = 3;
 		public const int AUTHORIZEFAILED = 4;
 		public const int WRONGPASSWORD = 5;
 		public const int ILLEGALTIMESTAMP = 6;
