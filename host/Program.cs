@@ -68,6 +68,7 @@ namespace Host
 			string dataPath = null;
 			string persistentPath = null;
 			string scriptPath = null;
+			string profileFolder = null;
 			for (int i = 0; i < args.Length; i++)
 			{
 				switch (args[i])
@@ -81,6 +82,9 @@ namespace Host
 					case "--persistent":
 						persistentPath = args[++i];
 						break;
+					case "--upload-profile":
+						profileFolder = Path.GetFullPath(args[++i]);
+						break;
 					default:
 						scriptPath = args[i];
 						break;
@@ -90,6 +94,10 @@ namespace Host
 			RealTime = true;
 			TextReader script = scriptPath != null ? new StreamReader(scriptPath) : Console.In;
 			Boot();
+			if (profileFolder != null)
+			{
+				UploadProfile(profileFolder);
+			}
 			Run(script, Console.Out);
 			EngineHost.Shutdown();
 			return 0;
@@ -131,6 +139,22 @@ namespace Host
 		public static void Boot()
 		{
 			new GameObject("BootLoader").AddComponent<BootLoader>();
+		}
+
+		/// <summary>
+		/// The developers' profile upload (--upload-profile): once the Init scene stands, the game's ProfileUploader joins
+		/// the root node and uploads the ProjectOptions folder of the given folder to the profile exchange server.
+		/// </summary>
+		public static void UploadProfile(string folder)
+		{
+			while (!initSceneLoaded && !EngineHost.QuitRequested)
+			{
+				Frame();
+			}
+			Directory.SetCurrentDirectory(folder);
+			GameObject gameObject = new GameObject("ProfileUploader");
+			UnityEngine.Object.DontDestroyOnLoad(gameObject);
+			Configuration.GameMessage.GetRootNode().AddChild(gameObject.AddComponent<Client.Network.ProfileUploader>());
 		}
 
 		/// <summary>
