@@ -58,18 +58,18 @@ namespace AppControl
 			{
 				return true;
 			}
-			if (download == null && !requestFinished)
-			{
-				TestIfUpdateDetected();
-			}
 			return IsDetectionTriggered();
 		}
 
 		/// <summary>
-		/// True when the version request has finished, with or without an answer.
+		/// True when the version request has finished, with or without an answer; starts it when none was made.
 		/// </summary>
 		public bool IsDetectionTriggered()
 		{
+			if (download == null && !requestFinished)
+			{
+				TestIfUpdateDetected();
+			}
 			PollDownload();
 			return requestFinished;
 		}

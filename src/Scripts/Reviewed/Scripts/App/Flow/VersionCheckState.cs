@@ -44,6 +44,11 @@ namespace App.Flow {
             CheckForUpdate();
 		}
 		
+		public override void OnUpdate() {
+			base.OnUpdate();
+			CheckForUpdate();
+		}
+
 		public override void OnResume() {
 			base.OnResume();
 			CheckForUpdate();
