@@ -16,6 +16,7 @@ namespace GameServerStandIn
 			}
 
 			var server = new GameServer();
+			server.UpdatesFolder = GameServer.FindUpdatesFolder();
 			for (int i = 1; i + 1 < args.Length; i += 2)
 			{
 				if (args[i] == "--version")

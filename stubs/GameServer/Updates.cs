@@ -11,7 +11,7 @@ namespace GameServerStandIn
 	{
 		private const string UpdatesPath = "/updates/";
 
-		/// <summary>The folder that GET .../updates/&lt;file&gt; reads; by default data/updates above the working folder.</summary>
+		/// <summary>The folder that GET .../updates/&lt;file&gt; reads (the console program's default: data/updates above its working folder); null serves none.</summary>
 		public string UpdatesFolder { get; set; }
 
 		/// <summary>The version hash of the game's current version; authorize refuses another one as outdated. Null accepts every version.</summary>
@@ -30,9 +30,9 @@ namespace GameServerStandIn
 
 		private byte[] ServeUpdate(string path, out int status)
 		{
-			string folder = Path.GetFullPath(UpdatesFolder ?? FindUpdatesFolder());
-			string file = Path.GetFullPath(Path.Combine(folder, Uri.UnescapeDataString(path.Substring(path.IndexOf(UpdatesPath, StringComparison.Ordinal) + UpdatesPath.Length))));
-			if (!file.StartsWith(folder + Path.DirectorySeparatorChar, StringComparison.Ordinal) || !File.Exists(file))
+			string folder = UpdatesFolder != null ? Path.GetFullPath(UpdatesFolder) : null;
+			string file = folder != null ? Path.GetFullPath(Path.Combine(folder, Uri.UnescapeDataString(path.Substring(path.IndexOf(UpdatesPath, StringComparison.Ordinal) + UpdatesPath.Length)))) : string.Empty;
+			if (folder == null || !file.StartsWith(folder + Path.DirectorySeparatorChar, StringComparison.Ordinal) || !File.Exists(file))
 			{
 				status = 404;
 				return Encoding.ASCII.GetBytes("no such file");
@@ -47,7 +47,8 @@ namespace GameServerStandIn
 			return File.ReadAllBytes(file);
 		}
 
-		private static string FindUpdatesFolder()
+		/// <summary>data/updates in the working folder or one above it; null if there is none.</summary>
+		public static string FindUpdatesFolder()
 		{
 			for (string dir = Directory.GetCurrentDirectory(); dir != null; dir = Path.GetDirectoryName(dir))
 			{
@@ -58,7 +59,7 @@ namespace GameServerStandIn
 				}
 			}
 
-			return Path.Combine(AppContext.BaseDirectory, "updates");
+			return null;
 		}
 	}
 

@@ -1,0 +1,212 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Net.Sockets;
+using System.Reflection;
+using System.Text;
+using System.Threading;
+using App.Achievements;
+using App.Flow;
+using App.Globals;
+using AppControl;
+using Configuration;
+using GameServerStandIn;
+using Geometry;
+using LightmapTransfer;
+using UnityEngine;
+using Xunit;
+
+/// <summary>
+/// The start-up services against the game server stand-in, whose update folder is the copy's data/updates: the version
+/// check, the live assets, the news feed and the profile upload.
+/// </summary>
+[Collection("Engine")]
+public class StartupTests : IDisposable
+{
+	private readonly GameServer server = new GameServer();
+
+	private readonly string dataPath = Path.Combine(Path.GetTempPath(), "startuptests-" + Guid.NewGuid().ToString("N"));
+
+	public StartupTests()
+	{
+		// A port of four digits, so that the news address in the binary string tables keeps its length in the copy.
+		for (int port = 5081; server.Port == 0; port++)
+		{
+			try
+			{
+				server.Start(port);
+			}
+			catch (SocketException)
+			{
+			}
+		}
+		string address = "127.0.0.1:" + server.Port;
+		GameData.CopyFolder(dataPath, text => text.Replace("127.0.0.1:5080", address));
+		string strings = Path.Combine(dataPath, "Resources", "Strings", "stringtables.bytes");
+		File.WriteAllBytes(strings, Encoding.Latin1.GetBytes(Encoding.Latin1.GetString(File.ReadAllBytes(strings)).Replace("127.0.0.1:5080", address)));
+		server.UpdatesFolder = Path.Combine(dataPath, "updates");
+		EngineHost.Reset();
+		Host.Program.RealTime = true;
+	}
+
+	public void Dispose()
+	{
+		Host.Program.RealTime = false;
+		EngineHost.Reset();
+		server.Stop();
+		// A new process of the game holds no live assets in memory.
+		typeof(LiveAssetLoader).GetField("archive", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+	}
+
+	/// <summary>
+	/// The engine on the copy, and the game's project and application configuration as the game loads them.
+	/// </summary>
+	private void LoadConfig()
+	{
+		EngineHost.Setup(dataPath, Path.Combine(dataPath, "persistent"), RuntimePlatform.LinuxPlayer, 800, 480);
+		ProjectConfig.Load();
+		Global.InitCachedSettings();
+		ServiceLocator.Get<AssetStreaming.AppConfig>().Load();
+	}
+
+	/// <summary>
+	/// The start program's start, up to the licence screen over the main menu.
+	/// </summary>
+	private void StartGame()
+	{
+		Host.Program.Setup(dataPath, Path.Combine(dataPath, "persistent"), RuntimePlatform.LinuxPlayer, 800, 480);
+		Host.Program.Boot();
+		RunUntil(() => Array.IndexOf(Host.Program.InitScenes, Application.loadedLevelName) >= 0 && ServiceLocator.Get<LicenseState>().IsActive(), "the licence screen");
+	}
+
+	private static void RunUntil(Func<bool> condition, string what)
+	{
+		Stopwatch watch = Stopwatch.StartNew();
+		while (!condition())
+		{
+			Assert.True(watch.Elapsed < TimeSpan.FromSeconds(30), "never reached: " + what + "\n" + EngineHost.ScreenText());
+			Host.Program.Frame();
+		}
+	}
+
+	private static void Click(string text)
+	{
+		Host.Program.Frame();
+		Assert.True(EngineHost.ClickText(text), "nothing clickable shows \"" + text + "\": " + EngineHost.ScreenText());
+		Host.Program.Frames(6);
+	}
+
+	/// <summary>
+	/// The login screen over the main menu sends the player's name and password: the version check comes first.
+	/// </summary>
+	private void LogIn(string nick, string password)
+	{
+		lock (server.Sync)
+		{
+			server.State.Players.Add(new Player { Id = server.State.NextId(), Nick = nick, Password = Global.EncodeForStorage(password) });
+		}
+		StartGame();
+		Click("OK");
+		RunUntil(() => ServiceLocator.Get<LocationState>().IsActive(), "the location screen");
+		Click("OK");
+		LoginScreen login = AppRestarter.GetInstance().PushState<LoginScreen>();
+		Host.Program.Frames(2);
+		login.TextInputNickname.SetText(nick);
+		login.TextInputPassword.SetText(password);
+		Click("Next");
+	}
+
+	[Fact]
+	public void TheVersionCheckFindsTheGameUpToDateAndTheServerAcceptsItsVersionAtLogin()
+	{
+		server.CurrentVersionHash = GameServer.VersionHash("com.example.skichallenge/1");
+
+		LogIn("anna", "secret1");
+		RunUntil(() =>
+		{
+			lock (server.Sync)
+			{
+				return server.State.Sessions.Values.Any(session => session.Player.Nick == "anna");
+			}
+		}, "the login");
+
+		Assert.True(ServiceLocator.Get<VersionCheckState>().UpToDate);
+	}
+
+	[Fact]
+	public void TheServerRefusesAnOutdatedVersionAtLoginAndOkChecksTheVersionAgain()
+	{
+		server.CurrentVersionHash = GameServer.VersionHash("com.example.skichallenge/2");
+
+		LogIn("anna", "secret1");
+		RunUntil(() => EngineHost.ScreenText().Contains("This version of the game is outdated."), "the refusal");
+		ServiceLocator.Get<VersionCheckState>().UpToDate = false;
+		Click("Ok");
+		RunUntil(() => !ServiceLocator.Get<StateNetworkTransfer>().IsActive(), "the version check after the refusal");
+
+		Assert.True(ServiceLocator.Get<VersionCheckState>().UpToDate);
+		Assert.Empty(server.State.Sessions);
+	}
+
+	[Fact]
+	public void LiveAssetsFromTheUpdateServerTurnOnTheDressOptionAtTheNextStart()
+	{
+		LoadConfig();
+		Assert.False(((XmlGameEdition)ServiceLocator.Get<TrackCatalog>().Edition).DressCustomization);
+		LiveAssetLoader loader = ServiceLocator.Get<LiveAssetLoader>();
+
+		RunUntil(() =>
+		{
+			loader.Update();
+			return loader.IsLoaded;
+		}, "the live assets");
+		Dispose();
+		LoadConfig();
+		Assert.True(((XmlGameEdition)ServiceLocator.Get<TrackCatalog>().Edition).DressCustomization);
+	}
+
+	[Fact]
+	public void TheMainMenuShowsTheNewsFeedAndATapOnALineOpensItsLink()
+	{
+		StartGame();
+		Click("OK");
+		RunUntil(() => ServiceLocator.Get<LocationState>().IsActive(), "the location screen");
+		Click("OK");
+		RunUntil(() => EngineHost.ScreenText().Contains("New this week: dress up your skier"), "the news");
+
+		EngineHost.Click(400, 300);
+		Host.Program.Frames(4);
+		Assert.Empty(EngineHost.OpenedUrls);
+		EngineHost.Click(100, 385);
+		Host.Program.Frames(4);
+
+		Assert.Equal(new[] { "https://skichallenge.example.com/news/avatar" }, EngineHost.OpenedUrls);
+	}
+
+	[Fact]
+	public void TheProfileUploaderSendsTheProjectOptionsFolderToTheProfileExchangeServer()
+	{
+		string workingFolder = Directory.GetCurrentDirectory();
+		Host.Program.Setup(dataPath, Path.Combine(dataPath, "persistent"), RuntimePlatform.LinuxPlayer, 800, 480);
+		Host.Program.Boot();
+		try
+		{
+			Host.Program.UploadProfile(Path.Combine(dataPath, "profile"));
+			RunUntil(() => EngineHost.QuitRequested, "the end of the upload");
+		}
+		finally
+		{
+			Directory.SetCurrentDirectory(workingFolder);
+		}
+
+		byte[] data;
+		lock (server.Sync)
+		{
+			data = server.State.Profiles.Values.Single();
+		}
+		LiveAssetArchive profile = ProtobufSerializer.Deserialize<LiveAssetArchive>(EncryptedFiles.Decrypt(data));
+		Assert.Equal(new[] { "Assets/Resources/__CONFIG_PROJECT__/AppSectionEditions.protobuf.bytes" }, profile.Names);
+		Assert.Equal(File.ReadAllBytes(Path.Combine(dataPath, "profile", "ProjectOptions", "AppSectionEditions.protobuf.bytes")), profile.Contents.Single());
+	}
+}
