@@ -38,6 +38,7 @@ namespace App.Flow {
 
 		public override void OnExit() {
 			ServiceLocator.Get<MenuStack>().Pop(this);
+			text = string.Empty;
 			base.OnExit();
 		}
 
