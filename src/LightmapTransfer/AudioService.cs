@@ -19,6 +19,8 @@ namespace LightmapTransfer
 
 		private readonly Dictionary<SoundGroup, float> volumes = new Dictionary<SoundGroup, float>();
 
+		private readonly Dictionary<SoundGroup, float> baseVolumes = new Dictionary<SoundGroup, float>();
+
 		private bool muted;
 
 		private int qualityLevel = 1;
@@ -42,16 +44,25 @@ namespace LightmapTransfer
 		}
 
 		/// <summary>
-		/// The volume a group plays at: 0 while muted, else its set volume (1 until set).
+		/// The game's own level of a group (its mix), which the volume the player set is scaled by.
+		/// </summary>
+		public void SetBaseVolume(SoundGroup group, float level)
+		{
+			baseVolumes[group] = UnityEngine.Mathf.Clamp01(level);
+		}
+
+		/// <summary>
+		/// The volume a group plays at: 0 while muted, else its set volume (1 until set) at the group's base level.
 		/// </summary>
 		public float GetVolume(SoundGroup group)
 		{
 			float volume;
+			float level;
 			if (muted)
 			{
 				return 0f;
 			}
-			return volumes.TryGetValue(group, out volume) ? volume : 1f;
+			return (volumes.TryGetValue(group, out volume) ? volume : 1f) * (baseVolumes.TryGetValue(group, out level) ? level : 1f);
 		}
 
 		public void SetMuted(bool mute)

@@ -45,7 +45,7 @@ public class Game : AppBootstrap
     public override void Initialize()
     {
         base.Initialize();
-        ServiceLocator.Get<AudioService>().SetVolume(AudioService.SoundGroup.MUSIC, 0.5f);
+        ServiceLocator.Get<AudioService>().SetBaseVolume(AudioService.SoundGroup.MUSIC, 0.5f);
         XmlGameSettings xmlGameSettings = (XmlGameSettings)ServiceLocator.Get<TrackCatalog>().Settings;
         ServiceLocator.Get<FbPluginManager>().Invoke("init", new string[]
         {

@@ -194,6 +194,7 @@ namespace App.Registration
 			Localization.SetVariable("edition", edition.Id);
 			Localization.SetVariable("platform", Enum.GetName(typeof(MagicBuildTarget), Global.BuildTarget));
 			Localization.SetVariable("package", trackCatalog.GetPackageName());
+			Localization.Reload();
 		}
 	}
 }

@@ -127,7 +127,7 @@ namespace App.Screens
 			this.ButtonBuy.OnClick = new Action<Button>(this.OnBuyClicked);
 			this.ButtonWallet.OnClick = new Action<Button>(this.OnWalletClicked);
 
-			this.TextMode.SetText(Localization.GetOrDefault(this.TextMode.GetQualifiedId() + "." + this.UserConfig.GameMode, string.Empty));
+			this.TextMode.SetText(Localization.GetOrDefault(((Control)this.TextMode).GetQualifiedId() + "." + this.UserConfig.GameMode, string.Empty));
 
 			if (this.edition.InAppBilling)
 			{
