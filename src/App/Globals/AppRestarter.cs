@@ -125,10 +125,23 @@ namespace App.Globals
 		}
 
 		/// <summary>
-		/// Called each frame for the debug keys.
+		/// Called each frame for the debug keys: the console key with the console's modifier opens or closes the log
+		/// console.
 		/// </summary>
 		public virtual void HandleDebugKey()
 		{
+			if (IsConsoleKeyHeld() && Input.GetKeyDown(KeyCode.BackQuote))
+			{
+				Client.Network.ConsoleState console = ServiceLocator.Get<Client.Network.ConsoleState>();
+				if (console.IsActive())
+				{
+					console.NextState();
+				}
+				else
+				{
+					AddChild(console);
+				}
+			}
 		}
 
 		/// <summary>
