@@ -11,6 +11,7 @@ namespace App.Screens
 	using Magic.Gui.Unity.Controls;
 	using System;
 	using System.Collections.Generic;
+	using System.Linq;
 	using UnityEngine;
 	using Canvas = Magic.Gui.Unity.Controls.Canvas;
 	
@@ -122,7 +123,7 @@ namespace App.Screens
 		{
 			base.OnUpdate();
 
-			if (this.newsSwipe != null && this.CanvasContent != null && this.CanvasContent.isVisible && DeferredExecutor.IsIdle() && !this.IsTransitioning())
+			if (this.newsSwipe != null && this.CanvasContent != null && this.CanvasContent.isVisible && DeferredExecutor.IsIdle() && !this.IsTransitioning() && ServiceLocator.Get<MenuStack>().GetMenuStack().LastOrDefault() == this)
 			{
 				this.newsSwipe.Update();
 			}
