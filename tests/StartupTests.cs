@@ -142,7 +142,7 @@ public class StartupTests : IDisposable
 		LogIn("anna", "secret1");
 		RunUntil(() => EngineHost.ScreenText().Contains("This version of the game is outdated."), "the refusal");
 		ServiceLocator.Get<VersionCheckState>().UpToDate = false;
-		Click("Ok");
+		Click("OK");
 		RunUntil(() => !ServiceLocator.Get<StateNetworkTransfer>().IsActive(), "the version check after the refusal");
 
 		Assert.True(ServiceLocator.Get<VersionCheckState>().UpToDate);
@@ -175,10 +175,10 @@ public class StartupTests : IDisposable
 		Click("OK");
 		RunUntil(() => EngineHost.ScreenText().Contains("New this week: dress up your skier"), "the news");
 
-		EngineHost.Click(400, 300);
+		EngineHost.Click(100, 250);
 		Host.Program.Frames(4);
 		Assert.Empty(EngineHost.OpenedUrls);
-		EngineHost.Click(100, 385);
+		EngineHost.Click(100, 124);
 		Host.Program.Frames(4);
 
 		Assert.Equal(new[] { "https://skichallenge.example.com/news/avatar" }, EngineHost.OpenedUrls);
