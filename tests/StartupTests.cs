@@ -77,7 +77,8 @@ public class StartupTests : IDisposable
 	{
 		Host.Program.Setup(dataPath, Path.Combine(dataPath, "persistent"), RuntimePlatform.LinuxPlayer, 800, 480);
 		Host.Program.Boot();
-		RunUntil(() => Array.IndexOf(Host.Program.InitScenes, Application.loadedLevelName) >= 0 && ServiceLocator.Get<LicenseState>().IsActive(), "the licence screen");
+		RunUntil(() => Array.IndexOf(Host.Program.InitScenes, Application.loadedLevelName) >= 0, "the Init scene");
+		RunUntil(() => ServiceLocator.Get<LicenseState>().IsActive(), "the licence screen");
 	}
 
 	private static void RunUntil(Func<bool> condition, string what)
@@ -114,7 +115,7 @@ public class StartupTests : IDisposable
 		Host.Program.Frames(2);
 		login.TextInputNickname.SetText(nick);
 		login.TextInputPassword.SetText(password);
-		Click("Next");
+		Click("Log in");
 	}
 
 	[Fact]
@@ -150,10 +151,10 @@ public class StartupTests : IDisposable
 	}
 
 	[Fact]
-	public void LiveAssetsFromTheUpdateServerTurnOnTheDressOptionAtTheNextStart()
+	public void LiveAssetsFromTheUpdateServerPutWengenFirstInTheTrackListAtTheNextStart()
 	{
 		LoadConfig();
-		Assert.False(((XmlGameEdition)ServiceLocator.Get<TrackCatalog>().Edition).DressCustomization);
+		Assert.Equal("Kitzbuehel", ServiceLocator.Get<TrackCatalog>().Edition.GetTracks()[0].Name);
 		LiveAssetLoader loader = ServiceLocator.Get<LiveAssetLoader>();
 
 		RunUntil(() =>
@@ -163,7 +164,8 @@ public class StartupTests : IDisposable
 		}, "the live assets");
 		Dispose();
 		LoadConfig();
-		Assert.True(((XmlGameEdition)ServiceLocator.Get<TrackCatalog>().Edition).DressCustomization);
+
+		Assert.Equal(new[] { "Wengen", "Kitzbuehel" }, ServiceLocator.Get<TrackCatalog>().Edition.GetTracks().Select(track => track.Name).ToArray());
 	}
 
 	[Fact]
