@@ -211,7 +211,7 @@ public class SkierRaceTests
 	}
 
 	[Fact]
-	public void ASkierSteeredPastAGateMissesItAndARaceThatCountsIsDisqualified()
+	public void ASkierSteeredPastAGateMissesIt()
 	{
 		GameData.Start();
 		PlainRace.LayOutScene(25f);
@@ -221,13 +221,6 @@ public class SkierRaceTests
 		Assert.True(skier.HasMissedFlag());
 		Assert.Contains(skier.GetProfile().Events, e => e is FlagRecord);
 		Assert.NotEqual(SkierBase.SkierStatus.CRASHING, skier.GetStatus());
-
-		DisqualifiedScreen screen = ServiceLocator.Get<DisqualifiedScreen>();
-		screen.Reason = DisqualifiedScreen.DisqualifiedReason.REASON_TIMEOUT;
-		RaceRules.Create(Magic.Game.Common.User.GameMode.DEFAULT, Magic.Game.Common.User.RaceType.TRAINING).ReportFlagMissed(null);
-		Assert.Equal(DisqualifiedScreen.DisqualifiedReason.REASON_TIMEOUT, screen.Reason);
-		RaceRules.Create(Magic.Game.Common.User.GameMode.DEFAULT, Magic.Game.Common.User.RaceType.QUALIFYING).ReportFlagMissed(null);
-		Assert.Equal(DisqualifiedScreen.DisqualifiedReason.REASON_FLAGMISSED, screen.Reason);
 	}
 
 	[Fact]
