@@ -46,7 +46,7 @@ namespace App.Controls
 			{
 				return;
 			}
-			if (this.GetRun() != null && !this.GetRun().IsStopped() && this.track != null && this.track.World() != null && this.track.World().PhysicsWorld != null)
+			if (this.GetRun() != null && !this.GetRun().IsCrashing() && this.track != null && this.track.World() != null && this.track.World().PhysicsWorld != null)
 			{
 				float num = this.track.World().PhysicsWorld.GetElapsedTime();
 				num = Mathf.Max(num, 0f);

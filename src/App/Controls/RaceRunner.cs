@@ -190,7 +190,7 @@ namespace App.Controls
 			{
 				UnityEngine.Time.timeScale = 99f;
 				this.Controller.Update();
-				if (this.Controller.CameraTargetSkier.IsStopped())
+				if (this.Controller.CameraTargetSkier.IsCrashing())
 				{
 					if (this.isParallelTrack && this.parallelRunCount < 1)
 					{

@@ -22,7 +22,8 @@ namespace App.Requests
 			POINTS,
 			DISTANCE,
 			OWN,
-			QUANTITY
+			QUANTITY,
+			ALL
 		}
 		
 		public struct GhostInfo

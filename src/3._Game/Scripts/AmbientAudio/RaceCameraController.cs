@@ -288,7 +288,7 @@ namespace AmbientAudio {
 			{
 				// FPC
 				if (m_FirstPersonCam != null) {
-					m_FirstPersonCam.IsFirstPersonFlying = m_Target.IsRacing ();
+					m_FirstPersonCam.IsFirstPersonFlying = m_Target.IsBraking ();
 				}
 
 				// Normal

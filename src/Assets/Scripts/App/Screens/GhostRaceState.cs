@@ -80,7 +80,7 @@ namespace App.Screens
             XmlGameUserConfig n = (XmlGameUserConfig) ServiceLocator.Get<UserConfigSection>().GetConfig();
             this.showGhost = n.ShowGhost;
             this.showGhostToggle.SetHighlighted(this.showGhost);
-            if ((this.raceTrack.GhostMode != GetGhostCommand.GhostModes.NOGHOST) && this.ghostModes.Contains(this.raceTrack.GhostMode))
+            if ((this.raceTrack.GhostMode != GetGhostCommand.GhostModes.ALL) && this.ghostModes.Contains(this.raceTrack.GhostMode))
             {
                 this.ghostMode = this.raceTrack.GhostMode;
             }

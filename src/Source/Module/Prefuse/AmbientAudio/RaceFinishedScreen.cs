@@ -238,7 +238,7 @@ namespace AmbientAudio
             }
             this.CanvasMenuBar.isVisible = false;
             this.menuBarVisible = false;
-            this.playerName = raceTrack.World().FocusSkier.Context.Entry.EntryName;
+            this.playerName = raceTrack.World().CameraTargetSkier.Context.Entry.EntryName;
             this.fadeTimer = -1f;
 
             GameObject gameObject = GameObject.Find("EndCamera");

@@ -256,7 +256,7 @@ namespace AmbientAudio
 		{						
 			foreach (var skier in this.Skiers)
 			{
-				if(skier.IsStopped())
+				if(skier.IsCrashing())
 					return false;
 			}
 
@@ -400,7 +400,7 @@ namespace AmbientAudio
 			foreach (var skier in this.Skiers)
 			{
 				if(skier != null)
-					skier.RefreshCustomization();
+					skier.RollAngle();
 			}
 		}
 
@@ -615,7 +615,7 @@ namespace AmbientAudio
 					offset = skierPosition.ToVector3() - focusPosition.ToVector3();
 					if (!skier.IsGhosted && offset.sqrMagnitude > skier.MaxLodDistance * skier.MaxLodDistance)
 					{
-						skier.EnterGhostMode();
+						skier.SlipAngle();
 					}
 					else if (skier.IsGhosted && offset.sqrMagnitude < skier.MaxLodDistance * skier.MaxLodDistance)
 					{
@@ -626,7 +626,7 @@ namespace AmbientAudio
 				{					
 					if (!skier.IsGhosted)
 					{
-						skier.EnterGhostMode();
+						skier.SlipAngle();
 					}
 					if (!this.replayMode && skier == this.FocusSkier)
 					{
@@ -674,9 +674,9 @@ namespace AmbientAudio
 				}
 				if (this.physx.IsPhysicsRunning && skier.PendingPhysics)
 				{
-					skier.EnableRagdoll();
+					skier.BodyLean();
 				}
-				if (skier.IsRacing())
+				if (skier.IsBraking())
 				{
 					racingCount++;
 				}
@@ -767,11 +767,11 @@ namespace AmbientAudio
 			}
 			SkierPhysicsController skier = this.FocusSkier;
 			this.ApplySkierQuality(skier, true);
-			skier.ApplyLodQuality();
+			skier.KneeAngle();
 			skier.SetGhostTarget(target);
 			skier.GetProfile().SetVisible(false);
 			this.ApplySkierQuality(target, false);
-			target.ApplyLodQuality();
+			target.KneeAngle();
 			target.SetGhostTarget(null);
 			target.GetProfile().SetVisible(true);
 			this.cameraController.SetSkier(target);			
