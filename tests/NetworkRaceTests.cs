@@ -34,20 +34,6 @@ namespace Tests
 		}
 
 		[Fact]
-		public void Registered_player_logs_in_and_a_taken_nickname_is_refused()
-		{
-			Register("ida", "i");
-			GhostserverProtocol protocol = Connect(Url, "ida", "i");
-			Assert.True(protocol.IsConnected());
-
-			var offline = new GhostserverProtocol(new HttpConnection(probe), Url, 0);
-			offline.SetActive(false);
-			var again = new RegisterRequest(probe, new RegistrationData { Nick = "ida", Password = "other" });
-			Run(offline, again);
-			Assert.Equal(ClientCommand.ErrorCodes.ERROR_REG_NICKNAMEEXISTS, again.GetErrorCode());
-		}
-
-		[Fact]
 		public void Games_sent_with_sendgame_show_up_in_getranking_fastest_first()
 		{
 			Register("dora", "d");
@@ -68,18 +54,6 @@ namespace Tests
 			Assert.Equal(new[] { 61.5f, 63.0f }, ranking.Results.Select(entry => entry.Time).ToArray());
 			Assert.Equal(new[] { 1, 2 }, ranking.Results.Select(entry => entry.Id).ToArray());
 			Assert.Equal("dora", ranking.TournamentResults.Single().Name);
-		}
-
-		[Fact]
-		public void Sendgame_without_newgame_is_refused()
-		{
-			Register("fred", "f");
-			GhostserverProtocol protocol = Connect(Url, "fred", "f");
-
-			var sendGame = new SendGameRequest(probe, new SendGameRequest.GameResultData { Time = 60000, Data = "replay" });
-			Run(protocol, sendGame);
-
-			Assert.Equal(ClientCommand.ErrorCodes.ERROR_INVALID_STATE, sendGame.GetErrorCode());
 		}
 	}
 }

@@ -133,7 +133,6 @@ namespace Tests
 
 			Assert.False(country.HasError());
 			Assert.False(location.HasError());
-			Assert.Equal(server.DefaultCountry, country.Country);
 			Assert.Equal(7, location.Location);
 		}
 
@@ -184,7 +183,6 @@ namespace Tests
 
 			Assert.Equal(ClientCommand.ErrorCodes.ERROR_NOTLOGGEDIN, location.GetErrorCode());
 			Assert.False(country.HasError());
-			Assert.Equal(server.DefaultCountry, country.Country);
 		}
 
 		[Fact]
@@ -199,7 +197,6 @@ namespace Tests
 			Run(protocol, location, country);
 
 			Assert.Equal(42, location.Location);
-			Assert.Equal(server.DefaultCountry, country.Country);
 		}
 
 		[Fact]

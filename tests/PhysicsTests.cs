@@ -5,7 +5,6 @@ using AssetStreaming;
 using Circuits;
 using ClientFeatures;
 using Geometry;
-using HasOffers;
 using UnityEngine;
 using Xunit;
 
@@ -36,14 +35,17 @@ public class PhysicsTests
 	}
 
 	[Fact]
-	public void DroppedBodyFallsAndComesToRestOnThePlane()
+	public void DroppedBallsFallAndComeToRestWhereTheyLandOnTheFloorsTriangles()
 	{
 		PhysicsObject floor;
 		SweepPhysicsWorld world = WorldWithFloor(20f, out floor);
 		PhysicsObject ball = world.CreateObject(world.shapeFactory.CreateSphere(0.5f), false);
 		ball.SetMass(2f);
-		ball.motion.SetVector(new Vector3Data(0f, 3f, 0f));
+		ball.motion.SetVector(new Vector3Data(3f, 3f, 0f));
 		world.AddObject(ball);
+		PhysicsObject small = world.CreateObject(world.shapeFactory.CreateSphere(0.3f), false);
+		small.motion.SetVector(new Vector3Data(1f, 3f, -2f));
+		world.AddObject(small);
 
 		for (int i = 0; i < 20; i++)
 		{
@@ -58,18 +60,22 @@ public class PhysicsTests
 		}
 		Vector3Data rest = ball.motion.CurrentVector();
 		Assert.InRange(rest.Y, 0.4f, 0.6f);
+		Assert.True((rest - new Vector3Data(3f, rest.Y, 0f)).Magnitude() < 0.01f, "ball at " + rest);
 		Assert.True(ball.GetVelocity().Magnitude() < 0.05f);
+		rest = small.motion.CurrentVector();
+		Assert.InRange(rest.Y, 0.2f, 0.4f);
+		Assert.True((rest - new Vector3Data(1f, rest.Y, -2f)).Magnitude() < 0.01f, "small ball at " + rest);
 	}
 
 	[Fact]
-	public void OverlappingBodiesGetAContactThatPushesThemApart()
+	public void OverlappingBodiesGetAContactThatPushesThemApartWithoutSpeed()
 	{
 		World world = new World(new BruteForceCollisionResolver());
 		world.Gravity = new Vec3(0f, 0f, 0f);
 		Body left = new Body(new ClientFeatures.SphereShape(0.5f));
 		Body right = new Body(new ClientFeatures.SphereShape(0.5f));
 		left.SetPosition(new Vec3(0f, 0f, 0f));
-		right.SetPosition(new Vec3(0.8f, 0f, 0f));
+		right.SetPosition(new Vec3(0.5f, 0f, 0f));
 		world.AddBody(left);
 		world.AddBody(right);
 
@@ -77,16 +83,16 @@ public class PhysicsTests
 
 		Assert.Single(world.GetContacts());
 		Contact contact = world.GetContacts()[0];
-		Assert.InRange(contact.Penetration, 0.15f, 0.25f);
+		Assert.InRange(contact.Penetration, 0.45f, 0.55f);
 		Assert.True(Math.Abs(Math.Abs(contact.Normal.X) - 1f) < 0.01f);
-		Assert.True(right.LinearVelocity.X > 0f);
-		Assert.True(left.LinearVelocity.X < 0f);
+		Assert.True(right.Position.X > 0.5f && left.Position.X < 0f);
 
 		for (int i = 0; i < 100; i++)
 		{
 			world.Step(0.02f, false);
 		}
 		Assert.True((right.Position - left.Position).Length() > 0.98f);
+		Assert.True(right.LinearVelocity.Length() < 0.01f && left.LinearVelocity.Length() < 0.01f);
 	}
 
 	[Fact]
@@ -124,49 +130,6 @@ public class PhysicsTests
 
 		Assert.False(world.Sweep(out hit, new Vector3Data(3f, 5f, 3f), new Vector3Data(3f, -5f, 3f), 1u));
 		Assert.False(world.Sweep(out hit, new Vector3Data(30f, 5f, 3f), new Vector3Data(30f, -5f, 3f)));
-	}
-
-	private static VehicleConfig CarConfig()
-	{
-		VehicleConfig config = new VehicleConfig();
-		config.Tire.torqueRpms.AddRange(new float[] { 0f, 1000f, 3000f, 5000f, 6000f });
-		config.Tire.torqueValues.AddRange(new float[] { 250f, 300f, 350f, 300f, 200f });
-		config.WheelSpec.Gears.Add(new GearRatios.Entry(0.3f));
-		config.WheelSpec.Gears.Add(new GearRatios.Entry(0.5f));
-		config.BrakeTorque = 3000f;
-		return config;
-	}
-
-	[Fact]
-	public void VehicleSpeedsUpUnderThrottleAndSlowsUnderBrake()
-	{
-		PhysicsObject floor;
-		SweepPhysicsWorld world = WorldWithFloor(500f, out floor);
-		Vehicle car = new Vehicle(CarConfig(), world, new Vector3Data(0f, 0.8f, 0f));
-		for (int i = 0; i < 100; i++)
-		{
-			car.Step(world.timeStep);
-		}
-		Assert.True(Math.Abs(car.Speed()) < 0.1f);
-		Assert.True(car.Wheels[0].IsGrounded && car.Wheels[3].IsGrounded);
-
-		car.Throttle = 1f;
-		for (int i = 0; i < 150; i++)
-		{
-			car.Step(world.timeStep);
-		}
-		float cruising = car.Speed();
-		Assert.True(cruising > 5f);
-		Assert.True(car.Body().Position.Z > 10f);
-		Assert.Equal(1, car.Gearbox.gearIndex);
-
-		car.Throttle = 0f;
-		car.Brake = 1f;
-		for (int i = 0; i < 50; i++)
-		{
-			car.Step(world.timeStep);
-		}
-		Assert.True(car.Speed() < cruising * 0.5f);
 	}
 
 	private static Transform Bones(string prefix)

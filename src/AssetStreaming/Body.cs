@@ -154,22 +154,6 @@ namespace AssetStreaming
 			}
 		}
 
-		public Vec3 Force
-		{
-			get
-			{
-				return this.force;
-			}
-		}
-
-		public Vec3 Torque
-		{
-			get
-			{
-				return this.torque;
-			}
-		}
-
 		public Shape GetShape()
 		{
 			return this.shape;

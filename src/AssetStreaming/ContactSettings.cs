@@ -15,8 +15,6 @@ namespace AssetStreaming
 		/// </summary>
 		public float BiasFactor = 0.25f;
 
-		public float MaximumBias = 10f;
-
 		public int Iterations = 10;
 
 		public void SetAllowedPenetration(float penetration)

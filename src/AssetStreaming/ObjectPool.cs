@@ -21,17 +21,6 @@ namespace AssetStreaming
 			this.create = create;
 		}
 
-		public int Count
-		{
-			get
-			{
-				lock (this.items)
-				{
-					return this.items.Count;
-				}
-			}
-		}
-
 		public T Rent()
 		{
 			lock (this.items)

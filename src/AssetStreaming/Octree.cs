@@ -79,14 +79,6 @@ namespace AssetStreaming
 			}
 		}
 
-		public BoundingBox RootBox
-		{
-			get
-			{
-				return this.root.Box;
-			}
-		}
-
 		internal static BoundingBox TriangleBox(Vec3[] vertices, ref TriangleVertexIndices triangle)
 		{
 			BoundingBox box = BoundingBox.Empty;

@@ -15,8 +15,6 @@ namespace AssetStreaming
 
 		public static readonly Vec3 Zero = new Vec3(0f, 0f, 0f);
 
-		public static readonly Vec3 Up = new Vec3(0f, 1f, 0f);
-
 		public static readonly Vec3 MinValue = new Vec3(float.MinValue, float.MinValue, float.MinValue);
 
 		public static readonly Vec3 MaxValue = new Vec3(float.MaxValue, float.MaxValue, float.MaxValue);
@@ -53,12 +51,6 @@ namespace AssetStreaming
 				this.Y *= inverse;
 				this.Z *= inverse;
 			}
-		}
-
-		public static Vec3 Normalized(Vec3 vector)
-		{
-			vector.Normalize();
-			return vector;
 		}
 
 		public static void Add(ref Vec3 left, ref Vec3 right, out Vec3 result)
@@ -127,13 +119,6 @@ namespace AssetStreaming
 			result.X = x;
 			result.Y = y;
 			result.Z = z;
-		}
-
-		public static Vec3 Transform(Vec3 vector, Mat3 matrix)
-		{
-			Vec3 result;
-			Vec3.Transform(ref vector, ref matrix, out result);
-			return result;
 		}
 
 		/// <summary>

@@ -6,7 +6,7 @@ namespace AssetStreaming
 {
 	/// <summary>
 	/// Rigid-body world: moves its bodies under forces and gravity, finds their contacts through its collision resolver and
-	/// solves them (and its joints) with impulses. Trigger bodies stay where they are put and only report contacts.
+	/// solves them with impulses. Trigger bodies stay where they are put and only report contacts.
 	/// </summary>
 	public class World
 	{
@@ -27,8 +27,6 @@ namespace AssetStreaming
 
 		private readonly List<Contact> contacts = new List<Contact>();
 
-		private readonly List<Joint> joints = new List<Joint>();
-
 		private readonly ContactSettings contactSettings = new ContactSettings();
 
 		private float angularDamping;
@@ -40,11 +38,6 @@ namespace AssetStreaming
 			this.collisionResolver = collisionResolver;
 			this.bodiesView = this.bodies.AsReadOnly();
 			this.collisionResolver.AddContactResolved(new ContactResolvedHandler(this.OnContactResolved));
-		}
-
-		public CollisionResolver GetCollisionResolver()
-		{
-			return this.collisionResolver;
 		}
 
 		public ContactSettings GetContactSettings()
@@ -79,18 +72,7 @@ namespace AssetStreaming
 				return false;
 			}
 			this.collisionResolver.ShouldPair(body);
-			this.joints.RemoveAll(joint => joint.Body1 == body || joint.Body2 == body);
 			return true;
-		}
-
-		public void AddJoint(Joint joint)
-		{
-			this.joints.Add(joint);
-		}
-
-		public bool RemoveJoint(Joint joint)
-		{
-			return this.joints.Remove(joint);
 		}
 
 		/// <summary>
@@ -128,20 +110,16 @@ namespace AssetStreaming
 			{
 				contact.PrepareForIteration(timeStep);
 			}
-			foreach (Joint joint in this.joints)
-			{
-				joint.PrepareForIteration(timeStep);
-			}
 			for (int i = 0; i < this.contactSettings.Iterations; i++)
 			{
 				foreach (Contact contact in this.contacts)
 				{
 					contact.Iterate();
 				}
-				foreach (Joint joint in this.joints)
-				{
-					joint.Iterate();
-				}
+			}
+			foreach (Contact contact in this.contacts)
+			{
+				contact.Separate();
 			}
 			foreach (Body body in this.bodies)
 			{

@@ -13,15 +13,6 @@ namespace Circuits
 		public class Entry
 		{
 			public float Ratio;
-
-			public Entry()
-			{
-			}
-
-			public Entry(float ratio)
-			{
-				this.Ratio = ratio;
-			}
 		}
 
 		public List<Entry> Gears = new List<Entry>();

@@ -5,6 +5,5 @@ namespace Circuits
 	/// </summary>
 	public interface ICapsuleShape
 	{
-		void SetDimensions(float radius, float length);
 	}
 }

@@ -5,10 +5,5 @@ namespace Circuits
 	/// </summary>
 	public interface ICompoundShape
 	{
-		void AddChild(CollisionShape shape, Geometry.Vector3Data position, Geometry.RotationData rotation);
-
-		void RemoveChild(CollisionShape shape);
-
-		void Build();
 	}
 }

@@ -5,8 +5,5 @@ namespace Circuits
 	/// </summary>
 	public interface IMeshOctreeShape
 	{
-		bool AddMesh(UnityEngine.Mesh mesh, UnityEngine.Transform transform);
-
-		void Build();
 	}
 }

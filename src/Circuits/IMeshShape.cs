@@ -5,6 +5,5 @@ namespace Circuits
 	/// </summary>
 	public interface IMeshShape
 	{
-		bool SetFromMesh(UnityEngine.Mesh mesh, UnityEngine.Transform transform);
 	}
 }

@@ -5,6 +5,5 @@ namespace Circuits
 	/// </summary>
 	public interface IPointShape
 	{
-		void SetPoint(Geometry.Vector3Data point);
 	}
 }

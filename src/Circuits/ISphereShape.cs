@@ -5,6 +5,5 @@ namespace Circuits
 	/// </summary>
 	public interface ISphereShape
 	{
-		void SetRadius(float radius);
 	}
 }

@@ -9,14 +9,6 @@ namespace ClientFeatures
 
 		private static readonly object sync = new object();
 
-		public static bool IsInitialized
-		{
-			get
-			{
-				return CollisionSetup.initialized;
-			}
-		}
-
 		public static void Initialize()
 		{
 			lock (CollisionSetup.sync)

@@ -36,8 +36,6 @@ namespace ClientFeatures
 
 		private float massTangent;
 
-		private float bias;
-
 		private float restitutionBias;
 
 		private float friction;
@@ -47,14 +45,6 @@ namespace ClientFeatures
 		private float accumulatedTangent;
 
 		private ContactSettings settings;
-
-		public float AccumulatedNormalImpulse
-		{
-			get
-			{
-				return this.accumulatedNormal;
-			}
-		}
 
 		public void Initialize(Body body1, Body body2, Vec3 point1, Vec3 point2, Vec3 normal, float penetration, ContactSettings settings)
 		{
@@ -113,15 +103,13 @@ namespace ClientFeatures
 			this.restitutionBias = (normalVelocity < -1f) ? (-restitution * normalVelocity) : 0f;
 			bool sliding = this.tangent.LengthSquared() > 0f && Math.Abs(Vec3.Dot(relativeVelocity, this.tangent)) > 0.1f;
 			this.friction = sliding ? ((material1.KineticFriction + material2.KineticFriction) * 0.5f) : ((material1.StaticFriction + material2.StaticFriction) * 0.5f);
-			float depth = this.Penetration - this.settings.AllowedPenetration;
-			this.bias = (depth > 0f) ? Math.Min(this.settings.BiasFactor * depth / timeStep, this.settings.MaximumBias) : 0f;
 		}
 
 		public void Iterate()
 		{
 			Vec3 relativeVelocity = this.RelativeVelocity();
 			float normalVelocity = Vec3.Dot(ref relativeVelocity, ref this.Normal);
-			float impulse = this.massNormal * (-normalVelocity + Math.Max(this.restitutionBias, this.bias));
+			float impulse = this.massNormal * (-normalVelocity + this.restitutionBias);
 			float previous = this.accumulatedNormal;
 			this.accumulatedNormal = Math.Max(previous + impulse, 0f);
 			impulse = this.accumulatedNormal - previous;
@@ -138,6 +126,23 @@ namespace ClientFeatures
 			this.accumulatedTangent = Math.Max(-limit, Math.Min(limit, previous + tangentImpulse));
 			tangentImpulse = this.accumulatedTangent - previous;
 			this.Apply(this.tangent * tangentImpulse);
+		}
+
+		/// <summary>
+		/// Moves the bodies apart by a share of the penetration beyond the allowed one, leaving their speeds as they are.
+		/// </summary>
+		public void Separate()
+		{
+			float inverseMass1 = (this.Body1.IsStatic || !this.Body1.IsActive()) ? 0f : this.Body1.InverseMass;
+			float inverseMass2 = (this.Body2.IsStatic || !this.Body2.IsActive()) ? 0f : this.Body2.InverseMass;
+			float depth = this.Penetration - this.settings.AllowedPenetration;
+			if (depth <= 0f || inverseMass1 + inverseMass2 <= 0f)
+			{
+				return;
+			}
+			Vec3 push = this.Normal * (this.settings.BiasFactor * depth / (inverseMass1 + inverseMass2));
+			this.Body1.Position -= push * inverseMass1;
+			this.Body2.Position += push * inverseMass2;
 		}
 
 		private void Apply(Vec3 impulse)

@@ -44,12 +44,22 @@ namespace ClientFeatures
 			point = Vec3.Zero;
 			normal = Vec3.Zero;
 			penetration = 0f;
-			shape1.SupportCenter(out v01);
-			Vec3.Transform(ref v01, ref orientation1, out v01);
-			Vec3.Add(ref position1, ref v01, out v01);
 			shape2.SupportCenter(out v02);
 			Vec3.Transform(ref v02, ref orientation2, out v02);
 			Vec3.Add(ref position2, ref v02, out v02);
+			if (shape1 is MeshShape)
+			{
+				// Search from the triangle's point nearest the other shape: the contact is then found along the triangle's normal.
+				Vec3.Subtract(ref v02, ref position1, out temp1);
+				Vec3.TransposedTransform(ref temp1, ref orientation1, out temp1);
+				((MeshShape)shape1).ClosestPoint(ref temp1, out v01);
+			}
+			else
+			{
+				shape1.SupportCenter(out v01);
+			}
+			Vec3.Transform(ref v01, ref orientation1, out v01);
+			Vec3.Add(ref position1, ref v01, out v01);
 			Vec3.Subtract(ref v02, ref v01, out v0);
 			if (v0.IsNearlyZero())
 			{
@@ -166,6 +176,12 @@ namespace ClientFeatures
 					penetration = Vec3.Dot(ref v4, ref normal);
 					if (delta <= ContactDetector.CollideEpsilon || penetration <= 0f || phase2 > ContactDetector.MaximumIterations)
 					{
+						if (hit && shape1 is MeshShape)
+						{
+							// On a triangle the contact lies where the search started: under the other shape.
+							point = v01;
+							return true;
+						}
 						if (hit)
 						{
 							Vec3.Cross(ref v1, ref v2, out temp1);

@@ -75,6 +75,53 @@ namespace ClientFeatures
 			normal = this.currentNormal;
 		}
 
+		/// <summary>
+		/// The point of the current triangle nearest to the point (both in the shape's frame).
+		/// </summary>
+		public void ClosestPoint(ref Vec3 point, out Vec3 result)
+		{
+			Vec3 ab = this.currentB - this.currentA;
+			Vec3 ac = this.currentC - this.currentA;
+			float d1 = Vec3.Dot(ab, point - this.currentA);
+			float d2 = Vec3.Dot(ac, point - this.currentA);
+			float d3 = Vec3.Dot(ab, point - this.currentB);
+			float d4 = Vec3.Dot(ac, point - this.currentB);
+			float d5 = Vec3.Dot(ab, point - this.currentC);
+			float d6 = Vec3.Dot(ac, point - this.currentC);
+			float va = d3 * d6 - d5 * d4;
+			float vb = d5 * d2 - d1 * d6;
+			float vc = d1 * d4 - d3 * d2;
+			if (d1 <= 0f && d2 <= 0f)
+			{
+				result = this.currentA;
+			}
+			else if (d3 >= 0f && d4 <= d3)
+			{
+				result = this.currentB;
+			}
+			else if (d6 >= 0f && d5 <= d6)
+			{
+				result = this.currentC;
+			}
+			else if (vc <= 0f && d1 >= 0f && d3 <= 0f)
+			{
+				result = this.currentA + ab * (d1 / (d1 - d3));
+			}
+			else if (vb <= 0f && d2 >= 0f && d6 <= 0f)
+			{
+				result = this.currentA + ac * (d2 / (d2 - d6));
+			}
+			else if (va <= 0f && d4 >= d3 && d5 >= d6)
+			{
+				result = this.currentB + (this.currentC - this.currentB) * ((d4 - d3) / ((d4 - d3) + (d5 - d6)));
+			}
+			else
+			{
+				float inverse = 1f / (va + vb + vc);
+				result = this.currentA + ab * (vb * inverse) + ac * (vc * inverse);
+			}
+		}
+
 		public override void SupportMapping(ref Vec3 direction, out Vec3 result)
 		{
 			float a = Vec3.Dot(ref this.currentA, ref direction);

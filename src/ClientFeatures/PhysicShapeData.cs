@@ -48,15 +48,6 @@ namespace ClientFeatures
 			}
 		}
 
-		public int TriangleCount
-		{
-			get
-			{
-				this.EnsureGrid();
-				return this.triangles.Length;
-			}
-		}
-
 		private void EnsureGrid()
 		{
 			if (this.grid != null)

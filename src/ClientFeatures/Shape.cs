@@ -14,22 +14,6 @@ namespace ClientFeatures
 
 		protected Vec3 geometricCenter = Vec3.Zero;
 
-		public Mat3 Inertia
-		{
-			get
-			{
-				return this.inertia;
-			}
-		}
-
-		public float Mass
-		{
-			get
-			{
-				return this.mass;
-			}
-		}
-
 		/// <summary>
 		/// The point of the shape farthest along the direction.
 		/// </summary>

@@ -18,14 +18,6 @@ namespace ClientFeatures
 			Shape.CalculateMassInertia(this, out center, out inertia);
 		}
 
-		public float Radius
-		{
-			get
-			{
-				return this.radius;
-			}
-		}
-
 		public override void SupportMapping(ref Vec3 direction, out Vec3 result)
 		{
 			result = direction;

@@ -12,12 +12,6 @@ namespace Configuration
 
 		private readonly string keyId;
 
-		public ConnectionCipher(string keyId, byte[] key)
-		{
-			this.keyId = keyId;
-			this.key = (byte[])key.Clone();
-		}
-
 		public string GetKeyId()
 		{
 			return this.keyId;

@@ -27,8 +27,6 @@ namespace Geometry
 
 		public static readonly DMatrix3 Identity = new DMatrix3(1f, 1f, 1f);
 
-		public static readonly DMatrix3 Zero = new DMatrix3(0f, 0f, 0f);
-
 		public DMatrix3(float m11, float m12, float m13, float m21, float m22, float m23, float m31, float m32, float m33)
 		{
 			this.M11 = m11;
@@ -98,11 +96,6 @@ namespace Geometry
 				return new Vector3Data(this.M21, this.M22, this.M23);
 			}
 			return new Vector3Data(this.M31, this.M32, this.M33);
-		}
-
-		public DMatrix3 Transposed()
-		{
-			return new DMatrix3(this.M11, this.M21, this.M31, this.M12, this.M22, this.M32, this.M13, this.M23, this.M33);
 		}
 
 		public static DMatrix3 FromQuaternion(UnityEngine.Quaternion rotation)

@@ -18,12 +18,6 @@ namespace Geometry
 
 		public int Columns { get; private set; }
 
-		public double this[int row, int column]
-		{
-			get { return values[row, column]; }
-			set { values[row, column] = value; }
-		}
-
 		/// <summary>
 		/// Sets the size; all elements become zero.
 		/// </summary>

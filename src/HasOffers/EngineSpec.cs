@@ -1,10 +1,9 @@
 namespace HasOffers
 {
 	/// <summary>
-	/// The engine part a vehicle carries, by name (its figures are in the vehicle's EngineData).
+	/// The engine part a vehicle carries (its figures are in the vehicle's EngineData).
 	/// </summary>
 	public class EngineSpec
 	{
-		public string Name = string.Empty;
 	}
 }

@@ -23,19 +23,6 @@ namespace LightmapTransfer
 
 		private int qualityLevel = 1;
 
-		/// <summary>
-		/// 0 plays the fewest sounds, 2 the most.
-		/// </summary>
-		public int QualityLevel
-		{
-			get { return qualityLevel; }
-		}
-
-		public bool IsMuted
-		{
-			get { return muted; }
-		}
-
 		public void SetVolume(SoundGroup group, float volume)
 		{
 			volumes[group] = UnityEngine.Mathf.Clamp01(volume);

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Configuration;
 
 namespace LightmapTransfer
 {
@@ -8,24 +7,8 @@ namespace LightmapTransfer
 	/// </summary>
 	public interface ITrackingListener
 	{
-		/// <summary>
-		/// A state of the application started or stopped.
-		/// </summary>
-		void OnLifecycleMessage(GameMessage message);
-
-		/// <summary>
-		/// A session of the application started or ended.
-		/// </summary>
-		void OnSessionMessage(GameMessage message);
-
 		void LogEvent(string eventName, Dictionary<string, string> parameters = null);
 
-		void LogTimedEvent(string eventName, Dictionary<string, string> parameters = null);
-
-		void EndTimedEvent(string eventName);
-
 		void LogPageView();
-
-		void ReportError(string errorId, string message, string exceptionClass);
 	}
 }

@@ -50,11 +50,6 @@ namespace LightmapTransfer
 			this.SetSamples(samples);
 		}
 
-		public PathSegment(List<Vector3Data> samples)
-		{
-			this.SetSamples(samples);
-		}
-
 		private void SetSamples(List<Vector3Data> samples)
 		{
 			this.Points = new float[samples.Count * 3];

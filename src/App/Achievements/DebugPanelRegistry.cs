@@ -15,18 +15,5 @@ namespace App.Achievements
 		{
 			this.panels[name] = panel;
 		}
-
-		public void SetVisible(string name, bool visible)
-		{
-			IDebugPanel panel;
-			if (this.panels.TryGetValue(name, out panel))
-			{
-				panel.SetDebugVisible(visible);
-			}
-			else
-			{
-				Global.LogWarning("DebugPanelRegistry: no debug view '" + name + "'", null);
-			}
-		}
 	}
 }

@@ -5,6 +5,5 @@ namespace App.Achievements
 	/// </summary>
 	public interface IDebugPanel
 	{
-		void SetDebugVisible(bool visible);
 	}
 }

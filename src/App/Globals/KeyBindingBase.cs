@@ -18,10 +18,5 @@ namespace App.Globals
 		{
 			get { return key; }
 		}
-
-		public bool IsRepeated
-		{
-			get { return repeated; }
-		}
 	}
 }

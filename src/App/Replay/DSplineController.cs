@@ -20,14 +20,6 @@ namespace App.Replay
 			}
 		}
 
-		public int NodeCount
-		{
-			get
-			{
-				return this.nodes.Count;
-			}
-		}
-
 		/// <summary>
 		/// The control points, in world coordinates or relative to this object.
 		/// </summary>
