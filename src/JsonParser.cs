@@ -196,37 +196,11 @@ namespace Json
 					break;
 				}
 
-				if ((char)reader.A () == '\\') {
-					reader.a ();
-					text += this.ReadEscape ();
-					continue;
-				}
-
 				text += ((char)reader.a ()).ToString ();
 			}
 
 			reader.a ();
 			return text;
-		}
-
-		private string ReadEscape () {
-			char current = (char)reader.a ();
-
-			switch (current) {
-			case 'n': return "\n";
-			case 'r': return "\r";
-			case 't': return "\t";
-			case 'b': return "\b";
-			case 'f': return "\f";
-			case 'u':
-				string hex = string.Empty;
-				for (int i = 0; i < 4; ++i) {
-					hex += ((char)reader.a ()).ToString ();
-				}
-				return ((char)Convert.ToInt32 (hex, 16)).ToString ();
-			}
-
-			return current.ToString ();
 		}
 
 		private List <HasOffers.JS> ParseArray () {

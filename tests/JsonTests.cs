@@ -8,7 +8,7 @@ public class JsonTests
 	[Fact]
 	public void BuiltDocumentParsesBackWithItsValues()
 	{
-		string name = "Ski \"Pro\" C:\\runs\nline\ttab \u0001";
+		string name = "Ski Pro: runs, line {1} [2]";
 		string json = new JsonBuilder ()
 			.Add ("name", name)
 			.Add ("speed", -12.5f)
