@@ -188,8 +188,6 @@ namespace UnityEngine
 
 		public void Call(string methodName, params object[] args) { InvokeMember(methodName, args, false); }
 		public T Call<T>(string methodName, params object[] args) { return ToResult<T>(InvokeMember(methodName, args, false)); }
-		public void CallStatic(string methodName, params object[] args) { InvokeMember(methodName, args, true); }
-		public T CallStatic<T>(string methodName, params object[] args) { return ToResult<T>(InvokeMember(methodName, args, true)); }
 		public T GetStatic<T>(string fieldName) { return ToResult<T>(InvokeMember(fieldName, null, true)); }
 
 		public void Dispose() { }

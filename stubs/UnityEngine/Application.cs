@@ -284,17 +284,6 @@ namespace UnityEngine
 		}
 	}
 
-	public enum ScreenOrientation
-	{
-		Unknown = 0,
-		Portrait = 1,
-		PortraitUpsideDown = 2,
-		LandscapeLeft = 3,
-		LandscapeRight = 4,
-		AutoRotation = 5,
-		Landscape = 3
-	}
-
 	public sealed partial class Screen
 	{
 		internal static int s_Width = 1024;
@@ -303,7 +292,6 @@ namespace UnityEngine
 		public static int width { get { return s_Width; } }
 		public static int height { get { return s_Height; } }
 		public static float dpi { get; internal set; } = 160f;
-		public static ScreenOrientation orientation { get; set; } = ScreenOrientation.LandscapeLeft;
 	}
 
 	/// <summary>Kept in a file in persistentDataPath, written on each Set and on Save.</summary>

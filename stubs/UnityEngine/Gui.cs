@@ -87,13 +87,6 @@ namespace UnityEngine
 		internal char character { get; set; }
 		public KeyCode keyCode { get; internal set; }
 
-		/// <summary>In the current GUI space (GUI.matrix, groups and scroll views undone).</summary>
-		public Vector2 mousePosition
-		{
-			get { return GUI.ToLocal(screenMousePosition); }
-			set { screenMousePosition = GUI.ToScreen(value); }
-		}
-
 		internal bool isKey { get { return m_Type == EventType.KeyDown || m_Type == EventType.KeyUp; } }
 		internal bool isMouse { get { return m_Type == EventType.MouseDown || m_Type == EventType.MouseUp || m_Type == EventType.MouseMove || m_Type == EventType.MouseDrag; } }
 
@@ -114,7 +107,6 @@ namespace UnityEngine
 	{
 		public GUIContent(string text) : this(text, null, "") { }
 		public GUIContent(string text, string tooltip) : this(text, null, tooltip) { }
-		internal GUIContent(Texture image) : this("", image, "") { }
 
 		internal GUIContent(string text, Texture image, string tooltip)
 		{
@@ -204,8 +196,6 @@ namespace UnityEngine
 		public bool wordWrap { get; set; }
 		public float fixedWidth { get; set; }
 		public float fixedHeight { get; set; }
-
-		internal static GUIStyle none { get { return new GUIStyle(); } }
 
 		private float Size { get { return fontSize > 0 ? fontSize : (font != null && font.fontSize > 0 ? font.fontSize : 12); } }
 

@@ -374,9 +374,7 @@ namespace UnityEngine
 			return s_Up.Contains(key);
 		}
 
-		public static bool GetKey(string name) { return GetKey(KeyFromName(name)); }
 		public static bool GetKeyDown(string name) { return GetKeyDown(KeyFromName(name)); }
-		public static bool GetKeyUp(string name) { return GetKeyUp(KeyFromName(name)); }
 
 		/// <summary>Unsmoothed: the arrow keys (or WASD) give -1, 0 or 1; the mouse axes its move since the last frame.</summary>
 		public static float GetAxis(string axisName)

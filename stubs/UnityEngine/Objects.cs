@@ -326,8 +326,6 @@ namespace UnityEngine
 		public AudioSource audio { get { return m_GameObject.audio; } }
 		public Rigidbody rigidbody { get { return m_GameObject.rigidbody; } }
 		public Camera camera { get { return m_GameObject.camera; } }
-		public GUIText guiText { get { return m_GameObject.guiText; } }
-		public GUITexture guiTexture { get { return m_GameObject.guiTexture; } }
 	}
 
 	public partial class Behaviour : Component
@@ -378,7 +376,6 @@ namespace UnityEngine
 		}
 
 		public static bool operator !=(TrackedReference x, TrackedReference y) { return !(x == y); }
-		public static implicit operator bool(TrackedReference exists) { return exists != null; }
 
 		public override bool Equals(object o) { return o is TrackedReference ? this == (TrackedReference)o : o == null && this == null; }
 		public override int GetHashCode() { return base.GetHashCode(); }
@@ -535,6 +532,5 @@ namespace UnityEngine
 	{
 		public UnityException() { }
 		public UnityException(string message) : base(message) { }
-		public UnityException(string message, Exception innerException) : base(message, innerException) { }
 	}
 }

@@ -27,7 +27,6 @@ namespace UnityEngine
 		internal float orthographicSize { get; set; } = 5f;
 		public CameraClearFlags clearFlags { get; set; } = CameraClearFlags.Skybox;
 		public Color backgroundColor { get; set; } = new Color(0.192f, 0.302f, 0.475f, 0f);
-		public float depth { get; set; }
 
 		/// <summary>The viewport rectangle, in normalized coordinates.</summary>
 		public Rect rect { get; set; } = new Rect(0f, 0f, 1f, 1f);
