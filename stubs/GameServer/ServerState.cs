@@ -130,7 +130,6 @@ namespace GameServerStandIn
 		public Player Opponent;
 		public int Track;
 		public int Weather;
-		public int Laps = 1;
 		public bool Accepted;
 		public bool Declined;
 		public int RaceClass;
@@ -156,11 +155,6 @@ namespace GameServerStandIn
 
 				return ChallengerTimeMs <= OpponentTimeMs ? Challenger : Opponent;
 			}
-		}
-
-		public int TimeOf(Player player)
-		{
-			return player == Challenger ? ChallengerTimeMs : OpponentTimeMs;
 		}
 	}
 
