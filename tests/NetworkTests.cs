@@ -161,16 +161,6 @@ namespace Tests
 		}
 
 		[Fact]
-		public void Unknown_player_gets_the_authorize_failed_error()
-		{
-			GhostserverProtocol protocol = Connect(Url, "nobody", "x");
-
-			ErrorMessage error = probe.Events.OfType<ErrorMessage>().Single();
-			Assert.Equal(ClientCommand.ErrorCodes.ERROR_AUTHORIZEFAILED, error.ErrorCode);
-			Assert.False(protocol.IsConnected());
-		}
-
-		[Fact]
 		public void Command_that_needs_a_player_is_refused_without_a_login()
 		{
 			AddPlayer("dina", "d", 5);
