@@ -131,7 +131,6 @@ namespace GameServerStandIn
 		public Player Opponent;
 		public int Track;
 		public int Weather;
-		public int Laps = 1;
 		public bool Accepted;
 		public bool Declined;
 		public int RaceClass;
@@ -157,11 +156,6 @@ namespace GameServerStandIn
 
 				return ChallengerTimeMs <= OpponentTimeMs ? Challenger : Opponent;
 			}
-		}
-
-		public int TimeOf(Player player)
-		{
-			return player == Challenger ? ChallengerTimeMs : OpponentTimeMs;
 		}
 	}
 
