@@ -334,8 +334,8 @@ public class AppTests : IDisposable
 		{
 			transfer.EnqueueCommand(request);
 			menu.PushState<StateNetworkTransfer>();
-			RunUntil(() => request.HasError() && EngineHost.FindDrawn("Ok") != null, "the error of " + request.GetCommandName());
-			Click("Ok");
+			RunUntil(() => request.HasError() && EngineHost.FindDrawn("OK") != null, "the error of " + request.GetCommandName());
+			Click("OK");
 			Assert.False(transfer.IsActive());
 			Assert.False(ServiceLocator.IsInputBlocked());
 		}
