@@ -1,4 +1,4 @@
-// Stand-in of the game's server: the console program, `dotnet run --project stubs/GameServer -- <port> [data folder]`.
+// Stand-in of the game's server: the console program, `dotnet run --project stubs/GameServer -- <port> [options]`.
 using System;
 using System.IO;
 using System.Threading;
@@ -12,13 +12,31 @@ namespace GameServerStandIn
 			int port;
 			if (args.Length < 1 || !int.TryParse(args[0], out port) || port <= 0 || port > 65535)
 			{
-				Console.Error.WriteLine("usage: GameServer <port> [data folder]");
+				Console.Error.WriteLine("usage: GameServer <port> [--version <product identifier>/<main bundle version>] [--updates <folder>] [--data <folder>]");
 				return 2;
 			}
 
 			var server = new GameServer();
+			server.UpdatesFolder = GameServer.FindUpdatesFolder();
+			// The game's data folder, whose in-app products the redeem answers: by default the one that holds the updates.
+			string data = server.UpdatesFolder != null ? Path.GetDirectoryName(server.UpdatesFolder) : null;
+			for (int i = 1; i + 1 < args.Length; i += 2)
+			{
+				if (args[i] == "--version")
+				{
+					server.CurrentVersionHash = GameServer.VersionHash(args[i + 1]);
+				}
+				else if (args[i] == "--updates")
+				{
+					server.UpdatesFolder = args[i + 1];
+				}
+				else if (args[i] == "--data")
+				{
+					data = args[i + 1];
+				}
+			}
+
 			server.Log = Console.WriteLine;
-			string data = args.Length > 1 ? args[1] : FindDataFolder();
 			if (data != null)
 			{
 				server.LoadProducts(data);
@@ -31,19 +49,6 @@ namespace GameServerStandIn
 			stop.WaitOne();
 			server.Stop();
 			return 0;
-		}
-
-		/// <summary>The game's data folder: data/ in the current folder or above it.</summary>
-		private static string FindDataFolder()
-		{
-			for (string dir = Directory.GetCurrentDirectory(); dir != null; dir = Path.GetDirectoryName(dir))
-			{
-				if (File.Exists(Path.Combine(dir, "data", "Resources", "__PRECACHED_BUNDLES__", "AppConfig", "InAppBilling.xml")))
-				{
-					return Path.Combine(dir, "data");
-				}
-			}
-			return null;
 		}
 	}
 }
