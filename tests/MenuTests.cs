@@ -98,4 +98,92 @@ public partial class AppTests
 			Global.CachedSettings.GsRuntimeFlags[(int)AdConfig.TestMode] = false;
 		}
 	}
+
+	[Fact]
+	public void TheOptionsChangedStayAppliedAfterARestartWithTheSameFolders()
+	{
+		StartGame();
+		AcceptLicenceAndLocation();
+		Click("Options");
+		Click("Language");
+		Click("Musik");
+		Click("Vibration");
+		Click("Zurück");
+
+		EngineHost.Reset();
+		Host.Program.Setup(dataPath, Path.Combine(dataPath, "persistent"), RuntimePlatform.LinuxPlayer, 800, 480);
+		Host.Program.Boot();
+		RunUntil(() => Array.IndexOf(Host.Program.InitScenes, Application.loadedLevelName) >= 0 && ServiceLocator.Get<App.Achievements.MainMenuScreen>().IsActive(), "the main menu after the restart");
+		Host.Program.Frame();
+		Assert.NotNull(EngineHost.FindDrawn("Spielen"));
+		Assert.Equal(0f, ServiceLocator.Get<AudioService>().GetVolume(AudioService.SoundGroup.MUSIC));
+		Assert.Equal(1f, ServiceLocator.Get<AudioService>().GetVolume(AudioService.SoundGroup.AMBIENCE));
+		Assert.True(((XmlGameUserConfig)ServiceLocator.Get<UserConfigSection>().GetConfig()).Vibration);
+	}
+
+	[Fact]
+	public void TheLocationPickerKeepsTheChoiceOnAClickBesideTheFlagsAndTakesTheFlagClicked()
+	{
+		StartGame();
+		Click("OK");
+		LocationState location = ServiceLocator.Get<LocationState>();
+		RunUntil(() => location.IsActive(), "the location screen", 30);
+		int before = ServiceLocator.Get<ProfileManager>().GetCurrentProfile().Player.Location;
+		EngineHost.Click(700, 350);
+		Host.Program.Frames(3);
+		Assert.Equal(before, ServiceLocator.Get<ProfileManager>().GetCurrentProfile().Player.Location);
+		ClickControl(location.CanvasFlags.GetControlById<Magic.Gui.Unity.Controls.Image>("ImageFlag1"));
+		Assert.Equal(2, ServiceLocator.Get<ProfileManager>().GetCurrentProfile().Player.Location);
+		Click("OK");
+		Assert.False(location.IsActive());
+		Assert.True(((XmlGameUserConfig)ServiceLocator.Get<UserConfigSection>().GetConfig()).LocationChosen);
+	}
+
+	[Fact]
+	public void HelpCreditsAndExitOpenFromTheMenusAndCloseAgain()
+	{
+		StartGame();
+		AcceptLicenceAndLocation();
+		Click("Help");
+		QuickHelpMenu quickHelp = ServiceLocator.Get<QuickHelpMenu>();
+		Assert.True(quickHelp.IsActive());
+		Assert.Equal(Localization.Get("StateMenuQuickHelp.Text.MainMenuScreen"), quickHelp.Text.GetChildren());
+		Click("OK");
+		Assert.False(quickHelp.IsActive());
+
+		Click("Credits");
+		Assert.True(ServiceLocator.Get<CreditsMenu>().IsActive());
+		Click("Back");
+		Assert.True(ServiceLocator.Get<App.Achievements.MainMenuScreen>().IsActive());
+
+		Click("Exit");
+		ConfirmState confirm = ServiceLocator.Get<ConfirmState>();
+		Assert.Equal(Localization.Get("StateMenuExit.Text"), confirm.Text.GetChildren());
+		Click("Cancel");
+		Assert.False(confirm.IsActive());
+		Assert.False(EngineHost.QuitRequested);
+		Click("Exit");
+		Click("OK");
+		Assert.True(EngineHost.QuitRequested);
+	}
+
+	[Fact]
+	public void TheConsoleKeyOpensAndClosesTheLogConsole()
+	{
+		StartGame();
+		AcceptLicenceAndLocation();
+		ConsoleState console = ServiceLocator.Get<ConsoleState>();
+		EngineHost.Key(KeyCode.BackQuote);
+		Host.Program.Frames(3);
+		Assert.False(console.IsActive());
+		EngineHost.Key(KeyCode.LeftControl);
+		EngineHost.Key(KeyCode.BackQuote);
+		Host.Program.Frames(3);
+		Assert.True(console.IsActive());
+		Assert.Contains("start checks done", console.Text.GetChildren());
+		EngineHost.Key(KeyCode.LeftControl);
+		EngineHost.Key(KeyCode.BackQuote);
+		Host.Program.Frames(3);
+		Assert.False(console.IsActive());
+	}
 }
