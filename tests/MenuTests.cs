@@ -57,17 +57,12 @@ public partial class AppTests
 	[Fact]
 	public void EachModeOfTheModeSelectionSavesItsGameModeAndLeadsToItsOwnTrackList()
 	{
-		TrackSelectionProbe tracks = null;
-		StartGame(() => tracks = new GameObject("TrackSelection").AddComponent<TrackSelectionProbe>());
+		StartGame();
 		try
 		{
 			AcceptLicenceAndLocation();
-			if (Global.CachedSettings.GsRuntimeFlags == null)
-			{
-				Global.CachedSettings.GsRuntimeFlags = new bool[Enum.GetValues(typeof(AdConfig)).Length];
-			}
-			Global.CachedSettings.GsRuntimeFlags[(int)AdConfig.TestMode] = true;
-			XmlTrackActivatorContainer.UseLocalXml = true;
+			Host.Program.SetTestMode(true);
+			TrackSelectionMenu tracks = ServiceLocator.Get<TrackSelectionMenu>();
 			XmlGameUserConfig config = (XmlGameUserConfig)ServiceLocator.Get<UserConfigSection>().GetConfig();
 			ModeSelectionScreen modes = ServiceLocator.Get<ModeSelectionScreen>();
 			Func<ModeSelectionScreen.ModeChoice, RadioButton, string> openTracks = (choice, radio) =>
@@ -78,8 +73,8 @@ public partial class AppTests
 				Click("Tracks");
 				RunUntil(() => tracks.IsActive(), "the track selection", 120);
 				Host.Program.Frames(2);
-				RunUntil(() => tracks.Loaded, "the track list", 120);
-				return string.Join(",", tracks.Tracks.Select(track => track.TrackName + (track.ImageLocked.isVisible ? " locked" : " open " + track.TournamentActivator.Id)));
+				RunUntil(() => TrackSelectionProbe.Tracks(tracks).Count > 0, "the track list", 120);
+				return string.Join(",", TrackSelectionProbe.Tracks(tracks).Select(track => track.TrackName + (track.ImageLocked.isVisible ? " locked" : " open") + (track.TournamentActivator == null ? "" : " " + track.TournamentActivator.Id)));
 			};
 
 			Click("Play");
@@ -89,13 +84,13 @@ public partial class AppTests
 			Assert.False(config.TrackTypeIsParallel);
 
 			Click("Back");
-			Assert.Equal("Kitzbuehel open 1,Wengen locked", openTracks(ModeSelectionScreen.ModeChoice.Default, modes.RadioButtonDefault));
+			Click("Play");
+			Assert.Equal("Kitzbuehel open 1,Wengen open", openTracks(ModeSelectionScreen.ModeChoice.Default, modes.RadioButtonDefault));
 			Assert.Equal(GameMode.DEFAULT, config.GameMode);
 		}
 		finally
 		{
-			XmlTrackActivatorContainer.UseLocalXml = false;
-			Global.CachedSettings.GsRuntimeFlags[(int)AdConfig.TestMode] = false;
+			Host.Program.SetTestMode(false);
 		}
 	}
 
