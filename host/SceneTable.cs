@@ -42,7 +42,7 @@ namespace Host
 					Skier();
 					break;
 				case "OptionsAvatar":
-					new GameObject("OptionsAvatar");
+					OptionsAvatar();
 					break;
 				case "Kitzbuehel":
 				case "Wengen":
@@ -150,6 +150,24 @@ namespace Host
 			}
 			setup.ShadowBlobMaterialSwitcher = Part(model, "ShadowBlob").gameObject;
 			setup.ShadowBlobMaterial = new Material((Shader)null);
+
+			// The suit: its material switcher (opaque, transparent, legacy, customizer) and the customizer of its colours
+			// and colour-blend textures (one a dress of the edition), set up before they wake.
+			GameObject suit = Part(setup.MeshesRoot.gameObject, "Suit").gameObject;
+			suit.SetActive(false);
+			suit.AddComponent<MaterialSwitcher>().Materials = new Material[] { new Material((Shader)null), new Material((Shader)null), new Material((Shader)null), new Material((Shader)null) };
+			suit.AddComponent<DressCustomizerMobile>().ColorblendTextures = new List<Texture2D> { new Texture2D(64, 64), new Texture2D(64, 64) };
+			suit.SetActive(true);
+		}
+
+		/// <summary>
+		/// The avatar options' scene: its camera and the place the skier model is put on.
+		/// </summary>
+		private static void OptionsAvatar()
+		{
+			GameObject root = new GameObject("OptionsAvatar");
+			Part(root, "OptionsAvatarCamera").gameObject.AddComponent<Camera>();
+			Part(root, "SkierPosition");
 		}
 
 		private static Transform Sound(GameObject parent, string name)

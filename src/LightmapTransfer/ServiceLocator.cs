@@ -356,7 +356,7 @@ namespace LightmapTransfer
 		/// </summary>
 		public void RunAfterLoading(string actionName, Json.PostLoadingAction action)
 		{
-			Get<AssetStreaming.AssetBundleManager>().SchedulePostLoadingAction(this, actionName, action, null, null);
+			Get<AssetStreaming.AssetBundleManager>().SchedulePostLoadingAction(this, actionName, action, delegate { }, delegate { });
 		}
 
 		/// <summary>
