@@ -181,4 +181,39 @@ public partial class AppTests
 		Host.Program.Frames(3);
 		Assert.False(console.IsActive());
 	}
+
+	[Fact]
+	public void TheAvatarPickersChangeTheSkierAndTheSavedProfile()
+	{
+		StartGame();
+		AcceptLicenceAndLocation();
+		lock (server.Sync)
+		{
+			server.State.Players.Add(new GameServerStandIn.Player { Id = server.State.NextId(), Nick = "skier", Password = "secret1" });
+		}
+		ServiceLocator.Get<ProfileManager>().Login("skier", "secret1");
+		Click("Profile");
+		Click("Avatar");
+		AvatarOptions avatar = ServiceLocator.Get<AvatarOptions>();
+		RunUntil(() => avatar.SkierModel != null, "the skier on the avatar scene", 60);
+		DressCustomizer suit = avatar.SkierModel.GetComponentInChildren<DressCustomizer>();
+		Magic.Game.Common.Profile.XmlProfile profile = ServiceLocator.Get<ProfileManager>().GetCurrentProfile();
+
+		Click("Colour 1");
+		Rect wheel = avatar.ImageColorWheel.GetLastBounds();
+		EngineHost.Click(wheel.x + 10, wheel.center.y);
+		Host.Program.Frames(3);
+		Click("OK");
+		Assert.Equal(Magic.Game.Common.Profile.XmlProfile.ColorToString(suit.Color0), profile.Settings["DressColor1"]);
+
+		Click("Dress");
+		ClickControl(avatar.CanvasDressChooser.GetControlById<Magic.Gui.Unity.Controls.Image>("ImageDress1"));
+		Click("OK");
+		Assert.Equal(1, suit.ColorblendTexture);
+
+		Click("Back");
+		Assert.False(avatar.IsActive());
+		Assert.Equal("1", profile.Settings["Dress"]);
+		Assert.Contains("Dress:1", File.ReadAllText(Path.Combine(dataPath, "Profiles.xml")));
+	}
 }
