@@ -177,10 +177,10 @@ public class StartupTests : IDisposable
 		Click("OK");
 		RunUntil(() => EngineHost.ScreenText().Contains("New this week: dress up your skier"), "the news");
 
-		EngineHost.Click(100, 250);
+		EngineHost.Click(360, 250);
 		Host.Program.Frames(4);
 		Assert.Empty(EngineHost.OpenedUrls);
-		EngineHost.Click(100, 124);
+		EngineHost.Click(360, 124);
 		Host.Program.Frames(4);
 
 		Assert.Equal(new[] { "https://skichallenge.example.com/news/avatar" }, EngineHost.OpenedUrls);
