@@ -114,6 +114,7 @@ public partial class AppTests
 		Assert.Equal(0f, ServiceLocator.Get<AudioService>().GetVolume(AudioService.SoundGroup.MUSIC));
 		Assert.Equal(1f, ServiceLocator.Get<AudioService>().GetVolume(AudioService.SoundGroup.AMBIENCE));
 		Assert.True(((XmlGameUserConfig)ServiceLocator.Get<UserConfigSection>().GetConfig()).Vibration);
+		Assert.Equal(2, AppBootstrap.DeviceQuality.Level);
 	}
 
 	[Fact]
