@@ -195,6 +195,7 @@ namespace AmbientAudio
 			flagMissReported = false;
 			startTime = Global.ElapsedTime + GetStartDelay();
 			Race.OnPausedChanged(false);
+			AddChild(Get<RaceHud>());
 		}
 
 		public override void OnExit()
