@@ -316,4 +316,45 @@ public class AppTests : IDisposable
 		Assert.NotNull(EngineHost.FindDrawn("Options"));
 		Assert.Null(EngineHost.FindDrawn("OK"));
 	}
+
+	/// <summary>
+	/// Classic, Training on the first track, Start: the HUD shows the run; Escape pauses it and Resume counts it back
+	/// in; the run ends on the finish screen with the skier's time.
+	/// </summary>
+	[Fact]
+	public void ATrainingRunFromTheTrackSelectionPausesResumesAndEndsOnTheFinishScreen()
+	{
+		StartGame();
+		AcceptLicenceAndLocation();
+		Host.Program.SetTestMode(true);
+		try
+		{
+			Click("Classic");
+			Click("Training");
+			AmbientAudio.RaceStartMenuState start = ServiceLocator.Get<AmbientAudio.RaceStartMenuState>();
+			RunUntil(() => start.IsActive() && EngineHost.FindDrawn("Start") != null, "the race start menu");
+			Assert.IsType<RaceStartState>(start);
+			Host.Program.RealTime = false;
+			Click("Start");
+			AmbientAudio.RaceHud hud = ServiceLocator.Get<AmbientAudio.RaceHud>();
+			RunUntil(() => hud.CurrentState == AmbientAudio.RaceHud.HudState.RACING, "the run");
+
+			EngineHost.Key(KeyCode.Escape);
+			Host.Program.Frames(2);
+			Assert.True(ServiceLocator.Get<AmbientAudio.MemoryScreen>().IsActive());
+			Assert.True(ServiceLocator.Get<AmbientAudio.RaceTrackController>().IsPausedState());
+			Click("Resume");
+			RunUntil(() => !ServiceLocator.Get<AmbientAudio.RaceTrackController>().IsPausedState(), "the resumed run");
+
+			AmbientAudio.RaceFinishedScreen finished = ServiceLocator.Get<AmbientAudio.RaceFinishedScreen>();
+			RunUntil(() => finished.IsActive(), "the finish screen");
+			int time = ServiceLocator.Get<AmbientAudio.RaceTrackController>().World().FocusSkier.Context.GetCurrentRound().FinalTime;
+			Assert.InRange(time, 10000, 60000);
+			RunUntil(() => EngineHost.ScreenText().Contains("\"" + AmbientAudio.RaceTrackController.SetRaceProgress(time) + "\""), "the time on the finish screen", 600);
+		}
+		finally
+		{
+			Host.Program.SetTestMode(false);
+		}
+	}
 }
