@@ -133,7 +133,7 @@ public class AppTests : IDisposable
 		for (int i = 0; i < maxFrames && !condition(); i++)
 		{
 			Host.Program.Frame();
-			Assert.True(watch.Elapsed < TimeSpan.FromSeconds(60), "timed out waiting for " + what);
+			Assert.True(watch.Elapsed < TimeSpan.FromSeconds(60), "timed out waiting for " + what + "\n" + string.Join("\n", EngineHost.Exceptions.Select(e => e.GetType().Name + ": " + e.Message + " " + e.StackTrace)));
 		}
 		Assert.True(condition(), "never reached: " + what + "\n" + string.Join("\n", EngineHost.Exceptions.Select(e => e.GetType().Name + ": " + e.Message + " " + e.StackTrace)));
 	}
@@ -351,6 +351,57 @@ public class AppTests : IDisposable
 			int time = ServiceLocator.Get<AmbientAudio.RaceTrackController>().World().FocusSkier.Context.GetCurrentRound().FinalTime;
 			Assert.InRange(time, 10000, 60000);
 			RunUntil(() => EngineHost.ScreenText().Contains("\"" + AmbientAudio.RaceTrackController.SetRaceProgress(time) + "\""), "the time on the finish screen", 600);
+		}
+		finally
+		{
+			Host.Program.SetTestMode(false);
+		}
+	}
+
+	/// <summary>
+	/// A logged-in player's Qualification run on the first track: the game asks the server for a new game, sends the
+	/// run when it ends and shows the ranking the server gives back.
+	/// </summary>
+	[Fact]
+	public void AQualificationRunOfALoggedInPlayerIsSentAndRankedByTheServer()
+	{
+		StartGame();
+		lock (server.Sync)
+		{
+			Player player = new Player { Id = server.State.NextId(), Nick = "skier", Password = "secret1" };
+			server.State.Players.Add(player);
+			server.State.Games.Add(new GameRecord { Id = 1, Player = player, Board = ServerState.Board(1, 0, 0), Track = 1, TimeMs = 65000, Submitted = DateTime.UtcNow });
+		}
+		List<string> commands = new List<string>();
+		server.Log = line => { lock (commands) { commands.Add(line); } };
+		AcceptLicenceAndLocation();
+		ServiceLocator.Get<ProfileManager>().Login("skier", "secret1");
+		Host.Program.SetTestMode(true);
+		try
+		{
+			Click("Classic");
+			RunUntil(() => EngineHost.FindDrawn("Qualification") != null, "the track selection");
+			RunUntil(() => commands.Any(line => line.StartsWith("answer: authorize;0;")), "the login");
+			Host.Program.Frames(10);
+			// The server's qualifying mode names the track of the player's last game, shown once as the day's message;
+			// once it is read, the race loads.
+			Click("Qualification");
+			RunUntil(() => ServiceLocator.Get<ActiveResultDialog>().IsActive() && EngineHost.FindDrawn("OK") != null, "the day's message");
+			Click("OK");
+			AmbientAudio.RaceStartMenuState start = ServiceLocator.Get<AmbientAudio.RaceStartMenuState>();
+			RunUntil(() => start.IsActive() && EngineHost.FindDrawn("Start") != null, "the race start menu");
+			Assert.Equal(RaceType.QUALIFYING, ServiceLocator.Get<AmbientAudio.RaceTrackController>().GetRaceType());
+			Click("Start");
+			RunUntil(() => ServiceLocator.Get<AmbientAudio.RaceFinishedScreen>().IsActive(), "the finish screen");
+			lock (server.Sync)
+			{
+				GameRecord game = server.State.Games.Last();
+				Assert.Equal("skier", game.Player.Nick);
+				Assert.Equal(1, game.Track);
+				Assert.InRange(game.TimeMs, 10000, 60000);
+			}
+			RunUntil(() => commands.Any(line => line.Contains("command=getranking")), "the ranking");
+			Assert.True(commands.FindIndex(line => line.Contains("command=newgame")) < commands.FindIndex(line => line.Contains("command=sendgame")));
 		}
 		finally
 		{
