@@ -408,4 +408,39 @@ public class AppTests : IDisposable
 			Host.Program.SetTestMode(false);
 		}
 	}
+
+	/// <summary>
+	/// The race start menu's Controls screen: Next picks the following control scheme, and leaving the screen makes it
+	/// the one the run steers with and the one the profile keeps.
+	/// </summary>
+	[Fact]
+	public void TheStartMenusControlsScreenSwitchesTheSchemeTheRunSteersWith()
+	{
+		StartGame();
+		AcceptLicenceAndLocation();
+		Host.Program.SetTestMode(true);
+		try
+		{
+			Click("Classic");
+			Click("Training");
+			RunUntil(() => EngineHost.FindDrawn("Start") != null, "the race start menu");
+			ControlSchemeInput input = (ControlSchemeInput)ServiceLocator.Get<AmbientAudio.RaceTrackController>().Camera();
+			string before = input.ResetSent().Name;
+
+			Click("Controls");
+			Assert.True(ServiceLocator.Get<ControlsState>().IsActive());
+			Click("Next");
+			EngineHost.Key(KeyCode.Escape);
+			Host.Program.Frames(6);
+
+			Assert.False(ServiceLocator.Get<ControlsState>().IsActive());
+			string after = input.ResetSent().Name;
+			Assert.NotEqual(before, after);
+			Assert.Equal(after, ServiceLocator.Get<ProfileManager>().GetCurrentProfile().Controls["CurrentScheme"]);
+		}
+		finally
+		{
+			Host.Program.SetTestMode(false);
+		}
+	}
 }
