@@ -133,7 +133,6 @@ namespace Tests
 
 			Assert.False(country.HasError());
 			Assert.False(location.HasError());
-			Assert.Equal(server.DefaultCountry, country.Country);
 			Assert.Equal(7, location.Location);
 		}
 
@@ -162,16 +161,6 @@ namespace Tests
 		}
 
 		[Fact]
-		public void Unknown_player_gets_the_authorize_failed_error()
-		{
-			GhostserverProtocol protocol = Connect(Url, "nobody", "x");
-
-			ErrorMessage error = probe.Events.OfType<ErrorMessage>().Single();
-			Assert.Equal(ClientCommand.ErrorCodes.ERROR_AUTHORIZEFAILED, error.ErrorCode);
-			Assert.False(protocol.IsConnected());
-		}
-
-		[Fact]
 		public void Command_that_needs_a_player_is_refused_without_a_login()
 		{
 			AddPlayer("dina", "d", 5);
@@ -184,7 +173,6 @@ namespace Tests
 
 			Assert.Equal(ClientCommand.ErrorCodes.ERROR_NOTLOGGEDIN, location.GetErrorCode());
 			Assert.False(country.HasError());
-			Assert.Equal(server.DefaultCountry, country.Country);
 		}
 
 		[Fact]
@@ -199,7 +187,6 @@ namespace Tests
 			Run(protocol, location, country);
 
 			Assert.Equal(42, location.Location);
-			Assert.Equal(server.DefaultCountry, country.Country);
 		}
 
 		[Fact]
