@@ -370,8 +370,9 @@ public class AppTests : IDisposable
 		{
 			Player player = new Player { Id = server.State.NextId(), Nick = "skier", Password = "secret1" };
 			server.State.Players.Add(player);
-			server.State.Games.Add(new GameRecord { Id = 1, Player = player, Board = ServerState.Board(1, 0, 0), Track = 1, TimeMs = 65000, Submitted = DateTime.UtcNow });
+			server.State.Games.Add(new GameRecord { Id = 1, Player = player, Board = ServerState.Board(1, 0, 1), Track = 1, RaceClass = 1, TimeMs = 65000, Data = PlainRace.Recording(120f, 0.2f, 150f, 0f).Serialize(), Submitted = DateTime.UtcNow });
 		}
+		server.UpdatesFolder = Path.Combine(dataPath, "updates");
 		List<string> commands = new List<string>();
 		server.Log = line => { lock (commands) { commands.Add(line); } };
 		AcceptLicenceAndLocation();
@@ -388,10 +389,11 @@ public class AppTests : IDisposable
 			Click("Qualification");
 			RunUntil(() => ServiceLocator.Get<ActiveResultDialog>().IsActive() && EngineHost.FindDrawn("OK") != null, "the day's message");
 			Click("OK");
-			AmbientAudio.RaceStartMenuState start = ServiceLocator.Get<AmbientAudio.RaceStartMenuState>();
-			RunUntil(() => start.IsActive() && EngineHost.FindDrawn("Start") != null, "the race start menu");
+			RunUntil(() => EngineHost.FindDrawn("Start") != null, "the race start menu");
+			Assert.True(ServiceLocator.Get<AmbientAudio.RaceStartMenuState>().IsActive());
 			Assert.Equal(RaceType.QUALIFYING, ServiceLocator.Get<AmbientAudio.RaceTrackController>().GetRaceType());
 			Click("Start");
+			RunUntil(() => ServiceLocator.Get<AmbientAudio.RaceHud>().CurrentState == AmbientAudio.RaceHud.HudState.RACING, "the run");
 			RunUntil(() => ServiceLocator.Get<AmbientAudio.RaceFinishedScreen>().IsActive(), "the finish screen");
 			lock (server.Sync)
 			{

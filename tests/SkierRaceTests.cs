@@ -47,6 +47,7 @@ internal sealed class PlainRace
 		settings.Speed = 34;
 		settings.Stability = 33;
 		settings.Jump = 33;
+		settings.Mode = mode;
 		settings.Course = SkierTests.PlainTrack;
 		RaceGameData data = new RaceGameData(RaceData.DataType.DATATYPE_TRAINING, 7, entry, new SkierAppearance(), settings, mode);
 		RaceRound round = new RaceRound();
