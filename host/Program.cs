@@ -259,6 +259,13 @@ namespace Host
 				case "tilt":
 					EngineHost.Tilt(new Vector3(Parse(words, 0), Parse(words, 1), Parse(words, 2)));
 					break;
+				case "check":
+					App.Controls.RaceRunner checker = ServiceLocator.Get<App.Controls.RaceRunner>();
+					checker.TrackName = words[0];
+					checker.Nick = words[1];
+					checker.Password = words[2];
+					App.Globals.AppRestarter.GetInstance().PushState<App.Controls.RaceRunner>();
+					break;
 				case "screen":
 					output.Write(EngineHost.ScreenText());
 					break;

@@ -1,8 +1,10 @@
 namespace AmbientAudio
 {
+	using System.Collections.Generic;
 	using App.Flow;
 	using App.Globals;
 	using App.Replay;
+	using App.Requests;
 	using LightmapTransfer;
 	using UnityEngine;
 
@@ -194,6 +196,16 @@ namespace AmbientAudio
 			crashReported = false;
 			flagMissReported = false;
 			startTime = Global.ElapsedTime + GetStartDelay();
+			if (Race.IsTraining() && Race.World() != null)
+			{
+				bool isTrainer;
+				XmlGameOfflineProfile.GhostDataPair ghost = XmlGameOfflineProfile.GetTrainingGhostForRacing(Race.TrackName, Race.Weather, Race.GameMode, out isTrainer);
+				Race.Ghosts.SetSkiers(ghost == null ? null : new List<GetGhostCommand.GhostInfo> { new GetGhostCommand.GhostInfo { Url = ghost.Data, IsValid = isTrainer, Entry = new GetRankingCommand.RankingEntry { Name = Get<OfflineProfileService>().GetPlayerProfile().Nickname, Score = ghost.Time } } });
+			}
+			if (Race.World() != null)
+			{
+				Race.SetPaused(Config.ShowGhost);
+			}
 			Race.OnPausedChanged(false);
 		}
 

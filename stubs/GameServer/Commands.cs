@@ -648,7 +648,7 @@ namespace GameServerStandIn
 			var games = ranking.Select((g, i) => new { Game = g, Position = i + 1 })
 				.Where(x => !x.Game.Checked && x.Position >= Math.Min(min, max) && x.Position <= Math.Max(min, max) && x.Game.Player.Level <= maxLevel)
 				.Take(args.Int("maxquantity", 10))
-				.Select(x => string.Join(",", x.Game.Player.Nick, x.Game.Track, x.Game.Weather, x.Position, x.Position, x.Game.Comment, x.Game.Credit))
+				.Select(x => string.Join(",", x.Game.Player.Nick, x.Game.TimeMs, x.Game.Weather, x.Position, x.Position, x.Game.Data, x.Game.Credit))
 				.ToArray<object>();
 			return Reply.Ok(games);
 		}
