@@ -100,13 +100,17 @@ namespace AmbientAudio
 		}
 
 		/// <summary>
-		/// The run is over: a replay or a training goes to the results, a race that counts sends its data first.
+		/// The run is over: a replay or a training goes to the results, a duel or a race that counts sends its data first.
 		/// </summary>
 		protected virtual void OnRaceCompleted()
 		{
 			if (Race.IsActiveState() || Race.IsTraining())
 			{
 				ChangeState<RaceFinishedScreen>();
+			}
+			else if (Race.IsDuelRace())
+			{
+				ChangeState<App.Controls.RaceFinishedRouter>();
 			}
 			else
 			{

@@ -668,6 +668,7 @@ namespace GameServerStandIn
 			}
 
 			game.Checked = true;
+			game.CheckLevel = args.Int("level", 0);
 			game.Comment = args.Str("comment", string.Empty);
 			return Reply.Ok();
 		}

@@ -109,6 +109,8 @@ namespace GameServerStandIn
 		public int Credit;
 		public string Data = string.Empty;
 		public bool Checked;
+		/// <summary>The race checker's verdict (setcheckedgame's level: 2 passed, -1 failed).</summary>
+		public int CheckLevel;
 		public string Comment = string.Empty;
 		public DateTime Submitted;
 	}
