@@ -194,7 +194,7 @@ namespace AmbientAudio
 		}
 
 		/// <summary>
-		/// Hides the panels and the input controls.
+		/// Hides the panels and the input controls (the input root stays active, as the controls find it by name).
 		/// </summary>
 		public void HideAllObjects()
 		{
@@ -203,6 +203,7 @@ namespace AmbientAudio
 			if (input != null)
 			{
 				Global.SetActiveRecursive(input, false);
+				input.SetActive(true);
 			}
 		}
 
