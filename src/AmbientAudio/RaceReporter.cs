@@ -212,6 +212,7 @@ namespace AmbientAudio
 				Get<RaceHud>().Reset();
 			}
 			Race.OnPausedChanged(false);
+			AddChild(Get<RaceHud>());
 		}
 
 		public override void OnExit()
