@@ -87,7 +87,7 @@ public class TrackSelectionProbe : TrackSelectionMenu
 /// game server stand-in on a free loopback port where a job talks to the server.
 /// </summary>
 [Collection("Engine")]
-public class AppTests : IDisposable
+public partial class AppTests : IDisposable
 {
 	private readonly string dataPath;
 

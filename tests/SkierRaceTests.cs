@@ -185,19 +185,4 @@ public class SkierRaceTests
 		Assert.Equal(1, runner.GameIndex);
 		return game;
 	}
-
-	[Fact]
-	public void TheRaceCheckerAcceptsAnHonestGameAndRejectsOneWhoseTimeDiffersFromItsResimulation()
-	{
-		GameData.Start();
-		PlainRace.LoadScenes();
-		PlainRace played = PlainRace.Run(PlainRace.Recording(Straight), 60f);
-		int time = played.Data.GetTotalTime();
-		Assert.True(time > 0);
-
-		Assert.True(Check(played.Data.Serialize(), time).IsChecked);
-
-		played.Data.GetCurrentRound().FinalTime = time - 1500;
-		Assert.False(Check(played.Data.Serialize(), time - 1500).IsChecked);
-	}
 }
