@@ -357,6 +357,10 @@ namespace Host
 					checker.TrackName = words[0];
 					checker.Nick = words[1];
 					checker.Password = words[2];
+					if (words.Length > 3)
+					{
+						checker.TrackWeather = (Magic.Game.Common.User.Weather)Enum.Parse(typeof(Magic.Game.Common.User.Weather), words[3], true);
+					}
 					App.Globals.AppRestarter.GetInstance().PushState<App.Controls.RaceRunner>();
 					break;
 				case "screen":

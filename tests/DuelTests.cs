@@ -154,12 +154,12 @@ namespace Tests
 
 			// Ben's race as FriendDuelMenu started it after the accept, and the answer to his run as the finish screen takes it over.
 			RaceTrackController session = ServiceLocator.Get<RaceTrackController>();
-			BindingFlags inherited = BindingFlags.NonPublic | BindingFlags.Instance;
-			typeof(RaceTrackController).GetMethod("SetWorld", inherited).Invoke(session, new object[] { new SkierPhysicsManager(SkierTests.PlainTrack, Magic.Game.Common.User.GameMode.DEFAULT, true) });
-			typeof(RaceTrackController).GetMethod("SetRaceType", inherited).Invoke(session, new object[] { Magic.Game.Common.User.RaceType.DUEL_FRIEND });
-			session.Replay = new DuelBase { PlayerItem = accept.SecondPlayer, OpponentItem = accept.FirstPlayer, Wins = 0, Losses = 0 };
+			XmlGameUserConfig config = (XmlGameUserConfig)ServiceLocator.Get<App.Flow.UserConfigSection>().GetConfig();
+			config.RaceType = (int)Magic.Game.Common.User.RaceType.DUEL_FRIEND;
+			config.TrackName = SkierTests.PlainTrack;
+			session.Replay = new DuelBase { PlayerItem = accept.SecondPlayer, OpponentItem = accept.FirstPlayer, Wins = 0, Losses = 0, IsFinished = true };
 			session.Replay.IsReady = benRun.Response.Finished;
-			File.WriteAllText(Path.Combine(dataFolder, "Resources", "Gui", "StateGameRaceDuelResult.xml"), ResultLayout);
+			App.Globals.AppRestarter.GetInstance().PushState<RaceTrackController>();
 
 			DuelResultScreen screen = App.Globals.AppRestarter.GetInstance().PushState<DuelResultScreen>();
 			EngineHost.Frames(2);
@@ -170,19 +170,5 @@ namespace Tests
 			Assert.Equal("1", screen.LabelWinsP1.GetChildren());
 			Assert.Equal("0", screen.LabelWinsP2.GetChildren());
 		}
-
-		private const string ResultLayout =
-			"<?xml version=\"1.0\" encoding=\"utf-8\"?>\n" +
-			"<mx:Application xmlns:fx=\"http://ns.adobe.com/mxml/2009\" xmlns:mx=\"library://ns.adobe.com/flex/mx\">\n" +
-			"\t<mx:Image id=\"ImageBackground\" left=\"0\" top=\"0\" right=\"0\" bottom=\"0\"/>\n" +
-			"\t<mx:Image id=\"ImageDuel\" left=\"100\" top=\"60\" width=\"600\" height=\"300\"/>\n" +
-			"\t<mx:Label id=\"LabelP1\" left=\"120\" top=\"80\" width=\"200\" height=\"30\"/>\n" +
-			"\t<mx:Label id=\"LabelP2\" left=\"480\" top=\"80\" width=\"200\" height=\"30\"/>\n" +
-			"\t<mx:Label id=\"LabelWinsP1\" left=\"120\" top=\"200\" width=\"200\" height=\"30\"/>\n" +
-			"\t<mx:Label id=\"LabelWinsP2\" left=\"480\" top=\"200\" width=\"200\" height=\"30\"/>\n" +
-			"\t<mx:Button id=\"ButtonHome\" left=\"100\" top=\"400\" width=\"120\" height=\"40\"/>\n" +
-			"\t<mx:Button id=\"ButtonReplay\" left=\"340\" top=\"400\" width=\"120\" height=\"40\"/>\n" +
-			"\t<mx:Button id=\"ButtonNewDuel\" left=\"580\" top=\"400\" width=\"120\" height=\"40\"/>\n" +
-			"</mx:Application>\n";
 	}
 }

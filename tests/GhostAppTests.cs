@@ -118,7 +118,7 @@ public partial class AppTests
 		lock (server.Sync)
 		{
 			Player player = new Player { Id = server.State.NextId(), Nick = nick, Password = App.Globals.Global.EncodeForStorage("secret1") };
-			GameRecord game = new GameRecord { Id = server.State.NextId(), Player = player, Board = ServerState.Board(1, 0, 0), Track = 1, TimeMs = timeMs, Credit = 7, Data = data };
+			GameRecord game = new GameRecord { Id = server.State.NextId(), Player = player, Board = ServerState.Board(1, 0, 1), Track = 1, RaceClass = 1, TimeMs = timeMs, Credit = 7, Data = data };
 			server.State.Players.Add(player);
 			server.State.Games.Add(game);
 			return game;

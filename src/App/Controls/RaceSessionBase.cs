@@ -29,7 +29,7 @@ namespace App.Controls
 
 		public string TrackName;
 
-		public Magic.Game.Common.User.GameMode RaceGameMode;
+		public Magic.Game.Common.User.GameMode RaceGameMode = Magic.Game.Common.User.GameMode.DEFAULT;
 
 		public Magic.Game.Common.User.Weather TrackWeather;
 
