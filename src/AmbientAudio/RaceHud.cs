@@ -194,7 +194,7 @@ namespace AmbientAudio
 		}
 
 		/// <summary>
-		/// Hides the panels and the input controls (the input root stays active, as the controls find it by name).
+		/// Hides the panels and the input controls (the input node itself stays, for the controls of the next run to find).
 		/// </summary>
 		public void HideAllObjects()
 		{
