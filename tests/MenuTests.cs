@@ -1,0 +1,220 @@
+using System;
+using System.IO;
+using System.Linq;
+using App.Achievements;
+using App.Controls;
+using App.Flow;
+using App.Globals;
+using App.Registration;
+using Client.Network;
+using Configuration;
+using LightmapTransfer;
+using Magic.Game.Common.User;
+using Magic.Gui.Unity.Controls;
+using UnityEngine;
+using Xunit;
+
+/// <summary>
+/// The menu screens as a player reaches them from the start program: the main menu, the mode selection, the options
+/// across a restart, the location picker, help, credits, exit and the console.
+/// </summary>
+public partial class AppTests
+{
+	private static void ClickControl(Control control)
+	{
+		Host.Program.Frame();
+		Rect bounds = control.GetLastBounds();
+		EngineHost.Click(bounds.center.x, bounds.center.y);
+		Host.Program.Frames(6);
+	}
+
+	[Fact]
+	public void TheMainMenuShowsTheCanvasesOfTheLoggedOutAndLoggedInPlayerAndHidesItsContentUnderASubScreen()
+	{
+		StartGame();
+		AcceptLicenceAndLocation();
+		App.Achievements.MainMenuScreen menu = ServiceLocator.Get<App.Achievements.MainMenuScreen>();
+		Assert.True(menu.CanvasLoggedOut.isVisible);
+		Assert.False(menu.CanvasLoggedIn.isVisible);
+
+		Click("Options");
+		Assert.False(menu.CanvasContent.isVisible);
+		Assert.Null(EngineHost.FindDrawn("Play"));
+		Click("Back");
+		Assert.True(menu.CanvasContent.isVisible);
+
+		lock (server.Sync)
+		{
+			server.State.Players.Add(new GameServerStandIn.Player { Id = server.State.NextId(), Nick = "skier", Password = "secret1" });
+		}
+		ServiceLocator.Get<ProfileManager>().Login("skier", "secret1");
+		Host.Program.Frames(2);
+		Assert.True(menu.CanvasLoggedIn.isVisible);
+		Assert.False(menu.CanvasLoggedOut.isVisible);
+		Assert.Equal("skier", menu.LabelUsername.GetChildren());
+	}
+
+	[Fact]
+	public void EachModeOfTheModeSelectionSavesItsGameModeAndLeadsToItsOwnTrackList()
+	{
+		StartGame();
+		try
+		{
+			AcceptLicenceAndLocation();
+			Host.Program.SetTestMode(true);
+			TrackSelectionMenu tracks = ServiceLocator.Get<TrackSelectionMenu>();
+			XmlGameUserConfig config = (XmlGameUserConfig)ServiceLocator.Get<UserConfigSection>().GetConfig();
+			ModeSelectionScreen modes = ServiceLocator.Get<ModeSelectionScreen>();
+			Func<ModeSelectionScreen.ModeChoice, RadioButton, string> openTracks = (choice, radio) =>
+			{
+				RunUntil(() => modes.IsActive(), "the mode selection", 60);
+				ClickControl(radio);
+				Assert.Equal(Localization.Get("StateMenuModeSelection.TextInfo." + choice), modes.TextInfo.GetChildren());
+				Click("Tracks");
+				RunUntil(() => tracks.IsActive(), "the track selection", 120);
+				Host.Program.Frames(2);
+				RunUntil(() => TrackSelectionProbe.Tracks(tracks).Count > 0, "the track list", 120);
+				return string.Join(",", TrackSelectionProbe.Tracks(tracks).Select(track => track.TrackName + (track.ImageLocked.isVisible ? " locked" : " open") + (track.TournamentActivator == null ? "" : " " + track.TournamentActivator.Id)));
+			};
+
+			Click("Play");
+			Assert.Equal(Localization.Get("StateMenuModeSelection.TextInfo.Default"), modes.TextInfo.GetChildren());
+			Assert.Equal("Kitzbuehel open 3,Wengen locked", openTracks(ModeSelectionScreen.ModeChoice.Freeride, modes.RadioButtonFreeride));
+			Assert.Equal(GameMode.MINIMODE_ROWDY, config.GameMode);
+			Assert.False(config.TrackTypeIsParallel);
+
+			Click("Back");
+			Click("Play");
+			Assert.Equal("Kitzbuehel open 1,Wengen open", openTracks(ModeSelectionScreen.ModeChoice.Default, modes.RadioButtonDefault));
+			Assert.Equal(GameMode.DEFAULT, config.GameMode);
+		}
+		finally
+		{
+			Host.Program.SetTestMode(false);
+		}
+	}
+
+	[Fact]
+	public void TheOptionsChangedStayAppliedAfterARestartWithTheSameFolders()
+	{
+		StartGame();
+		AcceptLicenceAndLocation();
+		Click("Options");
+		Click("Language");
+		Click("Musik");
+		Click("Vibration");
+		Click("Zurück");
+
+		EngineHost.Reset();
+		Host.Program.Setup(dataPath, Path.Combine(dataPath, "persistent"), RuntimePlatform.LinuxPlayer, 800, 480);
+		Host.Program.Boot();
+		RunUntil(() => Array.IndexOf(Host.Program.InitScenes, Application.loadedLevelName) >= 0 && ServiceLocator.Get<App.Achievements.MainMenuScreen>().IsActive(), "the main menu after the restart");
+		Host.Program.Frame();
+		Assert.NotNull(EngineHost.FindDrawn("Spielen"));
+		Assert.Equal(0f, ServiceLocator.Get<AudioService>().GetVolume(AudioService.SoundGroup.MUSIC));
+		Assert.Equal(1f, ServiceLocator.Get<AudioService>().GetVolume(AudioService.SoundGroup.AMBIENCE));
+		Assert.True(((XmlGameUserConfig)ServiceLocator.Get<UserConfigSection>().GetConfig()).Vibration);
+		Assert.Equal(2, AppBootstrap.DeviceQuality.Level);
+	}
+
+	[Fact]
+	public void TheLocationPickerKeepsTheChoiceOnAClickBesideTheFlagsAndTakesTheFlagClicked()
+	{
+		StartGame();
+		Click("OK");
+		LocationState location = ServiceLocator.Get<LocationState>();
+		RunUntil(() => location.IsActive(), "the location screen", 30);
+		int before = ServiceLocator.Get<ProfileManager>().GetCurrentProfile().Player.Location;
+		EngineHost.Click(700, 350);
+		Host.Program.Frames(3);
+		Assert.Equal(before, ServiceLocator.Get<ProfileManager>().GetCurrentProfile().Player.Location);
+		ClickControl(location.CanvasFlags.GetControlById<Magic.Gui.Unity.Controls.Image>("ImageFlag1"));
+		Assert.Equal(2, ServiceLocator.Get<ProfileManager>().GetCurrentProfile().Player.Location);
+		Click("OK");
+		Assert.False(location.IsActive());
+		Assert.True(((XmlGameUserConfig)ServiceLocator.Get<UserConfigSection>().GetConfig()).LocationChosen);
+	}
+
+	[Fact]
+	public void HelpCreditsAndExitOpenFromTheMenusAndCloseAgain()
+	{
+		StartGame();
+		AcceptLicenceAndLocation();
+		Click("Help");
+		QuickHelpMenu quickHelp = ServiceLocator.Get<QuickHelpMenu>();
+		Assert.True(quickHelp.IsActive());
+		Assert.Equal(Localization.Get("StateMenuQuickHelp.Text.MainMenuScreen"), quickHelp.Text.GetChildren());
+		Click("OK");
+		Assert.False(quickHelp.IsActive());
+
+		Click("Credits");
+		Assert.True(ServiceLocator.Get<CreditsMenu>().IsActive());
+		Click("Back");
+		Assert.True(ServiceLocator.Get<App.Achievements.MainMenuScreen>().IsActive());
+
+		Click("Exit");
+		ConfirmState confirm = ServiceLocator.Get<ConfirmState>();
+		Assert.Equal(Localization.Get("StateMenuExit.Text"), confirm.Text.GetChildren());
+		Click("Cancel");
+		Assert.False(confirm.IsActive());
+		Assert.False(EngineHost.QuitRequested);
+		Click("Exit");
+		Click("OK");
+		Assert.True(EngineHost.QuitRequested);
+	}
+
+	[Fact]
+	public void TheConsoleKeyOpensAndClosesTheLogConsole()
+	{
+		StartGame();
+		AcceptLicenceAndLocation();
+		ConsoleState console = ServiceLocator.Get<ConsoleState>();
+		EngineHost.Key(KeyCode.BackQuote);
+		Host.Program.Frames(3);
+		Assert.False(console.IsActive());
+		EngineHost.Key(KeyCode.LeftControl);
+		EngineHost.Key(KeyCode.BackQuote);
+		Host.Program.Frames(3);
+		Assert.True(console.IsActive());
+		Assert.Contains("start checks done", console.Text.GetChildren());
+		EngineHost.Key(KeyCode.LeftControl);
+		EngineHost.Key(KeyCode.BackQuote);
+		Host.Program.Frames(3);
+		Assert.False(console.IsActive());
+	}
+
+	[Fact]
+	public void TheAvatarPickersChangeTheSkierAndTheSavedProfile()
+	{
+		StartGame();
+		AcceptLicenceAndLocation();
+		lock (server.Sync)
+		{
+			server.State.Players.Add(new GameServerStandIn.Player { Id = server.State.NextId(), Nick = "skier", Password = "secret1" });
+		}
+		ServiceLocator.Get<ProfileManager>().Login("skier", "secret1");
+		Click("Profile");
+		Click("Avatar");
+		AvatarOptions avatar = ServiceLocator.Get<AvatarOptions>();
+		RunUntil(() => avatar.SkierModel != null, "the skier on the avatar scene", 60);
+		DressCustomizer suit = avatar.SkierModel.GetComponentInChildren<DressCustomizer>();
+		Magic.Game.Common.Profile.XmlProfile profile = ServiceLocator.Get<ProfileManager>().GetCurrentProfile();
+
+		Click("Colour 1");
+		Rect wheel = avatar.ImageColorWheel.GetLastBounds();
+		EngineHost.Click(wheel.x + 10, wheel.center.y);
+		Host.Program.Frames(3);
+		Click("OK");
+		Assert.Equal(Magic.Game.Common.Profile.XmlProfile.ColorToString(suit.Color0), profile.Settings["DressColor1"]);
+
+		Click("Dress");
+		ClickControl(avatar.CanvasDressChooser.GetControlById<Magic.Gui.Unity.Controls.Image>("ImageDress1"));
+		Click("OK");
+		Assert.Equal(1, suit.ColorblendTexture);
+
+		Click("Back");
+		Assert.False(avatar.IsActive());
+		Assert.Equal("1", profile.Settings["Dress"]);
+		Assert.Contains("Dress:1", File.ReadAllText(Path.Combine(dataPath, "Profiles.xml")));
+	}
+}
