@@ -79,7 +79,7 @@ public partial class AppTests
 
 			Click("Play");
 			Assert.Equal(Localization.Get("StateMenuModeSelection.TextInfo.Default"), modes.TextInfo.GetChildren());
-			Assert.Equal("Kitzbuehel open 3,Wengen locked", openTracks(ModeSelectionScreen.ModeChoice.Freeride, modes.RadioButtonFreeride));
+			Assert.Equal("Kitzbuehel open 5,Wengen locked", openTracks(ModeSelectionScreen.ModeChoice.Freeride, modes.RadioButtonFreeride));
 			Assert.Equal(GameMode.MINIMODE_ROWDY, config.GameMode);
 			Assert.False(config.TrackTypeIsParallel);
 
