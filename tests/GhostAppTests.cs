@@ -97,7 +97,7 @@ public partial class AppTests
 	{
 		GameData.Start();
 		PlainRace.LoadScenes();
-		RaceGameData run = PlainRace.Run(PlainRace.Recording(120f, 0.2f, 150f, 0f), 60f).Data;
+		RaceGameData run = PlainRace.Run(PlainRace.Recording(2000f, 0.15f, 2010f, -0.15f, 2020f, 0f), 60f).Data;
 		EngineHost.Reset();
 		StartGame();
 		AcceptLicenceAndLocation();
