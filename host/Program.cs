@@ -342,7 +342,10 @@ namespace Host
 					Frames(2);
 					break;
 				case "key":
-					EngineHost.Key((KeyCode)Enum.Parse(typeof(KeyCode), rest, true));
+					foreach (string key in rest.Split('+'))
+					{
+						EngineHost.Key((KeyCode)Enum.Parse(typeof(KeyCode), key, true));
+					}
 					Frames(2);
 					break;
 				case "type":

@@ -172,14 +172,10 @@ public partial class AppTests
 		EngineHost.Key(KeyCode.BackQuote);
 		Host.Program.Frames(3);
 		Assert.False(console.IsActive());
-		EngineHost.Key(KeyCode.LeftControl);
-		EngineHost.Key(KeyCode.BackQuote);
-		Host.Program.Frames(3);
+		Host.Program.Execute("key LeftControl+BackQuote", TextWriter.Null);
 		Assert.True(console.IsActive());
 		Assert.Contains("start checks done", console.Text.GetChildren());
-		EngineHost.Key(KeyCode.LeftControl);
-		EngineHost.Key(KeyCode.BackQuote);
-		Host.Program.Frames(3);
+		Host.Program.Execute("key LeftControl+BackQuote", TextWriter.Null);
 		Assert.False(console.IsActive());
 	}
 

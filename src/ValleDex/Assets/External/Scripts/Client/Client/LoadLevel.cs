@@ -30,7 +30,7 @@ namespace App.Screens
 				new ButtonTrigger(typeof(LicenseState), "ButtonOk", string.Empty, 20f),
 				new ButtonTrigger(typeof(LocationState), "ButtonOk", string.Empty, 20f),
 				new ActionTrigger(typeof(SkiEconomy), () => ServiceLocator.Get<SkiEconomy>().ResetHealth(), " ski: set full health", 20f),
-				new ButtonTrigger(typeof(MainMenuScreen), "ButtonToggleMenu", "Open Bar Menu", 20f),
+				new ButtonTrigger(typeof(MainMenuScreen), "ButtonToggleUserMenu", "Open Bar Menu", 20f),
 				new ButtonTrigger(typeof(MainMenuScreen), "ButtonSettings", "Options", 20f),
 				new ButtonTrigger(typeof(PlainAvatarOptions), "ButtonLanguage", string.Empty, 20f),
 				new ButtonTrigger(typeof(PlainAvatarOptions), "ButtonLanguage", string.Empty, 20f),
