@@ -262,6 +262,17 @@ namespace Host
 				case "screen":
 					output.Write(EngineHost.ScreenText());
 					break;
+				case "push":
+					// A push message arrives on the device: "push Title | Text".
+					if (Application.platform != RuntimePlatform.Android)
+					{
+						output.WriteLine("push messages arrive with --platform Android");
+						break;
+					}
+					string[] message = rest.Split('|');
+					AndroidPlugins.AndroidPlugin.PushMessagePlugin.Receive(message[0].Trim(), message.Length > 1 ? message[1].Trim() : string.Empty);
+					Frames(2);
+					break;
 				case "quit":
 					return false;
 				default:

@@ -92,7 +92,6 @@ public class PluginAppTests : IDisposable
 		App.Achievements.MainMenuScreen mainMenu = ServiceLocator.Get<App.Achievements.MainMenuScreen>();
 		RunUntil(() => mainMenu.IsActive() && !location.IsActive(), "the main menu");
 		ServiceLocator.Get<ProfileManager>().Login("skier", "secret1");
-		ServiceLocator.Get<TrackCatalog>().Edition.Facebook = true;
 		AndroidPlugin.FacebookPlugin.UserId = "100004711";
 		AndroidPlugin.FacebookPlugin.UserName = "Sally Skier";
 

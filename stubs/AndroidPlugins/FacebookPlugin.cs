@@ -1,29 +1,58 @@
-// Stand-in of the Java FacebookPlugin: no Facebook; it signs in the user of its settings and returns the friends listed there.
+// Stand-in of the Java FacebookPlugin: no Facebook; it signs in the user of its settings (a made-up user of its own by
+// default) and returns the friends listed there; like the SDK, it keeps the signed-in session in the persistent folder.
 using System.Collections.Generic;
+using System.IO;
+using UnityEngine;
 
 namespace AndroidPlugins
 {
 	public class FacebookPlugin : JavaPlugin
 	{
 		/// <summary>Settings: the Facebook user that a login signs in (no user: the login dialog is cancelled).</summary>
-		public string UserId;
-		public string UserName;
-		public string Email;
+		public string UserId = "100004711000042";
+		public string UserName = "Sally Skier";
+		public string Email = "sally.skier@example.com";
 
 		/// <summary>Settings: the user's friends (id, name) and the ids of those who use the app.</summary>
-		public readonly List<KeyValuePair<string, string>> Friends = new List<KeyValuePair<string, string>>();
-		public readonly List<string> AppFriends = new List<string>();
+		public readonly List<KeyValuePair<string, string>> Friends = new List<KeyValuePair<string, string>>
+		{
+			new KeyValuePair<string, string>("100004711000043", "Franz Klammer"),
+			new KeyValuePair<string, string>("100004711000044", "Vreni Schneider"),
+		};
+		public readonly List<string> AppFriends = new List<string> { "100004711000043" };
 
 		/// <summary>What the game posted, invited and recommended (the JSON it sent).</summary>
 		public readonly List<string> Posts = new List<string>();
 		public readonly List<string> Invites = new List<string>();
 
-		public FacebookPlugin() : base("FbPluginManager") { }
+		public FacebookPlugin() : base("FbPluginManager")
+		{
+			LoggedIn = File.Exists(SessionFile);
+		}
 
 		public bool LoggedIn { get; private set; }
 
 		/// <summary>The Facebook app id the game initialized the SDK with.</summary>
 		public string AppId { get; private set; }
+
+		/// <summary>Where the signed-in session is kept between starts of the game.</summary>
+		private static string SessionFile
+		{
+			get { return Path.Combine(Application.persistentDataPath, "facebook-session"); }
+		}
+
+		private void SetLoggedIn(bool loggedIn)
+		{
+			LoggedIn = loggedIn;
+			if (loggedIn)
+			{
+				File.WriteAllText(SessionFile, UserId);
+			}
+			else
+			{
+				File.Delete(SessionFile);
+			}
+		}
 
 		public void init(string appId)
 		{
@@ -39,14 +68,14 @@ namespace AndroidPlugins
 				Answer("general", "cancel");
 				return;
 			}
-			LoggedIn = true;
+			SetLoggedIn(true);
 			Answer("login");
 		}
 
 		public void logout()
 		{
 			Record("logout");
-			LoggedIn = false;
+			SetLoggedIn(false);
 			Answer("logout");
 		}
 

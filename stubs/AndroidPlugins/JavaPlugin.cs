@@ -20,6 +20,7 @@ namespace AndroidPlugins
 		protected void Record(string method, params string[] args)
 		{
 			Calls.Add(method + "(" + string.Join(", ", args) + ")");
+			UnityEngine.Debug.Log(GetType().Name + "." + Calls[Calls.Count - 1], null);
 		}
 
 		/// <summary>Sends the answer to the manager's Callback, on the next frame.</summary>

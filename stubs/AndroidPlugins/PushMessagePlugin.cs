@@ -1,5 +1,5 @@
-// Stand-in of the Java PushMessagePlugin (cloud messaging and local notifications): records the registrations and the scheduled messages.
-using System;
+// Stand-in of the Java PushMessagePlugin (cloud messaging and local notifications): records the registrations and the
+// scheduled messages, and hands the game a message that the start program says has arrived.
 using System.Collections.Generic;
 
 namespace AndroidPlugins
@@ -21,7 +21,7 @@ namespace AndroidPlugins
 
 		public readonly List<ScheduledMessage> Schedules = new List<ScheduledMessage>();
 
-		private readonly string token = "standin-" + Guid.NewGuid().ToString("N");
+		private string token;
 
 		private int nextId = 1;
 
@@ -30,10 +30,12 @@ namespace AndroidPlugins
 		/// <summary>The registration token that register answers.</summary>
 		public string Token { get { return token; } }
 
+		/// <summary>Like the cloud's, the token stays the same for one sender on one device.</summary>
 		public void register(string senderId)
 		{
 			Record("register", senderId);
 			Registrations.Add(senderId);
+			token = "standin-" + senderId + "-" + UnityEngine.SystemInfo.deviceUniqueIdentifier.Substring(0, 16);
 			Answer("register", token);
 		}
 
@@ -44,6 +46,12 @@ namespace AndroidPlugins
 			int.TryParse(seconds, out delay);
 			Schedules.Add(new ScheduledMessage { Id = (nextId++).ToString(), Title = title, Text = text, Ticker = ticker, Sound = sound, Seconds = delay });
 			Answer("schedule");
+		}
+
+		/// <summary>A push message arrives from the cloud (the start program's `push` command): it is handed to the game.</summary>
+		public void Receive(string title, string text)
+		{
+			Answer("receive", (nextId++).ToString(), title, text);
 		}
 
 		public void cancelSchedule(string id)

@@ -247,9 +247,9 @@ namespace GameServerStandIn
 			known.LastTimestamp = timestamp;
 			context.Session = known;
 			Player me = known.Player;
-			byte[] profile;
-			string profileText = State.Profiles.TryGetValue(me.Nick, out profile) ? Convert.ToBase64String(profile) : string.Empty;
-			return Reply.Ok(0, me.Nick, known.Token, me.Coins, profileText);
+			// As AuthorizeCommand and LoginScreen read them: account name, social id, social network type (2 Facebook,
+			// -1 none), social name (base64, as facebookconnect sent it).
+			return Reply.Ok(0, me.Nick, me.FbId ?? string.Empty, me.FbId != null ? 2 : -1, me.FbName ?? string.Empty);
 		}
 
 		private Reply Login(Context context, Args args)
