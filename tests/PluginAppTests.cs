@@ -113,4 +113,25 @@ public class PluginAppTests : IDisposable
 		}
 		Assert.Equal("100004711", ServiceLocator.Get<ProfileManager>().GetCurrentProfile().Player.SocialId);
 	}
+
+	[Fact]
+	public void Push_registration_at_start_reaches_the_game_server_and_a_received_message_shows()
+	{
+		Host.Program.LoadInitSceneStates();
+		new GameObject("MagicGame").AddComponent<MagicGame>();
+		RunUntil(() => { lock (server.Sync) { return server.State.Devices.Count > 0; } }, "the device registration");
+
+		Assert.Equal(new[] { "480516273948" }, AndroidPlugin.PushMessagePlugin.Registrations);
+		lock (server.Sync)
+		{
+			Assert.Equal("GCM:" + AndroidPlugin.PushMessagePlugin.Token, server.State.Devices[App.Globals.Global.InstallationId]);
+		}
+		Assert.Equal(AndroidPlugin.PushMessagePlugin.Token, ServiceLocator.Get<UserConfigSection>().GetConfig().PushMessageToken);
+
+		AndroidPlugin.PushMessagePlugin.Receive("Race day", "Wengen opens today");
+		NotificationPopup popup = ServiceLocator.Get<NotificationPopup>();
+		RunUntil(() => popup.IsActive() && popup.LabelTitle != null, "the push message");
+		Assert.Equal("Race day", popup.LabelTitle.GetChildren());
+		Assert.Equal("Wengen opens today", popup.TextDesc.GetChildren());
+	}
 }
