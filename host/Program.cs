@@ -30,7 +30,7 @@ namespace Host
 
 		/// <summary>
 		/// The states of the Init scene that stand there for the base classes the code asks for: the game's mode menu,
-		/// main menu, options screen and economy. The platform's in-app and push managers are added by LoadInitSceneStates.
+		/// main menu, options screen, economy and the Facebook post with its gift (FacebookPostState). The platform's in-app and push managers are added by LoadInitSceneStates.
 		/// </summary>
 		public static readonly string[] InitSceneObjects =
 		{
@@ -38,6 +38,7 @@ namespace Host
 			"App.Screens.MainMenuScreen",
 			"App.Screens.GameOptionsState",
 			"App.Achievements.SkiEconomy",
+			"App.Screens.FbGiftState",
 		};
 
 		/// <summary>

@@ -5,6 +5,7 @@ using System.Text;
 using System.Threading;
 using AndroidPlugins;
 using App.Achievements;
+using AmbientAudio;
 using App.Flow;
 using App.Screens;
 using Configuration;
@@ -70,8 +71,8 @@ public class PluginAppTests : IDisposable
 		Assert.True(feedback.hasRetry);
 	}
 
-	[Fact]
-	public void Facebook_login_through_the_plugin_connects_the_player_with_facebookconnect_at_the_game_server()
+	/// <summary>Boots the game to its main menu with a logged-in player known to the server.</summary>
+	private App.Achievements.MainMenuScreen StartAtMainMenu()
 	{
 		lock (server.Sync)
 		{
@@ -92,8 +93,14 @@ public class PluginAppTests : IDisposable
 		App.Achievements.MainMenuScreen mainMenu = ServiceLocator.Get<App.Achievements.MainMenuScreen>();
 		RunUntil(() => mainMenu.IsActive() && !location.IsActive(), "the main menu");
 		ServiceLocator.Get<ProfileManager>().Login("skier", "secret1");
+		return mainMenu;
+	}
+
+	[Fact]
+	public void Facebook_login_through_the_plugin_connects_the_player_at_the_game_server_then_invites_friends()
+	{
+		App.Achievements.MainMenuScreen mainMenu = StartAtMainMenu();
 		AndroidPlugin.FacebookPlugin.UserId = "100004711";
-		AndroidPlugin.FacebookPlugin.UserName = "Sally Skier";
 
 		Click(mainMenu.ButtonFbConnect);
 		FacebookConnectScreen connect = ServiceLocator.Get<FacebookConnectScreen>();
@@ -112,6 +119,70 @@ public class PluginAppTests : IDisposable
 			Assert.Equal("Sally Skier", Encoding.UTF8.GetString(Convert.FromBase64String(player.FbName)));
 		}
 		Assert.Equal("100004711", ServiceLocator.Get<ProfileManager>().GetCurrentProfile().Player.SocialId);
+
+		// The success notice closes on a tap; the main menu then invites the friends.
+		Click(panel.ButtonOk);
+		RunUntil(() => AndroidPlugin.FacebookPlugin.Invites.Count == 1, "the invitation");
+		Assert.StartsWith("{\"message\":", AndroidPlugin.FacebookPlugin.Invites[0]);
+	}
+
+	[Fact]
+	public void Facebook_connect_cancelled_at_the_confirmation_signs_in_nobody()
+	{
+		App.Achievements.MainMenuScreen mainMenu = StartAtMainMenu();
+
+		Click(mainMenu.ButtonFbConnect);
+		OnlinePanel panel = ServiceLocator.Get<OnlinePanel>();
+		RunUntil(() => panel.IsActive(), "the Facebook confirmation");
+		Click(panel.ButtonCancel);
+
+		Assert.False(ServiceLocator.Get<FacebookConnectScreen>().IsActive());
+		Assert.True(mainMenu.IsActive());
+		Assert.DoesNotContain("login()", AndroidPlugin.FacebookPlugin.Calls);
+		Assert.True(string.IsNullOrEmpty(ServiceLocator.Get<ProfileManager>().GetCurrentProfile().Player.SocialId));
+	}
+
+	[Fact]
+	public void Facebook_post_of_the_init_scene_asks_with_its_gift_message_and_posts_the_race_text()
+	{
+		App.Achievements.MainMenuScreen mainMenu = StartAtMainMenu();
+		FacebookPostState post = ServiceLocator.Get<FacebookPostState>();
+		Assert.IsType<FbGiftState>(post);
+		post.pendingMessage = "New best time on Wengen!";
+		post.messageTemplate = "%name% skied Wengen in 2:31.40";
+
+		mainMenu.PushState<FacebookPostState>();
+		BonusMessageState ask = ServiceLocator.Get<BonusMessageState>();
+		RunUntil(() => ask.IsActive(), "the post confirmation");
+		Assert.Equal("gfp", ask.bonusType);
+		Click(ask.ButtonAction);
+		RunUntil(() => !post.IsActive(), "the post");
+
+		Assert.True(post.IsLoggedIn());
+		Assert.Contains("\"message\":\"Sally Skier skied Wengen in 2:31.40\"", Assert.Single(AndroidPlugin.FacebookPlugin.Posts));
+	}
+
+	[Fact]
+	public void Rate_prompt_after_three_best_times_opens_on_play_and_later_postpones_it()
+	{
+		Host.Program.LoadInitSceneStates();
+		MagicGame app = new GameObject("MagicGame").AddComponent<MagicGame>();
+		RunUntil(() => ServiceLocator.Get<ModeMenu>().IsActive(), "the mode menu");
+		RateDialogController rate = ServiceLocator.Get<RateDialogController>();
+		for (int race = 0; race < 3; race++)
+		{
+			rate.OnBestTimeRecorded();
+		}
+
+		app.GoToModePlay();
+		RateAppState prompt = ServiceLocator.Get<RateAppState>();
+		RunUntil(() => prompt.IsActive() && prompt.ButtonLater != null, "the rate prompt");
+		Click(prompt.ButtonLater);
+
+		Assert.False(prompt.IsActive());
+		Assert.Equal(1, ((XmlGameUserConfig)ServiceLocator.Get<UserConfigSection>().GetConfig()).RateDialog.Later);
+		Assert.False(rate.ShouldShowRateDialog());
+		Assert.Empty(EngineHost.OpenedUrls);
 	}
 
 	[Fact]
@@ -133,5 +204,23 @@ public class PluginAppTests : IDisposable
 		RunUntil(() => popup.IsActive() && popup.LabelTitle != null, "the push message");
 		Assert.Equal("Race day", popup.LabelTitle.GetChildren());
 		Assert.Equal("Wengen opens today", popup.TextDesc.GetChildren());
+	}
+}
+
+[Collection("Network")]
+public class FacebookAuthorizeTests : Tests.NetworkTestBase
+{
+	[Fact]
+	public void Authorize_answers_the_players_facebook_link_where_the_login_screen_reads_it()
+	{
+		lock (server.Sync)
+		{
+			server.State.Players.Add(new Player { Id = server.State.NextId(), Nick = "sally", Password = "pass1", FbId = "100004711", FbName = Convert.ToBase64String(Encoding.UTF8.GetBytes("Sally Skier")) });
+		}
+		Circuits.GhostserverProtocol protocol = Connect(Url, "sally", "pass1");
+
+		Assert.Equal("100004711", protocol.Credit);
+		Assert.Equal(2, protocol.Version);
+		Assert.Equal("Sally Skier", protocol.Edition);
 	}
 }
