@@ -146,15 +146,17 @@ public class PluginTests : IDisposable
 	}
 
 	[Fact]
-	public void Tracking_event_named_by_the_game_reaches_the_tracking_plugin_with_its_parameters()
+	public void Shipped_ids_start_the_tracking_sessions_and_an_event_reaches_flurry_with_its_parameters()
 	{
-		GameMessage.GetRootNode().AddChild(ServiceLocator.Get<FlurryPluginManager>());
-		ServiceLocator.Get<FlurryPluginManager>().StartSession("flurry-key");
+		Host.Program.LoadInitSceneStates();
+		new GameObject("MagicGame").AddComponent<App.Screens.MagicGame>();
+		EngineHost.Frames(3);
 
+		Assert.Equal("SKIC8F2K7Q4X9M3N5P6R", AndroidPlugin.FlurryPlugin.ApiKey);
+		Assert.Equal("5e1f0c3a9b7d4e2f8a6c1b0d3e5f7a9c", AndroidPlugin.HasOffersPlugin.Key);
 		ServiceLocator.TrackEvent("loadtrack", new Dictionary<string, string> { { "track", "7" }, { "weather", "snow" } });
 
-		Assert.Equal("flurry-key", AndroidPlugin.FlurryPlugin.ApiKey);
-		FlurryPlugin.TrackedEvent tracked = Assert.Single(AndroidPlugin.FlurryPlugin.Events);
+		FlurryPlugin.TrackedEvent tracked = AndroidPlugin.FlurryPlugin.Events.Last();
 		Assert.Equal("loadtrack", tracked.Name);
 		Assert.Equal("7", tracked.Parameters["track"]);
 		Assert.Equal("snow", tracked.Parameters["weather"]);
