@@ -162,6 +162,25 @@ public class PluginAppTests : IDisposable
 		Assert.Contains("\"message\":\"Sally Skier skied Wengen in 2:31.40\"", Assert.Single(AndroidPlugin.FacebookPlugin.Posts));
 	}
 
+	[Theory]
+	[InlineData("Yes", "market://details?id=com.example.skichallenge&referrer=Android")]
+	[InlineData("No", "mailto:feedback@skichallenge.example.com?subject=Ski%20Challenge%20feedback&body=Your%20feedback")]
+	[InlineData("Cancel", null)]
+	public void Rate_prompt_answer_opens_the_store_or_a_feedback_mail_and_the_prompt_never_comes_again(string answer, string url)
+	{
+		App.Globals.Localization.Unserialize();
+		Host.Program.LoadInitSceneStates();
+		MagicGame app = new GameObject("MagicGame").AddComponent<MagicGame>();
+		RunUntil(() => ServiceLocator.Get<ModeMenu>().IsActive(), "the mode menu");
+		RateAppState prompt = app.PushState<RateAppState>();
+		Click(answer == "Yes" ? prompt.ButtonYes : answer == "No" ? prompt.ButtonNo : prompt.ButtonCancel);
+
+		Assert.False(prompt.IsActive());
+		Assert.Equal(url == null ? 0 : 1, EngineHost.OpenedUrls.Count);
+		Assert.StartsWith(url ?? string.Empty, EngineHost.OpenedUrls.FirstOrDefault() ?? string.Empty);
+		Assert.False(((XmlGameUserConfig)ServiceLocator.Get<UserConfigSection>().GetConfig()).RateDialog.Enabled);
+	}
+
 	[Fact]
 	public void Rate_prompt_after_three_best_times_opens_on_play_and_later_postpones_it()
 	{
