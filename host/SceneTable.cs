@@ -107,6 +107,10 @@ namespace Host
 			AdSlotGui slot = Part(hud, "AdSlot").gameObject.AddComponent<AdSlotGui>();
 			slot.SceneName = "Hud";
 			slot.Id = 0;
+			// Its campaign and texture (the ad that the finish screen's AdImage with adSlotGuiId 1 shows).
+			slot.MxmlId = 1;
+			slot.AdGroup = new AdGroup { Id = 1, Name = "Hud" };
+			slot.gameObject.AddComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Diffuse")) { mainTexture = new Texture2D(256, 64) };
 		}
 
 		/// <summary>

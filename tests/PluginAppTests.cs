@@ -121,7 +121,7 @@ public class PluginAppTests : IDisposable
 		Assert.Equal("100004711", ServiceLocator.Get<ProfileManager>().GetCurrentProfile().Player.SocialId);
 
 		// The success notice closes on a tap; the main menu then invites the friends.
-		Click(panel.ButtonOk);
+		Click(ServiceLocator.Get<OnlinePanel>().Text);
 		RunUntil(() => AndroidPlugin.FacebookPlugin.Invites.Count == 1, "the invitation");
 		Assert.StartsWith("{\"message\":", AndroidPlugin.FacebookPlugin.Invites[0]);
 	}
@@ -132,9 +132,9 @@ public class PluginAppTests : IDisposable
 		App.Achievements.MainMenuScreen mainMenu = StartAtMainMenu();
 
 		Click(mainMenu.ButtonFbConnect);
-		OnlinePanel panel = ServiceLocator.Get<OnlinePanel>();
-		RunUntil(() => panel.IsActive(), "the Facebook confirmation");
-		Click(panel.ButtonCancel);
+		BonusMessageState confirmation = ServiceLocator.Get<BonusMessageState>();
+		RunUntil(() => confirmation.IsActive(), "the Facebook confirmation");
+		Click(confirmation.ButtonCancel);
 
 		Assert.False(ServiceLocator.Get<FacebookConnectScreen>().IsActive());
 		Assert.True(mainMenu.IsActive());
@@ -160,6 +160,25 @@ public class PluginAppTests : IDisposable
 
 		Assert.True(post.IsLoggedIn());
 		Assert.Contains("\"message\":\"Sally Skier skied Wengen in 2:31.40\"", Assert.Single(AndroidPlugin.FacebookPlugin.Posts));
+	}
+
+	[Fact]
+	public void Play_asks_for_the_banner_and_the_finish_screens_ad_image_shows_the_ad_slot_of_the_hud_scene()
+	{
+		Host.Program.LoadInitSceneStates();
+		MagicGame app = new GameObject("MagicGame").AddComponent<MagicGame>();
+		RunUntil(() => ServiceLocator.Get<ModeMenu>().IsActive(), "the mode menu");
+		app.GoToModePlay();
+		RunUntil(() => ServiceLocator.Get<AdMobPluginManager>().ScreenHeight > 0, "the banner");
+		Assert.Contains("Init(a1500000000000f, false)", AndroidPlugin.AdMobPlugin.Calls);
+		Assert.Contains("RequestNewAd()", AndroidPlugin.AdMobPlugin.Calls);
+
+		Host.SceneTable.Load("Hud");
+		ServiceLocator.Get<Geometry.AdSlotRegistry>().CollectSlots();
+		Magic.Gui.Unity.Controls.Control finish = Magic.Gui.Unity.Reader.GuiReader.LoadGui(ServiceLocator.Get<RaceFinishedState>(), "StateGameRaceFinished");
+		AdImage ad = finish.GetControlById<AdImage>("AdImageFinish");
+		Assert.Same(GameObject.Find("AdSlot").GetComponent<AdSlotGui>(), ad.AdSlotGui);
+		Assert.NotNull(ad.AdSlotGui.AdGroup);
 	}
 
 	[Theory]

@@ -44,7 +44,8 @@ namespace Geometry
 		}
 
 		/// <summary>
-		/// True once the slots of a scene were collected.
+		/// True once the slots of a scene were collected; a collection that found none (a menu, or a level not yet
+		/// loaded) leaves it false, so that an AdImage waits for the collection of its scene's slots.
 		/// </summary>
 		public bool IsReady()
 		{
@@ -69,7 +70,7 @@ namespace Geometry
 					secondarySlots.Add(slot);
 				}
 			}
-			ready = true;
+			ready = primarySlots.Count + secondarySlots.Count > 0;
 			Global.LogCategoryMessage(LogCat.DIGA, "AdSlotRegistry: " + primarySlots.Count + " primary and " + secondarySlots.Count + " secondary slots", null);
 		}
 
