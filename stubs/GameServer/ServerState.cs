@@ -13,6 +13,7 @@ namespace GameServerStandIn
 		public const int OK = 0;
 		public const int NOTAUTHORIZED = 1;
 		public const int NEWSESSIONID = 2;
+		public const int INVALIDVERSION = 3;
 		public const int AUTHORIZEFAILED = 4;
 		public const int WRONGPASSWORD = 5;
 		public const int ILLEGALTIMESTAMP = 6;
@@ -130,7 +131,6 @@ namespace GameServerStandIn
 		public Player Opponent;
 		public int Track;
 		public int Weather;
-		public int Laps = 1;
 		public bool Accepted;
 		public bool Declined;
 		public int RaceClass;
@@ -156,11 +156,6 @@ namespace GameServerStandIn
 
 				return ChallengerTimeMs <= OpponentTimeMs ? Challenger : Opponent;
 			}
-		}
-
-		public int TimeOf(Player player)
-		{
-			return player == Challenger ? ChallengerTimeMs : OpponentTimeMs;
 		}
 	}
 
