@@ -7,6 +7,7 @@ using AndroidPlugins;
 using App.Achievements;
 using AmbientAudio;
 using App.Flow;
+using App.Globals;
 using App.Screens;
 using Configuration;
 using GameServerStandIn;
@@ -188,10 +189,8 @@ public class PluginAppTests : IDisposable
 	public void Rate_prompt_answer_opens_the_store_or_a_feedback_mail_and_the_prompt_never_comes_again(string answer, string url)
 	{
 		App.Globals.Localization.Unserialize();
-		Host.Program.LoadInitSceneStates();
-		MagicGame app = new GameObject("MagicGame").AddComponent<MagicGame>();
-		RunUntil(() => ServiceLocator.Get<ModeMenu>().IsActive(), "the mode menu");
-		RateAppState prompt = app.PushState<RateAppState>();
+		StartAtMainMenu();
+		RateAppState prompt = AppRestarter.GetInstance().PushState<RateAppState>();
 		Click(answer == "Yes" ? prompt.ButtonYes : answer == "No" ? prompt.ButtonNo : prompt.ButtonCancel);
 
 		Assert.False(prompt.IsActive());
@@ -203,9 +202,8 @@ public class PluginAppTests : IDisposable
 	[Fact]
 	public void Rate_prompt_after_three_best_times_opens_on_play_and_later_postpones_it()
 	{
-		Host.Program.LoadInitSceneStates();
-		MagicGame app = new GameObject("MagicGame").AddComponent<MagicGame>();
-		RunUntil(() => ServiceLocator.Get<ModeMenu>().IsActive(), "the mode menu");
+		StartAtMainMenu();
+		MagicGame app = (MagicGame)AppRestarter.GetInstance();
 		RateDialogController rate = ServiceLocator.Get<RateDialogController>();
 		for (int race = 0; race < 3; race++)
 		{
