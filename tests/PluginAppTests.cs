@@ -87,12 +87,10 @@ public class PluginAppTests : IDisposable
 		// The licence screen shows only where the licence text is loaded.
 		if (licence.IsActive())
 		{
-			Click(licence.ButtonOk);
-			RunUntil(() => location.IsActive(), "the location screen");
+			RunUntil(() => { if (licence.IsActive()) Click(licence.ButtonOk); return location.IsActive(); }, "the location screen");
 		}
-		Click(location.ButtonOk);
 		App.Achievements.MainMenuScreen mainMenu = ServiceLocator.Get<App.Achievements.MainMenuScreen>();
-		RunUntil(() => mainMenu.IsActive() && !location.IsActive(), "the main menu");
+		RunUntil(() => { if (location.IsActive()) Click(location.ButtonOk); return mainMenu.IsActive() && !location.IsActive(); }, "the main menu");
 		ServiceLocator.Get<ProfileManager>().Login("skier", "secret1");
 		return mainMenu;
 	}

@@ -50,7 +50,7 @@ namespace AppControl
 
 		/// <summary>
 		/// Once the start's checks closed (the country check, or the state it handed over to), the application opens
-		/// its mode menu.
+		/// its mode menu, and the device registers for push messages (StateInitPushMessage).
 		/// </summary>
 		public override void HandleMessage(GameMessage message)
 		{
@@ -60,6 +60,7 @@ namespace AppControl
 			{
 				Global.LogMessage("start checks done, opening the mode menu");
 				B<ModeMenu>();
+				PushState<PushMessageState>();
 			}
 		}
 

@@ -77,7 +77,6 @@ public class Game : AppBootstrap
         {
             this.PushState<PushMessageAndroidManager>();
         }
-        this.PushState<App.Flow.PushMessageState>();
         this.PushState<RateDialogController>();
         this.PushState<AchievementManager>();
         this.PushState<ArchiveMessage>();
