@@ -118,6 +118,7 @@ public class PluginAppTests : IDisposable
 			Assert.Equal("Sally Skier", Encoding.UTF8.GetString(Convert.FromBase64String(player.FbName)));
 		}
 		Assert.Equal("100004711", ServiceLocator.Get<ProfileManager>().GetCurrentProfile().Player.SocialId);
+		Assert.Contains(AndroidPlugin.FlurryPlugin.Events, e => e.Name == "gift" && e.Parameters["item"] == "gfc" && e.Parameters["coins"] == "20");
 
 		// The success notice closes on a tap; the main menu then invites the friends.
 		Click(ServiceLocator.Get<OnlinePanel>().Text);
