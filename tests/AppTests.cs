@@ -134,7 +134,7 @@ public partial class AppTests : IDisposable
 		for (int i = 0; i < maxFrames && !condition(); i++)
 		{
 			Host.Program.Frame();
-			Assert.True(watch.Elapsed < TimeSpan.FromSeconds(60), "timed out waiting for " + what);
+			Assert.True(watch.Elapsed < TimeSpan.FromSeconds(60), "timed out waiting for " + what + "\n" + string.Join("\n", EngineHost.Exceptions.Select(e => e.GetType().Name + ": " + e.Message + " " + e.StackTrace)));
 		}
 		Assert.True(condition(), "never reached: " + what + "\n" + string.Join("\n", EngineHost.Exceptions.Select(e => e.GetType().Name + ": " + e.Message + " " + e.StackTrace)));
 	}
@@ -316,6 +316,135 @@ public partial class AppTests : IDisposable
 		Host.Program.Frame();
 		Assert.NotNull(EngineHost.FindDrawn("Options"));
 		Assert.Null(EngineHost.FindDrawn("OK"));
+	}
+
+	/// <summary>
+	/// Classic, Training on the first track, Start: the HUD shows the run; Escape pauses it and Resume counts it back
+	/// in; the run ends on the finish screen with the skier's time.
+	/// </summary>
+	[Fact]
+	public void ATrainingRunFromTheTrackSelectionPausesResumesAndEndsOnTheFinishScreen()
+	{
+		StartGame();
+		AcceptLicenceAndLocation();
+		Host.Program.SetTestMode(true);
+		try
+		{
+			Click("Classic");
+			Click("Training");
+			AmbientAudio.RaceStartMenuState start = ServiceLocator.Get<AmbientAudio.RaceStartMenuState>();
+			RunUntil(() => start.IsActive() && EngineHost.FindDrawn("Start") != null, "the race start menu");
+			Assert.IsType<RaceStartState>(start);
+			Host.Program.RealTime = false;
+			Click("Start");
+			AmbientAudio.RaceHud hud = ServiceLocator.Get<AmbientAudio.RaceHud>();
+			RunUntil(() => hud.CurrentState == AmbientAudio.RaceHud.HudState.RACING, "the run");
+
+			EngineHost.Key(KeyCode.Escape);
+			Host.Program.Frames(2);
+			Assert.True(ServiceLocator.Get<AmbientAudio.MemoryScreen>().IsActive());
+			Assert.True(ServiceLocator.Get<AmbientAudio.RaceTrackController>().IsPausedState());
+			Click("Resume");
+			RunUntil(() => !ServiceLocator.Get<AmbientAudio.RaceTrackController>().IsPausedState(), "the resumed run");
+
+			AmbientAudio.RaceFinishedScreen finished = ServiceLocator.Get<AmbientAudio.RaceFinishedScreen>();
+			RunUntil(() => finished.IsActive(), "the finish screen");
+			int time = ServiceLocator.Get<AmbientAudio.RaceTrackController>().World().FocusSkier.Context.GetCurrentRound().FinalTime;
+			Assert.InRange(time, 10000, 60000);
+			RunUntil(() => EngineHost.ScreenText().Contains("\"" + AmbientAudio.RaceTrackController.SetRaceProgress(time) + "\""), "the time on the finish screen", 600);
+		}
+		finally
+		{
+			Host.Program.SetTestMode(false);
+		}
+	}
+
+	/// <summary>
+	/// A logged-in player's Qualification run on the first track: the game asks the server for a new game, sends the
+	/// run when it ends and shows the ranking the server gives back.
+	/// </summary>
+	[Fact]
+	public void AQualificationRunOfALoggedInPlayerIsSentAndRankedByTheServer()
+	{
+		StartGame();
+		lock (server.Sync)
+		{
+			Player player = new Player { Id = server.State.NextId(), Nick = "skier", Password = "secret1" };
+			server.State.Players.Add(player);
+			server.State.Games.Add(new GameRecord { Id = 1, Player = player, Board = ServerState.Board(1, 0, 1), Track = 1, RaceClass = 1, TimeMs = 65000, Data = PlainRace.Recording(120f, 0.2f, 150f, 0f).Serialize(), Submitted = DateTime.UtcNow });
+		}
+		server.UpdatesFolder = Path.Combine(dataPath, "updates");
+		List<string> commands = new List<string>();
+		server.Log = line => { lock (commands) { commands.Add(line); } };
+		AcceptLicenceAndLocation();
+		ServiceLocator.Get<ProfileManager>().Login("skier", "secret1");
+		Host.Program.SetTestMode(true);
+		try
+		{
+			Click("Classic");
+			RunUntil(() => EngineHost.FindDrawn("Qualification") != null, "the track selection");
+			RunUntil(() => commands.Any(line => line.StartsWith("answer: authorize;0;")), "the login");
+			Host.Program.Frames(10);
+			// The server's qualifying mode names the track of the player's last game, shown once as the day's message;
+			// once it is read, the race loads.
+			Click("Qualification");
+			RunUntil(() => ServiceLocator.Get<ActiveResultDialog>().IsActive() && EngineHost.FindDrawn("OK") != null, "the day's message");
+			Click("OK");
+			RunUntil(() => EngineHost.FindDrawn("Start") != null, "the race start menu");
+			Assert.True(ServiceLocator.Get<AmbientAudio.RaceStartMenuState>().IsActive());
+			Assert.Equal(RaceType.QUALIFYING, ServiceLocator.Get<AmbientAudio.RaceTrackController>().GetRaceType());
+			Click("Start");
+			RunUntil(() => ServiceLocator.Get<AmbientAudio.RaceHud>().CurrentState == AmbientAudio.RaceHud.HudState.RACING, "the run");
+			RunUntil(() => ServiceLocator.Get<AmbientAudio.RaceFinishedScreen>().IsActive(), "the finish screen");
+			lock (server.Sync)
+			{
+				GameRecord game = server.State.Games.Last();
+				Assert.Equal("skier", game.Player.Nick);
+				Assert.Equal(1, game.Track);
+				Assert.InRange(game.TimeMs, 10000, 60000);
+			}
+			RunUntil(() => commands.Any(line => line.Contains("command=getranking")), "the ranking");
+			Assert.True(commands.FindIndex(line => line.Contains("command=newgame")) < commands.FindIndex(line => line.Contains("command=sendgame")));
+		}
+		finally
+		{
+			Host.Program.SetTestMode(false);
+		}
+	}
+
+	/// <summary>
+	/// The race start menu's Controls screen: Next picks the following control scheme, and leaving the screen makes it
+	/// the one the run steers with and the one the profile keeps.
+	/// </summary>
+	[Fact]
+	public void TheStartMenusControlsScreenSwitchesTheSchemeTheRunSteersWith()
+	{
+		StartGame();
+		AcceptLicenceAndLocation();
+		Host.Program.SetTestMode(true);
+		try
+		{
+			Click("Classic");
+			Click("Training");
+			RunUntil(() => EngineHost.FindDrawn("Start") != null, "the race start menu");
+			ControlSchemeInput input = (ControlSchemeInput)ServiceLocator.Get<AmbientAudio.RaceTrackController>().Camera();
+			string before = input.ResetSent().Name;
+
+			Click("Controls");
+			Assert.True(ServiceLocator.Get<ControlsState>().IsActive());
+			Click("Next");
+			EngineHost.Key(KeyCode.Escape);
+			Host.Program.Frames(6);
+
+			Assert.False(ServiceLocator.Get<ControlsState>().IsActive());
+			string after = input.ResetSent().Name;
+			Assert.NotEqual(before, after);
+			Assert.Equal(after, ServiceLocator.Get<ProfileManager>().GetCurrentProfile().Controls["CurrentScheme"]);
+		}
+		finally
+		{
+			Host.Program.SetTestMode(false);
+		}
 	}
 
 	[Fact]

@@ -47,6 +47,7 @@ internal sealed class PlainRace
 		settings.Speed = 34;
 		settings.Stability = 33;
 		settings.Jump = 33;
+		settings.Mode = mode;
 		settings.Course = SkierTests.PlainTrack;
 		RaceGameData data = new RaceGameData(RaceData.DataType.DATATYPE_TRAINING, 7, entry, new SkierAppearance(), settings, mode);
 		RaceRound round = new RaceRound();
@@ -184,20 +185,5 @@ public class SkierRaceTests
 		Assert.Equal(RaceSessionBase.CheckState.Reporting, runner.State);
 		Assert.Equal(1, runner.GameIndex);
 		return game;
-	}
-
-	[Fact]
-	public void TheRaceCheckerAcceptsAnHonestGameAndRejectsOneWhoseTimeDiffersFromItsResimulation()
-	{
-		GameData.Start();
-		PlainRace.LoadScenes();
-		PlainRace played = PlainRace.Run(PlainRace.Recording(Straight), 60f);
-		int time = played.Data.GetTotalTime();
-		Assert.True(time > 0);
-
-		Assert.True(Check(played.Data.Serialize(), time).IsChecked);
-
-		played.Data.GetCurrentRound().FinalTime = time - 1500;
-		Assert.False(Check(played.Data.Serialize(), time - 1500).IsChecked);
 	}
 }

@@ -1,8 +1,10 @@
 namespace AmbientAudio
 {
+	using System.Collections.Generic;
 	using App.Flow;
 	using App.Globals;
 	using App.Replay;
+	using App.Requests;
 	using LightmapTransfer;
 	using UnityEngine;
 
@@ -98,13 +100,17 @@ namespace AmbientAudio
 		}
 
 		/// <summary>
-		/// The run is over: a replay or a training goes to the results, a race that counts sends its data first.
+		/// The run is over: a replay or a training goes to the results, a duel or a race that counts sends its data first.
 		/// </summary>
 		protected virtual void OnRaceCompleted()
 		{
 			if (Race.IsActiveState() || Race.IsTraining())
 			{
 				ChangeState<RaceFinishedScreen>();
+			}
+			else if (Race.IsDuelRace())
+			{
+				ChangeState<App.Controls.RaceFinishedRouter>();
 			}
 			else
 			{
@@ -194,7 +200,19 @@ namespace AmbientAudio
 			crashReported = false;
 			flagMissReported = false;
 			startTime = Global.ElapsedTime + GetStartDelay();
+			if (Race.IsTraining() && Race.World() != null)
+			{
+				bool isTrainer;
+				XmlGameOfflineProfile.GhostDataPair ghost = XmlGameOfflineProfile.GetTrainingGhostForRacing(Race.TrackName, Race.Weather, Race.GameMode, out isTrainer);
+				Race.Ghosts.SetSkiers(ghost == null ? null : new List<GetGhostCommand.GhostInfo> { new GetGhostCommand.GhostInfo { Url = ghost.Data, IsValid = isTrainer, Entry = new GetRankingCommand.RankingEntry { Name = Get<OfflineProfileService>().GetPlayerProfile().Nickname, Score = ghost.Time } } });
+			}
+			if (Race.World() != null)
+			{
+				Race.SetPaused(Config.ShowGhost);
+				Get<RaceHud>().Reset();
+			}
 			Race.OnPausedChanged(false);
+			AddChild(Get<RaceHud>());
 		}
 
 		public override void OnExit()
