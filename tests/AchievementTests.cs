@@ -144,7 +144,7 @@ namespace Tests
 			AchievementsScreen screen = ServiceLocator.Get<AchievementsScreen>();
 			AppRestarter.GetInstance().PushState<AchievementsScreen>();
 			Stopwatch watch = Stopwatch.StartNew();
-			while (screen.GetScreenState() == null || !EngineHost.ScreenText().Contains("Kitzbuehel"))
+			while (screen.GetScreenState() == null || !EngineHost.ScreenText().Contains("Kitzbühel"))
 			{
 				Assert.True(watch.Elapsed < TimeSpan.FromSeconds(30), "the achievements screen did not show: " + EngineHost.ScreenText());
 				Host.Program.Frame();
@@ -175,7 +175,7 @@ namespace Tests
 				}
 				Host.Program.Frames(10);
 			}
-			Assert.Contains("Take part in a tournament on Kitzbuehel.", OpenAchievementsScreen());
+			Assert.Contains("Take part in a tournament on Kitzbühel.", OpenAchievementsScreen());
 
 			GhostserverProtocol ana;
 			AchievementManager achievements = StartAsPlayer("ana", "a", out ana);

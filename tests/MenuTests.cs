@@ -85,7 +85,7 @@ public partial class AppTests
 
 			Click("Back");
 			Click("Play");
-			Assert.Equal("Kitzbuehel open 1,Wengen open", openTracks(ModeSelectionScreen.ModeChoice.Default, modes.RadioButtonDefault));
+			Assert.Equal("Kitzbuehel open 2,Wengen open 4", openTracks(ModeSelectionScreen.ModeChoice.Default, modes.RadioButtonDefault));
 			Assert.Equal(GameMode.DEFAULT, config.GameMode);
 		}
 		finally
