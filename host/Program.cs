@@ -342,7 +342,10 @@ namespace Host
 					Frames(2);
 					break;
 				case "key":
-					EngineHost.Key((KeyCode)Enum.Parse(typeof(KeyCode), rest, true));
+					foreach (string key in rest.Split('+'))
+					{
+						EngineHost.Key((KeyCode)Enum.Parse(typeof(KeyCode), key, true));
+					}
 					Frames(2);
 					break;
 				case "type":
@@ -365,6 +368,17 @@ namespace Host
 					break;
 				case "screen":
 					output.Write(EngineHost.ScreenText());
+					break;
+				case "push":
+					// A push message arrives on the device: "push Title | Text".
+					if (Application.platform != RuntimePlatform.Android)
+					{
+						output.WriteLine("push messages arrive with --platform Android");
+						break;
+					}
+					string[] message = rest.Split('|');
+					AndroidPlugins.AndroidPlugin.PushMessagePlugin.Receive(message[0].Trim(), message.Length > 1 ? message[1].Trim() : string.Empty);
+					Frames(2);
 					break;
 				case "quit":
 					return false;
