@@ -209,6 +209,7 @@ namespace AmbientAudio
 			if (Race.World() != null)
 			{
 				Race.SetPaused(Config.ShowGhost);
+				Race.RestartRace();
 				Get<RaceHud>().Reset();
 			}
 			Race.OnPausedChanged(false);

@@ -562,6 +562,8 @@ namespace GameServerStandIn
 			GameRecord ghost = null;
 			switch (mode)
 			{
+				case 0:
+					break;
 				case 1:
 					ghost = own == null ? ranking.LastOrDefault() : ranking.Where(g => g.TimeMs < own.TimeMs).LastOrDefault() ?? own;
 					break;
@@ -587,7 +589,8 @@ namespace GameServerStandIn
 
 			if (ghost == null)
 			{
-				return Reply.Error(ErrorCode.PLAYERNOTFOUND, "no ghost found");
+				// No ghost (none asked for, or nobody raced the board yet): an answer without the ghost's columns, which GetGhostCommand reads as no ghost.
+				return Reply.Ok();
 			}
 
 			var entries = new List<string> { Entry(ghost, ranking.IndexOf(ghost) + 1) };
@@ -747,12 +750,8 @@ namespace GameServerStandIn
 		private Reply StartQualifyingMode(Context context, Args args)
 		{
 			GameRecord last = State.Games.Where(g => g.Player == context.Player).OrderBy(g => g.Id).LastOrDefault();
-			if (last == null)
-			{
-				return Reply.Error(ErrorCode.NOTOURNAMENT, "no qualifying track");
-			}
-
-			return Reply.Ok(last.Track, last.RaceClass);
+			// A first-time player has no last game to name: an empty message, on which the track selection starts the race.
+			return last == null ? Reply.Ok(string.Empty, 0) : Reply.Ok(last.Track, last.RaceClass);
 		}
 
 		private Reply StartTournamentMode(Context context, Args args)
