@@ -684,6 +684,9 @@ namespace GameServerStandIn
 
 		// ---- achievements and configuration ----
 
+		/// <summary>The tournament achievement of a track the player raced on ("attended", NotificationPopup.AttendedTournamentId); a track entry's first column is its id.</summary>
+		private const int AttendedTournament = 39;
+
 		private Reply GetAchievements(Context context, Args args)
 		{
 			Player player = State.FindPlayer(args.Str("nick"));
@@ -694,7 +697,7 @@ namespace GameServerStandIn
 
 			string triggered = string.Join(",", player.Achievements.OrderBy(a => a.Key).Select(a => Wire.Tuple(a.Key, a.Value)));
 			string tracks = string.Join(",", State.Games.Where(g => g.Player == player && g.Board.StartsWith("t", StringComparison.Ordinal) && !g.Board.StartsWith("tour", StringComparison.Ordinal))
-				.GroupBy(g => g.Board).Select(g => g.First()).Select(g => Wire.Tuple(g.Id, g.Credit, 0, g.Track, g.Weather)));
+				.GroupBy(g => g.Board).Select(g => g.First()).Select(g => Wire.Tuple(AttendedTournament, g.Credit, 0, g.Track, g.Weather)));
 			string tournaments = string.Join(",", State.Games.Where(g => g.Player == player && (g.Board.StartsWith("tour", StringComparison.Ordinal) || g.Board.StartsWith("pt", StringComparison.Ordinal)))
 				.GroupBy(g => g.Board).Select(g => g.First()).Select(g => Wire.Tuple(g.Id, g.Credit, player.Level, g.Weather, g.Track, TournamentOf(g.Board))));
 			return Reply.Ok(player.Nick, triggered, tracks, tournaments);
