@@ -232,6 +232,23 @@ namespace Tests
 		}
 
 		[Fact]
+		public void A_login_after_a_qualification_shows_the_attended_track_achievement_the_server_lists()
+		{
+			GhostserverProtocol ana;
+			AchievementManager achievements = StartAsPlayer("ana", "a", out ana);
+			Run(ana, new NewGameRequest(probe, 1, 0));
+			Run(ana, new SendGameRequest(probe, new SendGameRequest.GameResultData { Credit = 1, Time = 30000, Data = "run" }));
+			var fetch = new GetAchievementsCommand("ana");
+			Run(ana, fetch);
+
+			achievements.OnCommandCompleted(Answered(fetch));
+			Host.Program.Frames(3);
+
+			Assert.Equal(NotificationPopup.AttendedTournamentId, Assert.Single(fetch.TrackEntries).id);
+			Assert.Contains("Achievement: Kitzbühel: attended", EngineHost.ScreenText());
+		}
+
+		[Fact]
 		public void Achievements_are_not_sent_without_the_credit_of_a_race()
 		{
 			GhostserverProtocol ana;

@@ -138,7 +138,7 @@ public class RaceTests
 		Assert.True(screen.IsActive());
 		Assert.False(reporter.IsActive());
 		Assert.Equal(DisqualifiedScreen.DisqualifiedReason.REASON_FLAGMISSED, screen.Reason);
-		Assert.EndsWith(".FlagMissed", ((TextControl)screen.TextReason).GetChildren());
+		Assert.Equal(Localization.Get("StateGameRaceDisqualified.TextReason.FlagMissed"), ((TextControl)screen.TextReason).GetChildren());
 	}
 
 	[Fact]
