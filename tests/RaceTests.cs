@@ -156,6 +156,6 @@ public class RaceTests
 		DisqualifiedScreen screen = ServiceLocator.Get<DisqualifiedScreen>();
 		Assert.True(screen.IsActive());
 		Assert.Equal(DisqualifiedScreen.DisqualifiedReason.REASON_TIMEOUT, screen.Reason);
-		Assert.EndsWith(".Timeout", ((TextControl)screen.TextReason).GetChildren());
+		Assert.Equal(Localization.Get("StateGameRaceDisqualified.TextReason.Timeout"), ((TextControl)screen.TextReason).GetChildren());
 	}
 }

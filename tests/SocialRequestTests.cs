@@ -120,7 +120,8 @@ namespace Tests
 
 			Assert.Equal("anna", preview.Ghost.Owner);
 			Assert.False(string.IsNullOrEmpty(preview.Ghost.Url));
-			Assert.Equal(ClientCommand.ErrorCodes.ERROR_PLAYERNOTFOUND, none.GetErrorCode());
+			Assert.False(none.HasError());
+			Assert.Null(none.Ghost.Owner);
 		}
 	}
 }
