@@ -176,6 +176,7 @@ namespace AmbientAudio
 			case HudState.BEFORE_START:
 				raceTime = 0f;
 				shownCheckpoints = 0;
+				ShowClock(string.Empty);
 				EnterBeforeStart();
 				break;
 			case HudState.STARTING:
