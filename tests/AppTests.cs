@@ -320,7 +320,7 @@ public partial class AppTests : IDisposable
 
 	/// <summary>
 	/// Classic, Training on the first track, Start: the HUD shows the run; Escape pauses it and Resume counts it back
-	/// in; the run ends on the finish screen with the skier's time.
+	/// in; the run ends on the finish screen with the skier's time; Restart starts the next round with the HUD's clock anew.
 	/// </summary>
 	[Fact]
 	public void ATrainingRunFromTheTrackSelectionPausesResumesAndEndsOnTheFinishScreen()
@@ -352,6 +352,9 @@ public partial class AppTests : IDisposable
 			int time = ServiceLocator.Get<AmbientAudio.RaceTrackController>().World().FocusSkier.Context.GetCurrentRound().FinalTime;
 			Assert.InRange(time, 10000, 60000);
 			RunUntil(() => EngineHost.ScreenText().Contains("\"" + AmbientAudio.RaceTrackController.SetRaceProgress(time) + "\""), "the time on the finish screen", 600);
+
+			Click("Restart");
+			Assert.DoesNotMatch("GUIText \"0:[1-9]", EngineHost.ScreenText());
 		}
 		finally
 		{
