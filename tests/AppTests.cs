@@ -364,7 +364,7 @@ public partial class AppTests : IDisposable
 
 	/// <summary>
 	/// A logged-in player's Qualification run on the first track: the game asks the server for a new game, sends the
-	/// run when it ends and shows the ranking the server gives back.
+	/// run when it ends and shows the ranking the server gives back; a best rank in the top 10 % wins the sponsored ski.
 	/// </summary>
 	[Fact]
 	public void AQualificationRunOfALoggedInPlayerIsSentAndRankedByTheServer()
@@ -375,6 +375,12 @@ public partial class AppTests : IDisposable
 			Player player = new Player { Id = server.State.NextId(), Nick = "skier", Password = "secret1" };
 			server.State.Players.Add(player);
 			server.State.Games.Add(new GameRecord { Id = 1, Player = player, Board = ServerState.Board(1, 0, 1), Track = 1, RaceClass = 1, TimeMs = 65000, Data = PlainRace.Recording(120f, 0.2f, 150f, 0f).Serialize(), Submitted = DateTime.UtcNow });
+			for (int i = 0; i < 9; i++)
+			{
+				Player rival = new Player { Id = server.State.NextId(), Nick = "rival" + i, Password = "secret1" };
+				server.State.Players.Add(rival);
+				server.State.Games.Add(new GameRecord { Id = 2 + i, Player = rival, Board = ServerState.Board(1, 0, 1), Track = 1, RaceClass = 1, TimeMs = 70000 + i, Data = server.State.Games[0].Data, Submitted = DateTime.UtcNow });
+			}
 		}
 		server.UpdatesFolder = Path.Combine(dataPath, "updates");
 		List<string> commands = new List<string>();
@@ -408,6 +414,9 @@ public partial class AppTests : IDisposable
 			}
 			RunUntil(() => commands.Any(line => line.Contains("command=getranking")), "the ranking");
 			Assert.True(commands.FindIndex(line => line.Contains("command=newgame")) < commands.FindIndex(line => line.Contains("command=sendgame")));
+			// First of ten: the best rank is in the top 10 %, which wins the sponsored ski.
+			RunUntil(() => ServiceLocator.Get<SponsoredSkiWonState>().IsActive(), "the sponsored ski");
+			Assert.Equal(1, ServiceLocator.Get<App.Commands.InAppManager>().GetInventory().GetConsumables().GetAmount("ss"));
 		}
 		finally
 		{

@@ -529,8 +529,9 @@ namespace GameServerStandIn
 
 		private Reply GetBestRank(Context context, Args args)
 		{
+			// The game reads the best rank as a percentage of the ranking (top n %), which decides the sponsored ski.
 			int best = State.Games.Where(g => g.Player == context.Player).Select(g => g.Board).Distinct()
-				.Select(b => State.Position(context.Player, b)).DefaultIfEmpty(0).Min();
+				.Select(b => (State.Position(context.Player, b) * 100 + State.Ranking(b).Count - 1) / State.Ranking(b).Count).DefaultIfEmpty(100).Min();
 			return Reply.Ok(best);
 		}
 
