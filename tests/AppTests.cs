@@ -320,7 +320,7 @@ public partial class AppTests : IDisposable
 
 	/// <summary>
 	/// Classic, Training on the first track, Start: the HUD shows the run; Escape pauses it and Resume counts it back
-	/// in; the run ends on the finish screen with the skier's time.
+	/// in; the run ends on the finish screen with the skier's time; Restart starts the next round with the HUD's clock anew, and its finish pays the first run's distance gift.
 	/// </summary>
 	[Fact]
 	public void ATrainingRunFromTheTrackSelectionPausesResumesAndEndsOnTheFinishScreen()
@@ -352,6 +352,15 @@ public partial class AppTests : IDisposable
 			int time = ServiceLocator.Get<AmbientAudio.RaceTrackController>().World().FocusSkier.Context.GetCurrentRound().FinalTime;
 			Assert.InRange(time, 10000, 60000);
 			RunUntil(() => EngineHost.ScreenText().Contains("\"" + AmbientAudio.RaceTrackController.SetRaceProgress(time) + "\""), "the time on the finish screen", 600);
+
+			Click("Restart");
+			Assert.DoesNotMatch("GUIText \"0:[1-9]", EngineHost.ScreenText());
+			// The finish screen pays the distance gift of the runs before it (the first run's 600 m: 32 coins).
+			Assert.Equal(100, ServiceLocator.Get<SkiEconomy>().GetCoins());
+			RunUntil(() => hud.CurrentState == AmbientAudio.RaceHud.HudState.RACING, "the second run");
+			RunUntil(() => finished.IsActive(), "the second finish");
+			Assert.Equal(132, ServiceLocator.Get<SkiEconomy>().GetCoins());
+			RunUntil(() => EngineHost.ScreenText().Contains("You got 32 coins"), "the gift's popup", 300);
 		}
 		finally
 		{
@@ -361,7 +370,7 @@ public partial class AppTests : IDisposable
 
 	/// <summary>
 	/// A logged-in player's Qualification run on the first track: the game asks the server for a new game, sends the
-	/// run when it ends and shows the ranking the server gives back.
+	/// run when it ends and shows the ranking the server gives back; a best rank in the top 10 % wins the sponsored ski.
 	/// </summary>
 	[Fact]
 	public void AQualificationRunOfALoggedInPlayerIsSentAndRankedByTheServer()
@@ -372,6 +381,12 @@ public partial class AppTests : IDisposable
 			Player player = new Player { Id = server.State.NextId(), Nick = "skier", Password = "secret1" };
 			server.State.Players.Add(player);
 			server.State.Games.Add(new GameRecord { Id = 1, Player = player, Board = ServerState.Board(1, 0, 1), Track = 1, RaceClass = 1, TimeMs = 65000, Data = PlainRace.Recording(120f, 0.2f, 150f, 0f).Serialize(), Submitted = DateTime.UtcNow });
+			for (int i = 0; i < 9; i++)
+			{
+				Player rival = new Player { Id = server.State.NextId(), Nick = "rival" + i, Password = "secret1" };
+				server.State.Players.Add(rival);
+				server.State.Games.Add(new GameRecord { Id = 2 + i, Player = rival, Board = ServerState.Board(1, 0, 1), Track = 1, RaceClass = 1, TimeMs = 70000 + i, Data = server.State.Games[0].Data, Submitted = DateTime.UtcNow });
+			}
 		}
 		server.UpdatesFolder = Path.Combine(dataPath, "updates");
 		List<string> commands = new List<string>();
@@ -405,6 +420,9 @@ public partial class AppTests : IDisposable
 			}
 			RunUntil(() => commands.Any(line => line.Contains("command=getranking")), "the ranking");
 			Assert.True(commands.FindIndex(line => line.Contains("command=newgame")) < commands.FindIndex(line => line.Contains("command=sendgame")));
+			// First of ten: the best rank is in the top 10 %, which wins the sponsored ski.
+			RunUntil(() => ServiceLocator.Get<SponsoredSkiWonState>().IsActive(), "the sponsored ski");
+			Assert.Equal(1, ServiceLocator.Get<App.Commands.InAppManager>().GetInventory().GetConsumables().GetAmount("ss"));
 		}
 		finally
 		{
