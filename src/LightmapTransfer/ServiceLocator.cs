@@ -271,11 +271,31 @@ namespace LightmapTransfer
 		public bool DataError { get; protected set; }
 
 		/// <summary>
-		/// True while this state is in a transition (e.g. a panel sliding): its controls take no input.
+		/// True while this state is in a transition (e.g. a panel sliding) or an open state that blocks input stands
+		/// after it in the state tree (drawn over it, as a modal popup): its controls take no input.
 		/// </summary>
 		public bool IsTransitioning()
 		{
-			return isTransitioning;
+			bool passed = false;
+			return isTransitioning || IsBlockedBelow(GetRootNode(), ref passed);
+		}
+
+		private bool IsBlockedBelow(GameMessage node, ref bool passed)
+		{
+			foreach (GameMessage child in node.Children)
+			{
+				ServiceLocator state = child as ServiceLocator;
+				if (passed && state != null && state.BlocksInput)
+				{
+					return true;
+				}
+				passed = passed || child == this;
+				if (IsBlockedBelow(child, ref passed))
+				{
+					return true;
+				}
+			}
+			return false;
 		}
 
 		public void SetTransitioning(bool transitioning)
