@@ -163,11 +163,11 @@ namespace Tests
 		[Fact]
 		public void The_achievements_screen_shows_the_track_and_the_achievements_logged_out_and_an_earned_one_logged_in()
 		{
-			// The licence and the location screens, accepted.
-			for (int ok = 0; ok < 2; ok++)
+			// The licence and the location screens, accepted (not the OK of the boot's country check while it waits for its answer).
+			foreach (ServiceLocator state in new ServiceLocator[] { ServiceLocator.Get<LicenseState>(), ServiceLocator.Get<LocationState>() })
 			{
 				Stopwatch watch = Stopwatch.StartNew();
-				while (!EngineHost.ClickText("OK"))
+				while (!state.IsActive() || !EngineHost.ClickText("OK"))
 				{
 					Assert.True(watch.Elapsed < TimeSpan.FromSeconds(30), "no OK: " + EngineHost.ScreenText());
 					Host.Program.Frame();
