@@ -562,6 +562,8 @@ namespace GameServerStandIn
 			GameRecord ghost = null;
 			switch (mode)
 			{
+				case 0:
+					break;
 				case 1:
 					ghost = own == null ? ranking.LastOrDefault() : ranking.Where(g => g.TimeMs < own.TimeMs).LastOrDefault() ?? own;
 					break;
@@ -587,7 +589,8 @@ namespace GameServerStandIn
 
 			if (ghost == null)
 			{
-				return Reply.Error(ErrorCode.PLAYERNOTFOUND, "no ghost found");
+				// No ghost (none asked for, or nobody raced the board yet): an answer without the ghost's columns, which GetGhostCommand reads as no ghost.
+				return Reply.Ok();
 			}
 
 			var entries = new List<string> { Entry(ghost, ranking.IndexOf(ghost) + 1) };
@@ -681,6 +684,9 @@ namespace GameServerStandIn
 
 		// ---- achievements and configuration ----
 
+		/// <summary>The tournament achievement of a track the player raced on ("attended", NotificationPopup.AttendedTournamentId); a track entry's first column is its id.</summary>
+		private const int AttendedTournament = 39;
+
 		private Reply GetAchievements(Context context, Args args)
 		{
 			Player player = State.FindPlayer(args.Str("nick"));
@@ -691,7 +697,7 @@ namespace GameServerStandIn
 
 			string triggered = string.Join(",", player.Achievements.OrderBy(a => a.Key).Select(a => Wire.Tuple(a.Key, a.Value)));
 			string tracks = string.Join(",", State.Games.Where(g => g.Player == player && g.Board.StartsWith("t", StringComparison.Ordinal) && !g.Board.StartsWith("tour", StringComparison.Ordinal))
-				.GroupBy(g => g.Board).Select(g => g.First()).Select(g => Wire.Tuple(g.Id, g.Credit, 0, g.Track, g.Weather)));
+				.GroupBy(g => g.Board).Select(g => g.First()).Select(g => Wire.Tuple(AttendedTournament, g.Credit, 0, g.Track, g.Weather)));
 			string tournaments = string.Join(",", State.Games.Where(g => g.Player == player && (g.Board.StartsWith("tour", StringComparison.Ordinal) || g.Board.StartsWith("pt", StringComparison.Ordinal)))
 				.GroupBy(g => g.Board).Select(g => g.First()).Select(g => Wire.Tuple(g.Id, g.Credit, player.Level, g.Weather, g.Track, TournamentOf(g.Board))));
 			return Reply.Ok(player.Nick, triggered, tracks, tournaments);
@@ -747,12 +753,8 @@ namespace GameServerStandIn
 		private Reply StartQualifyingMode(Context context, Args args)
 		{
 			GameRecord last = State.Games.Where(g => g.Player == context.Player).OrderBy(g => g.Id).LastOrDefault();
-			if (last == null)
-			{
-				return Reply.Error(ErrorCode.NOTOURNAMENT, "no qualifying track");
-			}
-
-			return Reply.Ok(last.Track, last.RaceClass);
+			// A first-time player has no last game to name: an empty message, on which the track selection starts the race.
+			return last == null ? Reply.Ok(string.Empty, 0) : Reply.Ok(last.Track, last.RaceClass);
 		}
 
 		private Reply StartTournamentMode(Context context, Args args)
