@@ -163,11 +163,11 @@ namespace Tests
 		[Fact]
 		public void The_achievements_screen_shows_the_track_and_the_achievements_logged_out_and_an_earned_one_logged_in()
 		{
-			// The licence and the location screens, accepted.
-			for (int ok = 0; ok < 2; ok++)
+			// The licence and the location screens, accepted (not the OK of the boot's country check while it waits for its answer).
+			foreach (ServiceLocator state in new ServiceLocator[] { ServiceLocator.Get<LicenseState>(), ServiceLocator.Get<LocationState>() })
 			{
 				Stopwatch watch = Stopwatch.StartNew();
-				while (!EngineHost.ClickText("OK"))
+				while (!state.IsActive() || !EngineHost.ClickText("OK"))
 				{
 					Assert.True(watch.Elapsed < TimeSpan.FromSeconds(30), "no OK: " + EngineHost.ScreenText());
 					Host.Program.Frame();
@@ -229,6 +229,23 @@ namespace Tests
 			var fetch = new GetAchievementsCommand("ana");
 			Run(ana, fetch);
 			Assert.Contains(fetch.ResultEntries, r => r.id == NoJumps);
+		}
+
+		[Fact]
+		public void A_login_after_a_qualification_shows_the_attended_track_achievement_the_server_lists()
+		{
+			GhostserverProtocol ana;
+			AchievementManager achievements = StartAsPlayer("ana", "a", out ana);
+			Run(ana, new NewGameRequest(probe, 1, 0));
+			Run(ana, new SendGameRequest(probe, new SendGameRequest.GameResultData { Credit = 1, Time = 30000, Data = "run" }));
+			var fetch = new GetAchievementsCommand("ana");
+			Run(ana, fetch);
+
+			achievements.OnCommandCompleted(Answered(fetch));
+			Host.Program.Frames(3);
+
+			Assert.Equal(NotificationPopup.AttendedTournamentId, Assert.Single(fetch.TrackEntries).id);
+			Assert.Contains("Achievement: Kitzbühel: attended", EngineHost.ScreenText());
 		}
 
 		[Fact]
