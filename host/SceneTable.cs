@@ -46,6 +46,8 @@ namespace Host
 					break;
 				case "Kitzbuehel":
 				case "Wengen":
+				case "Bormio":
+				case "Groeden":
 					Track();
 					break;
 			}
@@ -147,7 +149,7 @@ namespace Host
 
 		/// <summary>
 		/// The skier's scene: the skier's base with its sound nodes, and the skier model
-		/// with its rig, level-of-detail distances, animation clips and shadow blob caster.
+		/// with its rig, level-of-detail distances, animation clips, shadow blob caster and the snow emitters of its skis.
 		/// </summary>
 		private static void Skier()
 		{
@@ -187,6 +189,8 @@ namespace Host
 			setup.ShadowBlobMaterialSwitcher = Part(model, "ShadowBlob").gameObject;
 			setup.ShadowBlobMaterialSwitcher.AddComponent<ShadowBlobCaster>();
 			setup.ShadowBlobMaterial = new Material((Shader)null);
+			setup.SkierSnowParticles = new ParticleEmitter[] { Part(model, "SnowParticles").gameObject.AddComponent<ParticleEmitter>() };
+			setup.SkierLargeSnowParticles = new ParticleEmitter[] { Part(model, "LargeSnowParticles").gameObject.AddComponent<ParticleEmitter>() };
 
 			// The suit: its material switcher (opaque, transparent, legacy, customizer) and the customizer of its colours
 			// and colour-blend textures (one a dress of the edition), set up before they wake.

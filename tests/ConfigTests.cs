@@ -80,7 +80,7 @@ public class ConfigTests
 		Assert.Equal("int", edition.Id);
 		Assert.Equal(new[] { "en", "de" }, edition.Languages);
 		Assert.Equal(new[] { 1, 2 }, edition.Locations.Select(k => k.Id).ToArray());
-		Assert.Equal(new[] { "Kitzbuehel", "Wengen" }, edition.GetTracks().Select(k => k.Name).ToArray());
+		Assert.Equal(new[] { "Groeden", "Bormio", "Wengen", "Kitzbuehel" }, edition.GetTracks().Select(k => k.Name).ToArray());
 		Assert.DoesNotContain(edition.GetTracks(), k => k.IsPremium);
 		Assert.Equal(2, catalog.GetTrackId("Wengen"));
 		Assert.Equal("Kitzbuehel", catalog.GetTrackName(1));

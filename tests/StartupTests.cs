@@ -154,7 +154,7 @@ public class StartupTests : IDisposable
 	public void LiveAssetsFromTheUpdateServerPutWengenFirstInTheTrackListAtTheNextStart()
 	{
 		LoadConfig();
-		Assert.Equal("Kitzbuehel", ServiceLocator.Get<TrackCatalog>().Edition.GetTracks()[0].Name);
+		Assert.Equal("Groeden", ServiceLocator.Get<TrackCatalog>().Edition.GetTracks()[0].Name);
 		LiveAssetLoader loader = ServiceLocator.Get<LiveAssetLoader>();
 
 		RunUntil(() =>
