@@ -138,7 +138,7 @@ public class RaceTests
 		Assert.True(screen.IsActive());
 		Assert.False(reporter.IsActive());
 		Assert.Equal(DisqualifiedScreen.DisqualifiedReason.REASON_FLAGMISSED, screen.Reason);
-		Assert.EndsWith(".FlagMissed", ((TextControl)screen.TextReason).GetChildren());
+		Assert.Equal(Localization.Get("StateGameRaceDisqualified.TextReason.FlagMissed"), ((TextControl)screen.TextReason).GetChildren());
 	}
 
 	[Fact]
@@ -156,6 +156,6 @@ public class RaceTests
 		DisqualifiedScreen screen = ServiceLocator.Get<DisqualifiedScreen>();
 		Assert.True(screen.IsActive());
 		Assert.Equal(DisqualifiedScreen.DisqualifiedReason.REASON_TIMEOUT, screen.Reason);
-		Assert.EndsWith(".Timeout", ((TextControl)screen.TextReason).GetChildren());
+		Assert.Equal(Localization.Get("StateGameRaceDisqualified.TextReason.Timeout"), ((TextControl)screen.TextReason).GetChildren());
 	}
 }
