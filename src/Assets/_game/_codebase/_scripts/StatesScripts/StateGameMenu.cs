@@ -109,6 +109,8 @@ public class MainMenuScreen: MenuScreen {
 				ServiceLocator.Get<FriendDuelMenu>().PendingChallenges = 0;
 			}
 			RefreshProfileUi();
+		} else if(m is RedirectState.RedirectRequest) {
+			this.ChangeState<DuelMenu>();
 		}
 
 		base.HandleEvent(m, ref n);
