@@ -61,14 +61,6 @@ namespace App.Flow
 		}
 
 		/// <summary>
-		/// The race started from a friend duel.
-		/// </summary>
-		public bool isFriendMatch()
-		{
-			return ReturnState != null;
-		}
-
-		/// <summary>
 		/// The ad banner came up over the loading screen.
 		/// </summary>
 		protected virtual void OnAdBannerShown()

@@ -154,7 +154,7 @@ namespace App.Controls
 			AchievementManager challengeManager = ServiceLocator.Get<AchievementManager>();
 			
 			LoadingStatus a_model = ServiceLocator.Get<LoadingStatus>(); 
-			if( a_model.isFriendMatch() )
+			if( a_model.IsLoading() )
 			{
 				m_track.RunAfterLoading("InitScene",new PostLoadingAction(SetupDuelScreen));
 			}
@@ -274,7 +274,7 @@ namespace App.Controls
 		
 		protected void RequestLoading()
 		{
-			if( !ServiceLocator.Get<LoadingStatus>().isFriendMatch() )
+			if( !ServiceLocator.Get<LoadingStatus>().IsLoading() )
 			{
 				ServiceLocator.Get<App.Registration.LoadingState>().WaitUntilReady();
 			}
@@ -456,7 +456,7 @@ namespace App.Controls
 			m_track.SetTimeScale(1f);
 			
 			LoadingStatus a_model = ServiceLocator.Get<LoadingStatus>(); 
-			if( a_model.isFriendMatch() )
+			if( a_model.IsLoading() )
 			{
 				m_track.RunAfterLoading("InitScene",new PostLoadingAction(LoadReplay));
 			}
