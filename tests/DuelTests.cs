@@ -1,7 +1,9 @@
+using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using App.Achievements;
 using App.Commands;
 using App.Controls;
 using App.Flow;
@@ -11,6 +13,9 @@ using AmbientAudio;
 using Circuits;
 using Client.Network;
 using Configuration;
+using GameServerStandIn;
+using App.Globals;
+using Magic.Game.Common.User;
 using LightmapTransfer;
 using UnityEngine;
 using Xunit;
@@ -170,5 +175,43 @@ namespace Tests
 			Assert.Equal("1", screen.LabelWinsP1.GetChildren());
 			Assert.Equal("0", screen.LabelWinsP2.GetChildren());
 		}
+	}
+}
+
+public partial class AppTests
+{
+	[Xunit.Fact]
+	public void ALoginFromTheMainMenuLeadsToTheDuelMenuWhosePublicDuelStartsARaceAgainstAnotherPlayersRun()
+	{
+		StartGame();
+		lock (server.Sync)
+		{
+			Player ana = new Player { Id = server.State.NextId(), Nick = "ana", Password = "a" };
+			server.State.Players.Add(ana);
+			server.State.Players.Add(new Player { Id = server.State.NextId(), Nick = "ben", Password = Global.EncodeForStorage("secret1") });
+			server.State.Games.Add(new GameRecord { Id = 1, Player = ana, Board = ServerState.Board(1, 0, 1), Track = 1, RaceClass = 1, TimeMs = 65000, Data = PlainRace.Recording(120f, 0.2f, 150f, 0f).Serialize(), Submitted = DateTime.UtcNow });
+		}
+		server.UpdatesFolder = Path.Combine(dataPath, "updates");
+		AcceptLicenceAndLocation();
+		Click("Profile");
+		RunUntil(() => EngineHost.FindDrawn("Login") != null, "the user menu", 60);
+		Click("Login");
+		RunUntil(() => ServiceLocator.Get<App.Registration.SignupMenuState>().IsActive() && EngineHost.FindDrawn("Login") != null, "the sign-up screen", 60);
+		Click("Login");
+		LoginScreen login = ServiceLocator.Get<LoginScreen>();
+		RunUntil(() => login.IsActive() && EngineHost.FindDrawn("Log in") != null, "the login screen", 60);
+		login.TextInputNickname.SetText("ben");
+		login.TextInputPassword.SetText("secret1");
+		Click("Log in");
+
+		// RedirectState's broadcast after the login takes the main menu to the duel menu.
+		RunUntil(() => ServiceLocator.Get<DuelMenu>().IsActive(), "the duel menu");
+		Click("Public duel");
+		RunUntil(() => EngineHost.FindDrawn("Start duel") != null && !ServiceLocator.Get<StateNetworkTransfer>().IsActive(), "the duel ranking");
+		Assert.Contains("Label \"ana\"", EngineHost.ScreenText());
+		Click("Start duel");
+		RunUntil(() => ServiceLocator.Get<DuelStartScreen>().ButtonStartDuel != null && EngineHost.FindDrawn("Start") != null, "the duel's start screen");
+		Assert.Equal(RaceType.DUEL_PUBLIC, ServiceLocator.Get<AmbientAudio.RaceTrackController>().GetRaceType());
+		Assert.Equal("ana", ServiceLocator.Get<AmbientAudio.RaceTrackController>().Ghosts.ActiveSkiers.Single().Owner);
 	}
 }
