@@ -681,6 +681,9 @@ namespace GameServerStandIn
 
 		// ---- achievements and configuration ----
 
+		/// <summary>The id of the track (tournament) achievement that AppSectionAchievements ships: the game reads the entry's first field as it.</summary>
+		private const int TrackAchievementId = 1;
+
 		private Reply GetAchievements(Context context, Args args)
 		{
 			Player player = State.FindPlayer(args.Str("nick"));
@@ -691,7 +694,7 @@ namespace GameServerStandIn
 
 			string triggered = string.Join(",", player.Achievements.OrderBy(a => a.Key).Select(a => Wire.Tuple(a.Key, a.Value)));
 			string tracks = string.Join(",", State.Games.Where(g => g.Player == player && g.Board.StartsWith("t", StringComparison.Ordinal) && !g.Board.StartsWith("tour", StringComparison.Ordinal))
-				.GroupBy(g => g.Board).Select(g => g.First()).Select(g => Wire.Tuple(g.Id, g.Credit, 0, g.Track, g.Weather)));
+				.GroupBy(g => g.Board).Select(g => g.First()).Select(g => Wire.Tuple(TrackAchievementId, g.Credit, 0, g.Track, g.Weather)));
 			string tournaments = string.Join(",", State.Games.Where(g => g.Player == player && (g.Board.StartsWith("tour", StringComparison.Ordinal) || g.Board.StartsWith("pt", StringComparison.Ordinal)))
 				.GroupBy(g => g.Board).Select(g => g.First()).Select(g => Wire.Tuple(g.Id, g.Credit, player.Level, g.Weather, g.Track, TournamentOf(g.Board))));
 			return Reply.Ok(player.Nick, triggered, tracks, tournaments);
