@@ -177,8 +177,15 @@ public partial class AppTests : IDisposable
 
 	private static void AcceptLicenceAndLocation()
 	{
-		Click("OK");
-		RunUntil(() => ServiceLocator.Get<LocationState>().IsActive(), "the location screen", 30);
+		// The licence's own OK, while the licence shows, until the location screen opens (the country check's dialog may show one too).
+		RunUntil(() =>
+		{
+			if (ServiceLocator.Get<LicenseState>().IsActive())
+			{
+				ClickControl(ServiceLocator.Get<LicenseState>().ButtonOk);
+			}
+			return ServiceLocator.Get<LocationState>().IsActive();
+		}, "the location screen", 30);
 		Click("OK");
 		RunUntil(() => !ServiceLocator.Get<LocationState>().IsActive(), "the main menu", 30);
 	}
