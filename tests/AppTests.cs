@@ -190,6 +190,22 @@ public partial class AppTests : IDisposable
 		RunUntil(() => !ServiceLocator.Get<LocationState>().IsActive(), "the main menu", 30);
 	}
 
+	/// <summary>
+	/// The start program's start, licence and location, test mode on, Classic, Training: the race start menu, once it
+	/// shows Start.
+	/// </summary>
+	private AmbientAudio.RaceStartMenuState OpenTrainingStartMenu()
+	{
+		StartGame();
+		AcceptLicenceAndLocation();
+		Host.Program.SetTestMode(true);
+		Click("Classic");
+		Click("Training");
+		AmbientAudio.RaceStartMenuState start = ServiceLocator.Get<AmbientAudio.RaceStartMenuState>();
+		RunUntil(() => start.IsActive() && EngineHost.FindDrawn("Start") != null, "the race start menu");
+		return start;
+	}
+
 	private static void Click(string text)
 	{
 		Host.Program.Frame();
@@ -332,15 +348,9 @@ public partial class AppTests : IDisposable
 	[Fact]
 	public void ATrainingRunFromTheTrackSelectionPausesResumesAndEndsOnTheFinishScreen()
 	{
-		StartGame();
-		AcceptLicenceAndLocation();
-		Host.Program.SetTestMode(true);
 		try
 		{
-			Click("Classic");
-			Click("Training");
-			AmbientAudio.RaceStartMenuState start = ServiceLocator.Get<AmbientAudio.RaceStartMenuState>();
-			RunUntil(() => start.IsActive() && EngineHost.FindDrawn("Start") != null, "the race start menu");
+			AmbientAudio.RaceStartMenuState start = OpenTrainingStartMenu();
 			Assert.IsType<RaceStartState>(start);
 			Host.Program.RealTime = false;
 			Click("Start");
@@ -444,14 +454,9 @@ public partial class AppTests : IDisposable
 	[Fact]
 	public void TheStartMenusControlsScreenSwitchesTheSchemeTheRunSteersWith()
 	{
-		StartGame();
-		AcceptLicenceAndLocation();
-		Host.Program.SetTestMode(true);
 		try
 		{
-			Click("Classic");
-			Click("Training");
-			RunUntil(() => EngineHost.FindDrawn("Start") != null, "the race start menu");
+			OpenTrainingStartMenu();
 			ControlSchemeInput input = (ControlSchemeInput)ServiceLocator.Get<AmbientAudio.RaceTrackController>().Camera();
 			string before = input.ResetSent().Name;
 

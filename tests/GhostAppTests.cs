@@ -17,13 +17,7 @@ public partial class AppTests
 	/// </summary>
 	private int TrainingRun()
 	{
-		StartGame();
-		AcceptLicenceAndLocation();
-		Host.Program.SetTestMode(true);
-		Click("Classic");
-		Click("Training");
-		RaceStartMenuState start = ServiceLocator.Get<RaceStartMenuState>();
-		RunUntil(() => start.IsActive() && EngineHost.FindDrawn("Start") != null, "the race start menu");
+		OpenTrainingStartMenu();
 		Host.Program.RealTime = false;
 		Click("Start");
 		Host.Program.Frames(60);
