@@ -69,12 +69,13 @@ namespace Host
 		};
 
 		/// <summary>
-		/// The platform's in-app manager, billing plugin and push manager: the iOS ones on iPhone, else the Android
-		/// ones, as the application picks them.
+		/// The platform's billing plugin, in-app manager and push manager: the iOS ones on iPhone, else the Android
+		/// ones, as the application picks them. The plugin stands first: a store answer ready in a frame reaches the
+		/// game before the manager reads the server's redeem answers of that frame.
 		/// </summary>
-		public static readonly string[] IosSceneObjects = { "App.Commands.IabIosManager", "IabIosPlugin", "PushMessageIosManager" };
+		public static readonly string[] IosSceneObjects = { "IabIosPlugin", "App.Commands.IabIosManager", "PushMessageIosManager" };
 
-		public static readonly string[] OtherSceneObjects = { "App.Commands.IabAndroidManager", "IabAndroidPlugin", "PushMessageAndroidManager" };
+		public static readonly string[] OtherSceneObjects = { "IabAndroidPlugin", "App.Commands.IabAndroidManager", "PushMessageAndroidManager" };
 
 		public const int DefaultWidth = 800;
 

@@ -88,7 +88,11 @@ public class ShopTests : IDisposable
 		string shop = EngineHost.ScreenText();
 		Assert.Contains("Mega Pack", shop);
 		Assert.Contains("10,000 coins", shop);
-		Click(manager.GetProducts().Single(p => p.ProductId == "credits_1").Title);
+		string title = manager.GetProducts().Single(p => p.ProductId == "credits_1").Title;
+		RunUntil(() => EngineHost.ClickText(title), "the coins' buy button");
+		// the store's answer; the server's answer to its redeem is in before the next frame, as on a real-time frame
+		RunUntil(() => manager.GetInventory().GetPurchases().Count > 0 || EngineHost.ScreenText().Contains("The purchase failed."), "the store's answer");
+		Thread.Sleep(500);
 		RunUntil(() => manager.GetState() == InAppManager.InventoryState.Failed || EngineHost.ScreenText().Contains("The purchase failed."), "the store's answer");
 		Host.Program.Frames(30);
 		Assert.Equal(100, Coins());
