@@ -20,6 +20,11 @@ namespace Configuration
 		private bool isActiveNode;
 
 		/// <summary>
+		/// Counts the changes of the tree: a node was attached or detached.
+		/// </summary>
+		public static int TreeVersion { get; private set; }
+
+		/// <summary>
 		/// The children of this node, in the order they were added.
 		/// </summary>
 		public IEnumerable<GameMessage> Children
@@ -135,6 +140,7 @@ namespace Configuration
 			}
 			child.parentNode = this;
 			children.Add(child);
+			TreeVersion++;
 			DontDestroyOnLoad(child.gameObject);
 			if (isActiveNode)
 			{
@@ -152,6 +158,7 @@ namespace Configuration
 				return;
 			}
 			children.Remove(child);
+			TreeVersion++;
 			if (child.isActiveNode)
 			{
 				child.LeaveTree();

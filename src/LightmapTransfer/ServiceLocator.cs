@@ -46,7 +46,23 @@ namespace LightmapTransfer
 		/// <summary>
 		/// The state is a modal popup over the screens below it: the MenuStack leaves them shown when it is pushed.
 		/// </summary>
-		public bool BlocksInput { get; set; }
+		public bool BlocksInput
+		{
+			get { return blocksInput; }
+			set { blocksInput = value; treeOrderVersion = -1; }
+		}
+
+		private bool blocksInput;
+
+		/// <summary>
+		/// Each attached node's place in the state tree (walked from the root, parents before children), the place of
+		/// the last open state that blocks input, and the tree version they were read at.
+		/// </summary>
+		private static readonly Dictionary<GameMessage, int> treeOrder = new Dictionary<GameMessage, int>();
+
+		private static int lastBlockingPlace;
+
+		private static int treeOrderVersion = -1;
 
 		/// <summary>
 		/// The state that opened or was replaced by this one.
@@ -276,26 +292,29 @@ namespace LightmapTransfer
 		/// </summary>
 		public bool IsTransitioning()
 		{
-			bool passed = false;
-			return isTransitioning || IsBlockedBelow(GetRootNode(), ref passed);
+			if (treeOrderVersion != TreeVersion)
+			{
+				treeOrder.Clear();
+				lastBlockingPlace = -1;
+				PlaceBelow(GetRootNode());
+				treeOrderVersion = TreeVersion;
+			}
+			int place;
+			return isTransitioning || (treeOrder.TryGetValue(this, out place) && place < lastBlockingPlace);
 		}
 
-		private bool IsBlockedBelow(GameMessage node, ref bool passed)
+		private static void PlaceBelow(GameMessage node)
 		{
 			foreach (GameMessage child in node.Children)
 			{
 				ServiceLocator state = child as ServiceLocator;
-				if (passed && state != null && state.BlocksInput)
+				if (state != null && state.BlocksInput)
 				{
-					return true;
+					lastBlockingPlace = treeOrder.Count;
 				}
-				passed = passed || child == this;
-				if (IsBlockedBelow(child, ref passed))
-				{
-					return true;
-				}
+				treeOrder[child] = treeOrder.Count;
+				PlaceBelow(child);
 			}
-			return false;
 		}
 
 		public void SetTransitioning(bool transitioning)
