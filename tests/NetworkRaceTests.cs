@@ -51,7 +51,9 @@ namespace Tests
 
 			Assert.False(ranking.HasError());
 			Assert.Equal(new[] { "emil", "dora" }, ranking.Results.Select(entry => entry.Name).ToArray());
-			Assert.Equal(new[] { 61.5f, 63.0f }, ranking.Results.Select(entry => entry.Time).ToArray());
+			Assert.Equal(new[] { 61500, 63000 }, ranking.Results.Select(entry => entry.Score).ToArray());
+			// The ranking rows show the place as a percentage of the board (LabelPercent).
+			Assert.Equal(new[] { 50f, 100f }, ranking.Results.Select(entry => entry.Time).ToArray());
 			Assert.Equal(new[] { 1, 2 }, ranking.Results.Select(entry => entry.Id).ToArray());
 			Assert.Equal("dora", ranking.TournamentResults.Single().Name);
 		}

@@ -489,12 +489,13 @@ namespace GameServerStandIn
 			return Reply.Ok(values.ToArray());
 		}
 
-		/// <summary>(position,nick,score,seconds,country,track,weather,vehicle,level,base64 message): RankingEntry.ParseEntry.</summary>
+		/// <summary>(position,nick,score,percent,country,track,weather,vehicle,level,base64 message): RankingEntry.ParseEntry.</summary>
 		private string Entry(GameRecord game, int position)
 		{
 			Player p = game.Player;
 			string vehicle = p.Properties.ContainsKey("appearance") ? "custom" : "default";
-			return Wire.Tuple(position, p.Nick, game.TimeMs, game.TimeMs / 1000.0, CountryOf(p), game.Track, game.Weather, vehicle, p.Level, Wire.Base64(game.Comment));
+			int count = Math.Max(State.Ranking(game.Board).Count, position);
+			return Wire.Tuple(position, p.Nick, game.TimeMs, (position * 100 + count - 1) / count, CountryOf(p), game.Track, game.Weather, vehicle, p.Level, Wire.Base64(game.Comment));
 		}
 
 		private List<string> Entries(IEnumerable<GameRecord> ranking, List<GameRecord> all)
