@@ -213,6 +213,7 @@ namespace UnityEngine
 		private static readonly string[] s_TextExtensions = { ".txt", ".xml", ".bytes", ".json", ".csv", ".htm", ".html", ".yaml", ".fnt" };
 		private static readonly string[] s_ImageExtensions = { ".png", ".jpg", ".jpeg", ".tga", ".psd", ".gif", ".bmp", ".tif", ".tiff", ".exr", ".iff", ".pict" };
 		private static readonly string[] s_AudioExtensions = { ".wav", ".ogg", ".mp3", ".aif", ".aiff", ".mod", ".it", ".xm", ".s3m" };
+		private static readonly string[] s_FontExtensions = { ".ttf", ".otf" };
 
 		internal static Object FromBytes(string fileName, byte[] data, Type type)
 		{
@@ -223,6 +224,8 @@ namespace UnityEngine
 				result = Texture2D.Placeholder(name, data);
 			else if (s_AudioExtensions.Contains(ext))
 				result = new AudioClip { name = name, length = 1f };
+			else if (s_FontExtensions.Contains(ext))
+				result = new Font { name = name };
 			else if (s_TextExtensions.Contains(ext) || type == null || typeof(TextAsset).IsAssignableFrom(type))
 				result = new TextAsset(name, data);
 			else
