@@ -45,6 +45,7 @@ namespace Host
 		{
 			"ModeGameMenu",
 			"App.Screens.MainMenuScreen",
+			"App.Achievements.HelpPagesState",
 			"App.Screens.GameOptionsState",
 			"App.Achievements.SkiEconomy",
 			"App.Achievements.LoadingState",

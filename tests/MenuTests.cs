@@ -16,7 +16,7 @@ using Xunit;
 
 /// <summary>
 /// The menu screens as a player reaches them from the start program: the main menu, the mode selection, the options
-/// across a restart, the location picker, help, credits, exit and the console.
+/// across a restart, the location picker, help, credits, exit and the console, and the splash over the start.
 /// </summary>
 public partial class AppTests
 {
@@ -26,6 +26,19 @@ public partial class AppTests
 		Rect bounds = control.GetLastBounds();
 		EngineHost.Click(bounds.center.x, bounds.center.y);
 		Host.Program.Frames(6);
+	}
+
+	[Fact]
+	public void TheSplashShowsItsTwoPicturesOverTheStartAndAClickSkipsIt()
+	{
+		StartGame();
+		SplashScreen splash = ServiceLocator.Get<SplashScreen>();
+		Assert.Contains("texture=Splash01", EngineHost.ScreenText());
+		RunUntil(() => EngineHost.ScreenText().Contains("texture=Splash02"), "the second splash", 150);
+		EngineHost.Click(400, 30);
+		Host.Program.Frames(2);
+		Assert.False(splash.IsActive());
+		Assert.DoesNotContain("texture=Splash", EngineHost.ScreenText());
 	}
 
 	[Fact]
@@ -141,14 +154,20 @@ public partial class AppTests
 		StartGame();
 		AcceptLicenceAndLocation();
 		Click("Help");
-		QuickHelpMenu quickHelp = ServiceLocator.Get<QuickHelpMenu>();
-		Assert.True(quickHelp.IsActive());
-		Assert.Equal(Localization.Get("StateMenuQuickHelp.Text.MainMenuScreen"), quickHelp.Text.GetChildren());
-		Click("OK");
-		Assert.False(quickHelp.IsActive());
+		HelpPagesState help = Assert.IsType<HelpPagesState>(ServiceLocator.Get<HelpScreen>());
+		Assert.True(help.IsActive());
+		Click("Next >");
+		Assert.Equal(Localization.Get("StateMenuHelp.LabelTopic.Page1"), help.LabelTopic.GetChildren());
+		Click("Back");
+		Assert.False(help.IsActive());
 
 		Click("Credits");
 		Assert.True(ServiceLocator.Get<CreditsMenu>().IsActive());
+		Click("Help");
+		QuickHelpMenu quickHelp = ServiceLocator.Get<QuickHelpMenu>();
+		Assert.Equal(Localization.Get("StateMenuQuickHelp.Text.CreditsMenu"), quickHelp.Text.GetChildren());
+		Click("OK");
+		Assert.False(quickHelp.IsActive());
 		Click("Back");
 		Assert.True(ServiceLocator.Get<App.Achievements.MainMenuScreen>().IsActive());
 

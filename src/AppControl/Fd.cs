@@ -33,13 +33,15 @@ namespace AppControl
 		}
 
 		/// <summary>
-		/// Reads the project settings and the application configuration, then initializes the application.
+		/// Reads the project settings and the application configuration, then initializes the application; its splash
+		/// shows over the start.
 		/// </summary>
 		public override void Initialize()
 		{
 			Global.InitCachedSettings();
 			Get<AssetStreaming.AppConfig>().Load();
 			base.Initialize();
+			PushState<App.Registration.SplashScreen>();
 			pendingBundles.Clear();
 			bundlesDone = false;
 			registering = true;

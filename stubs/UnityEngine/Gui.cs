@@ -818,7 +818,7 @@ namespace UnityEngine
 		{
 			if (image == null)
 				throw new ArgumentNullException("image");
-			Record("Texture", "", position, image, false, null);
+			Record("Texture", "", position, image, false, color.a < 1f ? string.Format(System.Globalization.CultureInfo.InvariantCulture, "alpha {0:0.##}", color.a) : null);
 		}
 
 		/// <summary>What is drawn until EndScrollView is placed in the view's space, moved by the scroll position.</summary>

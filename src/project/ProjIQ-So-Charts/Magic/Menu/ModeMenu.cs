@@ -106,6 +106,9 @@ public class ModeMenu : LightmapTransfer.ServiceLocator
 
 	void OnHelpClicked(Magic.Gui.Unity.Controls.Button pgui)
 	{
+		// the main menu's own content opens the help pages as its sub screen, other screens their quick help
+		App.Achievements.MainMenuScreen menu = Children.OfType<LightmapTransfer.ServiceLocator>().FirstOrDefault() as App.Achievements.MainMenuScreen;
+		if (menu != null && menu.CanvasContent.isVisible) menu.PressButton(pgui); else
 		ShowInTopScreen<App.Registration.QuickHelpMenu>();
 	}
 

@@ -222,6 +222,8 @@ public class MainMenuScreen: MenuScreen {
 			ShowSubScreen(ServiceLocator.Get<AvatarOptions>());
 		} else if(m == ButtonAchievements) {
 			ShowSubScreen(ServiceLocator.Get<AchievementsScreen>());
+		} else if(m == ServiceLocator.Get<ModeMenu>().ButtonHelp) {
+			ShowSubScreen(ServiceLocator.Get<HelpScreen>());
 		}
 	}
 
