@@ -53,6 +53,8 @@ public partial class AppTests
 		Click("Options");
 		Assert.False(menu.CanvasContent.isVisible);
 		Assert.Null(EngineHost.FindDrawn("Play"));
+		App.Screens.GameOptionsState options = ServiceLocator.Get<App.Screens.GameOptionsState>();
+		Assert.All(new[] { options.CanvasMusic, options.CanvasSound, options.CanvasVibration }, toggle => Assert.NotEmpty(toggle.GetAllControlsByType<Label>().First().GetChildren()));
 		Click("Back");
 		Assert.True(menu.CanvasContent.isVisible);
 
