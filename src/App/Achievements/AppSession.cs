@@ -5,13 +5,16 @@ using Configuration;
 using Geometry;
 using LightmapTransfer;
 using Magic.Game.Common.User;
+using System.Linq;
 
 namespace App.Achievements
 {
 	/// <summary>
 	/// Starts the in-app session of an edition with in-app billing: a device not yet registered with the shop server
-	/// uploads its economy's start inventory there and keeps the same counts on the device; once the device is registered
-	/// the economy is enabled (its inventory is then kept in step with the server), the session closes and the start goes on.
+	/// uploads its economy's start inventory there and keeps the same counts on the device; a registered device, whose
+	/// store each start empties (MagicGame.InitializeServices), gets its counts back from the server (getinventory); once the
+	/// device is registered the economy is enabled (its inventory is then kept in step with the server), the session closes
+	/// and the start goes on.
 	/// </summary>
 	public class AppSession : ServiceLocator
 	{
@@ -24,14 +27,15 @@ namespace App.Achievements
 		{
 			base.OnEnter();
 			XmlUserConfig config = Get<UserConfigSection>().GetConfig();
+			InventoryRequest request = Get<InventoryRequest>();
 			if (config.ShopServerRegistered && !aHL)
 			{
-				Get<SkiEconomy>().SetEnabled(true);
-				NextState();
-				return;
+				request.Send(new GetInventoryRequest(request, Get<TrackCatalog>().Edition.Id));
 			}
-			InventoryRequest request = Get<InventoryRequest>();
-			request.Init(Get<SkiEconomy>().GetScene(), Get<TrackCatalog>().Edition.Id, false);
+			else
+			{
+				request.Init(Get<SkiEconomy>().GetScene(), Get<TrackCatalog>().Edition.Id, false);
+			}
 			PushState<InventoryRequest>();
 		}
 
@@ -43,19 +47,29 @@ namespace App.Achievements
 			{
 				return;
 			}
-			if (!request.HasConnectionError() && !request.HasCommandError())
+			Inventory inventory = Get<InAppManager>().GetInventory();
+			GetInventoryRequest stored = request.GetCommands<GetInventoryRequest>().FirstOrDefault();
+			if (request.HasConnectionError() || request.HasCommandError())
+			{
+				Global.LogWarning(stored == null ? "shop server registration failed" : "shop server inventory not received", null);
+			}
+			else if (stored != null)
+			{
+				string rest;
+				inventory.GetConsumables().MergeFrom(InventoryCounts.Parse(stored.Inventory, out rest));
+				inventory.Save();
+			}
+			else
 			{
 				aHL = false;
 				Get<UserConfigSection>().GetConfig().ShopServerRegistered = true;
 				Get<UserConfigSection>().Save();
-				Inventory inventory = Get<InAppManager>().GetInventory();
 				inventory.GetConsumables().MergeFrom(Get<SkiEconomy>().GetScene());
 				inventory.Save();
-				Get<SkiEconomy>().SetEnabled(true);
 			}
-			else
+			if (Get<UserConfigSection>().GetConfig().ShopServerRegistered)
 			{
-				Global.LogWarning("shop server registration failed", null);
+				Get<SkiEconomy>().SetEnabled(true);
 			}
 			NextState();
 		}
