@@ -55,10 +55,13 @@ public class ShopTests : IDisposable
 
 	private void StartGame(RuntimePlatform platform = RuntimePlatform.LinuxPlayer)
 	{
-		server = new GameServer();
-		server.Start(0);
-		GameData.CopyFolder(dataPath, text => text.Replace("http://127.0.0.1:5080", server.BaseUrl));
-		server.LoadProducts(dataPath);
+		if (server == null)
+		{
+			server = new GameServer();
+			server.Start(0);
+			GameData.CopyFolder(dataPath, text => text.Replace("http://127.0.0.1:5080", server.BaseUrl));
+			server.LoadProducts(dataPath);
+		}
 
 		Host.Program.Setup(dataPath, Path.Combine(dataPath, "persistent"), platform, 800, 480);
 		Host.Program.Boot();
@@ -114,6 +117,22 @@ public class ShopTests : IDisposable
 
 		Assert.Contains("The purchase failed.", refusal);
 		Assert.Empty(manager.GetInventory().GetPurchases());
+	}
+
+	/// <summary>
+	/// Each start empties the device's store (MagicGame.InitializeServices): a registered device gets its counts back
+	/// from the shop server, or a second start has no coins and a worn ski.
+	/// </summary>
+	[Fact]
+	public void A_second_start_of_a_registered_device_gets_its_coins_and_ski_health_back_from_the_shop_server()
+	{
+		StartGame();
+		Assert.Equal(100, Coins());
+		EngineHost.Reset();
+
+		StartGame();
+		Assert.Equal(100, Coins());
+		Assert.Equal(100, manager.GetInventory().GetConsumables().GetAmount(SkiEconomy.FreeHealth));
 	}
 
 	private static void RunUntil(Func<bool> condition, string what, int maxFrames = 3000)
