@@ -7,7 +7,8 @@ namespace AndroidPlugins
 {
 	/// <summary>
 	/// Answers (to the game's billing plugin manager, "name;field;..."):
-	/// init/getProducts: "getProducts;base64(id;title;description;price;owned);..." for each product the game configured;
+	/// init/getProducts: "getProducts;base64(id;price;title;description;owned);..." for each product the game configured
+	/// (the fields in the order of the game's own desktop simulation, IabAndroidPlugin), from the store's listing;
 	/// purchase: "error;purchase" (not paid) or, for a product a test marked paid, "purchase;base64(order json);" once;
 	/// consumePurchase: "consumePurchases;productId;orderId"; openPurchases: "openPurchases;productId;orderId;timestamp;...";
 	/// restoreInventory: "restoreInventory". setValue/getValue keep values in the plugin's storage.
@@ -19,6 +20,16 @@ namespace AndroidPlugins
 			public string Id;
 			public string Type;
 		}
+
+		/// <summary>
+		/// The store's listing of the products (what the developer enters in the store's console): price, title and
+		/// description. A product that is not listed shows its id on its buy button.
+		/// </summary>
+		private static readonly Dictionary<string, string[]> Listing = new Dictionary<string, string[]>
+		{
+			{ "credits_1", new[] { "€ 0,89", "10,000 coins", "A bag of 10,000 coins for your wallet" } },
+			{ "megapack", new[] { "€ 5,50", "Mega Pack", "An unbreakable ski and all bonus tracks" } },
+		};
 
 		private readonly List<Product> products = new List<Product>();
 		private readonly HashSet<string> paidProducts = new HashSet<string>();
@@ -120,7 +131,8 @@ namespace AndroidPlugins
 			List<string> fields = new List<string> { "getProducts" };
 			foreach (Product product in products)
 			{
-				fields.Add(ToBase64(product.Id + ";" + product.Id + ";;;0"));
+				string[] listed;
+				fields.Add(ToBase64(Listing.TryGetValue(product.Id, out listed) ? product.Id + ";" + string.Join(";", listed) + ";0" : product.Id + ";" + product.Id + ";;;0"));
 			}
 			Answer(fields.ToArray());
 		}
