@@ -112,15 +112,23 @@ namespace GameServerStandIn
 			}
 
 			int max = args.Int("maxquantity", 100);
-			string top = Wire.Bare(shown.Take(max).Select(p => DuelEntry(p, ranking.IndexOf(p) + 1, Wins(p))));
+			string top = Wire.Bare(shown.Take(max).Select(p => DuelEntry(p, ranking.IndexOf(p) + 1, WinRate(p))));
 			string around = string.Empty;
 			if (context.Player != null)
 			{
 				int index = ranking.IndexOf(context.Player);
-				around = Wire.Bare(ranking.Skip(Math.Max(0, index - 2)).Take(5).Select(p => DuelEntry(p, ranking.IndexOf(p) + 1, Wins(p))));
+				around = Wire.Bare(ranking.Skip(Math.Max(0, index - 2)).Take(5).Select(p => DuelEntry(p, ranking.IndexOf(p) + 1, WinRate(p))));
 			}
 
 			return Reply.Ok(top, around);
+		}
+
+		/// <summary>The share of the player's finished duels that it won, in percent (the duel ranking's "%" column).</summary>
+		private int WinRate(Player p)
+		{
+			int played = State.Duels.Count(d => d.Sent && (d.Player == p || d.Opponent == p))
+				+ State.FriendDuels.Count(d => d.Finished && (d.Challenger == p || d.Opponent == p));
+			return played == 0 ? 0 : Wins(p) * 100 / played;
 		}
 
 		private int Wins(Player p)
