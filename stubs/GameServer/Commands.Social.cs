@@ -328,7 +328,7 @@ namespace GameServerStandIn
 
 			List<GameRecord> ranking = State.Ranking(board);
 			List<GameRecord> circle = ranking.Where(g => g.Player == me || friends.Contains(g.Player)).ToList();
-			List<string> rankings = circle.Select((g, i) => Entry(g, i + 1)).ToList();
+			List<string> rankings = circle.Select((g, i) => Entry(g, i + 1, ranking.Count)).ToList();
 			List<string> best = Entries(circle.Take(1), ranking);
 			return Reply.Ok(Wire.List(rankings), Wire.List(best), friends.Count);
 		}

@@ -490,17 +490,22 @@ namespace GameServerStandIn
 		}
 
 		/// <summary>(position,nick,score,percent,country,track,weather,vehicle,level,base64 message): RankingEntry.ParseEntry.</summary>
-		private string Entry(GameRecord game, int position)
+		private string Entry(GameRecord game, int position, int count)
 		{
 			Player p = game.Player;
 			string vehicle = p.Properties.ContainsKey("appearance") ? "custom" : "default";
-			int count = Math.Max(State.Ranking(game.Board).Count, position);
-			return Wire.Tuple(position, p.Nick, game.TimeMs, (position * 100 + count - 1) / count, CountryOf(p), game.Track, game.Weather, vehicle, p.Level, Wire.Base64(game.Comment));
+			return Wire.Tuple(position, p.Nick, game.TimeMs, RankPercent(position, count), CountryOf(p), game.Track, game.Weather, vehicle, p.Level, Wire.Base64(game.Comment));
+		}
+
+		/// <summary>A place as a percentage of a ranking of count entries (top n %, rounded up).</summary>
+		private static int RankPercent(int position, int count)
+		{
+			return (position * 100 + count - 1) / count;
 		}
 
 		private List<string> Entries(IEnumerable<GameRecord> ranking, List<GameRecord> all)
 		{
-			return ranking.Select(g => Entry(g, all.IndexOf(g) + 1)).ToList();
+			return ranking.Select(g => Entry(g, all.IndexOf(g) + 1, all.Count)).ToList();
 		}
 
 		private Reply GetRanking(Context context, Args args)
@@ -532,7 +537,7 @@ namespace GameServerStandIn
 		{
 			// The game reads the best rank as a percentage of the ranking (top n %), which decides the sponsored ski.
 			int best = State.Games.Where(g => g.Player == context.Player).Select(g => g.Board).Distinct()
-				.Select(b => (State.Position(context.Player, b) * 100 + State.Ranking(b).Count - 1) / State.Ranking(b).Count).DefaultIfEmpty(100).Min();
+				.Select(b => RankPercent(State.Position(context.Player, b), State.Ranking(b).Count)).DefaultIfEmpty(100).Min();
 			return Reply.Ok(best);
 		}
 
@@ -595,10 +600,10 @@ namespace GameServerStandIn
 				return Reply.Ok();
 			}
 
-			var entries = new List<string> { Entry(ghost, ranking.IndexOf(ghost) + 1) };
+			var entries = new List<string> { Entry(ghost, ranking.IndexOf(ghost) + 1, ranking.Count) };
 			if (own != null)
 			{
-				entries.Add(Entry(own, ranking.IndexOf(own) + 1));
+				entries.Add(Entry(own, ranking.IndexOf(own) + 1, ranking.Count));
 			}
 
 			return Reply.Ok(ghost.Player.Nick, GhostUrl(ghost), Wire.List(entries));
@@ -620,8 +625,8 @@ namespace GameServerStandIn
 			var ghosts = ranking.Select((g, i) => new { Game = g, Position = i + 1 })
 				.Where(x => x.Position >= from && x.Position <= to && x.Game.Player != context.Player)
 				.Take(args.Int("numghosts", 1))
-				.Select(x => Wire.Tuple(x.Game.Player.Nick, GhostUrl(x.Game), Entry(x.Game, x.Position)));
-			return Reply.Ok(Entry(ranking[0], 1), Wire.List(ghosts));
+				.Select(x => Wire.Tuple(x.Game.Player.Nick, GhostUrl(x.Game), Entry(x.Game, x.Position, ranking.Count)));
+			return Reply.Ok(Entry(ranking[0], 1, ranking.Count), Wire.List(ghosts));
 		}
 
 		private Reply QueryPlayers(Context context, Args args)
