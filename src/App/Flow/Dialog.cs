@@ -29,6 +29,7 @@ namespace App.Flow {
 		public override void OnEnter() {
 			base.OnEnter();
 			SetScreenState(GuiReader.LoadGui(this, "StateDialog", null));
+			BlocksInput = true;
 			ServiceLocator.Get<MenuStack>().Push(this);
 			ButtonOk.OnClick = new Action<Button>(this.DoOk);
 			ButtonCancel.OnClick = new Action<Button>(this.DoCancel);
@@ -40,6 +41,14 @@ namespace App.Flow {
 			ServiceLocator.Get<MenuStack>().Pop(this);
 			text = string.Empty;
 			base.OnExit();
+		}
+
+		/// <summary>
+		/// The dialog draws in front of the screens it blocks, unless a popup opened after it blocks the dialog itself.
+		/// </summary>
+		public override void OnGUI() {
+			UnityEngine.GUI.depth = IsTransitioning() ? 0 : -1;
+			base.OnGUI();
 		}
 
 		public void SetText(string message) {
@@ -55,7 +64,8 @@ namespace App.Flow {
 		}
 
 		/// <summary>
-		/// As SetButtonVisibility, but the ok button runs the action handler where one is set.
+		/// As SetButtonVisibility, but where the action button is hidden, the ok button runs the action handler (where
+		/// one is set).
 		/// </summary>
 		public void SetActionButtonVisibility(bool cancel, bool ok, bool action) {
 			SetVisibility(cancel, ok, action, true);
@@ -80,7 +90,7 @@ namespace App.Flow {
 		}
 
 		private void DoOk(Button button) {
-			Run(okRunsAction && OnClickAction != null ? OnClickAction : OnClickOk);
+			Run(okRunsAction && !actionVisible && OnClickAction != null ? OnClickAction : OnClickOk);
 		}
 
 		private void DoCancel(Button button) {
