@@ -152,10 +152,21 @@ public partial class AppTests : IDisposable
 			EngineHost.Frame();
 		}
 		Assert.Contains(Application.loadedLevelName, Host.Program.InitScenes);
-		Host.Program.LoadInitSceneStates();
+		UnityEngine.Object.DestroyImmediate(GameObject.Find("MagicGame"));
 		RecordingGame game = new GameObject("MagicGame").AddComponent<RecordingGame>();
 		EngineHost.Frames(3);
+		SkipSplash();
 		return game;
+	}
+
+	/// <summary>
+	/// Once the Init scene is loaded, a click during the start splash skips it, as a player does.
+	/// </summary>
+	internal static void SkipSplash()
+	{
+		RunUntil(() => ServiceLocator.Get<SplashScreen>().IsActive(), "the splash", 30);
+		EngineHost.Click(400, 240);
+		Host.Program.Frames(2);
 	}
 
 	/// <summary>
@@ -172,6 +183,7 @@ public partial class AppTests : IDisposable
 		{
 			onInitScene();
 		}
+		SkipSplash();
 		RunUntil(() => ServiceLocator.Get<LicenseState>().IsActive(), "the licence screen");
 	}
 

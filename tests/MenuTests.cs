@@ -16,7 +16,7 @@ using Xunit;
 
 /// <summary>
 /// The menu screens as a player reaches them from the start program: the main menu, the mode selection, the options
-/// across a restart, the location picker, help, credits, exit and the console, and the splash over the start.
+/// across a restart, the location picker, help, credits, exit and the console, and the splash before the start checks.
 /// </summary>
 public partial class AppTests
 {
@@ -29,16 +29,19 @@ public partial class AppTests
 	}
 
 	[Fact]
-	public void TheSplashShowsItsTwoPicturesOverTheStartAndAClickSkipsIt()
+	public void TheSplashShowsItsTwoPicturesFirstAndAClickHandsOnToTheStartChecks()
 	{
-		StartGame();
-		SplashScreen splash = ServiceLocator.Get<SplashScreen>();
-		Assert.Contains("texture=Splash01", EngineHost.ScreenText());
+		CopyData(true);
+		Host.Program.Setup(dataPath, Path.Combine(dataPath, "persistent"), RuntimePlatform.LinuxPlayer, 800, 480);
+		Host.Program.Boot();
 		RunUntil(() => EngineHost.ScreenText().Contains("texture=Splash02"), "the second splash", 150);
-		EngineHost.Click(400, 30);
+		Assert.False(ServiceLocator.Get<CountryCheckState>().IsActive() || ServiceLocator.Get<LicenseState>().IsActive());
+		EngineHost.Click(400, 430);
 		Host.Program.Frames(2);
-		Assert.False(splash.IsActive());
 		Assert.DoesNotContain("texture=Splash", EngineHost.ScreenText());
+		RunUntil(() => ServiceLocator.Get<LicenseState>().IsActive(), "the licence screen");
+		Host.Program.Frames(30);
+		Assert.True(ServiceLocator.Get<LicenseState>().IsActive());
 	}
 
 	[Fact]
@@ -123,7 +126,9 @@ public partial class AppTests
 		EngineHost.Reset();
 		Host.Program.Setup(dataPath, Path.Combine(dataPath, "persistent"), RuntimePlatform.LinuxPlayer, 800, 480);
 		Host.Program.Boot();
-		RunUntil(() => Array.IndexOf(Host.Program.InitScenes, Application.loadedLevelName) >= 0 && ServiceLocator.Get<App.Achievements.MainMenuScreen>().IsActive(), "the main menu after the restart");
+		RunUntil(() => Array.IndexOf(Host.Program.InitScenes, Application.loadedLevelName) >= 0, "the Init scene", 10);
+		SkipSplash();
+		RunUntil(() => ServiceLocator.Get<App.Achievements.MainMenuScreen>().IsActive(), "the main menu after the restart");
 		Host.Program.Frame();
 		Assert.NotNull(EngineHost.FindDrawn("Spielen"));
 		Assert.Equal(0f, ServiceLocator.Get<AudioService>().GetVolume(AudioService.SoundGroup.MUSIC));

@@ -19,6 +19,8 @@ namespace AppControl
 
 		private bool registering;
 
+		private App.Registration.SplashScreen splash;
+
 		/// <summary>
 		/// The application hangs itself below the root before it initializes, so that the states its services open
 		/// are entered at once.
@@ -34,20 +36,32 @@ namespace AppControl
 
 		/// <summary>
 		/// Reads the project settings and the application configuration, then initializes the application; its splash
-		/// shows over the start.
+		/// shows first.
 		/// </summary>
 		public override void Initialize()
 		{
 			Global.InitCachedSettings();
 			Get<AssetStreaming.AppConfig>().Load();
 			base.Initialize();
-			PushState<App.Registration.SplashScreen>();
+			splash = PushState<App.Registration.SplashScreen>();
 			pendingBundles.Clear();
 			bundlesDone = false;
 			registering = true;
 			RegisterServices();
 			registering = false;
 			CheckBundles();
+		}
+
+		/// <summary>
+		/// The application waits while its splash shows: its first update, which opens the start checks
+		/// (OnLateEnable), comes once the splash is done.
+		/// </summary>
+		public override void Update()
+		{
+			if (!splash.IsActive())
+			{
+				base.Update();
+			}
 		}
 
 		/// <summary>
