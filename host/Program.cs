@@ -223,7 +223,7 @@ namespace Host
 		}
 
 		/// <summary>
-		/// Runs one frame, then brings in the objects of a scene that the frame loaded.
+		/// Runs one frame.
 		/// </summary>
 		public static void Frame()
 		{
@@ -236,10 +236,6 @@ namespace Host
 				{
 					Thread.Sleep(rest);
 				}
-			}
-			if (!initSceneLoaded && Array.IndexOf(InitScenes, Application.loadedLevelName) >= 0)
-			{
-				LoadInitScene();
 			}
 			if (!Autotest && GameLauncher.Report != null)
 			{

@@ -32,6 +32,9 @@ namespace Host
 			string scene = level.EndsWith(AssetBundleManager.PrecachedSuffix) ? level.Substring(0, level.Length - AssetBundleManager.PrecachedSuffix.Length) : level;
 			switch (scene)
 			{
+				case "Init":
+					Program.LoadInitScene();
+					break;
 				case "Menu":
 					Menu();
 					break;

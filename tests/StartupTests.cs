@@ -55,8 +55,9 @@ public class StartupTests : IDisposable
 		Host.Program.RealTime = false;
 		EngineHost.Reset();
 		server.Stop();
-		// A new process of the game holds no live assets in memory.
+		// A new process of the game holds no live assets in memory, nor the version of data a restart loaded.
 		typeof(LiveAssetLoader).GetField("archive", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+		typeof(UpdateManager).GetField("restartedVersion", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, 0);
 	}
 
 	/// <summary>
@@ -78,6 +79,7 @@ public class StartupTests : IDisposable
 		Host.Program.Setup(dataPath, Path.Combine(dataPath, "persistent"), RuntimePlatform.LinuxPlayer, 800, 480);
 		Host.Program.Boot();
 		RunUntil(() => Array.IndexOf(Host.Program.InitScenes, Application.loadedLevelName) >= 0, "the Init scene");
+		AppTests.SkipSplash();
 		RunUntil(() => ServiceLocator.Get<LicenseState>().IsActive(), "the licence screen");
 	}
 
@@ -111,11 +113,25 @@ public class StartupTests : IDisposable
 		Click("OK");
 		RunUntil(() => ServiceLocator.Get<LocationState>().IsActive(), "the location screen");
 		Click("OK");
+		SendLogin(nick, password);
+	}
+
+	private static LoginScreen SendLogin(string nick, string password)
+	{
 		LoginScreen login = AppRestarter.GetInstance().PushState<LoginScreen>();
 		Host.Program.Frames(2);
 		login.TextInputNickname.SetText(nick);
 		login.TextInputPassword.SetText(password);
 		Click("Log in");
+		return login;
+	}
+
+	private bool HasSession(string nick)
+	{
+		lock (server.Sync)
+		{
+			return server.State.Sessions.Values.Any(session => session.Player.Nick == nick);
+		}
 	}
 
 	[Fact]
@@ -124,13 +140,27 @@ public class StartupTests : IDisposable
 		server.CurrentVersionHash = GameServer.VersionHash("com.example.skichallenge/1");
 
 		LogIn("anna", "secret1");
-		RunUntil(() =>
-		{
-			lock (server.Sync)
-			{
-				return server.State.Sessions.Values.Any(session => session.Player.Nick == "anna");
-			}
-		}, "the login");
+		RunUntil(() => HasSession("anna"), "the login");
+
+		Assert.True(ServiceLocator.Get<VersionCheckState>().UpToDate);
+	}
+
+	[Fact]
+	public void NewGameDataAsksToRestartAndOkRestartsTheGameToItsMainMenuWithTheDataInUse()
+	{
+		string version = Path.Combine(dataPath, "updates", "version.xml");
+		File.WriteAllText(version, File.ReadAllText(version).Replace("Id=\"1\" MainBundleChanged=\"true\"", "Id=\"2\" MainBundleChanged=\"false\""));
+
+		LogIn("bruno", "snowy42");
+		RunUntil(() => EngineHost.ScreenText().Contains("New game data is ready. Tap OK to restart the game with it."), "the new-data dialog");
+		Assert.True(ServiceLocator.Get<LoginScreen>().IsTransitioning());
+		AppRestarter game = AppRestarter.GetInstance();
+		Click("OK");
+		RunUntil(() => AppRestarter.GetInstance() != game, "the restart");
+		AppTests.SkipSplash();
+		RunUntil(() => ServiceLocator.Get<App.Achievements.MainMenuScreen>().IsActive(), "the main menu after the restart");
+		SendLogin("bruno", "snowy42");
+		RunUntil(() => HasSession("bruno"), "the login after the restart");
 
 		Assert.True(ServiceLocator.Get<VersionCheckState>().UpToDate);
 	}

@@ -28,6 +28,11 @@ namespace AppControl
 		private XmlVersion latestVersion;
 
 		/// <summary>
+		/// The version whose game data a restart loads (the latest known when the update manager went away); 0 before.
+		/// </summary>
+		private static int restartedVersion;
+
+		/// <summary>
 		/// Base URL of the update server of the package (BundleUrlLive, or BundleUrlTest when the settings select the test update server).
 		/// </summary>
 		public static string GetUpdateUrl()
@@ -153,7 +158,20 @@ namespace AppControl
 		private int GetInstalledVersion()
 		{
 			XmlBuildInfo info = Get<AssetStreaming.AppConfig>().Loader;
-			return info != null ? info.MainBundleVersion : 0;
+			return Math.Max(info != null ? info.MainBundleVersion : 0, restartedVersion);
+		}
+
+		/// <summary>
+		/// The application restarts (or quits): a new start loads the game data of the latest version known, unless it
+		/// needs a new main bundle.
+		/// </summary>
+		public override void Shutdown()
+		{
+			base.Shutdown();
+			if (latestVersion != null && !latestVersion.MainBundleChanged)
+			{
+				restartedVersion = Math.Max(restartedVersion, latestVersion.Id);
+			}
 		}
 
 		private void PollDownload()

@@ -546,6 +546,10 @@ namespace LightmapTransfer
 			{
 				instances.Remove(GetType());
 			}
+			if (TrackingListener == this as ITrackingListener)
+			{
+				TrackingListener = null;
+			}
 			base.OnDestroy();
 		}
 
@@ -577,18 +581,6 @@ namespace LightmapTransfer
 			}
 		}
 
-		/// <summary>
-		/// Forgets every instance that Get handed out, but the given one.
-		/// </summary>
-		protected static void ForgetInstances(ServiceLocator keep)
-		{
-			instances.Clear();
-			if (keep != null)
-			{
-				instances[keep.GetType()] = keep;
-			}
-		}
-
 		protected void EnsureInitialized()
 		{
 			if (!isInitialized)
@@ -598,11 +590,6 @@ namespace LightmapTransfer
 				Initialize();
 				initialScreenState = screenState;
 			}
-		}
-
-		protected void ResetInitialized()
-		{
-			isInitialized = false;
 		}
 	}
 }

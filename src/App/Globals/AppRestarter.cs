@@ -46,33 +46,19 @@ namespace App.Globals
 		}
 
 		/// <summary>
-		/// Tears the running application down and starts it again: services and states are closed and destroyed,
-		/// then the application initializes anew.
+		/// Tears the running application down and starts it again as the engine starts it: services and states are
+		/// closed, then the boot loader destroys them and loads the Init scene anew, whose objects start the application.
 		/// </summary>
 		public static void Restart()
 		{
-			AppRestarter app = GetInstance();
 			Global.LogMessage("restarting application");
-			app.RegisterScreens();
-			app.mainState = null;
+			GetInstance().RegisterScreens();
 			GameMessage root = GetRootNode();
 			foreach (GameMessage node in root.Children)
 			{
-				if (node != app)
-				{
-					root.RemoveChild(node);
-					Destroy(node.gameObject);
-				}
+				root.RemoveChild(node);
 			}
-			foreach (GameMessage node in app.Children)
-			{
-				app.RemoveChild(node);
-				Destroy(node.gameObject);
-			}
-			root.RemoveChild(app);
-			ForgetInstances(app);
-			app.ResetInitialized();
-			app.Start();
+			new GameObject("BootLoader").AddComponent<BootLoader>();
 		}
 
 		public override void Awake()
