@@ -77,6 +77,8 @@ public class FrameworkTests
 	{
 		EngineHost.Reset();
 		EngineHost.Setup(Path.GetTempPath(), Path.Combine(Path.GetTempPath(), "framework-tests"), RuntimePlatform.LinuxPlayer, 800, 480);
+		// The framework alone: no start program's scene table brings a level's objects.
+		EngineHost.LevelLoading = null;
 	}
 
 	private static T OpenBelowRoot<T>() where T : ServiceLocator
