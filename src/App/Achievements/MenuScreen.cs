@@ -101,6 +101,10 @@ namespace App.Achievements
 		/// </summary>
 		protected virtual void LayoutPages()
 		{
+			foreach (PanelSlider slider in sliders.ToArray())
+			{
+				slider.Update(true);
+			}
 		}
 
 		/// <summary>
