@@ -181,31 +181,40 @@ namespace Tests
 public partial class AppTests
 {
 	[Xunit.Fact]
-	public void ALoginFromTheMainMenuLeadsToTheDuelMenuWhosePublicDuelStartsARaceAgainstAnotherPlayersRun()
+	public void ALoginWithAPendingChallengeLeadsToTheDuelMenuWhosePublicDuelStartsARaceAgainstAnotherPlayersRun()
 	{
 		StartGame();
 		lock (server.Sync)
 		{
 			Player ana = new Player { Id = server.State.NextId(), Nick = "ana", Password = "a" };
 			server.State.Players.Add(ana);
-			server.State.Players.Add(new Player { Id = server.State.NextId(), Nick = "ben", Password = Global.EncodeForStorage("secret1") });
+			Player ben = new Player { Id = server.State.NextId(), Nick = "ben", Password = Global.EncodeForStorage("secret1"), LocationId = 2 };
+			server.State.Players.Add(ben);
+			server.State.FriendDuels.Add(new FriendDuel { Id = server.State.NextId(), Challenger = ana, Opponent = ben, Track = 1, RaceClass = 1, ChallengerTimeMs = 65000 });
 			server.State.Games.Add(new GameRecord { Id = 1, Player = ana, Board = ServerState.Board(1, 0, 1), Track = 1, RaceClass = 1, TimeMs = 65000, Data = PlainRace.Recording(120f, 0.2f, 150f, 0f).Serialize(), Submitted = DateTime.UtcNow });
 		}
 		server.UpdatesFolder = Path.Combine(dataPath, "updates");
 		AcceptLicenceAndLocation();
 		Click("Profile");
-		RunUntil(() => EngineHost.FindDrawn("Login") != null, "the user menu", 60);
+		// The user menu opens below the menu bar, where its layout places it.
+		RunUntil(() => EngineHost.FindDrawn("Login") != null && Math.Round(EngineHost.FindDrawn("Login").Rect.y) == 82, "the user menu", 60);
 		Click("Login");
 		RunUntil(() => ServiceLocator.Get<App.Registration.SignupMenuState>().IsActive() && EngineHost.FindDrawn("Login") != null, "the sign-up screen", 60);
 		Click("Login");
 		LoginScreen login = ServiceLocator.Get<LoginScreen>();
 		RunUntil(() => login.IsActive() && EngineHost.FindDrawn("Log in") != null, "the login screen", 60);
 		login.TextInputNickname.SetText("ben");
+		EngineHost.Frame();
+		Assert.False(((Magic.Gui.Unity.Controls.Control)login.ButtonNext).IsEffectivelyEnabled());
 		login.TextInputPassword.SetText("secret1");
 		Click("Log in");
 
-		// RedirectState's broadcast after the login takes the main menu to the duel menu.
-		RunUntil(() => ServiceLocator.Get<DuelMenu>().IsActive(), "the duel menu");
+		// Once the login has its answers (the profile written with the server's location), RedirectState's broadcast of
+		// the pending challenge takes the main menu to the duel menu, which shows it.
+		RunUntil(() => ServiceLocator.Get<DuelMenu>().IsActive() && EngineHost.FindDrawn("Public duel") != null, "the duel menu");
+		Assert.Equal(2, ServiceLocator.Get<ProfileManager>().GetCurrentProfile().Player.Location);
+		Assert.Contains("ben", File.ReadAllText(Path.Combine(dataPath, "Profiles.xml")));
+		Assert.Equal("1", ServiceLocator.Get<DuelMenu>().LabelInvitations.GetChildren());
 		Click("Public duel");
 		RunUntil(() => EngineHost.FindDrawn("Start duel") != null && !ServiceLocator.Get<StateNetworkTransfer>().IsActive(), "the duel ranking");
 		Assert.Contains("Label \"ana\"", EngineHost.ScreenText());

@@ -15,7 +15,7 @@ namespace App.Achievements {
 			base.HandleMessage(message);
 			if(message is StateNetworkTransfer) {
 				StateNetworkTransfer transfer = message as StateNetworkTransfer;
-				if(transfer != null && !transfer.IsTransferring) {
+				if(transfer != null && !transfer.IsTransferring && !transfer.IsActive()) {
 					GetNumInvitationsRequest request = transfer.FindCommand<GetNumInvitationsRequest>();
 					if(request != null && !request.HasError()) {
 						Get<FriendDuelMenu>().PendingChallenges = request.Count;
