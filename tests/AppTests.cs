@@ -406,6 +406,7 @@ public partial class AppTests : IDisposable
 			}
 		}
 		server.UpdatesFolder = Path.Combine(dataPath, "updates");
+		server.LoadActivations(dataPath);
 		List<string> commands = new List<string>();
 		server.Log = line => { lock (commands) { commands.Add(line); } };
 		AcceptLicenceAndLocation();
@@ -416,6 +417,8 @@ public partial class AppTests : IDisposable
 			Click("Classic");
 			RunUntil(() => EngineHost.FindDrawn("Qualification") != null, "the track selection");
 			RunUntil(() => commands.Any(line => line.StartsWith("answer: authorize;0;")), "the login");
+			// The track shows the player's best time and place on the qualification's board from the server's rank info.
+			RunUntil(() => EngineHost.ScreenText().Contains("1:05.000 (1.)"), "the track's best time and rank");
 			Host.Program.Frames(10);
 			// The server's qualifying mode names the track of the player's last game, shown once as the day's message;
 			// once it is read, the race loads.

@@ -541,14 +541,24 @@ namespace GameServerStandIn
 			return Reply.Ok(best);
 		}
 
+		/// <summary>
+		/// (tournament activation id,place-1,best time ms,qualified,active): RankInfoRequest, for each tournament whose
+		/// qualification (same track and race class) the player raced; qualified once the best time is within the
+		/// qualification's threshold.
+		/// </summary>
 		private Reply GetRankInfo(Context context, Args args)
 		{
 			var infos = new List<string>();
-			foreach (int track in State.Games.Where(g => g.Player == context.Player && g.Board.StartsWith("t", StringComparison.Ordinal) && !g.Board.StartsWith("tour", StringComparison.Ordinal)).Select(g => g.Track).Distinct().OrderBy(t => t))
+			foreach (Activation tournament in server.Activations.Where(a => !a.IsQualifier))
 			{
-				int position = State.Games.Where(g => g.Track == track && g.Player == context.Player).Select(g => g.Board).Distinct().Select(b => State.Position(context.Player, b)).Min();
-				int points = State.Games.Count(g => g.Track == track && g.Player == context.Player);
-				infos.Add(Wire.Tuple(track, position - 1, points, 1, 1));
+				Activation qualifier = server.Activations.FirstOrDefault(a => a.IsQualifier && a.TrackId == tournament.TrackId && a.RaceClass == tournament.RaceClass);
+				GameRecord best = State.Games.Where(g => g.Player == context.Player && g.Track == tournament.TrackId && g.RaceClass == tournament.RaceClass && g.Board.StartsWith("t", StringComparison.Ordinal) && !g.Board.StartsWith("tour", StringComparison.Ordinal))
+					.OrderBy(g => g.TimeMs).FirstOrDefault();
+				if (qualifier != null && best != null)
+				{
+					bool qualified = qualifier.QualificationThreshold <= 0 || best.TimeMs <= qualifier.QualificationThreshold;
+					infos.Add(Wire.Tuple(tournament.Id, State.Position(context.Player, best.Board) - 1, best.TimeMs, qualified ? 1 : 0, tournament.IsActive ? 1 : 0));
+				}
 			}
 
 			return Reply.Ok(string.Join(",", infos));

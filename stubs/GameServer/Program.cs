@@ -40,6 +40,7 @@ namespace GameServerStandIn
 			if (data != null)
 			{
 				server.LoadProducts(data);
+				server.LoadActivations(data);
 			}
 			server.Start(port);
 			Console.WriteLine("game server stand-in listening on http://127.0.0.1:" + server.Port + "/ (Ctrl+C stops it)");

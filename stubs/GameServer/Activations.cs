@@ -1,0 +1,55 @@
+// Stand-in of the game server's competition calendar: the track activations it hands out (the game's activetracks.xml).
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Xml.Linq;
+
+namespace GameServerStandIn
+{
+	/// <summary>A track activation: a qualification (IsQualifier) or the tournament it opens, on a track in a race class.</summary>
+	public class Activation
+	{
+		public int Id;
+		public int TrackId;
+		public int RaceClass;
+		public bool IsQualifier;
+		public int QualificationThreshold;
+		public bool IsActive;
+	}
+
+	public partial class GameServer
+	{
+		/// <summary>The activations of the competition calendar (empty until LoadActivations).</summary>
+		public readonly List<Activation> Activations = new List<Activation>();
+
+		/// <summary>
+		/// Reads the calendar's activations from the game's data folder (Resources/activetracks.xml); an activation is
+		/// active while it is enabled and its start and end times (ms since 1970) hold now.
+		/// </summary>
+		public void LoadActivations(string dataFolder)
+		{
+			string file = Path.Combine(dataFolder, "Resources", "activetracks.xml");
+			if (!File.Exists(file))
+			{
+				return;
+			}
+			long now = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds();
+			lock (sync)
+			{
+				foreach (XElement entry in XDocument.Load(file).Descendants("XmlTrackActivatorEntry"))
+				{
+					Activations.Add(new Activation
+					{
+						Id = (int)entry.Element("Id"),
+						TrackId = (int)entry.Element("TrackId"),
+						RaceClass = (int)entry.Element("RaceClass"),
+						IsQualifier = (bool)entry.Element("IsQualifier"),
+						QualificationThreshold = (int)entry.Element("QualificationThreshold"),
+						IsActive = (bool)entry.Element("Enabled") && (long)entry.Element("StartTime") <= now && now <= (long)entry.Element("EndTime"),
+					});
+				}
+			}
+		}
+	}
+}
