@@ -504,3 +504,33 @@ public partial class AppTests : IDisposable
 		}
 	}
 }
+
+public partial class AppTests
+{
+	/// <summary>
+	/// A later start of a logged-in install: the calendar sync and the main menu's own requests (rank info,
+	/// achievements), which open the one transfer in the same frames, each reach the server once.
+	/// </summary>
+	[Fact]
+	public void ALaterStartOfALoggedInInstallSendsTheCalendarSyncAndTheMainMenusRequestsOnceEach()
+	{
+		StartGame();
+		lock (server.Sync)
+		{
+			server.State.Players.Add(new Player { Id = server.State.NextId(), Nick = "skier", Password = "secret1" });
+		}
+		AcceptLicenceAndLocation();
+		ServiceLocator.Get<ProfileManager>().Login("skier", "secret1");
+		ServiceLocator.Get<ProfileManager>().Save();
+		List<string> requests = new List<string>();
+		server.Log = line => { if (line.StartsWith("request: ")) { lock (requests) { requests.Add(line); } } };
+		EngineHost.Reset();
+
+		Host.Program.Setup(dataPath, Path.Combine(dataPath, "persistent"), RuntimePlatform.LinuxPlayer, 800, 480);
+		Host.Program.Boot();
+		RunUntil(() => requests.Any(line => line.Contains("command=getrankinfo")), "the main menu's rank info");
+		Host.Program.Frames(90);
+		Assert.Single(requests, line => line.Contains("command=getrankinfo"));
+		Assert.Single(requests, line => line.Contains("command=getcompetitioncalendar"));
+	}
+}

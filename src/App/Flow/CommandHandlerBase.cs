@@ -20,6 +20,8 @@ namespace App.Flow
 
 		private bool waiting;
 
+		private bool runPending;
+
 		private bool hasError;
 
 		private bool canceled;
@@ -31,6 +33,7 @@ namespace App.Flow
 			base.OnEnter();
 			commands.Clear();
 			waiting = false;
+			runPending = false;
 			hasError = false;
 			canceled = false;
 			attempts = 0;
@@ -48,12 +51,25 @@ namespace App.Flow
 		}
 
 		/// <summary>
-		/// Sends the added commands: opens StateNetworkTransfer with them (logged in for an online profile, else without a login).
+		/// Sends the added commands: opens StateNetworkTransfer with them (logged in for an online profile, else without a login)
+		/// at the end of a frame in which no state was opened or closed and the transfer is not open: a menu opened in the
+		/// same frame adds its commands to the transfer and opens it first (it must not add them while the transfer is open).
 		/// </summary>
 		public void Run()
 		{
 			attempts++;
+			runPending = true;
+		}
+
+		public override void LateUpdate()
+		{
+			base.LateUpdate();
 			StateNetworkTransfer transfer = Get<StateNetworkTransfer>();
+			if (!runPending || !IsActive() || transfer.IsActive() || IsClickHandled())
+			{
+				return;
+			}
+			runPending = false;
 			bool online = !Get<ProfileManager>().GetCurrentProfile().IsDefaultProfile;
 			foreach (ClientCommand command in commands)
 			{
