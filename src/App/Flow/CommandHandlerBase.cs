@@ -51,25 +51,34 @@ namespace App.Flow
 		}
 
 		/// <summary>
-		/// Sends the added commands: opens StateNetworkTransfer with them (logged in for an online profile, else without a login)
-		/// at the end of a frame in which no state was opened or closed and the transfer is not open: a menu opened in the
-		/// same frame adds its commands to the transfer and opens it first (it must not add them while the transfer is open).
+		/// Sends the added commands: opens StateNetworkTransfer with them (logged in for an online profile, else without a login).
+		/// For an online profile, whose menus add their own commands to the transfer in the frames they open (and must not
+		/// add them while it is open), that waits for the end of a frame in which no state was opened or closed and the
+		/// transfer is closed.
 		/// </summary>
 		public void Run()
 		{
 			attempts++;
-			runPending = true;
+			runPending = !Get<ProfileManager>().GetCurrentProfile().IsDefaultProfile;
+			if (!runPending)
+			{
+				Send();
+			}
 		}
 
 		public override void LateUpdate()
 		{
 			base.LateUpdate();
-			StateNetworkTransfer transfer = Get<StateNetworkTransfer>();
-			if (!runPending || !IsActive() || transfer.IsActive() || IsClickHandled())
+			if (runPending && IsActive() && !Get<StateNetworkTransfer>().IsActive() && !IsClickHandled())
 			{
-				return;
+				runPending = false;
+				Send();
 			}
-			runPending = false;
+		}
+
+		private void Send()
+		{
+			StateNetworkTransfer transfer = Get<StateNetworkTransfer>();
 			bool online = !Get<ProfileManager>().GetCurrentProfile().IsDefaultProfile;
 			foreach (ClientCommand command in commands)
 			{
