@@ -211,6 +211,8 @@ public partial class AppTests
 		}
 		ServiceLocator.Get<ProfileManager>().Login("skier", "secret1");
 		Click("Profile");
+		// The user menu slides up from the bottom to its place below the menu bar.
+		RunUntil(() => EngineHost.FindDrawn("Avatar") != null && Math.Round(EngineHost.FindDrawn("Avatar").Rect.y) == 146, "the user menu", 60);
 		Click("Avatar");
 		AvatarOptions avatar = ServiceLocator.Get<AvatarOptions>();
 		RunUntil(() => avatar.SkierModel != null, "the skier on the avatar scene", 60);
