@@ -418,6 +418,7 @@ public partial class AppTests : IDisposable
 			}
 		}
 		server.UpdatesFolder = Path.Combine(dataPath, "updates");
+		server.LoadActivations(dataPath);
 		List<string> commands = new List<string>();
 		server.Log = line => { lock (commands) { commands.Add(line); } };
 		AcceptLicenceAndLocation();
@@ -428,6 +429,8 @@ public partial class AppTests : IDisposable
 			Click("Classic");
 			RunUntil(() => EngineHost.FindDrawn("Qualification") != null, "the track selection");
 			RunUntil(() => commands.Any(line => line.StartsWith("answer: authorize;0;")), "the login");
+			// The track shows the player's best time and place on the qualification's board from the server's rank info.
+			RunUntil(() => EngineHost.ScreenText().Contains("1:05.000 (1.)"), "the track's best time and rank");
 			Host.Program.Frames(10);
 			// The server's qualifying mode names the track of the player's last game, shown once as the day's message;
 			// once it is read, the race loads.
@@ -511,5 +514,35 @@ public partial class AppTests : IDisposable
 			Assert.False(transfer.IsActive());
 			Assert.False(ServiceLocator.IsInputBlocked());
 		}
+	}
+}
+
+public partial class AppTests
+{
+	/// <summary>
+	/// A later start of a logged-in install: the calendar sync and the main menu's own requests (rank info,
+	/// achievements), which open the one transfer in the same frames, each reach the server once.
+	/// </summary>
+	[Fact]
+	public void ALaterStartOfALoggedInInstallSendsTheCalendarSyncAndTheMainMenusRequestsOnceEach()
+	{
+		StartGame();
+		lock (server.Sync)
+		{
+			server.State.Players.Add(new Player { Id = server.State.NextId(), Nick = "skier", Password = "secret1" });
+		}
+		AcceptLicenceAndLocation();
+		ServiceLocator.Get<ProfileManager>().Login("skier", "secret1");
+		ServiceLocator.Get<ProfileManager>().Save();
+		List<string> requests = new List<string>();
+		server.Log = line => { if (line.StartsWith("request: ")) { lock (requests) { requests.Add(line); } } };
+		EngineHost.Reset();
+
+		Host.Program.Setup(dataPath, Path.Combine(dataPath, "persistent"), RuntimePlatform.LinuxPlayer, 800, 480);
+		Host.Program.Boot();
+		RunUntil(() => requests.Any(line => line.Contains("command=getrankinfo")), "the main menu's rank info");
+		Host.Program.Frames(90);
+		Assert.Single(requests, line => line.Contains("command=getrankinfo"));
+		Assert.Single(requests, line => line.Contains("command=getcompetitioncalendar"));
 	}
 }
