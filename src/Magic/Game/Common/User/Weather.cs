@@ -8,5 +8,7 @@ namespace Magic.Game.Common.User
 		SUN,
 		SNOW,
 		ICE,
+		/// <summary>The weather of a mini mode's track without an activation of its own (RaceTrackController.OnEnter; Black ice takes ICE).</summary>
+		MINIMODE,
 	}
 }
