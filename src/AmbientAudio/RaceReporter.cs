@@ -209,11 +209,28 @@ namespace AmbientAudio
 			if (Race.World() != null)
 			{
 				Race.SetPaused(Config.ShowGhost);
+				if (Race.ParallelTrack)
+				{
+					SpawnBesideGhosts();
+				}
 				Race.RestartRace();
 				Get<RaceHud>().Reset();
 			}
 			Race.OnPausedChanged(false);
 			AddChild(Get<RaceHud>());
+		}
+
+		/// <summary>
+		/// A parallel track's skier starts here rather than in the start menu: on a lane beside the ghosts it races.
+		/// </summary>
+		private void SpawnBesideGhosts()
+		{
+			foreach (SkierPhysicsController ghost in Race.World().Skiers)
+			{
+				Race.AdvanceSlot(ghost.Context.GetCurrentRound().LaneIndex);
+			}
+			Race.SpawnSkier();
+			Skier = Race.World().FocusSkier;
 		}
 
 		public override void OnExit()
@@ -259,7 +276,7 @@ namespace AmbientAudio
 				flagMissReported = true;
 				Rules.ReportFlagMissed(null);
 			}
-			if (!raceOver && (status == SkierBase.SkierStatus.FINISHED || status == SkierBase.SkierStatus.FINISHANIMATION))
+			if (!raceOver && (status == SkierBase.SkierStatus.FINISHED || status == SkierBase.SkierStatus.FINISHANIMATION || status == SkierBase.SkierStatus.FINISHEDCRASH))
 			{
 				FinishRace();
 			}
