@@ -48,7 +48,12 @@ namespace Host
 				case "Wengen":
 				case "Bormio":
 				case "Groeden":
+				case "Stockholm":
+				case "Muenchen":
 					Track();
+					break;
+				case "Arcade":
+					Arcade();
 					break;
 			}
 		}
@@ -149,6 +154,24 @@ namespace Host
 			map.Name = "CrashMap";
 			map.Bitmap = bitmap;
 			map.InitializeFromMesh();
+		}
+
+		/// <summary>
+		/// The arcade mode's item templates (in the order of ArcadeMode.ItemKind), found by name under its symbols' root.
+		/// </summary>
+		private static readonly string[] ArcadeSymbols = { "star", "exclamation_mark", "ski_green", "ski_blue", "ski_red", "interrogation_mark" };
+
+		/// <summary>
+		/// The arcade mode's scene: the root of its symbols with the item templates, each with the renderer that the mode
+		/// switches on and off.
+		/// </summary>
+		private static void Arcade()
+		{
+			GameObject symbols = new GameObject("MiniMode-Arcade-Symbols");
+			foreach (string name in ArcadeSymbols)
+			{
+				Part(symbols, name).gameObject.AddComponent<MeshRenderer>();
+			}
 		}
 
 		/// <summary>
