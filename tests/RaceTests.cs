@@ -103,7 +103,8 @@ public class RaceTests
 	}
 
 	/// <summary>
-	/// TimeAttack on the plain track with 5 s to start with: the run ends when they run out, long before the finish.
+	/// TimeAttack on the plain track with 20 s to start with and a bonus at each gate: the run laps on past the gates and
+	/// ends when the time runs out.
 	/// </summary>
 	[Fact]
 	public void TheTimeAttackLimitEndsTheRunWhenItRunsOut()
@@ -111,14 +112,15 @@ public class RaceTests
 		GameData.Start();
 		Assert.NotNull(Configuration.AppConfig.GetSection<XmlGameMiniModes>());
 		PlainRace.LoadScenes();
-		PlainRace race = PlainRace.Run(PlainRace.Recording(GameMode.MINIMODE_TIMEATTACK, 120f, 0.2f, 150f, 0f), 60f);
+		PlainRace race = PlainRace.Run(PlainRace.Recording(GameMode.MINIMODE_TIMEATTACK, 120f, 0.2f, 150f, 0f), 120f);
 
 		SkierPhysicsController skier = race.Manager.CameraTargetSkier;
 		Assert.IsType<TimeAttackMode>(skier.GetProfile());
 		Assert.True(skier.GetProfile().IsRaceOver());
 		Assert.Equal(SkierBase.SkierStatus.FINISHEDCRASH, skier.GetStatus());
-		Assert.InRange(race.Data.GetCurrentRound().FinalTime, 4990, 5010);
-		Assert.InRange(race.Manager.SimulationTime, 5f, 6f);
+		Assert.True(race.Data.GetCurrentRound().CheckPointTimes.Count > race.Manager.Checkpoints.Count);
+		Assert.InRange(race.Data.GetCurrentRound().FinalTime, 61000, 62000);
+		Assert.InRange(race.Manager.SimulationTime, 61f, 62.5f);
 	}
 
 	[Fact]
