@@ -94,7 +94,7 @@ public partial class AppTests
 
 			Click("Play");
 			Assert.Equal(Localization.Get("StateMenuModeSelection.TextInfo.Default"), modes.TextInfo.GetChildren());
-			Assert.Equal("Groeden locked,Bormio locked,Wengen locked,Kitzbuehel open 5", openTracks(ModeSelectionScreen.ModeChoice.Freeride, modes.RadioButtonFreeride));
+			Assert.Equal("Groeden open 23,Bormio open 22,Wengen open 21,Kitzbuehel open 5", openTracks(ModeSelectionScreen.ModeChoice.Freeride, modes.RadioButtonFreeride));
 			Assert.Equal(GameMode.MINIMODE_ROWDY, config.GameMode);
 			Assert.False(config.TrackTypeIsParallel);
 
@@ -102,6 +102,38 @@ public partial class AppTests
 			Click("Play");
 			Assert.Equal("Groeden open 9,Bormio open 7,Wengen open 4,Kitzbuehel open 2", openTracks(ModeSelectionScreen.ModeChoice.Default, modes.RadioButtonDefault));
 			Assert.Equal(GameMode.DEFAULT, config.GameMode);
+		}
+		finally
+		{
+			Host.Program.SetTestMode(false);
+		}
+	}
+
+	/// <summary>
+	/// Time attack from the mode selection: Training on its track, Start; the run ends on the finish screen when the time
+	/// runs out, and the run is kept as the mode's training ghost, in the weather of a mini mode's track.
+	/// </summary>
+	[Fact]
+	public void ATimeAttackTrainingEndsWhenItsTimeRunsOutAndIsKeptAsTheModesGhost()
+	{
+		StartGame();
+		try
+		{
+			AcceptLicenceAndLocation();
+			Host.Program.SetTestMode(true);
+			Click("Play");
+			ClickControl(ServiceLocator.Get<ModeSelectionScreen>().RadioButtonTimeAttack);
+			Click("Tracks");
+			RunUntil(() => EngineHost.FindDrawn("Training") != null && EngineHost.FindDrawn("Training").Enabled, "the open track");
+			Click("Training");
+			RunUntil(() => ServiceLocator.Get<AmbientAudio.RaceStartMenuState>().IsActive() && EngineHost.FindDrawn("Start") != null, "the race start menu");
+			Host.Program.RealTime = false;
+			Click("Start");
+			RunUntil(() => ServiceLocator.Get<AmbientAudio.RaceFinishedScreen>().IsActive(), "the finish screen when the time runs out");
+
+			Assert.Empty(EngineHost.Exceptions);
+			XmlGameOfflineProfile profile = (XmlGameOfflineProfile)ServiceLocator.Get<OfflineProfileService>().GetPlayerProfile();
+			Assert.NotNull(profile.GetTrainingGhost("Kitzbuehel", Weather.MINIMODE, GameMode.MINIMODE_TIMEATTACK));
 		}
 		finally
 		{
