@@ -477,6 +477,32 @@ public partial class AppTests : IDisposable
 		}
 	}
 
+	/// <summary>
+	/// The race start menu's Ski button shows the run's ski settings; a preset picked there is kept for the track when
+	/// the screen closes.
+	/// </summary>
+	[Fact]
+	public void TheStartMenusSkiScreenShowsTheRunsSettingsAndKeepsAPresetPickedThere()
+	{
+		try
+		{
+			OpenTrainingStartMenu();
+			Click("Ski");
+			Assert.True(ServiceLocator.Get<SkiAdvancedScreen>().IsActive(), EngineHost.ScreenText());
+			Assert.Contains("\"Points used: 100\"", EngineHost.ScreenText());
+			Click("Extreme");
+			EngineHost.Key(KeyCode.Escape);
+			Host.Program.Frames(6);
+
+			Assert.False(ServiceLocator.Get<SkiAdvancedScreen>().IsActive());
+			Assert.Contains("25-15-60", ServiceLocator.Get<ProfileManager>().GetCurrentProfile().Settings.Dictionary.Values);
+		}
+		finally
+		{
+			Host.Program.SetTestMode(false);
+		}
+	}
+
 	[Fact]
 	public void TwoRequestErrorsInARowAreEachShownAndDismissedWithOk()
 	{

@@ -156,6 +156,7 @@ public class StartupTests : IDisposable
 		LoadConfig();
 		Assert.Equal("Groeden", ServiceLocator.Get<TrackCatalog>().Edition.GetTracks()[0].Name);
 		LiveAssetLoader loader = ServiceLocator.Get<LiveAssetLoader>();
+		GameMessage.GetRootNode().AddChild(loader);
 
 		RunUntil(() =>
 		{

@@ -84,7 +84,7 @@ namespace LightmapTransfer
 
 		/// <summary>
 		/// Returns the one instance of T: the registered one, one found among the live objects, or a new one on its
-		/// own game object. It is initialized on first use.
+		/// own game object. It is initialized when it is first opened (or started, see Start).
 		/// </summary>
 		public static T Get<T>() where T : ServiceLocator
 		{
@@ -100,7 +100,6 @@ namespace LightmapTransfer
 				}
 				instances[typeof(T)] = instance;
 			}
-			instance.EnsureInitialized();
 			return (T)instance;
 		}
 
@@ -487,6 +486,15 @@ namespace LightmapTransfer
 			{
 				enabled = false;
 			}
+		}
+
+		/// <summary>
+		/// A state that runs without being opened (an object of the scene) is initialized when the engine starts it.
+		/// </summary>
+		public override void Start()
+		{
+			base.Start();
+			EnsureInitialized();
 		}
 
 		public override void Update()
