@@ -343,7 +343,7 @@ public partial class AppTests : IDisposable
 
 	/// <summary>
 	/// Classic, Training on the first track, Start: the HUD shows the run; Escape pauses it and Resume counts it back
-	/// in; the run ends on the finish screen with the skier's time; Restart starts the next round with the HUD's clock anew, and its finish pays the first run's distance gift.
+	/// in; the run ends on the finish screen with the skier's time; Restart starts the next round with the HUD's clock anew, and its finish (after a Restart from the pause menu, which closes it) pays the first run's distance gift.
 	/// </summary>
 	[Fact]
 	public void ATrainingRunFromTheTrackSelectionPausesResumesAndEndsOnTheFinishScreen()
@@ -375,6 +375,12 @@ public partial class AppTests : IDisposable
 			// The finish screen pays the distance gift of the runs before it (the first run's 600 m: 32 coins).
 			Assert.Equal(100, ServiceLocator.Get<SkiEconomy>().GetCoins());
 			RunUntil(() => hud.CurrentState == AmbientAudio.RaceHud.HudState.RACING, "the second run");
+			// Restart from the pause menu closes it: the next run goes on without it.
+			EngineHost.Key(KeyCode.Escape);
+			Host.Program.Frames(2);
+			Click("Restart");
+			RunUntil(() => hud.CurrentState == AmbientAudio.RaceHud.HudState.RACING, "the restarted run");
+			Assert.False(ServiceLocator.Get<AmbientAudio.MemoryScreen>().IsActive());
 			RunUntil(() => finished.IsActive(), "the second finish");
 			Assert.Equal(132, ServiceLocator.Get<SkiEconomy>().GetCoins());
 			RunUntil(() => EngineHost.ScreenText().Contains("You got 32 coins"), "the gift's popup", 300);

@@ -90,7 +90,7 @@ namespace AmbientAudio
 		}
 
 		/// <summary>
-		/// Leaves the paused race for the given state, in the place of the gameplay state.
+		/// Closes the pause menu and leaves the paused race for the given state, in the place of the gameplay state.
 		/// </summary>
 		protected void LeaveRace<T>() where T : ServiceLocator
 		{
@@ -98,6 +98,7 @@ namespace AmbientAudio
 			Get<RaceTrackController>().OnPausedChanged(false);
 			if (gameplay != null)
 			{
+				gameplay.RemoveChild(this);
 				gameplay.ChangeState<T>();
 			}
 		}
