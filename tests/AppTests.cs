@@ -343,7 +343,7 @@ public partial class AppTests : IDisposable
 
 	/// <summary>
 	/// Classic, Training on the first track, Start: the HUD shows the run; Escape pauses it and Resume counts it back
-	/// in; the run ends on the finish screen with the skier's time; Restart starts the next round with the HUD's clock anew, and its finish (after a Restart from the pause menu, which closes it) pays the first run's distance gift.
+	/// in; the HUD's clock stops at the skier's time, and the run ends on the finish screen with it; Restart starts the next round with the HUD's clock anew, and its finish (after a Restart from the pause menu, which closes it) pays the first run's distance gift.
 	/// </summary>
 	[Fact]
 	public void ATrainingRunFromTheTrackSelectionPausesResumesAndEndsOnTheFinishScreen()
@@ -364,11 +364,14 @@ public partial class AppTests : IDisposable
 			Click("Resume");
 			RunUntil(() => !ServiceLocator.Get<AmbientAudio.RaceTrackController>().IsPausedState(), "the resumed run");
 
+			// The HUD's clock is the race time: it stops at the run's final time.
+			RunUntil(() => hud.CurrentState == AmbientAudio.RaceHud.HudState.FINISHED, "the finish line");
+			int time = ServiceLocator.Get<AmbientAudio.RaceTrackController>().World().FocusSkier.Context.GetCurrentRound().FinalTime;
+			RunUntil(() => EngineHost.ScreenText().Contains("GUIText \"" + AmbientAudio.RaceTrackController.SetRaceProgress(time) + "\""), "the clock at the final time", 10);
 			AmbientAudio.RaceFinishedScreen finished = ServiceLocator.Get<AmbientAudio.RaceFinishedScreen>();
 			RunUntil(() => finished.IsActive(), "the finish screen");
-			int time = ServiceLocator.Get<AmbientAudio.RaceTrackController>().World().FocusSkier.Context.GetCurrentRound().FinalTime;
 			Assert.InRange(time, 10000, 60000);
-			RunUntil(() => EngineHost.ScreenText().Contains("\"" + AmbientAudio.RaceTrackController.SetRaceProgress(time) + "\""), "the time on the finish screen", 600);
+			RunUntil(() => EngineHost.ScreenText().Contains("Label \"" + AmbientAudio.RaceTrackController.SetRaceProgress(time) + "\""), "the time on the finish screen", 600);
 
 			Click("Restart");
 			Assert.DoesNotMatch("GUIText \"0:[1-9]", EngineHost.ScreenText());

@@ -90,8 +90,6 @@ namespace AmbientAudio
 
 		public HudState CurrentState;
 
-		private float raceTime;
-
 		private int shownCheckpoints;
 
 		private float checkpointTimer;
@@ -174,7 +172,6 @@ namespace AmbientAudio
 			switch (state)
 			{
 			case HudState.BEFORE_START:
-				raceTime = 0f;
 				shownCheckpoints = 0;
 				ShowClock(string.Empty);
 				EnterBeforeStart();
@@ -280,6 +277,7 @@ namespace AmbientAudio
 			{
 				int time = GetFinalTime(LocalRacer);
 				ShowStatus(FormatTime(time), true);
+				ShowClock(FormatTime(time));
 				if (Opponent != null && GetFinalTime(Opponent) > 0)
 				{
 					int difference = time - GetFinalTime(Opponent);
@@ -378,8 +376,7 @@ namespace AmbientAudio
 				SetState(HudState.FINISHED);
 				return;
 			}
-			raceTime += Time.deltaTime;
-			int elapsed = (int)(raceTime * 1000f);
+			int elapsed = (int)(Session.World().PhysicsWorld.GetElapsedTime() * 1000f);
 			ShowClock(RaceTrackController.SetRaceProgress(elapsed));
 			SkierPhysicsController skier = LocalRacer as SkierPhysicsController;
 			if (skier != null)
