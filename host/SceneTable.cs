@@ -66,10 +66,11 @@ namespace Host
 		/// <summary>
 		/// The HUD's elements (text over a texture) that the race HUD finds by name.
 		/// </summary>
-		private static readonly string[] HudElements = { "HudSpeed", "HudPlayer", "HudGhost", "HudOnlineTime", "HudReplay", "ButtonCamera", "SpeedText" };
+		private static readonly string[] HudElements = { "HudSpeed", "HudPlayer", "HudGhost", "HudOnlineTime", "HudReplay", "ButtonCamera" };
 
 		/// <summary>
-		/// The HUD's input node: each control scheme's touch areas (node, then its texture), and the replay's speed buttons.
+		/// The HUD's input node: each control scheme's touch areas (node, then its texture), and the replay's speed buttons
+		/// and speed display (whose label SpeedText stands with its texture: the replay's controls show and fade them together).
 		/// </summary>
 		private static readonly string[][] HudInputs =
 		{
@@ -106,6 +107,7 @@ namespace Host
 					Part(node, names[i]).gameObject.AddComponent<GUITexture>().texture = new Texture2D(64, 64);
 				}
 			}
+			Part(input.transform.Find("ReplaySpeed").gameObject, "SpeedText").gameObject.AddComponent<GUIText>();
 			AdSlotGui slot = Part(hud, "AdSlot").gameObject.AddComponent<AdSlotGui>();
 			slot.SceneName = "Hud";
 			slot.Id = 0;

@@ -43,6 +43,8 @@ public partial class AppTests
 
 			RaceTrackController race = ServiceLocator.Get<RaceTrackController>();
 			RunUntil(() => race.World().Skiers.Count == 2, "the ghost beside the skier");
+			// Before the start, the ghost's HUD line names it (it has no time yet).
+			RunUntil(() => EngineHost.ScreenText().Contains("GUIText \"" + ServiceLocator.Get<RaceHud>().OpponentName + "\""), "the ghost's name on the HUD", 10);
 			SkierPhysicsController ghost = race.World().Skiers[1];
 			Assert.NotSame(race.World().FocusSkier, ghost);
 			Assert.Same(ghost, ServiceLocator.Get<RaceHud>().Opponent);
@@ -79,6 +81,11 @@ public partial class AppTests
 
 			RunUntil(() => ServiceLocator.Get<RaceFinishedScreen>().IsActive(), "the end of the replay", 6000);
 			Assert.Equal(time, race.World().FocusSkier.Context.GetTotalTime());
+			// The replay's speed label goes with it.
+			RunUntil(() => EngineHost.FindDrawn("Back") != null, "the finish screen's buttons");
+			Click("Back");
+			RunUntil(() => EngineHost.FindDrawn("Start") != null, "the race start menu");
+			Assert.DoesNotContain("0.5x", EngineHost.ScreenText());
 		}
 		finally
 		{

@@ -174,6 +174,7 @@ namespace AmbientAudio
 			case HudState.BEFORE_START:
 				shownCheckpoints = 0;
 				ShowClock(string.Empty);
+				ShowSpeedText(string.Empty);
 				EnterBeforeStart();
 				break;
 			case HudState.STARTING:
@@ -230,7 +231,7 @@ namespace AmbientAudio
 			ShowStatus(FormatTime(0), false);
 			if (Opponent != null)
 			{
-				ShowMessage(FormatTime(GetFinalTime(Opponent)), false);
+				ShowLabel(OpponentName);
 			}
 		}
 
@@ -334,6 +335,10 @@ namespace AmbientAudio
 		public override void OnUpdate()
 		{
 			base.OnUpdate();
+			if (Widget != null)
+			{
+				Widget.Update();
+			}
 			if (Session == null || Session.IsPausedState() || LocalRacer == null)
 			{
 				return;
