@@ -79,6 +79,8 @@ public partial class AppTests
 				Assert.Equal(slower, speed.TextSpeed.text);
 			}
 
+			// As a friend duel's Watch runs it (DuelStartScreen), the replay does not react to the player; it ends all the same.
+			ServiceLocator.Get<RaceReporter>().IsEnabled = false;
 			RunUntil(() => ServiceLocator.Get<RaceFinishedScreen>().IsActive(), "the end of the replay", 6000);
 			Assert.Equal(time, race.World().FocusSkier.Context.GetTotalTime());
 			// The replay's speed label goes with it.

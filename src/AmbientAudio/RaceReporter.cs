@@ -244,17 +244,17 @@ namespace AmbientAudio
 				started = true;
 				Race.World().StartAllSkiers();
 			}
-			if (Skier == null || !IsEnabled)
+			if (Skier == null)
 			{
 				return;
 			}
 			SkierBase.SkierStatus status = Skier.GetStatus();
-			if (!crashReported && (status == SkierBase.SkierStatus.CRASHING || status == SkierBase.SkierStatus.FINISHEDCRASH))
+			if (IsEnabled && !crashReported && (status == SkierBase.SkierStatus.CRASHING || status == SkierBase.SkierStatus.FINISHEDCRASH))
 			{
 				crashReported = true;
 				Rules.ReportCrash();
 			}
-			if (!raceOver && !flagMissReported && Skier.HasMissedFlag())
+			if (IsEnabled && !raceOver && !flagMissReported && Skier.HasMissedFlag())
 			{
 				flagMissReported = true;
 				Rules.ReportFlagMissed(null);
