@@ -554,6 +554,10 @@ namespace LightmapTransfer
 			{
 				instances.Remove(GetType());
 			}
+			if (TrackingListener == this as ITrackingListener)
+			{
+				TrackingListener = null;
+			}
 			base.OnDestroy();
 		}
 
@@ -585,18 +589,6 @@ namespace LightmapTransfer
 			}
 		}
 
-		/// <summary>
-		/// Forgets every instance that Get handed out, but the given one.
-		/// </summary>
-		protected static void ForgetInstances(ServiceLocator keep)
-		{
-			instances.Clear();
-			if (keep != null)
-			{
-				instances[keep.GetType()] = keep;
-			}
-		}
-
 		protected void EnsureInitialized()
 		{
 			if (!isInitialized)
@@ -606,11 +598,6 @@ namespace LightmapTransfer
 				Initialize();
 				initialScreenState = screenState;
 			}
-		}
-
-		protected void ResetInitialized()
-		{
-			isInitialized = false;
 		}
 	}
 }

@@ -20,6 +20,8 @@ namespace App.Flow
 
 		private bool waiting;
 
+		private bool runPending;
+
 		private bool hasError;
 
 		private bool canceled;
@@ -31,6 +33,7 @@ namespace App.Flow
 			base.OnEnter();
 			commands.Clear();
 			waiting = false;
+			runPending = false;
 			hasError = false;
 			canceled = false;
 			attempts = 0;
@@ -49,10 +52,32 @@ namespace App.Flow
 
 		/// <summary>
 		/// Sends the added commands: opens StateNetworkTransfer with them (logged in for an online profile, else without a login).
+		/// For an online profile, whose menus add their own commands to the transfer in the frames they open (and must not
+		/// add them while it is open), that waits for the end of a frame in which no state was opened or closed and the
+		/// transfer is closed.
 		/// </summary>
 		public void Run()
 		{
 			attempts++;
+			runPending = !Get<ProfileManager>().GetCurrentProfile().IsDefaultProfile;
+			if (!runPending)
+			{
+				Send();
+			}
+		}
+
+		public override void LateUpdate()
+		{
+			base.LateUpdate();
+			if (runPending && IsActive() && !Get<StateNetworkTransfer>().IsActive() && !IsClickHandled())
+			{
+				runPending = false;
+				Send();
+			}
+		}
+
+		private void Send()
+		{
 			StateNetworkTransfer transfer = Get<StateNetworkTransfer>();
 			bool online = !Get<ProfileManager>().GetCurrentProfile().IsDefaultProfile;
 			foreach (ClientCommand command in commands)
