@@ -355,7 +355,7 @@ public partial class AppTests : IDisposable
 
 	/// <summary>
 	/// Classic, Training on the first track, Start: the HUD shows the run; Escape pauses it and Resume counts it back
-	/// in; the run ends on the finish screen with the skier's time; Restart starts the next round with the HUD's clock anew, and its finish pays the first run's distance gift.
+	/// in; the HUD's clock stops at the skier's time, and the run ends on the finish screen with it; Restart starts the next round with the HUD's clock anew, and its finish (after a Restart from the pause menu, which closes it) pays the first run's distance gift.
 	/// </summary>
 	[Fact]
 	public void ATrainingRunFromTheTrackSelectionPausesResumesAndEndsOnTheFinishScreen()
@@ -376,17 +376,26 @@ public partial class AppTests : IDisposable
 			Click("Resume");
 			RunUntil(() => !ServiceLocator.Get<AmbientAudio.RaceTrackController>().IsPausedState(), "the resumed run");
 
+			// The HUD's clock is the race time: it stops at the run's final time.
+			RunUntil(() => hud.CurrentState == AmbientAudio.RaceHud.HudState.FINISHED, "the finish line");
+			int time = ServiceLocator.Get<AmbientAudio.RaceTrackController>().World().FocusSkier.Context.GetCurrentRound().FinalTime;
+			RunUntil(() => EngineHost.ScreenText().Contains("GUIText \"" + AmbientAudio.RaceTrackController.SetRaceProgress(time) + "\""), "the clock at the final time", 10);
 			AmbientAudio.RaceFinishedScreen finished = ServiceLocator.Get<AmbientAudio.RaceFinishedScreen>();
 			RunUntil(() => finished.IsActive(), "the finish screen");
-			int time = ServiceLocator.Get<AmbientAudio.RaceTrackController>().World().FocusSkier.Context.GetCurrentRound().FinalTime;
 			Assert.InRange(time, 10000, 60000);
-			RunUntil(() => EngineHost.ScreenText().Contains("\"" + AmbientAudio.RaceTrackController.SetRaceProgress(time) + "\""), "the time on the finish screen", 600);
+			RunUntil(() => EngineHost.ScreenText().Contains("Label \"" + AmbientAudio.RaceTrackController.SetRaceProgress(time) + "\""), "the time on the finish screen", 600);
 
 			Click("Restart");
 			Assert.DoesNotMatch("GUIText \"0:[1-9]", EngineHost.ScreenText());
 			// The finish screen pays the distance gift of the runs before it (the first run's 600 m: 32 coins).
 			Assert.Equal(100, ServiceLocator.Get<SkiEconomy>().GetCoins());
 			RunUntil(() => hud.CurrentState == AmbientAudio.RaceHud.HudState.RACING, "the second run");
+			// Restart from the pause menu closes it: the next run goes on without it.
+			EngineHost.Key(KeyCode.Escape);
+			Host.Program.Frames(2);
+			Click("Restart");
+			RunUntil(() => hud.CurrentState == AmbientAudio.RaceHud.HudState.RACING, "the restarted run");
+			Assert.False(ServiceLocator.Get<AmbientAudio.MemoryScreen>().IsActive());
 			RunUntil(() => finished.IsActive(), "the second finish");
 			Assert.Equal(132, ServiceLocator.Get<SkiEconomy>().GetCoins());
 			RunUntil(() => EngineHost.ScreenText().Contains("You got 32 coins"), "the gift's popup", 300);
@@ -485,6 +494,32 @@ public partial class AppTests : IDisposable
 			string after = input.ResetSent().Name;
 			Assert.NotEqual(before, after);
 			Assert.Equal(after, ServiceLocator.Get<ProfileManager>().GetCurrentProfile().Controls["CurrentScheme"]);
+		}
+		finally
+		{
+			Host.Program.SetTestMode(false);
+		}
+	}
+
+	/// <summary>
+	/// The race start menu's Ski button shows the run's ski settings; a preset picked there is kept for the track when
+	/// the screen closes.
+	/// </summary>
+	[Fact]
+	public void TheStartMenusSkiScreenShowsTheRunsSettingsAndKeepsAPresetPickedThere()
+	{
+		try
+		{
+			OpenTrainingStartMenu();
+			Click("Ski");
+			Assert.True(ServiceLocator.Get<SkiAdvancedScreen>().IsActive(), EngineHost.ScreenText());
+			Assert.Contains("\"Points used: 100\"", EngineHost.ScreenText());
+			Click("Extreme");
+			EngineHost.Key(KeyCode.Escape);
+			Host.Program.Frames(6);
+
+			Assert.False(ServiceLocator.Get<SkiAdvancedScreen>().IsActive());
+			Assert.Contains("25-15-60", ServiceLocator.Get<ProfileManager>().GetCurrentProfile().Settings.Dictionary.Values);
 		}
 		finally
 		{

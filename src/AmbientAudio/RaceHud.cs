@@ -90,8 +90,6 @@ namespace AmbientAudio
 
 		public HudState CurrentState;
 
-		private float raceTime;
-
 		private int shownCheckpoints;
 
 		private float checkpointTimer;
@@ -174,9 +172,9 @@ namespace AmbientAudio
 			switch (state)
 			{
 			case HudState.BEFORE_START:
-				raceTime = 0f;
 				shownCheckpoints = 0;
 				ShowClock(string.Empty);
+				ShowSpeedText(string.Empty);
 				EnterBeforeStart();
 				break;
 			case HudState.STARTING:
@@ -233,7 +231,7 @@ namespace AmbientAudio
 			ShowStatus(FormatTime(0), false);
 			if (Opponent != null)
 			{
-				ShowMessage(FormatTime(GetFinalTime(Opponent)), false);
+				ShowLabel(OpponentName);
 			}
 		}
 
@@ -280,6 +278,7 @@ namespace AmbientAudio
 			{
 				int time = GetFinalTime(LocalRacer);
 				ShowStatus(FormatTime(time), true);
+				ShowClock(FormatTime(time));
 				if (Opponent != null && GetFinalTime(Opponent) > 0)
 				{
 					int difference = time - GetFinalTime(Opponent);
@@ -336,6 +335,10 @@ namespace AmbientAudio
 		public override void OnUpdate()
 		{
 			base.OnUpdate();
+			if (Widget != null)
+			{
+				Widget.Update();
+			}
 			if (Session == null || Session.IsPausedState() || LocalRacer == null)
 			{
 				return;
@@ -378,8 +381,7 @@ namespace AmbientAudio
 				SetState(HudState.FINISHED);
 				return;
 			}
-			raceTime += Time.deltaTime;
-			int elapsed = (int)(raceTime * 1000f);
+			int elapsed = (int)(Session.World().PhysicsWorld.GetElapsedTime() * 1000f);
 			ShowClock(RaceTrackController.SetRaceProgress(elapsed));
 			SkierPhysicsController skier = LocalRacer as SkierPhysicsController;
 			if (skier != null)
