@@ -5,6 +5,7 @@ using AssetStreaming;
 using Circuits;
 using ClientFeatures;
 using Geometry;
+using HasOffers;
 using UnityEngine;
 using Xunit;
 
@@ -130,6 +131,43 @@ public class PhysicsTests
 
 		Assert.False(world.Sweep(out hit, new Vector3Data(3f, 5f, 3f), new Vector3Data(3f, -5f, 3f), 1u));
 		Assert.False(world.Sweep(out hit, new Vector3Data(30f, 5f, 3f), new Vector3Data(30f, -5f, 3f)));
+	}
+
+	[Fact]
+	public void VehicleOnTheFloorSpeedsUpUnderThrottleAndSlowsUnderBrake()
+	{
+		PhysicsObject floor;
+		SweepPhysicsWorld world = WorldWithFloor(500f, out floor);
+		VehicleConfig config = new VehicleConfig();
+		config.Tire.torqueRpms.AddRange(new float[] { 0f, 1000f, 3000f, 5000f, 6000f });
+		config.Tire.torqueValues.AddRange(new float[] { 250f, 300f, 350f, 300f, 200f });
+		config.WheelSpec.Gears.Add(new GearRatios.Entry { Ratio = 0.3f });
+		config.WheelSpec.Gears.Add(new GearRatios.Entry { Ratio = 0.5f });
+		config.BrakeTorque = 3000f;
+		Vehicle car = new Vehicle(config, world, new Vector3Data(0f, 0.8f, 0f));
+		for (int i = 0; i < 100; i++)
+		{
+			car.Step(world.timeStep);
+		}
+		Assert.True(Math.Abs(car.Speed()) < 0.1f);
+		Assert.True(car.Wheels[0].IsGrounded && car.Wheels[3].NormalLoad > 0f);
+
+		car.Throttle = 1f;
+		for (int i = 0; i < 150; i++)
+		{
+			car.Step(world.timeStep);
+		}
+		float cruising = car.Speed();
+		Assert.True(cruising > 5f);
+		Assert.True(car.Body().Position.Z > 10f);
+
+		car.Throttle = 0f;
+		car.Brake = 1f;
+		for (int i = 0; i < 50; i++)
+		{
+			car.Step(world.timeStep);
+		}
+		Assert.True(car.Speed() < cruising * 0.5f);
 	}
 
 	private static Transform Bones(string prefix)
