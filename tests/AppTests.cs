@@ -146,6 +146,7 @@ public partial class AppTests : IDisposable
 	{
 		CopyData(withServer);
 		Host.Program.Setup(dataPath, Path.Combine(dataPath, "persistent"), RuntimePlatform.LinuxPlayer, 800, 480);
+		ProjectConfig.Load();
 		Host.Program.Boot();
 		for (int i = 0; i < 10 && Array.IndexOf(Host.Program.InitScenes, Application.loadedLevelName) < 0; i++)
 		{
@@ -166,6 +167,7 @@ public partial class AppTests : IDisposable
 	{
 		CopyData(true);
 		Host.Program.Setup(dataPath, Path.Combine(dataPath, "persistent"), RuntimePlatform.LinuxPlayer, 800, 480);
+		ProjectConfig.Load();
 		Host.Program.Boot();
 		RunUntil(() => Array.IndexOf(Host.Program.InitScenes, Application.loadedLevelName) >= 0, "the Init scene", 10);
 		if (onInitScene != null)

@@ -48,7 +48,7 @@ namespace Tests
 
 		protected NetworkTestBase()
 		{
-			Global.InitCachedSettings();
+			GameData.Start();
 			server = new GameServer();
 			server.Start(0);
 			probe = ServiceLocator.Get<NetworkProbeState>();
