@@ -471,21 +471,21 @@ namespace GameServerStandIn
 			me.Open = null;
 			me.GamesPlayed++;
 
+			// No bonus code (the game shows the first field as one); the extras and the note are messages that the finish
+			// screen shows as they are: a better place, and a new best time (which the game offers to post).
 			var extras = new List<string>();
+			int position = State.Position(me, open.Board);
+			if (positionBefore > 0 && position < positionBefore)
+			{
+				extras.Add("You moved up from place " + positionBefore + " to place " + position + ".");
+			}
+
+			var values = new List<object> { string.Empty, extras.Count };
+			values.AddRange(extras);
 			if (before == null || time < before.TimeMs)
 			{
-				extras.Add("personalbest");
+				values.Add("Place " + position + " of " + State.Ranking(open.Board).Count + ": " + TimeSpan.FromMilliseconds(time).ToString(@"m\:ss\.fff") + ".");
 			}
-
-			int position = State.Position(me, open.Board);
-			if (position != positionBefore)
-			{
-				extras.Add("rank:" + position);
-			}
-
-			var values = new List<object> { game.Id, extras.Count };
-			values.AddRange(extras);
-			values.Add(position == 1 ? "first place" : "position " + position);
 			return Reply.Ok(values.ToArray());
 		}
 
@@ -734,7 +734,7 @@ namespace GameServerStandIn
 					return Reply.Error(ErrorCode.WRONGARGUMENTS, "invalid achievement " + item);
 				}
 
-				context.Player.Achievements[id] = value;
+				context.Player.Achievements[id] = context.Player.Achievements.GetValueOrDefault(id) + value;
 			}
 
 			return Reply.Ok();
