@@ -293,7 +293,7 @@ namespace GameServerStandIn
 			string board = args.Board();
 			List<GameRecord> ranking = State.Ranking(board);
 			List<Player> friends = me.Friends.Select(State.FindPlayer).Where(p => p != null).ToList();
-			List<string> raced = Entries(ranking.Where(g => friends.Contains(g.Player)), ranking);
+			List<string> raced = Entries(ranking.Where(g => g.Player == me || friends.Contains(g.Player)), ranking);
 			List<string> others = friends.Where(f => ranking.All(g => g.Player != f)).Select(f => Wire.Tuple(0, f.Nick, 0, 0.0, CountryOf(f))).ToList();
 			return Reply.Ok(Wire.List(raced), Wire.List(others), friends.Count);
 		}
