@@ -48,7 +48,7 @@ namespace Tests
 
 		protected NetworkTestBase()
 		{
-			GameData.Start();
+			Global.InitCachedSettings();
 			server = new GameServer();
 			server.Start(0);
 			probe = ServiceLocator.Get<NetworkProbeState>();
