@@ -261,5 +261,23 @@ namespace Tests
 			RaceForCredit(ana);
 			Assert.IsType<SendAchievementsRequest>(achievements.CreateSendCommand());
 		}
+
+		[Fact]
+		public void An_achievement_earned_in_two_races_counts_twice_on_the_server()
+		{
+			GhostserverProtocol ana;
+			AchievementManager achievements = StartAsPlayer("ana", "a", out ana);
+			for (int race = 0; race < 2; race++)
+			{
+				RaceForCredit(ana);
+				achievements.TriggerAchievement(SpeedLimit);
+				ClientCommand send = achievements.CreateSendCommand();
+				Run(ana, send);
+				achievements.OnCommandCompleted(Answered(send));
+			}
+			var fetch = new GetAchievementsCommand("ana");
+			Run(ana, fetch);
+			Assert.Equal(2, Assert.Single(fetch.ResultEntries, r => r.id == SpeedLimit).appId);
+		}
 	}
 }
