@@ -132,11 +132,17 @@ public class ShopTests : IDisposable
 	{
 		StartGame();
 		Assert.Equal(100, Coins());
+		// A crash wears the ski and a best rank wins the sponsored ski: the device uploads what it holds then, not after a race.
+		economy.ApplyDamage();
+		bool won, lost;
+		economy.UpdateSponsorStatus(1, out won, out lost);
+		RunUntil(() => { lock (server.Sync) { return server.State.Inventories.Values.Any(i => i.Contains("hf,70,") && i.Contains("ss,1,")); } }, "the upload of the worn and the sponsored ski");
 		EngineHost.Reset();
 
 		StartGame();
 		Assert.Equal(100, Coins());
-		Assert.Equal(100, manager.GetInventory().GetConsumables().GetAmount(SkiEconomy.FreeHealth));
+		Assert.Equal(70, manager.GetInventory().GetConsumables().GetAmount(SkiEconomy.FreeHealth));
+		Assert.Equal(1, manager.GetInventory().GetConsumables().GetAmount(SkiEconomy.SponsoredKey));
 	}
 
 	private static void RunUntil(Func<bool> condition, string what, int maxFrames = 3000)

@@ -466,6 +466,7 @@ namespace App.Achievements
             this.UpdateHealth();
             this.ResetRepairNotification();
             this.ScheduleRepairNotification();
+            this.Save(false);
         }
 
         public void OnGUI()
@@ -809,6 +810,7 @@ namespace App.Achievements
 
         private void Save(bool throttled = false)
         {
+            this.GetInAppManager().GetInventory().IsDirty = true;
             if (throttled && (double)(this.mLastSaveTime + 30f) > (double)Global.PrimaryMetric)
             {
                 return;
@@ -816,6 +818,7 @@ namespace App.Achievements
             this.GetInAppManager().Options.WriteObject<StampedCounts>("e", this.mEconomyState);
             this.GetInAppManager().GetInventory().Save();
             this.mLastSaveTime = Global.PrimaryMetric;
+            ServiceLocator.Get<ArchiveMessage>().Synchronize();
         }
 
         private void MarkConsumed(string id, string suffix, int level)
