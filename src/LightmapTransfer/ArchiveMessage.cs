@@ -28,7 +28,7 @@ namespace LightmapTransfer
 		}
 
 		/// <summary>
-		/// Queues a transfer state for this synchronization (once).
+		/// Queues a transfer state (once) and starts it if none runs.
 		/// </summary>
 		public void EnqueueTransfer(ServiceLocator transfer)
 		{
@@ -36,6 +36,7 @@ namespace LightmapTransfer
 			{
 				pendingTransfers.Add(transfer);
 			}
+			StartNextTransfer();
 		}
 
 		/// <summary>

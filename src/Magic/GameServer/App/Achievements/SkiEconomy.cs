@@ -818,7 +818,10 @@ namespace App.Achievements
             this.GetInAppManager().Options.WriteObject<StampedCounts>("e", this.mEconomyState);
             this.GetInAppManager().GetInventory().Save();
             this.mLastSaveTime = Global.PrimaryMetric;
-            ServiceLocator.Get<ArchiveMessage>().Synchronize();
+            if (ServiceLocator.Get<ProfileServiceBase>().IsActive)
+            {
+                this.RegisterTransfers(ServiceLocator.Get<ArchiveMessage>());
+            }
         }
 
         private void MarkConsumed(string id, string suffix, int level)
