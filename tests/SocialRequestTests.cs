@@ -48,12 +48,15 @@ namespace Tests
 			var friend = new SetFriendRequest(probe, "bert", true);
 			var unknown = new SetFriendRequest(probe, "nobody", true);
 			Run(protocol, friend, unknown);
+			Run(protocol, new NewGameRequest(probe, 3, 0));
+			Run(protocol, new SendGameRequest(probe, new SendGameRequest.GameResultData { Credit = 1, Time = 30000, Data = "run" }));
 			var friends = new GetFriendsCommand(probe, 3, Weather.SUN, GameMode.DEFAULT);
 			Run(protocol, friends);
 
 			Assert.False(friend.HasError());
 			Assert.Equal(ClientCommand.ErrorCodes.ERROR_PLAYERNOTFOUND, unknown.GetErrorCode());
-			Assert.Empty(friends.Friends);
+			// The player's own row stands among the friends who raced (the finish screen's Facebook page looks for it).
+			Assert.Equal("anna", friends.Friends.Single().Name);
 			Assert.Equal("bert", friends.OtherFriends.Single().Name);
 		}
 
