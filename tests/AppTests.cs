@@ -146,6 +146,7 @@ public partial class AppTests : IDisposable
 	{
 		CopyData(withServer);
 		Host.Program.Setup(dataPath, Path.Combine(dataPath, "persistent"), RuntimePlatform.LinuxPlayer, 800, 480);
+		ProjectConfig.Load();
 		Host.Program.Boot();
 		for (int i = 0; i < 10 && Array.IndexOf(Host.Program.InitScenes, Application.loadedLevelName) < 0; i++)
 		{
@@ -177,6 +178,7 @@ public partial class AppTests : IDisposable
 	{
 		CopyData(true);
 		Host.Program.Setup(dataPath, Path.Combine(dataPath, "persistent"), RuntimePlatform.LinuxPlayer, 800, 480);
+		ProjectConfig.Load();
 		Host.Program.Boot();
 		RunUntil(() => Array.IndexOf(Host.Program.InitScenes, Application.loadedLevelName) >= 0, "the Init scene", 10);
 		if (onInitScene != null)
@@ -461,6 +463,8 @@ public partial class AppTests : IDisposable
 			}
 			RunUntil(() => commands.Any(line => line.Contains("command=getranking")), "the ranking");
 			Assert.True(commands.FindIndex(line => line.Contains("command=newgame")) < commands.FindIndex(line => line.Contains("command=sendgame")));
+			// A new best time: the server's note, which the finish screen shows as it is.
+			RunUntil(() => EngineHost.ScreenText().Contains("\"Place 1 of 10: 0:"), "the new best time's message");
 			// First of ten: the best rank is in the top 10 %, which wins the sponsored ski.
 			RunUntil(() => ServiceLocator.Get<SponsoredSkiWonState>().IsActive(), "the sponsored ski");
 			Assert.Equal(1, ServiceLocator.Get<App.Commands.InAppManager>().GetInventory().GetConsumables().GetAmount("ss"));
