@@ -33,6 +33,7 @@ public partial class AppTests
 	{
 		CopyData(true);
 		Host.Program.Setup(dataPath, Path.Combine(dataPath, "persistent"), RuntimePlatform.LinuxPlayer, 800, 480);
+		ProjectConfig.Load();
 		Host.Program.Boot();
 		RunUntil(() => EngineHost.ScreenText().Contains("texture=Splash02"), "the second splash", 150);
 		Assert.False(ServiceLocator.Get<CountryCheckState>().IsActive() || ServiceLocator.Get<LicenseState>().IsActive());

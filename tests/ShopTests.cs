@@ -64,6 +64,7 @@ public class ShopTests : IDisposable
 		}
 
 		Host.Program.Setup(dataPath, Path.Combine(dataPath, "persistent"), platform, 800, 480);
+		ProjectConfig.Load();
 		Host.Program.Boot();
 		RunUntil(() => UnityEngine.Object.FindObjectOfType(typeof(SkiEconomy)) is SkiEconomy started && started.IsEnabled(), "the economy, enabled once the device is registered");
 		economy = ServiceLocator.Get<SkiEconomy>();

@@ -77,6 +77,7 @@ public class StartupTests : IDisposable
 	private void StartGame()
 	{
 		Host.Program.Setup(dataPath, Path.Combine(dataPath, "persistent"), RuntimePlatform.LinuxPlayer, 800, 480);
+		ProjectConfig.Load();
 		Host.Program.Boot();
 		RunUntil(() => Array.IndexOf(Host.Program.InitScenes, Application.loadedLevelName) >= 0, "the Init scene");
 		AppTests.SkipSplash();
@@ -222,6 +223,7 @@ public class StartupTests : IDisposable
 	{
 		string workingFolder = Directory.GetCurrentDirectory();
 		Host.Program.Setup(dataPath, Path.Combine(dataPath, "persistent"), RuntimePlatform.LinuxPlayer, 800, 480);
+		ProjectConfig.Load();
 		Host.Program.Boot();
 		try
 		{
