@@ -305,7 +305,7 @@ public partial class AppTests : IDisposable
 			string[] editionTracks = ServiceLocator.Get<TrackCatalog>().Edition.GetTracks().Select(track => track.Name).ToArray();
 			Assert.NotEmpty(editionTracks);
 			Assert.Equal(editionTracks, tracks.Select(track => track.TrackName).ToArray());
-			foreach (TrackSelectionMenu.TrackItem open in tracks)
+			foreach (TrackSelectionMenu.TrackItem open in tracks.Where(track => !track.IsPremium))
 			{
 				Assert.False(open.ImageLocked.isVisible);
 				Assert.True(open.LabelName.isVisible);
@@ -406,6 +406,7 @@ public partial class AppTests : IDisposable
 			}
 		}
 		server.UpdatesFolder = Path.Combine(dataPath, "updates");
+		server.MessageOfTheDay = "Fresh snow on the Streif tonight.";
 		List<string> commands = new List<string>();
 		server.Log = line => { lock (commands) { commands.Add(line); } };
 		AcceptLicenceAndLocation();
@@ -417,10 +418,11 @@ public partial class AppTests : IDisposable
 			RunUntil(() => EngineHost.FindDrawn("Qualification") != null, "the track selection");
 			RunUntil(() => commands.Any(line => line.StartsWith("answer: authorize;0;")), "the login");
 			Host.Program.Frames(10);
-			// The server's qualifying mode names the track of the player's last game, shown once as the day's message;
-			// once it is read, the race loads.
+			// The server's qualifying mode answers the message of the day its operator set, shown once; once it is read,
+			// the race loads.
 			Click("Qualification");
 			RunUntil(() => ServiceLocator.Get<ActiveResultDialog>().IsActive() && EngineHost.FindDrawn("OK") != null, "the day's message");
+			Assert.Contains("Fresh snow on the Streif tonight.", EngineHost.ScreenText());
 			Click("OK");
 			RunUntil(() => EngineHost.FindDrawn("Start") != null, "the race start menu");
 			Assert.True(ServiceLocator.Get<AmbientAudio.RaceStartMenuState>().IsActive());

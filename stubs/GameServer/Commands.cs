@@ -760,8 +760,8 @@ namespace GameServerStandIn
 		private Reply StartQualifyingMode(Context context, Args args)
 		{
 			GameRecord last = State.Games.Where(g => g.Player == context.Player).OrderBy(g => g.Id).LastOrDefault();
-			// A first-time player has no last game to name: an empty message, on which the track selection starts the race.
-			return last == null ? Reply.Ok(string.Empty, 0) : Reply.Ok(last.Track, last.RaceClass);
+			// The first field is the message of the day that the track selection shows once per change (none: it starts the race).
+			return Reply.Ok(server.MessageOfTheDay, last == null ? 0 : last.RaceClass);
 		}
 
 		private Reply StartTournamentMode(Context context, Args args)

@@ -47,6 +47,9 @@ namespace GameServerStandIn
 		/// <summary>The calendar that getcompetitioncalendar hands out for each edition (signed by the game's publisher; none by default).</summary>
 		public readonly Dictionary<string, string> Calendars = new Dictionary<string, string>();
 
+		/// <summary>The message of the day that startqualifyingmode answers, as its operator set it (empty: none).</summary>
+		public string MessageOfTheDay = string.Empty;
+
 		public Action<string> Log;
 
 		public string BaseUrl

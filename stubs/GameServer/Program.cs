@@ -12,7 +12,7 @@ namespace GameServerStandIn
 			int port;
 			if (args.Length < 1 || !int.TryParse(args[0], out port) || port <= 0 || port > 65535)
 			{
-				Console.Error.WriteLine("usage: GameServer <port> [--version <product identifier>/<main bundle version>] [--updates <folder>] [--data <folder>]");
+				Console.Error.WriteLine("usage: GameServer <port> [--version <product identifier>/<main bundle version>] [--updates <folder>] [--data <folder>] [--motd <file>]");
 				return 2;
 			}
 
@@ -33,6 +33,10 @@ namespace GameServerStandIn
 				else if (args[i] == "--data")
 				{
 					data = args[i + 1];
+				}
+				else if (args[i] == "--motd")
+				{
+					server.MessageOfTheDay = File.ReadAllText(args[i + 1]).Trim();
 				}
 			}
 
