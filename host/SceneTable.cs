@@ -48,6 +48,8 @@ namespace Host
 				case "Wengen":
 				case "Bormio":
 				case "Groeden":
+				case "Schl":
+				case "Bcr_sg":
 					Track();
 					break;
 			}

@@ -80,8 +80,9 @@ public class ConfigTests
 		Assert.Equal("int", edition.Id);
 		Assert.Equal(new[] { "en", "de" }, edition.Languages);
 		Assert.Equal(new[] { 1, 2 }, edition.Locations.Select(k => k.Id).ToArray());
-		Assert.Equal(new[] { "Groeden", "Bormio", "Wengen", "Kitzbuehel" }, edition.GetTracks().Select(k => k.Name).ToArray());
-		Assert.DoesNotContain(edition.GetTracks(), k => k.IsPremium);
+		Assert.Equal(new[] { "Groeden", "Bormio", "Wengen", "Schl", "Bcr_sg", "Kitzbuehel" }, edition.GetTracks().Select(k => k.Name).ToArray());
+		Assert.Equal(new[] { "Schl" }, edition.GetTracks().Where(k => k.IsPremium).Select(k => k.Name).ToArray());
+		Assert.Equal(new[] { "Bcr_sg" }, edition.GetTracks().Where(k => k.IsBonus).Select(k => k.Name).ToArray());
 		Assert.Equal(2, catalog.GetTrackId("Wengen"));
 		Assert.Equal("Kitzbuehel", catalog.GetTrackName(1));
 		Assert.Equal(-1, catalog.GetTrackId("Streif"));

@@ -94,13 +94,13 @@ public partial class AppTests
 
 			Click("Play");
 			Assert.Equal(Localization.Get("StateMenuModeSelection.TextInfo.Default"), modes.TextInfo.GetChildren());
-			Assert.Equal("Groeden locked,Bormio locked,Wengen locked,Kitzbuehel open 5", openTracks(ModeSelectionScreen.ModeChoice.Freeride, modes.RadioButtonFreeride));
+			Assert.Equal("Groeden locked,Bormio locked,Wengen locked,Schl locked,Bcr_sg locked,Kitzbuehel open 5", openTracks(ModeSelectionScreen.ModeChoice.Freeride, modes.RadioButtonFreeride));
 			Assert.Equal(GameMode.MINIMODE_ROWDY, config.GameMode);
 			Assert.False(config.TrackTypeIsParallel);
 
 			Click("Back");
 			Click("Play");
-			Assert.Equal("Groeden open 9,Bormio open 7,Wengen open 4,Kitzbuehel open 2", openTracks(ModeSelectionScreen.ModeChoice.Default, modes.RadioButtonDefault));
+			Assert.Equal("Groeden open 9,Bormio open 7,Wengen open 4,Schl locked 102,Bcr_sg open 104,Kitzbuehel open 2", openTracks(ModeSelectionScreen.ModeChoice.Default, modes.RadioButtonDefault));
 			Assert.Equal(GameMode.DEFAULT, config.GameMode);
 		}
 		finally

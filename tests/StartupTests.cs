@@ -165,7 +165,7 @@ public class StartupTests : IDisposable
 		Dispose();
 		LoadConfig();
 
-		Assert.Equal(new[] { "Wengen", "Groeden", "Bormio", "Kitzbuehel" }, ServiceLocator.Get<TrackCatalog>().Edition.GetTracks().Select(track => track.Name).ToArray());
+		Assert.Equal(new[] { "Wengen", "Groeden", "Bormio", "Schl", "Bcr_sg", "Kitzbuehel" }, ServiceLocator.Get<TrackCatalog>().Edition.GetTracks().Select(track => track.Name).ToArray());
 	}
 
 	[Fact]
