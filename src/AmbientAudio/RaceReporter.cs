@@ -95,6 +95,15 @@ namespace AmbientAudio
 			{
 				return;
 			}
+			if (Skier != null && Skier.GetStatus() < SkierBase.SkierStatus.FINISHED)
+			{
+				// Ended before the finish: the gates still ahead are missed, which disqualifies a race that counts.
+				Rules.ReportFlagMissed(null);
+				if (raceOver)
+				{
+					return;
+				}
+			}
 			raceOver = true;
 			OnRaceCompleted();
 		}
