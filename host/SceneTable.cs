@@ -51,6 +51,8 @@ namespace Host
 				case "Wengen":
 				case "Bormio":
 				case "Groeden":
+				case "Schl":
+				case "Bcr_sg":
 				case "Stockholm":
 				case "Muenchen":
 					Track();

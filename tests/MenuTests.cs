@@ -98,13 +98,13 @@ public partial class AppTests
 
 			Click("Play");
 			Assert.Equal(Localization.Get("StateMenuModeSelection.TextInfo.Default"), modes.TextInfo.GetChildren());
-			Assert.Equal("Groeden open 23,Bormio open 22,Wengen open 21,Kitzbuehel open 5", openTracks(ModeSelectionScreen.ModeChoice.Freeride, modes.RadioButtonFreeride));
+			Assert.Equal("Groeden open 23,Bormio open 22,Wengen open 21,Schl open 105,Bcr_sg open 106,Kitzbuehel open 5", openTracks(ModeSelectionScreen.ModeChoice.Freeride, modes.RadioButtonFreeride));
 			Assert.Equal(GameMode.MINIMODE_ROWDY, config.GameMode);
 			Assert.False(config.TrackTypeIsParallel);
 
 			Click("Back");
 			Click("Play");
-			Assert.Equal("Groeden open 9,Bormio open 7,Wengen open 4,Kitzbuehel open 2", openTracks(ModeSelectionScreen.ModeChoice.Default, modes.RadioButtonDefault));
+			Assert.Equal("Groeden open 9,Bormio open 7,Wengen open 4,Schl locked 102,Bcr_sg open 104,Kitzbuehel open 2", openTracks(ModeSelectionScreen.ModeChoice.Default, modes.RadioButtonDefault));
 			Assert.Equal(GameMode.DEFAULT, config.GameMode);
 		}
 		finally
