@@ -98,7 +98,7 @@ public partial class AppTests
 
 			Click("Play");
 			Assert.Equal(Localization.Get("StateMenuModeSelection.TextInfo.Default"), modes.TextInfo.GetChildren());
-			Assert.Equal("Groeden open 23,Bormio open 22,Wengen open 21,Schl open 105,Bcr_sg open 106,Kitzbuehel open 5", openTracks(ModeSelectionScreen.ModeChoice.Freeride, modes.RadioButtonFreeride));
+			Assert.Equal("Groeden open 23,Bormio open 22,Wengen open 21,Schl locked 105,Bcr_sg open 106,Kitzbuehel open 5", openTracks(ModeSelectionScreen.ModeChoice.Freeride, modes.RadioButtonFreeride));
 			Assert.Equal(GameMode.MINIMODE_ROWDY, config.GameMode);
 			Assert.False(config.TrackTypeIsParallel);
 
