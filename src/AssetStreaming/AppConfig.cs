@@ -81,12 +81,14 @@ namespace AssetStreaming
 		}
 
 		/// <summary>
-		/// Registers the configuration bundle and loads the application configuration from it.
+		/// Registers the configuration bundle and loads the application configuration from it; the configuration is
+		/// initialized from then on (IsInited), though it is never opened.
 		/// </summary>
 		public void Load()
 		{
 			Get<AssetBundleManager>().QueueBundleLoad(this, ConfigBundleName, OnConfigBundleLoaded, OnConfigBundleFailed);
 			Configuration.AppConfig.Load(true);
+			EnsureInitialized();
 		}
 
 		private void OnConfigBundleLoaded()
