@@ -88,6 +88,16 @@ public partial class AppTests
 			Click("Back");
 			RunUntil(() => EngineHost.FindDrawn("Start") != null, "the race start menu");
 			Assert.DoesNotContain("0.5x", EngineHost.ScreenText());
+
+			// A run ended before the finish (the autotest's finish just after the start) replays up to where it ended.
+			Click("Start");
+			Host.Program.Frames(90);
+			ServiceLocator.Get<RaceReporter>().FinishRace();
+			RaceFinishedScreen finished = ServiceLocator.Get<RaceFinishedScreen>();
+			RunUntil(() => finished.IsActive() && finished.ButtonReplay != null, "the finish screen");
+			finished.ButtonReplay.OnClick(finished.ButtonReplay);
+			RunUntil(() => race.IsActiveState(), "the replay");
+			RunUntil(() => finished.IsActive(), "the end of the replay where the run ended", 300);
 		}
 		finally
 		{

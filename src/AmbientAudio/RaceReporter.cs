@@ -97,6 +97,8 @@ namespace AmbientAudio
 			}
 			if (Skier != null && Skier.GetStatus() < SkierBase.SkierStatus.FINISHED)
 			{
+				// The recorded run ends here, which is where its replay stops.
+				Race.World().StoreFinishTimer();
 				// Ended before the finish: the gates still ahead are missed, which disqualifies a race that counts.
 				Rules.ReportFlagMissed(null);
 				if (raceOver)
@@ -256,6 +258,11 @@ namespace AmbientAudio
 			if (IsEnabled && timeLimit > 0f && Global.ElapsedTime > timeLimit)
 			{
 				Disqualify(DisqualifiedScreen.DisqualifiedReason.REASON_TIMEOUT);
+			}
+			if (!raceOver && Skier != null && Skier.GetStatus() == SkierBase.SkierStatus.STOPPED)
+			{
+				// A replay reached the step where the recorded run ended (on a desktop the world holds there).
+				FinishRace();
 			}
 			if (raceOver || Race == null || Race.World() == null || Race.IsPausedState())
 			{

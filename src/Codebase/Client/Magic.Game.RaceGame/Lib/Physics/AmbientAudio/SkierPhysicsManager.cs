@@ -537,7 +537,7 @@ namespace AmbientAudio
 			}
 			if (this.CameraTargetSkier.Context.GetCurrentRound().FinishFrame <= 0)
 			{
-				this.CameraTargetSkier.Context.GetCurrentRound().FinishFrame = this.PhysicsWorld.stepCount;
+				this.CameraTargetSkier.Context.GetCurrentRound().FinishFrame = Math.Max(this.PhysicsWorld.stepCount, 1);
 			}
 		}
 
