@@ -217,7 +217,9 @@ public partial class AppTests
 		Click("Cancel");
 		Assert.False(confirm.IsActive());
 		Assert.False(EngineHost.QuitRequested);
-		Click("Exit");
+		// The autotest's Escape, sent to the states as it is: the menu bar's exit button takes it.
+		GameMessage.Broadcast(new EscapeKeyCommand(), true);
+		Host.Program.Frames(6);
 		Click("OK");
 		Assert.True(EngineHost.QuitRequested);
 	}
