@@ -465,11 +465,13 @@ public partial class AppTests : IDisposable
 			}
 			RunUntil(() => commands.Any(line => line.Contains("command=getranking")), "the ranking");
 			Assert.True(commands.FindIndex(line => line.Contains("command=newgame")) < commands.FindIndex(line => line.Contains("command=sendgame")));
-			// A new best time: the server's note, which the finish screen shows as it is.
-			RunUntil(() => EngineHost.ScreenText().Contains("\"Place 1 of 10: 0:"), "the new best time's message");
 			// First of ten: the best rank is in the top 10 %, which wins the sponsored ski.
 			RunUntil(() => ServiceLocator.Get<SponsoredSkiWonState>().IsActive(), "the sponsored ski");
 			Assert.Equal(1, ServiceLocator.Get<App.Commands.InAppManager>().GetInventory().GetConsumables().GetAmount("ss"));
+			// One popup at a time: a new best time's note, which the finish screen shows as it is, comes once it is closed.
+			Assert.DoesNotContain("\"Place 1 of 10: 0:", EngineHost.ScreenText());
+			Click("OK");
+			RunUntil(() => EngineHost.ScreenText().Contains("\"Place 1 of 10: 0:"), "the new best time's message");
 		}
 		finally
 		{

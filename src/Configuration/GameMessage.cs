@@ -176,18 +176,12 @@ namespace Configuration
 		}
 
 		/// <summary>
-		/// Returns the nearest node above this one that matches.
+		/// Returns the node opened over this one (PushState makes it a child) that matches: the finish screens ask it
+		/// whether a popup they opened still shows.
 		/// </summary>
 		public GameMessage FindAncestor(Predicate<GameMessage> match)
 		{
-			for (GameMessage node = parentNode; node != null; node = node.parentNode)
-			{
-				if (match(node))
-				{
-					return node;
-				}
-			}
-			return null;
+			return FindChild(match);
 		}
 
 		/// <summary>
