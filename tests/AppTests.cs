@@ -223,8 +223,8 @@ public partial class AppTests : IDisposable
 	private static void Click(string text)
 	{
 		Host.Program.Frame();
-		Assert.True(EngineHost.ClickText(text), "nothing clickable shows \"" + text + "\": " + EngineHost.ScreenText());
-		Host.Program.Frames(6);
+		Assert.True(ScreenTap.Text(text), "nothing clickable shows \"" + text + "\": " + EngineHost.ScreenText());
+		Host.Program.Frames(4);
 	}
 
 	[Fact]

@@ -11,6 +11,55 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
+/// A player's tap on a control: a tap released in a frame in which a state opened or closed before the GUI's turn (a
+/// server's answer, say) finds the buttons deactivated and does nothing, so the player taps again.
+/// </summary>
+internal static class ScreenTap
+{
+	/// <summary>Notes, last of the frame's LateUpdates, whether the buttons are deactivated for this frame's GUI.</summary>
+	public sealed class ReleaseProbe : MonoBehaviour
+	{
+		public bool Deactivated;
+
+		public void LateUpdate()
+		{
+			Deactivated = ServiceLocator.IsClickHandled();
+		}
+	}
+
+	/// <summary>Taps at (x, y) in GUI coordinates; two frames a tap.</summary>
+	public static void At(float x, float y)
+	{
+		for (int attempt = 0; attempt < 3; attempt++)
+		{
+			ReleaseProbe probe = new GameObject("ReleaseProbe").AddComponent<ReleaseProbe>();
+			EngineHost.Click(x, y);
+			Host.Program.Frames(2);
+			if (probe == null)
+			{
+				return;
+			}
+			UnityEngine.Object.DestroyImmediate(probe.gameObject);
+			if (!probe.Deactivated)
+			{
+				return;
+			}
+		}
+	}
+
+	/// <summary>Taps the last drawn clickable item that shows the text; false if the last frame drew none.</summary>
+	public static bool Text(string text)
+	{
+		DrawnItem item = EngineHost.FindDrawn(text);
+		if (item != null)
+		{
+			At(item.Rect.center.x, item.Rect.center.y);
+		}
+		return item != null;
+	}
+}
+
+/// <summary>
 /// Starts the engine stand-in on a copy of data/ and loads the project and application configuration as the game does.
 /// </summary>
 internal static class GameData

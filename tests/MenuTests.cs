@@ -24,8 +24,8 @@ public partial class AppTests
 	{
 		Host.Program.Frame();
 		Rect bounds = control.GetLastBounds();
-		EngineHost.Click(bounds.center.x, bounds.center.y);
-		Host.Program.Frames(6);
+		ScreenTap.At(bounds.center.x, bounds.center.y);
+		Host.Program.Frames(4);
 	}
 
 	[Fact]

@@ -52,8 +52,8 @@ public class PluginAppTests : IDisposable
 	{
 		EngineHost.Frame();
 		Rect bounds = control.GetLastBounds();
-		EngineHost.Click(bounds.center.x, bounds.center.y);
-		EngineHost.Frames(3);
+		ScreenTap.At(bounds.center.x, bounds.center.y);
+		EngineHost.Frame();
 	}
 
 	[Fact]

@@ -75,8 +75,9 @@ public class ShopTests : IDisposable
 
 	private static void Click(string text)
 	{
-		RunUntil(() => EngineHost.ClickText(text), "a control that shows \"" + text + "\"", 300);
-		Host.Program.Frames(30);
+		RunUntil(() => EngineHost.FindDrawn(text) != null, "a control that shows \"" + text + "\"", 300);
+		ScreenTap.Text(text);
+		Host.Program.Frames(28);
 	}
 
 	/// <summary>
