@@ -153,8 +153,8 @@ namespace Tests
 			string text = EngineHost.ScreenText();
 			// The fourth image of the first page: the achievement SpeedLimit (after the track and two others).
 			Vector2 image = screen.CanvasSwipeContent.GetControlById<Canvas>("Content0").GetAllControlsByType<Image>().ElementAt(3).GetCenter();
-			EngineHost.Click(image.x, image.y);
-			Host.Program.Frames(3);
+			ScreenTap.At(image.x, image.y);
+			Host.Program.Frame();
 			text += EngineHost.ScreenText();
 			screen.NextState();
 			return text;
@@ -167,7 +167,7 @@ namespace Tests
 			foreach (ServiceLocator state in new ServiceLocator[] { ServiceLocator.Get<LicenseState>(), ServiceLocator.Get<LocationState>() })
 			{
 				Stopwatch watch = Stopwatch.StartNew();
-				while (!state.IsActive() || !EngineHost.ClickText("OK"))
+				while (!state.IsActive() || !ScreenTap.Text("OK"))
 				{
 					Assert.True(watch.Elapsed < TimeSpan.FromSeconds(30), "no OK: " + EngineHost.ScreenText());
 					Host.Program.Frame();

@@ -134,7 +134,7 @@ public partial class AppTests : IDisposable
 		for (int i = 0; i < maxFrames && !condition(); i++)
 		{
 			Host.Program.Frame();
-			Assert.True(watch.Elapsed < TimeSpan.FromSeconds(60), "timed out waiting for " + what + "\n" + string.Join("\n", EngineHost.Exceptions.Select(e => e.GetType().Name + ": " + e.Message + " " + e.StackTrace)));
+			Assert.True(watch.Elapsed < TimeSpan.FromSeconds(60), "timed out waiting for " + what + "\n" + EngineHost.ScreenText() + string.Join("\n", EngineHost.Exceptions.Select(e => e.GetType().Name + ": " + e.Message + " " + e.StackTrace)));
 		}
 		Assert.True(condition(), "never reached: " + what + "\n" + string.Join("\n", EngineHost.Exceptions.Select(e => e.GetType().Name + ": " + e.Message + " " + e.StackTrace)));
 	}
