@@ -30,20 +30,20 @@ internal static class ScreenTap
 	/// <summary>Taps at (x, y) in GUI coordinates; two frames a tap.</summary>
 	public static void At(float x, float y)
 	{
+		ReleaseProbe probe = new GameObject("ReleaseProbe").AddComponent<ReleaseProbe>();
 		for (int attempt = 0; attempt < 3; attempt++)
 		{
-			ReleaseProbe probe = new GameObject("ReleaseProbe").AddComponent<ReleaseProbe>();
 			EngineHost.Click(x, y);
 			Host.Program.Frames(2);
-			if (probe == null)
+			// A level that the tap loaded took the probe with it.
+			if (probe == null || !probe.Deactivated)
 			{
-				return;
+				break;
 			}
+		}
+		if (probe != null)
+		{
 			UnityEngine.Object.DestroyImmediate(probe.gameObject);
-			if (!probe.Deactivated)
-			{
-				return;
-			}
 		}
 	}
 
