@@ -535,6 +535,36 @@ public partial class AppTests : IDisposable
 		}
 	}
 
+	/// <summary>
+	/// A worn ski opens the repair panel at the start menu in place of its content: the menu's Start stays at hand, and
+	/// the run's health check lets the player start as it is.
+	/// </summary>
+	[Fact]
+	public void AWornSkisRepairPanelAtTheStartMenuLeavesStartToTheHealthCheckThatStartsTheRunAsItIs()
+	{
+		StartGame();
+		AcceptLicenceAndLocation();
+		Host.Program.SetTestMode(true);
+		try
+		{
+			SkiEconomy economy = ServiceLocator.Get<SkiEconomy>();
+			economy.ResetHealth();
+			economy.ApplyDamage();
+			economy.ApplyDamage();
+			Click("Classic");
+			Click("Training");
+			RunUntil(() => ServiceLocator.Get<RaceRepairState>().IsActive() && EngineHost.FindDrawn("Start") != null, "the repair panel at the start menu");
+			Click("Start");
+			RunUntil(() => ServiceLocator.Get<CheckHealthState>().IsActive() && EngineHost.FindDrawn("Start anyway") != null, "the health check");
+			Click("Start anyway");
+			RunUntil(() => ServiceLocator.Get<AmbientAudio.RaceHud>().CurrentState == AmbientAudio.RaceHud.HudState.RACING, "the run");
+		}
+		finally
+		{
+			Host.Program.SetTestMode(false);
+		}
+	}
+
 	[Fact]
 	public void TwoRequestErrorsInARowAreEachShownAndDismissedWithOk()
 	{
