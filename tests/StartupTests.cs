@@ -53,11 +53,21 @@ public class StartupTests : IDisposable
 	public void Dispose()
 	{
 		Host.Program.RealTime = false;
-		EngineHost.Reset();
 		server.Stop();
-		// A new process of the game holds no live assets in memory, nor the version of data a restart loaded.
+		NewProcess();
+	}
+
+	/// <summary>
+	/// What a new process of the game holds in memory: no live assets, nothing the update manager kept.
+	/// </summary>
+	private static void NewProcess()
+	{
+		EngineHost.Reset();
 		typeof(LiveAssetLoader).GetField("archive", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
-		typeof(UpdateManager).GetField("restartedVersion", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, 0);
+		foreach (FieldInfo field in typeof(UpdateManager).GetFields(BindingFlags.NonPublic | BindingFlags.Static).Where(field => !field.IsLiteral))
+		{
+			field.SetValue(null, null);
+		}
 	}
 
 	/// <summary>
@@ -72,16 +82,16 @@ public class StartupTests : IDisposable
 	}
 
 	/// <summary>
-	/// The start program's start, up to the licence screen over the main menu.
+	/// The start program's start, up to the licence screen over the main menu (or the main menu, once the licence is accepted).
 	/// </summary>
-	private void StartGame()
+	private void StartGame(bool firstStart = true)
 	{
 		Host.Program.Setup(dataPath, Path.Combine(dataPath, "persistent"), RuntimePlatform.LinuxPlayer, 800, 480);
 		ProjectConfig.Load();
 		Host.Program.Boot();
 		RunUntil(() => Array.IndexOf(Host.Program.InitScenes, Application.loadedLevelName) >= 0, "the Init scene");
 		AppTests.SkipSplash();
-		RunUntil(() => ServiceLocator.Get<LicenseState>().IsActive(), "the licence screen");
+		RunUntil(() => (firstStart ? (ServiceLocator)ServiceLocator.Get<LicenseState>() : ServiceLocator.Get<App.Achievements.MainMenuScreen>()).IsActive(), firstStart ? "the licence screen" : "the main menu");
 	}
 
 	private static void RunUntil(Func<bool> condition, string what)
@@ -162,8 +172,14 @@ public class StartupTests : IDisposable
 		RunUntil(() => ServiceLocator.Get<App.Achievements.MainMenuScreen>().IsActive(), "the main menu after the restart");
 		SendLogin("bruno", "snowy42");
 		RunUntil(() => HasSession("bruno"), "the login after the restart");
-
 		Assert.True(ServiceLocator.Get<VersionCheckState>().UpToDate);
+
+		// The next start of the install runs with the data it loaded: its version check asks nothing.
+		NewProcess();
+		StartGame(false);
+		VersionCheckState check = AppRestarter.GetInstance().PushState<VersionCheckState>();
+		RunUntil(() => !check.IsActive(), "the version check at the next start");
+		Assert.True(check.UpToDate);
 	}
 
 	[Fact]

@@ -28,9 +28,10 @@ namespace AppControl
 		private XmlVersion latestVersion;
 
 		/// <summary>
-		/// The version whose game data a restart loads (the latest known when the update manager went away); 0 before.
+		/// Storage key of the version whose game data a new start loads (the latest known when the update manager went
+		/// away), kept where the live assets are kept.
 		/// </summary>
-		private static int restartedVersion;
+		private const string StorageKey = "v";
 
 		/// <summary>
 		/// Base URL of the update server of the package (BundleUrlLive, or BundleUrlTest when the settings select the test update server).
@@ -158,6 +159,8 @@ namespace AppControl
 		private int GetInstalledVersion()
 		{
 			XmlBuildInfo info = Get<AssetStreaming.AppConfig>().Loader;
+			int restartedVersion;
+			int.TryParse(new PersistentStorage().Read(StorageKey), out restartedVersion);
 			return Math.Max(info != null ? info.MainBundleVersion : 0, restartedVersion);
 		}
 
@@ -168,9 +171,9 @@ namespace AppControl
 		public override void Shutdown()
 		{
 			base.Shutdown();
-			if (latestVersion != null && !latestVersion.MainBundleChanged)
+			if (latestVersion != null && !latestVersion.MainBundleChanged && latestVersion.Id > GetInstalledVersion())
 			{
-				restartedVersion = Math.Max(restartedVersion, latestVersion.Id);
+				new PersistentStorage().Write(StorageKey, latestVersion.Id.ToString());
 			}
 		}
 
