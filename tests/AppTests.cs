@@ -245,8 +245,8 @@ public partial class AppTests : IDisposable
 	[Fact]
 	public void TheRegistrationFormRefusesABadNickAndEmailAndSendsAValidOne()
 	{
-		StartRecordingGame(true);
-		RunUntil(() => ServiceLocator.Get<ModeMenu>().IsActive(), "the mode menu");
+		StartGame();
+		AcceptLicenceAndLocation();
 		BasicRegistrationMenu form = ServiceLocator.Get<BasicRegistrationMenu>();
 		form.IsEditing = true;
 		AppRestarter.GetInstance().PushState<BasicRegistrationMenu>();
@@ -324,6 +324,14 @@ public partial class AppTests : IDisposable
 				Assert.False(open.ImageLocked.isVisible);
 				Assert.True(open.LabelName.isVisible);
 			}
+
+			// A background transfer (the calendar's) that loses the server: its error dialog holds the track selection until it is answered.
+			server.Stop();
+			ServiceLocator.Get<ArchiveMessage>().EnqueueTransfer(ServiceLocator.Get<ClientFeatures.CompetitionCalendarHandler>());
+			RunUntil(() => EngineHost.FindDrawn("Retry") != null, "the transfer's error dialog");
+			Assert.True(menu.IsTransitioning());
+			Click("Cancel");
+			Assert.False(menu.IsTransitioning());
 		}
 		finally
 		{

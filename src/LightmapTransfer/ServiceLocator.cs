@@ -55,10 +55,12 @@ namespace LightmapTransfer
 		private bool blocksInput;
 
 		/// <summary>
-		/// Each attached node's place in the state tree (walked from the root, parents before children), the place of
-		/// the last open state that blocks input, and the tree version they were read at.
+		/// This state's place in the order the states were opened (0 while it is not open), the number of states opened,
+		/// the place of the last opened state that blocks input, and the tree version that was read at.
 		/// </summary>
-		private static readonly Dictionary<GameMessage, int> treeOrder = new Dictionary<GameMessage, int>();
+		private int openedPlace;
+
+		private static int openedCount;
 
 		private static int lastBlockingPlace;
 
@@ -286,20 +288,18 @@ namespace LightmapTransfer
 		public bool DataError { get; protected set; }
 
 		/// <summary>
-		/// True while this state is in a transition (e.g. a panel sliding) or an open state that blocks input stands
-		/// after it in the state tree (drawn over it, as a modal popup): its controls take no input.
+		/// True while this state is in a transition (e.g. a panel sliding) or an open state that blocks input was opened
+		/// after it (drawn over it, as a modal popup, wherever it stands in the state tree): its controls take no input.
 		/// </summary>
 		public bool IsTransitioning()
 		{
 			if (treeOrderVersion != TreeVersion)
 			{
-				treeOrder.Clear();
-				lastBlockingPlace = -1;
+				lastBlockingPlace = 0;
 				PlaceBelow(GetRootNode());
 				treeOrderVersion = TreeVersion;
 			}
-			int place;
-			return isTransitioning || (treeOrder.TryGetValue(this, out place) && place < lastBlockingPlace);
+			return isTransitioning || (openedPlace > 0 && openedPlace < lastBlockingPlace);
 		}
 
 		private static void PlaceBelow(GameMessage node)
@@ -309,9 +309,8 @@ namespace LightmapTransfer
 				ServiceLocator state = child as ServiceLocator;
 				if (state != null && state.BlocksInput)
 				{
-					lastBlockingPlace = treeOrder.Count;
+					lastBlockingPlace = Math.Max(lastBlockingPlace, state.openedPlace);
 				}
-				treeOrder[child] = treeOrder.Count;
 				PlaceBelow(child);
 			}
 		}
@@ -564,6 +563,8 @@ namespace LightmapTransfer
 		protected override void OnNodeEntered()
 		{
 			Global.LogCategoryMessage(LogCat.STATE, "State " + GetType().Name + " entered", null);
+			openedPlace = ++openedCount;
+			treeOrderVersion = -1;
 			EnsureInitialized();
 			enabled = true;
 			lateEnablePending = true;
@@ -573,6 +574,7 @@ namespace LightmapTransfer
 		protected override void OnNodeLeft()
 		{
 			Global.LogCategoryMessage(LogCat.STATE, "State " + GetType().Name + " left", null);
+			openedPlace = 0;
 			lateEnablePending = false;
 			SetTransitioning(false);
 			OnExit();
