@@ -55,7 +55,7 @@ namespace Tests
 			// The ranking rows show the place as a percentage of the board (LabelPercent).
 			Assert.Equal(new[] { 50f, 100f }, ranking.Results.Select(entry => entry.Time).ToArray());
 			Assert.Equal(new[] { 1, 2 }, ranking.Results.Select(entry => entry.Id).ToArray());
-			Assert.Equal("dora", ranking.TournamentResults.Single().Name);
+			Assert.Equal(new[] { "emil", "dora" }, ranking.TournamentResults.Select(entry => entry.Name).ToArray());
 		}
 	}
 }

@@ -524,13 +524,11 @@ namespace GameServerStandIn
 				shown = ranking.Where(g => g.Player == context.Player || context.Player.Friends.Contains(g.Player.Id));
 			}
 
-			string own = string.Empty;
-			if (context.Player != null)
-			{
-				own = Wire.List(Entries(ranking.Where(g => g.Player == context.Player), ranking));
-			}
-
-			return Reply.Ok(Wire.List(Entries(shown.Take(max), ranking)), own);
+			// The second list is the board's ranking (GetRankingCommand.TournamentResults, the finish screen's online ranking):
+			// its first maxquantity rows, the player's among them (in the last one's place when it stands further down).
+			int own = ranking.FindIndex(g => g.Player == context.Player);
+			IEnumerable<GameRecord> top = ranking.Where((g, i) => i < max - 1 || i == (own < max ? max - 1 : own));
+			return Reply.Ok(Wire.List(Entries(shown.Take(max), ranking)), Wire.List(Entries(top, ranking)));
 		}
 
 		private Reply GetBestRank(Context context, Args args)
