@@ -117,6 +117,11 @@ public partial class AppTests
 		GameRecord fair = ServerGame("ana", run.GetTotalTime(), run.Serialize());
 		GameRecord cut = ServerGame("ben", run.GetTotalTime() - 1500, run.Serialize());
 
+		// A wrong password: the checker stops at the login's error, and a later check runs.
+		Host.Program.Execute("check Kitzbuehel ana secret2", TextWriter.Null);
+		RunUntil(() => EngineHost.ScreenText().Contains("\"wrong password\""), "the login's error");
+		Click("OK");
+		RunUntil(() => !ServiceLocator.Get<RaceRunner>().IsActive(), "the checker's stop");
 		Host.Program.Execute("check Kitzbuehel ana secret1", TextWriter.Null);
 		RunUntil(() => fair.Checked && cut.Checked, "the checker's verdicts");
 		Assert.Equal(2, fair.CheckLevel);

@@ -160,6 +160,10 @@ namespace App.Controls
 			{
 				this.LoadScene("Skier", true);
 			}
+			else
+			{
+				UnityEngine.Object.DontDestroyOnLoad(gameObject);
+			}
 			LoadingStatus status = ServiceLocator.Get<LoadingStatus>();
 			if (!status.IsActive())
 			{

@@ -155,7 +155,16 @@ namespace App.Controls
 			switch (State)
 			{
 			case CheckState.LoggingIn:
-				FetchGames();
+				// A login that failed leaves the transfer transferring (as StateMenuLogin reads it): the checker stops.
+				if (((StateNetworkTransfer)child).IsTransferring)
+				{
+					Global.LogMessage("login of " + Nick + " failed, checker stopped", null);
+					NextState();
+				}
+				else
+				{
+					FetchGames();
+				}
 				break;
 			case CheckState.FetchingGames:
 			case CheckState.Reporting:
@@ -179,7 +188,7 @@ namespace App.Controls
 					else
 					{
 						Global.LogMessage("no unchecked games left", null);
-						State = CheckState.Stopped;
+						NextState();
 					}
 				}
 				else
