@@ -386,7 +386,7 @@ namespace AmbientAudio
 			SkierPhysicsController skier = LocalRacer as SkierPhysicsController;
 			if (skier != null)
 			{
-				ShowSpeedText(((int)(skier.GetDistance() * 3.6f)) + " km/h");
+				ShowSpeedText(((int)(Mathf.Abs(skier.GetDistance()) * 3.6f)) + " km/h");
 			}
 			RaceRound round = LocalRacer.Context != null ? LocalRacer.Context.GetCurrentRound() : null;
 			if (round != null && round.CheckPointTimes != null && round.CheckPointTimes.Count > shownCheckpoints)
