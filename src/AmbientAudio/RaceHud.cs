@@ -142,7 +142,7 @@ namespace AmbientAudio
 			Session = Get<RaceTrackController>();
 			LocalRacer = null;
 			Opponent = null;
-			PlayerName = string.Empty;
+			PlayerName = Get<App.Flow.ProfileManager>().GetCurrentProfile().Player.Nickname;
 			OpponentName = string.Empty;
 			if (Session.World() != null)
 			{
