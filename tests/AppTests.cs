@@ -174,10 +174,10 @@ public partial class AppTests : IDisposable
 	/// The start program's own start, with the server stand-in, up to the licence screen over the main menu; the
 	/// action runs once the Init scene's objects are there.
 	/// </summary>
-	private void StartGame(Action onInitScene = null)
+	private void StartGame(Action onInitScene = null, RuntimePlatform platform = RuntimePlatform.LinuxPlayer)
 	{
 		CopyData(true);
-		Host.Program.Setup(dataPath, Path.Combine(dataPath, "persistent"), RuntimePlatform.LinuxPlayer, 800, 480);
+		Host.Program.Setup(dataPath, Path.Combine(dataPath, "persistent"), platform, 800, 480);
 		ProjectConfig.Load();
 		Host.Program.Boot();
 		RunUntil(() => Array.IndexOf(Host.Program.InitScenes, Application.loadedLevelName) >= 0, "the Init scene", 10);
@@ -409,13 +409,13 @@ public partial class AppTests : IDisposable
 	}
 
 	/// <summary>
-	/// A logged-in player's Qualification run on the first track: the game asks the server for a new game, sends the
-	/// run when it ends and shows the ranking the server gives back; a best rank in the top 10 % wins the sponsored ski.
+	/// A logged-in player's Qualification run on the first track, on Android: the game asks the server for a new game, sends the
+	/// run when it ends and shows the ranking the server gives back below the ad banner; a best rank in the top 10 % wins the sponsored ski.
 	/// </summary>
 	[Fact]
 	public void AQualificationRunOfALoggedInPlayerIsSentAndRankedByTheServer()
 	{
-		StartGame();
+		StartGame(null, RuntimePlatform.Android);
 		lock (server.Sync)
 		{
 			Player player = new Player { Id = server.State.NextId(), Nick = "skier", Password = "secret1" };
@@ -472,6 +472,13 @@ public partial class AppTests : IDisposable
 			Assert.DoesNotContain("\"Place 1 of 10: 0:", EngineHost.ScreenText());
 			Click("OK");
 			RunUntil(() => EngineHost.ScreenText().Contains("\"Place 1 of 10: 0:"), "the new best time's message");
+			// Each finish screen, opened on the server's answer, shows its content below the ad banner: a Restart's too.
+			Click("OK");
+			RunUntil(() => EngineHost.FindDrawn("Restart") != null, "the finish screen's menu");
+			Click("Restart");
+			RunUntil(() => ServiceLocator.Get<AmbientAudio.RaceHud>().CurrentState == AmbientAudio.RaceHud.HudState.RACING, "the next run");
+			RunUntil(() => EngineHost.FindDrawn("Restart") != null, "the next finish screen's menu");
+			Assert.Contains("Label \"Qualification\" [120,60 ", EngineHost.ScreenText());
 		}
 		finally
 		{

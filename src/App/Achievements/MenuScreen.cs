@@ -30,8 +30,6 @@ namespace App.Achievements
 
 		private readonly List<PanelSlider> sliders = new List<PanelSlider>();
 
-		private ScreenState laidOutScreen;
-
 		/// <summary>
 		/// Opens a sub screen in place of the content; the one shown before is closed.
 		/// </summary>
@@ -123,13 +121,9 @@ namespace App.Achievements
 		protected void BindControls()
 		{
 			ScreenState screen = GetScreenState();
-			if (screen != null)
+			if (screen != null && screen.LayoutChanged == null)
 			{
-				laidOutScreen = screen;
-				if (screen.LayoutChanged == null)
-				{
-					screen.LayoutChanged = LayoutPages;
-				}
+				screen.LayoutChanged = LayoutPages;
 			}
 		}
 
@@ -202,22 +196,18 @@ namespace App.Achievements
 			currentSubScreen = null;
 			focusedControl = null;
 			sliders.Clear();
-			laidOutScreen = null;
 			base.OnExit();
+		}
+
+		public override void OnGUI()
+		{
+			BindControls();
+			base.OnGUI();
 		}
 
 		public override void OnUpdate()
 		{
 			base.OnUpdate();
-			ScreenState screen = GetScreenState();
-			if (screen != null && screen != laidOutScreen)
-			{
-				laidOutScreen = screen;
-				if (screen.LayoutChanged == null)
-				{
-					screen.LayoutChanged = LayoutPages;
-				}
-			}
 			foreach (PanelSlider slider in sliders.ToArray())
 			{
 				slider.Update(false);
