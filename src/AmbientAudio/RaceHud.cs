@@ -142,7 +142,7 @@ namespace AmbientAudio
 			Session = Get<RaceTrackController>();
 			LocalRacer = null;
 			Opponent = null;
-			PlayerName = string.Empty;
+			PlayerName = Get<App.Flow.ProfileManager>().GetCurrentProfile().Player.Nickname;
 			OpponentName = string.Empty;
 			if (Session.World() != null)
 			{
@@ -386,7 +386,7 @@ namespace AmbientAudio
 			SkierPhysicsController skier = LocalRacer as SkierPhysicsController;
 			if (skier != null)
 			{
-				ShowSpeedText(((int)(skier.GetDistance() * 3.6f)) + " km/h");
+				ShowSpeedText(((int)(Mathf.Abs(skier.GetDistance()) * 3.6f)) + " km/h");
 			}
 			RaceRound round = LocalRacer.Context != null ? LocalRacer.Context.GetCurrentRound() : null;
 			if (round != null && round.CheckPointTimes != null && round.CheckPointTimes.Count > shownCheckpoints)
