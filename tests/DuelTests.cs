@@ -180,21 +180,30 @@ namespace Tests
 
 public partial class AppTests
 {
-	[Xunit.Fact]
-	public void ALoginWithAPendingChallengeLeadsToTheDuelMenuWhosePublicDuelStartsARaceAgainstAnotherPlayersRun()
+	/// <summary>
+	/// The start program's start with ana, who ran track 1 (her run's data), and ben on the server; licence and location.
+	/// </summary>
+	private Player[] StartGameWithDuelPlayers(out string run)
 	{
 		StartGame();
+		run = PlainRace.Recording(120f, 0.2f, 150f, 0f).Serialize();
+		Player[] players;
 		lock (server.Sync)
 		{
-			Player ana = new Player { Id = server.State.NextId(), Nick = "ana", Password = "a" };
-			server.State.Players.Add(ana);
-			Player ben = new Player { Id = server.State.NextId(), Nick = "ben", Password = Global.EncodeForStorage("secret1"), LocationId = 2 };
-			server.State.Players.Add(ben);
-			server.State.FriendDuels.Add(new FriendDuel { Id = server.State.NextId(), Challenger = ana, Opponent = ben, Track = 1, RaceClass = 1, ChallengerTimeMs = 65000 });
-			server.State.Games.Add(new GameRecord { Id = 1, Player = ana, Board = ServerState.Board(1, 0, 1), Track = 1, RaceClass = 1, TimeMs = 65000, Data = PlainRace.Recording(120f, 0.2f, 150f, 0f).Serialize(), Submitted = DateTime.UtcNow });
+			players = new[] { new Player { Id = server.State.NextId(), Nick = "ana", Password = "a" }, new Player { Id = server.State.NextId(), Nick = "ben", Password = Global.EncodeForStorage("secret1"), LocationId = 2 } };
+			server.State.Players.AddRange(players);
+			server.State.Games.Add(new GameRecord { Id = 1, Player = players[0], Board = ServerState.Board(1, 0, 1), Track = 1, RaceClass = 1, TimeMs = 65000, Data = run, Submitted = DateTime.UtcNow });
 		}
 		server.UpdatesFolder = Path.Combine(dataPath, "updates");
 		AcceptLicenceAndLocation();
+		return players;
+	}
+
+	/// <summary>
+	/// ben logs in from the main menu's user menu: Profile, Login, Login, his name and password, Log in.
+	/// </summary>
+	private static void LogInAsBen()
+	{
 		Click("Profile");
 		// The user menu opens below the menu bar, where its layout places it.
 		RunUntil(() => EngineHost.FindDrawn("Login") != null && Math.Round(EngineHost.FindDrawn("Login").Rect.y) == 82, "the user menu", 60);
@@ -208,13 +217,38 @@ public partial class AppTests
 		Assert.False(((Magic.Gui.Unity.Controls.Control)login.ButtonNext).IsEffectivelyEnabled());
 		login.TextInputPassword.SetText("secret1");
 		Click("Log in");
-
-		// Once the login has its answers (the profile written with the server's location), RedirectState's broadcast of
-		// the pending challenge takes the main menu to the duel menu, which shows it.
+		// Once the login has its answers, RedirectState's broadcast takes the main menu to the duel menu.
 		RunUntil(() => ServiceLocator.Get<DuelMenu>().IsActive() && EngineHost.FindDrawn("Public duel") != null, "the duel menu");
+	}
+
+	[Xunit.Fact]
+	public void ALoginFromTheMainMenuLeadsToTheDuelMenuWithOrWithoutAPendingChallengeAndItsPublicDuelStartsARaceAgainstAnotherPlayersRun()
+	{
+		Player[] players = StartGameWithDuelPlayers(out _);
+		LogInAsBen();
+
+		// The login finished (the profile written with the server's location); no pending challenge, no count shows, and
+		// the duel menu's Back returns to the main menu.
+		DuelMenu duels = ServiceLocator.Get<DuelMenu>();
 		Assert.Equal(2, ServiceLocator.Get<ProfileManager>().GetCurrentProfile().Player.Location);
 		Assert.Contains("ben", File.ReadAllText(Path.Combine(dataPath, "Profiles.xml")));
-		Assert.Equal("1", ServiceLocator.Get<DuelMenu>().LabelInvitations.GetChildren());
+		Assert.False(duels.CanvasInvitations.isVisible);
+		Click("Back");
+		RunUntil(() => EngineHost.FindDrawn("Play") != null && EngineHost.FindDrawn("Public duel") == null, "the main menu");
+
+		// At the next login, the challenge that ana ran since is counted once the count is sent.
+		lock (server.Sync)
+		{
+			server.State.FriendDuels.Add(new FriendDuel { Id = server.State.NextId(), Challenger = players[0], Opponent = players[1], Track = 1, RaceClass = 1, ChallengerTimeMs = 65000 });
+		}
+		Click("Profile");
+		RunUntil(() => EngineHost.FindDrawn("Logout") != null && Math.Round(EngineHost.FindDrawn("Logout").Rect.y) == 114, "the user menu", 60);
+		Click("Logout");
+		RunUntil(() => EngineHost.FindDrawn("OK") != null, "the logout's question", 60);
+		Click("OK");
+		LogInAsBen();
+		Assert.Equal("1", duels.LabelInvitations.GetChildren());
+
 		Click("Public duel");
 		RunUntil(() => EngineHost.FindDrawn("Start duel") != null && !ServiceLocator.Get<StateNetworkTransfer>().IsActive(), "the duel ranking");
 		Assert.Contains("Label \"ana\"", EngineHost.ScreenText());
@@ -222,5 +256,31 @@ public partial class AppTests
 		RunUntil(() => ServiceLocator.Get<DuelStartScreen>().ButtonStartDuel != null && EngineHost.FindDrawn("Start") != null, "the duel's start screen");
 		Assert.Equal(RaceType.DUEL_PUBLIC, ServiceLocator.Get<AmbientAudio.RaceTrackController>().GetRaceType());
 		Assert.Equal("ana", ServiceLocator.Get<AmbientAudio.RaceTrackController>().Ghosts.ActiveSkiers.Single().Owner);
+	}
+
+	[Xunit.Fact]
+	public void AFriendDuelsWatchEndsOnTheDuelsFinishScreenWhoseDuelsButtonReturnsToTheDuelMenu()
+	{
+		string run;
+		Player[] players = StartGameWithDuelPlayers(out run);
+		lock (server.Sync)
+		{
+			// A finished duel that ben challenged ana to: its challenger can watch it.
+			server.State.FriendDuels.Add(new FriendDuel { Id = server.State.NextId(), Challenger = players[1], Opponent = players[0], Track = 1, RaceClass = 1, ChallengerTimeMs = 66000, ChallengerData = run, OpponentTimeMs = 65000, OpponentData = run });
+		}
+		LogInAsBen();
+		Click("Friend duel");
+		RunUntil(() => EngineHost.FindDrawn("Watch") != null, "the friend duels");
+		Host.Program.RealTime = false;
+		Click("Watch");
+
+		// The replay ends on the duel's own finish screen (its replay variant, not the race's with Restart and Ranking).
+		RunUntil(() => ServiceLocator.Get<RaceFinishedDuelState>().IsActive() && EngineHost.FindDrawn("Next replay") != null, "the duel's finish screen", 6000);
+		Click("Duels");
+		RunUntil(() => EngineHost.FindDrawn("Watch") != null, "the friend duels");
+		Click("Back");
+		RunUntil(() => EngineHost.FindDrawn("Public duel") != null, "the duel menu");
+		Assert.DoesNotContain("Watch", EngineHost.ScreenText());
+		Assert.DoesNotContain("Next replay", EngineHost.ScreenText());
 	}
 }

@@ -111,11 +111,16 @@ namespace AmbientAudio
 		}
 
 		/// <summary>
-		/// The run is over: a replay or a training goes to the results, a duel or a race that counts sends its data first.
+		/// The run is over: a duel's replay goes to the duel's results, another replay or a training to the results, a duel
+		/// or a race that counts sends its data first.
 		/// </summary>
 		protected virtual void OnRaceCompleted()
 		{
-			if (Race.IsActiveState() || Race.IsTraining())
+			if (Race.IsActiveState() && Race.IsDuelRace())
+			{
+				ChangeState<App.Controls.RaceFinishedDuelState>();
+			}
+			else if (Race.IsActiveState() || Race.IsTraining())
 			{
 				ChangeState<RaceFinishedScreen>();
 			}

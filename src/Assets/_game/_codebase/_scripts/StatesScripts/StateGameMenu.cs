@@ -109,7 +109,7 @@ public class MainMenuScreen: MenuScreen {
 				ServiceLocator.Get<FriendDuelMenu>().PendingChallenges = 0;
 			}
 			RefreshProfileUi();
-		} else if(m is RedirectState.RedirectRequest && (m as RedirectState.RedirectRequest).Id > 0) {
+		} else if(m is RedirectState.RedirectRequest) {
 			this.ChangeState<DuelMenu>();
 		}
 
