@@ -222,7 +222,7 @@ public partial class AppTests
 	}
 
 	[Xunit.Fact]
-	public void ALoginFromTheMainMenuLeadsToTheDuelMenuWithOrWithoutAPendingChallengeAndItsPublicDuelStartsARaceAgainstAnotherPlayersRun()
+	public void ALoginFromTheMainMenuLeadsToTheDuelMenuWithOrWithoutAPendingChallenge()
 	{
 		Player[] players = StartGameWithDuelPlayers(out _);
 		LogInAsBen();
@@ -248,25 +248,20 @@ public partial class AppTests
 		Click("OK");
 		LogInAsBen();
 		Assert.Equal("1", duels.LabelInvitations.GetChildren());
-
-		Click("Public duel");
-		RunUntil(() => EngineHost.FindDrawn("Start duel") != null && !ServiceLocator.Get<StateNetworkTransfer>().IsActive(), "the duel ranking");
-		Assert.Contains("Label \"ana\"", EngineHost.ScreenText());
-		Click("Start duel");
-		RunUntil(() => ServiceLocator.Get<DuelStartScreen>().ButtonStartDuel != null && EngineHost.FindDrawn("Start") != null, "the duel's start screen");
-		Assert.Equal(RaceType.DUEL_PUBLIC, ServiceLocator.Get<AmbientAudio.RaceTrackController>().GetRaceType());
-		Assert.Equal("ana", ServiceLocator.Get<AmbientAudio.RaceTrackController>().Ghosts.ActiveSkiers.Single().Owner);
 	}
 
 	[Xunit.Fact]
-	public void AFriendDuelsWatchEndsOnTheDuelsFinishScreenWhoseDuelsButtonReturnsToTheDuelMenu()
+	public void AFriendDuelsWatchEndsOnTheDuelsFinishScreenWhoseDuelsReturnsToTheDuelMenuWherePublicDuelStartsARaceAgainstAnotherPlayersRun()
 	{
 		string run;
 		Player[] players = StartGameWithDuelPlayers(out run);
 		lock (server.Sync)
 		{
-			// A finished duel that ben challenged ana to: its challenger can watch it.
-			server.State.FriendDuels.Add(new FriendDuel { Id = server.State.NextId(), Challenger = players[1], Opponent = players[0], Track = 1, RaceClass = 1, ChallengerTimeMs = 66000, ChallengerData = run, OpponentTimeMs = 65000, OpponentData = run });
+			// Two finished duels that ben challenged ana to: their challenger can watch them, one after the other.
+			for (int i = 0; i < 2; i++)
+			{
+				server.State.FriendDuels.Add(new FriendDuel { Id = server.State.NextId(), Challenger = players[1], Opponent = players[0], Track = 1, RaceClass = 1, ChallengerTimeMs = 66000, ChallengerData = run, OpponentTimeMs = 65000, OpponentData = run });
+			}
 		}
 		LogInAsBen();
 		Click("Friend duel");
@@ -276,11 +271,25 @@ public partial class AppTests
 
 		// The replay ends on the duel's own finish screen (its replay variant, not the race's with Restart and Ranking).
 		RunUntil(() => ServiceLocator.Get<RaceFinishedDuelState>().IsActive() && EngineHost.FindDrawn("Next replay") != null, "the duel's finish screen", 6000);
+		// Next replay goes through the duel menu, whose friend duels start the replay again: it runs to its end once more.
+		Assert.True(((Magic.Gui.Unity.Controls.Control)ServiceLocator.Get<RaceFinishedDuelState>().ButtonNextReplay).IsEffectivelyEnabled(), "Next replay enabled");
+		Click("Next replay");
+		RunUntil(() => !ServiceLocator.Get<RaceFinishedDuelState>().IsActive(), "the duel's finish screen closing");
+		RunUntil(() => ServiceLocator.Get<RaceFinishedDuelState>().IsActive() && EngineHost.FindDrawn("Next replay") != null, "the next replay's end", 6000);
 		Click("Duels");
 		RunUntil(() => EngineHost.FindDrawn("Watch") != null, "the friend duels");
 		Click("Back");
 		RunUntil(() => EngineHost.FindDrawn("Public duel") != null, "the duel menu");
 		Assert.DoesNotContain("Watch", EngineHost.ScreenText());
 		Assert.DoesNotContain("Next replay", EngineHost.ScreenText());
+
+		// The next race starts with none of the replay's screens left below it: a public duel against ana's run.
+		Click("Public duel");
+		RunUntil(() => EngineHost.FindDrawn("Start duel") != null && !ServiceLocator.Get<StateNetworkTransfer>().IsActive(), "the duel ranking");
+		Assert.Contains("Label \"ana\"", EngineHost.ScreenText());
+		Click("Start duel");
+		RunUntil(() => ServiceLocator.Get<DuelStartScreen>().ButtonStartDuel != null && EngineHost.FindDrawn("Start") != null, "the duel's start screen");
+		Assert.Equal(RaceType.DUEL_PUBLIC, ServiceLocator.Get<AmbientAudio.RaceTrackController>().GetRaceType());
+		Assert.Equal("ana", ServiceLocator.Get<AmbientAudio.RaceTrackController>().Ghosts.ActiveSkiers.Single().Owner);
 	}
 }

@@ -161,9 +161,7 @@ public partial class AppTests
 		Host.Program.Boot();
 		RunUntil(() => Array.IndexOf(Host.Program.InitScenes, Application.loadedLevelName) >= 0, "the Init scene", 10);
 		SkipSplash();
-		RunUntil(() => ServiceLocator.Get<App.Achievements.MainMenuScreen>().IsActive(), "the main menu after the restart");
-		Host.Program.Frame();
-		Assert.NotNull(EngineHost.FindDrawn("Spielen"));
+		RunUntil(() => ServiceLocator.Get<App.Achievements.MainMenuScreen>().IsActive() && EngineHost.FindDrawn("Spielen") != null, "the main menu after the restart");
 		Assert.Equal(0f, ServiceLocator.Get<AudioService>().GetVolume(AudioService.SoundGroup.MUSIC));
 		Assert.Equal(1f, ServiceLocator.Get<AudioService>().GetVolume(AudioService.SoundGroup.AMBIENCE));
 		Assert.True(((XmlGameUserConfig)ServiceLocator.Get<UserConfigSection>().GetConfig()).Vibration);

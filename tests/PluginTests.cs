@@ -31,6 +31,8 @@ internal static class AndroidDevice
 		ProjectConfig.Load();
 		Global.InitCachedSettings();
 		ServiceLocator.Get<AssetStreaming.AppConfig>().Load();
+		// The Init scene's bundle manager runs from the start, as Host.Program.LoadInitScene makes it.
+		ServiceLocator.Get<AssetStreaming.AssetBundleManager>().enabled = true;
 		return copy;
 	}
 

@@ -367,10 +367,24 @@ namespace LightmapTransfer
 		}
 
 		/// <summary>
-		/// Called at the first update after the state was opened.
+		/// Called when the state is completely enabled: at the first update after it was opened in which nothing that
+		/// was asked for is still loading (the scenes of this state and of those it was opened with are there).
 		/// </summary>
 		protected virtual void OnLateEnable()
 		{
+		}
+
+		/// <summary>
+		/// True while a bundle, scene or post-loading action that was asked for is still loading.
+		/// </summary>
+		protected static bool HasPendingLoads()
+		{
+			int bundles;
+			int totalBundles;
+			int actions;
+			int totalActions;
+			Get<AssetStreaming.AssetBundleManager>().GetLoadCounts(out bundles, out totalBundles, out actions, out totalActions);
+			return bundles < totalBundles || actions < totalActions;
 		}
 
 		/// <summary>
@@ -505,7 +519,7 @@ namespace LightmapTransfer
 				return;
 			}
 			DeferredExecutor.RunPending(this);
-			if (lateEnablePending)
+			if (lateEnablePending && !HasPendingLoads())
 			{
 				lateEnablePending = false;
 				OnLateEnable();

@@ -103,16 +103,6 @@ namespace App.Flow
 			}
 		}
 
-		private static bool HasPendingLoads()
-		{
-			int bundles;
-			int totalBundles;
-			int actions;
-			int totalActions;
-			Get<AssetBundleManager>().GetLoadCounts(out bundles, out totalBundles, out actions, out totalActions);
-			return bundles < totalBundles || actions < totalActions;
-		}
-
 		private void OnCancelClicked(Button button)
 		{
 			alc = true;

@@ -155,6 +155,7 @@ namespace AmbientAudio
 		
 		public override void OnExit()
 		{
+			this.CloseStates();
 			this.Ghosts.Clear();
 			this.Replay = null;
 			this.gameData = null;
