@@ -278,6 +278,36 @@ public partial class AppTests : IDisposable
 	}
 
 	[Fact]
+	public void TheAccountFormShowsWhatWasRegisteredAndSavesAChange()
+	{
+		StartGame();
+		AcceptLicenceAndLocation();
+		lock (server.Sync)
+		{
+			server.State.Players.Add(new Player { Id = server.State.NextId(), Nick = "anna", Password = "secret1", Email = "anna@example.com", FirstName = "Anna", LastName = "Berg", Birthday = "1990-03-14", CountryId = 6, Street = "Dorfstrasse", StreetNumber = "12a", ZipCode = "6370", Place = "Kitzbuehel", InfoMode = "0" });
+		}
+		ServiceLocator.Get<ProfileManager>().Login("anna", "secret1");
+		// As the Edit login opens it: the form asks for the account (getregisterdata) and fills its fields.
+		FullRegistrationMenu form = ServiceLocator.Get<FullRegistrationMenu>();
+		form.IsEditing = false;
+		AppRestarter.GetInstance().PushState<FullRegistrationMenu>();
+		RunUntil(() => ((TextControl)form.TextInputPlace).GetChildren() == "Kitzbuehel", "the account's town");
+		Assert.Equal(new[] { "anna@example.com", "Anna", "Berg", "14", "3", "1990", "Dorfstrasse", "12a", "6370" }, new TextControl[] { form.TextInputEmail, form.TextInputName, form.TextInputLastName, form.TextInputBirthDay, form.TextInputBirthMonth, form.TextInputBirthYear, form.TextInputStreet, form.TextInputNr, form.TextInputPostcode }.Select(field => field.GetChildren()));
+		Assert.Equal("France", form.LabelSelCountry.GetChildren());
+
+		form.TextInputPlace.SetText("Kirchberg");
+		Click("Save");
+		RunUntil(() =>
+		{
+			lock (server.Sync)
+			{
+				return server.State.FindPlayer("anna").Place == "Kirchberg";
+			}
+		}, "the changed town on the server");
+		Assert.Empty(EngineHost.Exceptions);
+	}
+
+	[Fact]
 	public void TheOptionsMusicAndSoundSwitchesChangeTheUserConfig()
 	{
 		StartGame();
@@ -310,6 +340,10 @@ public partial class AppTests : IDisposable
 		{
 			AcceptLicenceAndLocation();
 			Host.Program.SetTestMode(true);
+			// Classic syncs the background transfers as the track selection opens: the calendar's, as after a start
+			// without the server, which is gone.
+			server.Stop();
+			ServiceLocator.Get<TrackActivationResult>().SecondsSinceCalendar = 0;
 			Click("Classic");
 			TrackSelectionMenu menu = ServiceLocator.Get<TrackSelectionMenu>();
 			Assert.IsType<App.Screens.ShopScreen>(menu);
@@ -325,9 +359,7 @@ public partial class AppTests : IDisposable
 				Assert.True(open.LabelName.isVisible);
 			}
 
-			// A background transfer (the calendar's) that loses the server: its error dialog holds the track selection until it is answered.
-			server.Stop();
-			ServiceLocator.Get<ArchiveMessage>().EnqueueTransfer(ServiceLocator.Get<ClientFeatures.CompetitionCalendarHandler>());
+			// The transfer was entered before the track selection opened: its error dialog holds it until it is answered.
 			RunUntil(() => EngineHost.FindDrawn("Retry") != null, "the transfer's error dialog");
 			Assert.True(menu.IsTransitioning());
 			Click("Cancel");
@@ -364,6 +396,40 @@ public partial class AppTests : IDisposable
 	}
 
 	/// <summary>
+	/// After three best times a Training opens the rating prompt over the race start menu: the back key goes to the
+	/// prompt, and the race beneath stays until the prompt is answered.
+	/// </summary>
+	[Fact]
+	public void TheRatePromptOverTheRaceStartMenuKeepsTheBackKeyFromIt()
+	{
+		try
+		{
+			StartGame();
+			AcceptLicenceAndLocation();
+			Host.Program.SetTestMode(true);
+			for (int race = 0; race < 3; race++)
+			{
+				ServiceLocator.Get<AmbientAudio.RateDialogController>().OnBestTimeRecorded();
+			}
+			Click("Classic");
+			Click("Training");
+			AmbientAudio.RaceStartMenuState start = ServiceLocator.Get<AmbientAudio.RaceStartMenuState>();
+			RateAppState prompt = ServiceLocator.Get<RateAppState>();
+			RunUntil(() => start.IsActive() && prompt.IsActive() && EngineHost.FindDrawn("Start") != null, "the prompt over the race start menu");
+			EngineHost.Key(KeyCode.Escape);
+			Host.Program.Frames(30);
+			Assert.True(start.IsActive() && prompt.IsActive());
+			Click("Later");
+			Assert.False(prompt.IsActive());
+			Assert.True(start.IsActive());
+		}
+		finally
+		{
+			Host.Program.SetTestMode(false);
+		}
+	}
+
+	/// <summary>
 	/// Classic, Training on the first track, Start: the HUD shows the run; Escape pauses it and Resume counts it back
 	/// in; the HUD's clock stops at the skier's time, and the run ends on the finish screen with it; Restart starts the next round with the HUD's clock anew, and its finish (after a Restart from the pause menu, which closes it) pays the first run's distance gift.
 	/// </summary>
@@ -394,6 +460,8 @@ public partial class AppTests : IDisposable
 			RunUntil(() => finished.IsActive(), "the finish screen");
 			Assert.InRange(time, 10000, 60000);
 			RunUntil(() => EngineHost.ScreenText().Contains("Label \"" + AmbientAudio.RaceTrackController.SetRaceProgress(time) + "\""), "the time on the finish screen", 600);
+			// A training has no ranking pages: its finish screen hides the Ranking button with the ranking switch.
+			Assert.Null(EngineHost.FindDrawn("Ranking"));
 
 			Click("Restart");
 			Assert.DoesNotMatch("GUIText \"0:[1-9]", EngineHost.ScreenText());

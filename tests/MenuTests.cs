@@ -71,6 +71,19 @@ public partial class AppTests
 		Assert.True(menu.CanvasLoggedIn.isVisible);
 		Assert.False(menu.CanvasLoggedOut.isVisible);
 		Assert.Equal("skier", menu.LabelUsername.GetChildren());
+
+		// The back key under the logout question goes to the question (which does nothing), never to the menu beneath.
+		Click("Profile");
+		Host.Program.Frames(30);
+		Click("Logout");
+		ConfirmState question = ServiceLocator.Get<ConfirmState>();
+		RunUntil(() => question.IsDataReaded, "the logout question");
+		string text = question.Text.GetChildren();
+		EngineHost.Key(KeyCode.Escape);
+		Host.Program.Frames(6);
+		Assert.Equal(text, question.Text.GetChildren());
+		Click("OK");
+		RunUntil(() => menu.CanvasLoggedOut.isVisible, "the logout");
 	}
 
 	[Fact]

@@ -44,12 +44,21 @@ namespace LightmapTransfer
 		private bool lateEnablePending;
 
 		/// <summary>
-		/// The state is a modal popup over the screens below it: the MenuStack leaves them shown when it is pushed.
+		/// The state is a modal popup over the screens below it: the MenuStack leaves them shown when it is pushed. Set
+		/// while the state is open, it holds every state open at that moment (see IsTransitioning).
 		/// </summary>
 		public bool BlocksInput
 		{
 			get { return blocksInput; }
-			set { blocksInput = value; treeOrderVersion = -1; }
+			set
+			{
+				if (value && openedPlace > 0)
+				{
+					openedPlace = ++openedCount;
+				}
+				blocksInput = value;
+				treeOrderVersion = -1;
+			}
 		}
 
 		private bool blocksInput;
@@ -142,7 +151,8 @@ namespace LightmapTransfer
 		}
 
 		/// <summary>
-		/// Hands the back key to the active states, the most recently opened first, until one handles it.
+		/// Hands the back key to the active states, the most recently opened first, until one handles it or a state that
+		/// blocks input got it; a state that such a dialog holds doesn't get it.
 		/// </summary>
 		public static bool PressBack()
 		{
@@ -162,9 +172,11 @@ namespace LightmapTransfer
 				}
 			}
 			ServiceLocator state = node as ServiceLocator;
-			if (!handled && state != null)
+			if (!handled && state != null && !state.IsHeld())
 			{
 				state.HandleBackPressed(ref handled);
+				// A dialog answers the key or does nothing: it never reaches the states the dialog holds.
+				handled |= state.BlocksInput;
 			}
 		}
 
@@ -293,13 +305,21 @@ namespace LightmapTransfer
 		/// </summary>
 		public bool IsTransitioning()
 		{
+			return isTransitioning || IsHeld();
+		}
+
+		/// <summary>
+		/// True while an open state that blocks input was opened, or showed its dialog, after this one.
+		/// </summary>
+		private bool IsHeld()
+		{
 			if (treeOrderVersion != TreeVersion)
 			{
 				lastBlockingPlace = 0;
 				PlaceBelow(GetRootNode());
 				treeOrderVersion = TreeVersion;
 			}
-			return isTransitioning || (openedPlace > 0 && openedPlace < lastBlockingPlace);
+			return openedPlace > 0 && openedPlace < lastBlockingPlace;
 		}
 
 		private static void PlaceBelow(GameMessage node)

@@ -326,10 +326,11 @@ namespace GameServerStandIn
 			player.InfoMode = args.Str("infomode", player.InfoMode);
 		}
 
+		/// <summary>In the order that the account forms read (FullRegistrationMenu, BasicRegistrationMenu): 0 e-mail, 1 male, 2/3 first/last name, 5 country, 6 postcode, 8 info ids, 9 birthday (yyyy-MM-dd, as sent), 11/12/13 street/number/town; nothing reads 4/7/10 (nick, location, language).</summary>
 		private Reply GetRegisterData(Context context, Args args)
 		{
 			Player p = context.Player;
-			return Reply.Ok(p.Nick, p.IsMale, p.Email, p.Password, p.Street, p.StreetNumber, p.Place, p.ZipCode, p.CountryId, p.Birthday, p.Language, p.InfoMode, p.ClientEdition, p.LocationId);
+			return Reply.Ok(p.Email, p.IsMale, p.FirstName, p.LastName, p.Nick, p.CountryId, p.ZipCode, p.LocationId, p.InfoMode, p.Birthday, p.Language, p.Street, p.StreetNumber, p.Place);
 		}
 
 		private Reply SetRegisterData(Context context, Args args)
