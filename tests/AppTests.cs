@@ -208,11 +208,15 @@ public partial class AppTests : IDisposable
 	/// The start program's start, licence and location, test mode on, Classic, Training: the race start menu, once it
 	/// shows Start.
 	/// </summary>
-	private AmbientAudio.RaceStartMenuState OpenTrainingStartMenu()
+	private AmbientAudio.RaceStartMenuState OpenTrainingStartMenu(Action onMainMenu = null)
 	{
 		StartGame();
 		AcceptLicenceAndLocation();
 		Host.Program.SetTestMode(true);
+		if (onMainMenu != null)
+		{
+			onMainMenu();
+		}
 		Click("Classic");
 		Click("Training");
 		AmbientAudio.RaceStartMenuState start = ServiceLocator.Get<AmbientAudio.RaceStartMenuState>();
@@ -404,18 +408,15 @@ public partial class AppTests : IDisposable
 	{
 		try
 		{
-			StartGame();
-			AcceptLicenceAndLocation();
-			Host.Program.SetTestMode(true);
-			for (int race = 0; race < 3; race++)
+			AmbientAudio.RaceStartMenuState start = OpenTrainingStartMenu(() =>
 			{
-				ServiceLocator.Get<AmbientAudio.RateDialogController>().OnBestTimeRecorded();
-			}
-			Click("Classic");
-			Click("Training");
-			AmbientAudio.RaceStartMenuState start = ServiceLocator.Get<AmbientAudio.RaceStartMenuState>();
+				for (int race = 0; race < 3; race++)
+				{
+					ServiceLocator.Get<AmbientAudio.RateDialogController>().OnBestTimeRecorded();
+				}
+			});
 			RateAppState prompt = ServiceLocator.Get<RateAppState>();
-			RunUntil(() => start.IsActive() && prompt.IsActive() && EngineHost.FindDrawn("Start") != null, "the prompt over the race start menu");
+			Assert.True(prompt.IsActive());
 			EngineHost.Key(KeyCode.Escape);
 			Host.Program.Frames(30);
 			Assert.True(start.IsActive() && prompt.IsActive());
