@@ -432,7 +432,7 @@ public partial class AppTests : IDisposable
 
 	/// <summary>
 	/// Classic, Training on the first track, Start: the HUD shows the run; Escape pauses it and Resume counts it back
-	/// in; the HUD's clock stops at the skier's time, and the run ends on the finish screen with it; Restart starts the next round with the HUD's clock anew, and its finish (after a Restart from the pause menu, which closes it) pays the first run's distance gift.
+	/// in (the menu bar's Back closes its Controls panel first); the HUD's clock stops at the skier's time, and the run ends on the finish screen with it; Restart starts the next round with the HUD's clock anew, and its finish (after a Restart from the pause menu, which closes it) pays the first run's distance gift.
 	/// </summary>
 	[Fact]
 	public void ATrainingRunFromTheTrackSelectionPausesResumesAndEndsOnTheFinishScreen()
@@ -450,6 +450,10 @@ public partial class AppTests : IDisposable
 			Host.Program.Frames(2);
 			Assert.True(ServiceLocator.Get<AmbientAudio.MemoryScreen>().IsActive());
 			Assert.True(ServiceLocator.Get<AmbientAudio.RaceTrackController>().IsPausedState());
+			// With a panel open, the menu bar's Back closes it and the pause menu shows again.
+			Click("Controls");
+			Click("Back");
+			Assert.True(ServiceLocator.Get<AmbientAudio.MemoryScreen>().IsActive());
 			Click("Resume");
 			RunUntil(() => !ServiceLocator.Get<AmbientAudio.RaceTrackController>().IsPausedState(), "the resumed run");
 
@@ -552,6 +556,10 @@ public partial class AppTests : IDisposable
 			// Each finish screen, opened on the server's answer, shows its content below the ad banner: a Restart's too.
 			Click("OK");
 			RunUntil(() => EngineHost.FindDrawn("Restart") != null, "the finish screen's menu");
+			// Below the banner the ranking switch stays above the menu bar: Ranking pages from the board to the friends.
+			Assert.Contains("\"rival0\"", EngineHost.ScreenText());
+			Click("Ranking");
+			Assert.DoesNotContain("\"rival0\"", EngineHost.ScreenText());
 			Click("Restart");
 			RunUntil(() => ServiceLocator.Get<AmbientAudio.RaceHud>().CurrentState == AmbientAudio.RaceHud.HudState.RACING, "the next run");
 			RunUntil(() => EngineHost.FindDrawn("Restart") != null, "the next finish screen's menu");
@@ -621,7 +629,7 @@ public partial class AppTests : IDisposable
 
 	/// <summary>
 	/// A worn ski opens the repair panel at the start menu in place of its content: the menu's Start stays at hand, and
-	/// the run's health check lets the player start as it is.
+	/// the run's health check (where the back key opens no pause menu) lets the player start as it is.
 	/// </summary>
 	[Fact]
 	public void AWornSkisRepairPanelAtTheStartMenuLeavesStartToTheHealthCheckThatStartsTheRunAsItIs()
@@ -640,6 +648,10 @@ public partial class AppTests : IDisposable
 			RunUntil(() => ServiceLocator.Get<RaceRepairState>().IsActive() && EngineHost.FindDrawn("Start") != null, "the repair panel at the start menu");
 			Click("Start");
 			RunUntil(() => ServiceLocator.Get<CheckHealthState>().IsActive() && EngineHost.FindDrawn("Start anyway") != null, "the health check");
+			// The back key opens no pause menu before the run starts.
+			EngineHost.Key(KeyCode.Escape);
+			Host.Program.Frames(2);
+			Assert.False(ServiceLocator.Get<AmbientAudio.MemoryScreen>().IsActive());
 			Click("Start anyway");
 			RunUntil(() => ServiceLocator.Get<AmbientAudio.RaceHud>().CurrentState == AmbientAudio.RaceHud.HudState.RACING, "the run");
 		}

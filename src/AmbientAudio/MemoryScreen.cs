@@ -114,6 +114,12 @@ namespace AmbientAudio
 
 		private void OnBackClicked(Button button)
 		{
+			// A panel open over the menu closes first, as the back key closes it.
+			if (currentSubScreen != null)
+			{
+				OnBackRequested();
+				return;
+			}
 			SaveProfile(LeaveRace<RaceStartMenuState>, true);
 		}
 

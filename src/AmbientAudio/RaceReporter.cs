@@ -198,8 +198,12 @@ namespace AmbientAudio
 			base.HandleBackPressed(ref handled);
 			if (!handled)
 			{
+				// Before the run starts (the ski's health check) there is no race to pause.
 				handled = true;
-				ShowPauseMenu();
+				if (started)
+				{
+					ShowPauseMenu();
+				}
 			}
 		}
 
