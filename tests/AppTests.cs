@@ -432,7 +432,7 @@ public partial class AppTests : IDisposable
 
 	/// <summary>
 	/// Classic, Training on the first track, Start: the HUD shows the run; Escape pauses it and Resume counts it back
-	/// in (the menu bar's Back closes its Controls panel first); the HUD's clock stops at the skier's time, and the run ends on the finish screen with it; Restart starts the next round with the HUD's clock anew, and its finish (after a Restart from the pause menu, which closes it) pays the first run's distance gift.
+	/// in (the menu bar's Back closes its Controls panel first); the HUD's clock stops at the skier's time, and the run ends on the finish screen with it; Restart starts the next round with the HUD's clock anew, and its finish (after a Restart from the pause menu, which closes it) pays the first run's distance gift and lists the stored best beside it.
 	/// </summary>
 	[Fact]
 	public void ATrainingRunFromTheTrackSelectionPausesResumesAndEndsOnTheFinishScreen()
@@ -454,6 +454,10 @@ public partial class AppTests : IDisposable
 			Click("Controls");
 			Click("Back");
 			Assert.True(ServiceLocator.Get<AmbientAudio.MemoryScreen>().IsActive());
+			// Opened again, the panel shows the tilt scheme's settings as the first time.
+			Click("Controls");
+			Assert.NotNull(EngineHost.FindDrawn("Camera tilt"));
+			Click("Back");
 			Click("Resume");
 			RunUntil(() => !ServiceLocator.Get<AmbientAudio.RaceTrackController>().IsPausedState(), "the resumed run");
 
@@ -482,6 +486,9 @@ public partial class AppTests : IDisposable
 			RunUntil(() => finished.IsActive(), "the second finish");
 			Assert.Equal(132, ServiceLocator.Get<SkiEconomy>().GetCoins());
 			RunUntil(() => EngineHost.ScreenText().Contains("You got 32 coins"), "the gift's popup", 300);
+			// Beside the stored best of the first run: two rows.
+			RunUntil(() => EngineHost.ScreenText().Contains("Label \"2\" ["), "the second row", 600);
+			Assert.Contains("Label \"" + AmbientAudio.RaceTrackController.SetRaceProgress(time) + "\"", EngineHost.ScreenText());
 		}
 		finally
 		{

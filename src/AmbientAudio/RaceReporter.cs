@@ -122,6 +122,12 @@ namespace AmbientAudio
 			}
 			else if (Race.IsActiveState() || Race.IsTraining())
 			{
+				// A training's finish sets this run beside the player's stored best for the track, weather and mode.
+				XmlGameOfflineProfile.GhostDataPair best = Race.IsTraining() ? ((XmlGameOfflineProfile)Get<OfflineProfileService>().GetPlayerProfile()).GetTrainingGhost(Race.TrackName, Race.Weather, Race.GameMode) : null;
+				if (best != null)
+				{
+					App.Controls.RaceGameData.TryParse(best.Data, out Get<RaceFinishedScreen>().BestResult);
+				}
 				ChangeState<RaceFinishedScreen>();
 			}
 			else if (Race.IsDuelRace())

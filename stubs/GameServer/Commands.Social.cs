@@ -40,10 +40,10 @@ namespace GameServerStandIn
 
 		// ---- public duels ----
 
-		/// <summary>(rank,nick,country,level,avatar,base64 name,score,points): DuelRankingEntry.</summary>
+		/// <summary>(rank,nick,edition,location,avatar,base64 name,score,points): DuelRankingEntry.</summary>
 		private string DuelEntry(Player p, int rank, float score)
 		{
-			return Wire.Tuple(rank, p.Nick, CountryOf(p), p.Level, "default", Wire.Base64(p.Nick), score, p.DuelPoints);
+			return Wire.Tuple(rank, p.Nick, p.ClientEdition, p.LocationId, "default", Wire.Base64(p.Nick), score, p.DuelPoints);
 		}
 
 		private List<Player> DuelRanking()
@@ -139,10 +139,10 @@ namespace GameServerStandIn
 
 		// ---- friend duels ----
 
-		/// <summary>(name,country,level,vehicle,message): AcceptFriendDuelRequest.SetErrorMessage.</summary>
+		/// <summary>(name,edition,location,vehicle,message): AcceptFriendDuelRequest.SetErrorMessage.</summary>
 		private string Item(Player p)
 		{
-			return Wire.Tuple(p.Nick, CountryOf(p), p.Level, "default", string.Empty);
+			return Wire.Tuple(p.Nick, p.ClientEdition, p.LocationId, "default", string.Empty);
 		}
 
 		/// <summary>The time in a duel's result: "(time_ms,61234)" from a friend duel, "(nick,61234)" from a public one.</summary>
@@ -294,7 +294,7 @@ namespace GameServerStandIn
 			List<GameRecord> ranking = State.Ranking(board);
 			List<Player> friends = me.Friends.Select(State.FindPlayer).Where(p => p != null).ToList();
 			List<string> raced = Entries(ranking.Where(g => g.Player == me || friends.Contains(g.Player)), ranking);
-			List<string> others = friends.Where(f => ranking.All(g => g.Player != f)).Select(f => Wire.Tuple(0, f.Nick, 0, 0.0, CountryOf(f))).ToList();
+			List<string> others = friends.Where(f => ranking.All(g => g.Player != f)).Select(f => Wire.Tuple(0, f.Nick, 0, 0.0, f.ClientEdition)).ToList();
 			return Reply.Ok(Wire.List(raced), Wire.List(others), friends.Count);
 		}
 

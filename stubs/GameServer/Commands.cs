@@ -490,12 +490,12 @@ namespace GameServerStandIn
 			return Reply.Ok(values.ToArray());
 		}
 
-		/// <summary>(position,nick,score,percent,country,track,weather,vehicle,level,base64 message): RankingEntry.ParseEntry.</summary>
+		/// <summary>(position,nick,score,percent,edition,track,weather,vehicle,location,base64 message): RankingEntry.ParseEntry.</summary>
 		private string Entry(GameRecord game, int position, int count)
 		{
 			Player p = game.Player;
 			string vehicle = p.Properties.ContainsKey("appearance") ? "custom" : "default";
-			return Wire.Tuple(position, p.Nick, game.TimeMs, RankPercent(position, count), CountryOf(p), game.Track, game.Weather, vehicle, p.Level, Wire.Base64(game.Comment));
+			return Wire.Tuple(position, p.Nick, game.TimeMs, RankPercent(position, count), p.ClientEdition, game.Track, game.Weather, vehicle, p.LocationId, Wire.Base64(game.Comment));
 		}
 
 		/// <summary>A place as a percentage of a ranking of count entries (top n %, rounded up).</summary>

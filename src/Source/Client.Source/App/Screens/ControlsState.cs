@@ -92,6 +92,7 @@ namespace App.Screens
             this.camTiltControl = new ToggleController(this.CanvasCamTilt, new Action(OnCamTiltClicked));
             this.CanvasSensitivity.isVisible = (this.CanvasCamTilt.isVisible = false);
             this.camTiltAlpha = 0f;
+            this.camTiltTarget = 0f;
             BuildSchemePages();
             this.swipe = new SwipeAnimator(this.CanvasSwipe, SwipeBase.SwipeAxis.Horizontal, SwipeAnimator.SnapAlignment.Center);
             this.swipe.IndexChanged = new Action<int, int>(OnSchemeChanged);
