@@ -508,7 +508,7 @@ public partial class AppTests : IDisposable
 		{
 			Player player = new Player { Id = server.State.NextId(), Nick = "skier", Password = "secret1" };
 			server.State.Players.Add(player);
-			server.State.Games.Add(new GameRecord { Id = 1, Player = player, Board = ServerState.Board(1, 0, 1), Track = 1, RaceClass = 1, TimeMs = 65000, Data = PlainRace.Recording(120f, 0.2f, 150f, 0f).Serialize(), Submitted = DateTime.UtcNow });
+			server.State.Games.Add(new GameRecord { Id = 1, Player = player, Board = ServerState.Board(1, 1, 1), Track = 1, Weather = 1, RaceClass = 1, TimeMs = 95000, Data = PlainRace.Recording(120f, 0.2f, 150f, 0f).Serialize(), Submitted = DateTime.UtcNow });
 			for (int i = 0; i < 9; i++)
 			{
 				Player rival = new Player { Id = server.State.NextId(), Nick = "rival" + i, Password = "secret1" };
@@ -529,8 +529,10 @@ public partial class AppTests : IDisposable
 			Click("Classic");
 			RunUntil(() => EngineHost.FindDrawn("Qualification") != null, "the track selection");
 			RunUntil(() => commands.Any(line => line.StartsWith("answer: authorize;0;")), "the login");
-			// The track shows the player's best time and place on the qualification's board from the server's rank info.
-			RunUntil(() => EngineHost.ScreenText().Contains("1:05.000 (1.)"), "the track's best time and rank");
+			// The track shows the player's best time and place on the qualification's board (in snow) from the server's rank
+			// info; over the qualification's limit (1:30.000), the tournament stays closed.
+			RunUntil(() => EngineHost.ScreenText().Contains("1:35.000 (1.)"), "the track's best time and rank");
+			Assert.False(EngineHost.FindDrawn("Tournament").Enabled);
 			Host.Program.Frames(10);
 			// The server's qualifying mode answers the message of the day its operator set, shown once; once it is read,
 			// the race loads.
@@ -571,6 +573,35 @@ public partial class AppTests : IDisposable
 			RunUntil(() => ServiceLocator.Get<AmbientAudio.RaceHud>().CurrentState == AmbientAudio.RaceHud.HudState.RACING, "the next run");
 			RunUntil(() => EngineHost.FindDrawn("Restart") != null, "the next finish screen's menu");
 			Assert.Contains("Label \"Qualification\" [120,60 ", EngineHost.ScreenText());
+			// The run within the limit opened the tournament: back on the track selection Tournament races on the
+			// tournament's own board, and the panel then shows that board's time and place.
+			Click("Back");
+			RunUntil(() => EngineHost.FindDrawn("Start") != null, "the race start menu");
+			Click("Back");
+			RunUntil(() => EngineHost.FindDrawn("Tournament") != null && EngineHost.FindDrawn("Tournament").Enabled, "the tournament opened by the qualification");
+			Click("Tournament");
+			RunUntil(() => EngineHost.FindDrawn("Start") != null, "the tournament's start menu");
+			Assert.Equal(RaceType.TOURNAMENT, ServiceLocator.Get<AmbientAudio.RaceTrackController>().GetRaceType());
+			Click("Start");
+			RunUntil(() =>
+			{
+				// The finish screen's messages (a new best time on the tournament's board) closed with OK.
+				if (EngineHost.FindDrawn("OK") != null)
+				{
+					ScreenTap.Text("OK");
+				}
+				return EngineHost.ScreenText().Contains("Label \"Tournament\" [");
+			}, "the tournament's finish screen");
+			string time;
+			lock (server.Sync)
+			{
+				Assert.Equal("tour2", server.State.Games.Last().Board);
+				time = TimeSpan.FromMilliseconds(server.State.Games.Last().TimeMs).ToString(@"m\:ss\.fff");
+			}
+			Click("Back");
+			RunUntil(() => EngineHost.FindDrawn("Start") != null, "the race start menu");
+			Click("Back");
+			RunUntil(() => EngineHost.ScreenText().Contains(time + " (1.)"), "the tournament's time and place in the panel");
 		}
 		finally
 		{

@@ -15,6 +15,9 @@ namespace GameServerStandIn
 		public int RaceClass;
 		public bool IsQualifier;
 		public int QualificationThreshold;
+		public int Weather;
+		public long StartTime;
+		public long EndTime;
 		public bool IsActive;
 	}
 
@@ -46,6 +49,9 @@ namespace GameServerStandIn
 						RaceClass = (int)entry.Element("RaceClass"),
 						IsQualifier = (bool)entry.Element("IsQualifier"),
 						QualificationThreshold = (int)entry.Element("QualificationThreshold"),
+						Weather = (int)entry.Element("WeatherId"),
+						StartTime = (long)entry.Element("StartTime"),
+						EndTime = (long)entry.Element("EndTime"),
 						IsActive = (bool)entry.Element("Enabled") && (long)entry.Element("StartTime") <= now && now <= (long)entry.Element("EndTime"),
 					});
 				}

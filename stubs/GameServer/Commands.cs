@@ -483,10 +483,12 @@ namespace GameServerStandIn
 
 			var values = new List<object> { string.Empty, extras.Count };
 			values.AddRange(extras);
-			if (before == null || time < before.TimeMs)
-			{
-				values.Add("Place " + position + " of " + State.Ranking(open.Board).Count + ": " + TimeSpan.FromMilliseconds(time).ToString(@"m\:ss\.fff") + ".");
-			}
+			values.Add(before == null || time < before.TimeMs ? "Place " + position + " of " + State.Ranking(open.Board).Count + ": " + TimeSpan.FromMilliseconds(time).ToString(@"m\:ss\.fff") + "." : string.Empty);
+			// No sectors; the checkpoints are the tournaments that a qualification's time opens (the finish screen marks them unlocked).
+			List<string> opened = server.Activations.Where(a => !a.IsQualifier && a.TrackId == open.Track && a.RaceClass == open.RaceClass && open.Board == ServerState.Board(open.Track, open.Weather, open.RaceClass) && Qualifies(a, time))
+				.Select(a => a.Id.ToString()).ToList();
+			values.Add(string.Empty);
+			values.Add(opened.Count > 0 ? Wire.List(opened) : string.Empty);
 			return Reply.Ok(values.ToArray());
 		}
 
@@ -543,24 +545,42 @@ namespace GameServerStandIn
 		/// <summary>
 		/// (tournament activation id,place-1,best time ms,qualified,active): RankInfoRequest, for each tournament whose
 		/// qualification (same track and race class) the player raced; qualified once the best time is within the
-		/// qualification's threshold.
+		/// qualification's threshold. Once the player raced the tournament, the best time and place are its board's.
 		/// </summary>
 		private Reply GetRankInfo(Context context, Args args)
 		{
 			var infos = new List<string>();
 			foreach (Activation tournament in server.Activations.Where(a => !a.IsQualifier))
 			{
-				Activation qualifier = server.Activations.FirstOrDefault(a => a.IsQualifier && a.TrackId == tournament.TrackId && a.RaceClass == tournament.RaceClass);
-				GameRecord best = State.Games.Where(g => g.Player == context.Player && g.Track == tournament.TrackId && g.RaceClass == tournament.RaceClass && g.Board.StartsWith("t", StringComparison.Ordinal) && !g.Board.StartsWith("tour", StringComparison.Ordinal))
-					.OrderBy(g => g.TimeMs).FirstOrDefault();
-				if (qualifier != null && best != null)
+				GameRecord best = BestQualification(context.Player, tournament);
+				if (best != null && QualifierOf(tournament) != null)
 				{
-					bool qualified = qualifier.QualificationThreshold <= 0 || best.TimeMs <= qualifier.QualificationThreshold;
-					infos.Add(Wire.Tuple(tournament.Id, State.Position(context.Player, best.Board) - 1, best.TimeMs, qualified ? 1 : 0, tournament.IsActive ? 1 : 0));
+					GameRecord shown = State.BestGame(context.Player, "tour" + tournament.Id) ?? best;
+					infos.Add(Wire.Tuple(tournament.Id, State.Position(context.Player, shown.Board) - 1, shown.TimeMs, Qualifies(tournament, best.TimeMs) ? 1 : 0, tournament.IsActive ? 1 : 0));
 				}
 			}
 
 			return Reply.Ok(string.Join(",", infos));
+		}
+
+		/// <summary>The qualifier activation of a tournament: the one on its track and race class.</summary>
+		private Activation QualifierOf(Activation tournament)
+		{
+			return server.Activations.FirstOrDefault(a => a.IsQualifier && a.TrackId == tournament.TrackId && a.RaceClass == tournament.RaceClass);
+		}
+
+		/// <summary>Whether a qualification time takes part in a tournament: within its qualifier's threshold.</summary>
+		private bool Qualifies(Activation tournament, int timeMs)
+		{
+			Activation qualifier = QualifierOf(tournament);
+			return qualifier != null && (qualifier.QualificationThreshold <= 0 || timeMs <= qualifier.QualificationThreshold);
+		}
+
+		/// <summary>The player's fastest qualification game (a track's board, not a tournament's) on a tournament's track and race class.</summary>
+		private GameRecord BestQualification(Player player, Activation tournament)
+		{
+			return State.Games.Where(g => g.Player == player && g.Track == tournament.TrackId && g.RaceClass == tournament.RaceClass && g.Board.StartsWith("t", StringComparison.Ordinal) && !g.Board.StartsWith("tour", StringComparison.Ordinal))
+				.OrderBy(g => g.TimeMs).FirstOrDefault();
 		}
 
 		/// <summary>The ghost as the game reads it into GhostInfo.Url: the replay that was sent with the game (RaceGameData, base64).</summary>
@@ -714,16 +734,8 @@ namespace GameServerStandIn
 			string triggered = string.Join(",", player.Achievements.OrderBy(a => a.Key).Select(a => Wire.Tuple(a.Key, a.Value)));
 			string tracks = string.Join(",", State.Games.Where(g => g.Player == player && g.Board.StartsWith("t", StringComparison.Ordinal) && !g.Board.StartsWith("tour", StringComparison.Ordinal))
 				.GroupBy(g => g.Board).Select(g => g.First()).Select(g => Wire.Tuple(AttendedTournament, g.Credit, 0, g.Track, g.Weather)));
-			string tournaments = string.Join(",", State.Games.Where(g => g.Player == player && (g.Board.StartsWith("tour", StringComparison.Ordinal) || g.Board.StartsWith("pt", StringComparison.Ordinal)))
-				.GroupBy(g => g.Board).Select(g => g.First()).Select(g => Wire.Tuple(g.Id, g.Credit, player.Level, g.Weather, g.Track, TournamentOf(g.Board))));
-			return Reply.Ok(player.Nick, triggered, tracks, tournaments);
-		}
-
-		private static int TournamentOf(string board)
-		{
-			int id;
-			string digits = new string(board.SkipWhile(c => !char.IsDigit(c)).ToArray());
-			return int.TryParse(digits, out id) ? id : 0;
+			// No collectible achievements (the fourth list): the shipped achievements config has none.
+			return Reply.Ok(player.Nick, triggered, tracks, string.Empty);
 		}
 
 		private Reply SendAchievements(Context context, Args args)
@@ -773,18 +785,20 @@ namespace GameServerStandIn
 			return Reply.Ok(server.MessageOfTheDay, last == null ? 0 : last.RaceClass);
 		}
 
+		/// <summary>
+		/// (name,level,comment,not started,mode,message,track,weather,tournament id,start ms,end ms): the running tournament
+		/// of the track and race class, to a player who qualified for it; no message, so the race starts at once.
+		/// </summary>
 		private Reply StartTournamentMode(Context context, Args args)
 		{
-			int track = args.Int("trackid");
-			PrivateTournament tournament = State.PrivateTournaments.Where(t => t.TournamentId == track && t.End > DateTime.UtcNow).OrderBy(t => t.Start).FirstOrDefault();
-			if (tournament == null)
+			Activation tournament = server.Activations.FirstOrDefault(a => !a.IsQualifier && a.IsActive && a.TrackId == args.Int("trackid") && a.RaceClass == args.Int("raceclass", 0));
+			GameRecord best = tournament == null ? null : BestQualification(context.Player, tournament);
+			if (best == null || !Qualifies(tournament, best.TimeMs))
 			{
 				return Reply.Error(ErrorCode.NOTOURNAMENT, "no tournament on this track");
 			}
 
-			int slots = State.Games.Where(g => g.Board == tournament.Board).Select(g => g.Player).Distinct().Count();
-			return Reply.Ok("tournament " + tournament.Id, tournament.Owner.Level, tournament.Properties, DateTime.UtcNow < tournament.Start, 0, track, 1, 0, slots,
-				Wire.UnixMs(tournament.Start), Wire.UnixMs(tournament.End));
+			return Reply.Ok("tournament " + tournament.Id, context.Player.Level, string.Empty, 0, 0, string.Empty, tournament.TrackId, tournament.Weather, tournament.Id, tournament.StartTime, tournament.EndTime);
 		}
 
 		/// <summary>The video modes a replay can be rendered in (name,width,height,fps,quality).</summary>
