@@ -56,7 +56,7 @@ namespace GameServerStandIn
 			Player me = context.Player;
 			List<Player> ranking = DuelRanking();
 			int myRank = ranking.IndexOf(me) + 1;
-			GameRecord opponentGame = State.Games.Where(g => g.Player != me && g.Board.StartsWith("t", StringComparison.Ordinal) && !g.Board.StartsWith("tour", StringComparison.Ordinal))
+			GameRecord opponentGame = State.Games.Where(g => g.Player != me && ServerState.IsTrackBoard(g.Board))
 				.OrderBy(g => Math.Abs(g.Player.DuelPoints - me.DuelPoints)).ThenByDescending(g => g.Id).FirstOrDefault();
 			if (opponentGame == null)
 			{
@@ -162,7 +162,7 @@ namespace GameServerStandIn
 				return Reply.Error(ErrorCode.PLAYERNOTFOUND, "player not found");
 			}
 
-			GameRecord last = State.Games.Where(g => g.Player == me && g.Board.StartsWith("t", StringComparison.Ordinal) && !g.Board.StartsWith("tour", StringComparison.Ordinal)).OrderBy(g => g.Id).LastOrDefault();
+			GameRecord last = State.Games.Where(g => g.Player == me && ServerState.IsTrackBoard(g.Board)).OrderBy(g => g.Id).LastOrDefault();
 			if (last == null)
 			{
 				return Reply.Error(ErrorCode.DUEL_NOT_AVAILABLE, "race a track before you challenge a friend");

@@ -485,7 +485,7 @@ namespace GameServerStandIn
 			values.AddRange(extras);
 			values.Add(before == null || time < before.TimeMs ? "Place " + position + " of " + State.Ranking(open.Board).Count + ": " + TimeSpan.FromMilliseconds(time).ToString(@"m\:ss\.fff") + "." : string.Empty);
 			// No sectors; the checkpoints are the tournaments that a qualification's time opens (the finish screen marks them unlocked).
-			List<string> opened = server.Activations.Where(a => !a.IsQualifier && a.TrackId == open.Track && a.RaceClass == open.RaceClass && open.Board == ServerState.Board(open.Track, open.Weather, open.RaceClass) && Qualifies(a, time))
+			List<string> opened = server.Activations.Where(a => !a.IsQualifier && a.TrackId == open.Track && a.RaceClass == open.RaceClass && ServerState.IsTrackBoard(open.Board) && Qualifies(a, time))
 				.Select(a => a.Id.ToString()).ToList();
 			values.Add(string.Empty);
 			values.Add(opened.Count > 0 ? Wire.List(opened) : string.Empty);
@@ -579,7 +579,7 @@ namespace GameServerStandIn
 		/// <summary>The player's fastest qualification game (a track's board, not a tournament's) on a tournament's track and race class.</summary>
 		private GameRecord BestQualification(Player player, Activation tournament)
 		{
-			return State.Games.Where(g => g.Player == player && g.Track == tournament.TrackId && g.RaceClass == tournament.RaceClass && g.Board.StartsWith("t", StringComparison.Ordinal) && !g.Board.StartsWith("tour", StringComparison.Ordinal))
+			return State.Games.Where(g => g.Player == player && g.Track == tournament.TrackId && g.RaceClass == tournament.RaceClass && ServerState.IsTrackBoard(g.Board))
 				.OrderBy(g => g.TimeMs).FirstOrDefault();
 		}
 
@@ -732,7 +732,7 @@ namespace GameServerStandIn
 			}
 
 			string triggered = string.Join(",", player.Achievements.OrderBy(a => a.Key).Select(a => Wire.Tuple(a.Key, a.Value)));
-			string tracks = string.Join(",", State.Games.Where(g => g.Player == player && g.Board.StartsWith("t", StringComparison.Ordinal) && !g.Board.StartsWith("tour", StringComparison.Ordinal))
+			string tracks = string.Join(",", State.Games.Where(g => g.Player == player && ServerState.IsTrackBoard(g.Board))
 				.GroupBy(g => g.Board).Select(g => g.First()).Select(g => Wire.Tuple(AttendedTournament, g.Credit, 0, g.Track, g.Weather)));
 			// No collectible achievements (the fourth list): the shipped achievements config has none.
 			return Reply.Ok(player.Nick, triggered, tracks, string.Empty);
@@ -764,7 +764,7 @@ namespace GameServerStandIn
 		/// <summary>The weather windows (id,level,weather,to,from): one for each board that has games, open around the latest game.</summary>
 		private Reply GetAchievementConfig(Context context, Args args)
 		{
-			var windows = State.Games.Where(g => g.Board.StartsWith("t", StringComparison.Ordinal) && !g.Board.StartsWith("tour", StringComparison.Ordinal))
+			var windows = State.Games.Where(g => ServerState.IsTrackBoard(g.Board))
 				.GroupBy(g => g.Board).Select(g => g.OrderBy(x => x.Id).Last())
 				.Select(g => Wire.Tuple(g.Track, g.Player.Level, g.Weather, g.Submitted.Hour + 1, g.Submitted.Hour));
 			return Reply.Ok(string.Join(",", windows));

@@ -237,6 +237,12 @@ namespace GameServerStandIn
 			return "t" + track + "w" + weather + "c" + raceClass;
 		}
 
+		/// <summary>Whether a board is a track's (the qualification's), as Board names it: not a tournament's ("tour") or a private one's ("pt").</summary>
+		public static bool IsTrackBoard(string board)
+		{
+			return board.StartsWith("t", StringComparison.Ordinal) && !board.StartsWith("tour", StringComparison.Ordinal);
+		}
+
 		/// <summary>
 		/// The best game of each player on a board, fastest first (the earlier game first on equal times).
 		/// </summary>
