@@ -42,7 +42,7 @@ namespace GameServerStandIn
 			{
 				foreach (XElement entry in XDocument.Load(file).Descendants("XmlTrackActivatorEntry"))
 				{
-					Activations.Add(new Activation
+					var activation = new Activation
 					{
 						Id = (int)entry.Element("Id"),
 						TrackId = (int)entry.Element("TrackId"),
@@ -52,8 +52,9 @@ namespace GameServerStandIn
 						Weather = (int)entry.Element("WeatherId"),
 						StartTime = (long)entry.Element("StartTime"),
 						EndTime = (long)entry.Element("EndTime"),
-						IsActive = (bool)entry.Element("Enabled") && (long)entry.Element("StartTime") <= now && now <= (long)entry.Element("EndTime"),
-					});
+					};
+					activation.IsActive = (bool)entry.Element("Enabled") && activation.StartTime <= now && now <= activation.EndTime;
+					Activations.Add(activation);
 				}
 			}
 		}

@@ -183,7 +183,7 @@ namespace GameServerStandIn
 
 				if (Has("tournamentid"))
 				{
-					return "tour" + Int("tournamentid");
+					return ServerState.TournamentBoard(Int("tournamentid"));
 				}
 
 				return ServerState.Board(Int(track), Int(weather, 0), Int("raceclass", 0));
@@ -555,7 +555,7 @@ namespace GameServerStandIn
 				GameRecord best = BestQualification(context.Player, tournament);
 				if (best != null && QualifierOf(tournament) != null)
 				{
-					GameRecord shown = State.BestGame(context.Player, "tour" + tournament.Id) ?? best;
+					GameRecord shown = State.BestGame(context.Player, ServerState.TournamentBoard(tournament.Id)) ?? best;
 					infos.Add(Wire.Tuple(tournament.Id, State.Position(context.Player, shown.Board) - 1, shown.TimeMs, Qualifies(tournament, best.TimeMs) ? 1 : 0, tournament.IsActive ? 1 : 0));
 				}
 			}

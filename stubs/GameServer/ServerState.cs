@@ -237,6 +237,12 @@ namespace GameServerStandIn
 			return "t" + track + "w" + weather + "c" + raceClass;
 		}
 
+		/// <summary>The board of a tournament activation's games.</summary>
+		public static string TournamentBoard(int tournamentId)
+		{
+			return "tour" + tournamentId;
+		}
+
 		/// <summary>Whether a board is a track's (the qualification's), as Board names it: not a tournament's ("tour") or a private one's ("pt").</summary>
 		public static bool IsTrackBoard(string board)
 		{
