@@ -122,7 +122,7 @@ namespace AmbientAudio {
 
 		public void SetPaused( bool value ) {
 			m_Pause = value;
-			bool updateLookBehind = ( IsCrashing () && !m_CameraStates[m_CurrentCamIndex].isReplay );
+			bool updateLookBehind = ( IsCrashing () && !m_CameraStates[m_CurrentCamIndex].isReplay && m_LookAtBehind != null );
 			if (updateLookBehind) {
 				m_LookAtBehind.Pause = m_Pause;
 			} else {
@@ -295,7 +295,7 @@ namespace AmbientAudio {
 				bool isReplayCamera = m_CameraStates [m_CurrentCamIndex].isReplay;
 
 				if( m_Target.PhysicsReset ) {
-					if( !m_LookAtBehind.Pause && !isReplayCamera) {
+					if( m_LookAtBehind != null && !m_LookAtBehind.Pause && !isReplayCamera) {
 						m_LookAtBehind.Pause = true;
 						UpdateReplayCameraStates();
 						m_CurrentCamera.Pause = m_Pause;
@@ -310,7 +310,7 @@ namespace AmbientAudio {
 					}
 				}
 
-				if( IsCrashing() && !isReplayCamera && m_LookAtBehind.Pause && !m_CurrentCamera.Pause) {
+				if( IsCrashing() && !isReplayCamera && m_LookAtBehind != null && m_LookAtBehind.Pause && !m_CurrentCamera.Pause) {
 					UpdateReplayCameraStates();
 					m_LookAtBehind.Pause = m_Pause;
 					m_CurrentCamera.Pause = true;
