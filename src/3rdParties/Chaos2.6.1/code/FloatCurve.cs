@@ -89,6 +89,8 @@ namespace App.Registration
             int end = 1;
             float interpolated = 0;
 
+            if (Frames.Count < 2)
+                return;
             spinning = (((FloatFrame)Frames[end]).Value - ((FloatFrame)Frames[start]).Value) / (end - start);
             while (end < Frames.Count)
             {
@@ -120,12 +122,12 @@ namespace App.Registration
                 else
                 {
                     // remove all inbetween values
-                    for (int i = start + 1; i < end; i++)
+                    for (int i = start + 1; i < end - 1; i++)
                     {
                         Frames[i].IsRemoved = true;
                     }
-                    start = end;
-                    end++;
+                    start = end - 1;
+                    end = start + 1;
                     if (end >= Frames.Count)
                         break;
 
@@ -256,7 +258,7 @@ namespace App.Registration
             if (same > -1)
                 return ((FloatFrame)Frames[(int)same]).Value;
 
-            if (prev == next)
+            if (prev == next || i == Frames.Count)
                 return ((FloatFrame)Frames[prev]).Value;
 
             float result = ((FloatFrame)Frames[prev]).Value + (((FloatFrame)Frames[next]).Value - ((FloatFrame)Frames[prev]).Value) * ((frame - Frames[prev].Time) / (float)(Frames[next].Time - Frames[prev].Time));
