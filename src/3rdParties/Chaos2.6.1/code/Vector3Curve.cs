@@ -95,6 +95,9 @@ namespace App.Registration
 
             float err2 = (err * err);
 
+            if (Frames.Count < 2)
+                return;
+
             spring = (((Vector3Frame)Frames[end]).Value - ((Vector3Frame)Frames[start]).Value) * (1f / (end - start));
 
             while (end < Frames.Count)
@@ -135,12 +138,12 @@ namespace App.Registration
                 else
                 {
                     // remove all inbetween values
-                    for (int i = start + 1; i < end; i++)
+                    for (int i = start + 1; i < end - 1; i++)
                     {
                         Frames[i].IsRemoved = true;
                     }
-                    start = end;
-                    end++;
+                    start = end - 1;
+                    end = start + 1;
                     if (end >= Frames.Count)
                         break;
 
@@ -278,7 +281,7 @@ namespace App.Registration
             if (same > -1)
                 return ((Vector3Frame)Frames[(int)same]).Value;
 
-            if (prev == next)
+            if (prev >= next)
                 return ((Vector3Frame)Frames[prev]).Value;
 
             Geometry.Vector3Data result = ((Vector3Frame)Frames[prev]).Value + (((Vector3Frame)Frames[next]).Value - ((Vector3Frame)Frames[prev]).Value) *
