@@ -78,6 +78,9 @@ namespace App.Registration
 
             float error2 = err * err; 
 
+            if (Frames.Count < 2)
+                return;
+
             spring = Geometry.RotationData.Scale(((Vector4Frame)Frames[end]).Value - ((Vector4Frame)Frames[start]).Value, 1f / (end - start));
             while (end < Frames.Count)
             {
@@ -117,12 +120,12 @@ namespace App.Registration
                 else
                 {
                     // remove all inbetween values
-                    for (int i = start + 1; i < end; i++)
+                    for (int i = start + 1; i < end - 1; i++)
                     {
                         Frames[i].IsRemoved = true;
                     }
-                    start = end;
-                    end++;
+                    start = end - 1;
+                    end = start + 1;
                     if (end >= Frames.Count)
                         break;
 
@@ -262,7 +265,7 @@ namespace App.Registration
             if (same > -1)
                 return ((Vector4Frame)Frames[(int)same]).Value;
 
-            if (prev == next)
+            if (prev >= next)
                 return ((Vector4Frame)Frames[prev]).Value;
 
             Geometry.RotationData result = Geometry.RotationData.Lerp(((Vector4Frame)Frames[prev]).Value, ((Vector4Frame)Frames[next]).Value, ((frame - Frames[prev].Time)/(float)(Frames[next].Time-Frames[prev].Time)));
