@@ -37,6 +37,8 @@ namespace AmbientAudio {
 			FinishDelay = 1f;
 			Started = false;
 			Finished = false;
+			Elapsed = 0f;
+			Reversed = false;
 		}
 		
 		public void Update(float deltaTime) {
