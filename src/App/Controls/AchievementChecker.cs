@@ -118,6 +118,7 @@ namespace App.Controls
 			{
 				return;
 			}
+			bool beatAny = false;
 			for (int i = 0; i < this.track.Ghosts.GetEntryCount(); i++)
 			{
 				RaceInfo.RaceEntry entry = this.track.Ghosts.GetEntry(i);
@@ -139,8 +140,12 @@ namespace App.Controls
 							return;
 						}
 					}
-					this.achievements.TriggerAchievement(53);
+					beatAny = true;
 				}
+			}
+			if (beatAny)
+			{
+				this.achievements.TriggerAchievement(53);
 			}
 		}
 
