@@ -131,6 +131,7 @@ namespace App.Controls
 			if (RaceGameData.TryParse(game.Comment, out this.RaceData))
 			{
 				this.RaceDuration = (float)this.RaceData.GetTotalTime() / 1000f + 1f;
+				this.parallelRunCount = 0;
 				this.DisposeController();
 				this.CreateController();
 				this.Controller.StartAllSkiers();
