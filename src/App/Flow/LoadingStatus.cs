@@ -71,6 +71,7 @@ namespace App.Flow
 		{
 			base.OnEnter();
 			bannerShown = false;
+			alc = false;
 			SetScreenState(Magic.Gui.Unity.Reader.GuiReader.LoadGui(this, "StateLoading", null));
 			if (CanvasCancelLoading != null)
 			{
