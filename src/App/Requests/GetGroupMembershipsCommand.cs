@@ -91,7 +91,7 @@ namespace App.Requests
 				}
 			}
 			
-			return false;
+			return true;
 		}
 	}
 }
