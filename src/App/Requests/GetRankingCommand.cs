@@ -66,7 +66,7 @@ namespace App.Requests
 					this.Id = Convert.ToInt32(array[0]);
 					this.Name = array[1];
 					this.Score = Convert.ToInt32(array[2]);
-					this.Time = (float)Convert.ToDouble(array[3]);
+					this.Time = (float)Convert.ToDouble(array[3], System.Globalization.CultureInfo.InvariantCulture);
 					this.Country = array[4];
 					if (array.Length >= 9)
 					{
