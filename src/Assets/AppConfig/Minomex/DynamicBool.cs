@@ -83,7 +83,7 @@ namespace Configuration {
 
 		public void WriteXml( System.Xml.XmlWriter writer ) {
 			if ( this.storedValue == null )
-				writer.WriteAttributeString("xsi:nil", "true");
+				writer.WriteAttributeString("xsi", "nil", System.Xml.Schema.XmlSchema.InstanceNamespace, "true");
 			else writer.WriteString(this.storedValue.ToString());
 		}
 
