@@ -2,6 +2,7 @@ namespace Magic.Gui.Unity.Reader
 {
 	using System;
 	using System.Collections.Generic;
+	using System.Globalization;
 	using System.IO;
 	using System.Linq;
 	using System.Xml;
@@ -127,7 +128,7 @@ namespace Magic.Gui.Unity.Reader
 			{
 				try
 				{
-					result = Convert.ToSingle(temp);
+					result = Convert.ToSingle(temp, CultureInfo.InvariantCulture);
 					return true;
 				}
 				catch (FormatException)
@@ -173,7 +174,7 @@ namespace Magic.Gui.Unity.Reader
 			{
 				try
 				{
-					result = Convert.ToSingle(temp);
+					result = Convert.ToSingle(temp, CultureInfo.InvariantCulture);
 					return true;
 				}
 				catch (FormatException)
@@ -195,7 +196,7 @@ namespace Magic.Gui.Unity.Reader
 				try
 				{
 					isPercent = temp.EndsWith("%");
-					result = Convert.ToSingle(temp.TrimEnd('%'));
+					result = Convert.ToSingle(temp.TrimEnd('%'), CultureInfo.InvariantCulture);
 					return true;
 				}
 				catch (FormatException)
@@ -336,7 +337,18 @@ namespace Magic.Gui.Unity.Reader
 				if (Application.isEditor)
 				{
 					source = Global.ReadTextFile2("Assets/" + onlineSections[i] + "/" + filename);
-					return source;
+					if (string.IsNullOrEmpty(source))
+					{
+						foreach (var appName in appSections.Dependencies)
+						{
+							source = Global.ReadTextFile2("Assets/" + onlineSections[i] + "/" + appName + "/" + filename);
+							if (!string.IsNullOrEmpty(source))
+							{
+								return source;
+							}
+						}
+					}
+					continue;
 				}
 
 				var asset = AssetBundleManager.LoadTrackedAsset((AdSlotHost)state, onlineSections[i] + "/" + filename) as TextAsset;                    
