@@ -232,7 +232,7 @@ namespace Geometry
         public static void Normalize(ref Vector3Data vector, out Vector3Data result)
         {
             float sqrLength = vector.X * vector.X + vector.Y * vector.Y + vector.Z * vector.Z;
-            float inverseLength = 1f / MathUtil.Sqrt(sqrLength);
+            float inverseLength = (sqrLength > 0f) ? 1f / MathUtil.Sqrt(sqrLength) : 0f;
             result.X = vector.X * inverseLength;
             result.Y = vector.Y * inverseLength;
             result.Z = vector.Z * inverseLength;
