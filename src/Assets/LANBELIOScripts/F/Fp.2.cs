@@ -935,7 +935,7 @@ public abstract class ServerLink
 			}
 			if ( responseLines.Count == 0 )
 			{
-				waited += Time.realtimeSinceStartup - start;
+				waited = Time.realtimeSinceStartup - start;
 				if ( waited > timeout )
 				{
 					if ( timeout > 0.0 )
