@@ -751,6 +751,7 @@ namespace Magic.Gui.Unity.Controls {
             if (GetParent() != null)
             {
                 GetParent().GetChildren().Remove(this);
+                SetParent(null);
             }
         }
 
