@@ -35,7 +35,7 @@ namespace App.Globals
             dictionary2.Add("it", "it-IT");
             dictionary2.Add("cs", "cs-CZ");
             dictionary2.Add("hu", "hu-HU");
-            dictionary2.Add("no", "no-NO");
+            dictionary2.Add("no", "nb-NO");
             dictionary2.Add("pl", "pl-PL");
             dictionary2.Add("ro", "ro-RO");
             dictionary2.Add("sl", "sl-SI");
