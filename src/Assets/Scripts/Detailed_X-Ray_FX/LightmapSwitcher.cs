@@ -108,6 +108,7 @@ namespace LightmapTransfer
 			if (this.active)
 			{
 				this.Restore(true);
+				this.active = true;
 			}
 			this.HideTargets();
 		}
@@ -155,6 +156,10 @@ namespace LightmapTransfer
 			base.renderer.enabled = true;
 			foreach (Transform current in this.targetTransforms)
 			{
+				if (current == null)
+				{
+					continue;
+				}
 				List <Renderer> list = (from Renderer x in current.GetComponentsInChildren<Renderer>()
 				select x).ToList <Renderer>();
 				List <bool> list2 = new List <bool>();
