@@ -129,7 +129,7 @@ public class RequestBatch
     public bool LastIsAuthorize()
     {
         int lIndex = this.FindFirstErrorIndex();
-        if (this._RequestsSent[lIndex] is AuthorizeCommand)
+        if (lIndex > -1 && this._RequestsSent[lIndex] is AuthorizeCommand)
             return true;
 
         return false;
