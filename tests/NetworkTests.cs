@@ -189,6 +189,16 @@ namespace Tests
 			Assert.Equal(42, location.Location);
 		}
 
+		private GetLocationCommand SendLocation(GhostserverProtocol protocol)
+		{
+			var location = new GetLocationCommand();
+			location.owner = probe;
+			var batch = new RequestBatch();
+			batch.Add(location);
+			protocol.Send(batch);
+			return location;
+		}
+
 		[Fact]
 		public void Dropped_connection_becomes_retryable_and_the_retry_gets_the_answer()
 		{
@@ -197,11 +207,17 @@ namespace Tests
 			int port = server.Port;
 			server.Stop();
 
-			var location = new GetLocationCommand();
-			location.owner = probe;
-			var batch = new RequestBatch();
-			batch.Add(location);
-			protocol.Send(batch);
+			// a transmission error while the server is back within the connection's retries: the request is sent again
+			GetLocationCommand location = SendLocation(protocol);
+			protocol.Update();
+			Thread.Sleep(200);
+			server.Start(port);
+			Pump(protocol, () => probe.Answered.Contains(location) || protocol.IsRetrying());
+			Assert.False(protocol.IsRetrying());
+			Assert.Equal(3, location.Location);
+
+			server.Stop();
+			location = SendLocation(protocol);
 			Pump(protocol, () => protocol.IsRetrying());
 
 			Assert.Contains(probe.Events, message => message is EmptyMessage);

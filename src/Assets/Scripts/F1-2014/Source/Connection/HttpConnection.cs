@@ -188,6 +188,8 @@ public class HttpConnection : IConnection
 
     protected void Retry()
     {
+        int retryCount = _RetryCount;
+        _Request = null;
         if (!string.IsNullOrEmpty(_LastQuery))
         {
             this.SendRequest(_LastQuery);
@@ -196,6 +198,7 @@ public class HttpConnection : IConnection
         {
             this.SendBinary(_LastPayload);
         }
+        _RetryCount = retryCount;
     }
 }
 
