@@ -127,7 +127,7 @@ public class ScriptParticleInstancer : MonoBehaviour
 
             UnityEngine.Random.seed = 0;
 
-            int size = (int) (particles.Length*ScaleFactor);
+            int size = Mathf.Min(particles.Length, (int) (particles.Length*ScaleFactor));
             instances = new CombineInstance[size];
 
             Vector3[] verts = new[] {Vector3.zero, Vector3.zero, Vector3.zero, Vector3.zero};
@@ -304,7 +304,10 @@ public class ScriptParticleInstancer : MonoBehaviour
         {
             for (int i = 0; i < instances.Length; i++)
             {
-                Destroy(instances[i].mesh);
+                if (!AlignToView)
+                {
+                    Destroy(instances[i].mesh);
+                }
                 instances[i].mesh = null;
             }
             instances = null;
