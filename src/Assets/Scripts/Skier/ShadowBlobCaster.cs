@@ -121,6 +121,10 @@ public class ShadowBlobCaster : MonoBehaviour
     public void OnEnable()
     {
         CreateBlobMesh();
+        if (m_decalMesh != null)
+        {
+            m_decalMesh.AddDecal(m_blobMesh);
+        }
     }
 
     public void ApplyManualTime(float factor)
