@@ -175,6 +175,27 @@ namespace Tests
 			Assert.Equal("1", screen.LabelWinsP1.GetChildren());
 			Assert.Equal("0", screen.LabelWinsP2.GetChildren());
 		}
+
+		[Fact]
+		public void Public_duel_opponents_time_reads_the_same_on_a_device_whose_culture_writes_a_decimal_comma()
+		{
+			AddPlayer("ana", "a");
+			AddPlayer("ben", "b");
+			Race(Connect(Url, "ben", "b"), 3, 62500);
+			GhostserverProtocol ana = Connect(Url, "ana", "a");
+			System.Globalization.CultureInfo culture = System.Globalization.CultureInfo.CurrentCulture;
+			try
+			{
+				System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+				var duel = new AcquireDuelRequest(probe);
+				Run(ana, duel);
+				Assert.Equal(62.5f, duel.Duel.OpponentItem.Time);
+			}
+			finally
+			{
+				System.Globalization.CultureInfo.CurrentCulture = culture;
+			}
+		}
 	}
 }
 

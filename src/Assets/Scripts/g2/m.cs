@@ -90,7 +90,7 @@ namespace App.Commands {
             DisplayName = Encoding.UTF8.GetString (m);
             Score = -1;
             if (!String.IsNullOrEmpty (l[6])) {
-                Score = (float)Convert.ToDouble (l[6]);
+                Score = (float)Convert.ToDouble (l[6], System.Globalization.CultureInfo.InvariantCulture);
             }
             Points = -1;
             if (!String.IsNullOrEmpty (l[7])) {
