@@ -7,6 +7,7 @@ namespace UnityEngine
 	public static partial class Mathf
 	{
 		public const float PI = (float)Math.PI;
+		public const float Infinity = float.PositiveInfinity;
 		public const float Deg2Rad = PI * 2f / 360f;
 		internal const float Rad2Deg = 1f / Deg2Rad;
 		internal static readonly float Epsilon = float.Epsilon;

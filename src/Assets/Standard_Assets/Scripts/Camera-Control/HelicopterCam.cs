@@ -89,7 +89,8 @@ public class HelicopterCam : TargetCameraBase
             RaycastHit hit;
 			
 			// find ground height
-			if (Physics.Raycast(ray, out hit)) 
+			foreach (Collider groundCollider in groundColliders)
+			if (groundCollider.Raycast(ray, out hit, Mathf.Infinity)) 
 			{
 				height = Mathf.Max( hit.point.y + GROUND_MIN_OFFSET, height );
 			}
