@@ -41,7 +41,7 @@ public class SmoothFollowGameDesktop : TargetCameraBase
 			cameraTransform.LookAt (Target);
 		} else {
 			cameraTransform.position = ComputeSmoothFollow(Target.position + new Vector3(0, Height, 0), 
-			                                              TargetDirection, TargetVelocity, Vector3.zero);
+			                                              TargetDirection, TargetVelocity, cameraTransform.position);
             cameraTransform.rotation = ComputeLookAt(cameraTransform.position);
 			cameraTransform.LookAt (Target);
 		}
