@@ -9,6 +9,8 @@ namespace AmbientAudio
 	public class SwayLookOrienter
 	{
 		private Transform target;
+		private Quaternion baseRotation;
+		private Quaternion swayedRotation;
 
 		public SwayLookOrienter(Transform target)
 		{
@@ -17,8 +19,12 @@ namespace AmbientAudio
 
 		public void UpdateLookRotation(float time)
 		{
-			// current axes of the transform
-			DMatrix3 matrix = DMatrix3.FromQuaternion(target.rotation);
+			// current axes of the transform, without the sway set last time
+			if (target.rotation != swayedRotation)
+			{
+				baseRotation = target.rotation;
+			}
+			DMatrix3 matrix = DMatrix3.FromQuaternion(baseRotation);
 			Vector3Data forward = matrix.GetColumn(2);
 			Vector3Data up = matrix.GetColumn(1);
 			Vector3Data right = matrix.GetColumn(0);
@@ -30,6 +36,7 @@ namespace AmbientAudio
 			Quaternion rotation = Quaternion.identity;
 			rotation.SetLookRotation(dir.ToVector3(), Vector3.up);
 			target.rotation = rotation;
+			swayedRotation = rotation;
 		}
 	}
 }
