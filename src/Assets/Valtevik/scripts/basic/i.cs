@@ -68,7 +68,7 @@ namespace Geometry {
             hv.GetConfig().ProfileStats.Clear();
             foreach (ProfileStats profile in this.Profiles)
             {
-                profile.FetchSlotData();
+                if (profile == this.CurrentProfile) profile.FetchSlotData();
 
                 if (profile.HasData())
                 {
