@@ -891,6 +891,8 @@ namespace App.Replay
 			private Vector3Data surfaceNormal;
 			private Vector3Data contactPoint;
 			private float airTime;
+			private float airTimer;
+			private bool hardLanding;
 			private float pitchAngle;
 			private Vector3Data previousVelocity;
 			private Vector3Data takeoffPosition;
@@ -923,6 +925,8 @@ namespace App.Replay
 				skier.surfaceNormal = this.surfaceNormal;
 				skier.contactPoint = this.contactPoint;
 				skier.AirTime = this.airTime;
+				skier.airTimer = this.airTimer;
+				skier.hardLanding = this.hardLanding;
 				skier.pitchAngle = this.pitchAngle;
 				skier.previousVelocity = this.previousVelocity;
 				skier.takeoffPosition = this.takeoffPosition;
@@ -958,6 +962,8 @@ namespace App.Replay
 				this.surfaceNormal = skier.surfaceNormal;
 				this.contactPoint = skier.contactPoint;
 				this.airTime = skier.AirTime;
+				this.airTimer = skier.airTimer;
+				this.hardLanding = skier.hardLanding;
 				this.pitchAngle = skier.pitchAngle;
 				this.previousVelocity = skier.previousVelocity;
 				this.takeoffPosition = skier.takeoffPosition;
