@@ -356,6 +356,11 @@ namespace Client.Network
                     }
                     else
                     {
+                        if (snapTarget == null)
+                        {
+                            return;
+                        }
+
                         touched = snapTarget;
                         touchedIndex = currentIndex;
                         swiped = true;
