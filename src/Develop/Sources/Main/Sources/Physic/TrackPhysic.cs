@@ -212,7 +212,8 @@ namespace App.Replay
                 MeshFilter mesh_filter_track = track.GetComponent<MeshFilter>();
                 if ( mesh_filter_track != null )
                     meshfilters.Add( mesh_filter_track );
-                meshfilters.AddRange( track.GetComponentsInChildren<MeshFilter>() );
+                foreach ( MeshFilter child in track.GetComponentsInChildren<MeshFilter>() )
+                    if ( child != mesh_filter_track ) meshfilters.Add( child );
             }
 
             if ( meshfilters.Count <= 0 )
@@ -252,7 +253,8 @@ namespace App.Replay
                 {
                     MeshFilter mf = obstacle.GetComponent<MeshFilter>();
                     if ( mf != null ) meshfilters.Add( mf );
-                    meshfilters.AddRange( obstacle.GetComponentsInChildren<MeshFilter>() );
+                    foreach ( MeshFilter child in obstacle.GetComponentsInChildren<MeshFilter>() )
+                        if ( child != mf ) meshfilters.Add( child );
                 }
 
                 if ( meshfilters.Count <= 0 )
