@@ -58,7 +58,8 @@ namespace App.Replay
 
     public override void Cleanup()
     {
-      Object.Destroy((Object) ((Component) this.rootNode).gameObject);
+      if ((Object) this.rootNode != (Object) null)
+        Object.Destroy((Object) ((Component) this.rootNode).gameObject);
       base.Cleanup();
     }
 
@@ -285,7 +286,8 @@ namespace App.Replay
 
     public override void SetVisible(bool q)
     {
-      ((Component) this.rootNode).gameObject.SetActive(q);
+      if ((Object) this.rootNode != (Object) null)
+        ((Component) this.rootNode).gameObject.SetActive(q);
     }
 
     private bool CreateSymbolRoot()
