@@ -324,7 +324,7 @@ namespace App.Replay
 
     protected virtual void TryPreviewCheckpoint()
     {
-      if (this.PreviewIndex >= this.CheckpointTimes.Count && this.PreviewIndex > this.CheckpointIndex)
+      if (this.PreviewIndex >= this.CheckpointTimes.Count)
         return;
       if ((double) this.GameContext.GetProgress() >= (double) this.CheckpointTimes[this.PreviewIndex] - 100.0)
       {
