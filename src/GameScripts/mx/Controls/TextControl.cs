@@ -116,6 +116,7 @@ namespace Magic.Gui.Unity.Controls
         public void SetFontSize(int iFontSize)
         {
             fontSize = iFontSize;
+            style.fontSize = fontSize;
         }
 
         public new int GetBottom()
@@ -139,6 +140,7 @@ namespace Magic.Gui.Unity.Controls
             if (obj is CultureMap.LocaleHelper)
             {
                 AdjustFontSize();
+                style.fontSize = fontSize;
                 IsEffectivelyEnabled();
             }
         }
@@ -194,6 +196,7 @@ namespace Magic.Gui.Unity.Controls
             GuiHelper.GetFontStyle(fontStyle, out fontWeightName, out fontStyleName);
             if (scaleFont)
             {
+                style.fontStyle = fontStyle;
                 IsEffectivelyEnabled();
             }
             else
