@@ -256,34 +256,32 @@ namespace Magic.Gui.Unity.Controls
         {
             if (!string.IsNullOrEmpty(GetChildren()))
             {
-                var c = GetChildren()[GetChildren().Length - 1];
                 if (constraint == "digits")
                 {
                     SetId(Regex.Replace(GetChildren(), @"\D", string.Empty));
                 }
                 else if (constraint == "nickname")
                 {
-                    var matchNickname = c >= '0' && c <= '9' || c >= 'a' && c <= 'z' || c >= 'A' && c <= 'Z' || c == '_';
+                    var matchNickname = !Regex.IsMatch(GetChildren(), @"[^0-9a-zA-Z_]");
                     if (!matchNickname)
                     {
-                        SetId(GetChildren().Substring(0, GetChildren().Length - 1));
+                        SetId(Regex.Replace(GetChildren(), @"[^0-9a-zA-Z_]", string.Empty));
                     }
                 }
                 else if (constraint == "email")
                 {
-                    var match = c >= '0' && c <= '9' || c >= 'a' && c <= 'z' || c >= 'A' && c <= 'Z' || c == '-' || c == '_' ||
-                                c == '@' || c == '.';
+                    var match = !Regex.IsMatch(GetChildren(), @"[^0-9a-zA-Z_@.\-]");
                     if (!match)
                     {
-                        SetId(GetChildren().Substring(0, GetChildren().Length - 1));
+                        SetId(Regex.Replace(GetChildren(), @"[^0-9a-zA-Z_@.\-]", string.Empty));
                     }
                 }
                 else if (constraint == "zip")
                 {
-                    var match = c >= '0' && c <= '9' || c >= 'a' && c <= 'z' || c >= 'A' && c <= 'Z' || c == '-' || c == ' ';
+                    var match = !Regex.IsMatch(GetChildren(), @"[^0-9a-zA-Z \-]");
                     if (!match)
                     {
-                        SetId(GetChildren().Substring(0, GetChildren().Length - 1));
+                        SetId(Regex.Replace(GetChildren(), @"[^0-9a-zA-Z \-]", string.Empty));
                     }
                 }
                 else
