@@ -33,6 +33,7 @@ namespace Json
 			}
 
 			reader.a ();
+			this.SkipWhitespace ();
 
 			while (reader.A () != '}') {
 				if (reader.A () == -1) {
@@ -188,6 +189,28 @@ namespace Json
 					break;
 				}
 
+				if ((char)reader.A () == '\\') {
+					reader.a ();
+					char escaped = (char)reader.a ();
+					int simple = "bfnrt".IndexOf (escaped);
+
+					if (simple >= 0) {
+						text += "\b\f\n\r\t" [simple].ToString ();
+					} else if (escaped == 'u') {
+						string hex = string.Empty;
+						for (int i = 0; i < 4; ++i) {
+							hex += ((char)reader.a ()).ToString ();
+						}
+						int code;
+						if (int.TryParse (hex, System.Globalization.NumberStyles.HexNumber, null, out code)) {
+							text += ((char)code).ToString ();
+						}
+					} else {
+						text += escaped.ToString ();
+					}
+					continue;
+				}
+
 				if (!singleQuoted && (char)reader.A () == '"') {
 					break;
 				}
@@ -226,6 +249,10 @@ namespace Json
 				} else {
 					HasOffers.JS value = this.ParseValue ();
 					values.Add (value);
+					if (value == null && reader.A () != ']' && reader.A () != ',' && reader.A () != -1) {
+						Debug.LogError ("malformed json: unexpected character in array");
+						reader.a ();
+					}
 					this.SkipWhitespace ();
 				}
 			}
