@@ -77,7 +77,7 @@ namespace App.Replay
                 up.NormalizeInPlace();
                 right = Vector3Data.Right;
                 back = Vector3Data.Back;
-                if (right.Dot(up) > back.Dot(up))
+                if (Mathf.Abs(right.Dot(up)) < Mathf.Abs(back.Dot(up)))
                 {
                     back = right.Cross(up);
                     right = up.Cross(back);
