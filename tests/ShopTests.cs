@@ -195,6 +195,29 @@ public class ShopTests : IDisposable
 	}
 
 	[Fact]
+	public void Worn_skis_regain_health_while_the_menus_run()
+	{
+		StartGame();
+		Host.Program.SetTestMode(true);
+		try
+		{
+			// the test build's time slider, at 600 times: each second of menus is ten minutes on the ski's clock
+			typeof(SkiEconomy).GetField("mTimeScale", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(economy, 600f);
+			economy.ResetHealth();
+			economy.ApplyDamage();
+			Assert.Equal(70, economy.GetCurrentHealth());
+
+			Host.Program.Frames(30 * 20);
+
+			Assert.True(economy.GetCurrentHealth() > 70);
+		}
+		finally
+		{
+			Host.Program.SetTestMode(false);
+		}
+	}
+
+	[Fact]
 	public void A_repair_that_costs_more_than_the_coins_restores_what_the_coins_pay_and_takes_them_all()
 	{
 		StartGame();

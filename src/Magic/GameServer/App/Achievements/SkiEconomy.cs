@@ -891,6 +891,7 @@ namespace App.Achievements
                 this.mEconomyState.Timestamp = dateTime;
             }
             double totalSeconds = dateTime.Subtract(this.mEconomyState.Timestamp).TotalSeconds;
+            DateTime previousTimestamp = this.mEconomyState.Timestamp;
             this.mEconomyState.Timestamp = dateTime;
             int healthPointsMax = this.GetCurrentSki().HealthPointsMax;
             if (totalSeconds < 0.0)
@@ -903,6 +904,7 @@ namespace App.Achievements
                 return;
             }
             int regenerated = (int)(this.GetCurrentSki().HealthPointsPerHour / 3600.0 * totalSeconds);
+            this.mEconomyState.Timestamp = (regenerated > 0) ? previousTimestamp.AddSeconds(regenerated * 3600.0 / this.GetCurrentSki().HealthPointsPerHour) : previousTimestamp;
             int remaining = regenerated;
             if (this.mEconomyState.FirstValue > 0)
             {
