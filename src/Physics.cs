@@ -51,7 +51,7 @@ namespace Circuits
 				physicsObject.contacts.Clear();
 				foreach (AssetStreaming.Body other in this.GetElapsedTime().GetBodies())
 				{
-					if (!other.IsStatic)
+					if (!other.IsStatic && other != body)
 					{
 						AssetStreaming.Vec3 point;
 						AssetStreaming.Vec3 normal;
