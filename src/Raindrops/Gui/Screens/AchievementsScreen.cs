@@ -529,7 +529,7 @@ namespace App.Achievements
 							TournamentIdMatcher idMatcher = new TournamentIdMatcher();
 							idMatcher.tournamentId = candidate.id.ToString();
 							XmlAppTournamentAchievement tournament = this.achievementConfig.Tournaments.FirstOrDefault(new Func<XmlAppTournamentAchievement, bool>(idMatcher.MatchesTournamentId));
-							if (tournament.Ranking < bestTournament.Ranking)
+							if (tournament != null && (bestTournament == null || tournament.Ranking < bestTournament.Ranking))
 							{
 								entry = candidate;
 								bestTournament = tournament;
