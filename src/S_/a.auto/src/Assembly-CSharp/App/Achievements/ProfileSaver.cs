@@ -85,7 +85,7 @@ namespace App.Achievements
                 }
 
                 List<SetPropertyRequest> requests = transfer.FindCommands<SetPropertyRequest>();
-                if (requests.Count > 0)
+                if (requests.Count > 0 && !transfer.IsTransferring)
                 {
                     foreach (SetPropertyRequest request in requests)
                     {
