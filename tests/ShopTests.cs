@@ -235,6 +235,20 @@ public class ShopTests : IDisposable
 	}
 
 	[Fact]
+	public void A_second_inventory_answer_leaves_each_product_once_in_the_open_shop()
+	{
+		StartGame();
+		Click("OK");
+		Click("OK");
+		Click("Shop");
+
+		GameMessage.Broadcast(new InAppManager.InventoryEvent(), true);
+		Host.Program.Frames(10);
+
+		Assert.Single(EngineHost.Drawn, item => item.Text == "Mega Pack");
+	}
+
+	[Fact]
 	public void A_purchase_the_store_does_not_report_paid_adds_no_coins()
 	{
 		StartGame();

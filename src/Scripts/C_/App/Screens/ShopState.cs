@@ -98,7 +98,7 @@ namespace App.Screens
       {
         Global.LogCategory(LogCat.IN_APP_PURCHASE, "StateGameShop: received products");
         this.products = Get<Game>().IabManager.GetProducts();
-        if (this.checkDataExist())
+        if (this.checkDataExist() && this.pages.Count == 0)
         {
           this.preparePage();
           this.CanvasSwipe.RefreshLayout();
@@ -219,7 +219,7 @@ namespace App.Screens
       List<XmlInAppProduct> appProducts = global::Configuration.AppConfig.GetSection<XmlInAppBilling>().GetProductsForApplication(appId).ToList();
       List<XmlInAppItem> items = global::Configuration.AppConfig.GetSection<XmlInAppBilling>().GetItemsForApplication(appId);
       Inventory purchases = Get<Game>().IabManager.GetInventory();
-      int entryCount = items.Count + this.products.Count;
+      int entryCount = items.Count + appProducts.Count;
       int pageCount = UnityEngine.Mathf.CeilToInt(entryCount / 4f);
       for (int pageIndex = 0; pageIndex < pageCount; pageIndex++)
       {
