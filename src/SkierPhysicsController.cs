@@ -915,7 +915,7 @@ namespace AmbientAudio
             }
             var rotation = Quaternion.LookRotation(direction.ToVector3());
             var num = (base.Movement == null) ? 0.5f : base.Movement.UprightAmount;
-            this.CameraHeight = Mathf.Lerp(1.6f, 1.1f, num);
+            this.CameraHeight = Mathf.Lerp(CrouchedCameraHeight, StandingCameraHeight, num);
             var src = new Vector3Data(0f, this.CameraHeight, 0f);
             var tr = this.skier.Position() + src;
             if (instant)
