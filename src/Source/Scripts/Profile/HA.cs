@@ -75,6 +75,7 @@ namespace App.Flow
 			if(player == null)
 			{
 				player = CreateProfile(name);
+				if(player == null) { return null; }
 				GetConfig().ProfilList.Add(player);
 				if(player.IsDefaultProfile == false){
 				    RemoveDefaultProfiles();
