@@ -141,16 +141,15 @@ namespace Geometry
 				}
 				if (this.StateReadIndex >= this.StateEvents.Count)
 				{
-					this.StateReadIndex = this.StateEvents.Count - 1;
+					this.StateReadIndex = this.StateEvents.Count;
 				}
 				bool flag;
 				do
 				{
 					flag = true;
-					this.StateReadIndex++;
 					if (this.StateReadIndex >= this.StateEvents.Count)
 					{
-						this.StateReadIndex = this.StateEvents.Count - 1;
+						this.StateReadIndex = this.StateEvents.Count;
 						flag = false;
 					}
 					else
@@ -160,6 +159,10 @@ namespace Geometry
 						if (frame2 >= frame)
 						{
 							flag = false;
+						}
+						else
+						{
+							this.StateReadIndex++;
 						}
 					}
 				}
@@ -174,21 +177,24 @@ namespace Geometry
 				}
 				if (this.KeyReadIndex >= this.KeyEvents.Count)
 				{
-					this.KeyReadIndex = this.KeyEvents.Count - 1;
+					this.KeyReadIndex = this.KeyEvents.Count;
 				}
 				bool flag;
 				do
 				{
 					flag = true;
-					this.KeyReadIndex++;
 					if (this.KeyReadIndex >= this.KeyEvents.Count)
 					{
-						this.KeyReadIndex = this.KeyEvents.Count - 1;
+						this.KeyReadIndex = this.KeyEvents.Count;
 						flag = false;
 					}
 					else if (this.KeyEvents[this.KeyReadIndex].Frame >= frame)
 					{
 						flag = false;
+					}
+					else
+					{
+						this.KeyReadIndex++;
 					}
 				}
 				while (flag);
