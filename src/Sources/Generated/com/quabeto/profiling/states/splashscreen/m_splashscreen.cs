@@ -35,7 +35,7 @@ namespace Geometry
 
 			public void Push(ServiceLocator screen)
 			{
-				bool flag = screen.BlocksInput ? false : true;
+				bool flag = true;
 				if (!screen.BlocksInput)
 				{
 					this.HideAll();
