@@ -40,7 +40,7 @@ namespace App.Requests
 
 		public override bool ProcessResponse()
 		{
-			return this.HasError();
+			return !this.HasError();
 		}
 	}
 }
