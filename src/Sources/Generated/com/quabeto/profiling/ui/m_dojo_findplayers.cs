@@ -38,7 +38,7 @@ namespace App.Requests
 
         public List<PlayerEntry> Players = new List<PlayerEntry>();
 
-		public new string GetErrorCode()
+		public string GetPattern()
 		{
 			return this.m_pattern;
 		}
