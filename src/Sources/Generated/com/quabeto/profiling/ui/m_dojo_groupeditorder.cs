@@ -59,7 +59,7 @@ namespace App.Requests
 
 		public override bool ProcessResponse()
 		{
-			return this.HasError();
+			return !this.HasError();
 		}
 	}
 }
