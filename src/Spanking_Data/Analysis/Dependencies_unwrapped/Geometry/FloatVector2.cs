@@ -200,8 +200,8 @@ namespace Geometry
 
 		public static void Max(ref FloatVector2 first, ref FloatVector2 second, out FloatVector2 result)
 		{
-			result.X = !(first.X < second.X) ? second.X : first.X;
-			result.Y = !(first.Y < second.Y) ? second.Y : first.Y;
+			result.X = !(first.X < second.X) ? first.X : second.X;
+			result.Y = !(first.Y < second.Y) ? first.Y : second.Y;
 		}
 
 		public static FloatVector2 Min(FloatVector2 first, FloatVector2 second)
@@ -213,8 +213,8 @@ namespace Geometry
 
 		public static void Min(ref FloatVector2 first, ref FloatVector2 second, out FloatVector2 result)
 		{
-			result.X = !(first.X > second.X) ? second.X : first.X;
-			result.Y = !(first.Y > second.Y) ? second.Y : first.Y;
+			result.X = !(first.X > second.X) ? first.X : second.X;
+			result.Y = !(first.Y > second.Y) ? first.Y : second.Y;
 		}
 
 		public void SetZero()
