@@ -42,7 +42,10 @@ namespace LightmapTransfer
         suffix = child.name.Substring(parent.GetChild(i).name.Length - 1, 1);
         if (Int32.TryParse(suffix, out lodIndex))
         {
-          item.LodObjects[lodIndex] = child.gameObject;
+          if (lodIndex < item.LodObjects.Length)
+          {
+            item.LodObjects[lodIndex] = child.gameObject;
+          }
           while (lodObjects.Count < lodIndex + 1)
           {
             lodObjects.Add((GameObject) null);
@@ -50,7 +53,7 @@ namespace LightmapTransfer
           lodObjects[lodIndex] = child.gameObject;
         }
       }
-      if (lodObjects.Count < parent.childCount)
+      if (lodObjects.Count != parent.childCount)
       {
         item.LodObjects = lodObjects.ToArray();
       }
@@ -73,13 +76,13 @@ namespace LightmapTransfer
         cellX = this.WorldToCellX(item.Position.x);
         cellY = this.WorldToCellY(item.Position.y);
       }
-      if (cellX > grid.GetWidth())
+      if (cellX >= grid.GetWidth())
       {
-        grid.SetWidth(cellX);
+        grid.SetWidth(cellX + 1);
       }
-      if (cellY > grid.GetHeight())
+      if (cellY >= grid.GetHeight())
       {
-        grid.SetHeight(cellY);
+        grid.SetHeight(cellY + 1);
       }
       cell = grid.GetCell(cellX, cellY) as MergedLodGrid.GridCell;
       if (cell == null)
@@ -93,11 +96,11 @@ namespace LightmapTransfer
 
     public void MergeAllCells()
     {
-      this.ClearMerged();
       if (this.mergedRoot == null || this.singleRoot == null)
       {
         this.Rebuild(false);
       }
+      this.ClearMerged();
       for (int x = 0; x < grid.GetWidth(); x++)
       {
         for (int y = 0; y < grid.GetHeight(); y++)
@@ -191,7 +194,7 @@ namespace LightmapTransfer
                 List<CombineInstance> batch = new List<CombineInstance>();
                 CombineInstance first = combineLists[materialIndex][next];
                 int vertexCount = first.mesh.vertexCount;
-                while (next < combineLists[materialIndex].Count && vertexCount < 65000)
+                while (next < combineLists[materialIndex].Count && (batch.Count == 0 || vertexCount < 65000))
                 {
                   batch.Add(combineLists[materialIndex][next]);
                   next++;
@@ -322,7 +325,10 @@ namespace LightmapTransfer
         {
           for (int i = 0; i < item.LodObjects.Length; i++)
           {
-            item.LodObjects[i].renderer.enabled = i == lodIndex;
+            if (item.LodObjects[i] != null)
+            {
+              item.LodObjects[i].renderer.enabled = i == lodIndex;
+            }
           }
         }
       }
@@ -787,9 +793,13 @@ namespace LightmapTransfer
         {
           if (shiftX > 0)
           {
-            for (x = this.width - 1; x > shiftX; x--)
+            for (x = this.width - 1; x >= shiftX; x--)
             {
               this.cells[x][y] = this.cells[x - shiftX][y];
+            }
+            for (x = 0; x < shiftX && x < this.width; x++)
+            {
+              this.cells[x][y] = null;
             }
           }
           else if (shiftX < 0)
@@ -804,9 +814,13 @@ namespace LightmapTransfer
         {
           if (shiftY > 0)
           {
-            for (y = this.height - 1; y > shiftY; y--)
+            for (y = this.height - 1; y >= shiftY; y--)
             {
               this.cells[x][y] = this.cells[x][y - shiftY];
+            }
+            for (y = 0; y < shiftY && y < this.height; y++)
+            {
+              this.cells[x][y] = null;
             }
           }
           else if (shiftY < 0)
