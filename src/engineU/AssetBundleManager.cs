@@ -355,7 +355,7 @@ namespace AssetStreaming
 
                 BundleEntry entry = m_bundles[sceneName];
 
-                if (entry.LoadedBundle != null)
+                if (entry.LoadedBundle != null || (entry.IsLocal && entry.State == BundleState.Loaded))
                 {
                     fraction += 1;
                 }
