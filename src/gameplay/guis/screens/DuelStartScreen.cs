@@ -406,6 +406,11 @@ namespace App.Controls
 				}
 			}
 			
+			if (!m_countdownStarted)
+			{
+				return;
+			}
+			
 			float timeLeftSeconds = m_endTime - Global.ElapsedTime;
 			
 			if (timeLeftSeconds < 0f)
