@@ -94,7 +94,7 @@ namespace App.Controls
 				else
 				{
 					float halfMaxPixels		= m_maxPixels * 0.5f;
-					float distanceCoorX		= m_touches.NormalizedPosition.x - TouchOrigin.x;
+					float distanceCoorX		= ( touchPos.x / (float)Screen.width ) - TouchOrigin.x;
 					float distance			= distanceCoorX / halfMaxPixels;
 					bool isNegative			= distance < 0f;
 					distance				*= ((!isNegative)?1:-1f);
