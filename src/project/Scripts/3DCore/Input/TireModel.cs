@@ -199,7 +199,7 @@ namespace HasOffers
 			bool exceedsLimit = maxForceSquared <= forceLengthSquared && maxForceSquared > 1E-05f;
 			if (exceedsLimit)
 			{
-				float ratio = maxForceSquared / forceLengthSquared;
+				float ratio = MathUtil.Sqrt(maxForceSquared / forceLengthSquared);
 				latForce *= ratio;
 				longForce *= ratio;
 			}
