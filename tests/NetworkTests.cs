@@ -189,6 +189,15 @@ namespace Tests
 			Assert.Equal(42, location.Location);
 		}
 
+		[Fact]
+		public void Server_named_by_its_host_name_authorizes_the_player()
+		{
+			AddPlayer("bert", "pass1");
+			GhostserverProtocol protocol = Connect(Url.Replace("127.0.0.1", "localhost"), "bert", "pass1");
+
+			Assert.True(protocol.IsConnected());
+		}
+
 		private GetLocationCommand SendLocation(GhostserverProtocol protocol)
 		{
 			var location = new GetLocationCommand();

@@ -98,7 +98,12 @@ namespace Client.Network
             addresses = new List<IPAddress>();
             try
             {
-                addresses.Add(IPAddress.Parse(uriBuilder.Host));
+                addresses.AddRange(Dns.GetHostAddresses(uriBuilder.Host).Where(a => a.AddressFamily == AddressFamily.InterNetwork));
+                if (addresses.Count == 0)
+                {
+                    Fail("no IPv4 address for host " + uriBuilder.Host, -1);
+                    return;
+                }
             }
             catch (System.Exception ex)
             {
@@ -343,7 +348,7 @@ namespace Client.Network
                     return null;
                 }
 
-                dictionary.Add(parts[0], parts[1]);
+                dictionary[parts[0]] = parts[1];
             }
 
             return dictionary;
