@@ -213,8 +213,8 @@ namespace Circuits
 				var transformed = vertex;
 				if (transform != null)
 				{
-					transformed += transform.localPosition;
-					transformed.Scale(transform.root.localScale);
+					transformed.Scale(transform.lossyScale);
+					transformed = transform.rotation * transformed;
 					transformed += transform.position;
 				}
 				
@@ -1041,6 +1041,7 @@ namespace Circuits
 			if (this.shiftTimer > 0f)
 			{
 				this.shiftTimer -= deltaTime;
+				return;
 			}
 			if (engine.demand > 0f && this.gearIndex == 0)
 			{
