@@ -639,6 +639,44 @@ public partial class AppTests : IDisposable
 		}
 	}
 
+	[Fact]
+	public void ControlsChangedWhileTheServerIsDownAreStillToBeSavedOnlineAfterTheStartsTransferFails()
+	{
+		StartGame();
+		lock (server.Sync)
+		{
+			server.State.Players.Add(new Player { Id = server.State.NextId(), Nick = "skier", Password = "secret1" });
+		}
+		AcceptLicenceAndLocation();
+		ServiceLocator.Get<ProfileManager>().Login("skier", "secret1");
+		// as the login screen leaves a profile whose controls the server has
+		ServiceLocator.Get<ProfileManager>().GetCurrentProfile().Controls.OnlineSaved = true;
+		Host.Program.SetTestMode(true);
+		try
+		{
+			Click("Classic");
+			RunUntil(() => EngineHost.FindDrawn("Training") != null, "the track selection");
+			Click("Training");
+			RunUntil(() => ServiceLocator.Get<AmbientAudio.RaceStartMenuState>().IsActive() && EngineHost.FindDrawn("Start") != null, "the race start menu");
+			Click("Controls");
+			Click("Next");
+			EngineHost.Key(KeyCode.Escape);
+			Host.Program.Frames(6);
+			Magic.Game.Common.Profile.XmlProfile profile = ServiceLocator.Get<ProfileManager>().GetCurrentProfile();
+			Assert.True(profile.Controls.OnlineSaved == false);
+
+			server.Stop();
+			Click("Start");
+			RunUntil(() => ServiceLocator.Get<AmbientAudio.RaceHud>().CurrentState == AmbientAudio.RaceHud.HudState.RACING, "the run");
+
+			Assert.True(profile.Controls.OnlineSaved == false);
+		}
+		finally
+		{
+			Host.Program.SetTestMode(false);
+		}
+	}
+
 	/// <summary>
 	/// The race start menu's Ski button shows the run's ski settings; a preset picked there is kept for the track when
 	/// the screen closes.
