@@ -36,7 +36,7 @@ namespace AmbientAudio
         ///     Tells you, if this mesh can support more data.
         /// </summary>
         /// <returns>True if the mesh is full. False if it can support more vertex data, normal data etc.</returns>
-        public new bool GetVertices()
+        public bool IsFull()
         {
             return (VertexCount + 2 > base.GetVertices().Length || TriangleIndexCount + 6 > GetTriangleIndices().Length);
         }
@@ -65,7 +65,7 @@ namespace AmbientAudio
         /// <param name="normal">normal vector</param>
         public void Update(Vector3 pos, Vector3 right, Vector3? normal = null)
         {
-            if (GetVertices())
+            if (IsFull())
             {
                 Global.LogMessage("DecalStripe is full!!", null);
                 return;

@@ -158,7 +158,7 @@ public class SkierTracks : MonoBehaviour
         else
         {
             DecalStripeBuilder lastMesh = m_particleMeshes[m_particleMeshes.Count - 1];
-            if (lastMesh.GetVertices())
+            if (lastMesh.IsFull())
             {
                 AddSegment(lastMesh.Persistent, true);
 

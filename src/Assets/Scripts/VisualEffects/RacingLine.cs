@@ -111,7 +111,7 @@ public class RacingLine : MonoBehaviour
         {
             AddSegment( false );
         }
-        else if( mDecalStrips[mDecalStrips.Count - 1].GetVertices() )
+        else if( mDecalStrips[mDecalStrips.Count - 1].IsFull() )
         {
             AddSegment( mDecalStrips[mDecalStrips.Count - 1].Persistent, true );
 
