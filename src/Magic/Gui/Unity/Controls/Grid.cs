@@ -20,7 +20,7 @@ namespace Magic.Gui.Unity.Controls
 		//
 		
 		// sum of the percent widths of the items in the first row
-		public new float GetQualifiedId()
+		public float GetTotalPercentWidth()
 		{
 			return this._totalPercentWidth;
 		}
@@ -31,7 +31,7 @@ namespace Magic.Gui.Unity.Controls
 		}
 		
 		// sum of the fixed widths of the items in the first row, gaps included
-		public new float GetBottom()
+		public float GetTotalFixedWidth()
 		{
 			return this._totalFixedWidth;
 		}
@@ -42,7 +42,7 @@ namespace Magic.Gui.Unity.Controls
 		}
 		
 		// sum of the fixed heights of the rows, gaps included
-		public new float GetChildren()
+		public float GetTotalFixedHeight()
 		{
 			return this._totalFixedHeight;
 		}
@@ -53,13 +53,13 @@ namespace Magic.Gui.Unity.Controls
 		}
 		
 		// horizontal gap
-		public new float IsEffectivelyEnabled()
+		public float GetHorizontalGap()
 		{
 			return this._horizontalGap;
 		}
 		
 		// sum of the percent heights of the rows
-		public new float GetHeight()
+		public float GetTotalPercentHeight()
 		{
 			return this._totalPercentHeight;
 		}
@@ -91,7 +91,7 @@ namespace Magic.Gui.Unity.Controls
 		}
 		
 		// vertical gap
-		public new float GetHorizontalCenter()
+		public float GetVerticalGap()
 		{
 			return this._verticalGap;
 		}
@@ -134,14 +134,14 @@ namespace Magic.Gui.Unity.Controls
 				{
 					if (this.children[y].heightIsPercent)
 					{
-						this.SetTotalPercentHeight(this.GetHeight() + this.children[y].GetHeight().Value);
+						this.SetTotalPercentHeight(this.GetTotalPercentHeight() + this.children[y].GetHeight().Value);
 					}
 					else
 					{
-						this.SetTotalFixedHeight(this.GetChildren() + this.children[y].GetHeight().Value);
+						this.SetTotalFixedHeight(this.GetTotalFixedHeight() + this.children[y].GetHeight().Value);
 					}
 					
-					if (y > 0) this.SetTotalFixedHeight(this.GetChildren() + this._verticalGap);
+					if (y > 0) this.SetTotalFixedHeight(this.GetTotalFixedHeight() + this._verticalGap);
 				}
 
 				if (y == 0)
@@ -154,14 +154,14 @@ namespace Magic.Gui.Unity.Controls
 						{
 							if (this.children[y].GetChildren()[x].widthIsPercent)
 							{
-								this.SetTotalPercentWidth(this.GetQualifiedId() + this.children[y].GetChildren()[x].GetWidth().Value);
+								this.SetTotalPercentWidth(this.GetTotalPercentWidth() + this.children[y].GetChildren()[x].GetWidth().Value);
 							}
 							else
 							{
-								this.SetTotalFixedWidth(this.GetBottom() + this.children[y].GetChildren()[x].GetWidth().Value);
+								this.SetTotalFixedWidth(this.GetTotalFixedWidth() + this.children[y].GetChildren()[x].GetWidth().Value);
 							}
 							
-							if (x > 0) this.SetTotalFixedWidth(this.GetBottom() + this._horizontalGap);
+							if (x > 0) this.SetTotalFixedWidth(this.GetTotalFixedWidth() + this._horizontalGap);
 						}
 					}
 				}

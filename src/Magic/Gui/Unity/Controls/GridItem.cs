@@ -44,7 +44,7 @@ namespace Magic.Gui.Unity.Controls
 				return;
 			}
 			
-			this.bounds.x = (previousItem != null ? previousItem.GetBounds().x + previousItem.GetBounds().width + grid.IsEffectivelyEnabled() : row.GetBounds().x);
+			this.bounds.x = (previousItem != null ? previousItem.GetBounds().x + previousItem.GetBounds().width + grid.GetHorizontalGap() : row.GetBounds().x);
 			this.bounds.y = row.GetBounds().y;
 			
 			if (this.GetWidth().HasValue && this.GetHeight().HasValue)
@@ -52,9 +52,9 @@ namespace Magic.Gui.Unity.Controls
 				this.bounds.height = !this.heightIsPercent ? this.GetHeight().Value : row.GetBounds().height * this.GetHeight().Value / 100;
 				if (this.widthIsPercent)
 				{
-					float availableWidth = row.GetBounds().width - grid.GetBottom();
-					float spanWidth = row.GetBounds().width - (row.GetChildren().Count - 1) * grid.IsEffectivelyEnabled();
-					this.bounds.width = !(spanWidth * grid.GetQualifiedId() / 100 > availableWidth) ? spanWidth * this.GetWidth().Value / 100 : this.GetWidth().Value * availableWidth / grid.GetQualifiedId();
+					float availableWidth = row.GetBounds().width - grid.GetTotalFixedWidth();
+					float spanWidth = row.GetBounds().width - (row.GetChildren().Count - 1) * grid.GetHorizontalGap();
+					this.bounds.width = !(spanWidth * grid.GetTotalPercentWidth() / 100 > availableWidth) ? spanWidth * this.GetWidth().Value / 100 : this.GetWidth().Value * availableWidth / grid.GetTotalPercentWidth();
 				}
 				else
 				{

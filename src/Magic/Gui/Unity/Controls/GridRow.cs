@@ -68,16 +68,16 @@ namespace Magic.Gui.Unity.Controls
 			}
 			
 			this.bounds.x = grid.GetBounds().x;
-			this.bounds.y = (previousRow != null ? previousRow.GetBounds().y + previousRow.GetBounds().height + grid.GetHorizontalCenter() : grid.GetBounds().y);
+			this.bounds.y = (previousRow != null ? previousRow.GetBounds().y + previousRow.GetBounds().height + grid.GetVerticalGap() : grid.GetBounds().y);
 			
 			if (this.GetWidth().HasValue && this.GetHeight().HasValue)
 			{
 				this.bounds.width = !this.widthIsPercent ? this.GetWidth().Value : grid.GetBounds().width * this.GetWidth().Value / 100;
 				if (this.heightIsPercent)
 				{
-					float availableHeight = grid.GetBounds().height - grid.GetChildren();
-					float spanHeight = grid.GetBounds().height - (((Control)grid).GetChildren().Count - 1) * grid.GetHorizontalCenter();
-					this.bounds.height = !(spanHeight * grid.GetHeight() / 100 > availableHeight) ? spanHeight * this.GetHeight().Value / 100 : this.GetHeight().Value * availableHeight / grid.GetHeight();
+					float availableHeight = grid.GetBounds().height - grid.GetTotalFixedHeight();
+					float spanHeight = grid.GetBounds().height - (((Control)grid).GetChildren().Count - 1) * grid.GetVerticalGap();
+					this.bounds.height = !(spanHeight * grid.GetTotalPercentHeight() / 100 > availableHeight) ? spanHeight * this.GetHeight().Value / 100 : this.GetHeight().Value * availableHeight / grid.GetTotalPercentHeight();
 				}
 				else
 				{
