@@ -170,10 +170,10 @@ namespace Tests
 			EngineHost.Frames(2);
 			Assert.True(screen.LabelP1 != null, string.Join("\n", EngineHost.Exceptions.Select(e => e.GetType().Name + ": " + e.Message + " " + e.StackTrace)));
 
-			Assert.Equal("ben", screen.LabelP1.GetChildren());
-			Assert.Equal("ana", screen.LabelP2.GetChildren());
-			Assert.Equal("1", screen.LabelWinsP1.GetChildren());
-			Assert.Equal("0", screen.LabelWinsP2.GetChildren());
+			Assert.Equal("ben", screen.LabelP1.GetText());
+			Assert.Equal("ana", screen.LabelP2.GetText());
+			Assert.Equal("1", screen.LabelWinsP1.GetText());
+			Assert.Equal("0", screen.LabelWinsP2.GetText());
 		}
 
 		[Fact]
@@ -268,7 +268,7 @@ public partial class AppTests
 		RunUntil(() => EngineHost.FindDrawn("OK") != null, "the logout's question", 60);
 		Click("OK");
 		LogInAsBen();
-		Assert.Equal("1", duels.LabelInvitations.GetChildren());
+		Assert.Equal("1", duels.LabelInvitations.GetText());
 	}
 
 	[Xunit.Fact]

@@ -129,8 +129,8 @@ public class GuiTests : IDisposable
 		Assert.Equal(new[] { "CanvasMenuBar", "ButtonOk", "TextInputName" }, root.GetChildren().Select(c => c.GetId()).ToArray());
 		Assert.IsType<Label>(root.GetChildren()[0].GetChildren()[0]);
 		Assert.Same(screen.LabelTitle, root.GetControlById<Label>("LabelTitle"));
-		Assert.Equal("Main title", screen.LabelTitle.GetChildren());
-		Assert.Equal("OK", screen.ButtonOk.GetChildren());
+		Assert.Equal("Main title", screen.LabelTitle.GetText());
+		Assert.Equal("OK", screen.ButtonOk.GetText());
 		Assert.Equal(new Rect(300, 200, 120, 40), screen.ButtonOk.GetBounds());
 		Assert.NotNull(EngineHost.FindDrawn("OK"));
 	}
@@ -178,7 +178,7 @@ public class GuiTests : IDisposable
 		EngineHost.Type("ski_1!");
 		EngineHost.Frames(2);
 
-		Assert.Equal("ski_1", screen.TextInputName.GetChildren());
+		Assert.Equal("ski_1", screen.TextInputName.GetText());
 	}
 
 	[Fact]

@@ -58,7 +58,7 @@ public partial class AppTests
 		Assert.False(menu.CanvasContent.isVisible);
 		Assert.Null(EngineHost.FindDrawn("Play"));
 		App.Screens.GameOptionsState options = ServiceLocator.Get<App.Screens.GameOptionsState>();
-		Assert.All(new[] { options.CanvasMusic, options.CanvasSound, options.CanvasVibration }, toggle => Assert.NotEmpty(toggle.GetAllControlsByType<Label>().First().GetChildren()));
+		Assert.All(new[] { options.CanvasMusic, options.CanvasSound, options.CanvasVibration }, toggle => Assert.NotEmpty(toggle.GetAllControlsByType<Label>().First().GetText()));
 		Click("Back");
 		Assert.True(menu.CanvasContent.isVisible);
 
@@ -70,7 +70,7 @@ public partial class AppTests
 		Host.Program.Frames(2);
 		Assert.True(menu.CanvasLoggedIn.isVisible);
 		Assert.False(menu.CanvasLoggedOut.isVisible);
-		Assert.Equal("skier", menu.LabelUsername.GetChildren());
+		Assert.Equal("skier", menu.LabelUsername.GetText());
 
 		// The back key under the logout question goes to the question (which does nothing), never to the menu beneath.
 		Click("Profile");
@@ -78,10 +78,10 @@ public partial class AppTests
 		Click("Logout");
 		ConfirmState question = ServiceLocator.Get<ConfirmState>();
 		RunUntil(() => question.IsDataReaded, "the logout question");
-		string text = question.Text.GetChildren();
+		string text = question.Text.GetText();
 		EngineHost.Key(KeyCode.Escape);
 		Host.Program.Frames(6);
-		Assert.Equal(text, question.Text.GetChildren());
+		Assert.Equal(text, question.Text.GetText());
 		Click("OK");
 		RunUntil(() => menu.CanvasLoggedOut.isVisible, "the logout");
 	}
@@ -101,7 +101,7 @@ public partial class AppTests
 			{
 				RunUntil(() => modes.IsActive(), "the mode selection", 60);
 				ClickControl(radio);
-				Assert.Equal(Localization.Get("StateMenuModeSelection.TextInfo." + choice), modes.TextInfo.GetChildren());
+				Assert.Equal(Localization.Get("StateMenuModeSelection.TextInfo." + choice), modes.TextInfo.GetText());
 				Click("Tracks");
 				RunUntil(() => tracks.IsActive(), "the track selection", 120);
 				Host.Program.Frames(2);
@@ -110,7 +110,7 @@ public partial class AppTests
 			};
 
 			Click("Play");
-			Assert.Equal(Localization.Get("StateMenuModeSelection.TextInfo.Default"), modes.TextInfo.GetChildren());
+			Assert.Equal(Localization.Get("StateMenuModeSelection.TextInfo.Default"), modes.TextInfo.GetText());
 			Assert.Equal("Groeden open 23,Bormio open 22,Wengen open 21,Schl locked 105,Bcr_sg open 106,Kitzbuehel open 5", openTracks(ModeSelectionScreen.ModeChoice.Freeride, modes.RadioButtonFreeride));
 			Assert.Equal(GameMode.MINIMODE_ROWDY, config.GameMode);
 			Assert.False(config.TrackTypeIsParallel);
@@ -208,7 +208,7 @@ public partial class AppTests
 		HelpPagesState help = Assert.IsType<HelpPagesState>(ServiceLocator.Get<HelpScreen>());
 		Assert.True(help.IsActive());
 		Click("Next >");
-		Assert.Equal(Localization.Get("StateMenuHelp.LabelTopic.Page1"), help.LabelTopic.GetChildren());
+		Assert.Equal(Localization.Get("StateMenuHelp.LabelTopic.Page1"), help.LabelTopic.GetText());
 		Click("Back");
 		Assert.False(help.IsActive());
 
@@ -216,7 +216,7 @@ public partial class AppTests
 		Assert.True(ServiceLocator.Get<CreditsMenu>().IsActive());
 		Click("Help");
 		QuickHelpMenu quickHelp = ServiceLocator.Get<QuickHelpMenu>();
-		Assert.Equal(Localization.Get("StateMenuQuickHelp.Text.CreditsMenu"), quickHelp.Text.GetChildren());
+		Assert.Equal(Localization.Get("StateMenuQuickHelp.Text.CreditsMenu"), quickHelp.Text.GetText());
 		Click("OK");
 		Assert.False(quickHelp.IsActive());
 		Click("Back");
@@ -224,7 +224,7 @@ public partial class AppTests
 
 		Click("Exit");
 		ConfirmState confirm = ServiceLocator.Get<ConfirmState>();
-		Assert.Equal(Localization.Get("StateMenuExit.Text"), confirm.Text.GetChildren());
+		Assert.Equal(Localization.Get("StateMenuExit.Text"), confirm.Text.GetText());
 		Click("Cancel");
 		Assert.False(confirm.IsActive());
 		Assert.False(EngineHost.QuitRequested);
@@ -246,7 +246,7 @@ public partial class AppTests
 		Assert.False(console.IsActive());
 		Host.Program.Execute("key LeftControl+BackQuote", TextWriter.Null);
 		Assert.True(console.IsActive());
-		Assert.Contains("start checks done", console.Text.GetChildren());
+		Assert.Contains("start checks done", console.Text.GetText());
 		Host.Program.Execute("key LeftControl+BackQuote", TextWriter.Null);
 		Assert.False(console.IsActive());
 	}

@@ -237,8 +237,8 @@ public class PluginAppTests : IDisposable
 		AndroidPlugin.PushMessagePlugin.Receive("Race day", "Wengen opens today");
 		NotificationPopup popup = ServiceLocator.Get<NotificationPopup>();
 		RunUntil(() => popup.IsActive() && popup.LabelTitle != null, "the push message");
-		Assert.Equal("Race day", popup.LabelTitle.GetChildren());
-		Assert.Equal("Wengen opens today", popup.TextDesc.GetChildren());
+		Assert.Equal("Race day", popup.LabelTitle.GetText());
+		Assert.Equal("Wengen opens today", popup.TextDesc.GetText());
 	}
 }
 

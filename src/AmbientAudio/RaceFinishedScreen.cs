@@ -430,7 +430,7 @@ namespace AmbientAudio
                 {
                     this.holdNames = false;
                     this.fadeTimer = 0f;
-                    this.showSocialName = (this.CanvasRank.GetControlById<Label>("LabelName").GetQualifiedId().a == 1f);
+                    this.showSocialName = (this.CanvasRank.GetControlById<Label>("LabelName").GetTextColor().a == 1f);
                 }
                 if (!this.holdNames)
                 {
@@ -496,11 +496,11 @@ namespace AmbientAudio
             {
                 return;
             }
-            Color socialColor = labelSocialname.GetQualifiedId();
+            Color socialColor = labelSocialname.GetTextColor();
             socialColor.a = Mathf.Clamp01((!this.showSocialName) ? (1f - this.fadeTimer / 0.5f) : (this.fadeTimer / 0.5f));
             labelSocialname.SetTextColor(socialColor);
             labelSocialname.isVisible = true;
-            Color nameColor = labelName.GetQualifiedId();
+            Color nameColor = labelName.GetTextColor();
             nameColor.a = 1f - socialColor.a;
             labelName.SetTextColor(nameColor);
         }
@@ -571,7 +571,7 @@ namespace AmbientAudio
             label = row.GetControlById<Label>("LabelName");
             if (label != null)
             {
-                Color nameColor = label.GetQualifiedId();
+                Color nameColor = label.GetTextColor();
                 nameColor.a = 1f;
                 label.SetTextColor(nameColor);
                 label.SetText(Localization.GetOrDefault(entry.Name, entry.Name));

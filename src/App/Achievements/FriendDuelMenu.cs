@@ -245,7 +245,7 @@ namespace App.Achievements
 
         public override void OnExit()
         {
-            Config.FriendDuelNick = TextInputName.GetChildren();
+            Config.FriendDuelNick = TextInputName.GetText();
 
             Get<UserConfigSection>().Save();
 
@@ -735,13 +735,13 @@ namespace App.Achievements
 
         private void LocalChallenges()
         {
-            if (TextInputName.GetChildren().Equals(NickPlayer))
+            if (TextInputName.GetText().Equals(NickPlayer))
             {
                 PushState<ErrorState>().Text.SetText(Localization.Get("StateGameMenuFriendDuel.ErrorChallengeSelf"));
             }
             else
             {
-                LocalChallenge(TextInputName.GetChildren());
+                LocalChallenge(TextInputName.GetText());
             }
         }
 

@@ -175,7 +175,7 @@ namespace App.Controls
 			labelRank = entry.GetControlById<Magic.Gui.Unity.Controls.Label>("LabelName");
 			if (labelRank != null)
 			{
-				var color = labelRank.GetQualifiedId();
+				var color = labelRank.GetTextColor();
 				color.a = 1.0f;
 				labelRank.SetTextColor(color);
 				labelRank.SetText(Localization.GetOrDefault(rank.Name, rank.Name));

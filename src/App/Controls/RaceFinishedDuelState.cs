@@ -405,7 +405,7 @@ namespace App.Controls
 				{
 					this.holdNameFade = false;
 					this.fadeTimer = 0f;
-					this.fadeToSocialName = this.CanvasRank.GetControlById<Magic.Gui.Unity.Controls.Label>("LabelName").GetQualifiedId().a == 1f;
+					this.fadeToSocialName = this.CanvasRank.GetControlById<Magic.Gui.Unity.Controls.Label>("LabelName").GetTextColor().a == 1f;
 				}
 				
 				if (!this.holdNameFade)
@@ -579,11 +579,11 @@ namespace App.Controls
 			
 			if (controlById != null && controlById2 != null)
 			{
-				UE.Color color = controlById.GetQualifiedId();
+				UE.Color color = controlById.GetTextColor();
 				color.a = UE.Mathf.Clamp01(!this.fadeToSocialName ? 1f - this.fadeTimer / 0.5f : this.fadeTimer / 0.5f);
 				controlById.SetTextColor(color);
 				controlById.isVisible = true;
-				UE.Color color2 = controlById2.GetQualifiedId();
+				UE.Color color2 = controlById2.GetTextColor();
 				color2.a = 1f - color.a;
 				controlById2.SetTextColor(color2);
 			}
@@ -663,7 +663,7 @@ namespace App.Controls
 			
 			if (controlById3 != null)
 			{
-				UE.Color color = controlById3.GetQualifiedId();
+				UE.Color color = controlById3.GetTextColor();
 				color.a = 1f;
 				controlById3.SetTextColor(color);
 				controlById3.SetText(Localization.GetOrDefault(n.Name, n.Name));

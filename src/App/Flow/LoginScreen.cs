@@ -33,8 +33,8 @@ namespace App.Flow
 				VersionCheckState versionCheck = m as VersionCheckState;
 				if (versionCheck.UpToDate)
 				{
-					string pwd = App.Globals.Global.EncodeForStorage(TextInputPassword.GetChildren());
-					Get<StateNetworkTransfer>().Login(TextInputNickname.GetChildren(), pwd);
+					string pwd = App.Globals.Global.EncodeForStorage(TextInputPassword.GetText());
+					Get<StateNetworkTransfer>().Login(TextInputNickname.GetText(), pwd);
 					PushState<StateNetworkTransfer>();
 				}
 				return;
@@ -177,7 +177,7 @@ namespace App.Flow
 		public override void OnUpdate()
 		{
 			base.OnUpdate();
-			if (ButtonNext != null) ButtonNext.SetEnabled(TextInputPassword.GetBottom() && TextInputNickname.GetBottom());
+			if (ButtonNext != null) ButtonNext.SetEnabled(TextInputPassword.HasValidLength() && TextInputNickname.HasValidLength());
 		}
 
 		protected virtual void OnProfileLoaded(StateNetworkTransfer ev) { }

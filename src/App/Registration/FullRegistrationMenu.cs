@@ -85,20 +85,20 @@ namespace App.Registration
       XmlUserConfig a = ServiceLocator.Get<UserConfigSection>().GetConfig();
       Magic.Game.Common.Profile.XmlProfile profile = ServiceLocator.Get<ProfileManager>().GetCurrentProfile();
       RegistrationData b = new RegistrationData();
-      b.Nick = ((TextControl) this.TextInputNickname).GetChildren();
+      b.Nick = ((TextControl) this.TextInputNickname).GetText();
       b.Password = base.GetPassword();
-      b.Email = ((TextControl) this.TextInputEmail).GetChildren();
-      b.FirstName = ((TextControl) this.TextInputName).GetChildren();
-      b.LastName = ((TextControl) this.TextInputLastName).GetChildren();
-      b.BirthDay = ((TextControl) this.TextInputBirthDay).GetChildren();
-      b.BirthMonth = ((TextControl) this.TextInputBirthMonth).GetChildren();
-      b.BirthYear = ((TextControl) this.TextInputBirthYear).GetChildren();
+      b.Email = ((TextControl) this.TextInputEmail).GetText();
+      b.FirstName = ((TextControl) this.TextInputName).GetText();
+      b.LastName = ((TextControl) this.TextInputLastName).GetText();
+      b.BirthDay = ((TextControl) this.TextInputBirthDay).GetText();
+      b.BirthMonth = ((TextControl) this.TextInputBirthMonth).GetText();
+      b.BirthYear = ((TextControl) this.TextInputBirthYear).GetText();
       b.CountryId = new int?(Convert.ToInt32(this.countries[this.countryIndex].Key.Replace("Country", string.Empty)));
-      b.Street = ((TextControl) this.TextInputStreet).GetChildren();
-      b.StreetNumber = ((TextControl) this.TextInputNr).GetChildren();
-      b.Place = ((TextControl) this.TextInputPlace).GetChildren();
-      b.ZipCode = ((TextControl) this.TextInputPostcode).GetChildren();
-      b.IsMale = new bool?(this.RadioButtonGenderM.GetBottom());
+      b.Street = ((TextControl) this.TextInputStreet).GetText();
+      b.StreetNumber = ((TextControl) this.TextInputNr).GetText();
+      b.Place = ((TextControl) this.TextInputPlace).GetText();
+      b.ZipCode = ((TextControl) this.TextInputPostcode).GetText();
+      b.IsMale = new bool?(this.RadioButtonGenderM.IsSelected());
       b.LocationId = new int?(profile.Player.Location);
       b.ClientEdition = ServiceLocator.Get<TrackCatalog>().Edition.Id;
       b.Language = a.Language;
@@ -201,20 +201,20 @@ namespace App.Registration
 
     protected override bool IsFormValid()
     {
-      bool flag = this.TextInputName.GetBottom();
+      bool flag = this.TextInputName.HasValidLength();
       this.LabelNameD.SetTextColor(!flag ? RegistrationMenu.ErrorColor : RegistrationMenu.OkColor);
-      bool flag2 = this.TextInputLastName.GetBottom();
+      bool flag2 = this.TextInputLastName.HasValidLength();
       this.LabelLastNameD.SetTextColor(!flag2 ? RegistrationMenu.ErrorColor : RegistrationMenu.OkColor);
       DateTime date;
-      bool flag3 = this.TextInputBirthDay.GetBottom() && this.TextInputBirthMonth.GetBottom() && this.TextInputBirthYear.GetBottom() && DateTime.TryParseExact(((TextControl) this.TextInputBirthDay).GetChildren() + "." + ((TextControl) this.TextInputBirthMonth).GetChildren() + "." + ((TextControl) this.TextInputBirthYear).GetChildren(), "d.M.yyyy", FullRegistrationMenu.culture, DateTimeStyles.None, out date) && date < DateTime.Now && date > FullRegistrationMenu.minBirthDate;
+      bool flag3 = this.TextInputBirthDay.HasValidLength() && this.TextInputBirthMonth.HasValidLength() && this.TextInputBirthYear.HasValidLength() && DateTime.TryParseExact(((TextControl) this.TextInputBirthDay).GetText() + "." + ((TextControl) this.TextInputBirthMonth).GetText() + "." + ((TextControl) this.TextInputBirthYear).GetText(), "d.M.yyyy", FullRegistrationMenu.culture, DateTimeStyles.None, out date) && date < DateTime.Now && date > FullRegistrationMenu.minBirthDate;
       this.LabelBirthDate.SetTextColor(!flag3 ? RegistrationMenu.ErrorColor : RegistrationMenu.OkColor);
-      bool num = this.RadioButtonGenderF.GetBottom() || this.RadioButtonGenderM.GetBottom();
+      bool num = this.RadioButtonGenderF.IsSelected() || this.RadioButtonGenderM.IsSelected();
       this.LabelGender.SetTextColor(!num ? RegistrationMenu.ErrorColor : RegistrationMenu.OkColor);
-      bool flag4 = this.TextInputStreet.GetBottom();
+      bool flag4 = this.TextInputStreet.HasValidLength();
       this.LabelStreetD.SetTextColor(!flag4 ? RegistrationMenu.ErrorColor : RegistrationMenu.OkColor);
-      bool flag5 = this.TextInputNr.GetBottom();
+      bool flag5 = this.TextInputNr.HasValidLength();
       this.LabelNrD.SetTextColor(!flag5 ? RegistrationMenu.ErrorColor : RegistrationMenu.OkColor);
-      bool flag6 = this.TextInputPlace.GetBottom();
+      bool flag6 = this.TextInputPlace.HasValidLength();
       this.LabelPlaceD.SetTextColor(!flag6 ? RegistrationMenu.ErrorColor : RegistrationMenu.OkColor);
       bool flag7 = this.IsPostcodeValid();
       this.LabelPostcodeD.SetTextColor(!flag7 ? RegistrationMenu.ErrorColor : RegistrationMenu.OkColor);
@@ -256,7 +256,7 @@ namespace App.Registration
       this.SetIfEmpty(this.TextInputName, "123456");
       this.SetIfEmpty(this.TextInputLastName, "123456");
       this.SetIfEmpty(this.TextInputEmail, "123456@devfill.example");
-      if (!this.RadioButtonGenderM.GetBottom() && !this.RadioButtonGenderF.GetBottom())
+      if (!this.RadioButtonGenderM.IsSelected() && !this.RadioButtonGenderF.IsSelected())
       {
         this.RadioButtonGenderM.SetEnabled(true);
       }
@@ -271,7 +271,7 @@ namespace App.Registration
 
     private void SetIfEmpty(TextControl m, string n)
     {
-      if (string.IsNullOrEmpty(m.GetChildren()))
+      if (string.IsNullOrEmpty(m.GetText()))
       {
         m.SetText(n);
       }
@@ -279,7 +279,7 @@ namespace App.Registration
 
     private bool IsPostcodeValid()
     {
-      string input = ((TextControl) this.TextInputPostcode).GetChildren();
+      string input = ((TextControl) this.TextInputPostcode).GetText();
       bool flag = false;
       if (input != null)
       {
@@ -291,7 +291,7 @@ namespace App.Registration
       }
       else
       {
-        return this.TextInputPostcode.GetBottom();
+        return this.TextInputPostcode.HasValidLength();
       }
     }
 

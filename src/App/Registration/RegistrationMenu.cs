@@ -85,7 +85,7 @@ namespace App.Registration
         n = m as VersionCheckState;
         if (n.UpToDate)
         {
-          ServiceLocator.Get<StateNetworkTransfer>().Login(((TextControl) this.TextInputNickname).GetChildren(), this.GetPassword());
+          ServiceLocator.Get<StateNetworkTransfer>().Login(((TextControl) this.TextInputNickname).GetText(), this.GetPassword());
           this.PushState<StateNetworkTransfer>();
           return;
         }
@@ -176,13 +176,13 @@ namespace App.Registration
         Label label = control.GetControlById<Label>("LabelColorRegisterGood");
         if (label != null)
         {
-          RegistrationMenu.OkColor = label.GetQualifiedId();
+          RegistrationMenu.OkColor = label.GetTextColor();
           label.GetParent().GetChildren().Remove(label);
         }
         label = control.GetControlById<Label>("LabelColorRegisterBad");
         if (label != null)
         {
-          RegistrationMenu.ErrorColor = label.GetQualifiedId();
+          RegistrationMenu.ErrorColor = label.GetTextColor();
           label.GetParent().GetChildren().Remove(label);
         }
       }
@@ -206,7 +206,7 @@ namespace App.Registration
       }
       else
       {
-        return Global.EncodeForStorage(((TextControl) this.TextInputPassword).GetChildren());
+        return Global.EncodeForStorage(((TextControl) this.TextInputPassword).GetText());
       }
     }
 
@@ -252,22 +252,22 @@ namespace App.Registration
 
     protected bool IsEmailValid()
     {
-      string input = ((TextControl) this.TextInputEmail).GetChildren();
+      string input = ((TextControl) this.TextInputEmail).GetText();
       bool flag = false;
       if (input != null)
       {
         flag = Regex.IsMatch(input, "^[\\w-]+(?:\\.[\\w-]+)*@(?:[\\w-]+\\.)+[a-zA-Z]{2,7}$");
       }
-      return flag && this.TextInputEmail.GetBottom();
+      return flag && this.TextInputEmail.HasValidLength();
     }
 
     protected virtual bool IsFormValid()
     {
       bool num = this.IsNicknameValid();
       this.LabelNicknameD.SetTextColor(!num ? RegistrationMenu.ErrorColor : RegistrationMenu.OkColor);
-      bool flag = !this.TextInputPassword.isVisible || this.TextInputPassword.GetBottom();
+      bool flag = !this.TextInputPassword.isVisible || this.TextInputPassword.HasValidLength();
       this.LabelPasswordD.SetTextColor(!flag ? RegistrationMenu.ErrorColor : RegistrationMenu.OkColor);
-      bool num2 = !this.TextInputPassword.isVisible || this.TextInputConfirm.GetBottom() && ((TextControl) this.TextInputPassword).GetChildren() == ((TextControl) this.TextInputConfirm).GetChildren();
+      bool num2 = !this.TextInputPassword.isVisible || this.TextInputConfirm.HasValidLength() && ((TextControl) this.TextInputPassword).GetText() == ((TextControl) this.TextInputConfirm).GetText();
       this.LabelConfirmD.SetTextColor(!num2 ? RegistrationMenu.ErrorColor : RegistrationMenu.OkColor);
       bool num3 = this.IsEmailValid();
       this.LabelEmailD.SetTextColor(!num3 ? RegistrationMenu.ErrorColor : RegistrationMenu.OkColor);
@@ -284,13 +284,13 @@ namespace App.Registration
 
     protected bool IsNicknameValid()
     {
-      string input = ((TextControl) this.TextInputNickname).GetChildren();
+      string input = ((TextControl) this.TextInputNickname).GetText();
       bool flag = false;
       if (input != null)
       {
         flag = Regex.IsMatch(input, "^[A-Za-z0-9_]{3,13}$");
       }
-      return flag && this.TextInputNickname.GetBottom();
+      return flag && this.TextInputNickname.HasValidLength();
     }
 
     private void OnInfoButtonClick(Button m)

@@ -150,10 +150,10 @@ namespace App.Screens
             if (value <= healthRequired)
             {
                 float t = (float)value / (float)healthRequired;
-                this.ImageFill.tintColor = Color.Lerp(this.LabelColor0.GetQualifiedId(), this.LabelColor10.GetQualifiedId(), t);
+                this.ImageFill.tintColor = Color.Lerp(this.LabelColor0.GetTextColor(), this.LabelColor10.GetTextColor(), t);
                 return;
             }
-            this.ImageFill.tintColor = this.LabelColor100.GetQualifiedId();
+            this.ImageFill.tintColor = this.LabelColor100.GetTextColor();
         }
 
         public override void HandleBackPressed(ref bool cancel)

@@ -137,7 +137,7 @@ namespace App.Screens
 		protected override void RefreshProfileUi()
 		{
 			base.RefreshProfileUi();
-			this.LabelUsernameWallet.SetText(this.LabelUsername.GetChildren());
+			this.LabelUsernameWallet.SetText(this.LabelUsername.GetText());
 		}
 		
 		protected void ApplyGameMode(Magic.Game.Common.User.GameMode mode)

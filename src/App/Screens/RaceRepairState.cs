@@ -99,7 +99,7 @@ namespace App.Screens
                     this.ImageStatus.SetTexture(AssetBundleManager.LoadTrackedAsset(this, "Gui/Textures/RepairBarWarning.png") as UnityEngine.Texture2D);
                 }
                 float t = ((float) num2) / ((float) num3);
-                this.ImageFill.tintColor = UnityEngine.Color.Lerp(this.LabelColor0.GetQualifiedId(), this.LabelColor10.GetQualifiedId(), t);
+                this.ImageFill.tintColor = UnityEngine.Color.Lerp(this.LabelColor0.GetTextColor(), this.LabelColor10.GetTextColor(), t);
             }
             else
             {
@@ -107,7 +107,7 @@ namespace App.Screens
                 {
                     this.ImageStatus.SetTexture(AssetBundleManager.LoadTrackedAsset(this, "Gui/Textures/RepairBarOk.png") as UnityEngine.Texture2D);
                 }
-                this.ImageFill.tintColor = this.LabelColor100.GetQualifiedId();
+                this.ImageFill.tintColor = this.LabelColor100.GetTextColor();
             }
         }
 

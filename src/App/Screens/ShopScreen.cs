@@ -180,7 +180,7 @@ namespace App.Screens
 		protected override void RefreshProfileView()
 		{
 			base.RefreshProfileView();
-			this.LabelUsernameWallet.SetText(this.LabelUsername.GetChildren());
+			this.LabelUsernameWallet.SetText(this.LabelUsername.GetText());
 		}
 
 		private void CompletePurchase()

@@ -110,7 +110,7 @@ public class RadioButtonAction : TimedCheck
 
         if (this._Button != null && ((Magic.Gui.Unity.Controls.Control)this._Button).IsEffectivelyEnabled() && this._Button.isVisible)
         {
-            this._Button.SetEnabled(!this._Button.GetBottom());
+            this._Button.SetEnabled(!this._Button.IsSelected());
 
             if (this._Button.OnClick != null)
                 this._Button.OnClick(this._Button);

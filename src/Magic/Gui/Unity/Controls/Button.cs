@@ -103,7 +103,7 @@ namespace Magic.Gui.Unity.Controls
 
         public override Vector2 GetContentOffset()
         {
-            return style.CalcSize(new GUIContent(GetChildren()));
+            return style.CalcSize(new GUIContent(GetText()));
         }
 
         public override void DrawDebugOutline()
@@ -150,7 +150,7 @@ namespace Magic.Gui.Unity.Controls
             ShadowStyle.normal.background = ShadowStyle.hover.background =
                     ShadowStyle.active.background = null;
 
-            string text = GetChildren();
+            string text = GetText();
             float[] offsetX = { -1, -1, 0, 1, 1, 1, 0, -1 };
             float[] offsetY = { 0, -1, -1, -1, 0, 1, 1, 1 };
             for (int i = 0; i < offsetX.Length; i++)
@@ -169,7 +169,7 @@ namespace Magic.Gui.Unity.Controls
                 if (DisabledStyle != null)
                 {
                     GUI.enabled = true;
-                    GUI.Box(bounds, GetChildren(), DisabledStyle);
+                    GUI.Box(bounds, GetText(), DisabledStyle);
                     return;
                 }
                 
@@ -177,15 +177,15 @@ namespace Magic.Gui.Unity.Controls
             if (isOccluded)
             {
                 GUI.enabled = true;
-                GUI.Label(bounds, GetChildren(), style);
+                GUI.Label(bounds, GetText(), style);
                 ApplyFocusStyle(style);
                 return;
             }
             GUI.enabled = GUI.enabled && !ServiceLocator.IsInputBlocked();
             GUI.SetNextControlName(GetId());
             bool buttonPress = ((!AutoRepeat) ?
-                GUI.Button(bounds, new GUIContent(GetChildren(), tooltipText), base.ApplyFocusStyle(style))
-                : GUI.RepeatButton(bounds, new GUIContent(GetChildren(), tooltipText), base.ApplyFocusStyle(style)));
+                GUI.Button(bounds, new GUIContent(GetText(), tooltipText), base.ApplyFocusStyle(style))
+                : GUI.RepeatButton(bounds, new GUIContent(GetText(), tooltipText), base.ApplyFocusStyle(style)));
                 
             ApplyFocusStyle(style);
             if (buttonPress && !ServiceLocator.IsClickHandled())

@@ -108,12 +108,12 @@ namespace Magic.Gui.Unity.Controls
             if (isOccluded)
             {
                 GUI.enabled = true;
-                GUI.Label(bounds, GetChildren(), mSelected ? CheckStyle : style);
+                GUI.Label(bounds, GetText(), mSelected ? CheckStyle : style);
                 return;
             }
 
             // Update control
-            bool lSelected = GUI.Toggle(bounds, CanDrawDebugBox, new GUIContent(GetChildren(), tooltipText), style);
+            bool lSelected = GUI.Toggle(bounds, CanDrawDebugBox, new GUIContent(GetText(), tooltipText), style);
 
             if (!ServiceLocator.IsClickHandled())
             {

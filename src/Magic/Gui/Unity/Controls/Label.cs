@@ -23,14 +23,14 @@ namespace Magic.Gui.Unity.Controls
 		
 		public override Vector2 GetContentOffset()
 		{
-			return this.style.CalcSize(new GUIContent (this.GetChildren()));
+			return this.style.CalcSize(new GUIContent (this.GetText()));
 		}
 		
 		public override void DrawDebugOutline()
 		{
 			base.DrawDebugOutline();
 			
-			GUI.Label(this.bounds, new GUIContent(this.GetChildren(), this.tooltipText), this.style);
+			GUI.Label(this.bounds, new GUIContent(this.GetText(), this.tooltipText), this.style);
 		}
 		
 		public static Control CreateLabel(ServiceLocator application, XmlNode data)

@@ -48,7 +48,7 @@ namespace Magic.Gui.Unity.Controls
 		//
 		
 		// whether this radio button is selected
-		public new bool GetBottom()
+		public bool IsSelected()
 		{
 			return this._isSelected;
 		}
@@ -73,28 +73,28 @@ namespace Magic.Gui.Unity.Controls
 				if (this.DisabledStyle != null)
 				{
 					GUI.enabled = true;
-					GUI.Box(this.bounds, this.GetChildren(), this.DisabledStyle);
+					GUI.Box(this.bounds, this.GetText(), this.DisabledStyle);
 					return;
 				}
 			}
 			if (this.isOccluded)
 			{
 				GUI.enabled = true;
-				GUI.Label(this.bounds, this.GetChildren(), this.style);
+				GUI.Label(this.bounds, this.GetText(), this.style);
 				this.ApplyFocusStyle(this.style);
 				return;
 			}
 			GUI.enabled = (GUI.enabled && !ServiceLocator.IsInputBlocked());
 			GUI.SetNextControlName(this.GetId());
-			bool x = GUI.Button(this.bounds, new GUIContent(this.GetChildren(), this.tooltipText), !this.GetBottom() ? ((Control)this).ApplyFocusStyle(this.style) : this._selectedStyle);
+			bool x = GUI.Button(this.bounds, new GUIContent(this.GetText(), this.tooltipText), !this.IsSelected() ? ((Control)this).ApplyFocusStyle(this.style) : this._selectedStyle);
 			this.ApplyFocusStyle(this.style);
 			
 			if (x && !ServiceLocator.IsClickHandled())
 			{
-				bool forceTrigger = (x && (!this.GetBottom())) || this.IsFirstInGroup;
+				bool forceTrigger = (x && (!this.IsSelected())) || this.IsFirstInGroup;
 				if (forceTrigger || (ActionQueue.PendingAction != null && this.IsMouseOver()))
 				{
-					this.SetEnabled(!this.GetBottom());
+					this.SetEnabled(!this.IsSelected());
 
 					if (this.OnClick != null)
 					{
@@ -178,7 +178,7 @@ namespace Magic.Gui.Unity.Controls
 			foreach (Control child in root.GetChildren())
 			{
 				RadioButton radioButton = child as RadioButton;
-				if (radioButton != null && radioButton != this && radioButton.GetBottom())
+				if (radioButton != null && radioButton != this && radioButton.IsSelected())
 				{
 					if (radioButton.GroupName == this.GroupName)
 					{

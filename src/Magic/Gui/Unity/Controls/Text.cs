@@ -42,7 +42,7 @@ namespace Magic.Gui.Unity.Controls
 
 		protected override void OnPositionChanged(int numberOfParents, int numberOfSiblings, bool isChild = false)
 		{
-			IsEffectivelyEnabled();
+			ScaleFontToBounds();
 			CalculateAutoHeight();
 			base.OnPositionChanged(numberOfParents, numberOfSiblings, isChild);
 		}
@@ -64,7 +64,7 @@ namespace Magic.Gui.Unity.Controls
 
 		public override void SetText(string t)
 		{
-			if (GetChildren() != t)
+			if (GetText() != t)
 			{
 				base.SetText(t);
 				if (CalculateAutoHeight())
@@ -91,9 +91,9 @@ namespace Magic.Gui.Unity.Controls
 
 		private bool CalculateAutoHeight()
 		{
-			if (!string.IsNullOrEmpty(GetChildren()) && !string.IsNullOrEmpty(_autoHeightAlignment))
+			if (!string.IsNullOrEmpty(GetText()) && !string.IsNullOrEmpty(_autoHeightAlignment))
 			{
-				float height = style.CalcHeight(new GUIContent(GetChildren()), bounds.width) - bounds.height;
+				float height = style.CalcHeight(new GUIContent(GetText()), bounds.width) - bounds.height;
 				if (height != 0)
 				{
 					if (_autoHeightAlignment == "top")

@@ -104,7 +104,7 @@ namespace Magic.Gui.Unity.Controls
                 }
                 if (!string.IsNullOrEmpty(initText))
                 {
-                    SetId(initText);
+                    StoreText(initText);
                 }
             }
         }
@@ -119,17 +119,17 @@ namespace Magic.Gui.Unity.Controls
             style.fontSize = fontSize;
         }
 
-        public new int GetBottom()
+        public int GetFontSize()
         {
             return fontSize;
         }
 
-        public new string GetChildren()
+        public string GetText()
         {
             return text;
         }
 
-        protected new void SetId(string sText)
+        protected void StoreText(string sText)
         {
             text = sText;
         }
@@ -141,26 +141,26 @@ namespace Magic.Gui.Unity.Controls
             {
                 AdjustFontSize();
                 style.fontSize = fontSize;
-                IsEffectivelyEnabled();
+                ScaleFontToBounds();
             }
         }
 
         protected override void OnPositionChanged(int numberOfParents, int numberOfSiblings, bool isChild = false)
         {
-            IsEffectivelyEnabled();
+            ScaleFontToBounds();
             base.OnPositionChanged(numberOfParents, numberOfSiblings, isChild);
         }
 
         public override void RefreshTooltip(bool clipped)
         {
             base.RefreshTooltip(clipped);
-            if (clipped || string.IsNullOrEmpty(GetChildren()))
+            if (clipped || string.IsNullOrEmpty(GetText()))
             {
-                SetId(Localization.GetOrDefault(base.GetQualifiedId(), null) ?? Localization.GetOrDefault(GetId(), null) ?? GetChildren());
+                StoreText(Localization.GetOrDefault(base.GetQualifiedId(), null) ?? Localization.GetOrDefault(GetId(), null) ?? GetText());
             }
         }
 
-        public new void IsEffectivelyEnabled()
+        public void ScaleFontToBounds()
         {
             if (scaleFont && !isFirstLayout)
             {
@@ -176,7 +176,7 @@ namespace Magic.Gui.Unity.Controls
             }
         }
 
-        public new Color GetQualifiedId()
+        public Color GetTextColor()
         {
             return style.normal.textColor;
         }
@@ -197,7 +197,7 @@ namespace Magic.Gui.Unity.Controls
             if (scaleFont)
             {
                 style.fontStyle = fontStyle;
-                IsEffectivelyEnabled();
+                ScaleFontToBounds();
             }
             else
             {
@@ -207,7 +207,7 @@ namespace Magic.Gui.Unity.Controls
 
         public virtual void SetText(string text)
         {
-            SetId(text);
+            StoreText(text);
         }
 
         private void AdjustFontSize()

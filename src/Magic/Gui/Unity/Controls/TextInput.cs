@@ -118,7 +118,7 @@ namespace Magic.Gui.Unity.Controls
             if (isOccluded)
             {
                 GUI.enabled = true;
-                GUI.Label(bounds, GetChildren(), style);
+                GUI.Label(bounds, GetText(), style);
                 return;
             }
             Color? originalCursorColor = null;
@@ -132,13 +132,13 @@ namespace Magic.Gui.Unity.Controls
                 GUI.skin.settings.selectionColor = _selectionColor ?? GUI.skin.settings.selectionColor;
             }
 
-            if (GetChildren() == null)
+            if (GetText() == null)
             {
-                SetId(string.Empty);
+                StoreText(string.Empty);
             }
             GUI.SetNextControlName(GetId());
-            var text = displayAsPassword ? GUI.PasswordField(bounds, GetChildren(), '*', ApplyFocusStyle(style)) :
-                GUI.TextField(bounds, GetChildren(), ApplyFocusStyle(style));
+            var text = displayAsPassword ? GUI.PasswordField(bounds, GetText(), '*', ApplyFocusStyle(style)) :
+                GUI.TextField(bounds, GetText(), ApplyFocusStyle(style));
 
             if (_initControl)
             {
@@ -150,19 +150,19 @@ namespace Magic.Gui.Unity.Controls
                 _textEditor.selectPos = _selectingTextInstantlyRightIndex;
             }
 
-            if (text != GetChildren())
+            if (text != GetText())
             {
                 _position = text.Length;
                 _selectingTextInstantlyRightIndex = text.Length;
-                SetId(text);
+                StoreText(text);
                 if (!_focusedInputId.HasValue)
                 {
                     _focusedInputId = GUIUtility.keyboardControl;
                 }
                 OnConstrain();
-                if (GetChildren() != null && GetChildren().Length > maxChars)
+                if (GetText() != null && GetText().Length > maxChars)
                 {
-                    SetId(GetChildren().Substring(0, maxChars));
+                    StoreText(GetText().Substring(0, maxChars));
                 }
             }
             else if (_focusedInputId.HasValue && (GUIUtility.keyboardControl != _focusedInputId || !_focusedInputId.HasValue))
@@ -239,9 +239,9 @@ namespace Magic.Gui.Unity.Controls
             return new TextInput(locator, node);
         }
 
-        public new bool GetBottom()
+        public bool HasValidLength()
         {
-            return GetChildren() != null && GetChildren().Length >= minChars && GetChildren().Length <= maxChars;
+            return GetText() != null && GetText().Length >= minChars && GetText().Length <= maxChars;
         }
 
         public void SetEnterButton(Button button)
@@ -254,39 +254,39 @@ namespace Magic.Gui.Unity.Controls
 
         private void OnConstrain()
         {
-            if (!string.IsNullOrEmpty(GetChildren()))
+            if (!string.IsNullOrEmpty(GetText()))
             {
                 if (constraint == "digits")
                 {
-                    SetId(Regex.Replace(GetChildren(), @"\D", string.Empty));
+                    StoreText(Regex.Replace(GetText(), @"\D", string.Empty));
                 }
                 else if (constraint == "nickname")
                 {
-                    var matchNickname = !Regex.IsMatch(GetChildren(), @"[^0-9a-zA-Z_]");
+                    var matchNickname = !Regex.IsMatch(GetText(), @"[^0-9a-zA-Z_]");
                     if (!matchNickname)
                     {
-                        SetId(Regex.Replace(GetChildren(), @"[^0-9a-zA-Z_]", string.Empty));
+                        StoreText(Regex.Replace(GetText(), @"[^0-9a-zA-Z_]", string.Empty));
                     }
                 }
                 else if (constraint == "email")
                 {
-                    var match = !Regex.IsMatch(GetChildren(), @"[^0-9a-zA-Z_@.\-]");
+                    var match = !Regex.IsMatch(GetText(), @"[^0-9a-zA-Z_@.\-]");
                     if (!match)
                     {
-                        SetId(Regex.Replace(GetChildren(), @"[^0-9a-zA-Z_@.\-]", string.Empty));
+                        StoreText(Regex.Replace(GetText(), @"[^0-9a-zA-Z_@.\-]", string.Empty));
                     }
                 }
                 else if (constraint == "zip")
                 {
-                    var match = !Regex.IsMatch(GetChildren(), @"[^0-9a-zA-Z \-]");
+                    var match = !Regex.IsMatch(GetText(), @"[^0-9a-zA-Z \-]");
                     if (!match)
                     {
-                        SetId(Regex.Replace(GetChildren(), @"[^0-9a-zA-Z \-]", string.Empty));
+                        StoreText(Regex.Replace(GetText(), @"[^0-9a-zA-Z \-]", string.Empty));
                     }
                 }
                 else
                 {
-                    SetId(GetChildren().Replace("\n", string.Empty));
+                    StoreText(GetText().Replace("\n", string.Empty));
                 }
             }
         }
