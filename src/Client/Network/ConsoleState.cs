@@ -141,7 +141,7 @@ namespace Client.Network
 
 		private void SetWordWrap(bool newValue)
 		{
-			Text.SetEnabled(wordWrap = newValue);
+			Text.SetWordWrap(wordWrap = newValue);
 			lastMessageCount = -1;
 			ButtonWordWrap.SetText(!newValue ? "Wordwrap-" : "Wordwrap+");
 		}

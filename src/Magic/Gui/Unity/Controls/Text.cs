@@ -15,7 +15,7 @@ namespace Magic.Gui.Unity.Controls
 
 		private Text(ServiceLocator locator, XmlNode node) : base(locator, node, "label")
 		{
-			SetEnabled(true);
+			SetWordWrap(true);
 			GuiReader.TryGetAttribute(node, "autoHeight", out _autoHeightAlignment, String.Empty);
 			GuiReader.TryGetBool(node, "expandParent", out _expandParent, false);
 			GuiReader.TryGetAttribute(node, "expandParentUntil", out _expandParentUntil, String.Empty);
@@ -84,7 +84,7 @@ namespace Magic.Gui.Unity.Controls
 			return new Text(locator, node);
 		}
 
-		public new void SetEnabled(bool wordWrap)
+		public void SetWordWrap(bool wordWrap)
 		{
 			style.wordWrap = wordWrap;
 		}
