@@ -186,7 +186,7 @@ namespace App.Achievements
 				canvas.SetX(i * canvas.GetBounds().width);
 			}
 			this.swipeNavigator.Activate();
-			this.swipeNavigator.GetAxisSize(this.groups[0].Canvas);
+			this.swipeNavigator.SnapToContent(this.groups[0].Canvas);
 		}
 
 		public void Refresh()

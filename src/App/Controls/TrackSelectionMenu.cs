@@ -1183,7 +1183,7 @@ namespace App.Controls
                 foreach (var track in page.Tracks.Where(tc => tc.TrackName.Equals(name)))
                 {
                     SelectedTrack = track;
-                    m_TrackSwipe.GetAxisSize(page.Canvas);
+                    m_TrackSwipe.SnapToContent(page.Canvas);
                     if (SelectedTrack.RadioButton != null)
                         SelectedTrack.RadioButton.SetEnabled(true);
                     RefreshTournamentPanel();
@@ -1198,7 +1198,7 @@ namespace App.Controls
                 if (!page.Tracks.Contains(track))
                     continue;
 
-                m_TrackSwipe.GetAxisSize(page.Canvas);
+                m_TrackSwipe.SnapToContent(page.Canvas);
                 SelectedTrack = track;
                 if (SelectedTrack.RadioButton != null) SelectedTrack.RadioButton.SetEnabled(true);
 

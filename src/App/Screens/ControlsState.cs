@@ -123,7 +123,7 @@ namespace App.Screens
             this.CanvasSensitivity.isVisible = (this.CanvasCamTilt.isVisible = flag);
             this.camTiltAlpha = ((!flag) ? 0 : 1);
 
-            this.swipe.GetAxisSize(current.Canvas);
+            this.swipe.SnapToContent(current.Canvas);
             this.UpdateSelectedScheme();
         }
 

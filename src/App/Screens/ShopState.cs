@@ -402,7 +402,7 @@ namespace App.Screens
         u = this.getStartPage();
       }
 
-      this.swipe.GetAxisSize(u.Canvas);
+      this.swipe.SnapToContent(u.Canvas);
     }
 
     private void initialize()

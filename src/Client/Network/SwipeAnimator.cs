@@ -79,7 +79,7 @@ namespace Client.Network
             }
         }
 
-        public new bool CurrentPhase()
+        public bool IsAllContentVisible()
         {
             return allContentVisible;
         }
@@ -128,7 +128,7 @@ namespace Client.Network
                 var newPos = contentOrigin.x + currentState.delta.x + offset;
                 if (contents.Count > 0)
                 {
-                    var viewportPos = GetAxisPosition(viewport);
+                    var viewportPos = GetAnchorPosition(viewport);
                     var last = contents[contents.Count - 1];
                     var firstPos = base.GetAxisPosition(contents[0]);
                     var lastEnd = base.GetAxisPosition(last) + base.GetAxisSize(last);
@@ -181,8 +181,8 @@ namespace Client.Network
         protected override void AnimateSnap(float deltaTime)
         {
             base.AnimateSnap(deltaTime);
-            var viewportPos = GetAxisPosition(viewport);
-            var targetPos = GetAxisPosition(snapTarget);
+            var viewportPos = GetAnchorPosition(viewport);
+            var targetPos = GetAnchorPosition(snapTarget);
             var distance = viewportPos - targetPos;
             if (Mathf.Abs(distance) <= 0.5f)
             {
@@ -256,7 +256,7 @@ namespace Client.Network
             return objectDiff;
         }
 
-        protected new float GetAxisPosition(Control control)
+        protected float GetAnchorPosition(Control control)
         {
             float position = base.GetAxisPosition(control);
             var size = base.GetAxisSize(control);
@@ -371,7 +371,7 @@ namespace Client.Network
             }
         }
 
-        public new void GetAxisSize(Control target)
+        public void SnapToContent(Control target)
         {
             if (target == null)
             {
@@ -485,13 +485,13 @@ namespace Client.Network
         {
             var viewStart = base.GetAxisPosition(viewport);
             var viewEnd = viewStart + base.GetAxisSize(viewport);
-            var viewAnchor = GetAxisPosition(viewport);
+            var viewAnchor = GetAnchorPosition(viewport);
             allContentVisible = true;
             foreach (Control item in contents)
             {
                 var itemStart = base.GetAxisPosition(item);
                 var itemEnd = itemStart + base.GetAxisSize(item);
-                var itemAnchor = GetAxisPosition(item);
+                var itemAnchor = GetAnchorPosition(item);
                 if (itemEnd < viewStart || itemStart > viewEnd)
                 {
                     item.isVisible = false;
@@ -555,7 +555,7 @@ namespace Client.Network
                 {
                     if (AutoSnap && touched != contents[currentIndex])
                     {
-                        GetAxisSize(touched);
+                        SnapToContent(touched);
                         return;
                     }
                 }
