@@ -8,22 +8,22 @@ namespace Geometry
 {
 		public class MenuStack : ServiceLocator
 		{
-			private List<ServiceLocator> m_splashScreenStack;
+			private List<ServiceLocator> m_screenStack;
 
 			public List<ServiceLocator> GetMenuStack()
 			{
-				return this.m_splashScreenStack;
+				return this.m_screenStack;
 			}
 
 			public override void Awake()
 			{
 				base.Awake();
-				this.m_splashScreenStack = new List<ServiceLocator>();
+				this.m_screenStack = new List<ServiceLocator>();
 			}
 
 			public void HideAll()
 			{
-				using (List<ServiceLocator>.Enumerator enumerator = this.m_splashScreenStack.GetEnumerator())
+				using (List<ServiceLocator>.Enumerator enumerator = this.m_screenStack.GetEnumerator())
 				{
 					while (enumerator.MoveNext())
 					{
@@ -35,24 +35,23 @@ namespace Geometry
 
 			public void Push(ServiceLocator screen)
 			{
-				bool flag = true;
 				if (!screen.BlocksInput)
 				{
 					this.HideAll();
 				}
-				if (!this.m_splashScreenStack.Contains(screen))
+				if (!this.m_screenStack.Contains(screen))
 				{
-					this.m_splashScreenStack.Add(screen);
+					this.m_screenStack.Add(screen);
 				}
-				this.SetVisible(screen, flag);
+				this.SetVisible(screen, true);
 			}
 
 			public void Pop(ServiceLocator screen)
 			{
-				this.m_splashScreenStack.Remove(screen);
-				if (this.m_splashScreenStack.Count > 0)
+				this.m_screenStack.Remove(screen);
+				if (this.m_screenStack.Count > 0)
 				{
-					this.SetVisible(this.m_splashScreenStack[this.m_splashScreenStack.Count - 1], true);
+					this.SetVisible(this.m_screenStack[this.m_screenStack.Count - 1], true);
 				}
 			}
 
