@@ -613,7 +613,7 @@ namespace App.Achievements
 
             CanvasSwipe.RefreshLayout();
 
-            CanvasSwipe.SetBottom(Hold);
+            CanvasSwipe.UpdateScrollExtents(Hold);
 
             for (var I2 = 0; I2 < PoolCanvasGroup.Count; I2++)
             {
@@ -627,7 +627,7 @@ namespace App.Achievements
 
             CanvasGroupSwipe.RefreshLayout();
 
-            CanvasGroupSwipe.SetBottom(Hold);
+            CanvasGroupSwipe.UpdateScrollExtents(Hold);
         }
 
         private void InitSwipe()

@@ -78,7 +78,7 @@ namespace Client.Network
 				if (lastMessageCount == 0)
 				{
 					Text.SetText(string.Empty);
-					CanvasText.Unfocus();
+					CanvasText.ScrollToTop();
 				}
 				else
 				{

@@ -233,7 +233,7 @@ namespace Magic.Gui.Unity.Controls
                 var brDiff = br - new Vector2(bounds.x + bounds.width, bounds.y + bounds.height);
                 ExpandBounds(tlDiff, brDiff, true, string.Empty);
             }
-            GetBottom();
+            UpdateScrollExtents();
             if (_buttonEsc == null && !string.IsNullOrEmpty(_cameraEsc)) {
                 _buttonEsc = GetRoot().GetControlById<Button>(_cameraEsc);
                 if (_buttonEsc == null) {
@@ -288,7 +288,7 @@ namespace Magic.Gui.Unity.Controls
         }
 
 
-        public new void Focus() {
+        public void ScrollToBottom() {
             if (!_isFullyScrollable) return;
             var outerMin = new Vector2(float.MinValue, float.MinValue);
             var outerMax = new Vector2(float.MaxValue, float.MaxValue);
@@ -297,7 +297,7 @@ namespace Magic.Gui.Unity.Controls
         }
 
 
-        public new void Unfocus() {
+        public void ScrollToTop() {
             if (!_isFullyScrollable) return;
             var outerMin = new Vector2(float.MinValue, float.MinValue);
             var outerMax = new Vector2(float.MaxValue, float.MaxValue);
@@ -306,12 +306,12 @@ namespace Magic.Gui.Unity.Controls
         }
 
 
-        public new void GetBottom() {
-            SetBottom(null);
+        public void UpdateScrollExtents() {
+            UpdateScrollExtents(null);
         }
 
 
-        public void SetBottom(Vector2? scrollTo) {
+        public void UpdateScrollExtents(Vector2? scrollTo) {
             if (!Scrolling) return;
             var outerMin = new Vector2(float.MinValue, float.MinValue);
             var outerMax = new Vector2(float.MaxValue, float.MaxValue);

@@ -56,7 +56,7 @@ namespace Magic.Gui.Unity.Controls
 			var canvas = current as Canvas;
 			if (canvas != null && canvas.Scrolling)
 			{
-				canvas.GetBottom();
+				canvas.UpdateScrollExtents();
 				return;
 			}
 			CalculateAutoHeight(current.GetParent());
