@@ -155,7 +155,7 @@ namespace App.Flow
 			}
 			waiting = false;
 
-			if (transfer.IsCompleted)
+			if (transfer.IsCanceled)
 			{
 				canceled = true;
 				OnFinish();

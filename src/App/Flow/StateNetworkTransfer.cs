@@ -46,7 +46,7 @@ namespace App.Flow {
 
 		private RequestBatch commandQueue;
 
-		private bool isCompleted;
+		private bool isCanceled;
 
 		private bool isWaiting;
 
@@ -62,10 +62,10 @@ namespace App.Flow {
 			private set { commandQueue = value; }
 			}
 
-		public bool IsCompleted
+		public bool IsCanceled
 			{
-			get { return isCompleted; }
-			private set { isCompleted = value; }
+			get { return isCanceled; }
+			private set { isCanceled = value; }
 			}
 
 		public bool IsWaiting
@@ -126,7 +126,7 @@ namespace App.Flow {
 			this.SetTransitioning(true);
 
 			BlocksInput = false;
-			this.IsCompleted = false;
+			this.IsCanceled = false;
 
 			cancelAction = OnCancel;
 
@@ -486,7 +486,7 @@ namespace App.Flow {
 			CloseSession();
 
 			IsTransferring = true;
-			IsCompleted = true;
+			IsCanceled = true;
 
 			Finish();
 			}
@@ -496,7 +496,7 @@ namespace App.Flow {
 			CloseSession();
 
 			IsTransferring = true;
-			IsCompleted = true;
+			IsCanceled = true;
 
 			Get<UpdateManager>().InvalidateVersion();
 
