@@ -20,7 +20,7 @@ public class ModeMenu : LightmapTransfer.ServiceLocator
 	public override void HandleMessage(Configuration.GameMessage m)
 	{
 		App.Flow.LoadingStatus loading = m as App.Flow.LoadingStatus;
-		if (loading != null && loading.aG() && pendingLoadAction != null) {
+		if (loading != null && loading.IsCanceled() && pendingLoadAction != null) {
 			pendingLoadAction();
 			pendingLoadAction = null;
 		}
@@ -116,8 +116,8 @@ public class ModeMenu : LightmapTransfer.ServiceLocator
 	{
 		AssetStreaming.AssetBundleManager.ReleaseOwnerAssets(this);
 		App.Flow.LoadingStatus loading = Get<App.Flow.LoadingStatus>();
-		loading.alb = true;
+		loading.CanCancel = true;
 		AddChild(loading);
-		loading.alc = false;
+		loading.Canceled = false;
 	}
 }

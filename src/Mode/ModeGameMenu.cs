@@ -34,7 +34,7 @@ public class ModeGameMenu : ModeMenu
 
     public override void ContinueToPlay()
     {
-        ServiceLocator.Get<LoadingStatus>().alb = true;
+        ServiceLocator.Get<LoadingStatus>().CanCancel = true;
         base.ContinueToPlay();
     }
 

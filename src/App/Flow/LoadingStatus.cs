@@ -20,12 +20,12 @@ namespace App.Flow
 		/// <summary>
 		/// The loading may be cancelled (the cancel canvas shows).
 		/// </summary>
-		public bool alb;
+		public bool CanCancel;
 
 		/// <summary>
 		/// The loading was cancelled; reset when a loading starts.
 		/// </summary>
-		public bool alc;
+		public bool Canceled;
 
 		/// <summary>
 		/// The state that a friend duel returns to after the race.
@@ -47,9 +47,9 @@ namespace App.Flow
 		/// <summary>
 		/// True if the loading was cancelled.
 		/// </summary>
-		public bool aG()
+		public bool IsCanceled()
 		{
-			return alc;
+			return Canceled;
 		}
 
 		/// <summary>
@@ -71,11 +71,11 @@ namespace App.Flow
 		{
 			base.OnEnter();
 			bannerShown = false;
-			alc = false;
+			Canceled = false;
 			SetScreenState(Magic.Gui.Unity.Reader.GuiReader.LoadGui(this, "StateLoading", null));
 			if (CanvasCancelLoading != null)
 			{
-				CanvasCancelLoading.isVisible = alb;
+				CanvasCancelLoading.isVisible = CanCancel;
 			}
 			if (ButtonCancelLoading != null)
 			{
@@ -86,7 +86,7 @@ namespace App.Flow
 		public override void OnExit()
 		{
 			base.OnExit();
-			alb = false;
+			CanCancel = false;
 		}
 
 		public override void OnUpdate()
@@ -106,7 +106,7 @@ namespace App.Flow
 
 		private void OnCancelClicked(Button button)
 		{
-			alc = true;
+			Canceled = true;
 			NextState();
 		}
 	}
