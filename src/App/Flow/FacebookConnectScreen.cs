@@ -42,8 +42,8 @@ namespace App.Flow
 					{
 						Magic.Game.Common.Profile.XmlProfile mypf = Get<ProfileManager>().GetCurrentProfile();
 
-						mypf.Player.SocialNetworkType = 2; // facebook
-						mypf.Player.SocialId = p.GetErrorCode();
+						mypf.Player.SocialNetworkType = (int)Magic.Game.Common.Profile.SocialNetworkType.FACEBOOK;
+						mypf.Player.SocialId = p.GetFacebookId();
 						mypf.Player.SocialName = meName;
 
 						Get<ProfileManager>().Save();
@@ -88,7 +88,7 @@ namespace App.Flow
 			Magic.Game.Common.Profile.XmlProfile mypf = Get<ProfileManager>().GetCurrentProfile();
 			mypf.Player.SocialId = string.Empty;
 			mypf.Player.SocialName = string.Empty;
-			mypf.Player.SocialNetworkType = -1;
+			mypf.Player.SocialNetworkType = (int)Magic.Game.Common.Profile.SocialNetworkType.NONE;
 			base.OnLoginError();
 		}
 

@@ -18,7 +18,7 @@ namespace App.Requests
             this.AddParameter("fbname", text);
         }
 
-		public new string GetErrorCode()
+		public string GetFacebookId()
 		{
 			return this.m_facebookId;
 		}
@@ -28,7 +28,7 @@ namespace App.Requests
 			this.m_facebookId = value;
 		}
 
-		public new string GetErrorMessage()
+		public string GetFacebookName()
 		{
 			return this.m_facebookName;
 		}
