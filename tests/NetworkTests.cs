@@ -143,7 +143,7 @@ namespace Tests
 			GhostserverProtocol protocol = Connect(Url, "bert", "pass1");
 
 			Assert.True(protocol.IsConnected());
-			Assert.True(protocol.Name());
+			Assert.True(protocol.HasSession());
 			Assert.Equal("bert", protocol.Title);
 			Assert.Empty(probe.Events.OfType<ErrorMessage>());
 		}
@@ -157,7 +157,7 @@ namespace Tests
 			ErrorMessage error = probe.Events.OfType<ErrorMessage>().Single();
 			Assert.Equal(ClientCommand.ErrorCodes.ERROR_WRONGPASSWORD, error.ErrorCode);
 			Assert.False(protocol.IsConnected());
-			Assert.False(protocol.Name());
+			Assert.False(protocol.HasSession());
 		}
 
 		[Fact]

@@ -152,7 +152,7 @@ namespace Circuits
                         {
                             this.requestPhase = 1;
                             l.FindFirstFailed().GetResponseValue(0, out sessionId);
-                            if (!this.Name())
+                            if (!this.HasSession())
                             {
                                 Global.LogErrorCategory(LogCat.NETWORK, "Network error: could not get session id");
                                 l.SetError(RequestBatch.Error.ERROR_PROTOCOL);
@@ -177,14 +177,14 @@ namespace Circuits
                                     if (activeRequest == null)
                                     {
                                         activeRequest = new RequestBatch();
-                                        this.GetOwner();
+                                        this.ResendActiveRequest();
                                         return;
                                     }
                                 }
                                 if (activeRequest != null)
                                 {
                                     Global.LogCategoryMessage(LogCat.NETWORK, "resending request for second login phase");
-                                    this.GetOwner();
+                                    this.ResendActiveRequest();
                                     return;
                                 }
                             }
@@ -225,7 +225,7 @@ namespace Circuits
             if (this.active)
             {
                 connectRequest = new RequestBatch();
-                AuthorizeCommand l = this.CreateRequest(0);
+                AuthorizeCommand l = this.CreateAuthorizeCommand(0);
                 requestPhase = 1;
                 connectRequest.Add(l);
                 string m = this.SerializeRequest(connectRequest);
@@ -251,7 +251,7 @@ namespace Circuits
 
                 base.GetOwner().ResetRequest();
 
-                this.GetOwner();
+                this.ResendActiveRequest();
                 return;
             }
             Global.LogErrorCategory(LogCat.NETWORK, "retrying last request: ERROR");
@@ -288,7 +288,7 @@ namespace Circuits
             }
             if (currentState == ProtocolState.CONNECTED)
             {
-                this.IsConnected();
+                this.SendNextQueued();
             }
         }
 
@@ -302,7 +302,7 @@ namespace Circuits
             if (this.active)
             {
                 RequestBatch l = new RequestBatch();
-                l.Add(CreateRequest(sessionId));
+                l.Add(CreateAuthorizeCommand(sessionId));
                 if (k.GetCount() > 0)
                 {
                     Global.LogCategoryMessage(LogCat.NETWORK, "adding " + k.GetCount() + " commands to session request");
@@ -408,7 +408,7 @@ namespace Circuits
             }
         }
 
-        protected string SendError(ClientCommand k)
+        protected string SerializeCommand(ClientCommand k)
         {
             string l = "command=" + k.GetCommandName();
             for (int m = 0; m < k.GetParameterNames().Count; m++)
@@ -419,7 +419,7 @@ namespace Circuits
             return l;
         }
 
-        public AuthorizeCommand CreateRequest(int k)
+        public AuthorizeCommand CreateAuthorizeCommand(int k)
         {
 			return new AuthorizeCommand(this.ServerHost, this.ServerPath, this.Title, this.Subtitle, this.Nickname, k, this.requestPhase, this.Credit);
         }
@@ -449,7 +449,7 @@ namespace Circuits
             }
         }
 
-        public bool Name()
+        public bool HasSession()
         {
             return this.sessionId != 0;
         }
@@ -463,7 +463,7 @@ namespace Circuits
             connectRequest = new RequestBatch();
         }
 
-        protected void GetOwner()
+        protected void ResendActiveRequest()
         {
             this.activeRequest = this.PrepareRequest(this.activeRequest);
             string k = this.SerializeRequest(this.activeRequest);
@@ -471,7 +471,7 @@ namespace Circuits
             this.owner.SendBinary(l);
         }
 
-        protected void IsConnected()
+        protected void SendNextQueued()
         {
             if (activeRequest != null)
             {
@@ -496,7 +496,7 @@ namespace Circuits
             int m;
             for (m = 0; m < k.GetCount(); m++)
             {
-                string value = this.SendError(k.GetAt(m));
+                string value = this.SerializeCommand(k.GetAt(m));
                 checkMsg += value;
                 msg += this.EncryptIfEnabled(value);
                 if (m != k.GetCount() - 1)

@@ -515,7 +515,7 @@ namespace App.Flow {
 				}
 
 			if (connectAction == null && CommandQueue.GetCount() > 0) {
-				if (Session == null || !Session.Name()) {
+				if (Session == null || !Session.HasSession()) {
 					XmlProfile profile = Get<ProfileManager>().GetCurrentProfile();
 					if (!profile.IsDefaultProfile) {
 						Global.LogCategoryMessage(LogCat.NETWORK, "StateNetworkTransfer: relogin necessary", null);
