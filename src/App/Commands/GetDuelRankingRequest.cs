@@ -164,7 +164,7 @@ namespace App.Commands {
                 resolved = true;
             }
             if (!String.IsNullOrEmpty (ItemCode)) {
-                Item = AcceptFriendDuelRequest.SetErrorMessage(ItemCode);
+                Item = AcceptFriendDuelRequest.ParseRankingItem(ItemCode);
                 Item.Score = RankEntry.Value;
             }
         }
@@ -213,9 +213,9 @@ namespace App.Commands {
                 this.TryGetResponse ("1", out Stats.Losses);
                 string k;
                 this.TryGetResponse ("2", out k);
-                Stats.PlayerItem = AcceptFriendDuelRequest.SetErrorMessage(k);
+                Stats.PlayerItem = AcceptFriendDuelRequest.ParseRankingItem(k);
                 this.TryGetResponse ("3", out k);
-                Stats.OpponentItem = AcceptFriendDuelRequest.SetErrorMessage(k);
+                Stats.OpponentItem = AcceptFriendDuelRequest.ParseRankingItem(k);
                 return true;
             }
             return false;

@@ -1217,15 +1217,15 @@ namespace App.Commands
 					Challenger = new KeyValuePair<string, int>(key, value);
 				}
 				TryGetResponse("5", out k2);
-				FirstPlayer = SetErrorMessage(k2);
+				FirstPlayer = ParseRankingItem(k2);
 				TryGetResponse("6", out k2);
-				SecondPlayer = SetErrorMessage(k2);
+				SecondPlayer = ParseRankingItem(k2);
 				return true;
 			}
 			return false;
 		}
 
-		public static new GetRankingCommand.RankingEntry SetErrorMessage(string k)
+		public static GetRankingCommand.RankingEntry ParseRankingItem(string k)
 		{
 			GetRankingCommand.RankingEntry entry = new GetRankingCommand.RankingEntry();
 			if (k[0] == '(' && k.Length >= 2)
