@@ -192,8 +192,8 @@ namespace App.Achievements
             if (this.mRaceStartMenu.IsActive() || this.mRaceFinishedScreen.IsActive() || this.mDisqualifiedScreen.IsActive() || !this.mRaceTrack.IsActive())
             {
                 this.CheckMegaPack();
-                this.mFreeHealth = this.GetInAppManager().GetInventory().GetConsumables().GetAmount("hf");
-                this.mPaidHealth = this.GetInAppManager().GetInventory().GetConsumables().GetAmount("hp");
+                this.mFreeHealth = this.GetInAppManager().GetInventory().GetConsumables().GetAmount(FreeHealth);
+                this.mPaidHealth = this.GetInAppManager().GetInventory().GetConsumables().GetAmount(PaidHealth);
                 this.UpdateSkiLevel(false);
                 int maxHealth = this.GetMaxHealth();
                 bool changed = false;
@@ -223,8 +223,8 @@ namespace App.Achievements
 
         public void AddGiftProgress(int meters)
         {
-            int amount = this.GetInAppManager().GetInventory().GetConsumables().GetAmount("gm");
-            this.GetInAppManager().GetInventory().GetConsumables().SetAmount("gm", amount + meters / 1000);
+            int amount = this.GetInAppManager().GetInventory().GetConsumables().GetAmount(GiftMeter);
+            this.GetInAppManager().GetInventory().GetConsumables().SetAmount(GiftMeter, amount + meters / 1000);
         }
 
         public bool PurchaseItem(XmlInAppItem item, int amount, string parent)
@@ -248,7 +248,7 @@ namespace App.Achievements
 
         public bool CanRepairFully()
         {
-            return this.GetRepairCost() <= this.GetInAppManager().GetInventory().GetConsumables().GetAmount("c");
+            return this.GetRepairCost() <= this.GetInAppManager().GetInventory().GetConsumables().GetAmount(CoinsKey);
         }
 
         public bool CanAffordCrash()
@@ -268,7 +268,7 @@ namespace App.Achievements
             {
                 return 0;
             }
-            return this.mInAppManager.GetInventory().GetConsumables().GetAmount("c");
+            return this.mInAppManager.GetInventory().GetConsumables().GetAmount(CoinsKey);
         }
 
         protected int ConsumeItem(string id, string suffix, int level)
@@ -378,7 +378,7 @@ namespace App.Achievements
         {
             XmlGameUserConfig xmlGameUserConfig = (XmlGameUserConfig)ServiceLocator.Get<UserConfigSection>().GetConfig();
             string countryCode = ServiceLocator.Get<CountryCheckState>().CountryCode;
-            int coins = this.mInAppManager.GetInventory().GetConsumables().GetAmount("c");
+            int coins = this.mInAppManager.GetInventory().GetConsumables().GetAmount(CoinsKey);
             return new Dictionary<string, string>
             {
                 {
@@ -461,8 +461,8 @@ namespace App.Achievements
                 this.mPaidHealth = 0;
             }
             this.mHealthAfterCrash = this.mFreeHealth + this.mPaidHealth;
-            this.GetInAppManager().GetInventory().GetConsumables().SetAmount("hf", this.mFreeHealth);
-            this.GetInAppManager().GetInventory().GetConsumables().SetAmount("hp", this.mPaidHealth);
+            this.GetInAppManager().GetInventory().GetConsumables().SetAmount(FreeHealth, this.mFreeHealth);
+            this.GetInAppManager().GetInventory().GetConsumables().SetAmount(PaidHealth, this.mPaidHealth);
             this.UpdateHealth();
             this.ResetRepairNotification();
             this.ScheduleRepairNotification();
@@ -530,7 +530,7 @@ namespace App.Achievements
                 {
                     this.mFreeHealth = maxHealth - this.mPaidHealth;
                 }
-                this.GetInAppManager().GetInventory().GetConsumables().SetAmount("hf", this.mFreeHealth);
+                this.GetInAppManager().GetInventory().GetConsumables().SetAmount(FreeHealth, this.mFreeHealth);
                 this.Save(false);
             }
             float previousPaid = (float)this.mPaidHealth;
@@ -541,7 +541,7 @@ namespace App.Achievements
                 {
                     this.mPaidHealth = maxHealth - this.mFreeHealth;
                 }
-                this.GetInAppManager().GetInventory().GetConsumables().SetAmount("hp", this.mPaidHealth);
+                this.GetInAppManager().GetInventory().GetConsumables().SetAmount(PaidHealth, this.mPaidHealth);
                 this.Save(false);
             }
             bool sponsored = this.GetInAppManager().GetInventory().GetConsumables().GetAmount("ss") > 0;
@@ -577,7 +577,7 @@ namespace App.Achievements
             {
                 return 0;
             }
-            int meter = this.GetInAppManager().GetInventory().GetConsumables().GetAmount("gm");
+            int meter = this.GetInAppManager().GetInventory().GetConsumables().GetAmount(GiftMeter);
             int total = this.GetInAppManager().GetInventory().GetConsumables().GetAmount("tm");
             int coins = (int)this.GetGiftCoins(total, total + meter);
             if (coins < 5)
@@ -585,12 +585,12 @@ namespace App.Achievements
                 return 0;
             }
             total += meter;
-            this.GetInAppManager().GetInventory().GetConsumables().SetAmount("gm", 0);
+            this.GetInAppManager().GetInventory().GetConsumables().SetAmount(GiftMeter, 0);
             this.GetInAppManager().GetInventory().GetConsumables().SetAmount("tm", total);
-            this.GetInAppManager().GetInventory().GrantConsumable("gm", 0, "c", coins, true);
+            this.GetInAppManager().GetInventory().GrantConsumable(GiftMeter, 0, CoinsKey, coins, true);
             string eventName = "gift";
             Dictionary<string, string> dictionary = new Dictionary<string, string>();
-            dictionary.Add("item", "gm");
+            dictionary.Add("item", GiftMeter);
             dictionary.Add("suffix", string.Empty);
             dictionary.Add("level", string.Empty + total);
             dictionary.Add("coins", string.Empty + coins);
@@ -610,18 +610,18 @@ namespace App.Achievements
             int health = this.GetMaxHealth() - this.mFreeHealth - this.mPaidHealth + this.mEconomyState.FirstValue;
             if (!this.CanRepairFully())
             {
-                int coins = this.GetInAppManager().GetInventory().GetConsumables().GetAmount("c");
+                int coins = this.GetInAppManager().GetInventory().GetConsumables().GetAmount(CoinsKey);
                 float ratio = (float)coins / (float)cost;
                 health = (int)((float)health * ratio);
                 cost = coins;
             }
-            this.GetInAppManager().GetInventory().GrantConsumable("c", cost, "hp", health, true);
+            this.GetInAppManager().GetInventory().GrantConsumable(CoinsKey, cost, PaidHealth, health, true);
             Dictionary<string, string> dictionary = this.GetTrackingParameters();
             dictionary.Add("skilevel", string.Empty + this.mSkiLevel);
             dictionary.Add("health", string.Empty + this.GetCurrentHealth());
             dictionary.Add("coins", string.Empty + cost);
             ServiceLocator.TrackEvent("repair", dictionary);
-            this.mPaidHealth = this.GetInAppManager().GetInventory().GetConsumables().GetAmount("hp");
+            this.mPaidHealth = this.GetInAppManager().GetInventory().GetConsumables().GetAmount(PaidHealth);
             this.UpdateHealth();
             this.Save(false);
             this.ResetRepairNotification();
@@ -632,7 +632,7 @@ namespace App.Achievements
             int maxHealth = this.GetMaxHealth();
             this.mEconomyState.FirstValue = 0;
             this.mFreeHealth = maxHealth - this.mPaidHealth;
-            this.GetInAppManager().GetInventory().GetConsumables().SetAmount("hf", this.mFreeHealth);
+            this.GetInAppManager().GetInventory().GetConsumables().SetAmount(FreeHealth, this.mFreeHealth);
         }
 
         public void InitializeSkis()
@@ -803,7 +803,7 @@ namespace App.Achievements
             dictionary.Add("coins", string.Empty + coins);
             ServiceLocator.TrackEvent(eventName, dictionary);
             this.MarkConsumed(id, suffix, level);
-            this.GetInAppManager().GetInventory().GrantConsumable(id, 0, "c", coins, true);
+            this.GetInAppManager().GetInventory().GrantConsumable(id, 0, CoinsKey, coins, true);
             this.Save(false);
             return coins;
         }
@@ -935,7 +935,7 @@ namespace App.Achievements
             {
                 this.mEconomyState.SecondValue += used;
             }
-            this.GetInAppManager().GetInventory().GetConsumables().SetAmount("hf", this.mFreeHealth);
+            this.GetInAppManager().GetInventory().GetConsumables().SetAmount(FreeHealth, this.mFreeHealth);
             this.Save(true);
         }
 
@@ -947,7 +947,7 @@ namespace App.Achievements
                 string ticker = Localization.Get("LocalPushNotification.FullRepair.Ticker");
                 string title = Localization.Get("LocalPushNotification.FullRepair.Title");
                 string message = Localization.Get("LocalPushNotification.FullRepair.Message");
-                ServiceLocator.Get<PushMessageBase>().Schedule("repaired", ticker, title, message, Mathf.CeilToInt(seconds));
+                ServiceLocator.Get<PushMessageBase>().Schedule(RepairedNotificationId, ticker, title, message, Mathf.CeilToInt(seconds));
                 this.mRepairNotificationScheduled = true;
             }
         }
@@ -970,11 +970,11 @@ namespace App.Achievements
             {
                 Global.LogCategory(LogCat.IN_APP_PURCHASE, "ski level changed");
                 int val = this.GetMaxHealth() - this.mPaidHealth;
-                this.GetInAppManager().GetInventory().GetConsumables().SetAmount("hf", 0);
-                this.GetInAppManager().GetInventory().GrantConsumable(id, 0, "hp", val, true);
+                this.GetInAppManager().GetInventory().GetConsumables().SetAmount(FreeHealth, 0);
+                this.GetInAppManager().GetInventory().GrantConsumable(id, 0, PaidHealth, val, true);
                 this.mEconomyState.FirstValue = 0;
-                this.mPaidHealth = this.GetInAppManager().GetInventory().GetConsumables().GetAmount("hp");
-                this.mFreeHealth = this.GetInAppManager().GetInventory().GetConsumables().GetAmount("hf");
+                this.mPaidHealth = this.GetInAppManager().GetInventory().GetConsumables().GetAmount(PaidHealth);
+                this.mFreeHealth = this.GetInAppManager().GetInventory().GetConsumables().GetAmount(FreeHealth);
                 this.UpdateHealth();
                 this.ResetRepairNotification();
                 this.Save(false);
