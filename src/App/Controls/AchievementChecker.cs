@@ -52,7 +52,7 @@ namespace App.Controls
 				num = Mathf.Max(num, 0f);
 				if (num >= 540f)
 				{
-					this.achievements.TriggerAchievement(49);
+					this.achievements.TriggerAchievement((int)AchievementTrigger.SpeedLimit);
 					this.speedAchieved = true;
 				}
 			}
@@ -145,7 +145,7 @@ namespace App.Controls
 			}
 			if (beatAny)
 			{
-				this.achievements.TriggerAchievement(53);
+				this.achievements.TriggerAchievement((int)AchievementTrigger.BeatRivals);
 			}
 		}
 
@@ -157,7 +157,7 @@ namespace App.Controls
 			}
 			if (this.GetRun().GetProfile().GetFlagIndex() == 0)
 			{
-				this.achievements.TriggerAchievement(50);
+				this.achievements.TriggerAchievement((int)AchievementTrigger.NoJumps);
 			}
 		}
 
@@ -175,7 +175,7 @@ namespace App.Controls
 					RaceGameData rivalData = entry.RaceData;
 					if (rivalData.GetCurrentRound().FinalTime == this.GetRun().Context.GetCurrentRound().FinalTime)
 					{
-						this.achievements.TriggerAchievement(46);
+						this.achievements.TriggerAchievement((int)AchievementTrigger.TiedFinish);
 						break;
 					}
 				}
@@ -186,7 +186,7 @@ namespace App.Controls
 		{
 			if (this.GetRun().GetDistance() < 0f)
 			{
-				this.achievements.TriggerAchievement(52);
+				this.achievements.TriggerAchievement((int)AchievementTrigger.NegativeAir);
 			}
 		}
 
@@ -194,7 +194,7 @@ namespace App.Controls
 		{
 			if (this.GetRun().Context.GetCurrentRound().Score == 0 && this.achievements.AddProgress(47, 1) == 10)
 			{
-				this.achievements.TriggerAchievement(47);
+				this.achievements.TriggerAchievement((int)AchievementTrigger.FirstRun);
 			}
 		}
 
@@ -206,7 +206,7 @@ namespace App.Controls
 			}
 			if (this.GetRun().GetProfile().GetFlagIndex() == this.GetRun().GetProfile().Flags.Count)
 			{
-				this.achievements.TriggerAchievement(51);
+				this.achievements.TriggerAchievement((int)AchievementTrigger.AllJumps);
 			}
 		}
 
