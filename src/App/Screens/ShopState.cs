@@ -220,7 +220,7 @@ namespace App.Screens
       List<XmlInAppItem> items = global::Configuration.AppConfig.GetSection<XmlInAppBilling>().GetItemsForApplication(appId);
       Inventory purchases = Get<Game>().IabManager.GetInventory();
       int entryCount = items.Count + appProducts.Count;
-      int pageCount = UnityEngine.Mathf.CeilToInt(entryCount / 4f);
+      int pageCount = UnityEngine.Mathf.CeilToInt(entryCount / (float)ItemsPerPage);
       for (int pageIndex = 0; pageIndex < pageCount; pageIndex++)
       {
         Canvas pageCanvas = (Canvas)this.CanvasPage.Clone(true);
@@ -228,7 +228,7 @@ namespace App.Screens
         pageCanvas.SetId("CanvasContent" + pageIndex);
         this.CanvasSwipeContent.AddChild(pageCanvas);
         Page page = new Page(pageCanvas);
-        for (int entryIndex = 0; entryIndex < 4; entryIndex++)
+        for (int entryIndex = 0; entryIndex < ItemsPerPage; entryIndex++)
         {
           Canvas entryCanvas = pageCanvas.GetControlById<Canvas>("CanvasEntry" + entryIndex);
           if (appProducts.Count > 0)
