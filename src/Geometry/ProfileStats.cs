@@ -364,7 +364,7 @@ namespace Geometry {
             }
             text = text + this.EncodeSlotData() + ",";
             text = text + this.EncodePlayerStats() + ",";
-            text = text + 2;
+            text = text + StatsVersion;
             return text;
         }
 
@@ -408,7 +408,7 @@ namespace Geometry {
             int i = 0;
             int num3 = this.ReadInt(array, i);
             i += 4;
-            if (num3 != 4) {
+            if (num3 != DataVersion) {
                 Global.LogErrorCategory(LogCat.DIGA, "DecodeDigaData: version does not match", null);
                 return false;
             }
@@ -546,7 +546,7 @@ namespace Geometry {
             List<byte> list = new List<byte>();
             list.Capacity = 12 + this.Slots.Count * 60;
             int count = this.Slots.Count;
-            list.AddRange(this.IntToBytes(4));
+            list.AddRange(this.IntToBytes(DataVersion));
             list.AddRange(this.IntToBytes(count));
             Global.LogCategory(LogCat.DIGA, "saving " + count + " elements for profile '" + this.ProfileName + "'");
             foreach (SlotStats current in this.Slots) {
@@ -610,7 +610,7 @@ namespace Geometry {
                 Global.LogErrorCategory(LogCat.DIGA, "ProfileStats:InitFromCommandString: could not parse player stats version '" + array[4] + "'", null);
                 return false;
             }
-            if (num != 2) {
+            if (num != StatsVersion) {
                 Global.LogErrorCategory(LogCat.DIGA, "ProfileStats:InitFromCommandString: player stats versions do not match", null);
                 return false;
             }
