@@ -249,9 +249,9 @@ public class PhysicsTests
 			read.ReadStream(data, 0, dataOffset, 3, type);
 			Assert.Equal(3, read.GetFrameCount());
 			Assert.Equal(30, read.GetLastTime());
-			Assert.Equal(3f, read.RemoveFrame(10), 3);
-			Assert.Equal(2f, read.RemoveFrame(5), 3);
-			Assert.Equal(1f, read.RemoveFrame(20), 3);
+			Assert.Equal(3f, read.Sample(10), 3);
+			Assert.Equal(2f, read.Sample(5), 3);
+			Assert.Equal(1f, read.Sample(20), 3);
 		}
 	}
 
@@ -271,10 +271,10 @@ public class PhysicsTests
 
 		Vector4Curve read = new Vector4Curve();
 		read.ReadStream(data, 0, dataOffset, 2, KeyframeCurveBase.StreamType.ST_HALF);
-		RotationData middle = read.RemoveFrame(10);
+		RotationData middle = read.Sample(10);
 		RotationData halfway = new RotationData(UnityEngine.Quaternion.AngleAxis(45f, UnityEngine.Vector3.up));
 		Assert.True((middle - halfway).Length() < 0.005f, "halfway is " + middle);
-		Assert.Equal(end.W, read.RemoveFrame(20).W, 2);
+		Assert.Equal(end.W, read.Sample(20).W, 2);
 	}
 
 	[Fact]

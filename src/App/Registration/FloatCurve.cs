@@ -84,40 +84,40 @@ namespace App.Registration
 
         public override void Reduce(float err)
         {
-            float spinning = 0;
+            float slope = 0;
             int start = 0;
             int end = 1;
             float interpolated = 0;
 
             if (Frames.Count < 2)
                 return;
-            spinning = (((FloatFrame)Frames[end]).Value - ((FloatFrame)Frames[start]).Value) / (end - start);
+            slope = (((FloatFrame)Frames[end]).Value - ((FloatFrame)Frames[start]).Value) / (end - start);
             while (end < Frames.Count)
             {
                 end++;
-                interpolated = ((FloatFrame)Frames[start]).Value + spinning * (end - start);
+                interpolated = ((FloatFrame)Frames[start]).Value + slope * (end - start);
                 while (end < Frames.Count && UnityEngine.Mathf.Abs(((FloatFrame)Frames[end]).Value - interpolated ) < err)
                 {
                     end++;
-                    interpolated += spinning;
+                    interpolated += slope;
                 }
 
                 if (end >= Frames.Count)
                     break;
 
-                float nextspinning = (((FloatFrame)Frames[end]).Value - ((FloatFrame)Frames[start]).Value) / (end - start);
+                float nextSlope = (((FloatFrame)Frames[end]).Value - ((FloatFrame)Frames[start]).Value) / (end - start);
                 bool thisisfine = true;
 
                 for (int i = start + 1; i < end; i++)
                 {
-                    float test = ((FloatFrame)Frames[start]).Value + nextspinning * (i - start);
+                    float test = ((FloatFrame)Frames[start]).Value + nextSlope * (i - start);
                     if (UnityEngine.Mathf.Abs(((FloatFrame)Frames[i]).Value - test) >= err)
                         thisisfine = false;
                 }
 
                 if (thisisfine)
                 {
-                    spinning = nextspinning;
+                    slope = nextSlope;
                 }
                 else
                 {
@@ -132,7 +132,7 @@ namespace App.Registration
                         break;
 
                     // start over again
-                    spinning = (((FloatFrame)Frames[end]).Value - ((FloatFrame)Frames[start]).Value) / (end - start);
+                    slope = (((FloatFrame)Frames[end]).Value - ((FloatFrame)Frames[start]).Value) / (end - start);
                 }
 
             }
@@ -219,7 +219,7 @@ namespace App.Registration
             }
         }
 
-        public void RemoveMarked() // speedtree: convert to orientation change
+        public void ConvertToDeltas() // speedtree: convert to orientation change
         {
             for (int i = Frames.Count - 1; i > 0; i--)
             {
@@ -228,12 +228,12 @@ namespace App.Registration
             ((FloatFrame)Frames[0]).Value = 0;
         }
 		
-		public float IsMarked( int p )
+		public float GetValue( int p )
 		{
 			return ((FloatFrame)Frames[p]).Value;
 		}
 
-        public float RemoveFrame(int frame)
+        public float Sample(int frame)
         {
             int prev = 0;
             int next = 0;
@@ -256,7 +256,7 @@ namespace App.Registration
                 }
             }
             if (same > -1)
-                return ((FloatFrame)Frames[(int)same]).Value;
+                return ((FloatFrame)Frames[same]).Value;
 
             if (prev == next || i == Frames.Count)
                 return ((FloatFrame)Frames[prev]).Value;
@@ -267,7 +267,7 @@ namespace App.Registration
         }
 
         //convert into inverse speed
-        public void ClearFrames()
+        public void ConvertToInverseSpeed()
         {
             foreach (FloatFrame i in Frames)
             {

@@ -88,7 +88,7 @@ namespace App.Registration
 
         public override void Reduce(float err)
         {
-            Geometry.Vector3Data spring;
+            Geometry.Vector3Data slope;
             int start = 0;
             int end = 1;
             Geometry.Vector3Data interpolated;
@@ -98,19 +98,19 @@ namespace App.Registration
             if (Frames.Count < 2)
                 return;
 
-            spring = (((Vector3Frame)Frames[end]).Value - ((Vector3Frame)Frames[start]).Value) * (1f / (end - start));
+            slope = (((Vector3Frame)Frames[end]).Value - ((Vector3Frame)Frames[start]).Value) * (1f / (end - start));
 
             while (end < Frames.Count)
             {
                 end++;
-                interpolated = ((Vector3Frame)Frames[start]).Value + spring * (end - start);
+                interpolated = ((Vector3Frame)Frames[start]).Value + slope * (end - start);
                 while (end < Frames.Count)
                 {
                     Geometry.Vector3Data test = ((Vector3Frame)Frames[end]).Value - interpolated;
                     if (test.SqrMagnitude() < err2)
                     {
                         end++;
-                        interpolated += spring;
+                        interpolated += slope;
                     }
                     else
                         break;
@@ -119,21 +119,21 @@ namespace App.Registration
                 if (end >= Frames.Count)
                     break;
 
-                Geometry.Vector3Data nextspring = (((Vector3Frame)Frames[end]).Value -
+                Geometry.Vector3Data nextSlope = (((Vector3Frame)Frames[end]).Value -
                     ((Vector3Frame)Frames[start]).Value) * (1f / (end - start));
 
                 bool thisisfine = true;
 
                 for (int i = start + 1; i < end; i++)
                 {
-                    Geometry.Vector3Data test = ((Vector3Frame)Frames[start]).Value + nextspring * (i - start);
+                    Geometry.Vector3Data test = ((Vector3Frame)Frames[start]).Value + nextSlope * (i - start);
                     if ((((Vector3Frame)Frames[i]).Value - test).SqrMagnitude() >= err2)
                         thisisfine = false;
                 }
 
                 if (thisisfine)
                 {
-                    spring = nextspring;
+                    slope = nextSlope;
                 }
                 else
                 {
@@ -148,7 +148,7 @@ namespace App.Registration
                         break;
 
                     // start over again
-                    spring = (((Vector3Frame)Frames[end]).Value -
+                    slope = (((Vector3Frame)Frames[end]).Value -
                         ((Vector3Frame)Frames[start]).Value) * (1f / (end - start));
                 }
 
@@ -250,12 +250,12 @@ namespace App.Registration
             return proj / denom;
         }
 
-        public Geometry.Vector3Data IsMarked(int p)
+        public Geometry.Vector3Data GetValue(int p)
         {
             return ((Vector3Frame)Frames[p]).Value;
         }
 
-        public Geometry.Vector3Data RemoveFrame(int frame)
+        public Geometry.Vector3Data Sample(int frame)
         {
             int prev = 0;
             int next = 0;
@@ -279,7 +279,7 @@ namespace App.Registration
             }
 
             if (same > -1)
-                return ((Vector3Frame)Frames[(int)same]).Value;
+                return ((Vector3Frame)Frames[same]).Value;
 
             if (prev >= next)
                 return ((Vector3Frame)Frames[prev]).Value;

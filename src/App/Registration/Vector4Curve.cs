@@ -71,7 +71,7 @@ namespace App.Registration
 
         public override void Reduce(float err)
         {
-            Geometry.RotationData spring;
+            Geometry.RotationData slope;
             int start = 0;
             int end = 1;
             Geometry.RotationData interpolated;
@@ -81,12 +81,12 @@ namespace App.Registration
             if (Frames.Count < 2)
                 return;
 
-            spring = Geometry.RotationData.Scale(((Vector4Frame)Frames[end]).Value - ((Vector4Frame)Frames[start]).Value, 1f / (end - start));
+            slope = Geometry.RotationData.Scale(((Vector4Frame)Frames[end]).Value - ((Vector4Frame)Frames[start]).Value, 1f / (end - start));
             while (end < Frames.Count)
             {
                 end++;
 
-                interpolated = ((Vector4Frame)Frames[start]).Value + Geometry.RotationData.Scale(spring, end - start);
+                interpolated = ((Vector4Frame)Frames[start]).Value + Geometry.RotationData.Scale(slope, end - start);
                 while (end < Frames.Count)
                 {
                     Geometry.RotationData error = ((Vector4Frame)Frames[end]).Value - interpolated ;
@@ -94,7 +94,7 @@ namespace App.Registration
                     if (error.LengthSquared() < error2)
                     {
                         end++;
-                        interpolated += spring;  
+                        interpolated += slope;  
                     }
                     else
                         break;
@@ -103,19 +103,19 @@ namespace App.Registration
                 if (end >= Frames.Count)
                     break;
 
-                Geometry.RotationData nextspring = Geometry.RotationData.Scale(((Vector4Frame)Frames[end]).Value - ((Vector4Frame)Frames[start]).Value, 1f / (end - start));
+                Geometry.RotationData nextSlope = Geometry.RotationData.Scale(((Vector4Frame)Frames[end]).Value - ((Vector4Frame)Frames[start]).Value, 1f / (end - start));
                 bool thisisfine = true;
 
                 for (int i = start + 1; i < end; i++)
                 {
-                    Geometry.RotationData test = ((Vector4Frame)Frames[start]).Value + Geometry.RotationData.Scale(nextspring, (i - start));
+                    Geometry.RotationData test = ((Vector4Frame)Frames[start]).Value + Geometry.RotationData.Scale(nextSlope, (i - start));
                     if ((((Vector4Frame)Frames[i]).Value - test).LengthSquared() >= error2)
                         thisisfine = false;
                 }
 
                 if (thisisfine)
                 {
-                    spring = nextspring;
+                    slope = nextSlope;
                 }
                 else
                 {
@@ -130,7 +130,7 @@ namespace App.Registration
                         break;
 
                     // start over again
-                    spring = Geometry.RotationData.Scale(((Vector4Frame)Frames[end]).Value - ((Vector4Frame)Frames[start]).Value, 1f / (end - start));
+                    slope = Geometry.RotationData.Scale(((Vector4Frame)Frames[end]).Value - ((Vector4Frame)Frames[start]).Value, 1f / (end - start));
                 }
 
             }
@@ -235,12 +235,12 @@ namespace App.Registration
             }
         }
 
-        public Geometry.RotationData IsMarked(int p)
+        public Geometry.RotationData GetValue(int p)
         {
             return ((Vector4Frame)Frames[p]).Value;
         }
 
-        public Geometry.RotationData RemoveFrame(int frame)
+        public Geometry.RotationData Sample(int frame)
         {
             int prev = 0;
             int next = 0;
@@ -263,7 +263,7 @@ namespace App.Registration
                 }
             }
             if (same > -1)
-                return ((Vector4Frame)Frames[(int)same]).Value;
+                return ((Vector4Frame)Frames[same]).Value;
 
             if (prev >= next)
                 return ((Vector4Frame)Frames[prev]).Value;
