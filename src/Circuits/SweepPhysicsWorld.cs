@@ -10,7 +10,7 @@ namespace Circuits
 			this.shapeFactory = new DefaultShapeFactory();
 		}
 		
-		public AssetStreaming.World GetElapsedTime()
+		public AssetStreaming.World GetSpace()
 		{
 			return this.space;
 		}
@@ -23,7 +23,7 @@ namespace Circuits
 		public override void AddObject(PhysicsObject physicsObject)
 		{
 			base.AddObject(physicsObject);
-			if (this.GetElapsedTime() != null && physicsObject is ShapeBody)
+			if (this.GetSpace() != null && physicsObject is ShapeBody)
 			{
 				ShapeBody shapeBody = physicsObject as ShapeBody;
 				if (shapeBody.Body != null)
@@ -34,7 +34,7 @@ namespace Circuits
 					}
 					else
 					{
-						this.GetElapsedTime().AddBody(shapeBody.Body);
+						this.GetSpace().AddBody(shapeBody.Body);
 						this.bodies.Add(shapeBody.Body, shapeBody);
 					}
 				}
@@ -49,7 +49,7 @@ namespace Circuits
 				AssetStreaming.Body body = (physicsObject as ShapeBody).Body;
 				physicsObject.hasContacts = false;
 				physicsObject.contacts.Clear();
-				foreach (AssetStreaming.Body other in this.GetElapsedTime().GetBodies())
+				foreach (AssetStreaming.Body other in this.GetSpace().GetBodies())
 				{
 					if (!other.IsStatic && other != body)
 					{
@@ -139,7 +139,7 @@ namespace Circuits
 		
 		public override PhysicsObject CreateObject(CollisionShape shape, bool isTrigger, bool isGhost = false)
 		{
-			return new ShapeBody(shape, isTrigger, this.GetElapsedTime(), isGhost);
+			return new ShapeBody(shape, isTrigger, this.GetSpace(), isGhost);
 		}
 		
 		public override bool Initialize()
@@ -148,13 +148,13 @@ namespace Circuits
 			this.collisionResolver = new ClientFeatures.BruteForceCollisionResolver();
 			this.collisionResolver.Enabled = false;
 			this.SetSpace(new AssetStreaming.World(this.collisionResolver));
-			this.GetElapsedTime().GetContactSettings().SetAllowedPenetration(0.1f);
+			this.GetSpace().GetContactSettings().SetAllowedPenetration(0.1f);
 			return true;
 		}
 		
 		public override void RemoveObject(PhysicsObject physicsObject)
 		{
-			if (this.GetElapsedTime() != null && physicsObject is ShapeBody)
+			if (this.GetSpace() != null && physicsObject is ShapeBody)
 			{
 				ShapeBody shapeBody = physicsObject as ShapeBody;
 				if (shapeBody.Body != null)
@@ -165,7 +165,7 @@ namespace Circuits
 					}
 					else
 					{
-						this.GetElapsedTime().RemoveBody(shapeBody.Body);
+						this.GetSpace().RemoveBody(shapeBody.Body);
 						this.bodies.Remove(shapeBody.Body);
 					}
 				}
@@ -184,9 +184,9 @@ namespace Circuits
 		public override void Step()
 		{
 			this.ApplyAll();
-			if (this.GetElapsedTime() != null)
+			if (this.GetSpace() != null)
 			{
-				this.GetElapsedTime().Step(this.timeStep, false);
+				this.GetSpace().Step(this.timeStep, false);
 			}
 			base.Step();
 			this.CaptureAll();
