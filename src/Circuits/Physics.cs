@@ -637,9 +637,9 @@ namespace Circuits
 			}
 		}
 		
-		public float IsEnabled()
+		public float GetSteerAngle()
 		{
-			float angle = base.Coupling().SteerAngle * 0.017453292f * this.ratio;
+			float angle = base.Coupling().SteerAngle * Mathf.Deg2Rad * this.ratio;
 			return angle;
 		}
 		
@@ -713,7 +713,7 @@ namespace Circuits
 		{
 		}
 		
-		public bool IsEnabled()
+		public bool IsRamping()
 		{
 			return this.ramping;
 		}
@@ -1034,7 +1034,7 @@ namespace Circuits
 					engine.throttle = 1f;
 				}
 			}
-			if (engine.IsEnabled())
+			if (engine.IsRamping())
 			{
 				return;
 			}

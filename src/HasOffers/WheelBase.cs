@@ -164,7 +164,7 @@ namespace HasOffers
 			}
 			else
 			{
-				result = this.differential.IsEnabled();
+				result = this.differential.GetSteerAngle();
 			}
 			return result;
 		}
