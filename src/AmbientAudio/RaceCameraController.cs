@@ -203,7 +203,7 @@ namespace AmbientAudio {
 		public void ApplySkierState( float iInterpolationFactor ) {
 			Vector3Data direction = m_Target.GetHeading();
 			Vector3 forward = direction.ToVector3();
-			Vector3 velocity = m_Target.GetNormal().ToVector3();
+			Vector3 velocity = m_Target.GetVelocity().ToVector3();
 
 			foreach (TargetCameraBase cam in m_Cameras) {
 				cam.Interpolate (iInterpolationFactor);

@@ -182,17 +182,17 @@ namespace AmbientAudio
             this.progress = value;
         }
 
-        public Vector3Data GetNormal()
+        public Vector3Data GetVelocity()
         {
             return this.skier.Velocity();
         }
 
-        public float GetRecordedSpeed()
+        public float GetPreviousProgress()
         {
             return this.lastProgress;
         }
 
-        protected void SetRecordedSpeed(float value)
+        protected void SetPreviousProgress(float value)
         {
             this.lastProgress = value;
         }
@@ -421,7 +421,7 @@ namespace AmbientAudio
         public void SetSpeed(float distance, bool setInitialV = false)
         {
             this.SetProgress(distance);
-            this.SetRecordedSpeed(distance);
+            this.SetPreviousProgress(distance);
             var position = this.PathSpline.GetPointAtDistance(this.GetProgress());
             position.Y = 0f;
             var segment = this.PathSpline.GetParameter(this.GetProgress());
@@ -812,7 +812,7 @@ namespace AmbientAudio
 
         private void UpdateProgress()
         {
-            this.SetRecordedSpeed(this.GetProgress());
+            this.SetPreviousProgress(this.GetProgress());
             this.SetProgress(base.GetProfile().EstimateSpeed());
             base.Context.GetCurrentRound().Distance = (int) this.GetProgress();
         }
@@ -1027,7 +1027,7 @@ namespace AmbientAudio
                 controller.PhysicsTrack.CopyFrom(this.SavedTrail);
                 controller.SetProgress(this.SavedProgress);
                 controller.PhysicsReset = this.SavedPhysicsReset;
-                controller.SetRecordedSpeed(this.recordedSpeed);
+                controller.SetPreviousProgress(this.recordedSpeed);
                 controller.airFrictionIndex = this.airFrictionIndex;
                 this.skierState.ApplyTo(controller.skier);
                 controller.ragdollBlendTimer = this.ragdollBlendTimer;
@@ -1066,7 +1066,7 @@ namespace AmbientAudio
                 this.SavedTrail.CopyFrom(controller.PhysicsTrack);
                 this.SavedProgress = controller.GetProgress();
                 this.SavedPhysicsReset = controller.PhysicsReset;
-                this.recordedSpeed = controller.GetRecordedSpeed();
+                this.recordedSpeed = controller.GetPreviousProgress();
                 this.airFrictionIndex = controller.airFrictionIndex;
                 this.skierState = new App.Replay.Skier.SkierSnapshot();
                 this.skierState.CaptureFrom(controller.skier);

@@ -144,7 +144,7 @@ namespace App.Replay
                 record.Index = this.starCount;
                 break;
               case ArcadeMode.ItemKind.Exclamation:
-                this.ExtraVelocity = this.GameContext.GetNormal() * 0.5f;
+                this.ExtraVelocity = this.GameContext.GetVelocity() * 0.5f;
                 this.SetFinalized(true);
                 break;
               case ArcadeMode.ItemKind.Agile:
@@ -199,7 +199,7 @@ namespace App.Replay
       {
         if (this.speedPowerups > 0 && !this.boostUsed)
         {
-          Vector3Data normal = this.GameContext.GetNormal();
+          Vector3Data normal = this.GameContext.GetVelocity();
           Vector3Data direction = normal;
           direction.NormalizeInPlace();
           this.ExtraVelocity = normal + direction * 10f;

@@ -291,7 +291,7 @@ namespace App.Replay
       if ((double) this.GameContext.GetProgress() < (double) checkpointTime)
         return false;
       float elapsed = this.TimeSource.GetElapsedTime();
-      float fraction = (checkpointTime - this.GameContext.GetRecordedSpeed()) / (this.GameContext.GetProgress() - this.GameContext.GetRecordedSpeed());
+      float fraction = (checkpointTime - this.GameContext.GetPreviousProgress()) / (this.GameContext.GetProgress() - this.GameContext.GetPreviousProgress());
       int timeStamp = (int) ((elapsed + this.TimeSource.timeStep * fraction) * 1000f);
       this.Events.Add((RecordBase) new SectorRecord(this.CheckpointIndex, timeStamp, false));
       this.GameContext.Context.GetCurrentRound().CheckPointTimes.Add(timeStamp);

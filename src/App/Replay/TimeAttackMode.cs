@@ -143,7 +143,7 @@ namespace App.Replay
 			{
 				return false;
 			}
-			float fraction = (checkpointTime - base.GameContext.GetRecordedSpeed()) / (base.GameContext.GetProgress() - base.GameContext.GetRecordedSpeed());
+			float fraction = (checkpointTime - base.GameContext.GetPreviousProgress()) / (base.GameContext.GetProgress() - base.GameContext.GetPreviousProgress());
 			float overshoot = base.TimeSource.timeStep * fraction;
 			float elapsed = base.TimeSource.GetElapsedTime();
 			int passTime = (int)((elapsed + overshoot) * 1000f);
