@@ -108,8 +108,8 @@ namespace Geometry
 				this.StateReadIndex = this.StateEvents.Count;
 				if (this.KeyEvents.Count < count)
 				{
-					this.AddKeyEvent(toFrame, 255, 1f);
-					this.AddKeyEvent(toFrame, 255, 0f);
+					this.AddKeyEvent(toFrame, Sentinel, 1f);
+					this.AddKeyEvent(toFrame, Sentinel, 0f);
 				}
 			}
 

@@ -363,7 +363,7 @@ namespace App.Replay
           case 5:
             this.BoostTimer = dist;
             continue;
-          case (int) byte.MaxValue:
+          case KeyEventStream.Sentinel:
             if (!this.AllowRewind)
             {
               this.SetCrashed(true);
