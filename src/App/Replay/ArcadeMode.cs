@@ -79,7 +79,7 @@ namespace App.Replay
         componentsInChild.enabled = r;
     }
 
-    public new void CheckSkiCrash()
+    public void UpdateItemVisibility()
     {
       float num = this.GameContext.GetProgress();
       for (int index = 0; index < this.items.Count; ++index)
@@ -355,7 +355,7 @@ namespace App.Replay
         arcadeMode.skiBoostTimer = this.skiBoostTimer;
         arcadeMode.boostUsed = this.boostUsed;
         arcadeMode.speedPowerups = this.speedPowerups;
-        arcadeMode.CheckSkiCrash();
+        arcadeMode.UpdateItemVisibility();
       }
 
       public override void CopyFrom(MiniModeBase q)
