@@ -54,7 +54,7 @@ namespace App.Replay
             }
         }
 
-        public RagdollBody AddBody(string lowerRef, string upperRef, Vector3Data offset, float amp, Matrix3x3 initialRotation, Matrix3x3 rotationOffset, bool bias, float lowerLimit, float upperLimit, bool hasLimitedMotor, Vector3Data targetOffset, Vector3Data anchorPoint, bool pinned, bool damping = true)
+        public RagdollBody AddBody(string lowerRef, string upperRef, Vector3Data offset, float mass, Matrix3x3 initialRotation, Matrix3x3 rotationOffset, bool bias, float lowerLimit, float upperLimit, bool hasLimitedMotor, Vector3Data targetOffset, Vector3Data anchorPoint, bool pinned, bool damping = true)
         {
             BoneNode lower = FindNodeByName(sourceRoot, lowerRef);
             BoneNode upper = null;
@@ -92,7 +92,7 @@ namespace App.Replay
                 axes = new Matrix3x3(right, up, back, true);
             }
             center += axes * offset;
-            PhysicBody physicBody = new PhysicBody(initialRotation, amp, center, axes);
+            PhysicBody physicBody = new PhysicBody(initialRotation, mass, center, axes);
             RagdollBody result = new RagdollBody();
             result.PhysicsBody = physicBody;
             result.BindOffset = axes.Transposed() * (a - center);
