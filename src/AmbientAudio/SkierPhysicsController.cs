@@ -597,9 +597,9 @@ namespace AmbientAudio
                 var num3 = 1f + (4f*t);
                 var target = (this.skier.Position() + (vector5*num3)) + force;
                 SweepHit hit;
-                base.ContextProvider.TrackSimulation.SetGhost("trackColl", true);
+                base.ContextProvider.TrackSimulation.SetObjectsActive("trackColl", true);
                 var flag2 = base.LevelData.Sweep(out hit, src, target);
-                base.ContextProvider.TrackSimulation.SetGhost("trackColl", false);
+                base.ContextProvider.TrackSimulation.SetObjectsActive("trackColl", false);
                 if (flag2 && (hit.hitSurface.MaterialId == 1))
                 {
                     if (!this.IsCrashing())
@@ -724,16 +724,16 @@ namespace AmbientAudio
                     this.ApplyInput();
                     this.UpdateAirFriction();
                     this.skier.ForcedWeather = base.GetProfile().SampleRewindValue();
-                    base.ContextProvider.TrackSimulation.SetGhost("obstacleColl", true);
+                    base.ContextProvider.TrackSimulation.SetObjectsActive("obstacleColl", true);
                     this.skier.Step();
-                    base.ContextProvider.TrackSimulation.SetGhost("obstacleColl", false);
+                    base.ContextProvider.TrackSimulation.SetObjectsActive("obstacleColl", false);
                     if ((this.TrackCollider != null))
                     {
                         this.TrackCollider.motion.Set(this.skier.Position(), this.skier.SurfaceFrame());
                         this.TrackCollider.ApplyState();
-                        base.ContextProvider.TrackSimulation.SetGhost("trackColl", true);
+                        base.ContextProvider.TrackSimulation.SetObjectsActive("trackColl", true);
                         base.LevelData.UpdateObject(this.TrackCollider);
-                        base.ContextProvider.TrackSimulation.SetGhost("trackColl", false);
+                        base.ContextProvider.TrackSimulation.SetObjectsActive("trackColl", false);
                     }
                     if ((base.Ragdoll != null))
                     {

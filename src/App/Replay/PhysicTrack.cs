@@ -106,7 +106,7 @@ namespace App.Replay
             return success;
         }
 
-        public void SetGhost( string name, bool ghost )
+        public void SetObjectsActive( string name, bool active )
         {
             if ( !physicObjects.ContainsKey( name ) )
             {
@@ -116,7 +116,7 @@ namespace App.Replay
 
             for ( int i = 0; i < physicObjects[name].Count; i++ )
             {
-                physicObjects[name][i].SetActive( ghost );
+                physicObjects[name][i].SetActive( active );
             }
         }
 
