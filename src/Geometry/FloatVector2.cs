@@ -225,7 +225,7 @@ namespace Geometry
 
 		public bool IsNearZero()
 		{
-			return this.LengthSquared() < 1.4210854E-24f;
+			return this.LengthSquared() < NearZeroThreshold;
 		}
 
 		public bool IsZero()
