@@ -90,7 +90,7 @@ namespace AmbientAudio
 
         public Vector3Data GetHeading()
         {
-            return this.skier.RearPosition();
+            return this.skier.Forward();
         }
 
         public bool HasMissedFlag()
@@ -243,7 +243,7 @@ namespace AmbientAudio
             {
                 var pos2 = this.skier.ContactPoint2();
                 pos2.Y += 0.125f;
-                base.RacingLineRenderer.AddSplinePoint(pos2, this.skier.FrontPosition());
+                base.RacingLineRenderer.AddSplinePoint(pos2, this.skier.Right());
             }
             if (base.ReadyForRace)
             {
@@ -320,8 +320,8 @@ namespace AmbientAudio
                 }
                 if (base.RacingLineRenderer)
                 {
-                    base.RacingLineRenderer.AddSplinePoint(this.skier.ContactPoint2(), this.skier.FrontPosition());
-                    base.RacingLineRenderer.AddSplinePoint(this.skier.ContactPoint2(), this.skier.FrontPosition());
+                    base.RacingLineRenderer.AddSplinePoint(this.skier.ContactPoint2(), this.skier.Right());
+                    base.RacingLineRenderer.AddSplinePoint(this.skier.ContactPoint2(), this.skier.Right());
                     base.RacingLineRenderer.AddSegment(false, false);
                 }
             }
@@ -589,7 +589,7 @@ namespace AmbientAudio
                 var force = new Vector3Data(0f, 0.5f, 0f);
                 var src = this.skier.PreviousPosition() + force;
                 var num = this.skier.Velocity().Magnitude();
-                var vector5 = (num < 1f) ? this.skier.RearPosition() : this.skier.Velocity();
+                var vector5 = (num < 1f) ? this.skier.Forward() : this.skier.Velocity();
                 vector5.NormalizeInPlace();
                 var t = num/20f;
                 t = MathUtil.Min(1f, t);
@@ -911,7 +911,7 @@ namespace AmbientAudio
             }
             else
             {
-                direction = this.skier.RearPosition();
+                direction = this.skier.Forward();
             }
             var rotation = Quaternion.LookRotation(direction.ToVector3());
             var num = (base.Movement == null) ? 0.5f : base.Movement.UprightAmount;

@@ -35,7 +35,7 @@ namespace AmbientAudio {
 			if (!Controller.IsBraking() && !Controller.IsCrashing() && intensity > 0f) {
 				float speedScale = (Controller.GetDistance() - 5f) / 20f;
 				speedScale = Mathf.Clamp(speedScale, 0.5f, 1.25f);
-				Vector3 vector = SkierBody.FrontPosition().ToVector3() * slip * speedScale * 0.5f + SkierBody.RearPosition().ToVector3();
+				Vector3 vector = SkierBody.Right().ToVector3() * slip * speedScale * 0.5f + SkierBody.Forward().ToVector3();
 				float sizeScale = 1f;
 				float largeScale = 1f;
 				if (CurrentWeather == Weather.ICE) {

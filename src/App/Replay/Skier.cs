@@ -146,12 +146,12 @@ namespace App.Replay
 			}
 		}
 
-		public Vector3Data RearPosition ()
+		public Vector3Data Forward ()
 		{
 			return this.body.Attitude.GetColumn (2);
 		}
 
-		public Vector3Data FrontPosition ()
+		public Vector3Data Right ()
 		{
 			return this.body.Attitude.GetColumn (0);
 		}
@@ -303,12 +303,12 @@ namespace App.Replay
 
 		public float ForwardSpeed ()
 		{
-			return this.body.GetVelocity ().Dot (this.RearPosition ());
+			return this.body.GetVelocity ().Dot (this.Forward ());
 		}
 
 		public void ScaleRearVelocity (float scale)
 		{
-			this.body.SetVelocity (this.RearPosition () * scale);
+			this.body.SetVelocity (this.Forward () * scale);
 		}
 
 		public float NormalSpeed ()
