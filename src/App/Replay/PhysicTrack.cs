@@ -110,7 +110,7 @@ namespace App.Replay
         {
             if ( !physicObjects.ContainsKey( name ) )
             {
-                Global.LogErrorMessage( "PhysicTrack.SetGhost: PhysicObject not found: " + name );
+                Global.LogErrorMessage( "PhysicTrack.SetObjectsActive: PhysicObject not found: " + name );
                 return;
             }
 
