@@ -261,16 +261,16 @@ public partial class AppTests : IDisposable
 		form.TextInputNickname.SetText("no spaces");
 		form.TextInputEmail.SetText("skier@example.com");
 		Host.Program.Frames(2);
-		Assert.False(((Control)form.ButtonNext).IsEffectivelyEnabled());
+		Assert.False(form.ButtonNext.IsEffectivelyEnabled());
 
 		form.TextInputNickname.SetText("Skier_42");
 		form.TextInputEmail.SetText("skier@example");
 		Host.Program.Frames(2);
-		Assert.False(((Control)form.ButtonNext).IsEffectivelyEnabled());
+		Assert.False(form.ButtonNext.IsEffectivelyEnabled());
 
 		form.TextInputEmail.SetText("skier@example.com");
 		Host.Program.Frames(2);
-		Assert.True(((Control)form.ButtonNext).IsEffectivelyEnabled());
+		Assert.True(form.ButtonNext.IsEffectivelyEnabled());
 		Click("Register");
 		RunUntil(() =>
 		{

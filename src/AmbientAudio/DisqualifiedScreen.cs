@@ -70,13 +70,13 @@ namespace AmbientAudio {
 
 			switch (Reason) {
 			case DisqualifiedReason.REASON_CRASH:
-				TextReason.SetText (Localization.Get(((Control)TextReason).GetQualifiedId() + ".Crash"));
+				TextReason.SetText (Localization.Get(TextReason.GetQualifiedId() + ".Crash"));
 				break;
 			case DisqualifiedReason.REASON_FLAGMISSED:
-				TextReason.SetText (Localization.Get(((Control)TextReason).GetQualifiedId() + ".FlagMissed"));
+				TextReason.SetText (Localization.Get(TextReason.GetQualifiedId() + ".FlagMissed"));
 				break;
 			case DisqualifiedReason.REASON_TIMEOUT:
-				TextReason.SetText (Localization.Get(((Control)TextReason).GetQualifiedId() + ".Timeout"));
+				TextReason.SetText (Localization.Get(TextReason.GetQualifiedId() + ".Timeout"));
 				break;
 			}
 

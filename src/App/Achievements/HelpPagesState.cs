@@ -21,7 +21,7 @@ namespace App.Achievements {
 				bool found = false;
 				int i = 0;
 				while(!found) {
-					string key = "" + ((Control)LabelTopic).GetQualifiedId() + ".Page" + i++;
+					string key = "" + LabelTopic.GetQualifiedId() + ".Page" + i++;
 					string text = Localization.GetOrDefault(key, string.Empty);
 					if(string.IsNullOrEmpty(text)) {
 						break;
@@ -43,8 +43,8 @@ namespace App.Achievements {
 		}
 
 		void ShowPage() {
-			LabelTopic.SetText(Localization.Get("" + ((Control)LabelTopic).GetQualifiedId() + ".Page" + currentPage));
-			TextHelp.SetText(Localization.Get("" + ((Control)TextHelp).GetQualifiedId() + ".Page" + currentPage));
+			LabelTopic.SetText(Localization.Get("" + LabelTopic.GetQualifiedId() + ".Page" + currentPage));
+			TextHelp.SetText(Localization.Get("" + TextHelp.GetQualifiedId() + ".Page" + currentPage));
 			ButtonPrevPage.SetEnabled(currentPage - 1 >= 0);
 			ButtonNextPage.SetEnabled(currentPage + 1 < pageCount);
 		}

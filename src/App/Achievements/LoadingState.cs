@@ -77,7 +77,7 @@ namespace App.Achievements {
 				if(img != null) {
 					ImageLoadingscreen.SetTexture(img);
 				}
-				LabelTrack.SetText(Localization.Get(((Control)LabelTrack).GetQualifiedId() + "." + config.TrackName));
+				LabelTrack.SetText(Localization.Get(LabelTrack.GetQualifiedId() + "." + config.TrackName));
 				
 				ImageDiscipline.isVisible = !CanvasCancelLoading.isVisible;
 				string discipline = (config.TrackName == "Bcr_sg") ? "SG" : "DH";
@@ -147,7 +147,7 @@ namespace App.Achievements {
 			
 			int unseenIndex = -1;
 
-			List<KeyValuePair<string, string> > entries = Localization.FindEntries("^" + ((Control)TextHint).GetQualifiedId() + ".\\d+");
+			List<KeyValuePair<string, string> > entries = Localization.FindEntries("^" + TextHint.GetQualifiedId() + ".\\d+");
 			foreach(KeyValuePair<string, string> entry in entries) {
 				// skip the hint shown last time
 				if(lastHint == entry.Key) {

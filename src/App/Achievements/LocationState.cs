@@ -73,7 +73,7 @@ namespace App.Achievements {
 						selected = entry;
 					}
 
-					if(entry.Image != null && ((Control)entry.Image).ContainsPoint(Control.GetCursorPosition())) {
+					if(entry.Image != null && entry.Image.ContainsPoint(Control.GetCursorPosition())) {
 						toggled = true;
 						entry.SetSelected(true);
 						profile.Player.Location = entry.location.Id;

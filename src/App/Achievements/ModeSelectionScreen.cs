@@ -304,7 +304,7 @@ public class ModeSelectionScreen: MenuScreen {
 		
 		modes[m].RadioToggle.SetEnabled(true);
 		
-		String n = Localization.Get(((Control)TextInfo).GetQualifiedId() + "." + currentMode);
+		String n = Localization.Get(TextInfo.GetQualifiedId() + "." + currentMode);
 		ModifyInfoText(ref n);
 		TextInfo.SetText(n);
 	}

@@ -198,7 +198,7 @@ namespace App.Achievements
 			this.ButtonSpeedLess.SetEnabled(this.CurrentSettings.Jump > 0);
 			this.ButtonCarveLess.SetEnabled(this.CurrentSettings.Speed > 0);
 			this.ButtonGripLess.SetEnabled(this.CurrentSettings.Stability > 0);
-			string text = Localization.Get(((Control)this.LabelSum).GetQualifiedId());
+			string text = Localization.Get(this.LabelSum.GetQualifiedId());
 			text = text.Replace("%sum%", string.Concat(this.CurrentSettings.GetTotal()));
 			this.LabelSum.SetText(text);
 		}

@@ -751,7 +751,7 @@ namespace App.Controls
                 CanvasTournamentClosed.isVisible = SelectedTrack.TournamentStateValue == StartTournamentModeRequest.TournamentState.ISOVER;
 
                 var canvas = CanvasTournamentNotStarted;
-                var textId = ((Control) TextTournamentInfo).GetQualifiedId();
+                var textId = TextTournamentInfo.GetQualifiedId();
 
                 if (CanvasTournamentNotStarted.isVisible)
                 {
@@ -852,7 +852,7 @@ namespace App.Controls
 
             if (SelectedTrack.UnlockActivator != null)
             {
-                var unlockText = Localization.Get(((Control) TextUnlock).GetQualifiedId());
+                var unlockText = Localization.Get(TextUnlock.GetQualifiedId());
                 unlockText = unlockText.Replace("%date%", FormatDate(SelectedTrack.UnlockActivator.LocalStartDate));
                 TextUnlock.SetText(unlockText);
             }
@@ -1288,7 +1288,7 @@ namespace App.Controls
 
                         if (remainingTime.TotalSeconds >= 0 && TextTournamentInfo != null)
                         {
-                            var messageRemainingTime = Localization.Get(((Control) TextTournamentInfo).GetQualifiedId() + ".Running");
+                            var messageRemainingTime = Localization.Get(TextTournamentInfo.GetQualifiedId() + ".Running");
                             messageRemainingTime = messageRemainingTime.Replace("%time%", FormatTimeSpan(remainingTime));
                             TextTournamentInfo.SetText(messageRemainingTime);
                         }

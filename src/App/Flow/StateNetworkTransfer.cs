@@ -180,7 +180,7 @@ namespace App.Flow {
 
 					ShowTransferDialog();
 
-					Text.SetText(Localization.Get(((Control)this.Text).GetQualifiedId() + ".ConnectFailed"));
+					Text.SetText(Localization.Get(this.Text.GetQualifiedId() + ".ConnectFailed"));
 					this.ShowCanvas(CanvasOk);
 					}
 				else if (message is FlagMessage) {
@@ -189,7 +189,7 @@ namespace App.Flow {
 
 					ShowTransferDialog();
 
-					Text.SetText(Localization.Get(((Control)this.Text).GetQualifiedId() + ".ConnectionClosed"));
+					Text.SetText(Localization.Get(this.Text.GetQualifiedId() + ".ConnectionClosed"));
 					this.ShowCanvas(CanvasOk);
 					}
 				else if (message is EmptyMessage) {
@@ -198,7 +198,7 @@ namespace App.Flow {
 
 					ShowTransferDialog();
 
-					Text.SetText(Localization.Get(((Control)this.Text).GetQualifiedId() + ".ConnectionError"));
+					Text.SetText(Localization.Get(this.Text.GetQualifiedId() + ".ConnectionError"));
 					if (Session.IsRetrying()) {
 						this.ShowCanvas(CanvasCancelRetry);
 						}
@@ -233,7 +233,7 @@ namespace App.Flow {
 			handled = true;
 
 			Button button = activeCanvas.GetControlById<Button>("ButtonCancel");
-			if (button != null && ((Control)button).IsEffectivelyEnabled() == true && button.isVisible == true) {
+			if (button != null && button.IsEffectivelyEnabled() == true && button.isVisible == true) {
 				cancelAction();
 				}
 			}
@@ -447,7 +447,7 @@ namespace App.Flow {
 			{
 			this.ShowCanvas(CanvasCancel);
 			if (Session != null) {
-				Text.SetText(!string.IsNullOrEmpty(customMessage) ? customMessage : Localization.Get(((Control)this.Text).GetQualifiedId()));
+				Text.SetText(!string.IsNullOrEmpty(customMessage) ? customMessage : Localization.Get(this.Text.GetQualifiedId()));
 				IsTransferring = false;
 				IsWaiting = false;
 				this.SetTransitioning(true);

@@ -80,7 +80,7 @@ namespace App.Registration
         Button clone = this.ButtonCountry.Clone(false) as Button;
         if (clone != null)
         {
-          ((Control) clone).SetId("Button" + i);
+          clone.SetId("Button" + i);
           clone.SetText(this.Countries[i].Value);
           if (i % 2 != 0)
           {
@@ -91,13 +91,13 @@ namespace App.Registration
           }
           else
           {
-            nullable = nullable + ((Control) this.ButtonCountry).GetHeight() + num2;
+            nullable = nullable + this.ButtonCountry.GetHeight() + num2;
           }
           clone.SetTop(nullable);
           this.ButtonCountry.GetParent().AddChild(clone);
         }
       }
-      ((Control) this.ButtonCountry).SetId("Button" + 0);
+      this.ButtonCountry.SetId("Button" + 0);
       this.ButtonCountry.SetText(this.Countries[0].Value);
     }
 

@@ -178,7 +178,7 @@ namespace App.Registration
         this.TextInputNickname.SetText(ServiceLocator.Get<ProfileManager>().GetCurrentProfile().Player.Nickname);
         this.TextInputNickname.SetEnabled(false);
         this.LabelNicknameD.isVisible = false;
-        this.LabelTitel.SetText(Localization.Get(((Control) this.LabelTitel).GetQualifiedId() + ".Change"));
+        this.LabelTitel.SetText(Localization.Get(this.LabelTitel.GetQualifiedId() + ".Change"));
         ServiceLocator.Get<StateNetworkTransfer>().EnqueueCommand(new RegisterDataRequest(null));
         this.PushState<StateNetworkTransfer>();
       }

@@ -29,7 +29,7 @@ namespace App.Registration
       Get<MenuStack>().Push(this);
       this.SetScreenState((ScreenState) GuiReader.LoadGui((ServiceLocator) this, "StateMenuQuickHelp", (System.Collections.Generic.List<string>) null));
       this.ButtonOk.OnClick = new System.Action<Button>(this.OnOkClick);
-      this.Text.SetText(Localization.Get(((Control) this.Text).GetQualifiedId() + "." + ((GameMessage) this).GetParentNode().GetType().Name));
+      this.Text.SetText(Localization.Get(this.Text.GetQualifiedId() + "." + ((GameMessage) this).GetParentNode().GetType().Name));
     }
 
     private void OnOkClick(Button m)

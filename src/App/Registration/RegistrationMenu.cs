@@ -142,7 +142,7 @@ namespace App.Registration
       this.SetScreenState((ScreenState) GuiReader.LoadGui((ServiceLocator) this, "StateMenuRegister", (List<string>) null));
       Get<MenuStack>().Push(this);
       this.ButtonBack.OnClick = new System.Action<Button>(this.OnBackClick);
-      this.ButtonNext.SetText(Localization.GetOrDefault(((Control) this.ButtonNext).GetQualifiedId() + (!this.IsEditing ? ".Save" : ".Register"), string.Empty));
+      this.ButtonNext.SetText(Localization.GetOrDefault(this.ButtonNext.GetQualifiedId() + (!this.IsEditing ? ".Save" : ".Register"), string.Empty));
       this.ButtonNext.OnClick = new System.Action<Button>(this.OnNextClick);
       this.ButtonNext.SetEnabled(false);
       this.infoAccepted = new List<bool>();

@@ -53,7 +53,7 @@ namespace App.Screens
                 this.ButtonShop.OnClick = this.ButtonShop_Clicked;
                 this.CanvasRepair.SetEnabled(price > 0);
 
-                this.ImageCoin.tintColor.a = (((Control)this.ButtonRepair).IsEffectivelyEnabled() ? 1.0f : 0.65f);
+                this.ImageCoin.tintColor.a = (this.ButtonRepair.IsEffectivelyEnabled() ? 1.0f : 0.65f);
             }
         }
 

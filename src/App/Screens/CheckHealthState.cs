@@ -129,11 +129,11 @@ namespace App.Screens
 
             if (this.isLowHealth)
             {
-                this.Text.SetText(Localization.Get(((Control) this.Text).GetQualifiedId() + ".LowHealth"));
+                this.Text.SetText(Localization.Get(this.Text.GetQualifiedId() + ".LowHealth"));
             }
             else
             {
-                this.Text.SetText(Localization.Get(((Control) this.Text).GetQualifiedId() + ".NoHealth"));
+                this.Text.SetText(Localization.Get(this.Text.GetQualifiedId() + ".NoHealth"));
             }
 
             this.LabelPrice.SetText(this.economy.QueryName(this.economy.GetRepairCost(), false));

@@ -96,7 +96,7 @@ namespace App.Screens
                     this.ghostMode = GetGhostCommand.GhostModes.NEXT;
                 }
             }
-            this.LabelGhostTypeValue.SetText(Localization.Get(((Control) this.LabelGhostTypeValue).GetQualifiedId() + "." + this.ghostMode));
+            this.LabelGhostTypeValue.SetText(Localization.Get(this.LabelGhostTypeValue.GetQualifiedId() + "." + this.ghostMode));
             this.TextInput.SetText(n.GhostParam);
             this.TextInput.isVisible = (((this.ghostMode == GetGhostCommand.GhostModes.NAME) || (this.ghostMode == GetGhostCommand.GhostModes.RANK)) || (this.ghostMode == GetGhostCommand.GhostModes.TIME));
             this.TextInput.constraint = (this.ghostMode != GetGhostCommand.GhostModes.RANK) ? string.Empty : "digits";
@@ -120,7 +120,7 @@ namespace App.Screens
             int index = this.ghostModes.FindIndex(new Predicate<GetGhostCommand.GhostModes>(this.IsCurrentMode)) + 1;
             index = (index != count) ? index : 0;
             this.ghostMode = this.ghostModes[index];
-            this.LabelGhostTypeValue.SetText(Localization.Get(((Control) this.LabelGhostTypeValue).GetQualifiedId() + "." + this.ghostMode));
+            this.LabelGhostTypeValue.SetText(Localization.Get(this.LabelGhostTypeValue.GetQualifiedId() + "." + this.ghostMode));
             this.TextInput.SetText((this.ghostMode != GetGhostCommand.GhostModes.TIME) ? string.Empty : "01:00.0");
             this.TextInput.isVisible = (((this.ghostMode == GetGhostCommand.GhostModes.NAME) || (this.ghostMode == GetGhostCommand.GhostModes.RANK)) || (this.ghostMode == GetGhostCommand.GhostModes.TIME));
             this.TextInput.constraint = (this.ghostMode != GetGhostCommand.GhostModes.RANK) ? string.Empty : "digits";

@@ -76,17 +76,17 @@ namespace App.Screens
             this.LabelTime.isVisible = num2 < num4;
             if (num2 == num4)
             {
-                this.LabelMessage.SetText(Localization.GetOrDefault(((Control) this.LabelMessage).GetQualifiedId() + ".Repaired", string.Empty));
+                this.LabelMessage.SetText(Localization.GetOrDefault(this.LabelMessage.GetQualifiedId() + ".Repaired", string.Empty));
             }
             else if (!this.economy.CanAffordCrash())
             {
-                this.LabelMessage.SetText(Localization.GetOrDefault(((Control) this.LabelMessage).GetQualifiedId() + ".CantStart", string.Empty));
+                this.LabelMessage.SetText(Localization.GetOrDefault(this.LabelMessage.GetQualifiedId() + ".CantStart", string.Empty));
                 float seconds = this.economy.GetRepairSeconds(this.economy.GetHealthPerCrash());
                 this.LabelTime.SetText(this.FormatDuration((int) seconds));
             }
             else
             {
-                this.LabelMessage.SetText(Localization.GetOrDefault(((Control) this.LabelMessage).GetQualifiedId() + ((num2 > num3) ? ".Repairing" : ".Performance"), string.Empty));
+                this.LabelMessage.SetText(Localization.GetOrDefault(this.LabelMessage.GetQualifiedId() + ((num2 > num3) ? ".Repairing" : ".Performance"), string.Empty));
                 float num7 = this.economy.GetRepairSeconds((num2 <= num3) ? num3 : num4);
                 this.LabelTime.SetText(this.FormatDuration((int) num7));
             }

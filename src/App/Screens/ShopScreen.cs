@@ -127,7 +127,7 @@ namespace App.Screens
 			this.ButtonBuy.OnClick = new Action<Button>(this.OnBuyClicked);
 			this.ButtonWallet.OnClick = new Action<Button>(this.OnWalletClicked);
 
-			this.TextMode.SetText(Localization.GetOrDefault(((Control)this.TextMode).GetQualifiedId() + "." + this.UserConfig.GameMode, string.Empty));
+			this.TextMode.SetText(Localization.GetOrDefault(this.TextMode.GetQualifiedId() + "." + this.UserConfig.GameMode, string.Empty));
 
 			if (this.edition.InAppBilling)
 			{
@@ -161,7 +161,7 @@ namespace App.Screens
 				int silverAmount = this.economy.GetItemCredits(this.SelectedTrack.TrackName, string.Empty, 0, true);
 				this.LabelTrackCoins.SetText(this.economy.QueryName(silverAmount, false));
 
-				string v3 = Localization.Get(((Control)this.TextPremium).GetQualifiedId());
+				string v3 = Localization.Get(this.TextPremium.GetQualifiedId());
 				v3 = v3.Replace("%c%", silverAmount.ToString());
 				this.TextPremium.SetText(v3);
 			}

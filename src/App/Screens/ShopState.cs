@@ -244,7 +244,7 @@ namespace App.Screens
               bool purchased = purchases.HasPurchase(product.ProductId);
               Entry entry = new Entry(entryCanvas);
               entry.ProductIdentifier = product.ProductId;
-              string title = Localization.GetOrDefault(((Control) entry.TextTitle).GetQualifiedId() + "." + entry.ProductIdentifier, string.Empty);
+              string title = Localization.GetOrDefault(entry.TextTitle.GetQualifiedId() + "." + entry.ProductIdentifier, string.Empty);
               if (string.IsNullOrEmpty(title))
               {
                 title = product.Description;
@@ -300,8 +300,8 @@ namespace App.Screens
 
             int credits = this.economy.GetItemCredits(item.Id, string.Empty, 0, true);
             itemEntry.LabelCoinValue.SetText(this.economy.QueryName(credits, false));
-            itemEntry.TextTitle.SetText(Localization.Get(((Control) itemEntry.TextTitle).GetQualifiedId() + "." + item.Id));
-            itemEntry.Text.SetText(Localization.Get(((Control) itemEntry.Text).GetQualifiedId() + "." + item.Id));
+            itemEntry.TextTitle.SetText(Localization.Get(itemEntry.TextTitle.GetQualifiedId() + "." + item.Id));
+            itemEntry.Text.SetText(Localization.Get(itemEntry.Text.GetQualifiedId() + "." + item.Id));
             string itemImageName = "Item_" + item.Id + ".png";
             if (!string.IsNullOrEmpty(item.Image))
             {
@@ -494,7 +494,7 @@ namespace App.Screens
         }
         else
         {
-          string requiredText = Localization.Get(((Control) t.TextRequired).GetQualifiedId());
+          string requiredText = Localization.Get(t.TextRequired.GetQualifiedId());
           requiredText = requiredText.Replace("%item%", Localization.Get("StateGameShop.TextTitle." + requiredItem));
           t.TextRequired.SetText(requiredText);
           t.TextRequired.isVisible = true;

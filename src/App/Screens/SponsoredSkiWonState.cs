@@ -15,7 +15,7 @@ namespace App.Screens
             base.OnEnter();
             this.BlocksInput = true;
             this.SetScreenState(GuiReader.LoadGui(this, "StateGameRaceSponsoredSki", null));
-            this.Text.SetText(Localization.Get(((Control) this.Text).GetQualifiedId() + ".Won"));
+            this.Text.SetText(Localization.Get(this.Text.GetQualifiedId() + ".Won"));
             this.ButtonOk.OnClick = new System.Action<Button>(this.OnOkClicked);
         }
 

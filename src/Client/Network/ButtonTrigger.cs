@@ -32,7 +32,7 @@ namespace Client.Network
                         return;
                     }
                 }
-                if (button != null && ((Control)button).IsEffectivelyEnabled() && IsButtonVisible(button))
+                if (button != null && button.IsEffectivelyEnabled() && IsButtonVisible(button))
                 {
                     if (button.OnClick != null)
                     {
@@ -77,7 +77,7 @@ namespace Client.Network
                 {
                     Global.LogMessage("Button " + buttonId + " not found, state=" + state.GetType().Name, null);
                 }
-                else if (!((Control)button).IsEffectivelyEnabled())
+                else if (!button.IsEffectivelyEnabled())
                 {
                     Global.LogMessage("Button " + buttonId + " not enabled, state=" + state.GetType().Name, null);
                 }

@@ -105,7 +105,7 @@ namespace Client.Network
 					break;
 				case DockSide.Bottom:
 					Canvas.SetHeight(dockSize);
-					((Control)Canvas).SetBottom(0);
+					Canvas.SetBottom(0);
 					Canvas.SetWidth(null);
 					Canvas.SetRight(0);
 					Canvas.SetLeft(0);
@@ -114,14 +114,14 @@ namespace Client.Network
 					Canvas.SetWidth(dockSize);
 					Canvas.SetLeft(0);
 					Canvas.SetHeight(null);
-					((Control)Canvas).SetBottom(0);
+					Canvas.SetBottom(0);
 					Canvas.SetTop(0);
 					break;
 				case DockSide.Right:
 					Canvas.SetWidth(dockSize);
 					Canvas.SetRight(0);
 					Canvas.SetHeight(null);
-					((Control)Canvas).SetBottom(0);
+					Canvas.SetBottom(0);
 					Canvas.SetTop(0);
 					break;
 			}

@@ -164,7 +164,7 @@ namespace Magic.Gui.Unity.Controls
 
         protected virtual void Draw2()
         {
-            if (!((Control)this).IsEffectivelyEnabled() || GetState().IsTransitioning() || ServiceLocator.IsInputBlocked())
+            if (!this.IsEffectivelyEnabled() || GetState().IsTransitioning() || ServiceLocator.IsInputBlocked())
             {
                 if (DisabledStyle != null)
                 {

@@ -162,7 +162,7 @@ namespace Magic.Gui.Unity.Controls
 
         protected override void HandleInput(object input, ref bool termed) {
             if (input is EscapeKeyCommand && GetState().lockedControls.Count < 1
-                && _buttonEsc != null && ((Control)_buttonEsc).IsEffectivelyEnabled() && _buttonEsc.IsVisibleInHierarchy() && _buttonEsc.OnClick != null
+                && _buttonEsc != null && _buttonEsc.IsEffectivelyEnabled() && _buttonEsc.IsVisibleInHierarchy() && _buttonEsc.OnClick != null
                 && !_buttonEsc.GetState().IsTransitioning()) {
                 termed = true;
                 _buttonEsc.OnClick(_buttonEsc);

@@ -76,7 +76,7 @@ namespace Magic.Gui.Unity.Controls
 				if (this.heightIsPercent)
 				{
 					float availableHeight = grid.GetBounds().height - grid.GetTotalFixedHeight();
-					float spanHeight = grid.GetBounds().height - (((Control)grid).GetChildren().Count - 1) * grid.GetVerticalGap();
+					float spanHeight = grid.GetBounds().height - (grid.GetChildren().Count - 1) * grid.GetVerticalGap();
 					this.bounds.height = !(spanHeight * grid.GetTotalPercentHeight() / 100 > availableHeight) ? spanHeight * this.GetHeight().Value / 100 : this.GetHeight().Value * availableHeight / grid.GetTotalPercentHeight();
 				}
 				else

@@ -68,7 +68,7 @@ namespace Magic.Gui.Unity.Controls
 
 		protected override void Draw2()
 		{
-			if (!((Control)this).IsEffectivelyEnabled() || this.GetState().IsTransitioning() || ServiceLocator.IsInputBlocked())
+			if (!this.IsEffectivelyEnabled() || this.GetState().IsTransitioning() || ServiceLocator.IsInputBlocked())
 			{
 				if (this.DisabledStyle != null)
 				{

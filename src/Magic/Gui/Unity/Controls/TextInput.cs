@@ -180,7 +180,7 @@ namespace Magic.Gui.Unity.Controls
                 GUI.skin.settings.selectionColor = originalSelectionColor.Value;
             }
 
-            if (_buttonEnter != null && ((Control)_buttonEnter).IsEffectivelyEnabled() && _buttonEnter.isVisible &&
+            if (_buttonEnter != null && _buttonEnter.IsEffectivelyEnabled() && _buttonEnter.isVisible &&
                 _buttonEnter.OnClick != null && GUIUtility.keyboardControl == _focusedInputId &&
                 _focusedInputId != null && Event.current.type == EventType.KeyUp && Event.current.keyCode == KeyCode.Return)
             {
