@@ -295,7 +295,7 @@ public partial class AppTests : IDisposable
 		FullRegistrationMenu form = ServiceLocator.Get<FullRegistrationMenu>();
 		form.IsEditing = false;
 		AppRestarter.GetInstance().PushState<FullRegistrationMenu>();
-		RunUntil(() => ((TextControl)form.TextInputPlace).GetText() == "Kitzbuehel", "the account's town");
+		RunUntil(() => form.TextInputPlace.GetText() == "Kitzbuehel", "the account's town");
 		Assert.Equal(new[] { "anna@example.com", "Anna", "Berg", "14", "3", "1990", "Dorfstrasse", "12a", "6370" }, new TextControl[] { form.TextInputEmail, form.TextInputName, form.TextInputLastName, form.TextInputBirthDay, form.TextInputBirthMonth, form.TextInputBirthYear, form.TextInputStreet, form.TextInputNr, form.TextInputPostcode }.Select(field => field.GetText()));
 		Assert.Equal("France", form.LabelSelCountry.GetText());
 

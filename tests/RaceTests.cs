@@ -140,7 +140,7 @@ public class RaceTests
 		Assert.True(screen.IsActive());
 		Assert.False(reporter.IsActive());
 		Assert.Equal(DisqualifiedScreen.DisqualifiedReason.REASON_FLAGMISSED, screen.Reason);
-		Assert.Equal(Localization.Get("StateGameRaceDisqualified.TextReason.FlagMissed"), ((TextControl)screen.TextReason).GetText());
+		Assert.Equal(Localization.Get("StateGameRaceDisqualified.TextReason.FlagMissed"), screen.TextReason.GetText());
 	}
 
 	[Fact]
@@ -158,6 +158,6 @@ public class RaceTests
 		DisqualifiedScreen screen = ServiceLocator.Get<DisqualifiedScreen>();
 		Assert.True(screen.IsActive());
 		Assert.Equal(DisqualifiedScreen.DisqualifiedReason.REASON_TIMEOUT, screen.Reason);
-		Assert.Equal(Localization.Get("StateGameRaceDisqualified.TextReason.Timeout"), ((TextControl)screen.TextReason).GetText());
+		Assert.Equal(Localization.Get("StateGameRaceDisqualified.TextReason.Timeout"), screen.TextReason.GetText());
 	}
 }

@@ -24,9 +24,9 @@ namespace App.Registration
       XmlUserConfig a = ServiceLocator.Get<UserConfigSection>().GetConfig();
       XmlProfile profile = ServiceLocator.Get<ProfileManager>().GetCurrentProfile();
       RegistrationData m = new RegistrationData();
-      m.Nick = ((TextControl) this.TextInputNickname).GetText();
+      m.Nick = this.TextInputNickname.GetText();
       m.Password = this.GetPassword();
-      m.Email = ((TextControl) this.TextInputEmail).GetText();
+      m.Email = this.TextInputEmail.GetText();
       m.LocationId = new int?(profile.Player.Location);
       m.ClientEdition = ServiceLocator.Get<TrackCatalog>().Edition.Id;
       m.Language = a.Language;

@@ -85,19 +85,19 @@ namespace App.Registration
       XmlUserConfig a = ServiceLocator.Get<UserConfigSection>().GetConfig();
       Magic.Game.Common.Profile.XmlProfile profile = ServiceLocator.Get<ProfileManager>().GetCurrentProfile();
       RegistrationData b = new RegistrationData();
-      b.Nick = ((TextControl) this.TextInputNickname).GetText();
+      b.Nick = this.TextInputNickname.GetText();
       b.Password = base.GetPassword();
-      b.Email = ((TextControl) this.TextInputEmail).GetText();
-      b.FirstName = ((TextControl) this.TextInputName).GetText();
-      b.LastName = ((TextControl) this.TextInputLastName).GetText();
-      b.BirthDay = ((TextControl) this.TextInputBirthDay).GetText();
-      b.BirthMonth = ((TextControl) this.TextInputBirthMonth).GetText();
-      b.BirthYear = ((TextControl) this.TextInputBirthYear).GetText();
+      b.Email = this.TextInputEmail.GetText();
+      b.FirstName = this.TextInputName.GetText();
+      b.LastName = this.TextInputLastName.GetText();
+      b.BirthDay = this.TextInputBirthDay.GetText();
+      b.BirthMonth = this.TextInputBirthMonth.GetText();
+      b.BirthYear = this.TextInputBirthYear.GetText();
       b.CountryId = new int?(Convert.ToInt32(this.countries[this.countryIndex].Key.Replace("Country", string.Empty)));
-      b.Street = ((TextControl) this.TextInputStreet).GetText();
-      b.StreetNumber = ((TextControl) this.TextInputNr).GetText();
-      b.Place = ((TextControl) this.TextInputPlace).GetText();
-      b.ZipCode = ((TextControl) this.TextInputPostcode).GetText();
+      b.Street = this.TextInputStreet.GetText();
+      b.StreetNumber = this.TextInputNr.GetText();
+      b.Place = this.TextInputPlace.GetText();
+      b.ZipCode = this.TextInputPostcode.GetText();
       b.IsMale = new bool?(this.RadioButtonGenderM.IsSelected());
       b.LocationId = new int?(profile.Player.Location);
       b.ClientEdition = ServiceLocator.Get<TrackCatalog>().Edition.Id;
@@ -206,7 +206,7 @@ namespace App.Registration
       bool flag2 = this.TextInputLastName.HasValidLength();
       this.LabelLastNameD.SetTextColor(!flag2 ? RegistrationMenu.ErrorColor : RegistrationMenu.OkColor);
       DateTime date;
-      bool flag3 = this.TextInputBirthDay.HasValidLength() && this.TextInputBirthMonth.HasValidLength() && this.TextInputBirthYear.HasValidLength() && DateTime.TryParseExact(((TextControl) this.TextInputBirthDay).GetText() + "." + ((TextControl) this.TextInputBirthMonth).GetText() + "." + ((TextControl) this.TextInputBirthYear).GetText(), "d.M.yyyy", FullRegistrationMenu.culture, DateTimeStyles.None, out date) && date < DateTime.Now && date > FullRegistrationMenu.minBirthDate;
+      bool flag3 = this.TextInputBirthDay.HasValidLength() && this.TextInputBirthMonth.HasValidLength() && this.TextInputBirthYear.HasValidLength() && DateTime.TryParseExact(this.TextInputBirthDay.GetText() + "." + this.TextInputBirthMonth.GetText() + "." + this.TextInputBirthYear.GetText(), "d.M.yyyy", FullRegistrationMenu.culture, DateTimeStyles.None, out date) && date < DateTime.Now && date > FullRegistrationMenu.minBirthDate;
       this.LabelBirthDate.SetTextColor(!flag3 ? RegistrationMenu.ErrorColor : RegistrationMenu.OkColor);
       bool num = this.RadioButtonGenderF.IsSelected() || this.RadioButtonGenderM.IsSelected();
       this.LabelGender.SetTextColor(!num ? RegistrationMenu.ErrorColor : RegistrationMenu.OkColor);
@@ -279,7 +279,7 @@ namespace App.Registration
 
     private bool IsPostcodeValid()
     {
-      string input = ((TextControl) this.TextInputPostcode).GetText();
+      string input = this.TextInputPostcode.GetText();
       bool flag = false;
       if (input != null)
       {

@@ -85,7 +85,7 @@ namespace App.Registration
         n = m as VersionCheckState;
         if (n.UpToDate)
         {
-          ServiceLocator.Get<StateNetworkTransfer>().Login(((TextControl) this.TextInputNickname).GetText(), this.GetPassword());
+          ServiceLocator.Get<StateNetworkTransfer>().Login(this.TextInputNickname.GetText(), this.GetPassword());
           this.PushState<StateNetworkTransfer>();
           return;
         }
@@ -206,7 +206,7 @@ namespace App.Registration
       }
       else
       {
-        return Global.EncodeForStorage(((TextControl) this.TextInputPassword).GetText());
+        return Global.EncodeForStorage(this.TextInputPassword.GetText());
       }
     }
 
@@ -252,7 +252,7 @@ namespace App.Registration
 
     protected bool IsEmailValid()
     {
-      string input = ((TextControl) this.TextInputEmail).GetText();
+      string input = this.TextInputEmail.GetText();
       bool flag = false;
       if (input != null)
       {
@@ -267,7 +267,7 @@ namespace App.Registration
       this.LabelNicknameD.SetTextColor(!num ? RegistrationMenu.ErrorColor : RegistrationMenu.OkColor);
       bool flag = !this.TextInputPassword.isVisible || this.TextInputPassword.HasValidLength();
       this.LabelPasswordD.SetTextColor(!flag ? RegistrationMenu.ErrorColor : RegistrationMenu.OkColor);
-      bool num2 = !this.TextInputPassword.isVisible || this.TextInputConfirm.HasValidLength() && ((TextControl) this.TextInputPassword).GetText() == ((TextControl) this.TextInputConfirm).GetText();
+      bool num2 = !this.TextInputPassword.isVisible || this.TextInputConfirm.HasValidLength() && this.TextInputPassword.GetText() == this.TextInputConfirm.GetText();
       this.LabelConfirmD.SetTextColor(!num2 ? RegistrationMenu.ErrorColor : RegistrationMenu.OkColor);
       bool num3 = this.IsEmailValid();
       this.LabelEmailD.SetTextColor(!num3 ? RegistrationMenu.ErrorColor : RegistrationMenu.OkColor);
@@ -284,7 +284,7 @@ namespace App.Registration
 
     protected bool IsNicknameValid()
     {
-      string input = ((TextControl) this.TextInputNickname).GetText();
+      string input = this.TextInputNickname.GetText();
       bool flag = false;
       if (input != null)
       {

@@ -51,9 +51,9 @@ namespace App.Screens
                 if (this.CanvasSearch.isVisible)
                 {
                     n.GhostMode = this.ghostMode.ToString();
-                    n.GhostParam = !this.TextInput.isVisible ? string.Empty : ((TextControl) this.TextInput).GetText();
+                    n.GhostParam = !this.TextInput.isVisible ? string.Empty : this.TextInput.GetText();
                     this.raceTrack.GhostMode = this.ghostMode;
-                    this.raceTrack.GhostParam = !this.TextInput.isVisible ? string.Empty : ((TextControl) this.TextInput).GetText();
+                    this.raceTrack.GhostParam = !this.TextInput.isVisible ? string.Empty : this.TextInput.GetText();
                 }
                 ServiceLocator.Get<UserConfigSection>().Save();
             }
@@ -107,9 +107,9 @@ namespace App.Screens
         public override void OnUpdate()
         {
             base.OnUpdate();
-            if (this.lastInput != ((TextControl) this.TextInput).GetText())
+            if (this.lastInput != this.TextInput.GetText())
             {
-                this.lastInput = ((TextControl) this.TextInput).GetText();
+                this.lastInput = this.TextInput.GetText();
                 this.ButtonReplay.SetEnabled(!this.TextInput.isVisible || this.IsInputValid());
             }
         }
@@ -133,11 +133,11 @@ namespace App.Screens
             int s = this.raceTrack.CarIndex;
             if (s == -1)
             {
-                ServiceLocator.Get<StateNetworkTransfer>().EnqueueCommand(new GetGhostCommand(null, this.ghostMode, ((TextControl) this.TextInput).GetText(), this.raceTrack.PlayerIndex, (int) this.raceTrack.Weather, this.raceTrack.GameMode));
+                ServiceLocator.Get<StateNetworkTransfer>().EnqueueCommand(new GetGhostCommand(null, this.ghostMode, this.TextInput.GetText(), this.raceTrack.PlayerIndex, (int) this.raceTrack.Weather, this.raceTrack.GameMode));
             }
             else
             {
-                ServiceLocator.Get<StateNetworkTransfer>().EnqueueCommand(new GetGhostCommand(null, this.ghostMode, ((TextControl) this.TextInput).GetText(), s, false));
+                ServiceLocator.Get<StateNetworkTransfer>().EnqueueCommand(new GetGhostCommand(null, this.ghostMode, this.TextInput.GetText(), s, false));
             }
             this.PushState<StateNetworkTransfer>();
         }
@@ -164,7 +164,7 @@ namespace App.Screens
 
         private bool IsInputValid()
         {
-            return (this.TextInput.HasValidLength() && ((this.ghostMode != GetGhostCommand.GhostModes.TIME) || Regex.IsMatch(((TextControl) this.TextInput).GetText(), "^\\d{0,2}:\\d{0,2}.\\d{0,1}$")));
+            return (this.TextInput.HasValidLength() && ((this.ghostMode != GetGhostCommand.GhostModes.TIME) || Regex.IsMatch(this.TextInput.GetText(), "^\\d{0,2}:\\d{0,2}.\\d{0,1}$")));
         }
 
         private void OnShowGhostToggled()
