@@ -36,7 +36,7 @@ namespace Tests
 			Run(protocol, found, empty);
 
 			Assert.Equal(new[] { "anders", "anna" }, found.Players.Select(p => p.PlayerName).OrderBy(n => n).ToArray());
-			Assert.Equal(ClientCommand.ErrorCodes.ERROR_PATTERN_TOO_SHORT, ((ClientCommand)empty).GetErrorCode());
+			Assert.Equal(ClientCommand.ErrorCodes.ERROR_PATTERN_TOO_SHORT, empty.GetErrorCode());
 		}
 
 		[Fact]
