@@ -620,7 +620,7 @@ public partial class AppTests : IDisposable
 		{
 			OpenTrainingStartMenu();
 			ControlSchemeInput input = (ControlSchemeInput)ServiceLocator.Get<AmbientAudio.RaceTrackController>().Camera();
-			string before = input.ResetSent().Name;
+			string before = input.GetCurrentScheme().Name;
 
 			Click("Controls");
 			Assert.True(ServiceLocator.Get<ControlsState>().IsActive());
@@ -629,7 +629,7 @@ public partial class AppTests : IDisposable
 			Host.Program.Frames(6);
 
 			Assert.False(ServiceLocator.Get<ControlsState>().IsActive());
-			string after = input.ResetSent().Name;
+			string after = input.GetCurrentScheme().Name;
 			Assert.NotEqual(before, after);
 			Assert.Equal(after, ServiceLocator.Get<ProfileManager>().GetCurrentProfile().Controls["CurrentScheme"]);
 		}

@@ -81,7 +81,7 @@ public class RaceTests
 		race.SetSession(session, null);
 		race.OnActiveChanged(false);
 		race.SpawnSkier();
-		Assert.IsType<SideButtonsControl>(((ControlSchemeInput)race.Camera()).ResetSent());
+		Assert.IsType<SideButtonsControl>(((ControlSchemeInput)race.Camera()).GetCurrentScheme());
 		StartGameplay();
 		SkierPhysicsController skier = race.World().CameraTargetSkier;
 		for (int frame = 0; frame < 1000 && !race.World().IsRunning; frame++)

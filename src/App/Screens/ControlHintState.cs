@@ -36,7 +36,7 @@ namespace App.Screens
             XmlGameUserConfig config = (XmlGameUserConfig)Get<UserConfigSection>().GetConfig();
             if (config.ShowControlHint && race.Camera() != null)
             {
-                PedalControl relation = (race.Camera() as ControlSchemeInput).ResetSent();
+                PedalControl relation = (race.Camera() as ControlSchemeInput).GetCurrentScheme();
                 Texture2D texture = AssetBundleManager.LoadTrackedAsset(this, "Gui/Textures/Scheme_" + relation.Name + ".png") as Texture2D;
                 ImageControls.SetTexture(texture);
                 if (relation is AccelerometerControl)

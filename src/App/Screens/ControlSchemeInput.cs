@@ -31,7 +31,7 @@ namespace App.Screens
 			this.LoadSettings();
 		}
 		
-		public PedalControl ResetSent()
+		public PedalControl GetCurrentScheme()
 		{
 			return this.Bindings[this.ActiveSlot];
 		}
@@ -98,10 +98,10 @@ namespace App.Screens
 		
 		protected void UpdateRaw()
 		{
-			this.ResetSent().Update();
-			float h = this.ResetSent().GetPedal();
-			float v = this.ResetSent().GetSteering();
-			float vincr = this.ResetSent().GetKeyboardSteer();
+			this.GetCurrentScheme().Update();
+			float h = this.GetCurrentScheme().GetPedal();
+			float v = this.GetCurrentScheme().GetSteering();
+			float vincr = this.GetCurrentScheme().GetKeyboardSteer();
 			this.CurrentControls[0] = h;
 			this.CurrentControls[4] = vincr;
 			this.CurrentControls[1] = v;
@@ -152,10 +152,10 @@ namespace App.Screens
 		
 		protected void UpdateSmoothed()
 		{
-			this.ResetSent().Update();
-			float joystickValue = this.ResetSent().GetPedal();
-			float cameraPositionValue = this.ResetSent().GetSteering();
-			float vincr = this.ResetSent().GetKeyboardSteer();
+			this.GetCurrentScheme().Update();
+			float joystickValue = this.GetCurrentScheme().GetPedal();
+			float cameraPositionValue = this.GetCurrentScheme().GetSteering();
+			float vincr = this.GetCurrentScheme().GetKeyboardSteer();
 			if (!this.smoothingEnabled)
 			{
 				this.CurrentControls[0] = joystickValue;

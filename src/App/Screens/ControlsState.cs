@@ -64,7 +64,7 @@ namespace App.Screens
                 bool saved = this.input.SaveSettings();
                 if (saved)
                 {
-                    Get<AmbientAudio.RaceHud>().OnRaceEvent(this.input.ResetSent());
+                    Get<AmbientAudio.RaceHud>().OnRaceEvent(this.input.GetCurrentScheme());
                     GameMessage.Broadcast(new ControlsState.ControlsTransition(), true);
                 }
                 if (this.onlineSaved)

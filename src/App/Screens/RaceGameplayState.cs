@@ -66,7 +66,7 @@ namespace App.Screens
             this.healthDisplay = ServiceLocator.Get<HealthDisplayState>();
             this.checkHealth = ServiceLocator.Get<CheckHealthState>();
             ControlSchemeInput z = this.Race.Camera() as ControlSchemeInput;
-            if (((z != null) && z.GetCameraTilt()) && (z.ResetSent() is AccelerometerControl))
+            if (((z != null) && z.GetCameraTilt()) && (z.GetCurrentScheme() is AccelerometerControl))
             {
                 MobileTiltCam componentInChildren = this.Race.World().CameraObject.GetComponentInChildren<MobileTiltCam>();
                 if ((componentInChildren != null) && !this.Race.IsActiveState())
@@ -96,7 +96,7 @@ namespace App.Screens
                 MobileTiltCam componentInChildren = this.Race.World().CameraObject.GetComponentInChildren<MobileTiltCam>();
                 if ((componentInChildren != null) && !this.Race.IsActiveState())
                 {
-                    bool flag = (z.ResetSent() is AccelerometerControl) && z.GetCameraTilt();
+                    bool flag = (z.GetCurrentScheme() is AccelerometerControl) && z.GetCameraTilt();
                     componentInChildren.Enabled = flag;
                 }
             }

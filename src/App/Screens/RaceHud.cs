@@ -79,7 +79,7 @@ namespace App.Screens
 			}
 			else
 			{
-				string scheme = (mg.Camera() as ControlSchemeInput).ResetSent().Name;
+				string scheme = (mg.Camera() as ControlSchemeInput).GetCurrentScheme().Name;
 				if (scheme != null)
 				{
 					if (RaceHud.schemeIndices == null)

@@ -15,9 +15,9 @@ namespace App.Screens
 		public override void OnTrackReady()
 		{
 			ControlSchemeInput controlMechanism = this.Camera() as ControlSchemeInput;
-			ServiceLocator.Get<global::AmbientAudio.RaceHud>().OnRaceEvent(controlMechanism.ResetSent());
+			ServiceLocator.Get<global::AmbientAudio.RaceHud>().OnRaceEvent(controlMechanism.GetCurrentScheme());
 			
-			controlMechanism.ResetSent().SetThumbBounds(ServiceLocator.Get<global::AmbientAudio.RaceHud>().Widget as TouchControls);
+			controlMechanism.GetCurrentScheme().SetThumbBounds(ServiceLocator.Get<global::AmbientAudio.RaceHud>().Widget as TouchControls);
 		}
 		
 		protected override void SetRacingLinesVisible(bool flag)
