@@ -37,7 +37,7 @@ namespace App.Controls
 			}
 		}
 		
-		public new float IsSingleAxis()
+		public float GetSensitivity()
 		{
 			return steerSensibility;
 		}
@@ -66,13 +66,13 @@ namespace App.Controls
 			bool a_needToSync;
 			if( userData.TryGetValue(Name + "Sensitivity",out strValue) )
 			{
-				a_needToSync				= ( !strValue.Equals(IsSingleAxis().ToString()) );
+				a_needToSync				= ( !strValue.Equals(GetSensitivity().ToString()) );
 			}
 			else
 			{
 				a_needToSync				= true;
 			}
-			userData[Name + "Sensitivity"]	= IsSingleAxis().ToString();
+			userData[Name + "Sensitivity"]	= GetSensitivity().ToString();
 			return a_needToSync;
 		}
 		

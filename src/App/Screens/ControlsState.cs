@@ -258,7 +258,7 @@ namespace App.Screens
             this.camTiltTarget = ((!(scheme is AccelerometerControl)) ? 0 : 1);
             if (scheme is AccelerometerControl)
             {
-                this.SliderSensitivity.Value = (scheme as AccelerometerControl).IsSingleAxis();
+                this.SliderSensitivity.Value = (scheme as AccelerometerControl).GetSensitivity();
                 this.animateHint = true;
             }
             else
