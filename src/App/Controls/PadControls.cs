@@ -67,16 +67,16 @@ namespace App.Controls
 				{
 					this.BeginFade(ThrottleButton);
 				}
-				if (!PadController.IsSingleAxis().IsPressed())
+				if (!PadController.GetThumbArea().IsPressed())
 				{
 					this.BeginFade(PadThumb);
 					this.BeginFade(PadBackground);
 				}
 				initialFadeDone = true;
 			}
-			if (PadController.IsSingleAxis().IsPressed() != padHeld)
+			if (PadController.GetThumbArea().IsPressed() != padHeld)
 			{
-				padHeld = PadController.IsSingleAxis().IsPressed();
+				padHeld = PadController.GetThumbArea().IsPressed();
 				if (padHeld)
 				{
 					this.EndFade(PadBackground);
@@ -92,7 +92,7 @@ namespace App.Controls
 			if (padHeld)
 			{
 				UnityEngine.Vector2 vector = PadController.TouchOrigin;
-				UnityEngine.Vector2 vector2 = PadController.IsSingleAxis().NormalizedPosition;
+				UnityEngine.Vector2 vector2 = PadController.GetThumbArea().NormalizedPosition;
 				float num = PadBackground.pixelInset.width * 0.5f / UnityEngine.Screen.width;
 				float num2 = PadThumb.pixelInset.width * 0.5f / UnityEngine.Screen.width;
 				float num3 = thumbSize.y * 0.5f;

@@ -54,7 +54,7 @@ namespace App.Controls
 			}
 		}
 		
-		public new TouchArea IsSingleAxis()
+		public TouchArea GetThumbArea()
 		{
 			return m_touches;
 		}
