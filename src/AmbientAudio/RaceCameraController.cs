@@ -20,7 +20,7 @@ namespace AmbientAudio {
 		private SkierPhysicsController m_Target;
 		private bool m_JustRestarted;
 		private SkierBase.SkierStatus m_LastRaceStatus;
-		private SwayLookOrienter m_SoundCamera;
+		private SwayLookOrienter m_SwayOrienter;
 		private TargetCameraBase m_FollowAhead;
 		private RaceCamerasTrigger m_Trigger;
 		private bool m_PendingTwoDimension;
@@ -36,7 +36,7 @@ namespace AmbientAudio {
 			m_Trigger = m_transform.gameObject.AddComponent<RaceCamerasTrigger> ();
 			m_Trigger.Target = this;
 
-			m_SoundCamera = new SwayLookOrienter (m_transform);
+			m_SwayOrienter = new SwayLookOrienter (m_transform);
 
 			List<TargetCameraBase> attachedCameras = m_transform.GetComponents<TargetCameraBase> ().ToList ();
 			TargetCameraBase firstLookAtCam = null;
@@ -138,7 +138,7 @@ namespace AmbientAudio {
 			if( m_PendingTwoDimension ){
 				m_PendingTwoDimension = false;
 				if( useFirstPersonView ){
-					SetSkierSkinEnabled(m_Target, true );
+					SetFirstPersonSkin(m_Target, true );
 				}
 			}
 		}
@@ -153,7 +153,7 @@ namespace AmbientAudio {
 
 			// restore skinning materials of old target
 			if( m_Target != null && m_Target != racer && useFirstPersonView ) {
-				SetSkierSkinEnabled(m_Target, false );
+				SetFirstPersonSkin(m_Target, false );
 			}
 
 			bool updateLookBehind = (m_Target != null && IsCrashing ());
@@ -306,7 +306,7 @@ namespace AmbientAudio {
 					m_PendingTwoDimension = true;
 
 					if( useFirstPersonView ){
-						SetSkierSkinEnabled(m_Target,true);
+						SetFirstPersonSkin(m_Target,true);
 					}
 				}
 
@@ -315,7 +315,7 @@ namespace AmbientAudio {
 					m_LookAtBehind.Pause = m_Pause;
 					m_CurrentCamera.Pause = true;
 					if( useFirstPersonView ){
-						SetSkierSkinEnabled(m_Target,false);
+						SetFirstPersonSkin(m_Target,false);
 					}
 				}
 
@@ -324,7 +324,7 @@ namespace AmbientAudio {
 				}
 			}
 
-			UpdateSkierShadowGround(iTime, iInterpolationFactor);
+			UpdateCameraTimes(iTime, iInterpolationFactor);
 		}
 
 		private void UpdateReplayCameraStates() {
@@ -341,13 +341,13 @@ namespace AmbientAudio {
 			}
 		}
 		
-		private void UpdateSkierShadowGround( float iTime, float iInterpolationFactor) {
+		private void UpdateCameraTimes( float iTime, float iInterpolationFactor) {
 			foreach (TargetCameraBase cam in m_Cameras) {
 				cam.UpdateTime (iTime);
 			}
 
-			if (shakeEnabled && (!IsCrashing ()) && (m_SoundCamera != null)) {
-				m_SoundCamera.UpdateLookRotation (iInterpolationFactor);
+			if (shakeEnabled && (!IsCrashing ()) && (m_SwayOrienter != null)) {
+				m_SwayOrienter.UpdateLookRotation (iInterpolationFactor);
 			}
 		}
 
@@ -406,7 +406,7 @@ namespace AmbientAudio {
 			if (useFirstPersonView != newState.usesFirstPerson) {
 				useFirstPersonView = newState.usesFirstPerson;
 				if (!isCrashing) {
-					SetSkierSkinEnabled (m_Target, useFirstPersonView);
+					SetFirstPersonSkin (m_Target, useFirstPersonView);
 				}
 			}
 
@@ -422,7 +422,7 @@ namespace AmbientAudio {
 			}
 		}
 
-		private void SetSkierSkinEnabled( SkierPhysicsController skier, bool enabled ) {
+		private void SetFirstPersonSkin( SkierPhysicsController skier, bool firstPerson ) {
 			if (skier == null) {
 				return;
 			}
@@ -436,13 +436,13 @@ namespace AmbientAudio {
 
 			// get all renderers. if first person, disable the fp lod renderers and enable the camera feets
 			LevelOfDetail lodComponent = lodsGameObject.GetComponent<LevelOfDetail>();
-			lodComponent.enabled = !enabled;
+			lodComponent.enabled = !firstPerson;
 			lodComponent.Refresh();
 			foreach (Renderer renderer in skier.Setup.RenderersToDisableForFirstPersonMode) {
-				renderer.enabled = !enabled;
+				renderer.enabled = !firstPerson;
 			}
 
-			if (enabled) {
+			if (firstPerson) {
 				foreach (Transform lodRoot in lodComponent.LodRoot) {
 					List<Renderer> rend = lodRoot.GetComponentsInChildren<Renderer>().ToList();
 					foreach (Renderer r in rend) {
@@ -456,7 +456,7 @@ namespace AmbientAudio {
 					// get all lod 0 (fp) skinned mesh renderers and disable the rest
 					SkinnedMeshRenderer[] skinnedMeshRenders = lodComponent.LodRoot [lod].parent.GetComponentsInChildren<SkinnedMeshRenderer> ();
 					foreach (var skinnedMeshRenderer in skinnedMeshRenders) {
-						skinnedMeshRenderer.enabled = (lod == 0) && !enabled;
+						skinnedMeshRenderer.enabled = (lod == 0) && !firstPerson;
 					}
 				}
 			}
@@ -464,7 +464,7 @@ namespace AmbientAudio {
 			// disable material switch of skier
 			MaterialSwitcher[] allMaterialSwitches = skier.Setup.SkierAnimationRoot.GetComponents<MaterialSwitcher>();
 			foreach (MaterialSwitcher ms in allMaterialSwitches) {
-				ms.enabled = !enabled;
+				ms.enabled = !firstPerson;
 			}
 		}
 
