@@ -126,7 +126,7 @@ namespace AmbientAudio {
 				game.World().BeginFinish();
 				ReplayStartState state = ServiceLocator.Get<ReplayStartState> ();
 				state.ReplaySource = game.World().FocusSkier.Context;
-				state.ReplayData = game.Ghosts.LeaderRank;
+				state.ReplayData = game.Ghosts.PlayerRank;
 				ChangeState<ReplayStartState> ();
 			} else {
 				ChangeState<RaceStartMenuState> ();

@@ -653,7 +653,7 @@ namespace AmbientAudio
                 RaceTrackController raceGame = ServiceLocator.Get<RaceTrackController>();
                 ReplayStartState replayState = ServiceLocator.Get<ReplayStartState>();
                 replayState.ReplaySource = raceGame.World().FocusSkier.Context;
-                replayState.ReplayData = raceGame.Ghosts.LeaderRank;
+                replayState.ReplayData = raceGame.Ghosts.PlayerRank;
                 this.ChangeState<ReplayStartState>();
             }
             else

@@ -88,7 +88,7 @@ namespace App.Controls
 
 				ReplayStartState replayState = ServiceLocator.Get<ReplayStartState>();
 				replayState.ReplaySource = m.World().FocusSkier.Context;
-				replayState.ReplayData = m.Ghosts.LeaderRank;
+				replayState.ReplayData = m.Ghosts.PlayerRank;
 				ChangeState<ReplayStartState>();
 			}
 		}

@@ -753,7 +753,7 @@ namespace App.Controls
 				RaceTrackController cg = Get<RaceTrackController>();
 				ReplayStartState ct = Get<ReplayStartState>();
 				ct.ReplaySource = cg.World().FocusSkier.Context;
-				ct.ReplayData = cg.Ghosts.LeaderRank;
+				ct.ReplayData = cg.Ghosts.PlayerRank;
 				this.ChangeState<ReplayStartState>();
 			}
 			else

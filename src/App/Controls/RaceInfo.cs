@@ -17,7 +17,7 @@ namespace App.Controls
 			this.entries.Add(item);
 			if (isUserSkier)
 			{
-				this.LeaderRank = result.Entry;
+				this.PlayerRank = result.Entry;
 			}
 			return item;
 		}
@@ -124,7 +124,7 @@ namespace App.Controls
 
 		public void SetRankInfo(GetRankingCommand.RankingEntry rankInfo)
 		{
-			this.LeaderRank = rankInfo;
+			this.PlayerRank = rankInfo;
 			foreach (RaceInfo.RaceEntry current in this.entries)
 			{
 				if (current.IsLocal)
@@ -136,7 +136,7 @@ namespace App.Controls
 
 		public bool ForceReload;
 
-		public GetRankingCommand.RankingEntry LeaderRank;
+		public GetRankingCommand.RankingEntry PlayerRank;
 
 		public List<GetGhostCommand.GhostInfo> ActiveSkiers = new List<GetGhostCommand.GhostInfo>();
 
