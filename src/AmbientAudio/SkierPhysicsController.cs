@@ -992,7 +992,7 @@ namespace AmbientAudio
 
         public struct SkierSnapshot
         {
-            public bool WasPaused;
+            public bool MissedFlag;
             public int Frame;
             public DoubleBufferedPose SavedPosition;
             public DoubleBufferedPose SavedTrail;
@@ -1020,7 +1020,7 @@ namespace AmbientAudio
 
             public void Restore(SkierPhysicsController controller)
             {
-                controller.SetMissedFlag(this.WasPaused);
+                controller.SetMissedFlag(this.MissedFlag);
                 controller.PhysicsState.SetVector(this.SavedVelocity.CurrentVector());
                 controller.PhysicsState.SetRotation(this.SavedVelocity.CurrentRotation());
                 controller.CameraTrack.CopyFrom(this.SavedPosition);
@@ -1057,7 +1057,7 @@ namespace AmbientAudio
 
             public void Capture(SkierPhysicsController controller)
             {
-                this.WasPaused = controller.HasMissedFlag();
+                this.MissedFlag = controller.HasMissedFlag();
                 this.SavedVelocity = new DoubleBufferedPose(true);
                 this.SavedVelocity.CopyFrom(controller.PhysicsState);
                 this.SavedPosition = new DoubleBufferedPose(true);
