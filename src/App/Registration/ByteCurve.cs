@@ -103,7 +103,7 @@ namespace App.Registration
             }
         }
 
-        public byte IsMarked(int frame)
+        public byte Sample(int frame)
         {
             for (int i = 1; i < Frames.Count; i++)
             {
