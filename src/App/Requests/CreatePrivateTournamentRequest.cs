@@ -19,7 +19,7 @@ namespace App.Requests
 		{
             DateTime universalTime = startTime.ToUniversalTime();
             DateTime d = new DateTime(1970, 1, 1);
-            long num = (long)((universalTime.Ticks - d.Ticks) / 10000L);
+            long num = (universalTime.Ticks - d.Ticks) / TimeSpan.TicksPerMillisecond;
 
 			this.AddParameter("starttime", num);
 			this.AddParameter("duration", (int)duration);
