@@ -281,17 +281,17 @@ namespace Magic.Gui.Unity.Reader
 			return false;
 		}
 
-		public static void RegisterControlFactory(Func<ServiceLocator, XmlNode, Control> go)
+		public static void RegisterControlFactory(Func<ServiceLocator, XmlNode, Control> factory)
 		{
-			if (!controlFactories.Any(func => func == go))
+			if (!controlFactories.Any(func => func == factory))
 			{
-				controlFactories.Insert(0, go);
+				controlFactories.Insert(0, factory);
 			}
 		}
 
-        public static void UnregisterControlFactory(Func<ServiceLocator, XmlNode, Control> go)
+        public static void UnregisterControlFactory(Func<ServiceLocator, XmlNode, Control> factory)
         {
-            controlFactories.Remove(go);
+            controlFactories.Remove(factory);
         }
 
 		private static void AddChildren(Control parent, XmlNode parentnode, List<string> conditions)
@@ -330,18 +330,18 @@ namespace Magic.Gui.Unity.Reader
 		private static string ReadStyleSource(ServiceLocator state, string filename)
 		{
 			string source = null;
-			var onlineSections = ServiceLocator.Get<GuiState>().GetFolderNames();
-			var appSections = Configuration.AppConfig.GetSection<XmlAppSectionDependencies>();
-			for (int i = 0; string.IsNullOrEmpty(source) && i < onlineSections.Length; i ++)
+			var folderNames = ServiceLocator.Get<GuiState>().GetFolderNames();
+			var dependencies = Configuration.AppConfig.GetSection<XmlAppSectionDependencies>();
+			for (int i = 0; string.IsNullOrEmpty(source) && i < folderNames.Length; i ++)
 			{
 				if (Application.isEditor)
 				{
-					source = Global.ReadTextFile2("Assets/" + onlineSections[i] + "/" + filename);
+					source = Global.ReadTextFile2("Assets/" + folderNames[i] + "/" + filename);
 					if (string.IsNullOrEmpty(source))
 					{
-						foreach (var appName in appSections.Dependencies)
+						foreach (var appName in dependencies.Dependencies)
 						{
-							source = Global.ReadTextFile2("Assets/" + onlineSections[i] + "/" + appName + "/" + filename);
+							source = Global.ReadTextFile2("Assets/" + folderNames[i] + "/" + appName + "/" + filename);
 							if (!string.IsNullOrEmpty(source))
 							{
 								return source;
@@ -351,16 +351,16 @@ namespace Magic.Gui.Unity.Reader
 					continue;
 				}
 
-				var asset = AssetBundleManager.LoadTrackedAsset((AdSlotHost)state, onlineSections[i] + "/" + filename) as TextAsset;                    
+				var asset = AssetBundleManager.LoadTrackedAsset(state, folderNames[i] + "/" + filename) as TextAsset;                    
 				if (asset != null)
 				{
 					source = asset.text;
 					return source;
 				}
 
-				foreach (var appName in appSections.Dependencies)
+				foreach (var appName in dependencies.Dependencies)
 				{
-					asset = AssetBundleManager.LoadTrackedAsset((AdSlotHost)state, onlineSections[i] + "/" + appName + "/" + filename) as TextAsset;
+					asset = AssetBundleManager.LoadTrackedAsset(state, folderNames[i] + "/" + appName + "/" + filename) as TextAsset;
 					if (asset != null)
 					{
 						source = asset.text;
