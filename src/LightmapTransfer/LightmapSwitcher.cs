@@ -70,7 +70,7 @@ namespace LightmapTransfer
 			}
 		}
 		
-		public void Restore(bool k = true)
+		public void Restore(bool transferLightmap = true)
 		{
 			Renderer renderer = base.renderer;
 			if (!this.transferEnabled || renderer == null)
@@ -88,7 +88,7 @@ namespace LightmapTransfer
 					if (value[i] != null)
 					{
 						value[i].enabled = this.savedEnabledStates[key][i];
-						if (k)
+						if (transferLightmap)
 						{
 							Global.LogInfo("Transfer lightmap from " + base.name + " -> " + value[i].name);
 							value[i].lightmapIndex = renderer.lightmapIndex;
@@ -113,18 +113,18 @@ namespace LightmapTransfer
 			this.HideTargets();
 		}
 		
-		private Transform FindTransform(string k)
+		private Transform FindTransform(string path)
 		{
-			GameObject gameObject = GameObject.Find(k);
+			GameObject gameObject = GameObject.Find(path);
 			if (gameObject == null)
 			{
-				int num = k.LastIndexOf("/");
-				if (num >= 0 && k.Length > 1)
+				int num = path.LastIndexOf("/");
+				if (num >= 0 && path.Length > 1)
 				{
-					gameObject = GameObject.Find(k.Substring(num + 1));
+					gameObject = GameObject.Find(path.Substring(num + 1));
 					if (gameObject != null)
 					{
-						Global.LogWarning("Could not find " + k + ". Using fallback obj: " + this.GetPath(gameObject.transform), null);
+						Global.LogWarning("Could not find " + path + ". Using fallback obj: " + this.GetPath(gameObject.transform), null);
 					}
 				}
 			}
@@ -135,13 +135,13 @@ namespace LightmapTransfer
 			return null;
 		}
 		
-		private string GetPath(Transform k)
+		private string GetPath(Transform target)
 		{
-			if (k.parent == null)
+			if (target.parent == null)
 			{
-				return "/" + k.name;
+				return "/" + target.name;
 			}
-			return this.GetPath(k.parent) + "/" + k.name;
+			return this.GetPath(target.parent) + "/" + target.name;
 		}
 		
 		private void HideTargets()
