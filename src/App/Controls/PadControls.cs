@@ -52,7 +52,7 @@ namespace App.Controls
 			if (!inputsShown)
 			{
 				App.Globals.Global.SetActiveRecursive(BrakeInput, true);
-				App.Globals.Global.SetActiveRecursive(ThrottleInput, !((App.Controls.PedalControl)PadController).IsSingleAxis());
+				App.Globals.Global.SetActiveRecursive(ThrottleInput, !PadController.IsSingleAxis());
 				App.Globals.Global.SetActiveRecursive(PadInput, true);
 				inputsShown = true;
 			}
