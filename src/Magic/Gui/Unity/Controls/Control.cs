@@ -478,12 +478,12 @@ namespace Magic.Gui.Unity.Controls {
         ///------------------------------------------
         public override void Draw()
         {
-            IntFireableRecommended();
+            UpdateOcclusion();
             if (!isVisible || Global.HideGui)
             {
                 return;
             }
-            Collidable();
+            UpdateHoverFocus();
             if (needsRelayout || NeedsLayoutUpdate())
             {
                 Global.LogCategoryMessage(LogCat.GUI, string.Format("Relayout to {0}x{1}", ActionQueue.GetScreenWidth(), DisplayInfo.GetScreenHeight()), null);
@@ -548,7 +548,7 @@ namespace Magic.Gui.Unity.Controls {
                 return;
             }
 
-            ReinitializeNavigation();
+            ResetRotationMatrix();
 
             if (isFirstLayout)
             {
@@ -1252,7 +1252,7 @@ namespace Magic.Gui.Unity.Controls {
             if (GetRotation() != rotation)
             {
                 SetAngle(rotation);
-                ReinitializeNavigation();
+                ResetRotationMatrix();
             }
         }
 
@@ -1300,7 +1300,7 @@ namespace Magic.Gui.Unity.Controls {
             }
         }
 
-        private void IntFireableRecommended() {
+        private void UpdateOcclusion() {
             if (Time.frameCount == controlsUpdateCheckFrame) {
                 return;
             }
@@ -1326,10 +1326,10 @@ namespace Magic.Gui.Unity.Controls {
             }
         }
 
-        private void ReinitializeNavigation()     {
+        private void ResetRotationMatrix()     {
             rotationMatrix = null;
             foreach (Control control in children) {
-                control.ReinitializeNavigation();
+                control.ResetRotationMatrix();
             }
         }
 
@@ -1368,7 +1368,7 @@ namespace Magic.Gui.Unity.Controls {
                 : GetParent();
         }
 
-        private void Collidable() {
+        private void UpdateHoverFocus() {
             if (!GuiHelper.AssertGUIStyleCat()) {
                 return;
             }
@@ -1383,7 +1383,7 @@ namespace Magic.Gui.Unity.Controls {
             }
         }
 
-        private void LinkChildWithRoot(Control parent) {
+        private void CollectInteractiveControls(Control parent) {
             foreach (Control child in parent.GetChildren()) {
                 if (!child.isVisible)
                     continue;
@@ -1392,7 +1392,7 @@ namespace Magic.Gui.Unity.Controls {
                     controls.Add(child);
                 }
 
-                LinkChildWithRoot(child);
+                CollectInteractiveControls(child);
             }
         }
 
@@ -1402,7 +1402,7 @@ namespace Magic.Gui.Unity.Controls {
                 if (childController != null) {
                     Control childControl = (Control)childController.GetScreenState();
                     if (childControl != null) {
-                        LinkChildWithRoot(childControl);
+                        CollectInteractiveControls(childControl);
                     }
                 }
 
