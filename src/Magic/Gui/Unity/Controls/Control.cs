@@ -491,8 +491,7 @@ namespace Magic.Gui.Unity.Controls {
                 GetRoot().InvokeLayout();
             }
 
-            Matrix4x4? backup_rotationMatrix = rotationMatrix;
-            if (backup_rotationMatrix == null)
+            if (rotationMatrix == null)
             {
                 CalculateRotationMatrix();
             }
@@ -649,10 +648,10 @@ namespace Magic.Gui.Unity.Controls {
             }
             float controlDist = float.MaxValue;
             float verticalOffset = 10.0f;
-            float refControlWidth = DisplayInfo.GetScreenWidth();
-            float refControlHeight = DisplayInfo.GetScreenHeight();
-            float xDistance = comparaisonControl.GetBounds().x / refControlWidth - refControl.GetBounds().x / refControlWidth;
-            float yDistance = comparaisonControl.GetBounds().y / refControlHeight - refControl.GetBounds().y / refControlHeight;
+            float screenWidth = DisplayInfo.GetScreenWidth();
+            float screenHeight = DisplayInfo.GetScreenHeight();
+            float xDistance = comparaisonControl.GetBounds().x / screenWidth - refControl.GetBounds().x / screenWidth;
+            float yDistance = comparaisonControl.GetBounds().y / screenHeight - refControl.GetBounds().y / screenHeight;
             switch (keyDirection)
             {
                 case KeyCode.UpArrow:
@@ -845,13 +844,13 @@ namespace Magic.Gui.Unity.Controls {
             }
             if (HasFocus())
             {
-                GUIStyle toto = new GUIStyle(style);
-                toto.normal = toto.hover;
-                return toto;
+                GUIStyle focusStyle = new GUIStyle(style);
+                focusStyle.normal = focusStyle.hover;
+                return focusStyle;
             }
-            GUIStyle tmp = new GUIStyle(style);
-            tmp.hover = tmp.normal;
-            return tmp;
+            GUIStyle unfocusedStyle = new GUIStyle(style);
+            unfocusedStyle.hover = unfocusedStyle.normal;
+            return unfocusedStyle;
         }
 
         public static Vector2 GetCursorPosition(){
@@ -1097,8 +1096,8 @@ namespace Magic.Gui.Unity.Controls {
                 return bounds.Contains(refPoint);
             }
             Vector2 pivot = new Vector2(bounds.x, bounds.y);
-            Vector2 m_PivotRotationControlScreen = (Vector2) (Matrix4x4.Inverse(rotationMatrix.GetValueOrDefault()) * (Vector4)(refPoint - pivot)) + pivot;
-            return bounds.Contains(m_PivotRotationControlScreen);
+            Vector2 localPoint = (Vector2) (Matrix4x4.Inverse(rotationMatrix.GetValueOrDefault()) * (Vector4)(refPoint - pivot)) + pivot;
+            return bounds.Contains(localPoint);
         }
 
         public bool IsMouseOver()
@@ -1263,12 +1262,12 @@ namespace Magic.Gui.Unity.Controls {
             }
         }
 
-        public virtual void SetX(float maxX) {
-            OffsetX(maxX - bounds.x);
+        public virtual void SetX(float x) {
+            OffsetX(x - bounds.x);
         }
 
-        public virtual void SetY(float maxY) {
-            OffsetY(maxY - bounds.y);
+        public virtual void SetY(float y) {
+            OffsetY(y - bounds.y);
         }
 
         public void MarkDirty() {
