@@ -47,7 +47,7 @@ namespace Magic.Gui.Unity.Controls
 			base.OnPositionChanged(numberOfParents, numberOfSiblings, isChild);
 		}
 
-		private void CalculateAutoHeight(Control current)
+		private void RefreshScrollingParent(Control current)
 		{
 			if (current == null)
 			{
@@ -59,7 +59,7 @@ namespace Magic.Gui.Unity.Controls
 				canvas.UpdateScrollExtents();
 				return;
 			}
-			CalculateAutoHeight(current.GetParent());
+			RefreshScrollingParent(current.GetParent());
 		}
 
 		public override void SetText(string t)
@@ -69,7 +69,7 @@ namespace Magic.Gui.Unity.Controls
 				base.SetText(t);
 				if (CalculateAutoHeight())
 				{
-					CalculateAutoHeight(GetParent());
+					RefreshScrollingParent(GetParent());
 				}
 			}
 		}
