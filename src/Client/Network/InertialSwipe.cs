@@ -34,19 +34,19 @@ namespace Client.Network
             dragArea = viewport.GetBounds();
             if (axis == SwipeAxis.Horizontal)
             {
-                var rootBounds = rootCanvas.CanDrawDebugBox();
+                var rootBounds = rootCanvas.GetScrollExtents();
                 if (rootBounds.height > 0f)
                 {
-                    dragArea.height = rootCanvas.CanDrawDebugBox().height;
+                    dragArea.height = rootCanvas.GetScrollExtents().height;
                     return;
                 }
             }
             else
             {
-                var rootBounds = rootCanvas.CanDrawDebugBox();
+                var rootBounds = rootCanvas.GetScrollExtents();
                 if (rootBounds.width > 0f)
                 {
-                    dragArea.width = rootCanvas.CanDrawDebugBox().width;
+                    dragArea.width = rootCanvas.GetScrollExtents().width;
                 }
             }
         }

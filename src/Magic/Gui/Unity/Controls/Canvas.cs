@@ -112,7 +112,7 @@ namespace Magic.Gui.Unity.Controls
         public Canvas(Canvas control) : base(control) { }
 
 
-        public new Rect CanDrawDebugBox() {
+        public Rect GetScrollExtents() {
             return _scrollExtents;
         }
 
