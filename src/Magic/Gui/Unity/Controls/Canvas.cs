@@ -19,7 +19,7 @@ namespace Magic.Gui.Unity.Controls
         public bool Scrolling = false;
         private bool swipe = false;
         private Button _buttonEsc;
-        private string _cameraEsc;
+        private string _exitButtonId;
         private Camera _camera;
         private bool _isFullyScrollable = false;
         private string _focusFirstButtonTemp;
@@ -39,7 +39,7 @@ namespace Magic.Gui.Unity.Controls
             string hscroll, vscroll;
             GuiReader.TryGetAttribute(xmlNode, "horizontalScrollPolicy", out hscroll, "off");
             GuiReader.TryGetAttribute(xmlNode, "verticalScrollPolicy", out vscroll, "off");
-            GuiReader.TryGetAttribute(xmlNode, "exitState", out _cameraEsc, string.Empty);
+            GuiReader.TryGetAttribute(xmlNode, "exitState", out _exitButtonId, string.Empty);
             GuiReader.TryGetAttribute(xmlNode, "focus", out _focusFirstButtonTemp, string.Empty);
             GuiReader.TryGetAttribute(xmlNode, "maintainAspectRatio", out maintainAspectRatio, string.Empty);
             string cameraTemp;
@@ -234,12 +234,12 @@ namespace Magic.Gui.Unity.Controls
                 ExpandBounds(tlDiff, brDiff, true, string.Empty);
             }
             UpdateScrollExtents();
-            if (_buttonEsc == null && !string.IsNullOrEmpty(_cameraEsc)) {
-                _buttonEsc = GetRoot().GetControlById<Button>(_cameraEsc);
+            if (_buttonEsc == null && !string.IsNullOrEmpty(_exitButtonId)) {
+                _buttonEsc = GetRoot().GetControlById<Button>(_exitButtonId);
                 if (_buttonEsc == null) {
-                    Global.LogErrorCategory(LogCat.GUI, string.Format("Failed to set '{0}' as button esc for canvas '{1}'", _cameraEsc, GetId()), null);
+                    Global.LogErrorCategory(LogCat.GUI, string.Format("Failed to set '{0}' as button esc for canvas '{1}'", _exitButtonId, GetId()), null);
                 }
-                _cameraEsc = string.Empty;
+                _exitButtonId = string.Empty;
             }
 
             if (over) {
@@ -274,7 +274,7 @@ namespace Magic.Gui.Unity.Controls
 
 
         public override string ToString() {
-            return base.ToString() + " scrolling " + Scrolling.ToString().ToLower() + (_cameraEsc.Length != 0 ? " exit " + _cameraEsc : string.Empty)
+            return base.ToString() + " scrolling " + Scrolling.ToString().ToLower() + (_exitButtonId.Length != 0 ? " exit " + _exitButtonId : string.Empty)
                 + " maintainAR " + maintainAspectRatio.ToLower();
         }
 
