@@ -290,19 +290,19 @@ namespace Magic.Gui.Unity.Controls
 
         public void ScrollToBottom() {
             if (!_isFullyScrollable) return;
-            var outerMin = new Vector2(float.MinValue, float.MinValue);
-            var outerMax = new Vector2(float.MaxValue, float.MaxValue);
-            DetermineExtents(this, ref outerMax, ref outerMin, true);
-            ScrollPosition.y = GetBounds().y - outerMax.y + (outerMin.y - outerMax.y) - GetBounds().height;
+            var max = new Vector2(float.MinValue, float.MinValue);
+            var min = new Vector2(float.MaxValue, float.MaxValue);
+            DetermineExtents(this, ref min, ref max, true);
+            ScrollPosition.y = GetBounds().y - min.y + (max.y - min.y) - GetBounds().height;
         }
 
 
         public void ScrollToTop() {
             if (!_isFullyScrollable) return;
-            var outerMin = new Vector2(float.MinValue, float.MinValue);
-            var outerMax = new Vector2(float.MaxValue, float.MaxValue);
-            DetermineExtents(this, ref outerMax, ref outerMin, true);
-            ScrollPosition.y = GetBounds().y - outerMax.y;
+            var max = new Vector2(float.MinValue, float.MinValue);
+            var min = new Vector2(float.MaxValue, float.MaxValue);
+            DetermineExtents(this, ref min, ref max, true);
+            ScrollPosition.y = GetBounds().y - min.y;
         }
 
 
@@ -313,14 +313,14 @@ namespace Magic.Gui.Unity.Controls
 
         public void UpdateScrollExtents(Vector2? scrollTo) {
             if (!Scrolling) return;
-            var outerMin = new Vector2(float.MinValue, float.MinValue);
-            var outerMax = new Vector2(float.MaxValue, float.MaxValue);
-            DetermineExtents(this, ref outerMax, ref outerMin, true);
-            _isFullyScrollable = GetBounds().x > outerMax.x || GetBounds().y > outerMax.y || (GetBounds().x + GetBounds().width < outerMin.x)
-                || GetBounds().y + GetBounds().height < outerMin.y;
+            var max = new Vector2(float.MinValue, float.MinValue);
+            var min = new Vector2(float.MaxValue, float.MaxValue);
+            DetermineExtents(this, ref min, ref max, true);
+            _isFullyScrollable = GetBounds().x > min.x || GetBounds().y > min.y || (GetBounds().x + GetBounds().width < max.x)
+                || GetBounds().y + GetBounds().height < max.y;
             if (_isFullyScrollable) {
-                ScrollPosition = scrollTo ?? new Vector2(GetBounds().x - outerMax.x, GetBounds().y - outerMax.y);
-                _scrollExtents = new Rect(outerMax.x, outerMax.y, outerMin.x - outerMax.x, outerMin.y - outerMax.y);
+                ScrollPosition = scrollTo ?? new Vector2(GetBounds().x - min.x, GetBounds().y - min.y);
+                _scrollExtents = new Rect(min.x, min.y, max.x - min.x, max.y - min.y);
             }
         }
 
