@@ -56,7 +56,6 @@ namespace Magic.Gui.Unity.Controls
             }
             if (Scrolling) {
                 var uniqueAttributeValues = new Dictionary<string, string>();
-                uniqueAttributeValues.Clear();
                 Texture2D image = GetImage(xmlNode, "horizontalScrollBarStyleName", "thumbUpSkin", uniqueAttributeValues);
                 Texture2D imageOver = GetImage(xmlNode, "horizontalScrollBarStyleName", "thumbOverSkin", uniqueAttributeValues);
                 Texture2D imageDown = GetImage(xmlNode, "horizontalScrollBarStyleName", "thumbDownSkin", uniqueAttributeValues);
