@@ -14,12 +14,12 @@ namespace App.Controls
 			m_touchesExtraRight		= new TouchArea("Right"					,	new UnityEngine.Rect(Screen.width * 0.75f	,	0												,	Screen.width		, buttonHeight )	);
 		}
 		
-		public new TouchArea IsSingleAxis()
+		public TouchArea GetLeftButtonArea()
 		{
 			return m_touchesExtraLeft;
 		}
 		
-		public new TouchArea GetBrakeArea()
+		public TouchArea GetRightButtonArea()
 		{
 			return m_touchesExtraRight;
 		}

@@ -42,11 +42,11 @@ namespace App.Controls
 			this.elapsed += deltaTime;
 			if (!initialFadeDone && elapsed >= 3f)
 			{
-				if (!sideControl.IsSingleAxis().IsPressed())
+				if (!sideControl.GetLeftButtonArea().IsPressed())
 				{
 					this.BeginFade(LeftButton);
 				}
-				if (!sideControl.GetBrakeArea().IsPressed())
+				if (!sideControl.GetRightButtonArea().IsPressed())
 				{
 					this.BeginFade(RightButton);
 				}
@@ -56,14 +56,14 @@ namespace App.Controls
 				}
 				initialFadeDone = true;
 			}
-			if (sideControl.GetBrakeArea().IsPressed() != rightHeld)
+			if (sideControl.GetRightButtonArea().IsPressed() != rightHeld)
 			{
-				rightHeld = sideControl.GetBrakeArea().IsPressed();
+				rightHeld = sideControl.GetRightButtonArea().IsPressed();
 				if (rightHeld)
 				{
 					this.EndFade(RightButton);
 					App.Globals.Global.SetActiveRecursive(RightInput, true);
-					UnityEngine.Vector2 vector = sideControl.GetBrakeArea().NormalizedPosition;
+					UnityEngine.Vector2 vector = sideControl.GetRightButtonArea().NormalizedPosition;
 					this.ClampPosition(RightButton, ref vector);
 					rightTransform.position = vector;
 				}
@@ -72,14 +72,14 @@ namespace App.Controls
 					this.BeginFade(RightButton);
 				}
 			}
-			if (sideControl.IsSingleAxis().IsPressed() != leftHeld)
+			if (sideControl.GetLeftButtonArea().IsPressed() != leftHeld)
 			{
-				leftHeld = sideControl.IsSingleAxis().IsPressed();
+				leftHeld = sideControl.GetLeftButtonArea().IsPressed();
 				if (leftHeld)
 				{
 					this.EndFade(LeftButton);
 					App.Globals.Global.SetActiveRecursive(LeftInput, true);
-					UnityEngine.Vector2 vector2 = sideControl.IsSingleAxis().NormalizedPosition;
+					UnityEngine.Vector2 vector2 = sideControl.GetLeftButtonArea().NormalizedPosition;
 					this.ClampPosition(LeftButton, ref vector2);
 					leftTransform.position = vector2;
 				}
