@@ -138,7 +138,7 @@ namespace Magic.Gui.Unity.Controls
             return (node == null || node.Name != "mx:Button") ? null : new Button(owner, node);
         }
 
-        protected new void ApplyFocusStyle(GUIStyle baseStyle)
+        protected void DrawTextShadow(GUIStyle baseStyle)
         {
             if (!HasShadow)
             {
@@ -178,7 +178,7 @@ namespace Magic.Gui.Unity.Controls
             {
                 GUI.enabled = true;
                 GUI.Label(bounds, GetText(), style);
-                ApplyFocusStyle(style);
+                DrawTextShadow(style);
                 return;
             }
             GUI.enabled = GUI.enabled && !ServiceLocator.IsInputBlocked();
@@ -187,10 +187,10 @@ namespace Magic.Gui.Unity.Controls
                 GUI.Button(bounds, new GUIContent(GetText(), tooltipText), base.ApplyFocusStyle(style))
                 : GUI.RepeatButton(bounds, new GUIContent(GetText(), tooltipText), base.ApplyFocusStyle(style)));
                 
-            ApplyFocusStyle(style);
+            DrawTextShadow(style);
             if (buttonPress && !ServiceLocator.IsClickHandled())
             {
-                ShouldSkipLayout();
+                QueueClick();
                 if (!string.IsNullOrEmpty(ClickSound))
                 {
                     GameObject audio = GameObject.Find(ClickSound);
@@ -202,7 +202,7 @@ namespace Magic.Gui.Unity.Controls
             }
         }
 
-        public new void ShouldSkipLayout()
+        public void QueueClick()
         {
             if (OnClick != null)
             {

@@ -81,13 +81,13 @@ namespace Magic.Gui.Unity.Controls
 			{
 				GUI.enabled = true;
 				GUI.Label(this.bounds, this.GetText(), this.style);
-				this.ApplyFocusStyle(this.style);
+				this.DrawTextShadow(this.style);
 				return;
 			}
 			GUI.enabled = (GUI.enabled && !ServiceLocator.IsInputBlocked());
 			GUI.SetNextControlName(this.GetId());
 			bool x = GUI.Button(this.bounds, new GUIContent(this.GetText(), this.tooltipText), !this.IsSelected() ? ((Control)this).ApplyFocusStyle(this.style) : this._selectedStyle);
-			this.ApplyFocusStyle(this.style);
+			this.DrawTextShadow(this.style);
 			
 			if (x && !ServiceLocator.IsClickHandled())
 			{
