@@ -18,10 +18,10 @@ namespace AmbientAudio
         float m_LengthValue = 0.5f;
         bool m_FadeTail = true;
 
-        public DecalStripeBuilder(int maxPointCount, int textureType, float Width, float minSegLength, float maxSegLength,
+        public DecalStripeBuilder(int maxPointCount, int triangleCount, float Width, float minSegLength, float maxSegLength,
                  float maxAngle, float maxLength, bool keepSpawning,
-                 bool updateVertices = false, bool updateNormals = false, bool updateTangents = false, bool updateColors = false, bool fadeTail = true)
-            : base(maxPointCount, textureType, updateVertices, updateNormals, updateTangents, updateColors)
+                 bool hasNormals = false, bool hasColors = false, bool hasUvs = false, bool hasTangents = false, bool fadeTail = true)
+            : base(maxPointCount, triangleCount, hasNormals, hasColors, hasUvs, hasTangents)
         {
             m_Width = Width;
             m_MinSegLength = minSegLength;
