@@ -86,7 +86,7 @@ namespace Magic.Gui.Unity.Controls
 			}
 			GUI.enabled = (GUI.enabled && !ServiceLocator.IsInputBlocked());
 			GUI.SetNextControlName(this.GetId());
-			bool x = GUI.Button(this.bounds, new GUIContent(this.GetText(), this.tooltipText), !this.IsSelected() ? ((Control)this).ApplyFocusStyle(this.style) : this._selectedStyle);
+			bool x = GUI.Button(this.bounds, new GUIContent(this.GetText(), this.tooltipText), !this.IsSelected() ? this.ApplyFocusStyle(this.style) : this._selectedStyle);
 			this.DrawTextShadow(this.style);
 			
 			if (x && !ServiceLocator.IsClickHandled())
