@@ -284,10 +284,10 @@ namespace App.Replay
       }
     }
 
-    public override void SetVisible(bool q)
+    public override void SetVisible(bool visible)
     {
       if ((Object) this.rootNode != (Object) null)
-        ((Component) this.rootNode).gameObject.SetActive(q);
+        ((Component) this.rootNode).gameObject.SetActive(visible);
     }
 
     private bool CreateSymbolRoot()
@@ -343,12 +343,12 @@ namespace App.Replay
       private bool boostUsed;
       private int speedPowerups;
 
-      public override void CopyTo(MiniModeBase q)
+      public override void CopyTo(MiniModeBase mode)
       {
-        base.CopyTo(q);
-        if (!(q is ArcadeMode))
+        base.CopyTo(mode);
+        if (!(mode is ArcadeMode))
           return;
-        ArcadeMode arcadeMode = q as ArcadeMode;
+        ArcadeMode arcadeMode = mode as ArcadeMode;
         arcadeMode.itemActive.Clear();
         arcadeMode.itemActive.AddRange((IEnumerable<bool>) this.itemActive);
         arcadeMode.starCount = this.starCount;
@@ -358,12 +358,12 @@ namespace App.Replay
         arcadeMode.UpdateItemVisibility();
       }
 
-      public override void CopyFrom(MiniModeBase q)
+      public override void CopyFrom(MiniModeBase mode)
       {
-        base.CopyFrom(q);
-        if (!(q is ArcadeMode))
+        base.CopyFrom(mode);
+        if (!(mode is ArcadeMode))
           return;
-        ArcadeMode arcadeMode = q as ArcadeMode;
+        ArcadeMode arcadeMode = mode as ArcadeMode;
         this.itemActive = new List<bool>();
         this.itemActive.AddRange((IEnumerable<bool>) arcadeMode.itemActive);
         this.starCount = arcadeMode.starCount;

@@ -63,9 +63,9 @@ namespace App.Replay
       return this.isCrashed;
     }
 
-    protected void SetCrashed(bool q)
+    protected void SetCrashed(bool crashed)
     {
-      this.isCrashed = q;
+      this.isCrashed = crashed;
     }
 
     public int GetCheckpointIndex()
@@ -93,9 +93,9 @@ namespace App.Replay
       return this.isRaceOver;
     }
 
-    protected void SetRaceOver(bool q)
+    protected void SetRaceOver(bool raceOver)
     {
-      this.isRaceOver = q;
+      this.isRaceOver = raceOver;
     }
 
     public bool IsPaused()
@@ -103,9 +103,9 @@ namespace App.Replay
       return this.isPaused;
     }
 
-    protected void SetPaused(bool q)
+    protected void SetPaused(bool paused)
     {
-      this.isPaused = q;
+      this.isPaused = paused;
     }
 
     public bool IsGoalReached()
@@ -113,9 +113,9 @@ namespace App.Replay
       return this.isGoalReached;
     }
 
-    protected void SetGoalReached(bool q)
+    protected void SetGoalReached(bool goalReached)
     {
-      this.isGoalReached = q;
+      this.isGoalReached = goalReached;
     }
 
     public bool IsWaitingToStart()
@@ -123,9 +123,9 @@ namespace App.Replay
       return this.isWaitingToStart;
     }
 
-    protected void SetWaitingToStart(bool q)
+    protected void SetWaitingToStart(bool waitingToStart)
     {
-      this.isWaitingToStart = q;
+      this.isWaitingToStart = waitingToStart;
     }
 
     public bool IsRewinding()
@@ -133,9 +133,9 @@ namespace App.Replay
       return this.isRewinding;
     }
 
-    protected void SetRewinding(bool q)
+    protected void SetRewinding(bool rewinding)
     {
-      this.isRewinding = q;
+      this.isRewinding = rewinding;
     }
 
     public bool IsLocked()
@@ -143,9 +143,9 @@ namespace App.Replay
       return this.isLocked;
     }
 
-    protected void SetLocked(bool q)
+    protected void SetLocked(bool locked)
     {
-      this.isLocked = q;
+      this.isLocked = locked;
     }
 
     public bool IsFinalized()
@@ -153,18 +153,18 @@ namespace App.Replay
       return this.isFinalized;
     }
 
-    protected void SetFinalized(bool q)
+    protected void SetFinalized(bool finalized)
     {
-      this.isFinalized = q;
+      this.isFinalized = finalized;
     }
 
-    public static MiniModeBase Create(GameMode q, PhysicsWorld r, RaceInfo s, bool t, string u, PathSegment v)
+    public static MiniModeBase Create(GameMode mode, PhysicsWorld timeSource, RaceInfo ghosts, bool disableCrashCheck, string trackName, PathSegment path)
     {
       MiniModeBase miniMode;
-      switch (q)
+      switch (mode)
       {
         case GameMode.MINIMODE_ARCADE:
-          miniMode = (MiniModeBase) new ArcadeMode(u, v);
+          miniMode = (MiniModeBase) new ArcadeMode(trackName, path);
           break;
         case GameMode.MINIMODE_EXTREME:
           miniMode = new MiniModeBase();
@@ -179,15 +179,15 @@ namespace App.Replay
           miniMode = (MiniModeBase) new RowdyMode();
           break;
         case GameMode.MINIMODE_TIMEATTACK:
-          miniMode = (MiniModeBase) new TimeAttackMode(u);
+          miniMode = (MiniModeBase) new TimeAttackMode(trackName);
           break;
         default:
           miniMode = new MiniModeBase();
           break;
       }
-      miniMode.TimeSource = r;
-      miniMode.TrackData = s;
-      miniMode.DisableCrashCheck = t;
+      miniMode.TimeSource = timeSource;
+      miniMode.TrackData = ghosts;
+      miniMode.DisableCrashCheck = disableCrashCheck;
       miniMode.Initialize();
       return miniMode;
     }
@@ -386,13 +386,13 @@ namespace App.Replay
       this.SpeedBonus = 0.0f;
     }
 
-    public virtual void SetVisible(bool q)
+    public virtual void SetVisible(bool visible)
     {
     }
 
-    public void SetContext(SkierPhysicsController q)
+    public void SetContext(SkierPhysicsController context)
     {
-      this.GameContext = q;
+      this.GameContext = context;
     }
 
     public void DoNothing()
@@ -532,44 +532,44 @@ namespace App.Replay
       protected float RewindStartTime;
       protected float RewindTimer;
 
-      public virtual void CopyTo(MiniModeBase q)
+      public virtual void CopyTo(MiniModeBase mode)
       {
-        q.SetCrashed(this.WasCrashed);
-        q.BoostTimer = this.BoostTimer;
-        q.TrickScore = this.TrickScore;
-        q.SecondaryScore = this.SecondaryScore;
-        q.WindStrength = this.WindStrength;
-        q.PenaltyTime = this.PenaltyTime;
-        q.SpeedBonus = this.SpeedBonus;
-        q.FinishPlace = this.FinishPlace;
-        q.SetPaused(this.WasPaused);
-        q.BestTargetTime = this.BestTargetTime;
-        q.CheckpointIndex = this.CheckpointIndex;
-        q.FlagIndex = this.FlagIndex;
-        q.FlagCursor = this.FlagCursor;
-        q.PreviewIndex = this.PreviewIndex;
-        q.rewindStartTime = this.RewindStartTime;
-        q.rewindTimer = this.RewindTimer;
+        mode.SetCrashed(this.WasCrashed);
+        mode.BoostTimer = this.BoostTimer;
+        mode.TrickScore = this.TrickScore;
+        mode.SecondaryScore = this.SecondaryScore;
+        mode.WindStrength = this.WindStrength;
+        mode.PenaltyTime = this.PenaltyTime;
+        mode.SpeedBonus = this.SpeedBonus;
+        mode.FinishPlace = this.FinishPlace;
+        mode.SetPaused(this.WasPaused);
+        mode.BestTargetTime = this.BestTargetTime;
+        mode.CheckpointIndex = this.CheckpointIndex;
+        mode.FlagIndex = this.FlagIndex;
+        mode.FlagCursor = this.FlagCursor;
+        mode.PreviewIndex = this.PreviewIndex;
+        mode.rewindStartTime = this.RewindStartTime;
+        mode.rewindTimer = this.RewindTimer;
       }
 
-      public virtual void CopyFrom(MiniModeBase q)
+      public virtual void CopyFrom(MiniModeBase mode)
       {
-        this.WasCrashed = q.IsCrashed();
-        this.BoostTimer = q.BoostTimer;
-        this.TrickScore = q.TrickScore;
-        this.SecondaryScore = q.SecondaryScore;
-        this.WindStrength = q.WindStrength;
-        this.PenaltyTime = q.PenaltyTime;
-        this.SpeedBonus = q.SpeedBonus;
-        this.FinishPlace = q.FinishPlace;
-        this.WasPaused = q.IsPaused();
-        this.BestTargetTime = q.BestTargetTime;
-        this.CheckpointIndex = q.CheckpointIndex;
-        this.FlagIndex = q.FlagIndex;
-        this.FlagCursor = q.FlagCursor;
-        this.PreviewIndex = q.PreviewIndex;
-        this.RewindStartTime = q.rewindStartTime;
-        this.RewindTimer = q.rewindTimer;
+        this.WasCrashed = mode.IsCrashed();
+        this.BoostTimer = mode.BoostTimer;
+        this.TrickScore = mode.TrickScore;
+        this.SecondaryScore = mode.SecondaryScore;
+        this.WindStrength = mode.WindStrength;
+        this.PenaltyTime = mode.PenaltyTime;
+        this.SpeedBonus = mode.SpeedBonus;
+        this.FinishPlace = mode.FinishPlace;
+        this.WasPaused = mode.IsPaused();
+        this.BestTargetTime = mode.BestTargetTime;
+        this.CheckpointIndex = mode.CheckpointIndex;
+        this.FlagIndex = mode.FlagIndex;
+        this.FlagCursor = mode.FlagCursor;
+        this.PreviewIndex = mode.PreviewIndex;
+        this.RewindStartTime = mode.rewindStartTime;
+        this.RewindTimer = mode.rewindTimer;
       }
     }
 
