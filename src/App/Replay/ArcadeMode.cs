@@ -45,10 +45,10 @@ namespace App.Replay
     private PathSegment trackPath;
     protected string TrackName;
 
-    public ArcadeMode(string q, PathSegment r)
+    public ArcadeMode(string trackName, PathSegment path)
     {
-      this.TrackName = q;
-      this.trackPath = r;
+      this.TrackName = trackName;
+      this.trackPath = path;
     }
 
     public override MiniModeBase.MiniModeState CreateState()
@@ -73,10 +73,10 @@ namespace App.Replay
         this.itemActive.Add(true);
     }
 
-    protected void SetRenderersEnabled(GameObject q, bool r)
+    protected void SetRenderersEnabled(GameObject target, bool enabled)
     {
-      foreach (Renderer componentsInChild in q.GetComponentsInChildren<Renderer>())
-        componentsInChild.enabled = r;
+      foreach (Renderer componentsInChild in target.GetComponentsInChildren<Renderer>())
+        componentsInChild.enabled = enabled;
     }
 
     public void UpdateItemVisibility()
@@ -95,10 +95,10 @@ namespace App.Replay
     {
       base.Update();
       this.UpdateSpeedBoost();
-      float num1 = 1.5f;
-      float num2 = num1 * num1;
-      float num3 = this.GameContext.GetProgress();
-      float num4 = this.TimeSource.GetElapsedTime();
+      float pickupRadius = 1.5f;
+      float pickupRadiusSqr = pickupRadius * pickupRadius;
+      float progress = this.GameContext.GetProgress();
+      float time = this.TimeSource.GetElapsedTime();
       float timeStep = this.TimeSource.timeStep;
       if ((double) this.skiBoostTimer > 0.0)
       {
@@ -114,12 +114,12 @@ namespace App.Replay
       {
         if (this.itemActive[index])
         {
-          Vector3Data position = this.UpdateOscillation(this.items[index], num4);
-          if ((double) this.items[index].Distance < (double) num3 + 500.0 && (double) this.items[index].Distance > (double) num3 - 50.0)
+          Vector3Data position = this.UpdateOscillation(this.items[index], time);
+          if ((double) this.items[index].Distance < (double) progress + 500.0 && (double) this.items[index].Distance > (double) progress - 50.0)
             this.SetRenderersEnabled(this.items[index].Instance, true);
           else
             this.SetRenderersEnabled(this.items[index].Instance, false);
-          if ((double) (position - this.GameContext.Position()).SqrMagnitude() < (double) num2)
+          if ((double) (position - this.GameContext.Position()).SqrMagnitude() < (double) pickupRadiusSqr)
           {
             ArcadeMode.ItemKind kind = this.items[index].Kind;
             if (kind == ArcadeMode.ItemKind.Interrogation)
@@ -178,7 +178,7 @@ namespace App.Replay
           }
         }
       }
-      this.RotateItems(num4);
+      this.RotateItems(time);
     }
 
     public override void UpdateItems()
@@ -217,7 +217,7 @@ namespace App.Replay
         this.boostUsed = false;
     }
 
-    private void LoadItems(string q)
+    private void LoadItems(string trackName)
     {
       XmlGameMiniModes xmlGameMiniModes = AppConfig.GetSection<XmlGameMiniModes>();
       if (xmlGameMiniModes == null)
@@ -228,7 +228,7 @@ namespace App.Replay
       {
         foreach (XmlGameMiniModes.ArcadeInfo current in xmlGameMiniModes.Arcade)
         {
-          if (current.TrackName.Equals(q, System.StringComparison.InvariantCultureIgnoreCase))
+          if (current.TrackName.Equals(trackName, System.StringComparison.InvariantCultureIgnoreCase))
           {
             for (int index = 0; index < current.ArcadeItems.Count; ++index)
             {
@@ -312,21 +312,21 @@ namespace App.Replay
       return true;
     }
 
-    private Vector3Data UpdateOscillation(ArcadeMode.SpawnedItem q, float r)
+    private Vector3Data UpdateOscillation(ArcadeMode.SpawnedItem item, float time)
     {
-      Vector3Data position = q.Position;
-      if ((double) q.Oscillation != 0.0)
+      Vector3Data position = item.Position;
+      if ((double) item.Oscillation != 0.0)
       {
-        float num = MathUtil.Sin((float) ((double) r * 2.0 + (double) q.Distance * 0.25)) * q.Oscillation;
-        position = q.Position + q.GroundNormal * num;
-        q.Instance.transform.position = position.ToVector3();
+        float num = MathUtil.Sin((float) ((double) time * 2.0 + (double) item.Distance * 0.25)) * item.Oscillation;
+        position = item.Position + item.GroundNormal * num;
+        item.Instance.transform.position = position.ToVector3();
       }
       return position;
     }
 
-    private void RotateItems(float q)
+    private void RotateItems(float time)
     {
-      float num = q * 100f;
+      float num = time * 100f;
       for (int index = 0; index < this.items.Count; ++index)
       {
         GameObject instance = this.items[index].Instance;
