@@ -36,20 +36,20 @@ namespace App.Screens
     private bool megapackPurchased;
     private List<InAppManager.InventoryProduct> products = new List<InAppManager.InventoryProduct>();
 
-    public override void HandleMessage(GameMessage s)
+    public override void HandleMessage(GameMessage child)
     {
-      base.HandleMessage(s);
-      if (s is PurchaseState)
+      base.HandleMessage(child);
+      if (child is PurchaseState)
       {
-        PurchaseState purchaseState = s as PurchaseState;
+        PurchaseState purchaseState = child as PurchaseState;
         if (!purchaseState.IsSuccessful() && this.CloseCallback != null)
         {
           this.CloseCallback();
         }
       }
-      else if (s is ShopConfirmState)
+      else if (child is ShopConfirmState)
       {
-        ShopConfirmState confirmState = s as ShopConfirmState;
+        ShopConfirmState confirmState = child as ShopConfirmState;
         if (confirmState.IsConfirmed)
         {
           this.buyItem(confirmState.Item, 1);
@@ -91,10 +91,10 @@ namespace App.Screens
       }
     }
 
-    public override void HandleEvent(object s, ref bool t)
+    public override void HandleEvent(object data, ref bool handled)
     {
-      base.HandleEvent(s, ref t);
-      if (s is InAppManager.InventoryEvent)
+      base.HandleEvent(data, ref handled);
+      if (data is InAppManager.InventoryEvent)
       {
         Global.LogCategory(LogCat.IN_APP_PURCHASE, "StateGameShop: received products");
         this.products = Get<Game>().IabManager.GetProducts();
@@ -105,9 +105,9 @@ namespace App.Screens
           this.layoutPages();
         }
       }
-      else if (s is InAppManager.PurchaseEvent)
+      else if (data is InAppManager.PurchaseEvent)
       {
-        InAppManager.PurchaseEvent purchaseEvent = s as InAppManager.PurchaseEvent;
+        InAppManager.PurchaseEvent purchaseEvent = data as InAppManager.PurchaseEvent;
         Global.LogCategory(LogCat.IN_APP_PURCHASE, "StateGameShop: purchase successful: " + purchaseEvent.CompletedPurchase);
         Dictionary<string, string> parameters = Get<SkiEconomy>().GetTrackingParameters();
         parameters.Add("product", purchaseEvent.CompletedPurchase.ProductId);
@@ -121,15 +121,15 @@ namespace App.Screens
         }
         this.update();
       }
-      else if (s is InAppManager.RedeemEvent)
+      else if (data is InAppManager.RedeemEvent)
       {
-        InAppManager.RedeemEvent redeemEvent = s as InAppManager.RedeemEvent;
+        InAppManager.RedeemEvent redeemEvent = data as InAppManager.RedeemEvent;
         Global.LogCategory(LogCat.IN_APP_PURCHASE, "StateGameShop: consumed an product: " + redeemEvent.RedeemedPurchase);
         this.update();
       }
-      else if (s is InAppManager.BillingResultEvent)
+      else if (data is InAppManager.BillingResultEvent)
       {
-        InAppManager.BillingResultEvent resultEvent = s as InAppManager.BillingResultEvent;
+        InAppManager.BillingResultEvent resultEvent = data as InAppManager.BillingResultEvent;
         if (Get<PurchaseState>().IsActive())
         {
           if (resultEvent.Result == InAppManager.IabResult.ERROR_GET_PRODUCTS)
@@ -182,9 +182,9 @@ namespace App.Screens
       this.PushState<ShopConfirmState>();
     }
 
-    private void onDeleteClicked(Button s)
+    private void onDeleteClicked(Button button)
     {
-      if (s == this.ButtonDelete)
+      if (button == this.ButtonDelete)
       {
         Get<Game>().IabManager.StartBilling();
         this.update();
@@ -325,20 +325,20 @@ namespace App.Screens
 
     private string getParentName()
     {
-      ScreenState s = ((ServiceLocator)((GameMessage)this).GetParentNode()).GetScreenState();
-      if (s != null)
+      ScreenState screenState = ((ServiceLocator)((GameMessage)this).GetParentNode()).GetScreenState();
+      if (screenState != null)
       {
-        return ((Control) s).GetId();
+        return ((Control) screenState).GetId();
       }
 
       return ((GameMessage)this).GetParentNode().GetType().Name;
     }
 
-    private Entry findEntry(string s)
+    private Entry findEntry(string productId)
     {
       Predicate<Entry> match = delegate(Entry entry)
       {
-        return entry.ProductIdentifier == s;
+        return entry.ProductIdentifier == productId;
       };
 
       foreach (Page page in this.pages)
@@ -355,11 +355,11 @@ namespace App.Screens
 
     private Page getStartPage()
     {
-      foreach (Page s in this.pages)
+      foreach (Page page in this.pages)
       {
-        if (s.Entries.Any(isTieredEntry))
+        if (page.Entries.Any(isTieredEntry))
         {
-          return s;
+          return page;
         }
       }
 
@@ -389,20 +389,20 @@ namespace App.Screens
         return;
       }
 
-      for (int s = 0; s < this.pages.Count; s++)
+      for (int pageIndex = 0; pageIndex < this.pages.Count; pageIndex++)
       {
-        Canvas t = this.pages[s].Canvas;
-        t.SetX(t.GetBounds().x + t.GetBounds().width * s);
+        Canvas pageCanvas = this.pages[pageIndex].Canvas;
+        pageCanvas.SetX(pageCanvas.GetBounds().x + pageCanvas.GetBounds().width * pageIndex);
       }
 
       this.swipe.Activate();
-      Page u = this.pages[0];
+      Page startPage = this.pages[0];
       if (this.ShowUnownedFirst)
       {
-        u = this.getStartPage();
+        startPage = this.getStartPage();
       }
 
-      this.swipe.SnapToContent(u.Canvas);
+      this.swipe.SnapToContent(startPage.Canvas);
     }
 
     private void initialize()
@@ -460,17 +460,17 @@ namespace App.Screens
 
       if (this.products.Count > 0)
       {
-        foreach (InAppManager.InventoryProduct s in this.products)
+        foreach (InAppManager.InventoryProduct product in this.products)
         {
-          this.updateProduct(s);
+          this.updateProduct(product);
         }
       }
 
       string appId = Get<global::AssetStreaming.AppConfig>().Loader.ProductIdentifier;
-      List<XmlInAppItem> t = global::Configuration.AppConfig.GetSection<XmlInAppBilling>().GetItemsForApplication(appId);
-      foreach (XmlInAppItem u in t)
+      List<XmlInAppItem> items = global::Configuration.AppConfig.GetSection<XmlInAppBilling>().GetItemsForApplication(appId);
+      foreach (XmlInAppItem item in items)
       {
-        this.updateItem(u);
+        this.updateItem(item);
       }
     }
 
@@ -525,9 +525,9 @@ namespace App.Screens
       }
     }
 
-    private static bool isTieredEntry(Entry s)
+    private static bool isTieredEntry(Entry entry)
     {
-      return s.IsTieredItem();
+      return entry.IsTieredItem();
     }
 
     /// <summary>
@@ -554,9 +554,9 @@ namespace App.Screens
       public Text TextRequired;
       public Text TextTitle;
 
-      public Entry(Canvas t)
+      public Entry(Canvas canvas)
       {
-        this.Canvas = t;
+        this.Canvas = canvas;
         this.ButtonBuy = this.Canvas.GetControlById<Button>("ButtonBuy");
         this.ButtonBuyItem = this.Canvas.GetControlById<Button>("ButtonBuyItem");
         this.CanvasCredits = this.Canvas.GetControlById<Canvas>("CanvasCredits");
@@ -581,15 +581,15 @@ namespace App.Screens
       public Canvas Canvas;
       public List<Entry> Entries;
 
-      public Page(Canvas t)
+      public Page(Canvas canvas)
       {
-        this.Canvas = t;
+        this.Canvas = canvas;
         this.Entries = new List<Entry>();
       }
 
-      public void Add(Entry s)
+      public void Add(Entry entry)
       {
-        this.Entries.Add(s);
+        this.Entries.Add(entry);
       }
     }
   }
