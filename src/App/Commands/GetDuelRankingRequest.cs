@@ -19,9 +19,9 @@ namespace App.Commands {
             Global,
         }
 
-        public GetDuelRankingRequest (ServiceLocator k, int l, GetDuelRankingRequest.RankingType m = GetDuelRankingRequest.RankingType.Default) : base(k, "getduelranking") {
-            this.AddParameter ("maxquantity", l);
-            this.AddParameter ("rankingtype", (int)(m));
+        public GetDuelRankingRequest (ServiceLocator owner, int maxQuantity, GetDuelRankingRequest.RankingType rankingType = GetDuelRankingRequest.RankingType.Default) : base(owner, "getduelranking") {
+            this.AddParameter ("maxquantity", maxQuantity);
+            this.AddParameter ("rankingtype", (int)(rankingType));
         }
 
         public override bool ProcessResponse () {
@@ -69,15 +69,15 @@ namespace App.Commands {
         public DuelRankingEntry () {
         }
 
-        public DuelRankingEntry (string k) {
-            this.ParseRecord(k);
+        public DuelRankingEntry (string record) {
+            this.ParseRecord(record);
         }
 
-        public bool ParseRecord (string k) {
-            if (k[0] == '(' && k.Length >= 2) {
-                k = k.Substring (1, k.Length - 2);
+        public bool ParseRecord (string record) {
+            if (record[0] == '(' && record.Length >= 2) {
+                record = record.Substring (1, record.Length - 2);
             }
-            string[] l = k.Split (new char[] { ',' });
+            string[] l = record.Split (new char[] { ',' });
             Rank = -1;
             if (!String.IsNullOrEmpty (l[0])) {
                 Rank = Convert.ToInt32 (l[0]);
@@ -173,9 +173,9 @@ namespace App.Commands {
         public int FriendDuelId;
         public FriendDuelResult Result;
 
-        public GetFriendDuelRequest (ServiceLocator k, int l) : base(k, "getfriendduel") {
-            FriendDuelId = l;
-            this.AddParameter ("friendduelid", l);
+        public GetFriendDuelRequest (ServiceLocator owner, int friendDuelId) : base(owner, "getfriendduel") {
+            FriendDuelId = friendDuelId;
+            this.AddParameter ("friendduelid", friendDuelId);
         }
 
         public override bool ProcessResponse () {
@@ -201,9 +201,9 @@ namespace App.Commands {
         public string OpponentId;
         public GetFriendDuelStatsRequest.DuelStats Stats;
 
-        public GetFriendDuelStatsRequest (ServiceLocator k, string l) : base(k, "getfriendduelstats") {
-            OpponentId = l;
-            this.AddParameter ("player2", l);
+        public GetFriendDuelStatsRequest (ServiceLocator owner, string opponentId) : base(owner, "getfriendduelstats") {
+            OpponentId = opponentId;
+            this.AddParameter ("player2", opponentId);
         }
 
         public override bool ProcessResponse () {
@@ -234,7 +234,7 @@ namespace App.Commands {
     public class GetFriendDuelsRequest : ClientCommand {
         public List<GetFriendDuelsRequest.FriendDuel> Duels;
 
-        public GetFriendDuelsRequest (ServiceLocator k) : base(k, "getfriendduels") {
+        public GetFriendDuelsRequest (ServiceLocator owner) : base(owner, "getfriendduels") {
         }
 
         public override bool ProcessResponse () {
@@ -277,11 +277,11 @@ namespace App.Commands {
                 return Losses;
             }
 
-            public bool ParseRecord (string k) {
-                if (k[0] == '(' && k.Length >= 2) {
-                    k = k.Substring (1, k.Length - 2);
+            public bool ParseRecord (string record) {
+                if (record[0] == '(' && record.Length >= 2) {
+                    record = record.Substring (1, record.Length - 2);
                 }
-                string[] l = k.Split (new char[] { ',' });
+                string[] l = record.Split (new char[] { ',' });
                 Id = Convert.ToInt32 (l[0]);
                 OpponentName = l[1];
                 OpponentAvatar = l[2];
@@ -299,7 +299,7 @@ namespace App.Commands {
     public class GetNumInvitationsRequest : ClientCommand {
         public int Count;
 
-        public GetNumInvitationsRequest (ServiceLocator k) : base(k, "getnuminvitations") {
+        public GetNumInvitationsRequest (ServiceLocator owner) : base(owner, "getnuminvitations") {
         }
 
         public override bool ProcessResponse () {
@@ -313,11 +313,11 @@ namespace App.Commands {
     public class SendDuelRequest : ClientCommand {
         public bool Succeeded;
 
-        public SendDuelRequest (ServiceLocator k, int l, int m, string n, string o) : base(k, "sendduel") {
-            this.AddParameter ("poolid", l);
-            this.AddParameter ("credit", m);
-            this.AddParameter ("gamestream", n);
-            this.AddParameter ("result", o);
+        public SendDuelRequest (ServiceLocator owner, int poolId, int credit, string gameStream, string result) : base(owner, "sendduel") {
+            this.AddParameter ("poolid", poolId);
+            this.AddParameter ("credit", credit);
+            this.AddParameter ("gamestream", gameStream);
+            this.AddParameter ("result", result);
         }
 
         public override bool ProcessResponse () {
@@ -333,12 +333,12 @@ namespace App.Commands {
     public class SendFriendDuelRequest : ClientCommand {
         public SendFriendDuelRequest.FriendDuelResponse Response;
 
-        public SendFriendDuelRequest (ServiceLocator k, int l, int m, string n, string o, bool p) : base(k, "sendfriendduel") {
-            this.AddParameter ("friendduelid", l);
-            this.AddParameter ("credit", m);
-            this.AddParameter ("gamestream", n);
-            this.AddParameter ("result", o);
-            this.AddParameter ("surrender", (!p) ? "0" : "1");
+        public SendFriendDuelRequest (ServiceLocator owner, int friendDuelId, int credit, string gameStream, string result, bool surrender) : base(owner, "sendfriendduel") {
+            this.AddParameter ("friendduelid", friendDuelId);
+            this.AddParameter ("credit", credit);
+            this.AddParameter ("gamestream", gameStream);
+            this.AddParameter ("result", result);
+            this.AddParameter ("surrender", (!surrender) ? "0" : "1");
         }
 
         public override bool ProcessResponse () {
@@ -393,17 +393,17 @@ namespace App.Commands {
         }
     }
     public class RegisterInstallationDeviceRequest : ClientCommand {
-        public RegisterInstallationDeviceRequest (ServiceLocator k, string l, string m, string n = null) : base(k, "registerinstallationdevice") {
+        public RegisterInstallationDeviceRequest (ServiceLocator owner, string clientEdition, string language, string token = null) : base(owner, "registerinstallationdevice") {
             this.AddParameter ("installationid", Global.InstallationId);
             this.AddParameter ("devicehash", Global.DialogState.GetDeviceId());
             this.AddParameter ("devicedetails", Global.DialogState.GetDeviceInfo());
-            this.AddParameter ("clientedition", l);
-            this.AddParameter ("language", m);
-            if (String.IsNullOrEmpty (n)) {
+            this.AddParameter ("clientedition", clientEdition);
+            this.AddParameter ("language", language);
+            if (String.IsNullOrEmpty (token)) {
                 this.AddParameter ("tokenvalid", "0");
                 this.AddParameter ("type", "NONE");
             } else {
-                this.AddParameter ("token", n);
+                this.AddParameter ("token", token);
                 this.AddParameter ("tokenvalid", "1");
                 switch (Application.platform) {
                     case RuntimePlatform.Android:
