@@ -34,12 +34,12 @@ namespace Geometry {
             return this.CurrentProfile;
         }
 
-        public StatsDigaRequest BuildStatsReport(ServiceLocator k) {
+        public StatsDigaRequest BuildStatsReport(ServiceLocator requester) {
             if (this.Profiles.Count == 0) return null;
-            bool empty = this.Profiles.Aggregate(false, (current, item) => current || item.HasData());
-            if (!empty) return null;
+            bool hasData = this.Profiles.Aggregate(false, (current, item) => current || item.HasData());
+            if (!hasData) return null;
             string text = "";
-            string text2 = ServiceLocator.Get<TrackCatalog>().Edition.Id;
+            string edition = ServiceLocator.Get<TrackCatalog>().Edition.Id;
             for (int i = 0; i < this.Profiles.Count; i++) {
                 if (this.Profiles[i] == CurrentProfile) this.Profiles[i].FetchSlotData();
                 if (this.Profiles[i].HasData()) {
@@ -50,13 +50,13 @@ namespace Geometry {
                     text += ";";
                 }
             }
-            StatsDigaRequest request = new StatsDigaRequest(k, text, text2);
+            StatsDigaRequest request = new StatsDigaRequest(requester, text, edition);
             return request;
         }
 
         public void LoadProfiles() {
-            UserConfigSection hv = ServiceLocator.Get<UserConfigSection>();
-            foreach (string command in hv.GetConfig().ProfileStats) {
+            UserConfigSection userConfig = ServiceLocator.Get<UserConfigSection>();
+            foreach (string command in userConfig.GetConfig().ProfileStats) {
                 ProfileStats profile = ProfileStats.FromCommandString(command);
                 if (profile != null)
                     this.Profiles.Add(profile);
@@ -64,8 +64,8 @@ namespace Geometry {
         }
 
         public void SaveProfiles() {
-            UserConfigSection hv = ServiceLocator.Get<UserConfigSection>();
-            hv.GetConfig().ProfileStats.Clear();
+            UserConfigSection userConfig = ServiceLocator.Get<UserConfigSection>();
+            userConfig.GetConfig().ProfileStats.Clear();
             foreach (ProfileStats profile in this.Profiles)
             {
                 if (profile == this.CurrentProfile) profile.FetchSlotData();
@@ -73,27 +73,27 @@ namespace Geometry {
                 if (profile.HasData())
                 {
                     string item = profile.ToCommandString();
-                    hv.GetConfig().ProfileStats.Add(item);
+                    userConfig.GetConfig().ProfileStats.Add(item);
                 }
             }
         }
 
-        public void SwitchProfile(string k, bool l) {
+        public void SwitchProfile(string profileName, bool isRegistered) {
             if (this.CurrentProfile != null) {
                 this.CurrentProfile.FetchSlotData();
             }
             AdSlotRegistry registry = ServiceLocator.Get<AdSlotRegistry>();
             registry.FlushSlots();
             this.CurrentProfile = null;
-            foreach (ProfileStats current in from c in this.Profiles where c.GetProfileName()==k select c) {
-                Global.LogCategoryMessage(LogCat.DIGA, "switching to profile '" + k + "'", null);
+            foreach (ProfileStats current in from c in this.Profiles where c.GetProfileName()==profileName select c) {
+                Global.LogCategoryMessage(LogCat.DIGA, "switching to profile '" + profileName + "'", null);
                 this.CurrentProfile = current;
                 break;
             }
 
             if (this.CurrentProfile == null) {
-                Global.LogCategoryMessage(LogCat.DIGA, "creating new profile '" + k + "'", null);
-                this.CurrentProfile = new ProfileStats(k, l);
+                Global.LogCategoryMessage(LogCat.DIGA, "creating new profile '" + profileName + "'", null);
+                this.CurrentProfile = new ProfileStats(profileName, isRegistered);
                 this.Profiles.Add(this.CurrentProfile);
             }
         }
@@ -224,21 +224,21 @@ namespace Geometry {
                 Global.LogCategoryMessage(LogCat.DIGA, "creating player stats track=" + trackID + " tournament=" + tournamentID + " weather=" + Weather + " raceClass=" + gameModeClass + " mode=" + IsUnknownRace + " time=" + time + " meters=" + meters + " starts=" + starts + " finishes=" + finishes + " laps=" + laps + " topspeed=" + topSpeed + " maxjumpdist=" + maxJumpDist + " crashes=" + crashes, null);
             }
 
-            public bool Merge(PlayerStats2 k) {
-                if (!k.IsSameKey(this)) {
+            public bool Merge(PlayerStats2 other) {
+                if (!other.IsSameKey(this)) {
                     return false;
                 }
-                this.Time += k.Time;
-                this.Meters += k.Meters;
-                this.Starts += k.Starts;
-                this.Finishes += k.Finishes;
-                this.Laps += k.Laps;
-                this.Crashes += k.Crashes;
-                if (k.TopSpeed > this.TopSpeed) {
-                    this.TopSpeed = k.TopSpeed;
+                this.Time += other.Time;
+                this.Meters += other.Meters;
+                this.Starts += other.Starts;
+                this.Finishes += other.Finishes;
+                this.Laps += other.Laps;
+                this.Crashes += other.Crashes;
+                if (other.TopSpeed > this.TopSpeed) {
+                    this.TopSpeed = other.TopSpeed;
                 }
-                if (k.MaxJumpDist > this.MaxJumpDist) {
-                    this.MaxJumpDist = k.MaxJumpDist;
+                if (other.MaxJumpDist > this.MaxJumpDist) {
+                    this.MaxJumpDist = other.MaxJumpDist;
                 }
                 Global.LogCategoryMessage(LogCat.DIGA, "adding player stats time=" + Time + " meters=" + Meters + " starts=" + Starts + " finishes=" + Finishes + " laps=" + Laps + " crashes=" + Crashes + " topspeed=" + TopSpeed + " maxjumpdist=" + MaxJumpDist, null);
                 return true;
@@ -248,9 +248,9 @@ namespace Geometry {
          * Initializes a new instance of the PlayerStats class.
          * @param	CommandString build by ToDataString()
          */
-            public static PlayerStats2 FromString(string k) {
+            public static PlayerStats2 FromString(string commandString) {
                 PlayerStats2 stats = new PlayerStats2();
-                if (stats.ReadFromString(k)) {
+                if (stats.ReadFromString(commandString)) {
                     return stats;
                 }
                 return null;
@@ -283,8 +283,8 @@ namespace Geometry {
             /// </summary>
             /// <param name="commandString">String containing player-stats information</param>
             /// <returns></returns>
-            public bool ReadFromString(string k) {
-                string[] array = k.Split(new char[] {
+            public bool ReadFromString(string commandString) {
+                string[] array = commandString.Split(new char[] {
                     ';'
                 });
                 if (array.Length != 13) {
@@ -321,14 +321,14 @@ namespace Geometry {
 
 
 
-        public ProfileStats(string k, bool l) {
-            this.ProfileName = k;
-            this.IsRegistered = l;
+        public ProfileStats(string profileName, bool isRegistered) {
+            this.ProfileName = profileName;
+            this.IsRegistered = isRegistered;
         }
 
 
-        public void AddStats(int k, int l, int m, Magic.Game.Common.User.GameMode n, Magic.Game.Common.User.RaceType o, int p, int q, int r, int s, int t, int u, int v, int w) {
-            PlayerStats2 stats = new PlayerStats2(k, l, m, n, o, p, q, r, s, t, u, v, w);
+        public void AddStats(int trackID, int tournamentID, int weatherID, Magic.Game.Common.User.GameMode gameModeClass, Magic.Game.Common.User.RaceType raceType, int time, int meters, int starts, int finishes, int laps, int topSpeed, int maxJumpDist, int crashes) {
+            PlayerStats2 stats = new PlayerStats2(trackID, tournamentID, weatherID, gameModeClass, raceType, time, meters, starts, finishes, laps, topSpeed, maxJumpDist, crashes);
             foreach (PlayerStats2 current in from c in PlayerStats where c.IsSameKey(stats) select c) {
                 current.Merge(stats);
                 return;
@@ -345,9 +345,9 @@ namespace Geometry {
 
 
 
-        public static ProfileStats FromCommandString(string k) {
+        public static ProfileStats FromCommandString(string command) {
             ProfileStats profile = new ProfileStats();
-            if (profile.InitFromCommandString(k)) {
+            if (profile.InitFromCommandString(command)) {
                 return profile;
             }
             return null;
@@ -395,9 +395,9 @@ namespace Geometry {
             }
         }
 
-        private bool DecodeSlotData(string k) {
+        private bool DecodeSlotData(string data) {
             bool result = true;
-            byte[] array = System.Convert.FromBase64String(k);
+            byte[] array = System.Convert.FromBase64String(data);
             uint num = (uint)this.ReadInt(array, array.Length - 4);
             Crc32Calculator crc = new Crc32Calculator();
             uint num2 = crc.Compute(array, array.Length - 4);
@@ -454,28 +454,28 @@ namespace Geometry {
             return result;
         }
 
-        private float ReadFloat(byte[] k, int l) {
+        private float ReadFloat(byte[] bytes, int offset) {
             byte[] array = new byte[4];
             for (int i = 0; i < 4; i++) {
-                array[3 - i] = k[l + i];
+                array[3 - i] = bytes[offset + i];
             }
             float result = System.BitConverter.ToSingle(array, 0);
             return result;
         }
 
-        private int ReadInt(byte[] k, int l) {
+        private int ReadInt(byte[] bytes, int offset) {
             byte[] array = new byte[4];
             for (int i = 0; i < 4; i++) {
-                array[3 - i] = k[l + i];
+                array[3 - i] = bytes[offset + i];
             }
             int result = System.BitConverter.ToInt32(array, 0);
             return result;
         }
 
-        private bool DecodePlayerStats(string k) {
+        private bool DecodePlayerStats(string data) {
             bool result = true;
             this.PlayerStats.Clear();
-            string @string = Encoding.UTF8.GetString(System.Convert.FromBase64String(k));
+            string @string = Encoding.UTF8.GetString(System.Convert.FromBase64String(data));
             string[] array = @string.Split(new char[] {
                 ','
             });
@@ -499,18 +499,18 @@ namespace Geometry {
             return result;
         }
 
-        private byte[] FloatToBytes(float k) {
+        private byte[] FloatToBytes(float value) {
             byte[] array = new byte[4];
-            byte[] bytes = System.BitConverter.GetBytes(k);
+            byte[] bytes = System.BitConverter.GetBytes(value);
             for (int i = 0; i < 4; i++) {
                 array[i] = bytes[3 - i];
             }
             return array;
         }
 
-        private byte[] IntToBytes(int k) {
+        private byte[] IntToBytes(int value) {
             byte[] array = new byte[4];
-            byte[] bytes = System.BitConverter.GetBytes(k);
+            byte[] bytes = System.BitConverter.GetBytes(value);
             for (int i = 0; i < 4; i++) {
                 array[i] = bytes[3 - i];
             }
@@ -527,18 +527,18 @@ namespace Geometry {
             }
         }
 
-        internal void UpdateSlot(AdSlotBase k) {
+        internal void UpdateSlot(AdSlotBase slot) {
             bool flag = false;
-            foreach (SlotStats current in from c in this.Slots where c.Matches(k) select c) {
-                current.TryAccumulate(k);
+            foreach (SlotStats current in from c in this.Slots where c.Matches(slot) select c) {
+                current.TryAccumulate(slot);
                 flag = true;
                 break;
             }
 
-            if (!flag && k.AdGroup) {
-                this.Slots.Add(new SlotStats(k));
+            if (!flag && slot.AdGroup) {
+                this.Slots.Add(new SlotStats(slot));
             }
-            k.FlushAd();
+            slot.FlushAd();
         }
 
         private string EncodeSlotData() {
@@ -595,9 +595,9 @@ namespace Geometry {
             return result;
         }
 
-        private bool InitFromCommandString(string k) {
+        private bool InitFromCommandString(string command) {
             bool result = true;
-            string[] array = k.Split(new char[] {
+            string[] array = command.Split(new char[] {
                 ','
             });
             if (array.Length != 5) {
