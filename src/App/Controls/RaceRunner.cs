@@ -27,12 +27,12 @@ namespace App.Controls
 		public override void ValidateRun()
 		{
 			UnityEngine.Time.timeScale = 1f;
-			UncheckedGamesRequest.UncheckedGame racedata = this.GamesRequest.UncheckedGames[this.GameIndex];
-			bool flag = true;
+			UncheckedGamesRequest.UncheckedGame game = this.GamesRequest.UncheckedGames[this.GameIndex];
+			bool valid = true;
 			if (this.RaceData == null)
 			{
 				Global.LogWarning("validation failed, racedata==null", null);
-				flag = false;
+				valid = false;
 			}
 			else if (this.Controller.CameraTargetSkier.GetStatus() == SkierBase.SkierStatus.CRASHING && !this.IsRetryAllowed())
 			{
@@ -42,7 +42,7 @@ namespace App.Controls
 					this.RaceData.Entry.EntryName,
 					", skier crashed"
 				}), null);
-				flag = false;
+				valid = false;
 			}
 			else if (this.Controller.CameraTargetSkier.HasMissedFlag() && !this.IsRetryAllowed())
 			{
@@ -52,54 +52,54 @@ namespace App.Controls
 					this.RaceData.Entry.EntryName,
 					", skier missed flag"
 				}), null);
-				flag = false;
+				valid = false;
 			}
-			else if (racedata.Track != this.RaceData.GetTotalTime())
+			else if (game.Track != this.RaceData.GetTotalTime())
 			{
 				Global.LogWarning(string.Concat(new object[]
 				{
 					"validation failed, nick=",
 					this.RaceData.Entry.EntryName,
 					", final time does not match (server time ",
-					racedata.Track,
+					game.Track,
 					", replay time ",
 					this.RaceData.GetTotalTime()
 				}), null);
-				flag = false;
+				valid = false;
 			}
 			else if (this.Controller.SimulationTime > this.RaceData.GetCurrentRound().FinalTime)
 			{
 				Global.LogWarning("validation failed, nick=" + this.RaceData.Entry.EntryName + ", final time is wrong", null);
-				flag = false;
+				valid = false;
 			}
-			int validProgramError = 2;
-			if (!flag)
+			int checkLevel = 2;
+			if (!valid)
 			{
-				Global.LogMessage("failed racedata: " + racedata.Comment, null);
-				validProgramError = -1;
+				Global.LogMessage("failed racedata: " + game.Comment, null);
+				checkLevel = -1;
 			}
 			else
 			{
 				Global.LogMessage("validation succeeded, nick=" + this.RaceData.Entry.EntryName, null);
 			}
-			if (this.StopAfterEachGame || (validProgramError < 0 && this.StopOnFailure))
+			if (this.StopAfterEachGame || (checkLevel < 0 && this.StopOnFailure))
 			{
-				this.ResumeCredit = racedata.Credit + 1;
+				this.ResumeCredit = game.Credit + 1;
 				this.State = CheckState.Stopped;
 				return;
 			}
-			racedata.IsChecked = flag;
+			game.IsChecked = valid;
 			SetCheckedGameRequest value;
 			if (this.TournamentId > -1)
 			{
-				value = new SetCheckedGameRequest(this, this.TournamentId, racedata.Nick, validProgramError, string.Empty, racedata.MaxRankingPos);
+				value = new SetCheckedGameRequest(this, this.TournamentId, game.Nick, checkLevel, string.Empty, game.MaxRankingPos);
 			}
 			else
 			{
-				value = new SetCheckedGameRequest(this, this.GetTrackId(), (int)this.TrackWeather, racedata.Nick, validProgramError, string.Empty, racedata.MaxRankingPos, this.RaceGameMode);
+				value = new SetCheckedGameRequest(this, this.GetTrackId(), (int)this.TrackWeather, game.Nick, checkLevel, string.Empty, game.MaxRankingPos, this.RaceGameMode);
 			}
 			this.GameIndex++;
-			Global.LogMessage("4" + flag, null);
+			Global.LogMessage("4" + valid, null);
 			ServiceLocator.Get<StateNetworkTransfer>().EnqueueCommand(value);
 			this.PushState<StateNetworkTransfer>();
 		}
@@ -239,28 +239,28 @@ namespace App.Controls
 			{
 				Global.LogErrorMessage("EnableAudioListener: listener not found in Track.", null);
 			}
-			GameObject gameObject = GameObject.Find("Track");
-			if (gameObject == null)
+			GameObject trackRoot = GameObject.Find("Track");
+			if (trackRoot == null)
 			{
 				Global.LogErrorMessage("track root is missing", null);
 				return false;
 			}
-			GameObject gameObject2 = GameObject.Find("Weather");
-			if (gameObject2 != null)
+			GameObject weatherRoot = GameObject.Find("Weather");
+			if (weatherRoot != null)
 			{
-				WeatherAwareBehaviour component = gameObject2.GetComponent<WeatherAwareBehaviour>();
-				if (component != null)
+				WeatherAwareBehaviour weatherBehaviour = weatherRoot.GetComponent<WeatherAwareBehaviour>();
+				if (weatherBehaviour != null)
 				{
-					component.ApplyWeatherAndQuality(this.TrackWeather, null, false);
+					weatherBehaviour.ApplyWeatherAndQuality(this.TrackWeather, null, false);
 				}
 			}
-			GameObject gameObject3 = GameObject.Find("ShadowBlob");
-			if (gameObject3 != null)
+			GameObject shadowBlob = GameObject.Find("ShadowBlob");
+			if (shadowBlob != null)
 			{
-				ShadowBlobCaster component2 = gameObject3.GetComponent<ShadowBlobCaster>();
-				if (component2 != null)
+				ShadowBlobCaster shadowCaster = shadowBlob.GetComponent<ShadowBlobCaster>();
+				if (shadowCaster != null)
 				{
-					component2.enabled = false;
+					shadowCaster.enabled = false;
 				}
 			}
 			return true;
