@@ -60,7 +60,7 @@ public class HelicopterCam : TargetCameraBase
 	}
 	
 	
-	private void Move (float k)
+	private void Move (float dt)
 	{
 		// limited damping of the current setting
 		if (position.y - lastPosition.y > MAX_HORIZONTAL_SPEED)
@@ -106,8 +106,8 @@ public class HelicopterCam : TargetCameraBase
 		Vector3 currentRot = cameraTransform.eulerAngles;
 		
 		// get pitch and yew and use damping
-		float currentPitch = Mathf.LerpAngle(currentRot.x, position.y, 3f * k);
-		float currentYew = Mathf.LerpAngle(cameraTransform.eulerAngles.y, position.x, 3f * k);
+		float currentPitch = Mathf.LerpAngle(currentRot.x, position.y, 3f * dt);
+		float currentYaw = Mathf.LerpAngle(cameraTransform.eulerAngles.y, position.x, 3f * dt);
 
 			
 		// stay away from the ground
@@ -123,7 +123,7 @@ public class HelicopterCam : TargetCameraBase
 		else if (lastZoomScale > 10) lastZoomScale = 10;
 		
 		// set actual values
-		cameraTransform.rotation = Quaternion.Euler(currentPitch, currentYew, 0f);
+		cameraTransform.rotation = Quaternion.Euler(currentPitch, currentYaw, 0f);
 		cameraTransform.position = Target.position - cameraTransform.rotation * Vector3.forward * lastZoomScale;
 	}
 	

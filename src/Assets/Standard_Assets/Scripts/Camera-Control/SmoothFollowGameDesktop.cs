@@ -30,9 +30,9 @@ public class SmoothFollowGameDesktop : TargetCameraBase
 	/// <summary>
 	/// Places the camera behind the target in the direction of its movement.
 	/// </summary>
-	/// <param name='k'>
+	/// <param name='dt'>Seconds since the last frame (Time.deltaTime).
 	/// </param>
-	protected override void LateUpdateCamera (float k)
+	protected override void LateUpdateCamera (float dt)
 	{
 		if (!Target || Pause) 
 			return;
