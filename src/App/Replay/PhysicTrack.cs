@@ -134,9 +134,9 @@ namespace App.Replay
 
                     foreach ( PhysicShapeData shape in iter.Value )
                     {
-                        CollisionShape @params = new MeshOctreeShape { Mesh = shape };
+                        CollisionShape collisionShape = new MeshOctreeShape { Mesh = shape };
 
-                        PhysicsObject obj = physicWorld.CreateObject( @params , true, false );
+                        PhysicsObject obj = physicWorld.CreateObject( collisionShape , true, false );
                         if ( iter.Key == TrackCollisionKey )
                         {
                             obj.AssignSurface( trackSettings );
@@ -160,17 +160,17 @@ namespace App.Replay
         //--------------------
         private PhysicShapeData CreateShape( List<MeshFilter> meshfilter_list )
         {
-            MeshOctreeShape @params = physicWorld.shapeFactory.CreateMeshOctree( meshfilter_list[0].sharedMesh, meshfilter_list[0].transform ) as MeshOctreeShape;
-            if ( @params != null )
+            MeshOctreeShape shape = physicWorld.shapeFactory.CreateMeshOctree( meshfilter_list[0].sharedMesh, meshfilter_list[0].transform ) as MeshOctreeShape;
+            if ( shape != null )
             {
                 for ( int i = 1; i < meshfilter_list.Count; i++ )
                 {
-                    @params.AddMesh( meshfilter_list[i].sharedMesh, meshfilter_list[i].transform );
+                    shape.AddMesh( meshfilter_list[i].sharedMesh, meshfilter_list[i].transform );
                 }
-                @params.GridBoxSize = 4.0f;
-                @params.Build();
+                shape.GridBoxSize = 4.0f;
+                shape.Build();
 
-                return @params.Mesh as PhysicShapeData;
+                return shape.Mesh as PhysicShapeData;
             }
 
             return null;
@@ -179,13 +179,13 @@ namespace App.Replay
         //--------------------
         private PhysicShapeData CreateShape( MeshFilter meshfilter )
         {
-            MeshOctreeShape @params = physicWorld.shapeFactory.CreateMeshOctree( meshfilter.sharedMesh, meshfilter.transform ) as MeshOctreeShape;
-            if ( @params != null )
+            MeshOctreeShape shape = physicWorld.shapeFactory.CreateMeshOctree( meshfilter.sharedMesh, meshfilter.transform ) as MeshOctreeShape;
+            if ( shape != null )
             {
-                @params.GridBoxSize = 4.0f;
-                @params.Build();
+                shape.GridBoxSize = 4.0f;
+                shape.Build();
 
-                return @params.Mesh as PhysicShapeData;
+                return shape.Mesh as PhysicShapeData;
             }
 
             return null;
@@ -268,14 +268,14 @@ namespace App.Replay
                     Global.LogCategory( LogCat.PHYSICS, mf.name );
                 }
 
-                PhysicShapeData shape_magn = CreateShape( meshfilters );
-                if ( shape_magn == null )
+                PhysicShapeData obstacleShape = CreateShape( meshfilters );
+                if ( obstacleShape == null )
                 {
                     Global.LogErrorMessage( "shape not found!" );
                     return;
                 }
 
-                shape_dic.Add( ObstacleCollisionKey, new List<PhysicShapeData>() { shape_magn } );
+                shape_dic.Add( ObstacleCollisionKey, new List<PhysicShapeData>() { obstacleShape } );
             }
 
             double serialize_start = Global.ElapsedTime;
