@@ -72,22 +72,22 @@ namespace App.Requests
 		{
 			if (HasError()) return false;
 			
-			int num = this.GetResponseCount();
-			if (num > 0)
+			int responseCount = this.GetResponseCount();
+			if (responseCount > 0)
 			{
-				string userString;
-				this.GetResponseValue(0, out userString);
+				string listText;
+				this.GetResponseValue(0, out listText);
 				
-				ListReader strEnum = new ListReader(ref userString);
-				while (strEnum.MoveNext())
+				ListReader reader = new ListReader(ref listText);
+				while (reader.MoveNext())
 				{
-					string groupMembershipInfo = strEnum.ReadString();
-					GetGroupMembershipsCommand.GroupMembership gp = new GetGroupMembershipsCommand.GroupMembership();
-					if (!gp.ParseMembership(groupMembershipInfo))
+					string groupMembershipInfo = reader.ReadString();
+					GetGroupMembershipsCommand.GroupMembership membership = new GetGroupMembershipsCommand.GroupMembership();
+					if (!membership.ParseMembership(groupMembershipInfo))
 					{
 						return false;
 					}
-					this.Memberships.Add(gp);
+					this.Memberships.Add(membership);
 				}
 			}
 			

@@ -121,37 +121,37 @@ namespace App.Requests
 		{
 			if (HasError()) return false;
 			
-			int num = this.GetResponseCount();
-			if (num > 0)
+			int responseCount = this.GetResponseCount();
+			if (responseCount > 0)
 			{
 				this.Results.Clear();
 				this.TournamentResults.Clear();
-				string userString;
-				this.GetResponseValue(0, out userString);
-				ListReader strEnum = new ListReader(ref userString);
-				while (strEnum.MoveNext())
+				string listText;
+				this.GetResponseValue(0, out listText);
+				ListReader reader = new ListReader(ref listText);
+				while (reader.MoveNext())
 				{
-					string userContent = strEnum.ReadString();
-					GetRankingCommand.RankingEntry gm = new GetRankingCommand.RankingEntry();
-					if (!gm.ParseEntry(userContent))
+					string entryText = reader.ReadString();
+					GetRankingCommand.RankingEntry entry = new GetRankingCommand.RankingEntry();
+					if (!entry.ParseEntry(entryText))
 					{
 						return false;
 					}
-					this.Results.Add(gm);
+					this.Results.Add(entry);
 				}
-				if (num > 1)
+				if (responseCount > 1)
 				{
-					this.GetResponseValue(1, out userString);
-					strEnum = new ListReader(ref userString);
-					while (strEnum.MoveNext())
+					this.GetResponseValue(1, out listText);
+					reader = new ListReader(ref listText);
+					while (reader.MoveNext())
 					{
-						string userContent = strEnum.ReadString();
-						GetRankingCommand.RankingEntry gm = new GetRankingCommand.RankingEntry();
-						if (!gm.ParseEntry(userContent))
+						string entryText = reader.ReadString();
+						GetRankingCommand.RankingEntry entry = new GetRankingCommand.RankingEntry();
+						if (!entry.ParseEntry(entryText))
 						{
 							return false;
 						}
-						this.TournamentResults.Add(gm);
+						this.TournamentResults.Add(entry);
 					}
 				}
 				return true;
