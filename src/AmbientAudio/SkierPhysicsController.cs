@@ -110,12 +110,12 @@ namespace AmbientAudio
 
         public bool IsBraking()
         {
-            return this.skier.IsBraking();
+            return this.skier.IsInAir();
         }
 
         public bool IsLanded()
         {
-            return this.skier.IsLanded();
+            return this.skier.WasInAir();
         }
 
         public float KneeAngle()
@@ -218,14 +218,14 @@ namespace AmbientAudio
             this.UpdatePhysics();
             this.UpdateTracking(false);
             base.Movement.TargetSway = this.skier.TurnRate();
-            base.Movement.IsReversed = this.skier.IsBraking();
+            base.Movement.IsReversed = this.skier.IsInAir();
             base.Movement.BalanceInput = this.skier.SteerInput;
             base.Movement.TurnInput = this.skier.SteerOverride;
             base.Movement.LateralInput = this.skier.EdgeAngle();
             base.Movement.TargetLean = this.skier.Stance;
             if (this.isReplay)
             {
-                base.Movement.AutoLeanEnabled = (this.skier.IsBraking() && this.skier.IsSkidding() && (this.skier.SlopeAngle() < 1.2f) && !this.skier.IsAccelerating());
+                base.Movement.AutoLeanEnabled = (this.skier.IsInAir() && this.skier.IsSkidding() && (this.skier.SlopeAngle() < 1.2f) && !this.skier.IsAccelerating());
             }
             var num = (base.LevelData.GetElapsedTime() > 1.5f) ? base.TertiaryRate : -1f;
             if (MissedFlagTimeout > 0f)
@@ -795,7 +795,7 @@ namespace AmbientAudio
             {
                 this.Finish(base.GetProfile().IsRaceOver());
             }
-            if ((!this.skier.IsBraking() && this.skier.IsLanded()))
+            if ((!this.skier.IsInAir() && this.skier.WasInAir()))
             {
                 var num = (int) (this.skier.BodyLean() * 1000f);
                 if (num > base.Context.GetCurrentRound().GetMaxJumpDistance())
@@ -948,9 +948,9 @@ namespace AmbientAudio
             foreach (SkierTracks tracks in base.Tracks)
             {
                 var paused = tracks.Paused;
-                if ((this.skier.IsBraking() || (this.GetDistance() < 10f)) || this.IsCrashing())
+                if ((this.skier.IsInAir() || (this.GetDistance() < 10f)) || this.IsCrashing())
                 {
-                    if ((this.skier.IsBraking() && !this.skier.IsLanded()))
+                    if ((this.skier.IsInAir() && !this.skier.WasInAir()))
                     {
                         tracks.TrimToDistance(4f);
                     }

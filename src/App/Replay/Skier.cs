@@ -90,8 +90,8 @@ namespace App.Replay
 		private Vector3Data velocity;
 		private Weather weather;
 		private float brakeLevel;
-		private bool isBraking;
-		private bool isLanded;
+		private bool isInAir;
+		private bool wasInAir;
 		private float kneeAngle;
 		private float bodyLean;
 		private bool isSkidding;
@@ -181,24 +181,24 @@ namespace App.Replay
 			return this.contactPoint;
 		}
 
-		public bool IsBraking ()
+		public bool IsInAir ()
 		{
-			return this.isBraking;
+			return this.isInAir;
 		}
 
-		protected void IsBraking (bool value)
+		protected void IsInAir (bool value)
 		{
-			this.isBraking = value;
+			this.isInAir = value;
 		}
 
-		public bool IsLanded ()
+		public bool WasInAir ()
 		{
-			return this.isLanded;
+			return this.wasInAir;
 		}
 
-		protected void IsLanded (bool value)
+		protected void WasInAir (bool value)
 		{
-			this.isLanded = value;
+			this.wasInAir = value;
 		}
 
 		public float KneeAngle ()
@@ -371,7 +371,7 @@ namespace App.Replay
 				this.flatForward.Y = 0f;
 				this.missCount = 0;
 			}
-			this.IsBraking (false);
+			this.IsInAir (false);
 		}
 
 		public void UpdateDebugBoard (float blend)
@@ -703,18 +703,18 @@ namespace App.Replay
 
 		private void UpdateFlight ()
 		{
-			this.IsLanded (this.IsBraking ());
+			this.WasInAir (this.IsInAir ());
 			this.KneeAngle (this.BodyLean ());
-			if (!this.IsBraking ()) {
+			if (!this.IsInAir ()) {
 				if (this.body.Position.Y > this.contactPoint.Y + this.flyThreshold) {
-					this.IsBraking (true);
+					this.IsInAir (true);
 					this.takeoffPosition = this.body.Position;
 					this.BodyLean (0f);
 				}
 			} else if (!this.hasContact) {
 				this.BodyLean ((this.takeoffPosition - this.body.Position).Magnitude ());
 			} else {
-				this.IsBraking (false);
+				this.IsInAir (false);
 				this.BodyLean ((this.takeoffPosition - this.body.Position).Magnitude ());
 				if (!this.IsAdvanced && this.BodyLean () > 30f) {
 					this.hardLanding = true;
@@ -767,7 +767,7 @@ namespace App.Replay
 				this.debugCube.transform.position = marker.ToVector3 ();
 			}
 			Vector3Data normal = this.SurfaceNormal ();
-			bool onGround = !this.IsBraking ();
+			bool onGround = !this.IsInAir ();
 			Vector3Data drag = currentVelocity;
 			float speed = drag.NormalizeInPlace ();
 			Vector3Data spin = this.body.WorldInverseInertia * this.body.Torque;
@@ -911,8 +911,8 @@ namespace App.Replay
 			{
 				skier.Stance = this.stance;
 				skier.IsGrounded = this.isGrounded;
-				skier.IsBraking (this.isBraking);
-				skier.IsLanded (this.isLanded);
+				skier.IsInAir (this.isBraking);
+				skier.WasInAir (this.isLanded);
 				skier.KneeAngle (this.kneeAngle);
 				skier.BodyLean (this.bodyLean);
 				skier.IsAirborne = this.isAirborne;
@@ -948,8 +948,8 @@ namespace App.Replay
 			{
 				this.stance = skier.Stance;
 				this.isGrounded = skier.IsGrounded;
-				this.isBraking = skier.IsBraking ();
-				this.isLanded = skier.IsLanded ();
+				this.isBraking = skier.IsInAir ();
+				this.isLanded = skier.WasInAir ();
 				this.kneeAngle = skier.KneeAngle ();
 				this.bodyLean = skier.BodyLean ();
 				this.isAirborne = skier.IsAirborne;
