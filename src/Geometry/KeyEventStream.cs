@@ -238,12 +238,12 @@ namespace Geometry
 				return this.StateEvents;
 			}
 
-			public void AddKeyEvent(int frame, int key, float duration)
+			public void AddKeyEvent(int frame, int key, float value)
 			{
 				KeyEventStream.KeyEvent item = default(KeyEventStream.KeyEvent);
 				item.Frame = frame;
 				item.KeyCode = key;
-				item.Value = duration;
+				item.Value = value;
 				int num = 0;
 				if (this.KeyEvents.Count > 0)
 				{
@@ -268,10 +268,10 @@ namespace Geometry
 				this.StateEvents.Add(item);
 			}
 
-			public bool ReadKeyEvent(int frame, out int key, out float duration)
+			public bool ReadKeyEvent(int frame, out int key, out float value)
 			{
 				key = -1;
-				duration = 0f;
+				value = 0f;
 				if (this.KeyReadIndex >= this.GetKeyEventCount())
 				{
 					return false;
@@ -280,7 +280,7 @@ namespace Geometry
 				if (keyFrameEvent.Frame == frame)
 				{
 					key = keyFrameEvent.KeyCode;
-					duration = keyFrameEvent.Value;
+					value = keyFrameEvent.Value;
 					this.KeyReadIndex++;
 				}
 				else
