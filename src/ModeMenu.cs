@@ -116,8 +116,8 @@ public class ModeMenu : LightmapTransfer.ServiceLocator
 	{
 		AssetStreaming.AssetBundleManager.ReleaseOwnerAssets(this);
 		App.Flow.LoadingStatus loading = Get<App.Flow.LoadingStatus>();
-		loading.CanCancel = true;
+		loading.alb = true;
 		AddChild(loading);
-		loading.Canceled = false;
+		loading.alc = false;
 	}
 }

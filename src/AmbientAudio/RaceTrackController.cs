@@ -267,7 +267,7 @@ namespace AmbientAudio
 			if (!status.IsActive())
 			{
 				((Configuration.GameMessage)this).AddChild(status);
-				status.Canceled = false;
+				status.alc = false;
 			}
 			this.RunAfterLoading("InitWorld", new Json.PostLoadingAction(this.InitWorld));
 			this.RunAfterLoading("CookShadersEnable", new Json.PostLoadingAction(this.EnableShaderCooking));

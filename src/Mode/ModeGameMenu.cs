@@ -34,7 +34,7 @@ public class ModeGameMenu : ModeMenu
 
     public override void ContinueToPlay()
     {
-        ServiceLocator.Get<LoadingStatus>().CanCancel = true;
+        ServiceLocator.Get<LoadingStatus>().alb = true;
         base.ContinueToPlay();
     }
 

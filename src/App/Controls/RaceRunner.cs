@@ -169,7 +169,7 @@ namespace App.Controls
 			if (!status.IsActive())
 			{
 				this.AddChild(status);
-				status.Canceled = false;
+				status.alc = false;
 			}
 			this.isParallelTrack = (ServiceLocator.Get<TrackCatalog>().Edition as XmlGameEdition).IsParallelTrack(this.TrackName);
 			RaceTrackController raceTrack = ServiceLocator.Get<RaceTrackController>();

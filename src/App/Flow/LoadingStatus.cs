@@ -20,12 +20,12 @@ namespace App.Flow
 		/// <summary>
 		/// The loading may be cancelled (the cancel canvas shows).
 		/// </summary>
-		public bool CanCancel;
+		public bool alb;
 
 		/// <summary>
 		/// The loading was cancelled; reset when a loading starts.
 		/// </summary>
-		public bool Canceled;
+		public bool alc;
 
 		/// <summary>
 		/// The state that a friend duel returns to after the race.
@@ -49,7 +49,7 @@ namespace App.Flow
 		/// </summary>
 		public bool IsCanceled()
 		{
-			return Canceled;
+			return alc;
 		}
 
 		/// <summary>
@@ -71,11 +71,11 @@ namespace App.Flow
 		{
 			base.OnEnter();
 			bannerShown = false;
-			Canceled = false;
+			alc = false;
 			SetScreenState(Magic.Gui.Unity.Reader.GuiReader.LoadGui(this, "StateLoading", null));
 			if (CanvasCancelLoading != null)
 			{
-				CanvasCancelLoading.isVisible = CanCancel;
+				CanvasCancelLoading.isVisible = alb;
 			}
 			if (ButtonCancelLoading != null)
 			{
@@ -86,7 +86,7 @@ namespace App.Flow
 		public override void OnExit()
 		{
 			base.OnExit();
-			CanCancel = false;
+			alb = false;
 		}
 
 		public override void OnUpdate()
@@ -106,7 +106,7 @@ namespace App.Flow
 
 		private void OnCancelClicked(Button button)
 		{
-			Canceled = true;
+			alc = true;
 			NextState();
 		}
 	}
