@@ -498,10 +498,9 @@ namespace Geometry
             return result;
         }
 
-        public static Vector3Data operator /(float divisor, Vector3Data vector)
+        public static Vector3Data operator /(float dividend, Vector3Data vector)
         {
-            Vector3Data result;
-            Vector3Data.Divide(ref vector, divisor, out result);
+            Vector3Data result = new Vector3Data(dividend / vector.X, dividend / vector.Y, dividend / vector.Z);
             return result;
         }
 
