@@ -53,6 +53,7 @@ namespace App.Registration
 		public override void OnEnter()
 		{
 			base.OnEnter();
+			savedGuiColor = GUI.color;
 			ResetFade();
 			blackTexture = new Texture2D(1, 1);
 			blackTexture.SetPixels(new Color[1]
@@ -171,7 +172,6 @@ namespace App.Registration
 
 		private void ResetFade()
 		{
-			savedGuiColor = GUI.color;
 			elapsed = 0f;
 			totalDuration = 3f;
 			alpha = 0f;
