@@ -140,6 +140,7 @@ public class NativeMethods
 		private const int BitsPerInt = 32;
 		public const int MaxFds = 1024;
 
+		[System.Runtime.InteropServices.MarshalAs( System.Runtime.InteropServices.UnmanagedType.ByValArray, SizeConst = MaxFds )]
 		public int[] bits;
 		public void ClearBit(int fd)
 		{
@@ -190,7 +191,7 @@ public class NativeMethods
 	public static extern int Open(string path, int flags);
 
 	[System.Runtime.InteropServices.DllImport( "libc.dylib", EntryPoint = "select" ) ]
-	public static extern int Select(int nfds, [System.Runtime.InteropServices.In] NativeMethods.FdSet readfds, IntPtr writefds, IntPtr errorfds, ref NativeMethods.TimeVal timeout);
+	public static extern int Select(int nfds, ref NativeMethods.FdSet readfds, IntPtr writefds, IntPtr errorfds, ref NativeMethods.TimeVal timeout);
 } // NativeMethods
 } // AppControl
 
